@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using MelveDex.Core;
+using MelveDex.Domain;
+using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
+
+
+namespace MelveDex.Plugin.Nets.Standard
+{
+    /// <summary>
+    /// Plugin entry point for the terminal: owns the settings, the data access layer and the last
+    /// known connection status, and raises ConnectionStatusChanged only when that status actually
+    /// changes.
+    /// </summary>
+    public class EAManagement : IEAManagement, IProperties
+    {
+
+        public ISettingsService settingsService;
+
+        public event ConnectionStatusChanged ConnectionStatusChanged;
+
+        /// <summary>
+        /// Stays null if the constructor fails to build it; InitAsync retries, but other members
+        /// dereference it without a check and will throw until then.
+        /// </summary>
+        public DAL dal = null;
+        private PluginLogger _pluginLogger;
+
+        /// <summary>
+        /// Created lazily on first use so logging works even before SetLogService is called; the
+        /// EFT objects share this same instance.
+        /// </summary>
+        internal PluginLogger PluginLogger
+        {
+            get
+            {
+                if (_pluginLogger == null)
+                {
+                    _pluginLogger = new PluginLogger();
+                }
+                return _pluginLogger;
+            }
+        }
+
+        /// <summary>
+        /// Starts as Unknown so the first real status reported always differs and fires the event.
+        /// </summary>
+        protected ConnectionStatus connectionStatus = ConnectionStatus.Unknown;
+
+        /// <summary>
+        /// The id becomes part of the settings key, so each id gets its own settings store.
+        /// </summary>
+        public EAManagement(string id)
+        {
+            settingsService = Settings.CreateSettings(new SettingsService($"MelveDex.Plugin.Nets-" + id));
+            // A failure here is only logged, so the plugin can still be constructed and InitAsync
+            // gets a second chance to create the DAL.
+            try
+            {
+                dal = new DAL(settingsService, PluginLogger);
+            }
+            catch (Exception e)
+            {
+                PluginLogger.Log(LoggingLevel.Error, "Exception when initationg the DAL");
+                PluginLogger.Log(LoggingLevel.Info, e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Probes the connection and pushes the result through OnConnectionStatusChanged, so asking
+        /// for the status can also raise the change event.
+        /// </summary>
+        public async Task<ConnectionStatus> GetConnectionStatusAsync()
+        {
+            try
+            {
+                PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(GetConnectionStatusAsync)}()");
+                if (await dal.IsOpenAsync())
+                {
+                    OnConnectionStatusChanged(ConnectionStatus.Connected);
+                }
+                else
+                {
+                    OnConnectionStatusChanged(ConnectionStatus.NotConnected);
+                }
+                return connectionStatus;
+            }
+            catch (Exception ex)
+            {
+                PluginLogger.Log(LoggingLevel.Error, "Exception when getting connection status e: " + ex);
+                OnConnectionStatusChanged(ConnectionStatus.NotConnected);
+                // Any probe failure counts as NotConnected rather than surfacing to the caller.
+                return ConnectionStatus.NotConnected;
+            }
+        }
+
+        public IEFT GetEFT()
+        {
+            PluginLogger.Log(LoggingLevel.Verbose, "GetEFT()");
+            // Each call builds a new EFT that subscribes to the current DAL's events; when the DAL
+            // is null the new EFT never receives ComBridge messages.
+            return new EFT(this);
+        }
+
+
+        public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
+        {
+            PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(GetPluginFeaturesAsync)}()");
+
+            return await InterfaceService.GetTypesAsync(this);
+        }
+
+        public ISettingsService GetSettingsService()
+        {
+            PluginLogger.Log(LoggingLevel.Verbose, "GetSettings()");
+
+            return settingsService;
+        }
+
+        /// <summary>
+        /// Errors are logged and swallowed, so callers must check the connection status rather than
+        /// rely on an exception.
+        /// </summary>
+        public async Task InitAsync()
+        {
+            PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(InitAsync)}()");
+            PluginLogger.Log(LoggingLevel.Verbose, "Plugin: Nets");
+
+            try
+            {
+                int port = settingsService.GetValueInt(SettingType.DevicePort);
+
+                if (dal == null)
+                {
+                    try
+                    {
+                        dal = new DAL(settingsService, PluginLogger);
+                    }
+                    catch (Exception)
+                    {
+                        PluginLogger.Log(LoggingLevel.Error, "Exception when initationg the DAL");
+                        // Rethrown into the outer catch, which logs it and ends initialisation
+                        // without a connection.
+                        throw;
+                    }
+                }
+
+                await dal.InitializeConnection();
+
+                // Status must be recorded before the check below, because the reconnect decision
+                // reads connectionStatus.
+                OnConnectionStatusChanged(dal.GetTerminalStatus());
+
+                // If connection status is not equals to connected then reconnect to terminal
+                if (!connectionStatus.Equals(ConnectionStatus.Connected))
+                {
+                    // Fire-and-forget: InitAsync returns before the reconnect attempt finishes,
+                    // and the result arrives later through the change event.
+                    ReconnectToTerminal();
+                }
+            }
+            catch (Exception e)
+            {
+                PluginLogger.Log(LoggingLevel.Error, "Unable to Initalize connection: " + e);
+            }
+        }
+
+        public void SetLogService(ILogService logService)
+        {
+            PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(SetLogService)}()");
+
+            PluginLogger.SetLogService(logService);
+        }
+
+        public async Task TerminateAsync()
+        {
+            PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(TerminateAsync)}()");
+
+            // Does nothing when the DAL was never created.
+            await Task.Run(async () =>
+            {
+                if (dal != null)
+                {
+                    await dal.CloseConnectionAsync();
+                }
+            });
+
+        }
+
+        /// <summary>
+        /// Always throws NotSupported; callers must not rely on reading properties.
+        /// </summary>
+        public Task<Dictionary<EAMProperties, string>> GetPropertiesAsync()
+        {
+
+            PluginLogger.Log(LoggingLevel.Debug, "GetPropertiesAsync()");
+            PluginLogger.Log(LoggingLevel.Warning, "GetProperties is not supported in Nets PSAM");
+
+            throw new EAException(EAException.EAErrorCode.NotSupported, "GetProperties is not supported in Nets PSAM");
+        }
+
+        public async Task SetPropertyAsync(EAMProperties property, string value)
+        {
+            PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(SetPropertyAsync)}()");
+            PluginLogger.Log(LoggingLevel.Debug, $"Property:{property}");
+
+            // ClockSync is the only property acted on; any other property is logged and ignored
+            // without an error, and the value is never used.
+            if (property.Equals(EAMProperties.ClockSync))
+            {
+                await dal.ClockSync();
+            }
+            else
+            {
+                PluginLogger.Log(LoggingLevel.Warning, $"Nets PSAM does not support this property '{property}'");
+            }
+        }
+
+        /// <summary>
+        /// Does nothing for a repeated status, so subscribers see each transition once. It is
+        /// public and may be called from background tasks without a lock.
+        /// </summary>
+        public void OnConnectionStatusChanged(ConnectionStatus status)
+        {
+            PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(OnConnectionStatusChanged)}()");
+            if (connectionStatus != status)
+            {
+                connectionStatus = status;
+                PluginLogger.Log(LoggingLevel.Debug, $"Connection status changed to {status} ");
+                ConnectionStatusChanged?.Invoke(status);
+            }
+        }
+
+        /// <summary>
+        /// Runs on the thread pool and is not awaited, so exceptions from the DAL here are neither
+        /// logged nor observed.
+        /// </summary>
+        private void ReconnectToTerminal()
+        {
+            Task.Run(async () =>
+            {
+                if (dal != null)
+                {
+                    await dal.IsOpenAsync();
+                    OnConnectionStatusChanged(dal.GetTerminalStatus());
+                }
+            });
+        }
+    }
+}

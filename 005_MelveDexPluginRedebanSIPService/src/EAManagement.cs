@@ -1,0 +1,147 @@
+namespace MelveDex.Plugin.RedebanSIPService
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Threading.Tasks;
+
+    using MelveDex.Core;
+    using MelveDex.Domain;
+    using MelveDex.Domain.EFT;
+    using MelveDex.Domain.ExternalAccessoryManagement;
+
+    /// <summary>
+    /// Plugin entry point; the id makes the settings store name unique per instance, so two
+    /// terminals keep separate settings.
+    /// </summary>
+    public class EAManagement : IEAManagement
+    {
+        private readonly EAMService _eamService;
+        private ConnectionStatus _connectionStatus;
+        private readonly ISettingsService _settingsService;
+        private readonly IPluginLogger _pluginLogger;
+        private readonly IDal _dal;
+
+        public event ConnectionStatusChanged ConnectionStatusChanged;
+
+        public EAManagement(string id)
+        {
+            // Settings are registered once here, before any EFT is created, so every EFT shares
+            // this store.
+            this._settingsService = Settings.CreateSettings(new SettingsService("MelveDex.Plugin.RedebanSIPService" + "-" + id));
+            this._pluginLogger = new PluginLogger();
+            this._dal = new Dal(this._settingsService, this._pluginLogger);
+            this._eamService = new EAMService(_dal);
+        }
+
+        public Task InitAsync()
+        {
+            this._pluginLogger.Log(LoggingLevel.Information, "InitAsync()");
+            this._pluginLogger.Log(LoggingLevel.Information, "Plugin: MelveDex.Plugin.RedebanSIPService");
+
+            try
+            {
+                // Reports Ready straight away because no link is opened yet; listeners fire only
+                // if the status differs from the last one.
+                this.OnConnectionStatusChanged(ConnectionStatus.Ready);
+
+                return Task.CompletedTask;
+            }
+            catch (Exception exception)
+            {
+                this._pluginLogger.Log(LoggingLevel.Exception, $"Error in init: {exception}");
+                return Task.CompletedTask;
+            }
+        }
+
+        public Task TerminateAsync()
+        {
+            this._pluginLogger.Log(LoggingLevel.Information, "TerminateAsync()");
+
+            try
+            {
+                // Raised again in the catch so the host still sees NotInitialized if logging or a
+                // listener throws.
+                this.OnConnectionStatusChanged(ConnectionStatus.NotInitialized);
+
+                return Task.CompletedTask;
+            }
+            catch (Exception exception)
+            {
+                this.OnConnectionStatusChanged(ConnectionStatus.NotInitialized);
+                this._pluginLogger.Log(LoggingLevel.Exception, $"Error in terminate: {exception}");
+                return Task.CompletedTask;
+            }
+        }
+
+        public IEFT GetEFT()
+        {
+            this._pluginLogger.Log(LoggingLevel.Information, "GetEFT()");
+
+            // A new EFT is built on each call, but all of them share this instance's link,
+            // settings and logger.
+            return new EFT(this._dal, this._settingsService, this._pluginLogger);
+        }
+
+        public Task<ConnectionStatus> GetConnectionStatusAsync()
+        {
+            this._pluginLogger.Log(LoggingLevel.Information, "GetConnectionStatusAsync()");
+
+            try
+            {
+                // Reaching this always yields Ready, as nothing here probes the terminal; the
+                // Disconnected branch runs only if a status listener throws.
+                this.OnConnectionStatusChanged(ConnectionStatus.Ready);
+
+                return Task.Run(() =>
+                {
+                    return ConnectionStatus.Ready;
+                });
+            }
+            catch (Exception exception)
+            {
+                this._pluginLogger.Log(LoggingLevel.Warning, $"GetConnectionStatusAsync() failed: {exception}");
+                this.OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+
+                return Task.Run(() =>
+                {
+                    return ConnectionStatus.Disconnected;
+                });
+            }
+        }
+
+        public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
+        {
+            this._pluginLogger.Log(LoggingLevel.Information, "GetPluginFeaturesAsync()");
+
+            return await InterfaceService.GetTypesAsync(this);
+        }
+
+        public ISettingsService GetSettingsService()
+        {
+            this._pluginLogger.Log(LoggingLevel.Information, "GetSettings()");
+
+            return this._settingsService;
+        }
+
+        public void SetLogService(ILogService logService)
+        {
+            this._pluginLogger.Log(LoggingLevel.Information, "SetLogService()");
+
+            this._pluginLogger.SetLogService(logService);
+        }
+
+        /// <summary>
+        /// Public so the host can push a status too; repeated values are dropped, so listeners see
+        /// each change once.
+        /// </summary>
+        public void OnConnectionStatusChanged(ConnectionStatus status)
+        {
+            if (status != this._connectionStatus)
+            {
+                this._pluginLogger.Log(LoggingLevel.Debug, "Connection status changed to: " + status);
+                this._connectionStatus = status;
+                this.ConnectionStatusChanged?.Invoke(status);
+            }
+        }
+    }
+}

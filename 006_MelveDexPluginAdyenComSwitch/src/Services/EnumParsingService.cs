@@ -1,0 +1,241 @@
+using Adyen.Model.TerminalApi;
+using MelveDex.Domain;
+using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
+
+namespace MelveDex.Plugin.AdyenCom.Switch.Services
+{
+    /// <summary>
+    /// Service to handle all the Enum Parsing for Switch
+    /// </summary>
+    internal class EnumParsingService : IEnumParsingService
+    {
+        private readonly IPluginLogger _pluginLogger;
+
+        public EnumParsingService(IPluginLogger pluginLogger)
+        {
+            _pluginLogger = pluginLogger;
+        }
+
+        /// <summary>
+        /// Parses the ErrorConditionType and returns the byMelveDex AuthorizationStatus enum
+        /// </summary>
+        /// <param name="authStatus"></param>
+        /// <returns></returns>
+        public AuthorizationStatus GetAuthStatus(ErrorConditionType? authStatus)
+        {
+            _pluginLogger.Log(LoggingLevel.Debug, $"EnumParsingService.GetAuthStatus() - authStatus={authStatus}");
+
+            // A missing error condition counts as authorized, so a null here means the terminal
+            // reported no failure.
+            if (!authStatus.HasValue) return AuthorizationStatus.Authorized;
+
+            // Codes are grouped by kind of failure: local aborts and cancels give Failed,
+            // unreachable device, service or host give NotAuthorized, and card or permission
+            // refusals give Declined.
+            switch (authStatus)
+            {
+                case ErrorConditionType.Aborted:
+                case ErrorConditionType.Busy:
+                case ErrorConditionType.Cancel:
+                case ErrorConditionType.NotFound:
+                    return AuthorizationStatus.Failed;
+                case ErrorConditionType.UnavailableDevice:
+                case ErrorConditionType.UnavailableService:
+                case ErrorConditionType.UnreachableHost:
+                    return AuthorizationStatus.NotAuthorized;
+                case ErrorConditionType.NotAllowed:
+                case ErrorConditionType.InvalidCard:
+                case ErrorConditionType.WrongPIN:
+                    return AuthorizationStatus.Declined;
+                // Any condition not listed, including ones added to the library later, falls back
+                // to Declined rather than to a success status.
+                default:
+                    // For all types not known
+                    return AuthorizationStatus.Declined;
+            }
+        }
+
+        /// <summary>
+        /// Parses the Adyen.Model.PaymentType to MelveDex.TransactionType
+        /// </summary>
+        /// <param name="type"></param>
+        /// <returns></returns>
+        public TransactionType GetTransactionType(PaymentType type)
+        {
+            // Only Refund and Normal have a mapping; every other payment type, such as a pre-auth,
+            // comes back as Unknown.
+            switch (type)
+            {
+                case PaymentType.Refund:
+                    return TransactionType.Refund;
+                case PaymentType.Normal:
+                    return TransactionType.Purchase;
+                default:
+                    return TransactionType.Unknown;
+            }
+        }
+
+        /// <summary>
+        /// Parses the Adyen.Model.Verification array and returns the first known value as MelveDex.VerificationMethod enum
+        /// </summary>
+        /// <param name="methodArray"></param>
+        /// <returns></returns>
+        public EFTVerificationMethod GetVerificationMethod(string[] methodArray)
+        {
+            // A null or empty array means the terminal reported no verification, so this returns
+            // NoVerification rather than throwing.
+            if (methodArray == null || methodArray.Length == 0)
+            {
+                return EFTVerificationMethod.NoVerification;
+            }
+
+            // Only the first entry is read and it is compared without regard to case, so
+            // "offlinePin" and "OFFLINEPIN" give the same result; later entries are never
+            // inspected.
+            switch (methodArray[0].ToUpper())
+            {
+                case "OFFLINEPIN":
+                    return EFTVerificationMethod.OfflinePIN;
+                case "SIGNATURECAPTURE":
+                    return EFTVerificationMethod.Signature;
+                case "CLESS_CHIP":
+                    return EFTVerificationMethod.NFC;
+                default:
+                    return EFTVerificationMethod.NoVerification;
+            }
+        }
+
+        /// <summary>
+        /// Parses the Adyen.Model.PaymentInstrumentData.EntryMode array and returns one of the valid VerificationMethods in order of importance
+        /// </summary>
+        /// <param name="paymentData"></param>
+        /// <param name="online"></param>
+        /// <param name="signature"></param>
+        /// <returns></returns>
+        public EFTVerificationMethod GetVerificationMethod(PaymentInstrumentData paymentData, bool online, bool signature)
+        {
+            if (paymentData == null)
+            {
+                return EFTVerificationMethod.NoVerification;
+            }
+
+            // The loop overwrites this on each entry mode, so the last mode listed wins unless
+            // Mobile or Scanned returns early.
+            var result = EFTVerificationMethod.NoVerification;
+
+            // Without card data there are no entry modes to read, so NoVerification is returned.
+            if (paymentData.CardData == null) return result;
+
+            foreach (var m in paymentData.CardData.EntryMode)
+            {
+                switch (m)
+                {
+                    case EntryModeType.Tapped:
+                    case EntryModeType.Contactless:
+                        result = EFTVerificationMethod.ICC;
+                        break;
+                    case EntryModeType.MagStripe:
+                        result = signature ? EFTVerificationMethod.KeyExternalPINAndSig : EFTVerificationMethod.KeyExternalPIN;
+                        break;
+                    case EntryModeType.Keyed:
+                    case EntryModeType.Manual:
+                        result = EFTVerificationMethod.NFC;
+                        break;
+                    // Mobile and Scanned return at once, so any entry modes listed after them are
+                    // ignored.
+                    case EntryModeType.Mobile:
+                        return EFTVerificationMethod.QrCode;
+                    case EntryModeType.Scanned:
+                        return EFTVerificationMethod.Keyed;
+                    default:
+                        // For any unlisted entry mode, the result depends on the two flags: online
+                        // gives the Online variant, otherwise Offline, and signature picks
+                        // Signature over PIN.
+                        if (online)
+                        {
+                            result = signature ? EFTVerificationMethod.OnlineSignature : EFTVerificationMethod.OnlinePIN;
+                        }
+                        else
+                        {
+                            result = signature ? EFTVerificationMethod.OfflineSignature : EFTVerificationMethod.OfflinePIN;
+                        }
+                        break;
+                }
+            }
+            
+
+            return result;
+        }
+
+        /// <summary>
+        /// Parses the Adyen.Model.ResultType and byMelveDex.ErrorCondition value and sees if a MelveDex.ResultCode can be returned 
+        /// </summary>
+        /// <param name="code"></param>
+        /// <param name="errorCode"></param>
+        /// <returns></returns>
+        public ResultCode GetResultCode(ResultType code, ErrorConditionType? errorCode)
+        {
+            // Any result other than Success counts as Fail unless the error condition is one of
+            // those listed below.
+            switch (code)
+            {
+                case ResultType.Success:
+                    return ResultCode.Success;
+                default:
+                    // A Cancel, Aborted or Refusal condition means the terminal completed the
+                    // exchange with a defined outcome, so the call itself reports Success and the
+                    // decline is carried by the authorization status instead.
+                    if (!errorCode.HasValue) return ResultCode.Fail;
+                    else if (errorCode == ErrorConditionType.Cancel || errorCode == ErrorConditionType.Aborted || errorCode == ErrorConditionType.Refusal)
+                    {
+                        return ResultCode.Success;
+                    }
+                    return ResultCode.Fail;
+            }
+        }
+
+        /// <summary>
+        /// Parses the Adyen.Model.PaymentInstrumentData and returns the byMelveDex.TenderType enumeration
+        /// </summary>
+        /// <param name="paymentData"></param>
+        /// <returns></returns>
+        public TenderType GetTenderType(PaymentInstrumentData paymentData)
+        {
+            if (paymentData == null)
+            {
+                return TenderType.Unknown;
+            }
+
+            // A stored-value account takes precedence over the instrument type, so a gift card
+            // read as a card still comes back as GiftCard.
+            if (paymentData.StoredValueAccountID != null)
+            {
+                if (paymentData.StoredValueAccountID.StoredValueAccountType.Equals(StoredValueAccountType.GiftCard))
+                {
+                    return TenderType.GiftCard;
+                }
+
+                // The Other stored-value type is treated as a loyalty card; any other stored-value
+                // type falls through to the instrument-type switch.
+                if (paymentData.StoredValueAccountID.StoredValueAccountType.Equals(StoredValueAccountType.Other))
+                {
+                    return TenderType.LoyaltyCard;
+                }
+            }
+
+            switch (paymentData.PaymentInstrumentType)
+            {
+                case PaymentInstrumentType.Card:
+                case PaymentInstrumentType.Mobile:
+                    return TenderType.Card;
+                // Check and Cash are both reported as Wallet.
+                case PaymentInstrumentType.Check:
+                case PaymentInstrumentType.Cash:
+                    return TenderType.Wallet;
+                default:
+                    return TenderType.Unknown;
+            }
+        }
+    }
+}

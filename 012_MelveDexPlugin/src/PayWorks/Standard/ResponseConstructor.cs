@@ -1,0 +1,97 @@
+using Payworks.PayClient.Transactions;
+using System;
+using MelveDex.Domain.EFT;
+using MelveDex.Plugin.PayWorks.Standard.http;
+using Payworks.PayClient.Errors;
+using MelveDex.Domain;
+using MelveDex.Core;
+
+namespace MelveDex.Plugin.PayWorks.Standard
+{
+    class ResponseConstructor
+    {
+        public TransactionResponse CreateTransactionResponse (Transaction transaction, TransactionProcessDetails transactionProcessDetails, int receiptWidth, PluginLogger pluginLogger)
+        {
+            pluginLogger.Log(LoggingLevel.EntryExit, "CreateTransactionResponse()");
+            // A null transaction is reported as an aborted success, with the first information
+            // line as the message; this throws if Information is non-null but empty.
+            if (transaction == null)
+            {
+                return new TransactionResponse()
+                {
+                    AmountBreakdown = new AmountBreakdown(),
+                    ResultCode = ResultCode.Success,
+                    AuthorizationStatus = AuthorizationStatus.ABORTED,
+                    EftMessage = transactionProcessDetails.Information?[0]
+                };
+            }
+            // The receipt builder reads width from static state, so this must be set before the
+            // receipts below are built.
+            http.ReceiptConstructor.ReceiptWidth = receiptWidth;
+            TransactionResponse response = new TransactionResponse();
+
+            response.AmountBreakdown = new AmountBreakdown()
+            {
+                TotalAmount = decimal.Round(transaction.Amount, 2, MidpointRounding.AwayFromZero),
+                CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(transaction.Currency.ToString())
+            };
+            response.Ids.TransactionId = transaction.CustomIdentifier;
+            response.Ids.EFTTransactionId = transaction.Identifier;
+            response.CardDetails.CardNumber = transaction.PaymentDetails.MaskedAccountNumber;
+            response.AuthorizationStatus = GetAuthStatus(transaction.Status, pluginLogger);
+            response.CardDetails.CardIssuer = transaction.PaymentDetails.Scheme.ToString();
+            // ResultCode is Success even for declined payments; the outcome is carried by
+            // AuthorizationStatus.
+            response.ResultCode = Domain.EFT.ResultCode.Success;
+            response.VerificationMethod = GetVerificationMethod(transaction.Mode);
+            // Receipts are built last because the mandatory-print checks read the fields already
+            // filled in on the response.
+            response.MerchantReceipt = http.ReceiptConstructor.GetMerchantReceipt(transaction.MerchantReceipt, ReceiptService.CheckIfMandatoryToPrintMerchantReceipt(response), pluginLogger);
+            response.CustomerReceipt = http.ReceiptConstructor.GetCustomerReceipt(transaction.CustomerReceipt, ReceiptService.CheckIfMandatoryToPrintCustomerReceipt(response), pluginLogger);
+
+            return response;
+        }
+
+        /// <summary>
+        /// The transaction argument is not read; only the error message reaches the response.
+        /// </summary>
+        public static TransactionResponse CreateErrorResponse (Transaction transaction, Error error)
+        {
+            TransactionResponse response = new TransactionResponse()
+            {
+                AmountBreakdown = new AmountBreakdown(),
+                AuthorizationStatus = Domain.EFT.AuthorizationStatus.ERROR,
+                EftMessage = error.Message,
+                ResultCode = Domain.EFT.ResultCode.Failure
+            };
+            return response;
+        }
+
+        /// <summary>
+        /// Only card mode maps to a known method; every other mode is reported as UNKNOWN.
+        /// </summary>
+        public static EFTVerificationMethod GetVerificationMethod (TransactionMode mode)
+        {
+            if(mode == TransactionMode.Card)
+            {
+                return EFTVerificationMethod.ONLINE;
+            }
+            return EFTVerificationMethod.UNKNOWN;
+        }
+
+        public static AuthorizationStatus GetAuthStatus (TransactionStatus status, PluginLogger pluginLogger)
+        {
+            switch(status)
+            {
+                case TransactionStatus.Approved: return Domain.EFT.AuthorizationStatus.APPROVED;
+                case TransactionStatus.Declined: return Domain.EFT.AuthorizationStatus.DECLINED;
+                // A terminal-side error is reported as ABORTED, while unrecognised statuses become
+                // ERROR.
+                case TransactionStatus.Error: return Domain.EFT.AuthorizationStatus.ABORTED;
+                default:
+                    pluginLogger.Log(LoggingLevel.WarningMessage, "Unknown auth status: " + status);
+                    return Domain.EFT.AuthorizationStatus.ERROR;
+            }
+        }
+    }
+}

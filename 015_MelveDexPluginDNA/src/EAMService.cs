@@ -1,0 +1,14 @@
+using MelveDex.Plugin.DNA.Integration;
+
+namespace MelveDex.Plugin.DNA
+{
+	internal class EAMService
+	{
+		private readonly IDal _dal;
+
+		internal EAMService(IDal dal)
+		{
+			_dal = dal;
+		}
+	}
+}

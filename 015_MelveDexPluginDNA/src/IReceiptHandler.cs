@@ -1,0 +1,14 @@
+namespace MelveDex.Plugin.DNA
+{
+    using Domain.EFT;
+
+    using Responses;
+
+    internal interface IReceiptHandler
+    {
+        /// <summary>
+        /// Width is the receipt's character width; type selects customer or merchant copy.
+        /// </summary>
+        Receipt GetReceipt(TransactionDetails response, ReceiptType type, int width);
+    }
+}

@@ -1,0 +1,29 @@
+namespace MelveDex.Plugin.DNA.Requests
+{
+    using Newtonsoft.Json;
+
+	internal class Transaction
+	{
+		private readonly string _ip;
+		private readonly string _tid;
+		private readonly string _authorization = "Bearer YOUR_API_TOKEN";
+		private readonly string _disablePrinting;
+		private readonly string _url = "/POSitiveWebLink/1.1.0/rest/transaction?";
+
+		public Transaction(Domain.ISettingsService settingsService)
+		{
+			_ip = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.DNAIP);
+			_tid = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.POSGlobalId);
+			_disablePrinting = settingsService.GetValueBool(Domain.ExternalAccessoryManagement.SettingType.DisablePrinting).ToString();
+		}
+
+		public string Client => "https://" + _ip + ":8080";
+
+		public string Poll(string uti)
+		{
+			return string.IsNullOrEmpty(uti) ? (_url + "tid=" + _tid + "&disablePrinting=" + _disablePrinting) : (_url + "tid=" + _tid + "&uti=" + uti);
+		}
+
+		public string Authorization => _authorization;
+	}
+}

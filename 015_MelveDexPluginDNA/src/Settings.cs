@@ -1,0 +1,94 @@
+namespace MelveDex.Plugin.DNA
+{
+	using Core;
+	using Domain;
+	using Domain.ExternalAccessoryManagement;
+
+	internal static class Settings
+	{
+		internal static ISettingsService CreateSettings(ISettingsService settingsService)
+		{
+			settingsService.AddSetting(new Setting
+			{
+				Key = SettingType.Description,
+				Description = "Plugin Description",
+				Value = "The DNA/Velletix plugin supports HTTPS over TCP/IP communication. To start, put serial number and ip address of the terminal in fields below",
+				Type = DataType.String,
+				VerifyValue = value => { return false; },
+				Required = true,
+				SensitiveData = false,
+				IsReadOnly = true
+			});
+
+			settingsService.AddSetting(new Setting
+			{
+				Key = SettingType.ReleaseDate,
+				Description = "Release date",
+				Value = new System.DateTime(2024, 3, 6).Date,
+				Type = DataType.Date,
+				VerifyValue = SettingsService.ValidateDate,
+				Required = true,
+				SensitiveData = false,
+				IsReadOnly = true
+			});
+
+			settingsService.AddSetting(new Setting()
+			{
+				Key = SettingType.POSGlobalId,
+				Description = "Serial number of the terminal",
+				Value = "",
+				Type = DataType.String,
+				VerifyValue = SettingsService.ValidateString,
+				Required = true,
+				SensitiveData = false,
+				IsReadOnly = false
+			});
+
+			settingsService.AddSetting(new Setting()
+			{
+				Key = SettingType.DNAIP,
+				Description = "IP address of terminal",
+				Value = "",
+				Type = DataType.String,
+				VerifyValue = SettingsService.ValidateIP,
+				Required = true,
+				SensitiveData = false,
+				IsReadOnly = false
+			});
+
+			settingsService.AddSetting(new Setting
+			{
+				Key = SettingType.DisablePrinting,
+				Description = "Disable printing",
+				Value = false,
+				Type = DataType.BoolDataType,
+				VerifyValue = SettingsService.ValidateBool,
+				Required = true,
+				SensitiveData = false,
+				IsReadOnly = false
+			});
+
+			settingsService.AddSetting(new Setting
+			{
+				Key = SettingType.DNATimeout,
+				Description = "Timeout in seconds",
+				Value = 7200000 / 60000,
+				Type = DataType.Int,
+				VerifyValue = SettingsService.ValidateTimeout
+			});
+
+			settingsService.AddSetting(new Setting
+			{
+				Key = SettingType.ReceiptWidth,
+				Description = "Receipt Width",
+				Value = 40,
+				Type = DataType.Int,
+				VerifyValue = SettingsService.ValidateReceiptLineWidth,
+				Required = true
+			});
+
+			return settingsService;
+		}
+
+	}
+}

@@ -1,0 +1,26 @@
+using MelveDex.Domain;
+using MelveDex.Domain.ExternalAccessoryManagement;
+using MelveDex.Plugin.Telsarel.Standard.JSON.CommonObjects;
+using RestSharp;
+
+namespace MelveDex.Plugin.Telsarel.Standard.Requests
+{
+    /// <summary>
+    /// Base of every terminal call; the final address is EndPoint followed by URL.
+    /// </summary>
+    class BaseRequest
+    {
+        public string EndPoint { get; set; }
+        public Method Method { get; set; }
+        public string URL { get; set; }
+        
+        public BaseRequest(ISettingsService ss)
+        {
+            int port = ss.GetValueInt(SettingType.Port);
+            string ip = ss.GetValueString(SettingType.IpAddress);
+            // Built in the constructor, so ip or port changes only apply to requests created
+            // later.
+            EndPoint = $"https://{ip}:{port}/api/rest/v1";
+        }
+    }
+}

@@ -1,0 +1,128 @@
+using MelveDex.Domain;
+using MelveDex.Domain.ExternalAccessoryManagement;
+using MelveDex.Core;
+using System;
+
+namespace MelveDex.Plugin.SytaRen.GALVIVO
+{
+    /// <summary>
+    /// Registers every terminal setting the plug-in reads. Keys must stay unique, because the
+    /// service and handlers look values up by SettingType.
+    /// </summary>
+    internal static class Settings
+    {
+        /// <summary>
+        /// Create settings required by plug-in. If the setting has a Value and a VerfiyValue function,
+        /// the setting will automatically be verified and will throw an Exception with information of wrong value.
+        /// </summary>
+        /// <param name="settingsService"></param>
+        /// <returns></returns>
+        internal static ISettingsService CreateSettings(ISettingsService settingsService)
+        {
+            // Read-only entry. Its verifier always returns false whatever value it is given.
+            settingsService.AddSetting(new Setting()
+                                       {
+                                           Key = SettingType.PluginImplementationDescription,
+                                           Description = "Plugin Description",
+                                           Value = "[DESCRIPTION OF PLUGIN]",
+                                           Type = DataType.String,
+                                           VerifyValue = (value) =>
+                                           {
+                                               return false;
+                                           },
+                                           Required = true,
+                                           SensitiveData = false,
+                                           IsReadOnly = true
+                                       });
+
+            // DateTime.MinValue is the placeholder value; the entry is read-only, so operators
+            // cannot change it.
+            settingsService.AddSetting(new Setting()
+                                       {
+                                           Key = SettingType.ReleaseDate,
+                                           Description = "Release date",
+                                           Value = DateTime.MinValue,
+                                           Type = DataType.Date,
+                                           VerifyValue = SettingsService.ValidateDate,
+                                           Required = true,
+                                           SensitiveData = false,
+                                           IsReadOnly = true
+                                       });
+            // These entries start as empty strings with Required set, so the operator must enter a
+            // value before the validators can pass.
+            settingsService.AddSetting(new Setting()
+                                       {
+                                           Key = SettingType.TerminalSerialNumber,
+                                           Description = "Serial number of the terminal",
+                                           Value = "",
+                                           Type = DataType.String,
+                                           VerifyValue = SettingsService.ValidateString,
+                                           Required = true,
+                                           SensitiveData = false,
+                                           IsReadOnly = false
+                                       });
+
+            // Checked by ValidateIP. The request handler builds the REST client from this address,
+            // so a wrong value breaks every call.
+            settingsService.AddSetting(new Setting()
+                                       {
+                                           Key = SettingType.TerminalIpAddress,
+                                           Description = "IP address of terminal",
+                                           Value = "",
+                                           Type = DataType.String,
+                                           VerifyValue = SettingsService.ValidateIP,
+                                           Required = true,
+                                           SensitiveData = false,
+                                           IsReadOnly = false
+                                       });
+
+            settingsService.AddSetting(new Setting()
+                                       {
+                                           Key = SettingType.DisablePrinting,
+                                           Description = "Disable printing",
+                                           Value = false,
+                                           Type = DataType.Bool,
+                                           VerifyValue = SettingsService.ValidateBool,
+                                           Required = true,
+                                           SensitiveData = false,
+                                           IsReadOnly = false
+                                       });
+
+            // Registered with SensitiveData set to false.
+            settingsService.AddSetting(new Setting()
+                                       {
+                                           Key = SettingType.TerminalPassword,
+                                           Description = "Password of the terminal",
+                                           Value = "",
+                                           Type = DataType.String,
+                                           VerifyValue = SettingsService.ValidateString,
+                                           Required = true,
+                                           SensitiveData = false,
+                                           IsReadOnly = false
+                                       });
+            // Sets neither Required nor IsReadOnly, so both take whatever defaults the Setting
+            // type gives. The default timeout is 120 seconds.
+            settingsService.AddSetting(new Setting()
+                                       {
+                                           Key = SettingType.TransactionTimeoutSecs,
+                                           Description = "Timeout in seconds",
+                                           Value = 120,
+                                           Type = DataType.Number,
+                                           VerifyValue = SettingsService.ValidateTimeout,
+                                       });
+            // Receipt line width in characters, 40 by default, checked by
+            // ValidateReceiptLineWidth.
+            settingsService.AddSetting(new Setting()
+                                       {
+                                           Key = SettingType.ReceiptWidth,
+                                           Description = "Receipt Width",
+                                           Value = 40,
+                                           Type = DataType.Number,
+                                           VerifyValue = SettingsService.ValidateReceiptLineWidth,
+                                           Required = true
+                                       });
+            // Returns the same instance that was passed in, so calls can be chained.
+            return settingsService;
+        }
+    }
+}

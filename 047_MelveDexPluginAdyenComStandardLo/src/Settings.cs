@@ -1,0 +1,95 @@
+using System;
+using MelveDex.Core;
+using MelveDex.Domain;
+using MelveDex.Domain.ExternalAccessoryManagement;
+using MelveDex.Domain.EFT;
+
+namespace MelveDex.Plugin.AdyenCom.Standard.Local
+{
+    internal static class Settings
+    {
+        /// <summary>
+        /// Registers the local-connection settings on the given service and returns that same
+        /// service so calls can be chained.
+        /// </summary>
+        internal static ISettingsService CreateSettings(ISettingsService settingsService)
+        {
+            settingsService.AddSetting(new Setting(SettingType.PluginDescription,
+                "Plugin Description",
+                "Adyen Local connects with an IP address and port, you can find those information on the terminal.",
+                DataType.String,
+                value => false,
+                true,
+                false,
+                true));
+
+            // Fixed release date shown as a read-only setting.
+            settingsService.AddSetting(new Setting(SettingType.ReleaseDate,
+                "Release date",
+                new DateTime(2018, 11, 19),
+                DataType.Date,
+                SettingsService.ValidateDate,
+                true,
+                false,
+                true));
+
+            // Only the host is stored; the scheme, port 8443 and path are appended when the client
+            // is configured.
+            settingsService.AddSetting(new Setting(SettingType.LocalConnectionUrl,
+                "IP for local connection",
+                "127.0.0.1",
+                DataType.String,
+                SettingsService.ValidateIP,false, false, false));
+
+            // The default values here are placeholders that pass ValidateKey and ValidatePassword,
+            // which only reject empty text.
+            settingsService.AddSetting(new Setting(SettingType.KeyIdentifierForLocalConnection,
+                "Key for local connection",
+                "KeyIdentifier",
+                DataType.String,
+                ValidateKey, false, true, false));
+
+            settingsService.AddSetting(new Setting(SettingType.KeyPassphraseForLocalConnection,
+                "Key Passphrase for local connection",
+                "KeyPassphrase",
+                DataType.String,
+                ValidatePassword, false, true, false));
+
+            settingsService.AddSetting(new Setting(SettingType.UseCertificateFoLocalConnection,
+                "Use certificate validation [Obsolete] (User needs to setup certificate to use local connection) ",
+                false,
+                DataType.bool_,
+                SettingsService.ValidateBool, false, false, false));
+
+            return settingsService;
+        }
+
+        /// <summary>
+        /// Throws on empty instead of returning false, so an empty value is reported with a
+        /// specific message; a null value fails earlier, on ToString.
+        /// </summary>
+        private static bool ValidateKey(object value)
+        {
+            if (value.ToString().Length == 0)
+                throw new EAException(EAException.EAErrorCode.InvalidSettingInformation, "Key must be set.");
+
+            return true;
+        }
+
+        private static bool ValidatePassword(object value)
+        {
+            if (value.ToString().Length == 0)
+                throw new EAException(EAException.EAErrorCode.InvalidSettingInformation, "Password must be set.");
+
+            return true;
+        }
+
+        private static bool ValidateUsername(object value)
+        {
+            if (value.ToString().Length == 0)
+                throw new EAException(EAException.EAErrorCode.InvalidSettingInformation, "User name must be set.");
+
+            return true;
+        }
+    }
+}

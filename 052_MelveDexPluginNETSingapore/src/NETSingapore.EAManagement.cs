@@ -1,0 +1,173 @@
+using MelveDex.Core;
+using MelveDex.Domain;
+using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace MelveDex.Plugin.NETSingapore
+{
+    /// <summary>
+    /// EAManagement implementation
+    /// </summary>
+    public class EAManagement : IEAManagement
+    {
+        /// <summary>
+        /// Starts at the enum's default value, so a first change to any other status raises the
+        /// event.
+        /// </summary>
+        private ConnectionStatus _connectionStatus;
+
+        private readonly ISettingsService _settingsService;
+        private readonly PluginLogger _pluginLogger;
+        /// <summary>
+        /// Chosen once in the constructor from the connection type setting; changing that setting
+        /// later does not swap the link until a new instance is made.
+        /// </summary>
+        internal IDAL DAL;
+
+        /// <summary>
+        /// EAM Constructor
+        /// </summary>
+        /// <param name="id">The id to add in the KeyValueStore</param>
+        public EAManagement(string id)
+        {
+            // The id goes into the settings store name, so each instance keeps its own settings.
+            _settingsService = Settings.CreateSettings(new SettingsService($"MelveDex.Plugin.NETSingapore-{id}"));
+            _pluginLogger = new PluginLogger();
+            DAL = GetDAL();
+        }
+
+        /// <inheritdoc cref="IEAManagement.InitAsync" />
+        public async Task InitAsync()
+        {
+            _pluginLogger.Log(LoggingLevel.Information, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.Information, "Plugin: MelveDex.Plugin.NETSingapore");
+            
+            try
+            {
+                // Any failure to connect is logged and reported as Faulted instead of thrown, so
+                // InitAsync itself does not fail.
+                await DAL.ConnectAsync();
+                
+                OnConnectionStatusChanged(ConnectionStatus.Connected);
+            }
+            catch (Exception e)
+            {
+                _pluginLogger.Log(LoggingLevel.Critical, "Something failed in Init: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Faulted);
+            }
+        }
+
+        /// <inheritdoc cref="IEAManagement.TerminateAsync" />
+        public async Task TerminateAsync()
+        {
+            _pluginLogger.Log(LoggingLevel.Information, "TerminateAsync()");
+
+            try
+            {
+                // The status changes to Disconnected before the link is closed, so listeners hear
+                // of it even if CloseAsync throws.
+                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+
+                await DAL.CloseAsync();
+            }
+            catch (Exception e)
+            {
+                // On failure this repeats Disconnected, which raises nothing because the status
+                // already matches.
+                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                _pluginLogger.Log(LoggingLevel.Critical, "Something failed in Terminate: " + e);
+            }
+        }
+
+        /// <inheritdoc cref="IEAManagement.GetEFT" />
+        public IEFT GetEFT()
+        {
+            _pluginLogger.Log(LoggingLevel.Information, "GetEFT()");
+            
+            return new NETSingapore.EFT(this, _pluginLogger);
+        }
+
+        /// <inheritdoc cref="IEAManagement.GetConnectionStatusAsync" />
+        public Task<ConnectionStatus> GetConnectionStatusAsync()
+        {
+            _pluginLogger.Log(LoggingLevel.Information, "GetConnectionStatusAsync()");
+            
+            try
+            {
+                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                // Always reports Connected without checking the link, and sets the stored status
+                // to match.
+                return Task.Run(() => ConnectionStatus.Connected);
+            }
+            catch (Exception e)
+            {
+                _pluginLogger.Log(LoggingLevel.Critical, "GetConnectionStatusAsync() failed: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Faulted);
+                return Task.Run(() => ConnectionStatus.Faulted);
+            }
+        }
+        
+        /// <inheritdoc cref="IEAManagement.GetPluginFeaturesAsync" />
+        public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
+        {
+            _pluginLogger.Log(LoggingLevel.Information, "GetPluginFeaturesAsync()");
+            
+            return await InterfaceService.GetTypesAsync(this);
+        }
+
+        /// <inheritdoc cref="IEAManagement.GetSettingsService" />
+        public ISettingsService GetSettingsService()
+        {
+            _pluginLogger.Log(LoggingLevel.Information, "GetSettings()");
+            
+            return _settingsService;
+        }
+
+        /// <inheritdoc cref="IEAManagement.SetLogService" />
+        public void SetLogService(ILogService logService)
+        {
+            _pluginLogger.Log(LoggingLevel.Information, "SetLogService()");
+            
+            _pluginLogger.SetLogService(logService);
+        }
+
+        /// <inheritdoc cref="IEAManagement.ConnectionStatusChanged" />
+        public event ConnectionStatusChanged ConnectionStatusChanged;
+
+        /// <summary>
+        /// Called when the connection status changed; raises ConnectionStatusChanged if the status differs from the current one
+        /// </summary>
+        /// <param name="status">The new connection status</param>
+        public void OnConnectionStatusChanged(ConnectionStatus status)
+        {
+            if (status != _connectionStatus)
+            {
+                _pluginLogger.Log(LoggingLevel.Detail, "Connection status changed to: " + status);
+                
+                _connectionStatus = status;
+                // Listeners are only told about real changes; setting the same status twice stays
+                // silent.
+                ConnectionStatusChanged?.Invoke(status);
+            }
+        }
+
+        /// <summary>
+        /// Serial or TCP is picked from the connection type setting; any value that is not serial
+        /// gives TCP.
+        /// </summary>
+        private IDAL GetDAL()
+        {
+            if (SettingsHelper.IsSerialCommunication(_settingsService))
+            {
+                return new SerialDAL(_settingsService, _pluginLogger);
+            }
+            else
+            {
+                return new TCPDAL(_settingsService, _pluginLogger);
+            }
+        }
+    }
+}

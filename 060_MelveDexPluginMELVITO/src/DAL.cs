@@ -1,0 +1,139 @@
+using System;
+using System.Threading.Tasks;
+using MelveDex.Domain;
+using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
+using MelveDex.Plugin.MELVITO.Responses;
+using Newtonsoft.Json;
+using RestSharp;
+using System.Net;
+
+namespace MelveDex.Plugin.MELVITO
+{
+    /// <summary>
+    /// Wraps the RestSharp client for the terminal service host. Both the base address and the
+    /// timeout are read once, when the object is built.
+    /// </summary>
+    internal class DAL
+    {
+        internal ISettingsService SettingsService;
+        internal PluginLogger PluginLogger;
+        internal int Timeout;
+        internal string BaseURL;
+
+        internal RestClient Client;
+
+        public DAL(ISettingsService dalSettingsService, PluginLogger pluginLogger)
+        {
+            // The setting is in seconds and Task.Delay takes milliseconds, so 30 becomes 30000. A
+            // zero setting makes every call in ExecuteAsync time out at once.
+            Timeout = dalSettingsService.GetValueInt(SettingType.ConnectionTimeout) * 1000;
+            PluginLogger = pluginLogger;
+            SettingsService = dalSettingsService;
+            BaseURL = SettingsService.GetValueString(SettingType.HostAddress);
+            Client = new RestClient(BaseURL);
+        }
+
+        /// <summary>
+        /// Execute Async
+        /// </summary>
+        /// <param name="restRequest"></param>
+        /// <returns></returns>
+        public async Task<IRestResponse> ExecuteAsync(RestRequest restRequest)
+        {
+            // Races the HTTP call against a delay. The HTTP task is not cancelled when the delay
+            // wins, so the request may still reach the host after the timeout is reported.
+            var httpTask = Client.ExecuteAsync(restRequest);
+            var timeoutTask = Task.Delay(Timeout);
+            var completedTask = await Task.WhenAny(httpTask, timeoutTask);
+            if (completedTask == timeoutTask)
+            {
+                PluginLogger.Log(LoggingLevel.Error, "Timeout on MelveDex side");
+                throw new EAException(EAException.EAErrorCode.TimeoutError, "Connection timed out");
+            }
+
+            // The task has already finished by this point. Awaiting it returns its result or
+            // rethrows its own exception.
+            return await httpTask;
+        }
+
+        /// <summary>
+        /// Used to start the transaction
+        /// </summary>
+        /// <param name="restRequest"></param>
+        /// <returns></returns>
+        public async Task<TransactionDetails> StartTransactionAsync(RestSharp.RestRequest restRequest)
+        {
+            // Unlike ExecuteAsync, this call does not race against Timeout.
+            var response = await Client.ExecuteAsync(restRequest);
+
+            if (response.StatusCode == HttpStatusCode.OK)
+            {
+                PluginLogger.Log(LoggingLevel.Info, "Response from StartTransaction: " + response.Content);
+                var newResponse = JsonConvert.DeserializeObject<TransactionDetails>(response.Content);
+                return newResponse;
+            }
+
+            PluginLogger.Log(LoggingLevel.Error, "Could not StartTransaction, response: " + response.Content);
+
+            // A non-OK reply is still expected to carry a TransactionDetails body. That body is
+            // what supplies the success flag and the host code and text used in the error.
+            var errorResponse = JsonConvert.DeserializeObject<TransactionDetails>(response.Content);
+            if (errorResponse == null)
+            {
+                PluginLogger.Log(LoggingLevel.Error, "Response: " + response.StatusCode.ToString() + ": " + response.Content);
+                throw new EAException(EAException.EAErrorCode.SystemError, response.StatusCode.ToString() + ": Unable to parse error response, see log for more information");
+            }
+
+            // HandleError returns the exception rather than throwing it, so the throw happens
+            // here.
+            throw HandleError(errorResponse);
+        }
+
+        /// <summary>
+        /// Handle error received from server
+        /// </summary>
+        /// <param name="error"></param>
+        private EngineException HandleError(TransactionDetails error)
+        {
+            // Dereferences error.Response, so a parsed body with no Response object will raise a
+            // null reference here.
+            PluginLogger.Log(LoggingLevel.Error, "success: " + error.Response.success.ToString() + "\n host_response_code: " + error.Response.host_response_code + "\n host_response_text: " + error.Response.host_response_text);
+            return new EFTException(EFTException.EFTErrorCode.SystemError, "success: " + error.Response.success.ToString() + "\n host_response_code: " + error.Response.host_response_code + "\n host_response_text: " + error.Response.host_response_text);
+        }
+
+        /// <summary>
+        /// Used for validating plugin's requirments
+        /// </summary>
+        public void CheckSettings()
+        {
+            // These are the four settings the requests depend on. The first three go into every
+            // request header and the host address is the URL base.
+            string posName = SettingsService.GetValueString(SettingType.PosName);
+            string posVersion = SettingsService.GetValueString(SettingType.PosVersion);
+            string contentType = SettingsService.GetValueString(SettingType.ContentType);
+            string endPoint = SettingsService.GetValueString(SettingType.HostAddress);
+
+            if (string.IsNullOrEmpty(posName))
+            {
+                PluginLogger.Log(LoggingLevel.Error, "POS Name is empty");
+                throw new EAException(EAException.EAErrorCode.SettingsInvalid, "POS Name is empty, please check your settings");
+            }
+            if (string.IsNullOrEmpty(posVersion))
+            {
+                PluginLogger.Log(LoggingLevel.Error, "POS Version is empty");
+                throw new EAException(EAException.EAErrorCode.SettingsInvalid, "POS Version is empty, please check your settings");
+            }
+            if (string.IsNullOrEmpty(contentType))
+            {
+                PluginLogger.Log(LoggingLevel.Error, "Content Type is empty");
+                throw new EAException(EAException.EAErrorCode.SettingsInvalid, "Content Type is empty, please check your settings");
+            }
+            if (string.IsNullOrEmpty(endPoint))
+            {
+                PluginLogger.Log(LoggingLevel.Error, "End Point is empty");
+                throw new EAException(EAException.EAErrorCode.SettingsInvalid, "End Point is empty, please check your settings");
+            }
+        }
+    }
+}

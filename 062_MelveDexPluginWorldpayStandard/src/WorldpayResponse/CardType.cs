@@ -1,0 +1,88 @@
+using MelveDex.Domain.EFT;
+
+namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
+{
+    /// <summary>
+    /// Maps three-digit issuer codes from field 60 to display names and tender types; unknown codes
+    /// give "Unknown" and Other.
+    /// </summary>
+    internal static class CardType
+    {
+        private const string VisaDebit = "Visa Debit";
+        private const string UKElectron = "UK Electron";
+        private const string VISAPurchasing = "VISA";
+        private const string VISA = "VISA";
+        private const string MasterCard = "Mastercard";
+        /// <summary>
+        /// The trailing space is part of the returned name.
+        /// </summary>
+        private const string UKMaestro = "UK Maestro ";
+        private const string JCB = "JCB";
+        private const string Maestro = "Maestro";
+        private const string VISAatm = "VISA ATM";
+        private const string Amex = "Amex";
+        private const string Dankort = "Dankort";
+        private const string Discover = "Discover";
+
+        public static string GetCardType(string cardTypeId)
+        {
+            switch (cardTypeId)
+            {
+                case "001":
+                    return VisaDebit;
+                case "002":
+                    return UKElectron;
+                case "003":
+                    return VISAPurchasing;
+                case "004":
+                    return VISA;
+                case "005":
+                    return MasterCard;
+                case "006":
+                    return UKMaestro;
+                case "008":
+                    return JCB;
+                case "009":
+                    return Maestro;
+                case "010":
+                    return VISAatm;
+                case "012":
+                    return Amex;
+                case "019":
+                    return Dankort;
+                case "020":
+                    return Discover;
+                default:
+                    return "Unknown";
+            }
+
+            
+        }
+
+        public static TenderType GetCardTenderType(string cardTypeId)
+        {
+            // Code 019 appears in both lists; the debit check runs first, so it is always Debit.
+            if (cardTypeId == "001" ||
+                cardTypeId == "002" ||
+                cardTypeId == "003" ||
+                cardTypeId == "006" ||
+                cardTypeId == "009" ||
+                cardTypeId == "010" ||
+                cardTypeId == "019")
+            {
+                return TenderType.DebitCard;
+            }
+
+            if (cardTypeId == "004" ||
+                cardTypeId == "005" ||
+                cardTypeId == "008" ||
+                cardTypeId == "019" ||
+                cardTypeId == "020")
+            {
+                return TenderType.CreditCard;
+            }
+
+            return TenderType.Other;
+        }
+    }
+}
