@@ -52,9 +52,9 @@ namespace MelveDex.Plugin.Nepting
             try
             {
                 //Initilize the connection to the Nepting SDK
-                int logLevel = _settingsService.GetValueInt(SettingType.logLevel);
-                string logPath = _settingsService.GetValueString(SettingType.logPath);
-                string eftAdress = _settingsService.GetValueString(SettingType.eftAddress);
+                int logLevel = _settingsService.GetValueInt(SettingType.ReportDetails);
+                string logPath = _settingsService.GetValueString(SettingType.FilePath);
+                string eftAdress = _settingsService.GetValueString(SettingType.MessagePort);
                 _neptingConnectionManager.SetLogLevel(logLevel);
                 _neptingConnectionManager.SetLogPath(logPath);
                 // Init throws when the link fails, so connectionStatus stays false and the finally
@@ -87,7 +87,7 @@ namespace MelveDex.Plugin.Nepting
 
                 // saleTimeout is stored in seconds and converted to milliseconds here, so 30
                 // becomes 30000. The same limit applies again to the retrieve step below.
-                int timeoutInterval = _settingsService.GetValueInt(SettingType.saleTimeout) * 1000;
+                int timeoutInterval = _settingsService.GetValueInt(SettingType.TimeoutValue) * 1000;
                 await _timeoutService.ExecuteWithTimeoutAsync(receptionTask, timeoutInterval, _logger);
 
                 //Retrieve the response
@@ -157,7 +157,7 @@ namespace MelveDex.Plugin.Nepting
                     // releasing interaction request message
                     _neptingMessageHandler.ReleaseMessage(eftRequestMessage);
                 }
-                int timeoutInterval = _settingsService.GetValueInt(SettingType.saleTimeout) * 1000;
+                int timeoutInterval = _settingsService.GetValueInt(SettingType.TimeoutValue) * 1000;
                 var receptionTask = Task.Run(() => _neptingMessageHandler.CheckResponseIsReceived(origResponse));
 
                 await _timeoutService.ExecuteWithTimeoutAsync(receptionTask, timeoutInterval, _logger);

@@ -55,11 +55,11 @@ namespace MelveDex.Plugin.Nepting
 
 		public Task InitAsync()
 		{
-			_pluginLogger.Log(LoggingLevel.Information, "InitAsync()");
-			_pluginLogger.Log(LoggingLevel.Information, "Plugin: MelveDex.Plugin.Nepting");
+			_pluginLogger.Log(LoggingLevel.INFO, "InitAsync()");
+			_pluginLogger.Log(LoggingLevel.INFO, "Plugin: MelveDex.Plugin.Nepting");
 			try
 			{
-				OnConnectionStatusChanged(ConnectionStatus.Connecting);
+				OnConnectionStatusChanged(ConnectionStatus.Active);
 				// Not awaited: login runs in the background and InitAsync returns at once, so the
 				// status stays Connecting until something else changes it.
 				LoginAsync();
@@ -67,7 +67,7 @@ namespace MelveDex.Plugin.Nepting
 			}
 			catch (Exception ex)
 			{
-				_pluginLogger.Log(LoggingLevel.Error, "Error in init: " + ex);
+				_pluginLogger.Log(LoggingLevel.ERROR, "Error in init: " + ex);
 				return Task.CompletedTask;
 			}
 		}
@@ -85,7 +85,7 @@ namespace MelveDex.Plugin.Nepting
 				IResponseHandler responseHandler = new ResponseHandler(_settingsService, _pluginLogger);
 				ILoginService _loginService = new LoginService(_storeService, _dal, _pluginLogger, _interactionService);
 
-				_pluginLogger.Log(LoggingLevel.Debug, "Proceed to call ValidateTokenAsync");
+				_pluginLogger.Log(LoggingLevel.DEBUG, "Proceed to call ValidateTokenAsync");
 
 				// The final argument is true here, while every EFT call path passes false to its
 				// token check.
@@ -100,8 +100,8 @@ namespace MelveDex.Plugin.Nepting
 			catch (Exception ex)
 			{
 				// log error message inside exception log
-				_pluginLogger.Log(LoggingLevel.Error, "Could not complete the purchase" + ex);
-				throw new EFTException(EFTException.EFTErrorCode.CouldNotExecuteCommand, "Could not create Token", ex);
+				_pluginLogger.Log(LoggingLevel.ERROR, "Could not complete the purchase" + ex);
+				throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not create Token", ex);
 			}
 		}
 
@@ -111,23 +111,23 @@ namespace MelveDex.Plugin.Nepting
 
 		public Task TerminateAsync()
 		{
-			_pluginLogger.Log(LoggingLevel.Information, "TerminateAsync()");
+			_pluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
 			try
 			{
-				OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+				OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
 				return Task.CompletedTask;
 			}
 			catch (Exception ex)
 			{
-				OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-				_pluginLogger.Log(LoggingLevel.Error, "Error in terminate: " + ex);
+				OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+				_pluginLogger.Log(LoggingLevel.ERROR, "Error in terminate: " + ex);
 				return Task.CompletedTask;
 			}
 		}
 
 		public IEFT GetEFT()
 		{
-			_pluginLogger.Log(LoggingLevel.Information, "GetEFT()");
+			_pluginLogger.Log(LoggingLevel.INFO, "GetEFT()");
 			return new EFT(_dal, _settingsService, _pluginLogger, _storeService, _interactionService);
 		}
 
@@ -136,35 +136,35 @@ namespace MelveDex.Plugin.Nepting
 		/// </summary>
 		public Task<ConnectionStatus> GetConnectionStatusAsync()
 		{
-			_pluginLogger.Log(LoggingLevel.Information, "GetConnectionStatusAsync()");
+			_pluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
 			try
 			{
-				OnConnectionStatusChanged(ConnectionStatus.Connecting);
-				return Task.Run(() => ConnectionStatus.Connecting);
+				OnConnectionStatusChanged(ConnectionStatus.Active);
+				return Task.Run(() => ConnectionStatus.Active);
 			}
 			catch (Exception ex)
 			{
-				_pluginLogger.Log(LoggingLevel.Warning, "GetConnectionStatusAsync() failed: " + ex);
-				OnConnectionStatusChanged(ConnectionStatus.Error);
-				return Task.Run(() => ConnectionStatus.Error);
+				_pluginLogger.Log(LoggingLevel.WARNING, "GetConnectionStatusAsync() failed: " + ex);
+				OnConnectionStatusChanged(ConnectionStatus.Undefined);
+				return Task.Run(() => ConnectionStatus.Undefined);
 			}
 		}
 
 		public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
 		{
-			_pluginLogger.Log(LoggingLevel.Information, "GetPluginFeaturesAsync()");
+			_pluginLogger.Log(LoggingLevel.INFO, "GetPluginFeaturesAsync()");
 			return await InterfaceService.GetTypesAsync(this);
 		}
 
 		public ISettingsService GetSettingsService()
 		{
-			_pluginLogger.Log(LoggingLevel.Information, "GetSettings()");
+			_pluginLogger.Log(LoggingLevel.INFO, "GetSettings()");
 			return _settingsService;
 		}
 
 		public void SetLogService(ILogService logService)
 		{
-			_pluginLogger.Log(LoggingLevel.Information, "SetLogService()");
+			_pluginLogger.Log(LoggingLevel.INFO, "SetLogService()");
 			_pluginLogger.SetLogService(logService);
 		}
 
@@ -176,7 +176,7 @@ namespace MelveDex.Plugin.Nepting
 		{
 			if (status != _connectionStatus)
 			{
-				_pluginLogger.Log(LoggingLevel.Verbose, "Connection status changed to: " + status.ToString());
+				_pluginLogger.Log(LoggingLevel.TRACE, "Connection status changed to: " + status.ToString());
 				_connectionStatus = status;
 				ConnectionStatusChanged?.Invoke(status);
 			}

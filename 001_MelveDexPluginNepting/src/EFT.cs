@@ -61,7 +61,7 @@ namespace MelveDex.Plugin.Nepting
 
 		public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
 		{
-			_pluginLogger.Log(LoggingLevel.Information, "PurchaseAsync()");
+			_pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
 			// EngineException passes through unchanged; any other failure is logged and wrapped as
 			// CouldNotExecuteCommand so the caller sees one error type.
 			try
@@ -75,7 +75,7 @@ namespace MelveDex.Plugin.Nepting
 				//subscribe EFT message update
 				await SubscribePublishProgressAsync();
 
-				_pluginLogger.Log(LoggingLevel.Debug, "Check if Login is Required!");
+				_pluginLogger.Log(LoggingLevel.DEBUG, "Check if Login is Required!");
 
 				// The token check runs before every transaction, so an expired session is renewed
 				// before the terminal is contacted.
@@ -93,14 +93,14 @@ namespace MelveDex.Plugin.Nepting
 			}
 			catch (Exception ex)
 			{
-				_pluginLogger.Log(LoggingLevel.Error, "Purchase exception: "+  ex);
-				throw new EFTException(EFTException.EFTErrorCode.CouldNotExecuteCommand, "Could not complete the purchase", ex);
+				_pluginLogger.Log(LoggingLevel.ERROR, "Purchase exception: "+  ex);
+				throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
 			}
 		}
 
 		public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
 		{
-			_pluginLogger.Log(LoggingLevel.Information, "RefundAsync()");
+			_pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
 			try
 			{
 				PublishProgressUpdate("Processing refund request");
@@ -111,7 +111,7 @@ namespace MelveDex.Plugin.Nepting
 
 				await SubscribePublishProgressAsync();
 
-				_pluginLogger.Log(LoggingLevel.Debug, "Check if Login is Required!");
+				_pluginLogger.Log(LoggingLevel.DEBUG, "Check if Login is Required!");
 
 				await _eftService.ValidateTokenAsync(requestHandler, responseHandler, _loginService, false);
 				TransactionResponse transactionResponse = await _eftService.RefundAsync(refundRequest, requestHandler, responseHandler);
@@ -127,14 +127,14 @@ namespace MelveDex.Plugin.Nepting
 			}
 			catch (Exception ex)
 			{
-				_pluginLogger.Log(LoggingLevel.Error, "Refund exception: " + ex);
-				throw new EFTException(EFTException.EFTErrorCode.CouldNotExecuteCommand, "Could not complete the refund", ex);
+				_pluginLogger.Log(LoggingLevel.ERROR, "Refund exception: " + ex);
+				throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
 			}
 		}
 
 		public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
 		{
-			_pluginLogger.Log(LoggingLevel.Information, "VoidAsync()");
+			_pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
 			try
 			{
 				PublishProgressUpdate("Processing void request");
@@ -145,7 +145,7 @@ namespace MelveDex.Plugin.Nepting
 
 				await SubscribePublishProgressAsync();
 
-				_pluginLogger.Log(LoggingLevel.Debug, "Check if Login is Required!");
+				_pluginLogger.Log(LoggingLevel.DEBUG, "Check if Login is Required!");
 
 				await _eftService.ValidateTokenAsync(requestHandler, responseHandler, _loginService, false);
 				TransactionResponse transactionResponse = await _eftService.VoidAsync(voidRequest, requestHandler, responseHandler);
@@ -161,14 +161,14 @@ namespace MelveDex.Plugin.Nepting
 			}
 			catch (Exception ex)
 			{
-				_pluginLogger.Log(LoggingLevel.Error, "Void exception: " + ex);
-				throw new EFTException(EFTException.EFTErrorCode.CouldNotExecuteCommand, "Could not void the transaction", ex);
+				_pluginLogger.Log(LoggingLevel.ERROR, "Void exception: " + ex);
+				throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
 			}
 		}
 
 		public async Task<TransactionResponse> GetLastTransactionAsync()
 		{
-			_pluginLogger.Log(LoggingLevel.Information, "GetLastTransactionAsync()");
+			_pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
 			try
 			{
 				IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -178,7 +178,7 @@ namespace MelveDex.Plugin.Nepting
 				PublishProgressUpdate("Getting last transaction");
 				await SubscribePublishProgressAsync();
 
-				_pluginLogger.Log(LoggingLevel.Debug, "Check if Login is Required!");
+				_pluginLogger.Log(LoggingLevel.DEBUG, "Check if Login is Required!");
 
 				await _eftService.ValidateTokenAsync(requestHandler, responseHandler, _loginService, false);
 				TransactionResponse transactionResponse = await _eftService.GetLastTransactionAsync(requestHandler, responseHandler);
@@ -195,8 +195,8 @@ namespace MelveDex.Plugin.Nepting
 			}
 			catch (Exception ex)
 			{
-				_pluginLogger.Log(LoggingLevel.Error, "Get last transaction exception: " + ex);
-				throw new EFTException(EFTException.EFTErrorCode.CouldNotExecuteCommand, "Could not get last transaction", ex);
+				_pluginLogger.Log(LoggingLevel.ERROR, "Get last transaction exception: " + ex);
+				throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
 			}
 		}
 
@@ -206,7 +206,7 @@ namespace MelveDex.Plugin.Nepting
 		/// </summary>
 		public async Task<string> GetLastRawTransactionDataAsync()
 		{
-			_pluginLogger.Log(LoggingLevel.Information, "GetLastRawTransactionDataAsync()");
+			_pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
 			try
 			{
 				IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -221,8 +221,8 @@ namespace MelveDex.Plugin.Nepting
 			}
 			catch (Exception ex)
 			{
-				_pluginLogger.Log(LoggingLevel.Error, "Get last raw transaction exception: " + ex);
-				throw new EFTException(EFTException.EFTErrorCode.CouldNotExecuteCommand, "Could not get last raw transaction data", ex);
+				_pluginLogger.Log(LoggingLevel.ERROR, "Get last raw transaction exception: " + ex);
+				throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
 			}
 		}
 
@@ -252,7 +252,7 @@ namespace MelveDex.Plugin.Nepting
 			// Shared by all operations on this instance, so a new operation whose first message
 			// equals the last one from a previous operation publishes nothing for it.
 			_lastMessage = message;
-			_pluginLogger.Log(LoggingLevel.Information, "PublishProgressUpdate(): Message=" + message);
+			_pluginLogger.Log(LoggingLevel.INFO, "PublishProgressUpdate(): Message=" + message);
 			ProgressUpdate?.Invoke(message);
 		}
 

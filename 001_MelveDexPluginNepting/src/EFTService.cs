@@ -85,10 +85,10 @@ namespace MelveDex.Plugin.Nepting
             }
             catch(Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in purchase: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + ex);
                 // Any error that is not an EngineException is logged and wrapped in an
                 // EFTException. The original error is kept as the inner exception.
-                throw new EFTException(EFTException.EFTErrorCode.EFNeptingError, "Could not complete the purchase", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
         }
 
@@ -133,8 +133,8 @@ namespace MelveDex.Plugin.Nepting
             }
             catch(Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in refund: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.EFNeptingError, "Could not complete the refund", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
         }
 
@@ -180,8 +180,8 @@ namespace MelveDex.Plugin.Nepting
             }
             catch(Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in Void: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.EFNeptingError, "Could not void the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in Void: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
             }
         }
 
@@ -195,7 +195,7 @@ namespace MelveDex.Plugin.Nepting
         {
             // Unlike the transaction methods, this one neither stores transaction data nor wraps
             // errors. Exceptions reach the caller as they were thrown.
-            _pluginLogger.Log(LoggingLevel.Debug, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastTransactionAsync()");
 
             //Do the Nepting Transaction
             TransactionRequest transactionRequest = requestHandler.CreateGetLastTransactionRequest();

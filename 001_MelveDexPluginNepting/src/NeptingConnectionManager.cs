@@ -53,7 +53,7 @@ namespace MelveDex.Plugin.Nepting
             if (connect <= 0)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Could not establish connection with the terminal");
-                throw new EAException(EAException.EAErrorCode.InitializingConnectionFailed, "Could not establish connection with the terminal");
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
             }
             return true;
         }
@@ -69,7 +69,7 @@ namespace MelveDex.Plugin.Nepting
             if (isConnected <= 0)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Could not close connection with the terminal");
-                throw new EAException(EAException.EAErrorCode.ClosingReaderFailed, "Could not close connection with the terminal");
+                throw new EAException(EAException.EAErrorCode.FailedToClose, "Could not close connection with the terminal");
             }
         }
 

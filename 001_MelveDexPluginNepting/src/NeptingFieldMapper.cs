@@ -165,7 +165,7 @@ namespace MelveDex.Plugin.Nepting
             _pluginLogger.Log(LoggingLevel.ERROR, message);
             // The detailed field and value go only to the log, while callers get a generic
             // message.
-            throw new EFTException(EFTException.EFTErrorCode.MalformedMessage, "Unable to process the request");
+            throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Unable to process the request");
         }
         string RetrieveFieldValue(IntPtr response, string fieldName)
         {

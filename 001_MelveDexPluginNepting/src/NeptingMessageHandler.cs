@@ -41,7 +41,7 @@ namespace MelveDex.Plugin.Nepting
             if (result <= 0)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Could not communicate with the terminal Send status is :" + result.ToString());
-                throw new EAException(EAException.EAErrorCode.SendOperationFailed, "Could not communicate with the terminal");
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
             }
         }
         /// <summary>
@@ -59,13 +59,13 @@ namespace MelveDex.Plugin.Nepting
             {
                 // Each poll waits saleTimeout × 100 ms, so 30 gives 3000 ms. A result of 0 means
                 // nothing arrived yet and the loop polls again.
-                int result = _neptingSDK.ReceiveNepMessage(receptionMessage, (uint)(_settingsService.GetValueInt(SettingType.saleTimeout) * 100));
+                int result = _neptingSDK.ReceiveNepMessage(receptionMessage, (uint)(_settingsService.GetValueInt(SettingType.TimeoutValue) * 100));
                 if (result != 0)
                 {
                     if (result < 0)
                     {
                         _pluginLogger.Log(LoggingLevel.ERROR, "Could not communicate with the terminal Receive Status is :" + result.ToString());
-                        throw new EAException(EAException.EAErrorCode.SendOperationFailed, "Could not communicate with the terminal");
+                        throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
                     }
 
                     IntPtr typeValue = _neptingSDK.GetNepField(receptionMessage, "MESSAGE_NAME");

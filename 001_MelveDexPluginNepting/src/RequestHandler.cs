@@ -38,7 +38,7 @@ namespace MelveDex.Plugin.Nepting
         /// <returns>a LoginRequest to log onto the terminal</returns>
         public LoginRequest CreateLoginRequest()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Proceed to Create Login Request");
+            _pluginLogger.Log(LoggingLevel.INFO, "Proceed to Create Login Request");
             
             // The two service URLs go into the request in this order, URL1 before URL2.
             // UpdateActivated is always sent as "0" from this code.
@@ -47,15 +47,15 @@ namespace MelveDex.Plugin.Nepting
                 MessageType = "Login",
                 WebServiceURL =
                 {
-                    _settingsService.GetValueString(SettingType.EFTWebServiceURL1),
-                    _settingsService.GetValueString(SettingType.EFTWebServiceURL2)
+                    _settingsService.GetValueString(SettingType.Endpoint),
+                    _settingsService.GetValueString(SettingType.HttpEndpoint)
                 },
-                MerchantCode = _settingsService.GetValueString(SettingType.EftMerchantId),
+                MerchantCode = _settingsService.GetValueString(SettingType.MerchantID),
                 UpdateActivated = "0"
             };
 
             // The full request is serialized into the log, and that includes the merchant code.
-            _pluginLogger.Log(LoggingLevel.Information, "Login Request: " + JsonConvert.SerializeObject(loginRequest));
+            _pluginLogger.Log(LoggingLevel.INFO, "Login Request: " + JsonConvert.SerializeObject(loginRequest));
             return loginRequest;
         }
 
@@ -66,16 +66,16 @@ namespace MelveDex.Plugin.Nepting
         /// <returns>a TransactionRequest for a Purchase transaction</returns>
         public TransactionRequest CreatePurchaseRequest(PurchaseRequest request, IStoreService storeService)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Proceed to Create Purchase Request");
+            _pluginLogger.Log(LoggingLevel.INFO, "Proceed to Create Purchase Request");
             TransactionRequest transactionRequest = CreateBasicTransactionRequest(request, storeService);
             transactionRequest.MessageType = "Debit";
             // Only QR code tenders carry WalletData. For every other tender type the field is left
             // unset.
-            if (request.TenderType == TenderType.QRCode)
+            if (request.TenderType == TenderType.QR)
             {
                 transactionRequest.WalletData = request.QRCode;
             }
-            _pluginLogger.Log(LoggingLevel.Information, "Purchase Request: " + JsonConvert.SerializeObject(transactionRequest));
+            _pluginLogger.Log(LoggingLevel.INFO, "Purchase Request: " + JsonConvert.SerializeObject(transactionRequest));
             return transactionRequest;
         }
 
@@ -86,10 +86,10 @@ namespace MelveDex.Plugin.Nepting
         /// <returns>a TransactionRequest for a Refund transaction</returns>
         public TransactionRequest CreateRefundRequest(RefundRequest request, IStoreService storeService)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Proceed to Create Refund Request");
+            _pluginLogger.Log(LoggingLevel.INFO, "Proceed to Create Refund Request");
             TransactionRequest transactionRequest = CreateBasicTransactionRequest(request, storeService);
             transactionRequest.MessageType = "Refund";
-            _pluginLogger.Log(LoggingLevel.Information, "Refund Request: " + JsonConvert.SerializeObject(transactionRequest));
+            _pluginLogger.Log(LoggingLevel.INFO, "Refund Request: " + JsonConvert.SerializeObject(transactionRequest));
             return transactionRequest;
         }
 
@@ -100,7 +100,7 @@ namespace MelveDex.Plugin.Nepting
         /// <returns>a TransactionRequest for a Void transaction</returns>
         public TransactionRequest CreateVoidRequest(VoidRequest request, IStoreService storeService)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Proceed to Create Void Request");
+            _pluginLogger.Log(LoggingLevel.INFO, "Proceed to Create Void Request");
 
             TransactionRequest transactionRequest = CreateBasicTransactionRequest(request, storeService);
             transactionRequest.MessageType = "Reversal";
@@ -115,7 +115,7 @@ namespace MelveDex.Plugin.Nepting
             // RefMerchantTRSId.
             transactionRequest.RefMerchantTRSId = request.OriginalIds.TransactionId;
 
-            _pluginLogger.Log(LoggingLevel.Information, "Void Request: " + JsonConvert.SerializeObject(transactionRequest));
+            _pluginLogger.Log(LoggingLevel.INFO, "Void Request: " + JsonConvert.SerializeObject(transactionRequest));
             return transactionRequest;
         }
 
@@ -125,7 +125,7 @@ namespace MelveDex.Plugin.Nepting
         /// <returns>a TransactionRequest for a Last Transaction request</returns>
         public TransactionRequest CreateGetLastTransactionRequest()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Proceed to Create Get Last Transaction Request");
+            _pluginLogger.Log(LoggingLevel.INFO, "Proceed to Create Get Last Transaction Request");
 
             // A last-transaction lookup has no token, amount or cashier. Passing true blanks the
             // editor, solution and version fields.
@@ -134,7 +134,7 @@ namespace MelveDex.Plugin.Nepting
                 MessageType = "LastTransaction"
             };
 
-            _pluginLogger.Log(LoggingLevel.Information, "Get Last Transaction Request: " + JsonConvert.SerializeObject(transactionRequest));
+            _pluginLogger.Log(LoggingLevel.INFO, "Get Last Transaction Request: " + JsonConvert.SerializeObject(transactionRequest));
             return transactionRequest;
         }
 
@@ -164,7 +164,7 @@ namespace MelveDex.Plugin.Nepting
                 interactionRequest.GlobalStatus = "3";
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, "The Interaction request is: " + JsonConvert.SerializeObject(interactionRequest));
+            _pluginLogger.Log(LoggingLevel.INFO, "The Interaction request is: " + JsonConvert.SerializeObject(interactionRequest));
             return interactionRequest;
         }
 
@@ -173,7 +173,7 @@ namespace MelveDex.Plugin.Nepting
         /// </summary>
         public InteractionRequest CreateDisplayRequest()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Proceed to Create Display Request");
+            _pluginLogger.Log(LoggingLevel.INFO, "Proceed to Create Display Request");
 
             InteractionRequest interactionRequest = new InteractionRequest();
 
@@ -182,7 +182,7 @@ namespace MelveDex.Plugin.Nepting
             interactionRequest.MessageName = "EftResponse";
             interactionRequest.MessageId = GenerateMessageId();
 
-            _pluginLogger.Log(LoggingLevel.Information, "The Interaction request is: " + JsonConvert.SerializeObject(interactionRequest));
+            _pluginLogger.Log(LoggingLevel.INFO, "The Interaction request is: " + JsonConvert.SerializeObject(interactionRequest));
             return interactionRequest;
         }
 
@@ -204,7 +204,7 @@ namespace MelveDex.Plugin.Nepting
             // on any text that is not numeric.
             question.TimeoutMilisecond = Convert.ToInt32(response.Timeout) + Convert.ToInt32(response.AuthTimeout);
 
-            _pluginLogger.Log(LoggingLevel.Information, "Question request to UI: " + JsonConvert.SerializeObject(question));
+            _pluginLogger.Log(LoggingLevel.INFO, "Question request to UI: " + JsonConvert.SerializeObject(question));
             return JsonConvert.SerializeObject(question);
         }
 
@@ -225,7 +225,7 @@ namespace MelveDex.Plugin.Nepting
             question.QuestionType = "MelveDexQuestion";
             question.TimeoutMilisecond = 30000;
 
-            _pluginLogger.Log(LoggingLevel.Information, "Question request to UI: " + JsonConvert.SerializeObject(question));
+            _pluginLogger.Log(LoggingLevel.INFO, "Question request to UI: " + JsonConvert.SerializeObject(question));
             return JsonConvert.SerializeObject(question);
         }
 
@@ -251,7 +251,7 @@ namespace MelveDex.Plugin.Nepting
         /// </summary>
         private static string GetTenderType(TenderType tenderType)
         {
-            if (tenderType == TenderType.QRCode)
+            if (tenderType == TenderType.QR)
             {
                 return "Scan";
             }
@@ -263,9 +263,9 @@ namespace MelveDex.Plugin.Nepting
             return new NeptingBaseRequest
             {
                 MessageName = "PosRequest",
-                POSEditor = (isLastTransaction) ? "" : _settingsService.GetValueString(SettingType.EFTEditor),
-                POSSolution = (isLastTransaction) ? "" : _settingsService.GetValueString(SettingType.EFTSoftware),
-                POSVersion = (isLastTransaction) ? "" : _settingsService.GetValueString(SettingType.EFTVersion),
+                POSEditor = (isLastTransaction) ? "" : _settingsService.GetValueString(SettingType.SoftwareManufacturer),
+                POSSolution = (isLastTransaction) ? "" : _settingsService.GetValueString(SettingType.SoftwareName),
+                POSVersion = (isLastTransaction) ? "" : _settingsService.GetValueString(SettingType.SoftwareVersion),
                 MessageId = GenerateMessageId()
             };
         }
@@ -312,8 +312,8 @@ namespace MelveDex.Plugin.Nepting
 
         private void LogErrorAndThrow(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Error, message);
-            throw new EAException(EAException.EAErrorCode.EANeptingError, message);
+            _pluginLogger.Log(LoggingLevel.ERROR, message);
+            throw new EAException(EAException.EAErrorCode.Unknown, message);
         }
 
         #endregion

@@ -43,7 +43,7 @@ namespace MelveDex.Plugin.Nepting
 
             // This concatenates the response object itself, not its JSON, so the log shows only
             // its ToString().
-            _pluginLogger.Log(LoggingLevel.Information, "Token Response: " + response);
+            _pluginLogger.Log(LoggingLevel.INFO, "Token Response: " + response);
 
             // LastLogin is stored as local time in a culture-dependent string format.
             storeData.LastLogin = DateTime.Now.ToString();
@@ -117,7 +117,7 @@ namespace MelveDex.Plugin.Nepting
 
         private TransactionResponse ProcessNeptingResponse(NeptingResponse response, TransactionResponse transactionResponse, IStoreService storeService, PrintAnswer printAnswer)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Nepting Response: "+ JsonConvert.SerializeObject(response));
+            _pluginLogger.Log(LoggingLevel.INFO, "Nepting Response: "+ JsonConvert.SerializeObject(response));
             // A fresh StoreData is created to hold only the MessageType. CreateAcknowledgeRequest
             // later reads it back through GetMessageType.
             StoreData storeData = new StoreData();
@@ -152,7 +152,7 @@ namespace MelveDex.Plugin.Nepting
 
             if (!String.IsNullOrEmpty(response.MerchantReceipt))
             {
-                transactionResponse.MerchantReceipt = CreateReceipt(response.MerchantReceipt, _settingsService.GetValueInt(SettingType.EFTLineWidth), ReceiptType.Merchant);
+                transactionResponse.MerchantReceipt = CreateReceipt(response.MerchantReceipt, _settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Merchant);
                 // Mandatory takes the cashier's print choice for this receipt. If the terminal
                 // sent no receipt text, no receipt is created and the choice is not used.
                 transactionResponse.MerchantReceipt.Mandatory = printAnswer.PrintMerchantReceipt; //add the field of if it prints or not for the auto acknowledgement
@@ -160,11 +160,11 @@ namespace MelveDex.Plugin.Nepting
 
             if (!String.IsNullOrEmpty(response.HolderTicket))
             {
-                transactionResponse.CustomerReceipt = CreateReceipt(response.HolderTicket, _settingsService.GetValueInt(SettingType.EFTLineWidth), ReceiptType.Customer);
+                transactionResponse.CustomerReceipt = CreateReceipt(response.HolderTicket, _settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Customer);
                 transactionResponse.CustomerReceipt.Mandatory = printAnswer.PrintCustomerReceipt;
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, "Transaction Response: " + JsonConvert.SerializeObject(transactionResponse));
+            _pluginLogger.Log(LoggingLevel.INFO, "Transaction Response: " + JsonConvert.SerializeObject(transactionResponse));
             return transactionResponse;
         }
 
@@ -224,9 +224,9 @@ namespace MelveDex.Plugin.Nepting
         {
             if (neptingResponse.GlobalStatus == "1")
             {
-                return AuthorizationStatus.Authorized;
+                return AuthorizationStatus.Approved;
             }
-            return AuthorizationStatus.Refused;
+            return AuthorizationStatus.Declined;
         }
 
         private static decimal AmountConversion(decimal amount)
@@ -239,15 +239,15 @@ namespace MelveDex.Plugin.Nepting
             switch(method)
             {
                 case "1":
-                    return EFTVerificationMethod.Pin;
+                    return EFTVerificationMethod.OnlinePIN;
                 case "15":
-                    return EFTVerificationMethod.Pin;
+                    return EFTVerificationMethod.OnlinePIN;
                 case "16":
-                    return EFTVerificationMethod.Pin;
+                    return EFTVerificationMethod.OnlinePIN;
                 case "14":
-                    return EFTVerificationMethod.Pin;
+                    return EFTVerificationMethod.OnlinePIN;
                 case "92":
-                    return EFTVerificationMethod.Other;
+                    return EFTVerificationMethod.OnlinePINAndSignature;
                 case "2":
                     return EFTVerificationMethod.Signature;
                 case "91":

@@ -22,7 +22,7 @@ namespace MelveDex.Plugin.Nepting
                 Key = SettingType.Description,
                 Description = "Plugin Description",
                 Value = "Nepting Plugin using NepPosDLL32.dll implementation",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = value => true,
                 Required = true,
                 SensitiveData = false,
@@ -33,10 +33,10 @@ namespace MelveDex.Plugin.Nepting
             // edited from the settings screen.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ReleaseDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = new DateTime(2025, 4, 29),
-                Type = DataType.DateTime,
+                Type = DataType.Date,
                 VerifyValue = SettingsService.ValidateDate,
                 Required = true,
                 SensitiveData = false,
@@ -47,10 +47,10 @@ namespace MelveDex.Plugin.Nepting
             // points at a qualification endpoint, so production sites must override it.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.WebServiceUrl1,
+                Key = SettingType.Endpoint,
                 Description = "Nepting Web Service URL 1",
                 Value = "https://qualif.nepting.com/nepweb/ws?wsdl",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = SettingsService.ValidateUrl,
                 Required = true,
                 SensitiveData = false,
@@ -60,10 +60,10 @@ namespace MelveDex.Plugin.Nepting
             // because it is never validated.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.WebServiceUrl2,
+                Key = SettingType.HttpEndpoint,
                 Description = "Nepting Web Service URL 2",
                 Value = "",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = value => true,
                 Required = false,
                 SensitiveData = false,
@@ -73,10 +73,10 @@ namespace MelveDex.Plugin.Nepting
             // validation.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.MerchantCode,
+                Key = SettingType.MerchantID,
                 Description = "Merchant Code",
                 Value = "YOUR_MERCHANT_CODE",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = SettingsService.ValidateString,
                 Required = false,
                 SensitiveData = false,
@@ -88,10 +88,10 @@ namespace MelveDex.Plugin.Nepting
             // by key and not by label.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.POSEditor,
+                Key = SettingType.SoftwareVersion,
                 Description = "Software version",
                 Value = "24.1",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = SettingsService.ValidateString,
                 Required = true,
                 SensitiveData = false,
@@ -100,10 +100,10 @@ namespace MelveDex.Plugin.Nepting
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.POSSolution,
+                Key = SettingType.SoftwareManufacturer,
                 Description = "Software Publisher",
                 Value = "Northwind Systems",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = SettingsService.ValidateString,
                 Required = true,
                 SensitiveData = false,
@@ -112,10 +112,10 @@ namespace MelveDex.Plugin.Nepting
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.POSVersion,
+                Key = SettingType.SoftwareName,
                 Description = "Software Name",
                 Value = "Northwind POS",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = SettingsService.ValidateString,
                 Required = true,
                 SensitiveData = false,
@@ -123,10 +123,10 @@ namespace MelveDex.Plugin.Nepting
             });
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.OutputDeviceAddress,
+                Key = SettingType.MessagePort,
                 Description = "Message Port for exmaple COM or COMx (COM1, COM2,...) for wired devices and for wireless device use device IP along with the Nepting port. Example: 10.27.15.17:8888",
                 Value = "10.27.9.170:8888",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = SettingsService.ValidateString,
                 Required = true,
                 SensitiveData = false,
@@ -137,10 +137,10 @@ namespace MelveDex.Plugin.Nepting
             // integers are accepted.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Timeout,
+                Key = SettingType.TimeoutValue,
                 Description = "Timeout in seconds",
                 Value = 120,
-                Type = DataType.Integer,
+                Type = DataType.Int,
                 VerifyValue = ValidateTimeoutRequired,
                 Required = true,
                 SensitiveData = false,
@@ -151,7 +151,7 @@ namespace MelveDex.Plugin.Nepting
                 Key = SettingType.ReceiptLineWidth,
                 Description = "Receipt line width",
                 Value = 40,
-                Type = DataType.Integer,
+                Type = DataType.Int,
                 VerifyValue = SettingsService.ValidateReceiptLineWidth,
                 Required = true,
                 SensitiveData = false,
@@ -161,10 +161,10 @@ namespace MelveDex.Plugin.Nepting
             // that range is never enforced here.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.LogLevel,
+                Key = SettingType.ReportDetails,
                 Description = "Log Level can be set between 0 and 5 (5 being the most verbose)",
                 Value = 5,
-                Type = DataType.Integer,
+                Type = DataType.Int,
                 VerifyValue = value => true,
                 Required = false,
                 SensitiveData = false,
@@ -172,10 +172,10 @@ namespace MelveDex.Plugin.Nepting
             });
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.LogPath,
+                Key = SettingType.FilePath,
                 Description = "Nepting Log Path",
                 Value = @"C:\MelveDex\NeptingLog",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = SettingsService.ValidateString,
                 Required = true,
                 SensitiveData = false,
@@ -185,7 +185,7 @@ namespace MelveDex.Plugin.Nepting
             // says the matching skip option must also be enabled on the terminal.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.OptionalQuestionBeforePrintCustomerReceipt,
+                Key = SettingType.AskPrintCustomerReceipt,
                 Description = "Ask question before printing customer receipt. Enable the skip customer receipt in POS terminal card, if this is enabled",
                 Value = true,
                 Type = DataType.Bool,
@@ -198,7 +198,7 @@ namespace MelveDex.Plugin.Nepting
             // the customer one.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.OptionalQuestionBeforePrintMerchantReceipt,
+                Key = SettingType.AskPrintMerchantReceipt,
                 Description = "Ask question before printing customer receipt. Enable skip merchant receipt in POS terminal card, if this is enabled",
                 Value = true,
                 Type = DataType.Bool,

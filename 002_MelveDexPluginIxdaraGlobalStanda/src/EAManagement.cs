@@ -43,8 +43,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard {
         }
 
         public async Task InitAsync() {
-            PluginLogger.Log(LoggingLevel.Normal, "InitAsync()");
-            PluginLogger.Log(LoggingLevel.Normal, "Plugin: MelveDex.Plugin.Ixdara.Global");
+            PluginLogger.Log(LoggingLevel.INFO, "InitAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "Plugin: MelveDex.Plugin.Ixdara.Global");
 
             try {
                 var state = await DAL.GetStateAsync();
@@ -56,30 +56,30 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard {
                         var loginResult = await DAL.LoginAsync();
                         if(loginResult == 0) {
                             DAL.LogDeviceInformation();
-                            OnConnectionStatusChanged(ConnectionStatus.Connected);
+                            OnConnectionStatusChanged(ConnectionStatus.Active);
                         }
                         else {
                             // A failed login still tears down the initialized session, so the next
                             // InitAsync finds NotInitialized and starts over.
                             await DAL.TerminateAsync();
-                            OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                            OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                         }
                     }
                     else {
                         await DAL.TerminateAsync();
-                        OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                        OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                     }
                 }
             }
             catch(Exception e) {
                 // Failures are logged, not rethrown, and the connection status stays whatever it
                 // was before the call.
-                PluginLogger.Log(LoggingLevel.Error, "Something failed in Init: " + e.ToString());
+                PluginLogger.Log(LoggingLevel.ERROR, "Something failed in Init: " + e.ToString());
             }
         }
 
         public async Task TerminateAsync() {
-            PluginLogger.Log(LoggingLevel.Normal, "TerminateAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
 
             try {
                 // Only a session that has left NotInitialized is shut down; the status is reported
@@ -89,23 +89,23 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard {
                     await DAL.TerminateAsync();
                 }
 
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
             }
             catch(Exception e) {
-                OnConnectionStatusChanged(ConnectionStatus.Unavailable);
-                PluginLogger.Log(LoggingLevel.Error, "Something failed in Terminate: " + e.ToString());
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                PluginLogger.Log(LoggingLevel.ERROR, "Something failed in Terminate: " + e.ToString());
             }
         }
 
         public IEFT GetEFT() {
-            PluginLogger.Log(LoggingLevel.Normal, "GetEFT()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetEFT()");
 
             // A new EFT object is built on every call, all sharing this instance's DAL.
             return new EFT(this);
         }
 
         public Task<ConnectionStatus> GetConnectionStatusAsync() {
-            PluginLogger.Log(LoggingLevel.Normal, "GetConnectionStatusAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
 
             // The stored status is returned as is; no call is made to the terminal.
             return Task.Run(() => {
@@ -114,19 +114,19 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard {
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync() {
-            PluginLogger.Log(LoggingLevel.Normal, "GetPluginFeaturesAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetPluginFeaturesAsync()");
 
             return (await InterfaceService.GetTypesAsync(this));
         }
 
         public ISettingsService GetSettingsService() {
-            PluginLogger.Log(LoggingLevel.Normal, "GetSettings()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetSettings()");
 
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService) {
-            PluginLogger.Log(LoggingLevel.Normal, "SetLogService()");
+            PluginLogger.Log(LoggingLevel.INFO, "SetLogService()");
             PluginLogger.SetLogService(logService);
         }
 
@@ -135,7 +135,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard {
             // changes, and the stored value is set before subscribers run so they read the new
             // status.
             if(status != _connectionStatus) {
-                PluginLogger.Log(LoggingLevel.Important, "Connection status changed to: " + status.ToString());
+                PluginLogger.Log(LoggingLevel.WARNING, "Connection status changed to: " + status.ToString());
 
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);

@@ -54,8 +54,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
         public async Task<TransactionResponse>
             PurchaseAsync(PurchaseRequest purchaseRequest) // !!! (Do not remove this comment !!!)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PurchaseAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseRequest: " + purchaseRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseRequest: " + purchaseRequest);
 
             try
             {
@@ -118,9 +118,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in purchase: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not complete the purchase", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
@@ -128,8 +128,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             RefundAsync(RefundRequest
                 refundRequest) // !!! (Do not remove this comment !!!) => replace this comment here if you do want to change the code !!!)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "RefundAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "RefundRequest: " + refundRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "RefundRequest: " + refundRequest);
 
             try
             {
@@ -185,9 +185,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in refund: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not complete the refund", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
 
@@ -195,8 +195,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             VoidAsync(VoidRequest
                 voidRequest) // !!! (Do not remove this comment !!!) => replace this comment here if you do want to change the code !!!)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "VoidAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "VoidRequest: " + voidRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VoidRequest: " + voidRequest);
 
             try
             {
@@ -239,15 +239,15 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in void: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not void the transaction", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
 
             try
             {
@@ -279,7 +279,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
 
                 await _eam.DAL.EndSessionAsync();
 
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.GetLast,
+                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Unknown,
                     this, _pluginLogger.GetLogHandle());
 
                 return response;
@@ -291,15 +291,15 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in GetLastTransaction: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransaction: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not get last transaction", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
         public Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -312,9 +312,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in GetLastRawTransactionData: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionData: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not get last raw transaction data", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
@@ -323,14 +323,14 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 TransactionIdentification
                     originalIds) // !!! (Do not remove this comment !!!) => replace this comment here if you do want to change the code !!!)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetTransactionAsync()");
 
             try
             {
                 // Always returns a new, empty response that is checked as GetLast, whatever the
                 // given identifiers are. The terminal is not contacted.
                 TransactionResponse response = new TransactionResponse();
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.GetLast,
+                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Unknown,
                     this, _pluginLogger.GetLogHandle());
                 return Task.Run(() => { return response; });
             }
@@ -340,9 +340,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in GetTransaction: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetTransaction: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not get the transaction", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", e);
             }
         }
 
@@ -351,7 +351,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 TransactionIdentification
                     originalIds) // !!! (Do not remove this comment !!!) => replace this comment here if you do want to change the code !!!)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetRawTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetRawTransactionAsync()");
 
             try
             {
@@ -365,9 +365,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in GetRawTransactionData: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetRawTransactionData: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not get the raw transaction data", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the raw transaction data", e);
             }
         }
 
@@ -377,7 +377,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
         /// </summary>
         public Task CancelAsync() // !!! (Do not remove this comment !!!)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "CancelAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "CancelAsync()");
 
             try
             {
@@ -393,7 +393,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Unknown exception in Cancel: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Unknown exception in Cancel: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
                 return Task.CompletedTask;
             }
@@ -403,8 +403,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             PreAuthAsync(PurchaseRequest
                 purchaseRequest) // !!! (Do not remove this comment !!!) => replace this comment here if you do want to change the code !!!)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PreAuth()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "PreAuthRequest: " + purchaseRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "PreAuth()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PreAuthRequest: " + purchaseRequest);
 
             try
             {
@@ -432,7 +432,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 await _eam.DAL.EndSessionAsync();
 
                 TransactionResponseValidationService.ValidateTransactionResponse(response,
-                    TransactionType.PreAuthorization, this, _pluginLogger.GetLogHandle());
+                    TransactionType.PreAuth, this, _pluginLogger.GetLogHandle());
 
                 return response;
                 // <<< Use SDK to process the pre-auth request
@@ -443,9 +443,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in PreAuth: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in PreAuth: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not complete the pre-auth", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the pre-auth", e);
             }
         }
 
@@ -453,8 +453,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             FinalizePreAuthAsync(FinalizePreAuthRequest
                 finalizePreAuthRequest) // !!! (Do not remove this comment !!!) => replace this comment here if you do want to change the code !!!)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "FinalizePreAuthAsync()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "FinalizePreRequest: " + finalizePreAuthRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "FinalizePreAuthAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "FinalizePreRequest: " + finalizePreAuthRequest);
 
             try
             {
@@ -480,7 +480,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 await _eam.DAL.EndSessionAsync();
 
                 TransactionResponseValidationService.ValidateTransactionResponse(response,
-                    TransactionType.FinalizeRecurringPreAuth, this, _pluginLogger.GetLogHandle());
+                    TransactionType.FinalizePreAuth, this, _pluginLogger.GetLogHandle());
 
                 return response;
                 // <<< Use SDK to process the recurring pre-auth request
@@ -491,9 +491,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in FinalizePreAuth: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in FinalizePreAuth: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not finalize the pre-auth", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not finalize the pre-auth", e);
             }
         }
 
@@ -501,8 +501,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             UpdatePreAuthAsync(PurchaseRequest
                 purchaseRequest) // !!! (Do not remove this comment !!!) => replace this comment here if you do want to change the code !!!)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "UpdatePreAuthAsync()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "UpdatePreRequest: " + purchaseRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "UpdatePreAuthAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "UpdatePreRequest: " + purchaseRequest);
 
             try
             {
@@ -527,7 +527,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 await _eam.DAL.EndSessionAsync();
 
                 TransactionResponseValidationService.ValidateTransactionResponse(response,
-                    TransactionType.PreAuthorization, this, _pluginLogger.GetLogHandle());
+                    TransactionType.PreAuth, this, _pluginLogger.GetLogHandle());
 
                 return response;
             }
@@ -537,9 +537,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in UpdatePreAuthAsync: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in UpdatePreAuthAsync: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not update the pre-auth", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not update the pre-auth", e);
             }
         }
 
@@ -547,8 +547,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             CancelPreAuthAsync(VoidRequest
                 voidRequest) // !!! (Do not remove this comment !!!) => replace this comment here if you do want to change the code !!!)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "CancelPreAuthAsync()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "CancelPreRequest: " + voidRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "CancelPreAuthAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "CancelPreRequest: " + voidRequest);
 
             try
             {
@@ -572,7 +572,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 await _eam.DAL.EndSessionAsync();
 
                 TransactionResponseValidationService.ValidateTransactionResponse(response,
-                    TransactionType.PreAuthorizationVoid, this,
+                    TransactionType.CancelPreAuth, this,
                     _pluginLogger.GetLogHandle());
 
                 return response;
@@ -583,9 +583,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in CancelPreAuthAsync: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in CancelPreAuthAsync: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not cancel the pre-auth", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not cancel the pre-auth", e);
             }
         }
 
@@ -595,7 +595,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
         /// </summary>
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"{nameof(PublishProgressUpdate)}(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"{nameof(PublishProgressUpdate)}(): Message={message}");
             ProgressUpdate?.Invoke(message);
         }
 
@@ -603,7 +603,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             StartSessionAsync(string
                 transactionId) // !!! (Do not remove this comment !!!) => replace this comment here if you do want to change the code !!!)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "StartSessionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "StartSessionAsync()");
 
             try
             {
@@ -612,26 +612,26 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 // into SessionResponse.Error rather than thrown, unlike in the other methods.
                 if (responseCode != 0)
                 {
-                    return SessionResponse.Error;
+                    return SessionResponse.StartingSessionUnsuccessful;
                 }
 
-                return SessionResponse.Ok;
+                return SessionResponse.Success;
             }
             catch (EngineException)
             {
-                return SessionResponse.Error;
+                return SessionResponse.StartingSessionUnsuccessful;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in StartSessionAsync: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in StartSessionAsync: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Exception in StartSession", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Exception in StartSession", e);
             }
         }
 
         public async Task<SessionResponse> FinishSessionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "FinishSessionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "FinishSessionAsync()");
 
             try
             {
@@ -641,10 +641,10 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 // is reported as NotEnded rather than as an error.
                 if (responseCode != 0)
                 {
-                    return SessionResponse.NotEnded;
+                    return SessionResponse.FinishSessionUnsuccessful;
                 }
 
-                return SessionResponse.Ok;
+                return SessionResponse.Success;
                 // <<< Use SDK to end session
             }
             catch (EngineException)
@@ -653,15 +653,15 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in EndSessionAsync: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in EndSessionAsync: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Exception in EndSession", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Exception in EndSession", e);
             }
         }
 
         public async Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetXReportAsync()");
             try
             {
                 await AssertConnectionAsync();
@@ -692,16 +692,16 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "XReport Error: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "XReport Error: " + e.Message);
                 // The original exception is only logged and is not attached to the thrown
                 // EFTException.
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not complete X-report");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report");
             }
         }
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetZReportAsync()");
             try
             {
                 await AssertConnectionAsync();
@@ -728,8 +728,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "ZReport Error: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not complete Z-report");
+                _pluginLogger.Log(LoggingLevel.ERROR, "ZReport Error: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report");
             }
         }
 
@@ -753,7 +753,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
         public async Task<TransactionResponse>
             VerifyAsync(List<Verification> verifications, TransactionIdentification ids)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "VerifyAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VerifyAsync()");
 
             try
             {
@@ -785,8 +785,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                     }
                     else
                     {
-                        _pluginLogger.Log(LoggingLevel.Exception, "VerificationType not supported ");
-                        throw new EFTException(EFTException.EFTErrorCode.FunctionNotSupported,
+                        _pluginLogger.Log(LoggingLevel.ERROR, "VerificationType not supported ");
+                        throw new EFTException(EFTException.EFTErrorCode.NotSupported,
                             $"VerificationType: {verification.VerificationType} is not supported by Ixdara Global");
                     }
                 }
@@ -797,13 +797,13 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (EngineException e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Verification Error: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Verification Error: " + e.Message);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Verification Error: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not complete the verification");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Verification Error: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the verification");
             }
         }
 
@@ -858,7 +858,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 return new TransactionResponse(baseRequest)
                 {
                     EftMessage = cardInfoEvent.Message,
-                    AuthorizationStatus = AuthorizationStatus.Failed,
+                    AuthorizationStatus = AuthorizationStatus.Declined,
                     TransactionType = type,
                 };
             }
@@ -895,8 +895,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             PurchaseOfflineAsync(
                 PurchaseRequest purchaseRequest) // !!! (Do not remove this comment !!!) => replace this comment here if you do want to change the code !!!)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PurchaseOfflineAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseRequest: " + purchaseRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseOfflineAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseRequest: " + purchaseRequest);
 
             try
             {
@@ -950,9 +950,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in offline purchase: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in offline purchase: " + e);
                 //do not wait because we cant control how long it'll take to clear the buffer cause of a timeout or anything
-                throw new EFTException(EFTException.EFTErrorCode.Error, "Could not complete the purchase", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
@@ -963,7 +963,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
         /// </summary>
         public async Task<Dictionary<string, string>> GetCardData()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetCardData()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetCardData()");
 
             await AssertConnectionAsync();
             CardInformationReceivedEvent cardInfoEvent = await this._eam.DAL.GetCardInformationAsync(null);
@@ -1013,7 +1013,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             {
                 await _eam.DAL.EndSessionAsync();
                 result["EftMessage"] = cardInfoEvent.Message;    
-                result["AuthorizationStatus"] = AuthorizationStatus.Failed.ToString();
+                result["AuthorizationStatus"] = AuthorizationStatus.Declined.ToString();
             }
 
             return result;

@@ -25,7 +25,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
         public async Task PrintAsync()
         {
 
-            _pluginLogger.Log(LoggingLevel.Information, "Reprint()");
+            _pluginLogger.Log(LoggingLevel.INFO, "Reprint()");
 
             try
             {
@@ -38,9 +38,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 // reprinted, as a copy.
                 if (lastTransaction.Payments.Count < 1)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Could not get last transaction");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Could not get last transaction");
 
-                    throw new EFTException(EFTException.EFTErrorCode.DeviceError, "Unable to get last transaction");
+                    throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Unable to get last transaction");
                 }
 
                 await _eam.DAL.StartReprintAsync(lastTransaction.Payments[0], FenleZo.ReceiptType.Copy);
@@ -51,14 +51,14 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in purchase: " + ex.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.General, "Could not get or print out the last receipt", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + ex.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get or print out the last receipt", ex);
             }
         }
 
         public async Task<bool> PrintAsync(List<ReceiptLine> printBuffer)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "PrintReceipt()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PrintReceipt()");
             try
             {
                 // The work runs on a pool thread and the result is always true once StartPrint
@@ -74,7 +74,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "PrintReceipt failed, e: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "PrintReceipt failed, e: " + e);
                 throw;
             }
         }

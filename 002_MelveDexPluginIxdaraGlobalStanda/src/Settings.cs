@@ -15,7 +15,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
         {
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Readme,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 Value = "Ixdara Global PSDK has dependency on \"Visual C++ Redistributable (x86)\"",
                 Type = DataType.String,
@@ -27,7 +27,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ReleaseDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = DateTime.MinValue,
                 Type = DataType.Date,
@@ -39,7 +39,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.SdkVersion,
+                Key = SettingType.SoftwareVersion,
                 Description = "PSDK Version",
                 Value = "3.67.2",
                 Type = DataType.String,
@@ -48,7 +48,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             });
 
             settingsService.AddSetting(new Setting(
-                SettingType.IpAddress,
+                SettingType.IPAddress,
                 "IP address of device",
                 "127.0.0.1",
                 DataType.String,
@@ -58,27 +58,27 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.Timeout,
+                SettingType.TimeoutValue,
                 "Timeout in sec",
                 180,
-                DataType.Number,
+                DataType.Int,
                 Core.SettingsService.ValidateTimeout,
                 true,
                 false,
                 false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.UseFormattedReceipt,
+                SettingType.AddHTMLSpaceInReceipt,
                 "Receipt formatting",
                 false,
-                DataType.Boolean,
+                DataType.Bool,
                 Core.SettingsService.ValidateBool,
                 true,
                 false,
                 false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.UserID,
+                SettingType.UserName,
                 "User ID",
                 "username",
                 DataType.String,
@@ -98,7 +98,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.Shift,
+                SettingType.OperatorID,
                 "Shift number",
                 "shift",
                 DataType.String,
@@ -108,17 +108,17 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.EnablePsdkLogging,
+                SettingType.EnablePspLogs,
                 "Enable PSDK logs. Restarting the service is required to disable the logs.",
                 false,
-                DataType.Boolean,
+                DataType.Bool,
                 Core.SettingsService.ValidateBool,
                 true,
                 false,
                 false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.PsdkLogPath,
+                SettingType.FilePath,
                 "PSDK log path",
                 "C:\\DEV\\PSDKLogs",
                 DataType.String,
@@ -128,17 +128,17 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.EnableLoyaltyPayment,
+                SettingType.EnableLoyalty,
                 "Enable Loyalty payments",
                 false,
-                DataType.Boolean,
+                DataType.Bool,
                 Core.SettingsService.ValidateBool,
                 true,
                 false,
                 false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.LoyaltyCardBins,
+                SettingType.Specifications,
                 $"Loyalty card BINs (for multiple BINs seperate by comma.)",
                 "example: 11111,22222",
                 DataType.String,

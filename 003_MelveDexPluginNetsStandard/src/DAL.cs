@@ -23,22 +23,22 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <summary>
         /// This is changed only by the connect callback from the listener.
         /// </summary>
-        private ConnectionStatus connectionStatus { get; set; } = ConnectionStatus.NotConnected;
+        private ConnectionStatus connectionStatus { get; set; } = ConnectionStatus.Inactive;
         private bool InReconnectionMode;
         private bool StopReconnectionProcess;
 
         /// <summary>
         /// The timeout used when waiting for server event responses
         /// </summary>
-        private int Timeout => settingsService.GetValueInt(SettingType.InternalSignalTimeout);
+        private int Timeout => settingsService.GetValueInt(SettingType.TimeoutValue);
         /// <summary>
         /// The timeout used when waiting for the terminal to be loaded
         /// </summary>
-        private int LoadTimeout => settingsService.GetValueInt(SettingType.LoadTimeout);
+        private int LoadTimeout => settingsService.GetValueInt(SettingType.DelayValue);
         /// <summary>
         /// Whether to run purchases using the SINGLE mode. This will only send cashback and total amount to the target even if tax and tip are not 0
         /// </summary>
-        private bool PurchaseInSingleMode => settingsService.GetValueString(SettingType.PurchaseMode).ToUpper().Equals("SINGLE");
+        private bool PurchaseInSingleMode => settingsService.GetValueString(SettingType.PaymentMode).ToUpper().Equals("SINGLE");
         /// <summary>
         /// Indicates whether the terminal is waiting overloaded while waiting for the user to perform an action (like insert a card) 
         /// </summary>
@@ -90,11 +90,11 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <returns>Returns true if the connection is opened and no error was raised during the initialization. Otherwise returns false</returns>
         public async Task<bool> InitializeConnection()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "DAL.InitializeConnection");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "DAL.InitializeConnection");
 
             if (api == null) return IsTerminalOpen;
 
-            _pluginLogger.Log(LoggingLevel.Info, "Call Init");
+            _pluginLogger.Log(LoggingLevel.INFO, "Call Init");
 
             // If diagnostics already return a version, the terminal is taken as reachable and Init
             // is skipped.
@@ -107,18 +107,18 @@ namespace MelveDex.Plugin.Nets.Standard
             }
 
             DateTime toCheck = DateTime.Now.AddMilliseconds(LoadTimeout);
-            _pluginLogger.Log(LoggingLevel.Trace, $"Start waiting: timeout={toCheck.ToLongTimeString()}; bar={DateTime.Now.ToLongTimeString()}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"Start waiting: timeout={toCheck.ToLongTimeString()}; bar={DateTime.Now.ToLongTimeString()}");
             //if a connection has been initiated, wait until it is done and an error has not been reported
             while (!Listener.TerminalLocked)
             {
                 if (Listener.ErrorInProcess) //Something went wrong, no terminal found
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "error in InitializeConnection: " + Listener.ErrorMessageFromProcess);
-                    throw new EAException(EAException.EAErrorCode.DllLoadError, Listener.ErrorMessageFromProcess);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "error in InitializeConnection: " + Listener.ErrorMessageFromProcess);
+                    throw new EAException(EAException.EAErrorCode.DLLMissing, Listener.ErrorMessageFromProcess);
                 }
                 if (toCheck < DateTime.Now)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, $"Timeout waiting for connection: timeout={toCheck.ToLongTimeString()}; bar={DateTime.Now.ToLongTimeString()}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Timeout waiting for connection: timeout={toCheck.ToLongTimeString()}; bar={DateTime.Now.ToLongTimeString()}");
                     break;
                 }
             }
@@ -136,10 +136,10 @@ namespace MelveDex.Plugin.Nets.Standard
         /// </summary>
         public async Task OpenConnectionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "DAL.OpenConnectionAsync");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "DAL.OpenConnectionAsync");
             await Task.Run(() =>
             {
-                if (!connectionStatus.Equals(ConnectionStatus.Connected))
+                if (!connectionStatus.Equals(ConnectionStatus.Active))
                 {
                     // The flag is cleared before opening so the reconnection loop reads this
                     // attempt's result, not an earlier one.
@@ -147,12 +147,12 @@ namespace MelveDex.Plugin.Nets.Standard
                     try
                     {
                         int openTerminalResult = api.OpenTerminal();
-                        _pluginLogger.Log(LoggingLevel.Trace, "OpenTerminal result=" + openTerminalResult);
+                        _pluginLogger.Log(LoggingLevel.TRACE, "OpenTerminal result=" + openTerminalResult);
                         IsTerminalOpen = openTerminalResult.Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS);
                     }
                     catch (Exception e)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, $"Exception when opening terminal: e={e.Message}");
+                        _pluginLogger.Log(LoggingLevel.ERROR, $"Exception when opening terminal: e={e.Message}");
                     }
                 }
             });
@@ -164,7 +164,7 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <returns>Returns when FlexiCtrl called ClearAll is ready and waits until we get notified about Ready_For_Commit</returns>
         public async Task FlushTerminalAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Dal.FlushTerminal");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Dal.FlushTerminal");
             if (IsTerminalOpen)
             {
                 // The listener is told a flush is running so it can report completion through
@@ -179,8 +179,8 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             else
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Terminal is not open and cannot be cleared");
-                throw new EFTException(EFTException.EFTErrorCode.FunctionFailure, "Terminal is not open and cannot be cleared");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Terminal is not open and cannot be cleared");
+                throw new EFTException(EFTException.EFTErrorCode.InvalidOperation, "Terminal is not open and cannot be cleared");
             }
         }
 
@@ -190,7 +190,7 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <returns></returns>
         public async Task<bool> CloseConnectionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Dal.CloseConnection");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Dal.CloseConnection");
 
             // The reconnection loop is asked to stop only when one is running.
             StopReconnectionProcess = InReconnectionMode;
@@ -216,14 +216,14 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <returns>Returns true if the terminal has an open connection</returns>
         public async Task<bool> IsOpenAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "DAL.IsOpen");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "DAL.IsOpen");
             await OpenConnectionAsync();
 
             if (IsTerminalOpen)
             {
                 string version = string.Empty;
                 int diagnosticsResult = api.GetVersion(ref version);
-                _pluginLogger.Log(LoggingLevel.Trace, $"Result = {diagnosticsResult}; Version = {version}");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"Result = {diagnosticsResult}; Version = {version}");
                 // The terminal counts as open only if it reports a non-empty version.
                 return await Task.Run(() => { return !string.IsNullOrEmpty(version); });
             }
@@ -245,7 +245,7 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <returns>The card data in order to create a transaction on our side. Null will be returned if the card is declined </returns>
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest, bool online = true, bool contactless = true)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "DAL.Purchase");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "DAL.Purchase");
 
             AmountBreakdown amountBreakdown = purchaseRequest.AmountBreakdown;
             string currency = purchaseRequest.AmountBreakdown.CurrencyCode.ToString();
@@ -262,8 +262,8 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             else if (!await IsOpenAsync())
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not establish connection with the terminal");
-                throw new EAException(EAException.EAErrorCode.CantCreateConnection, "Could not establish connection with the terminal");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not establish connection with the terminal");
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
             }
             else //if Terminal is Open and not in wait mode, reset data and start the process
             {
@@ -276,7 +276,7 @@ namespace MelveDex.Plugin.Nets.Standard
 
                 int flexinetCashback = 0;
 
-                _pluginLogger.Log(LoggingLevel.Trace, "Call api.Purchase");
+                _pluginLogger.Log(LoggingLevel.TRACE, "Call api.Purchase");
                 // Offline purchases are flagged on the listener as well as passed to the terminal.
                 int PurchaseType = online == true ? (int)FlexiPurchaseVar.FLEXI_PURCHASE_ONLINE : (int)FlexiPurchaseVar.FLEXI_PURCHASE_OFFLINE;
                 Listener.OfflineTransaction = !online;
@@ -285,8 +285,8 @@ namespace MelveDex.Plugin.Nets.Standard
 
                 if (!purchaseResult.Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Device is busy");
-                    throw new EAException(EAException.EAErrorCode.DeviceBusy, "Device is busy");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Device is busy");
+                    throw new EAException(EAException.EAErrorCode.DeviceIsBusy, "Device is busy");
                 }
 
                 SetAmountData(amountBreakdown, transactionId, true);
@@ -297,7 +297,7 @@ namespace MelveDex.Plugin.Nets.Standard
                 // way the purchase throws.
                 if (DateTime.Now > dateCalled.AddSeconds(5))
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, $"Device was not accessible for {(DateTime.Now - dateCalled).Seconds} seconds");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"Device was not accessible for {(DateTime.Now - dateCalled).Seconds} seconds");
                     dateCalled = DateTime.Now;
 
                     //Wait until process is done and Amount has been introduced or timeout is reached
@@ -308,14 +308,14 @@ namespace MelveDex.Plugin.Nets.Standard
 
                     if (dateCalled.AddSeconds(Timeout) < DateTime.Now)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, "Timeout waiting for connection");
-                        throw new EAException(EAException.EAErrorCode.ConnectionTimedOut, "Connection to the terminal timed out");
+                        _pluginLogger.Log(LoggingLevel.ERROR, "Timeout waiting for connection");
+                        throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out");
                     }
 
                     if (Listener.ProcessDone)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, "Connection was lost but has been established");
-                        throw new EAException(EAException.EAErrorCode.ConnectionLost, "Connection to the terminal was interrupted");
+                        _pluginLogger.Log(LoggingLevel.ERROR, "Connection was lost but has been established");
+                        throw new EAException(EAException.EAErrorCode.ConnectionInterupted, "Connection to the terminal was interrupted");
                     }
                 }
 
@@ -324,7 +324,7 @@ namespace MelveDex.Plugin.Nets.Standard
                 // straight after the acknowledgement.
                 while (!Listener.InsertAmount && !Listener.ProcessDone)
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, $"Waiting for card: Amount={Listener.InsertAmount}; ProcessDone={Listener.ProcessDone};");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"Waiting for card: Amount={Listener.InsertAmount}; ProcessDone={Listener.ProcessDone};");
                     await Listener.signal.WaitAsync(Timeout);
                     // The terminal expects confirmation that a card was inserted correctly before
                     // the purchase goes on.
@@ -332,7 +332,7 @@ namespace MelveDex.Plugin.Nets.Standard
                     {
                         int save = api.CardInsertedCorrectly((int)FlexiPurchaseVar.FLEXI_NEEDED);
                         Listener.CardInsertedCorrectly = false;
-                        _pluginLogger.Log(LoggingLevel.Trace, $"Card inserted correctly={save}");
+                        _pluginLogger.Log(LoggingLevel.TRACE, $"Card inserted correctly={save}");
                     }
                 }
 
@@ -344,9 +344,9 @@ namespace MelveDex.Plugin.Nets.Standard
                 // host and is returned, not thrown.
                 if (Listener.ProcessDone)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Process stopped unexpectedly before authorization could begin");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Process stopped unexpectedly before authorization could begin");
                     Listener.TransactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
-                    Listener.TransactionResponse.ResultCode = ResultCode.DeclinedByHost;
+                    Listener.TransactionResponse.ResultCode = ResultCode.Error;
                     Listener.TransactionResponse.EftMessage = "Process stopped unexpectedly before authorization could begin";
                     return Listener.TransactionResponse;
                 }
@@ -359,7 +359,7 @@ namespace MelveDex.Plugin.Nets.Standard
                 api.GetCardName(ref cardName);
                 api.GetCardPan(ref pan);
                 api.GetICCCardData(ref aid, ref applicationLabel);
-                _pluginLogger.Log(LoggingLevel.Trace, $"Card: CardName={cardName}; pan={pan}; AID={aid}");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"Card: CardName={cardName}; pan={pan}; AID={aid}");
                 Listener.TransactionResponse.CardDetails.CardNumber = pan;
                 Listener.TransactionResponse.CardDetails.CardIssuer = cardName;
 
@@ -369,13 +369,13 @@ namespace MelveDex.Plugin.Nets.Standard
                     // A surcharge already in the breakdown forces single mode, so the purchase
                     // never stops for a SurchargeNeeded round trip.
                     purchaseInSingleMode = true;
-                    _pluginLogger.Log(LoggingLevel.Info, "Surcharge included, no need to ask for an update, continue with request");
+                    _pluginLogger.Log(LoggingLevel.INFO, "Surcharge included, no need to ask for an update, continue with request");
                 }
 
                 //Not done yet, user needs to add or remove surcharge
                 if (!purchaseInSingleMode)
                 {
-                    Listener.TransactionResponse.ResultCode = ResultCode.SurchargeNeeded;
+                    Listener.TransactionResponse.ResultCode = ResultCode.FurtherInformationNeeded;
                     Listener.TransactionResponse.EftMessage = "SurchargeNeeded";
                     LastTransactionId = Listener.TransactionResponse.Ids.TransactionId;
                     LastMaskedCardNumber = Listener.TransactionResponse.CardDetails.CardNumber;
@@ -394,7 +394,7 @@ namespace MelveDex.Plugin.Nets.Standard
             ComBridgeEvent?.Invoke("Card data received");
             Listener.TransactionResponse.AmountBreakdown = amountBreakdown;
             //If you are not running in single purchase mode, you need to resend the request
-            _pluginLogger.Log(LoggingLevel.Debug, "Finalize purchase");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Finalize purchase");
             // The second pass sends contactless as false, so SetAmount pushes the final total
             // (surcharge included) and sets InsertAmount, rather than only allowing contactless.
             SetAmountData(amountBreakdown, transactionId, false);
@@ -410,12 +410,12 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <returns>A VoidResponse with the successfully voided transaction or an error thrown if no active transaction exists or the void does not match all mandatory parameters sent in the request object</returns>
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Dal.Void");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Dal.Void");
 
             if (!await IsOpenAsync())
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not establish connection with the terminal");
-                throw new EAException(EAException.EAErrorCode.CantCreateConnection, "Could not establish connection with the terminal");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not establish connection with the terminal");
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
             }
 
             ResetListenerItems();
@@ -430,13 +430,13 @@ namespace MelveDex.Plugin.Nets.Standard
             int reversalResult = api.Cancellation(amount, voidRequest.AmountBreakdown.CurrencyCode.ToString(), 0, voidRequest.TransactionId);
             if (!reversalResult.Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Another transaction is already in progress, result=" + reversalResult);
-                throw new EFTException(EFTException.EFTErrorCode.TransactionFailure, "Another transaction already in progress");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Another transaction is already in progress, result=" + reversalResult);
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, "Another transaction already in progress");
             }
 
             if (Listener.LastJournalData != null)
             {
-                _pluginLogger.Log(LoggingLevel.Trace, Listener.LastJournalData.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, Listener.LastJournalData.ToString());
             }
 
             if (Listener.ErrorInProcess)
@@ -452,7 +452,7 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Exception when waiting for response after Void is sent: message=" + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Exception when waiting for response after Void is sent: message=" + e.Message);
             }
 
             await FinalizeResponseAsync();
@@ -468,11 +468,11 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <returns>The response containing the transaction info including receipts and card data</returns>
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest, bool contactless = true)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "DAL.Refund");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "DAL.Refund");
             if (!await IsOpenAsync())
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not establish connection with the terminal");
-                throw new EAException(EAException.EAErrorCode.CantCreateConnection, "Could not establish connection with the terminal");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not establish connection with the terminal");
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
             }
 
             ResetListenerItems();
@@ -483,8 +483,8 @@ namespace MelveDex.Plugin.Nets.Standard
             int refundResult = api.Refund(1);
             if (!refundResult.Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS))
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Device is busy: refundResult={refundResult}");
-                throw new EAException(EAException.EAErrorCode.DeviceBusy, "Device is busy");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Device is busy: refundResult={refundResult}");
+                throw new EAException(EAException.EAErrorCode.DeviceIsBusy, "Device is busy");
             }
 
             AmountBreakdown amountBreakdown = refundRequest.AmountBreakdown;
@@ -499,33 +499,33 @@ namespace MelveDex.Plugin.Nets.Standard
                 int result = api.SetPartOfAmount((int)(amountBreakdown.TotalAmount * 100), currency, transactionId, (int)FlexiAmountType.AMT_ADD_ALLOW_CONTACTLESS);
                 if (result.Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS))
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, $"Allow contactless ({(int)(amountBreakdown.TotalAmount * 100)},{currency})");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"Allow contactless ({(int)(amountBreakdown.TotalAmount * 100)},{currency})");
                 }
             }
             else
             {
                 if (api.SetAmount((int)(amountBreakdown.TotalAmount * 100), currency, transactionId).Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS))
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, $"Total amount set ({(int)(amountBreakdown.TotalAmount * 100)},{currency})");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"Total amount set ({(int)(amountBreakdown.TotalAmount * 100)},{currency})");
                     Listener.InsertAmount = true;
                 }
                 else
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, $"Could not send amount to terminal: amount={(int)(amountBreakdown.TotalAmount * 100)}; currency code={currency}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Could not send amount to terminal: amount={(int)(amountBreakdown.TotalAmount * 100)}; currency code={currency}");
                 }
             }
 
             while (!Listener.InsertAmount && !Listener.ProcessDone)
             {
-                _pluginLogger.Log(LoggingLevel.Trace, "Waiting for card");
+                _pluginLogger.Log(LoggingLevel.TRACE, "Waiting for card");
                 await Listener.signal.WaitAsync(Timeout);
             }
 
             if (Listener.ProcessDone)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Process stopped unexpectedly before authorization could begin");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Process stopped unexpectedly before authorization could begin");
                 Listener.TransactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
-                Listener.TransactionResponse.ResultCode = ResultCode.DeclinedByHost;
+                Listener.TransactionResponse.ResultCode = ResultCode.Error;
                 Listener.TransactionResponse.EftMessage = "Process stopped unexpectedly before authorization could begin";
                 return Listener.TransactionResponse;
             }
@@ -533,8 +533,8 @@ namespace MelveDex.Plugin.Nets.Standard
             //update amount
             if (!api.SetAmount((int)(amountBreakdown.TotalAmount * 100), currency, transactionId).Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not send amount to terminal");
-                throw new EAException(EAException.EAErrorCode.CommunicationError, "Could not communicate with the terminal");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not send amount to terminal");
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
             }
 
             await ManageResponseAsync();
@@ -550,13 +550,13 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <returns>A TransactionResponse object containing the card details of the last transaction if any</returns>
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Dal.GetLastTransaction");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Dal.GetLastTransaction");
 
             if (!await IsOpenAsync())
             {
                 //Returns if there is nothing in API (Not open)
-                _pluginLogger.Log(LoggingLevel.Error, "Could not establish connection with the terminal");
-                throw new EAException(EAException.EAErrorCode.CantCreateConnection, "Could not establish connection with the terminal");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not establish connection with the terminal");
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
             }
 
             Listener.TransactionResponse = new TransactionResponse();
@@ -577,13 +577,13 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <returns>A card receipt containing last transaction details</returns>
         public async Task<string> GetLastRawTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Dal.GetLastRawTransaction");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Dal.GetLastRawTransaction");
 
             if (!await IsOpenAsync())
             {
                 //Returns if there is nothing in API (Not open)
-                _pluginLogger.Log(LoggingLevel.Error, "Could not establish connection with the terminal");
-                throw new EAException(EAException.EAErrorCode.CantCreateConnection, "Could not establish connection with the terminal");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not establish connection with the terminal");
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
             }
 
             ResetListenerItems();
@@ -594,7 +594,7 @@ namespace MelveDex.Plugin.Nets.Standard
             if (result.Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS)
                 && !string.IsNullOrEmpty(cardData))
             {
-                _pluginLogger.Log(LoggingLevel.Trace, $"cardData={cardData}; amount={amount}");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"cardData={cardData}; amount={amount}");
                 // An amount of zero or below means the terminal holds no transaction, and that
                 // throws NoTransaction.
                 if (amount > 0)
@@ -618,13 +618,13 @@ namespace MelveDex.Plugin.Nets.Standard
                 }
                 else
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Transaction not found, no transaction on terminal");
-                    throw new EFTException(EFTException.EFTErrorCode.NoTransaction, "No transaction on terminal");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Transaction not found, no transaction on terminal");
+                    throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "No transaction on terminal");
                 }
             }
             else if (Listener.LastJournalData != null)
             {
-                _pluginLogger.Log(LoggingLevel.Trace, Listener.LastJournalData.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, Listener.LastJournalData.ToString());
             }
 
             return string.Empty;
@@ -636,12 +636,12 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <returns></returns>
         public async Task<Dictionary<string, string>> GetCardDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Dal.GetCardData");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Dal.GetCardData");
 
             if (!await IsOpenAsync())
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not establish connection with the terminal");
-                throw new EAException(EAException.EAErrorCode.CantCreateConnection, "Could not establish connection with the terminal");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not establish connection with the terminal");
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
             }
 
             ResetListenerItems();
@@ -649,7 +649,7 @@ namespace MelveDex.Plugin.Nets.Standard
             api.WriteText("Insert card");
             while (!Listener.CardDataReceived && !Listener.ProcessDone)
             {
-                _pluginLogger.Log(LoggingLevel.Trace, "Waiting for card");
+                _pluginLogger.Log(LoggingLevel.TRACE, "Waiting for card");
                 await Listener.signal.WaitAsync(Timeout);
             }
 
@@ -666,7 +666,7 @@ namespace MelveDex.Plugin.Nets.Standard
                 cardData.Add("pan", pan);
                 cardData.Add("AID", aid);
 
-                _pluginLogger.Log(LoggingLevel.Info, "Card data: " + cardData.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, "Card data: " + cardData.ToString());
             }
 
             return cardData;
@@ -678,11 +678,11 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <returns></returns>
         public async Task<bool> CancelTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Dal.Cancel");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Dal.Cancel");
             if (!await IsOpenAsync())
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not establish connection with the terminal");
-                throw new EAException(EAException.EAErrorCode.CantCreateConnection, "Could not establish connection with the terminal");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not establish connection with the terminal");
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
             }
 
             int clearAllResult = api.ClearAll();
@@ -726,11 +726,11 @@ namespace MelveDex.Plugin.Nets.Standard
         public async Task<TransactionResponse> SendVoiceAuthenticationNumberAsync(string authorizationNumber)
         {
             OnComBridgeEventActivated($"Approving action for card ");
-            _pluginLogger.Log(LoggingLevel.Trace, "Sending approval");
+            _pluginLogger.Log(LoggingLevel.TRACE, "Sending approval");
             if (!Listener.CheckStopList || string.IsNullOrEmpty(Listener.CheckVoiceApproval?.MaskedCardData))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "No voice authentication session is in process");
-                throw new EFTException(EFTException.EFTErrorCode.FunctionFailure, "No voice authentication session is in process");
+                _pluginLogger.Log(LoggingLevel.ERROR, "No voice authentication session is in process");
+                throw new EFTException(EFTException.EFTErrorCode.InvalidOperation, "No voice authentication session is in process");
             }
 
             // Flags are cleared before the approval is sent, so ManageResponseAsync waits for the
@@ -744,7 +744,7 @@ namespace MelveDex.Plugin.Nets.Standard
             api.CheckStopList((int)FlexiCheckStop.FLEXI_CHECK_APPROVAL, authorizationNumber.PadLeft(6, ' '));
 
             await ManageResponseAsync();
-            Listener.TransactionResponse.VerificationMethod = EFTVerificationMethod.ManualVoiceApprovalCode;
+            Listener.TransactionResponse.VerificationMethod = EFTVerificationMethod.VoiceAuthentication;
 
             await FinalizeResponseAsync();
             return Listener.TransactionResponse;
@@ -752,7 +752,7 @@ namespace MelveDex.Plugin.Nets.Standard
 
         public async Task<TransactionResponse> VerifySignatureAsync(bool verify)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Verifying signature");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Verifying signature");
 
             Listener.ProcessDone = false;
             Listener.MerchantReceipt = string.Empty;
@@ -766,8 +766,8 @@ namespace MelveDex.Plugin.Nets.Standard
                 // ManageResponseAsync.
                 if (api.VerifySignature(verify ? 1 : 0) != 1 && verify)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Signature verification not successful");
-                    throw new EFTException(EFTException.EFTErrorCode.TransactionFailure, "Signature verification not successful");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Signature verification not successful");
+                    throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, "Signature verification not successful");
                 }
 
                 if (Listener.TransactionResponse?.MerchantReceipt != null)
@@ -778,24 +778,24 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Warn, $"Error received when verifying signature: verify={verify}; Message={e.Message}");
+                _pluginLogger.Log(LoggingLevel.WARNING, $"Error received when verifying signature: verify={verify}; Message={e.Message}");
             }
 
             await ManageResponseAsync();
 
             // The verification method left by the listener is mapped to the final outcome. Any
             // other value is reported as PlatformIssue.
-            if (Listener.TransactionResponse.VerificationMethod == EFTVerificationMethod.PresentedForSignature)
+            if (Listener.TransactionResponse.VerificationMethod == EFTVerificationMethod.MagneticStripe)
             {
-                Listener.TransactionResponse.VerificationMethod = EFTVerificationMethod.SignatureApproved;
+                Listener.TransactionResponse.VerificationMethod = EFTVerificationMethod.MagneticStripeAndSignature;
             }
-            else if (Listener.TransactionResponse.VerificationMethod == EFTVerificationMethod.SignatureNotVerified)
+            else if (Listener.TransactionResponse.VerificationMethod == EFTVerificationMethod.CTL)
             {
-                Listener.TransactionResponse.VerificationMethod = EFTVerificationMethod.SignatureDeclined;
+                Listener.TransactionResponse.VerificationMethod = EFTVerificationMethod.Signature;
             }
             else
             {
-                Listener.TransactionResponse.VerificationMethod = EFTVerificationMethod.PlatformIssue;
+                Listener.TransactionResponse.VerificationMethod = EFTVerificationMethod.Unknown;
             }
 
             await FinalizeResponseAsync();
@@ -809,30 +809,30 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <returns></returns>
         public async Task ClockSync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Clock synchronisation");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Clock synchronisation");
 
             if (!await IsOpenAsync())
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Terminal is not open, cannot finish process");
-                throw new EAException(EAException.EAErrorCode.CantCreateConnection, "Could not establish connection with the terminal");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Terminal is not open, cannot finish process");
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
             }
 
             try
             {
                 if (api.ClockSync() == 1)
-                    _pluginLogger.Log(LoggingLevel.Info, "Success sending clock syncronisation request");
+                    _pluginLogger.Log(LoggingLevel.INFO, "Success sending clock syncronisation request");
                 else
-                    _pluginLogger.Log(LoggingLevel.Info, "Clock synchronisation request rejected");
+                    _pluginLogger.Log(LoggingLevel.INFO, "Clock synchronisation request rejected");
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error recieved when synching the clock on the terminal: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error recieved when synching the clock on the terminal: " + e.Message);
             }
         }
 
         public void OnComBridgeEventActivated(string message) //This is triggered every time we do comms with terminal
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"ComBridgeEvent:  message={message}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"ComBridgeEvent:  message={message}");
             ComBridgeEvent?.Invoke(message);
         }
 
@@ -843,14 +843,14 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <returns>Returns true if the version information is not null or empty and false otherwise</returns>
         private bool Diagnostics()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "Get Diagnosis information");
+            _pluginLogger.Log(LoggingLevel.INFO, "Get Diagnosis information");
             if (api != null)
             {
                 try
                 {
                     string version = string.Empty;
                     int diagnosticsResult = api.GetDiagnostics(ref version);
-                    _pluginLogger.Log(LoggingLevel.Trace, $"Result = {diagnosticsResult}; Diagnostics Info = {version}");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"Result = {diagnosticsResult}; Diagnostics Info = {version}");
 
                     // A diagnostics result of 0 falls back to GetVersion to fill the version text.
                     if (diagnosticsResult.Equals(0))
@@ -860,7 +860,7 @@ namespace MelveDex.Plugin.Nets.Standard
                 }
                 catch (Exception e)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, $"Exception when fetching Diagnostics information from PED: Message={e.Message}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Exception when fetching Diagnostics information from PED: Message={e.Message}");
                 }
             }
             return false;
@@ -871,7 +871,7 @@ namespace MelveDex.Plugin.Nets.Standard
         /// </summary>
         private async Task PingServiceForConnectionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "DAL.PingServiceForConnectionAsync");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "DAL.PingServiceForConnectionAsync");
 
             // Reconnection retries OpenTerminal every Timeout milliseconds for up to two minutes.
             // CloseConnectionAsync can end it early through StopReconnectionProcess.
@@ -885,14 +885,14 @@ namespace MelveDex.Plugin.Nets.Standard
                 if (timeoutCalled < DateTime.Now || StopReconnectionProcess)
                 {
                     if (StopReconnectionProcess)
-                        _pluginLogger.Log(LoggingLevel.Info, "Connection terminating");
+                        _pluginLogger.Log(LoggingLevel.INFO, "Connection terminating");
                     else
-                        _pluginLogger.Log(LoggingLevel.Error, "No connection established within timeout period");
+                        _pluginLogger.Log(LoggingLevel.ERROR, "No connection established within timeout period");
                     return;
                 }
                 else
                 {
-                    _pluginLogger.Log(LoggingLevel.Info, "Terminal not open - wait");
+                    _pluginLogger.Log(LoggingLevel.INFO, "Terminal not open - wait");
                 }
             }
             // A ready callback also counts as open, even when the last OpenTerminal result was not
@@ -916,28 +916,28 @@ namespace MelveDex.Plugin.Nets.Standard
             {
                 if (api.SetPartOfAmount((int)(amountBreakdown.CashbackAmount * 100), currency, transactionId, (int)FlexiAmountType.AMT_ADD_CASHBACK_AMOUNT).Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS))
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, $"Cashback amount set ({(int)(amountBreakdown.CashbackAmount * 100)},{currency})");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"Cashback amount set ({(int)(amountBreakdown.CashbackAmount * 100)},{currency})");
                 }
             }
             if (amountBreakdown.TaxAmount > 0)
             {
                 if (api.SetPartOfAmount((int)(amountBreakdown.TaxAmount * 100), currency, transactionId, (int)FlexiAmountType.AMT_ADD_TAX).Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS))
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, $"MELVEDEX_LOG: Tax amount set ({(int)(amountBreakdown.TaxAmount * 100)},{currency})");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"MELVEDEX_LOG: Tax amount set ({(int)(amountBreakdown.TaxAmount * 100)},{currency})");
                 }
             }
             if (amountBreakdown.TipAmount > 0)
             {
                 if (api.SetPartOfAmount((int)(amountBreakdown.TipAmount * 100), currency, transactionId, (int)FlexiAmountType.AMT_ADD_TIP_AMOUNT).Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS))
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, $"MELVEDEX_LOG: Tip amount set ({(int)(amountBreakdown.TipAmount * 100)},{currency})");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"MELVEDEX_LOG: Tip amount set ({(int)(amountBreakdown.TipAmount * 100)},{currency})");
                 }
             }
             if (amountBreakdown.SurchargeAmount > 0)
             {
                 if (api.SetPartOfAmount((int)(amountBreakdown.SurchargeAmount * 100), currency, transactionId, (int)FlexiAmountType.AMT_ADD_SURCHARGE).Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS))
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, $"MELVEDEX_LOG: Surcharge amount set ({(int)(amountBreakdown.SurchargeAmount * 100)},{currency})");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"MELVEDEX_LOG: Surcharge amount set ({(int)(amountBreakdown.SurchargeAmount * 100)},{currency})");
                 }
             }
 
@@ -948,20 +948,20 @@ namespace MelveDex.Plugin.Nets.Standard
                 int result = api.SetPartOfAmount((int)(amountBreakdown.TotalAmount * 100), currency, transactionId, (int)FlexiAmountType.AMT_ADD_ALLOW_CONTACTLESS);
                 if (result.Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS))
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, $"Allow contactless ({(int)(amountBreakdown.TotalAmount * 100)},{currency})");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"Allow contactless ({(int)(amountBreakdown.TotalAmount * 100)},{currency})");
                 }
             }
             else
             {
-                _pluginLogger.Log(LoggingLevel.Trace, $"Call api.SetAmount");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"Call api.SetAmount");
                 if (api.SetAmount((int)(amountBreakdown.TotalAmount * 100), currency, transactionId).Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS))
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, $"Total amount set ({(int)(amountBreakdown.TotalAmount * 100)},{currency})");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"Total amount set ({(int)(amountBreakdown.TotalAmount * 100)},{currency})");
                     Listener.InsertAmount = true;
                 }
                 else
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, $"Could not send amount to terminal: amount={(int)(amountBreakdown.TotalAmount * 100)}; currency code={currency}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Could not send amount to terminal: amount={(int)(amountBreakdown.TotalAmount * 100)}; currency code={currency}");
                 }
             }
         }
@@ -974,7 +974,7 @@ namespace MelveDex.Plugin.Nets.Standard
             // There is a hard two-minute ceiling for the whole loop. barrier is only refreshed
             // after a wait, so the ceiling is checked once per signal wait.
             DateTime timeoutCalled = DateTime.Now.AddMinutes(2);    //local var used to not use call a method every iteration to get info
-            _pluginLogger.Log(LoggingLevel.Trace, "Start event listening");
+            _pluginLogger.Log(LoggingLevel.TRACE, "Start event listening");
             DateTime barrier = DateTime.Now;
             while (timeoutCalled > barrier)
             {
@@ -982,7 +982,7 @@ namespace MelveDex.Plugin.Nets.Standard
                 // pass does not commit again.
                 if (Listener.ReadyForCommit)
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, "Call api.Commit");
+                    _pluginLogger.Log(LoggingLevel.TRACE, "Call api.Commit");
                     api.Commit();
                     Listener.ReadyForCommit = false;
                 }
@@ -994,18 +994,18 @@ namespace MelveDex.Plugin.Nets.Standard
 
                 if (Listener.CheckStopList)
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, "Check stop list");
+                    _pluginLogger.Log(LoggingLevel.TRACE, "Check stop list");
                     if (Listener.CheckVoiceApproval != null && !string.IsNullOrEmpty(Listener.CheckVoiceApproval.MaskedCardData))
                     {
-                        _pluginLogger.Log(LoggingLevel.Info, $"Voice authentication needed for card [{Listener.CheckVoiceApproval.MaskedCardData}]");
+                        _pluginLogger.Log(LoggingLevel.INFO, $"Voice authentication needed for card [{Listener.CheckVoiceApproval.MaskedCardData}]");
                         Listener.TransactionResponse.ResultCode = ResultCode.VoiceAuthenticationNeeded;
                         Listener.TransactionResponse.EftMessage = "VoiceAuthenticationNeeded";
-                        Listener.TransactionResponse.AuthorizationStatus = AuthorizationStatus.Referral;
+                        Listener.TransactionResponse.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
                         Listener.TransactionResponse.VerificationInfo = new List<Verification> {
                             new Verification() {
-                                DataType = DataType.None,
+                                DataType = DataType.String,
                                 DisplayText = "Voice authentication needed for card",
-                                VerificationType = VerificationType.VoiceVerification
+                                VerificationType = VerificationType.VoiceAuthentication
                             }
                         };
                         if (string.IsNullOrEmpty(Listener.TransactionResponse.CardDetails?.CardNumber))
@@ -1020,15 +1020,15 @@ namespace MelveDex.Plugin.Nets.Standard
                 }
                 if (Listener.VerifySignature)
                 {
-                    _pluginLogger.Log(LoggingLevel.Info, "Signature verification needed");
+                    _pluginLogger.Log(LoggingLevel.INFO, "Signature verification needed");
                     Listener.TransactionResponse.ResultCode = ResultCode.SignatureVerificationNeeded;
                     Listener.TransactionResponse.EftMessage = "SignatureVerificationNeeded";
-                    Listener.TransactionResponse.AuthorizationStatus = AuthorizationStatus.Referral;
+                    Listener.TransactionResponse.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
                     Listener.TransactionResponse.VerificationInfo = new List<Verification> {
                             new Verification() {
-                                DataType = DataType.Boolean,
+                                DataType = DataType.Bool,
                                 DisplayText = "Signature needed",
-                                VerificationType = VerificationType.SignatureVerification
+                                VerificationType = VerificationType.Signature
                             }
                         };
                     // This returns with VerifySignature still set. VerifySignatureAsync clears it
@@ -1040,8 +1040,8 @@ namespace MelveDex.Plugin.Nets.Standard
                 // same pass throws instead of returning.
                 if (Listener.ErrorInProcess)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, $"Error in process {Listener.ErrorMessageFromProcess}");
-                    throw new EFTException(EFTException.EFTErrorCode.TransactionFailure, "Unexpected result received");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Error in process {Listener.ErrorMessageFromProcess}");
+                    throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, "Unexpected result received");
                 }
 
                 if (Listener.ProcessDone)
@@ -1053,7 +1053,7 @@ namespace MelveDex.Plugin.Nets.Standard
                 // pending. When both are present it loops again at once to commit.
                 if (Listener.CustomerReceipt.Length.Equals(0) || !Listener.ReadyForCommit)
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, "Wait for answer");
+                    _pluginLogger.Log(LoggingLevel.TRACE, "Wait for answer");
                     await Listener.signal.WaitAsync(Timeout);
                     barrier = DateTime.Now;
                 }
@@ -1062,8 +1062,8 @@ namespace MelveDex.Plugin.Nets.Standard
             //this is when timeout was reached
             if (timeoutCalled < barrier)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Timeout when waiting for a response from server");
-                throw new EAException(EAException.EAErrorCode.ConnectionTimedOut, "Connection to the terminal timed out");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Timeout when waiting for a response from server");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out");
             }
         }
 
@@ -1074,7 +1074,7 @@ namespace MelveDex.Plugin.Nets.Standard
         {
             if (Listener.LastJournalData != null)
             {
-                _pluginLogger.Log(LoggingLevel.Trace, Listener.LastJournalData.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, Listener.LastJournalData.ToString());
                 if (string.IsNullOrEmpty(Listener.TransactionResponse.CardDetails?.CardIssuer))
                 {
                     Listener.TransactionResponse.CardDetails.CardIssuer = Listener.LastJournalData.CardReconciliationCounterName;
@@ -1098,7 +1098,7 @@ namespace MelveDex.Plugin.Nets.Standard
 
             if (Listener.CustomerReceipt.Length > 0 || Listener.MerchantReceipt.Length > 0)
             {
-                _pluginLogger.Log(LoggingLevel.Trace, "Parse receipts");
+                _pluginLogger.Log(LoggingLevel.TRACE, "Parse receipts");
                 await ParseReceiptAsync();
             }
         }
@@ -1111,9 +1111,9 @@ namespace MelveDex.Plugin.Nets.Standard
             // This needs to be initialized in all final methods
             Listener.TransactionResponse = new TransactionResponse()
             {
-                ResultCode = ResultCode.DeclinedByHost,
-                AuthorizationStatus = AuthorizationStatus.Unknown,
-                VerificationMethod = EFTVerificationMethod.NotUsed,     //No cardholder verification required
+                ResultCode = ResultCode.Error,
+                AuthorizationStatus = AuthorizationStatus.None,
+                VerificationMethod = EFTVerificationMethod.None,     //No cardholder verification required
                 EftMessage = string.Empty
             };
 
@@ -1232,8 +1232,8 @@ namespace MelveDex.Plugin.Nets.Standard
                     }
                     else
                     {
-                        Listener.TransactionResponse.AuthorizationStatus = AuthorizationStatus.Unknown;
-                        Listener.TransactionResponse.ResultCode = ResultCode.DeclinedByHost;
+                        Listener.TransactionResponse.AuthorizationStatus = AuthorizationStatus.None;
+                        Listener.TransactionResponse.ResultCode = ResultCode.Error;
                     }
                 }
             }
@@ -1251,7 +1251,7 @@ namespace MelveDex.Plugin.Nets.Standard
             {
                 case NetsTransactionType.PURCHASE: return TransactionType.Purchase;
                 case NetsTransactionType.REFUND: return TransactionType.Refund;
-                case NetsTransactionType.REVERSAL: return TransactionType.Reversal;
+                case NetsTransactionType.REVERSAL: return TransactionType.Void;
                 default: return TransactionType.Unknown;
             }
         }
@@ -1262,7 +1262,7 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <param name="connectionStatus">the new connection status</param>
         private void OnComBridgeConnectEventActivated(ConnectionStatus connectionStatus)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"ComBridgeConnectEvent:  connectionStatus={connectionStatus}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"ComBridgeConnectEvent:  connectionStatus={connectionStatus}");
             // This is the only writer of the status returned by GetTerminalStatus.
             this.connectionStatus = connectionStatus;
         }

@@ -47,7 +47,7 @@ namespace MelveDex.Plugin.Nets.Standard
         /// <summary>
         /// Starts as Unknown so the first real status reported always differs and fires the event.
         /// </summary>
-        protected ConnectionStatus connectionStatus = ConnectionStatus.Unknown;
+        protected ConnectionStatus connectionStatus = ConnectionStatus.UnInitialised;
 
         /// <summary>
         /// The id becomes part of the settings key, so each id gets its own settings store.
@@ -63,8 +63,8 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Error, "Exception when initationg the DAL");
-                PluginLogger.Log(LoggingLevel.Info, e.Message);
+                PluginLogger.Log(LoggingLevel.ERROR, "Exception when initationg the DAL");
+                PluginLogger.Log(LoggingLevel.INFO, e.Message);
             }
         }
 
@@ -76,29 +76,29 @@ namespace MelveDex.Plugin.Nets.Standard
         {
             try
             {
-                PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(GetConnectionStatusAsync)}()");
+                PluginLogger.Log(LoggingLevel.TRACE, $"{nameof(GetConnectionStatusAsync)}()");
                 if (await dal.IsOpenAsync())
                 {
-                    OnConnectionStatusChanged(ConnectionStatus.Connected);
+                    OnConnectionStatusChanged(ConnectionStatus.Active);
                 }
                 else
                 {
-                    OnConnectionStatusChanged(ConnectionStatus.NotConnected);
+                    OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 }
                 return connectionStatus;
             }
             catch (Exception ex)
             {
-                PluginLogger.Log(LoggingLevel.Error, "Exception when getting connection status e: " + ex);
-                OnConnectionStatusChanged(ConnectionStatus.NotConnected);
+                PluginLogger.Log(LoggingLevel.ERROR, "Exception when getting connection status e: " + ex);
+                OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 // Any probe failure counts as NotConnected rather than surfacing to the caller.
-                return ConnectionStatus.NotConnected;
+                return ConnectionStatus.Inactive;
             }
         }
 
         public IEFT GetEFT()
         {
-            PluginLogger.Log(LoggingLevel.Verbose, "GetEFT()");
+            PluginLogger.Log(LoggingLevel.TRACE, "GetEFT()");
             // Each call builds a new EFT that subscribes to the current DAL's events; when the DAL
             // is null the new EFT never receives ComBridge messages.
             return new EFT(this);
@@ -107,14 +107,14 @@ namespace MelveDex.Plugin.Nets.Standard
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(GetPluginFeaturesAsync)}()");
+            PluginLogger.Log(LoggingLevel.TRACE, $"{nameof(GetPluginFeaturesAsync)}()");
 
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            PluginLogger.Log(LoggingLevel.Verbose, "GetSettings()");
+            PluginLogger.Log(LoggingLevel.TRACE, "GetSettings()");
 
             return settingsService;
         }
@@ -125,12 +125,12 @@ namespace MelveDex.Plugin.Nets.Standard
         /// </summary>
         public async Task InitAsync()
         {
-            PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(InitAsync)}()");
-            PluginLogger.Log(LoggingLevel.Verbose, "Plugin: Nets");
+            PluginLogger.Log(LoggingLevel.TRACE, $"{nameof(InitAsync)}()");
+            PluginLogger.Log(LoggingLevel.TRACE, "Plugin: Nets");
 
             try
             {
-                int port = settingsService.GetValueInt(SettingType.DevicePort);
+                int port = settingsService.GetValueInt(SettingType.MainPort);
 
                 if (dal == null)
                 {
@@ -140,7 +140,7 @@ namespace MelveDex.Plugin.Nets.Standard
                     }
                     catch (Exception)
                     {
-                        PluginLogger.Log(LoggingLevel.Error, "Exception when initationg the DAL");
+                        PluginLogger.Log(LoggingLevel.ERROR, "Exception when initationg the DAL");
                         // Rethrown into the outer catch, which logs it and ends initialisation
                         // without a connection.
                         throw;
@@ -154,7 +154,7 @@ namespace MelveDex.Plugin.Nets.Standard
                 OnConnectionStatusChanged(dal.GetTerminalStatus());
 
                 // If connection status is not equals to connected then reconnect to terminal
-                if (!connectionStatus.Equals(ConnectionStatus.Connected))
+                if (!connectionStatus.Equals(ConnectionStatus.Active))
                 {
                     // Fire-and-forget: InitAsync returns before the reconnect attempt finishes,
                     // and the result arrives later through the change event.
@@ -163,20 +163,20 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Error, "Unable to Initalize connection: " + e);
+                PluginLogger.Log(LoggingLevel.ERROR, "Unable to Initalize connection: " + e);
             }
         }
 
         public void SetLogService(ILogService logService)
         {
-            PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(SetLogService)}()");
+            PluginLogger.Log(LoggingLevel.TRACE, $"{nameof(SetLogService)}()");
 
             PluginLogger.SetLogService(logService);
         }
 
         public async Task TerminateAsync()
         {
-            PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(TerminateAsync)}()");
+            PluginLogger.Log(LoggingLevel.TRACE, $"{nameof(TerminateAsync)}()");
 
             // Does nothing when the DAL was never created.
             await Task.Run(async () =>
@@ -195,26 +195,26 @@ namespace MelveDex.Plugin.Nets.Standard
         public Task<Dictionary<EAMProperties, string>> GetPropertiesAsync()
         {
 
-            PluginLogger.Log(LoggingLevel.Debug, "GetPropertiesAsync()");
-            PluginLogger.Log(LoggingLevel.Warning, "GetProperties is not supported in Nets PSAM");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetPropertiesAsync()");
+            PluginLogger.Log(LoggingLevel.WARNING, "GetProperties is not supported in Nets PSAM");
 
             throw new EAException(EAException.EAErrorCode.NotSupported, "GetProperties is not supported in Nets PSAM");
         }
 
         public async Task SetPropertyAsync(EAMProperties property, string value)
         {
-            PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(SetPropertyAsync)}()");
-            PluginLogger.Log(LoggingLevel.Debug, $"Property:{property}");
+            PluginLogger.Log(LoggingLevel.TRACE, $"{nameof(SetPropertyAsync)}()");
+            PluginLogger.Log(LoggingLevel.DEBUG, $"Property:{property}");
 
             // ClockSync is the only property acted on; any other property is logged and ignored
             // without an error, and the value is never used.
-            if (property.Equals(EAMProperties.ClockSync))
+            if (property.Equals(EAMProperties.DateTime))
             {
                 await dal.ClockSync();
             }
             else
             {
-                PluginLogger.Log(LoggingLevel.Warning, $"Nets PSAM does not support this property '{property}'");
+                PluginLogger.Log(LoggingLevel.WARNING, $"Nets PSAM does not support this property '{property}'");
             }
         }
 
@@ -224,11 +224,11 @@ namespace MelveDex.Plugin.Nets.Standard
         /// </summary>
         public void OnConnectionStatusChanged(ConnectionStatus status)
         {
-            PluginLogger.Log(LoggingLevel.Verbose, $"{nameof(OnConnectionStatusChanged)}()");
+            PluginLogger.Log(LoggingLevel.TRACE, $"{nameof(OnConnectionStatusChanged)}()");
             if (connectionStatus != status)
             {
                 connectionStatus = status;
-                PluginLogger.Log(LoggingLevel.Debug, $"Connection status changed to {status} ");
+                PluginLogger.Log(LoggingLevel.DEBUG, $"Connection status changed to {status} ");
                 ConnectionStatusChanged?.Invoke(status);
             }
         }

@@ -73,8 +73,8 @@ namespace MelveDex.Plugin.Nets.Standard
             {
                 // _pluginLogger is still null at this point, so this log never writes; only the
                 // exception reports the failure.
-                _pluginLogger?.Log(LoggingLevel.Error, "Unknown EA management");
-                throw new EAException(EAException.EAErrorCode.UnknownDevice, "Unknown EA management");
+                _pluginLogger?.Log(LoggingLevel.ERROR, "Unknown EA management");
+                throw new EAException(EAException.EAErrorCode.UnknownEAManagementType, "Unknown EA management");
             }
 
             _pluginLogger = EaManagement.PluginLogger;
@@ -88,11 +88,11 @@ namespace MelveDex.Plugin.Nets.Standard
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(PurchaseAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(PurchaseAsync)}()");
 
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, purchaseRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, purchaseRequest.ToString());
                 ValidateRequestData(purchaseRequest);
 
                 TransactionResponse r = await EaManagement.dal.PurchaseAsync(purchaseRequest, true, true);
@@ -108,7 +108,7 @@ namespace MelveDex.Plugin.Nets.Standard
                     r.CustomerReceipt = r.MerchantReceipt;
                 }
 
-                _pluginLogger.Log(LoggingLevel.Debug, r.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, r.ToString());
 
                 return r;
             }
@@ -118,26 +118,26 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in Purchase. Message={e.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError,
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in Purchase. Message={e.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Unknown exception in Purchase. Message=" + e.Message, e);
             }
         }
 
         public async Task<TransactionResponse> PurchaseOfflineAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(PurchaseOfflineAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(PurchaseOfflineAsync)}()");
 
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, purchaseRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, purchaseRequest.ToString());
                 ValidateRequestData(purchaseRequest);
 
                 // Same DAL call as an online purchase, but with the first flag set to false; no
                 // receipt copying is done here.
                 TransactionResponse r = await EaManagement.dal.PurchaseAsync(purchaseRequest, false, true);
 
-                _pluginLogger.Log(LoggingLevel.Debug, r.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, r.ToString());
 
                 return r;
             }
@@ -147,8 +147,8 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in Purchase. Message={e.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError,
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in Purchase. Message={e.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Unknown exception in Purchase. Message=" + e.Message, e);
             }
         }
@@ -156,29 +156,29 @@ namespace MelveDex.Plugin.Nets.Standard
 
         public async Task<TransactionResponse> ConfirmVoiceAuthenticationAsync(string authorisationNumber)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(ConfirmVoiceAuthenticationAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(ConfirmVoiceAuthenticationAsync)}()");
 
             try
             {
                 if (string.IsNullOrEmpty(authorisationNumber))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Authorisation number is missing");
-                    throw new EFTException(EFTException.EFTErrorCode.NoResults, "Authorisation number is missing");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Authorisation number is missing");
+                    throw new EFTException(EFTException.EFTErrorCode.DataMissing, "Authorisation number is missing");
                 }
 
                 // Terminal limit: the authorisation number may be at most six characters. Content
                 // is not checked, so non-digits still get through.
                 if (authorisationNumber.Length > 6)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Authorization number cannot be longer than 6 digits");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Authorization number cannot be longer than 6 digits");
                     throw new EFTException(
-                        EFTException.EFTErrorCode.InvalidArgument,
+                        EFTException.EFTErrorCode.RequestArgumentError,
                         "Authorization number cannot be longer than 6 digits");
                 }
 
                 TransactionResponse r = await EaManagement.dal.SendVoiceAuthenticationNumberAsync(authorisationNumber);
 
-                _pluginLogger.Log(LoggingLevel.Debug, r.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, r.ToString());
                 return r;
             }
             catch (EngineException)
@@ -187,21 +187,21 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "ConfirmVoiceAuthentication error: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.ModuleError, "Could not complete voice authentication");
+                _pluginLogger.Log(LoggingLevel.ERROR, "ConfirmVoiceAuthentication error: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Could not complete voice authentication");
             }
         }
 
         public async Task<TransactionResponse> VerifySignatureAsync(bool signatureConfirmation)
         {
 
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(VerifySignatureAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(VerifySignatureAsync)}()");
 
             try
             {
                 TransactionResponse r = await EaManagement.dal.VerifySignatureAsync(signatureConfirmation);
 
-                _pluginLogger.Log(LoggingLevel.Debug, r.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, r.ToString());
                 return r;
             }
             catch (EngineException)
@@ -210,10 +210,10 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error,
+                _pluginLogger.Log(LoggingLevel.ERROR,
                     "Exception when trying to finish voice authentication e="
                     + e);
-                throw new EFTException(EFTException.EFTErrorCode.ModuleError,
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest,
                     "Exception when trying to finish voice authentication e=" + e.Message);
             }
         }
@@ -224,7 +224,7 @@ namespace MelveDex.Plugin.Nets.Standard
         /// </summary>
         public async Task<TransactionResponse> VerifyAsync(List<Verification> verifications, TransactionIdentification ids)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(VerifyAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(VerifyAsync)}()");
 
             try
             {
@@ -243,12 +243,12 @@ namespace MelveDex.Plugin.Nets.Standard
                     }
                     else
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, $"VerificationType: {verification.VerificationType} is not supported by Nets");
-                        throw new EFTException(EFTException.EFTErrorCode.ProcessingFailed, $"VerificationType: {verification.VerificationType} is not supported by Nets");
+                        _pluginLogger.Log(LoggingLevel.ERROR, $"VerificationType: {verification.VerificationType} is not supported by Nets");
+                        throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"VerificationType: {verification.VerificationType} is not supported by Nets");
                     }
                 }
-                _pluginLogger.Log(LoggingLevel.Error, "No verification type received");
-                throw new EFTException(EFTException.EFTErrorCode.InvalidArgument, "No verification type received");
+                _pluginLogger.Log(LoggingLevel.ERROR, "No verification type received");
+                throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "No verification type received");
             }
             catch (EngineException)
             {
@@ -256,21 +256,21 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Verification error: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.ModuleError, "Could not complete the verification");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Verification error: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Could not complete the verification");
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(RefundAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(RefundAsync)}()");
 
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, refundRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, refundRequest.ToString());
                 ValidateRequestData(refundRequest);
                 TransactionResponse r = await EaManagement.dal.RefundAsync(refundRequest, true);
-                _pluginLogger.Log(LoggingLevel.Debug, r.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, r.ToString());
                 return r;
             }
             catch (EngineException)
@@ -279,8 +279,8 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in Purchase. Message={e.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError,
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in Purchase. Message={e.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Unknown exception in Refund. Message=" + e.Message, e);
             }
         }
@@ -291,19 +291,19 @@ namespace MelveDex.Plugin.Nets.Standard
         /// </summary>
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(VoidAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(VoidAsync)}()");
 
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, voidRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, voidRequest.ToString());
                 ValidateRequestData(voidRequest);
 
                 TransactionResponse lastTransaction = await EaManagement.dal.GetLastTransactionAsync();
                 if (lastTransaction == null || lastTransaction.AmountBreakdown == null)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Cannot void, no transaction available on PED");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Cannot void, no transaction available on PED");
                     throw new EFTException(
-                       EFTException.EFTErrorCode.OperationFailed,
+                       EFTException.EFTErrorCode.InvalidOperation,
                        "Cannot void, no transaction available on PED");
                 }
 
@@ -312,15 +312,15 @@ namespace MelveDex.Plugin.Nets.Standard
                 if (!lastTransaction.AmountBreakdown.TotalAmount.Equals(voidRequest.AmountBreakdown.TotalAmount) ||
                     string.IsNullOrEmpty(lastTransaction.CardDetails?.CardNumber))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Only possible to void last transaction");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Only possible to void last transaction");
                     throw new EFTException(
-                        EFTException.EFTErrorCode.OperationFailed,
+                        EFTException.EFTErrorCode.InvalidOperation,
                         "Only possible to void last transaction");
                 }
 
                 TransactionResponse r = await EaManagement.dal.VoidAsync(voidRequest);
 
-                _pluginLogger.Log(LoggingLevel.Debug, r.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, r.ToString());
                 return r;
             }
             catch (EngineException)
@@ -329,8 +329,8 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in Void. Message={e.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError,
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in Void. Message={e.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Unknown exception in Void. Message=" + e.Message, e);
             }
         }
@@ -338,14 +338,14 @@ namespace MelveDex.Plugin.Nets.Standard
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
             // The message text is fixed and is logged on every call, not only on failure.
-            _pluginLogger.Log(LoggingLevel.Verbose, "Get last transaction exception: ");
+            _pluginLogger.Log(LoggingLevel.TRACE, "Get last transaction exception: ");
 
             try
             {
                 TransactionResponse r = await EaManagement.dal.GetLastTransactionAsync();
                 // A null response makes this line throw, and that error is reported as
                 // GenericError.
-                _pluginLogger.Log(LoggingLevel.Debug, r.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, r.ToString());
                 return r;
             }
             catch (EngineException)
@@ -354,19 +354,19 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Unknown error when calling GetLastTransaction");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Unknown error when calling GetLastTransaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Unknown error when calling GetLastTransaction");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Unknown error when calling GetLastTransaction", e);
             }
         }
 
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(GetLastRawTransactionDataAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(GetLastRawTransactionDataAsync)}()");
 
             try
             {
                 string r = await EaManagement.dal.GetLastRawTransactionAsync();
-                _pluginLogger.Log(LoggingLevel.Debug, r.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, r.ToString());
                 return r;
             }
             catch (EngineException)
@@ -375,15 +375,15 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Unknown error when calling GetLastRawTransaction");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError,
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Unknown error when calling GetLastRawTransaction");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Unknown error when calling GetLastRawTransaction", e);
             }
         }
 
         public async Task CancelAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(CancelAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(CancelAsync)}()");
 
             OnProgressUpdate("Cancelling transaction");
 
@@ -395,8 +395,8 @@ namespace MelveDex.Plugin.Nets.Standard
                 return;
             }
 
-            _pluginLogger.Log(LoggingLevel.Error, "Unable to cancel process");
-            throw new EFTException(EFTException.EFTErrorCode.ModuleError, "Unable to cancel process");
+            _pluginLogger.Log(LoggingLevel.ERROR, "Unable to cancel process");
+            throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Unable to cancel process");
         }
 
         /// <summary>
@@ -404,7 +404,7 @@ namespace MelveDex.Plugin.Nets.Standard
         /// </summary>
         public void OnComBridgeEventActivated(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Event from ComBridge detected: " + message);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Event from ComBridge detected: " + message);
             OnProgressUpdate(message);
         }
 
@@ -415,17 +415,17 @@ namespace MelveDex.Plugin.Nets.Standard
 
         public Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetXReportAsync()");
 
-            _pluginLogger.Log(LoggingLevel.Error, "XReport is not supported by Nets");
+            _pluginLogger.Log(LoggingLevel.ERROR, "XReport is not supported by Nets");
 
             // Always throws; only Z reports are available.
-            throw new EFTException(EFTException.EFTErrorCode.ProcessingFailed, "XReport is not supported by Nets");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "XReport is not supported by Nets");
         }
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(ZReportAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(ZReportAsync)}()");
 
             try
             {
@@ -445,8 +445,8 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception when trying to send Z Report: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, $"Exception when trying to send Z Report: {e}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception when trying to send Z Report: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, $"Exception when trying to send Z Report: {e}");
             }
         }
 
@@ -457,16 +457,16 @@ namespace MelveDex.Plugin.Nets.Standard
         /// </summary>
         private void ValidateRequestData(BaseRequest request)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(ValidateRequestData)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(ValidateRequestData)}()");
 
             var amountBreakDown = request.AmountBreakdown;
 
             if (amountBreakDown == null || amountBreakDown.TotalAmount < 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Amount is missing or is negative");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Amount is missing or is negative");
                 throw new EFTArgumentException(
-                    EFTException.EFTErrorCode.InvalidArgument,
-                    ParamName.Amount, "Amount is missing or is negative");
+                    EFTException.EFTErrorCode.RequestArgumentError,
+                    ParamName.TotalAmount, "Amount is missing or is negative");
             }
 
             try
@@ -476,10 +476,10 @@ namespace MelveDex.Plugin.Nets.Standard
                 // in an int after being multiplied by 100.
                 if (request.AmountBreakdown.TotalAmount >= 21474836)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Amount exceeds int value");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Amount exceeds int value");
                     throw new EFTArgumentException(
-                        EFTException.EFTErrorCode.InvalidArgument,
-                        ParamName.Amount, "Amount exceeds int value");
+                        EFTException.EFTErrorCode.RequestArgumentError,
+                        ParamName.TotalAmount, "Amount exceeds int value");
                 }
             }
             catch (EngineException)
@@ -488,10 +488,10 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception when checking total amount value: Message={e.Message}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception when checking total amount value: Message={e.Message}");
                 throw new EFTArgumentException(
-                    EFTException.EFTErrorCode.InvalidArgument,
-                    ParamName.Amount, "Amount exceeds int value");
+                    EFTException.EFTErrorCode.RequestArgumentError,
+                    ParamName.TotalAmount, "Amount exceeds int value");
             }
 
             // Voids skip the currency check, so their currency code is never validated.
@@ -501,9 +501,9 @@ namespace MelveDex.Plugin.Nets.Standard
                 CurrencyCode currencyCode = CurrencyCodeService.Instance.GetCurrencyCode(amountBreakDown.CurrencyCode.ToString());
                 if (currencyCode.Equals(CurrencyCode.Unknown))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Currency code is missing");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Currency code is missing");
                     throw new EFTArgumentException(
-                        EFTException.EFTErrorCode.InvalidArgument,
+                        EFTException.EFTErrorCode.RequestArgumentError,
                         ParamName.CurrencyCode, "Currency code is missing");
                 }
             }
@@ -511,23 +511,23 @@ namespace MelveDex.Plugin.Nets.Standard
             // transactionID check
             if (request.TransactionId.Length == 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Unique transaction ID is missing");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Unique transaction ID is missing");
                 throw new EFTArgumentException(
-                    EFTException.EFTErrorCode.InvalidArgument,
+                    EFTException.EFTErrorCode.RequestArgumentError,
                     ParamName.TransactionId, "Unique transaction ID is missing");
             }
         }
 
         public async Task<Dictionary<string, string>> GetCardData()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(GetCardData)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(GetCardData)}()");
 
             try
             {
                 Dictionary<string, string> r = await EaManagement.dal.GetCardDataAsync();
 
                 // This logs the dictionary's type name, not the card values.
-                _pluginLogger.Log(LoggingLevel.Debug, $"Card data={r}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Card data={r}");
                 return r;
             }
             catch (EngineException)
@@ -536,8 +536,8 @@ namespace MelveDex.Plugin.Nets.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in GetCardData. Message={e.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError,
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in GetCardData. Message={e.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Unknown exception in GetCardData. Message=" + e.Message, e);
             }
         }
@@ -548,8 +548,8 @@ namespace MelveDex.Plugin.Nets.Standard
         /// </summary>
         public async Task<CardReadDetails> GetCardDetails(Notification notification)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(GetCardDetails)}()");
-            _pluginLogger.Log(LoggingLevel.Info, $"Notification: {notification}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(GetCardDetails)}()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Notification: {notification}");
 
             Dictionary<string, string> details = await GetCardData();
 

@@ -20,7 +20,7 @@ namespace MelveDex.Plugin.Nets.Standard
             // edit of this setting fails verification.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.PluginDescription,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 DefaultValue = "Nets uses local setup and communicates through a library in a folder named 'deploy'." +
                                " Update to latest Sybeno USB drivers. No settings are needed for communication.",
@@ -33,7 +33,7 @@ namespace MelveDex.Plugin.Nets.Standard
 
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.ReleaseDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 DefaultValue = new DateTime(2019, 12, 12).ToShortDateString(),
                 Type = DataType.Date,
@@ -47,10 +47,10 @@ namespace MelveDex.Plugin.Nets.Standard
             // negative.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.InitialLoadLimit,
+                Key = SettingType.DelayValue,
                 Description = "Initial load limit",
                 DefaultValue = 10000,
-                Type = DataType.Numeric,
+                Type = DataType.Int,
                 VerifyValue = value => ValidateTimeoutValue(value),
                 Required = true,
                 SensitiveData = false,
@@ -60,10 +60,10 @@ namespace MelveDex.Plugin.Nets.Standard
 
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.Timeout,
+                Key = SettingType.TimeoutValue,
                 Description = "Timeout in milliseconds for wait status",
                 DefaultValue = 3000,
-                Type = DataType.Numeric,
+                Type = DataType.Int,
                 VerifyValue = value => ValidateTimeoutValue(value),
                 Required = true,
                 SensitiveData = false,
@@ -73,7 +73,7 @@ namespace MelveDex.Plugin.Nets.Standard
 
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.ConnectMethod,
+                Key = SettingType.PaymentMode,
                 Description = "Purchase setup (Dual or Single)",
                 DefaultValue = "Dual",
                 Type = DataType.String,

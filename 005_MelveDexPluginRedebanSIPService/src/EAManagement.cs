@@ -35,47 +35,47 @@ namespace MelveDex.Plugin.RedebanSIPService
 
         public Task InitAsync()
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "InitAsync()");
-            this._pluginLogger.Log(LoggingLevel.Information, "Plugin: MelveDex.Plugin.RedebanSIPService");
+            this._pluginLogger.Log(LoggingLevel.INFO, "InitAsync()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "Plugin: MelveDex.Plugin.RedebanSIPService");
 
             try
             {
                 // Reports Ready straight away because no link is opened yet; listeners fire only
                 // if the status differs from the last one.
-                this.OnConnectionStatusChanged(ConnectionStatus.Ready);
+                this.OnConnectionStatusChanged(ConnectionStatus.Active);
 
                 return Task.CompletedTask;
             }
             catch (Exception exception)
             {
-                this._pluginLogger.Log(LoggingLevel.Exception, $"Error in init: {exception}");
+                this._pluginLogger.Log(LoggingLevel.ERROR, $"Error in init: {exception}");
                 return Task.CompletedTask;
             }
         }
 
         public Task TerminateAsync()
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "TerminateAsync()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
 
             try
             {
                 // Raised again in the catch so the host still sees NotInitialized if logging or a
                 // listener throws.
-                this.OnConnectionStatusChanged(ConnectionStatus.NotInitialized);
+                this.OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
 
                 return Task.CompletedTask;
             }
             catch (Exception exception)
             {
-                this.OnConnectionStatusChanged(ConnectionStatus.NotInitialized);
-                this._pluginLogger.Log(LoggingLevel.Exception, $"Error in terminate: {exception}");
+                this.OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                this._pluginLogger.Log(LoggingLevel.ERROR, $"Error in terminate: {exception}");
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "GetEFT()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "GetEFT()");
 
             // A new EFT is built on each call, but all of them share this instance's link,
             // settings and logger.
@@ -84,48 +84,48 @@ namespace MelveDex.Plugin.RedebanSIPService
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "GetConnectionStatusAsync()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
 
             try
             {
                 // Reaching this always yields Ready, as nothing here probes the terminal; the
                 // Disconnected branch runs only if a status listener throws.
-                this.OnConnectionStatusChanged(ConnectionStatus.Ready);
+                this.OnConnectionStatusChanged(ConnectionStatus.Active);
 
                 return Task.Run(() =>
                 {
-                    return ConnectionStatus.Ready;
+                    return ConnectionStatus.Active;
                 });
             }
             catch (Exception exception)
             {
-                this._pluginLogger.Log(LoggingLevel.Warning, $"GetConnectionStatusAsync() failed: {exception}");
-                this.OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                this._pluginLogger.Log(LoggingLevel.WARNING, $"GetConnectionStatusAsync() failed: {exception}");
+                this.OnConnectionStatusChanged(ConnectionStatus.Undefined);
 
                 return Task.Run(() =>
                 {
-                    return ConnectionStatus.Disconnected;
+                    return ConnectionStatus.Undefined;
                 });
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "GetPluginFeaturesAsync()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "GetPluginFeaturesAsync()");
 
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "GetSettings()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "GetSettings()");
 
             return this._settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "SetLogService()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "SetLogService()");
 
             this._pluginLogger.SetLogService(logService);
         }
@@ -138,7 +138,7 @@ namespace MelveDex.Plugin.RedebanSIPService
         {
             if (status != this._connectionStatus)
             {
-                this._pluginLogger.Log(LoggingLevel.Debug, "Connection status changed to: " + status);
+                this._pluginLogger.Log(LoggingLevel.DEBUG, "Connection status changed to: " + status);
                 this._connectionStatus = status;
                 this.ConnectionStatusChanged?.Invoke(status);
             }

@@ -74,7 +74,7 @@ namespace MelveDex.Plugin.RedebanSIPService
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "PurchaseAsync()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
 
             try
             {
@@ -102,16 +102,16 @@ namespace MelveDex.Plugin.RedebanSIPService
             }
             catch (Exception exception)
             {
-                this._pluginLogger.Log(LoggingLevel.Exception, $"Purchase exception: {exception}");
+                this._pluginLogger.Log(LoggingLevel.ERROR, $"Purchase exception: {exception}");
 
-                throw new EFTException(EFTException.EFTErrorCode.CommunicationError,
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not complete the purchase", exception);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "RefundAsync()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
 
             try
             {
@@ -133,16 +133,16 @@ namespace MelveDex.Plugin.RedebanSIPService
             }
             catch (Exception exception)
             {
-                this._pluginLogger.Log(LoggingLevel.Exception, $"Refund exception: {exception}");
+                this._pluginLogger.Log(LoggingLevel.ERROR, $"Refund exception: {exception}");
 
-                throw new EFTException(EFTException.EFTErrorCode.CommunicationError,
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not complete the refund", exception);
             }
         }
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "VoidAsync()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
 
             try
             {
@@ -164,16 +164,16 @@ namespace MelveDex.Plugin.RedebanSIPService
             }
             catch (Exception exception)
             {
-                this._pluginLogger.Log(LoggingLevel.Exception, $"Void exception: {exception}");
+                this._pluginLogger.Log(LoggingLevel.ERROR, $"Void exception: {exception}");
 
-                throw new EFTException(EFTException.EFTErrorCode.CommunicationError,
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not void the transaction", exception);
             }
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "GetLastTransactionAsync()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
 
             try
             {
@@ -194,16 +194,16 @@ namespace MelveDex.Plugin.RedebanSIPService
             }
             catch (Exception exception)
             {
-                this._pluginLogger.Log(LoggingLevel.Exception, $"Get last transaction exception: {exception}");
+                this._pluginLogger.Log(LoggingLevel.ERROR, $"Get last transaction exception: {exception}");
 
-                throw new EFTException(EFTException.EFTErrorCode.CommunicationError,
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not get last transaction", exception);
             }
         }
 
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "GetLastRawTransactionDataAsync()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -224,16 +224,16 @@ namespace MelveDex.Plugin.RedebanSIPService
             }
             catch (Exception exception)
             {
-                this._pluginLogger.Log(LoggingLevel.Exception, $"Get last raw transaction exception: {exception}");
+                this._pluginLogger.Log(LoggingLevel.ERROR, $"Get last raw transaction exception: {exception}");
 
-                throw new EFTException(EFTException.EFTErrorCode.CommunicationError,
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not get last raw transaction data", exception);
             }
         }
 
         public async Task<ReportResponse> XReportAsync(ReportRequest reportRequest)
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "GetXReportAsync()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "GetXReportAsync()");
 
             try
             {
@@ -250,16 +250,16 @@ namespace MelveDex.Plugin.RedebanSIPService
             }
             catch (Exception exception)
             {
-                this._pluginLogger.Log(LoggingLevel.Exception, $"XReport Exception: {exception}");
+                this._pluginLogger.Log(LoggingLevel.ERROR, $"XReport Exception: {exception}");
 
-                throw new EFTException(EFTException.EFTErrorCode.CommunicationError,
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not complete X-report", exception);
             }
         }
 
         public async Task<ReportResponse> ZReportAsync(ReportRequest reportRequest)
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "GetXReportAsync()");
+            this._pluginLogger.Log(LoggingLevel.INFO, "GetXReportAsync()");
 
             try
             {
@@ -274,9 +274,9 @@ namespace MelveDex.Plugin.RedebanSIPService
             }
             catch (Exception exception)
             {
-                this._pluginLogger.Log(LoggingLevel.Exception, $"XReport Exception: {exception}");
+                this._pluginLogger.Log(LoggingLevel.ERROR, $"XReport Exception: {exception}");
 
-                throw new EFTException(EFTException.EFTErrorCode.CommunicationError,
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not complete X-report", exception);
             }
         }
@@ -286,7 +286,7 @@ namespace MelveDex.Plugin.RedebanSIPService
         /// </summary>
         private void PublishProgressUpdate(string message)
         {
-            this._pluginLogger.Log(LoggingLevel.Information, "PublishProgressUpdate(): Message=" + message);
+            this._pluginLogger.Log(LoggingLevel.INFO, "PublishProgressUpdate(): Message=" + message);
 
             this.ProgressUpdate?.Invoke(message);
         }

@@ -31,7 +31,7 @@ namespace MelveDex.Plugin.RedebanSIPService
             // set here.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ReleaseDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = DateTime.MinValue,
                 Type = DataType.Date,

@@ -38,7 +38,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch
             });
             _settingsService.AddSetting(new Setting
             {
-                Key = SettingType.MerchantId,
+                Key = SettingType.MerchantID,
                 Description = "Merchant ID",
                 DefaultValue = "Test_MelriVik_POS",
                 Type = DataType.String,
@@ -49,7 +49,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch
             // depends on ValidateTerminalId.
             _settingsService.AddSetting(new Setting
             {
-                Key = SettingType.TerminalId,
+                Key = SettingType.TerminalID,
                 Description = "Terminal ID",
                 DefaultValue = "Insert Terminal ID here",
                 Type = DataType.String,
@@ -59,7 +59,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch
             // Unlike the options around it, this one doesn't set Required.
             _settingsService.AddSetting(new Setting
             {
-                Key = SettingType.EcrId,
+                Key = SettingType.SaleId,
                 Description = "Unique identifier of the ECR",
                 DefaultValue = "POS0001",
                 Type = DataType.String,
@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch
             // The timeout unit isn't stated here. The range check happens in ValidateTimeout.
             _settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Timeout,
+                Key = SettingType.TimeoutValue,
                 Description = "Timeout",
                 DefaultValue = 120,
                 Type = DataType.Int,
@@ -76,7 +76,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch
             });
             _settingsService.AddSetting(new Setting
             {
-                Key = SettingType.LineWidth,
+                Key = SettingType.ReceiptLineWidth,
                 Description = "Number of characters in the receipt line",
                 DefaultValue = 40,
                 Type = DataType.Int,
@@ -84,7 +84,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch
             });
             _settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ReplaceCharSpace,
+                Key = SettingType.AddHTMLSpaceInReceipt,
                 Description = "Replace char space with HTML space",
                 DefaultValue = true,
                 Type = DataType.Bool,
@@ -96,7 +96,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch
 
             _settingsService.AddSetting(new Setting
             {
-                Key = SettingType.GiftCardSwipe,
+                Key = SettingType.SwipeGiftCard,
                 Description = "Swipe gift card. If set to false, gift card number is manually entered on terminal",
                 DefaultValue = true,
                 Type = DataType.Bool,
@@ -107,7 +107,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch
             });
             _settingsService.AddSetting(new Setting
             {
-                Key = SettingType.CashbackEnabled,
+                Key = SettingType.EnableCashback,
                 Description = "Enabled if cashback will be included in the request",
                 DefaultValue = false,
                 Type = DataType.Bool,
@@ -116,7 +116,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch
             // When false, tips are not calculated on the subtotal, as the description says.
             _settingsService.AddSetting(new Setting
             {
-                Key = SettingType.TipTotalBasis,
+                Key = SettingType.TipOnSubtotalAmount,
                 Description = "Calculate tips on subtotal amount",
                 DefaultValue = false,
                 Type = DataType.Bool,
@@ -127,7 +127,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch
             });
             _settingsService.AddSetting(new Setting
             {
-                Key = SettingType.DisablePrinter,
+                Key = SettingType.DisablePrinting,
                 Description = "Disable all printing on terminals with printer",
                 DefaultValue = false,
                 Type = DataType.Bool,
@@ -137,7 +137,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch
             // type check.
             _settingsService.AddSetting(new Setting
             {
-                Key = SettingType.RunningInServiceMode,
+                Key = SettingType.WebhooksEnabled,
                 Description = "Plugin is running in LS Pay Service, a port has been opened and webhooks have been set up in the Adyen portal.",
                 DefaultValue = false,
                 Type = DataType.Bool,
@@ -162,9 +162,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch
             // An empty value gets its own message, and whitespace-only text falls through to the
             // LIVE/TEST message.
             if (val.Length == 0)
-                throw new EAException(EAErrorCode.ConfigurationIncorrect, "Environment must be set.");
+                throw new EAException(EAErrorCode.ConfigurationError, "Environment must be set.");
             else if (!val.Equals("TEST") && !val.Equals("LIVE"))
-                throw new EAException(EAErrorCode.ConfigurationIncorrect, "Environment settings aren't right (LIVE/TEST).");
+                throw new EAException(EAErrorCode.ConfigurationError, "Environment settings aren't right (LIVE/TEST).");
             return true;
         }
 
@@ -172,7 +172,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch
         {
             // Only the empty string is rejected, so a value of spaces passes.
             if (value.ToString().Length == 0)
-                throw new EAException(EAErrorCode.ConfigurationIncorrect, "Value must be set.");
+                throw new EAException(EAErrorCode.ConfigurationError, "Value must be set.");
             return true;
         }
 
@@ -181,11 +181,11 @@ namespace MelveDex.Plugin.AdyenCom.Switch
             // The value is parsed from its string form, so both a boxed int and numeric text such
             // as "40" are accepted. Anything that doesn't parse, including "40.5", is rejected.
             if (!int.TryParse(value.ToString(), out var val))
-                throw new EAException(EAErrorCode.ConfigurationIncorrect, "Line width must be an integer value.");
+                throw new EAException(EAErrorCode.ConfigurationError, "Line width must be an integer value.");
             // The bound is exclusive: 10 fails and 11 is the smallest width accepted. No upper
             // limit is checked.
             if (val <= 10)
-                throw new EAException(EAErrorCode.ConfigurationIncorrect, "Line width must be larger than 10");
+                throw new EAException(EAErrorCode.ConfigurationError, "Line width must be larger than 10");
 
             return true;
         }

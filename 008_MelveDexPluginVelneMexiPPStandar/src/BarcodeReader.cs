@@ -43,14 +43,14 @@ namespace MelveDex.Plugin.VelneMex.iPP.Standard {
         /// </summary>
         public void PowerOff() {
             // Only logs; the reader has no power state to change.
-            eam.Log(Domain.LoggingLevel.Information, "Power off");
+            eam.Log(Domain.LoggingLevel.INFO, "Power off");
         }
 
         /// <summary>
         /// Power on the reader if needed
         /// </summary>
         public void PowerOn() {
-            eam.Log(Domain.LoggingLevel.Information, "Power on");
+            eam.Log(Domain.LoggingLevel.INFO, "Power on");
         }
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace MelveDex.Plugin.VelneMex.iPP.Standard {
         /// <param name="mode">Scan mode</param>
         public void SetMode(Domain.ExternalAccessoryManagement.ScanMode mode) {
             // Only logs the requested mode; scanning behaviour is not changed.
-            eam.Log(Domain.LoggingLevel.Information, $"Set mode: mode={mode.ToString()}");
+            eam.Log(Domain.LoggingLevel.INFO, $"Set mode: mode={mode.ToString()}");
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace MelveDex.Plugin.VelneMex.iPP.Standard {
         public void OnBarcodeScanned(string code, Domain.ExternalAccessoryManagement.BarcodeType type) {
             // Listeners are raised synchronously on the caller's thread; with no subscribers the
             // scan is just logged.
-            eam.Log(Domain.LoggingLevel.Verbose, "OnBarcodeScanned event fired");
+            eam.Log(Domain.LoggingLevel.TRACE, "OnBarcodeScanned event fired");
             // The null-conditional call skips raising when nobody has subscribed.
             BarcodeRead?.Invoke(code, type);
         }

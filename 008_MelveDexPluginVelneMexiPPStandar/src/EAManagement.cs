@@ -37,8 +37,8 @@ namespace MelveDex.Plugin.VelneMex.iPP.Standard {
         /// <returns>Task</returns>
         public override async Task InitAsync() {
             await Task.Run(() => {
-                Log(Domain.LoggingLevel.Information, $"{nameof(InitAsync)}()");
-                Log(Domain.LoggingLevel.Information, "Plugin: VelneMex standard");
+                Log(Domain.LoggingLevel.INFO, $"{nameof(InitAsync)}()");
+                Log(Domain.LoggingLevel.INFO, "Plugin: VelneMex standard");
             });
         }
 
@@ -47,13 +47,13 @@ namespace MelveDex.Plugin.VelneMex.iPP.Standard {
         /// </summary>
         /// <returns>Task</returns>
         public override async Task ReconnectAsync() {
-            Log(Domain.LoggingLevel.Information, "Reconnect");
+            Log(Domain.LoggingLevel.INFO, "Reconnect");
             await Task.Run(() => { });
         }
 
         public override async Task TerminateAsync() {
             await Task.Run(() => {
-                Log(Domain.LoggingLevel.Information, $"{nameof(TerminateAsync)}()");
+                Log(Domain.LoggingLevel.INFO, $"{nameof(TerminateAsync)}()");
                 //
                 // Close TCP/IP connections
                 //
@@ -66,22 +66,22 @@ namespace MelveDex.Plugin.VelneMex.iPP.Standard {
         /// </summary>
         /// <returns>Reader instance</returns>
         public override IBarcodeReaderService GetBarcodeReaderService() {
-            Log(Domain.LoggingLevel.Information, $"{nameof(GetBarcodeReaderService)}()");
+            Log(Domain.LoggingLevel.INFO, $"{nameof(GetBarcodeReaderService)}()");
             return new BarcodeReader(this);
         }
 
         public override Domain.EFT.IEFT GetEFT() {
-            Log(Domain.LoggingLevel.Information, $"{nameof(GetEFT)}()");
+            Log(Domain.LoggingLevel.INFO, $"{nameof(GetEFT)}()");
             return new EFT(this);
         }
 
         public async Task<ConnectionStatus> GetConnectionStatusAsync() {
-            Log(Domain.LoggingLevel.Information, $"{nameof(GetConnectionStatusAsync)}()");
+            Log(Domain.LoggingLevel.INFO, $"{nameof(GetConnectionStatusAsync)}()");
 
             // A status already marked Connected is returned without contacting the terminal; only
             // a non-connected state triggers a ping.
-            if (!connectionStatus.Equals(ConnectionStatus.Connected)) {
-                ConnectionStatus status = ConnectionStatus.Disconnected;
+            if (!connectionStatus.Equals(ConnectionStatus.Active)) {
+                ConnectionStatus status = ConnectionStatus.Inactive;
 
                 var pingMessage = new PPPRequest {
                     version = 1,
@@ -96,7 +96,7 @@ namespace MelveDex.Plugin.VelneMex.iPP.Standard {
                 var rawResponse = await dal.ProcessTransactionAsync(rawRequest, OnProgressUpdate);
 
                 if (IsConnected(rawResponse)) {
-                    status = ConnectionStatus.Connected;
+                    status = ConnectionStatus.Active;
                 }
 
                 //
@@ -108,7 +108,7 @@ namespace MelveDex.Plugin.VelneMex.iPP.Standard {
                     // raise no event.
                     OnConnectionStatusChanged(status);
 
-                    Log(Domain.LoggingLevel.Debug, "Connection status updated to: " + status.ToString());
+                    Log(Domain.LoggingLevel.DEBUG, "Connection status updated to: " + status.ToString());
                 }
 
                 // Not reached when opening, sending or parsing throws, so a failed ping can leave

@@ -17,17 +17,17 @@ namespace MelveDex.Plugin.VelneMex.iPP.Standard {
             settingsService.AddSetting(new Setting(SettingType.Description, "Plugin Description", "VelneMex terminal connects through IP address and port, all settings nedded for communication to host are set on the terminal. IP Address is displayed on terminal in startup. The default port code is 5188",
                 DataType.String, value => false, required: true, hidden: false, requiredByPlatform: true));
 
-            settingsService.AddSetting(new Setting(SettingType.Date, "Release date", new DateTime(2018, 11, 5),
+            settingsService.AddSetting(new Setting(SettingType.Released, "Release date", new DateTime(2018, 11, 5),
             DataType.Date, Core.SettingsService.ValidateDate, required: true, hidden: false, requiredByPlatform: true));
 
             // The loopback default only works with a terminal on the same host; the real address
             // is shown on the terminal at startup.
-            settingsService.AddSetting(new Setting(SettingType.Address, "IP Address", "127.0.0.1",
+            settingsService.AddSetting(new Setting(SettingType.IPAddress, "IP Address", "127.0.0.1",
               DataType.String, Core.SettingsService.ValidateIP, required: true, hidden: false, requiredByPlatform: false));
 
             // Default 5188 matches the port named in the description text above.
-            settingsService.AddSetting(new Setting(SettingType.Port, "Port", 5188,
-              DataType.Int32, Core.SettingsService.ValidatePort, required: true, hidden: false, requiredByPlatform: false));
+            settingsService.AddSetting(new Setting(SettingType.MainPort, "Port", 5188,
+              DataType.Int, Core.SettingsService.ValidatePort, required: true, hidden: false, requiredByPlatform: false));
 
             return settingsService;
         }

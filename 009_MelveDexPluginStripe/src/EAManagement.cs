@@ -35,43 +35,43 @@ namespace MelveDex.Plugin.Stripe
 
         public Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "InitAsync()");
-            _pluginLogger.Log(LoggingLevel.Information, "Plugin: MelveDex.Plugin.Stripe");
+            _pluginLogger.Log(LoggingLevel.INFO, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "Plugin: MelveDex.Plugin.Stripe");
             try
             {
                 // Status is reported as Connected without contacting the terminal, since the DAL
                 // does not open any connection yet.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in init: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in init: " + e);
                 return Task.CompletedTask;
             }
         }
 
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
             try
             {
                 // Terminated is also raised in the catch below, so listeners see the final state
                 // even when logging or a handler throws.
-                OnConnectionStatusChanged(ConnectionStatus.Terminated);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                OnConnectionStatusChanged(ConnectionStatus.Terminated);
-                _pluginLogger.Log(LoggingLevel.Error, "Error in terminate: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in terminate: " + e);
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetEFT()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetEFT()");
             // Each call returns a new EFT, but all of them share this one DAL and settings
             // service.
             return new EFT(_dal, _settingsService, _pluginLogger); // We need to pass dal to EFT so that it can share the same connection.
@@ -79,38 +79,38 @@ namespace MelveDex.Plugin.Stripe
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
             try
             {
                 // The status is always reported as Connected here; the Disconnected branch is
                 // reached only if a ConnectionStatusChanged handler throws.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Verbose, "GetConnectionStatusAsync() failed: " + e);
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                return Task.Run(() => ConnectionStatus.Disconnected);
+                _pluginLogger.Log(LoggingLevel.TRACE, "GetConnectionStatusAsync() failed: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetSettings()");
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "SetLogService()");
+            _pluginLogger.Log(LoggingLevel.INFO, "SetLogService()");
             _pluginLogger.SetLogService(logService);
         }
 
@@ -123,7 +123,7 @@ namespace MelveDex.Plugin.Stripe
         {
             if (status != _connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.Debug, "Connection status changed to: " + status);
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Connection status changed to: " + status);
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

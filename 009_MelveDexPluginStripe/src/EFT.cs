@@ -52,7 +52,7 @@ namespace MelveDex.Plugin.Stripe
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
             try
             {
                 // Validation runs before any message is built, so a request rejected here never
@@ -70,14 +70,14 @@ namespace MelveDex.Plugin.Stripe
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Purchase exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.SequenceError, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Purchase exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
             try
             {
                 RequestValidationService.ValidateRefundRequest(refundRequest, this, _pluginLogger.GetLogHandle());
@@ -93,14 +93,14 @@ namespace MelveDex.Plugin.Stripe
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Refund exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.SequenceError, "Could not complete the refund", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Refund exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
             try
             {
                 RequestValidationService.ValidateVoidRequest(voidRequest, this, _pluginLogger.GetLogHandle());
@@ -116,14 +116,14 @@ namespace MelveDex.Plugin.Stripe
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Void exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.SequenceError, "Could not void the transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Void exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -140,14 +140,14 @@ namespace MelveDex.Plugin.Stripe
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Get last transaction exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.SequenceError, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Get last transaction exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -163,8 +163,8 @@ namespace MelveDex.Plugin.Stripe
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Get last raw transaction exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.SequenceError, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Get last raw transaction exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
@@ -173,7 +173,7 @@ namespace MelveDex.Plugin.Stripe
         /// </summary>
         public async Task CancelAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "CancelAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "CancelAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -182,7 +182,7 @@ namespace MelveDex.Plugin.Stripe
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Cancel exception: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Cancel exception: " + e);
             }
         }
 
@@ -190,8 +190,8 @@ namespace MelveDex.Plugin.Stripe
         {
             // The pre-auth operations skip request validation and check the response against its
             // own transaction type.
-            _pluginLogger.Log(LoggingLevel.Information, "PreAuth()");
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseRequest: " + purchaseRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "PreAuth()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseRequest: " + purchaseRequest);
             try 
             { 
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -209,15 +209,15 @@ namespace MelveDex.Plugin.Stripe
             } 
             catch (Exception e) 
             {
-                _pluginLogger.Log(LoggingLevel.Error, "PreAuth Exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.SequenceError, "Could not complete the pre-auth", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "PreAuth Exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the pre-auth", e);
             }
         }
 
         public async Task<TransactionResponse> FinalizePreAuthAsync(FinalizePreAuthRequest finalizePreAuthRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "FinalizePreAuthAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "finalizePreAuthRequest: " + finalizePreAuthRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "FinalizePreAuthAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "finalizePreAuthRequest: " + finalizePreAuthRequest);
             try 
             { 
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -235,15 +235,15 @@ namespace MelveDex.Plugin.Stripe
             } 
             catch (Exception e) 
             {
-                _pluginLogger.Log(LoggingLevel.Error, "FinalizePreAuth Exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.SequenceError, "Could not finalize the pre-auth", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "FinalizePreAuth Exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not finalize the pre-auth", e);
             }
         }
 
         public async Task<TransactionResponse> UpdatePreAuthAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "UpdatePreAuthAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseRequest: " + purchaseRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "UpdatePreAuthAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseRequest: " + purchaseRequest);
             try 
             { 
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -261,15 +261,15 @@ namespace MelveDex.Plugin.Stripe
             } 
             catch (Exception e) 
             {
-                _pluginLogger.Log(LoggingLevel.Error, "UpdatePreAuth Exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.SequenceError, "Could not update the pre-auth", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "UpdatePreAuth Exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not update the pre-auth", e);
             }
         }
 
         public async Task<TransactionResponse> CancelPreAuthAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "CancelPreAuthAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "VoidRequest: " + voidRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "CancelPreAuthAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VoidRequest: " + voidRequest);
             try 
             { 
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -287,8 +287,8 @@ namespace MelveDex.Plugin.Stripe
             } 
             catch (Exception e) 
             {
-                _pluginLogger.Log(LoggingLevel.Error, "CancelPreAuth Exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.SequenceError, "Could not cancel the pre-auth", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "CancelPreAuth Exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not cancel the pre-auth", e);
             }
         }
 
@@ -298,7 +298,7 @@ namespace MelveDex.Plugin.Stripe
         /// </summary>
         private void PublishProgressUpdate(string? message)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "PublishProgressUpdate(): Message=" + message);
+            _pluginLogger.Log(LoggingLevel.INFO, "PublishProgressUpdate(): Message=" + message);
             ProgressUpdate?.Invoke(message);
         }
     }

@@ -15,7 +15,7 @@ namespace MelveDex.Plugin.Stripe
         {
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.PluginDescription,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 Value = "[DESCRIPTION OF PLUGIN]",
                 Type = DataType.String,
@@ -26,10 +26,10 @@ namespace MelveDex.Plugin.Stripe
             });
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.PluginReleaseDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = DateTime.MinValue,
-                Type = DataType.DateTime,
+                Type = DataType.Date,
                 VerifyValue = SettingsService.ValidateDate,
                 Required = true,
                 SensitiveData = false,

@@ -41,21 +41,21 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         // interface method
         public Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(InitAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(InitAsync)}()");
 
             // log the plugin id
-            _pluginLogger.Log(LoggingLevel.Verbose, "Plugin: MelveDex.Plugin.SytaRen.GALVIVO");
+            _pluginLogger.Log(LoggingLevel.TRACE, "Plugin: MelveDex.Plugin.SytaRen.GALVIVO");
 
             try
             {
                 // Marks the plugin Connected without any contact with a terminal. The try block
                 // only guards the subscriber that this raises.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, $"Error in init: {e}");
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Error in init: {e}");
                 return Task.CompletedTask;
             }
         }
@@ -63,19 +63,19 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         // interface method
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(TerminateAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(TerminateAsync)}()");
 
             try
             {
                 // When a subscriber throws, the catch sets NotConnected again. That second call
                 // does nothing, because the field was already updated before Invoke ran.
-                OnConnectionStatusChanged(ConnectionStatus.NotConnected);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                OnConnectionStatusChanged(ConnectionStatus.NotConnected);
-                _pluginLogger.Log(LoggingLevel.Critical, $"Error in terminate: {e}");
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Error in terminate: {e}");
                 return Task.CompletedTask;
             }
         }
@@ -83,7 +83,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         // interface method
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(GetEFT)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(GetEFT)}()");
             // A new EFT is created on every call, but all of them share this instance's Dal,
             // settings and logger.
             return new EFT(_dal, _settingsService, _pluginLogger);
@@ -92,41 +92,41 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         // interface method
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(GetConnectionStatusAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(GetConnectionStatusAsync)}()");
 
             try
             {
                 // Always reports Connected. The Error path runs only when a
                 // ConnectionStatusChanged subscriber throws.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"{nameof(GetConnectionStatusAsync)}() failed: {e}");
-                OnConnectionStatusChanged(ConnectionStatus.Error);
-                return Task.Run(() => ConnectionStatus.Error);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"{nameof(GetConnectionStatusAsync)}() failed: {e}");
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
         // for gouping the plugin supported xternal accessory types
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(GetPluginFeaturesAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(GetPluginFeaturesAsync)}()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         // interface method
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetSettings()");
             return _settingsService;
         }
 
         // interface method
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(SetLogService)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(SetLogService)}()");
             // Log calls made before this point go to a logger that has no log service attached.
             _pluginLogger.SetLogService(logService);
         }
@@ -139,7 +139,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             // value, so the first call with that value raises nothing.
             if (status != _connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.Information, $"Connection status changed to: {status}");
+                _pluginLogger.Log(LoggingLevel.INFO, $"Connection status changed to: {status}");
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

@@ -95,7 +95,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         // interface method
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(PurchaseAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(PurchaseAsync)}()");
 
             // Every call goes through the same order: validate the request, build new handlers,
             // call the service, then validate the response.
@@ -112,7 +112,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
                 var response = await _eftService.PurchaseAsync(purchaseRequest, requestHandler, responseHandler);
 
                 // validate purchase response
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.PURCHASE, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Purchase, this, _pluginLogger.GetLogHandle());
 
                 return response;
             }
@@ -124,17 +124,17 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, $"Purchase exception: {e}");
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Purchase exception: {e}");
                 // Any other failure is logged and then wrapped as a GeneralException EFTException,
                 // which keeps the original exception as the inner exception.
-                throw new EFTException(EFTException.EFTErrorCode.GeneralException, "Could not complete the purchase", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
         // interface method
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(RefundAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(RefundAsync)}()");
 
             try
             {
@@ -149,7 +149,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
                 var response = await _eftService.RefundAsync(refundRequest, requestHandler, responseHandler);
 
                 // validate refund response
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.REFUND, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Refund, this, _pluginLogger.GetLogHandle());
 
                 return response;
             }
@@ -159,15 +159,15 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, $"Refund exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.GeneralException, "Could not complete the refund", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Refund exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
 
         // interface method
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(VoidAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(VoidAsync)}()");
 
             try
             {
@@ -182,7 +182,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
                 var response = await _eftService.VoidAsync(voidRequest, requestHandler, responseHandler);
 
                 // validate void response
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.VOID, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Void, this, _pluginLogger.GetLogHandle());
 
                 return response;
             }
@@ -192,15 +192,15 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, $"Void exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.GeneralException, "Could not void the transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Void exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
         // interface method
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(GetLastTransactionAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(GetLastTransactionAsync)}()");
 
             try
             {
@@ -222,15 +222,15 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, $"Get last transaction exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.GeneralException, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Get last transaction exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
         // interface method
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(GetLastRawTransactionDataAsync)}()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(GetLastRawTransactionDataAsync)}()");
 
             try
             {
@@ -254,15 +254,15 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, $"Get last raw transaction exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.GeneralException, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Get last raw transaction exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
 		}
 
         // local method
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(PublishProgressUpdate)}(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(PublishProgressUpdate)}(): Message={message}");
             ProgressUpdate?.Invoke(message);
         }
     }

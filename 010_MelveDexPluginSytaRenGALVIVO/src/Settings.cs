@@ -17,7 +17,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             // describes the plugin
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.PluginDescription,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 Value = "[DESCRIPTION OF PLUGIN]",
                 Type = DataType.String,
@@ -35,7 +35,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             // plugin release date
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.ReleaseDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = DateTime.MinValue,
                 Type = DataType.Date,

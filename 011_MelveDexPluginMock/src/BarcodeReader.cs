@@ -40,7 +40,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary> 
         public void PowerOff()
         {
-            pluginLogger.Log(LoggingLevel.Debug, "Power off barcode reader");
+            pluginLogger.Log(LoggingLevel.DEBUG, "Power off barcode reader");
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary> 
         public void PowerOn()
         {
-            pluginLogger.Log(LoggingLevel.Debug, "Power on barcode reader");
+            pluginLogger.Log(LoggingLevel.DEBUG, "Power on barcode reader");
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary> 
         public void SetMode(ScanMode mode)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "Set scan mode");
+            pluginLogger.Log(LoggingLevel.DEBUG, "Set scan mode");
             // The mode is only stored here; this reader sends no command to any hardware.
             scanMode = mode;
         }
@@ -66,7 +66,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary> 
         public void OnBarcodeScanned(string code, BarcodeType type)
         {
-            pluginLogger.Log(LoggingLevel.Trace, "OnBarcodeScanned event fired");
+            pluginLogger.Log(LoggingLevel.TRACE, "OnBarcodeScanned event fired");
             // With no subscribers, a scan is only logged and then dropped, without an error.
             BarcodeRead?.Invoke(code, type);
         }

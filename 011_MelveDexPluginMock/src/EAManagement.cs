@@ -22,7 +22,7 @@ namespace MelveDex.Plugin.Mock
         /// Read from settings on every use, so a changed delay applies from the next call. With the
         /// default of 3000, pairing waits about 6 seconds because it delays twice.
         /// </summary>
-        private int delayTime => settingsService.GetValueInt(SettingType.DelayTime);
+        private int delayTime => settingsService.GetValueInt(SettingType.DelayValue);
         internal PluginLogger PluginLogger
         {
             get
@@ -45,7 +45,7 @@ namespace MelveDex.Plugin.Mock
             CreateSettings(id);
             // Set directly so construction raises no ConnectionStatusChanged event. The first
             // InitAsync then does raise one, because Connected differs from Deactivated.
-            connectionStatus = ConnectionStatus.Deactivated;
+            connectionStatus = ConnectionStatus.UnInitialised;
         }
 
         public event PairingEventHandler PairingCodeCreated;
@@ -62,7 +62,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public async Task<bool> PairDeviceAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "PairDeviceAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "PairDeviceAsync()");
             await Task.Delay(delayTime);
 
             // The upper bound is exclusive, so codes range from 0000 to 9998. D4 pads with zeros,
@@ -71,12 +71,12 @@ namespace MelveDex.Plugin.Mock
             OnPairingCodeCreated(code);
             await Task.Delay(delayTime);
             //Do get pairing key
-            var pairResponse = this.keyValueStoreService.GetString(SettingType.MockAuthKey.ToString(), "");
+            var pairResponse = this.keyValueStoreService.GetString(SettingType.AdminKey.ToString(), "");
             // Only the presence of the stored key is logged, never its value.
-            PluginLogger.Log(LoggingLevel.Debug, "Pairing key present: " + !string.IsNullOrEmpty(pairResponse));
+            PluginLogger.Log(LoggingLevel.DEBUG, "Pairing key present: " + !string.IsNullOrEmpty(pairResponse));
             // The fixed token replaces any stored key on every pairing, and the result is always
             // true.
-            this.keyValueStoreService.AddOrUpdateString(SettingType.MockAuthKey.ToString(), "1234-abcd-test-token");
+            this.keyValueStoreService.AddOrUpdateString(SettingType.AdminKey.ToString(), "1234-abcd-test-token");
             return await Task.Run(() => { return true; });
         }
 
@@ -91,7 +91,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary> 
         public async Task<bool> UnpairDeviceAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "UnpairDeviceAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "UnpairDeviceAsync()");
             return await Task.Run(() => { return true; });
         }
 
@@ -100,7 +100,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public async Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetConnectionStatusAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetConnectionStatusAsync()");
             // Returns the last value set by OnConnectionStatusChanged, or Deactivated before any
             // change.
             return await Task.Run(() => { return connectionStatus; });
@@ -111,7 +111,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public ISettingsService GetSettingsService()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetSettings()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetSettings()");
             return settingsService;
         }
 
@@ -120,8 +120,8 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public async Task InitAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "InitAsync()");
-            OnConnectionStatusChanged(ConnectionStatus.Connected);
+            PluginLogger.Log(LoggingLevel.DEBUG, "InitAsync()");
+            OnConnectionStatusChanged(ConnectionStatus.Active);
             await Task.Delay(delayTime);
         }
 
@@ -129,8 +129,8 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public Task TerminateAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "TerminateAsync()");
-            OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+            PluginLogger.Log(LoggingLevel.DEBUG, "TerminateAsync()");
+            OnConnectionStatusChanged(ConnectionStatus.Inactive);
             // Returns a completed task because there is nothing to wait for.
             return Task.FromResult(0);
         }
@@ -140,7 +140,7 @@ namespace MelveDex.Plugin.Mock
             // subscribers only once.
             if (status != connectionStatus)
             {
-                PluginLogger.Log(LoggingLevel.Info, "Connection status changed to: " + status.ToString());
+                PluginLogger.Log(LoggingLevel.INFO, "Connection status changed to: " + status.ToString());
                 connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }
@@ -150,7 +150,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public async void EnteringBackgroundAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "EnteringBackgroundAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "EnteringBackgroundAsync()");
             await Task.Run(() => { });
 
         }
@@ -159,7 +159,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public async void EnteringForegroundAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "EnteringForegroundAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "EnteringForegroundAsync()");
             await Task.Run(() => { });
         }
 
@@ -167,7 +167,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public IEFT GetEFT()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetEFT()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetEFT()");
             return new EFT(this);
         }
 
@@ -175,7 +175,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary> 
         public IBarcodeReaderService GetBarcodeReaderService()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetBarcodeReaderService()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetBarcodeReaderService()");
             // Each call returns a new reader, so scan mode and BarcodeRead subscribers are not
             // shared between calls.
             return new BarcodeReader(PluginLogger);
@@ -183,13 +183,13 @@ namespace MelveDex.Plugin.Mock
 
         public async Task<ReaderResponse> ReadAsync(ReaderRequest readerRequest)
         {
-            PluginLogger.Log(LoggingLevel.Debug, "ReadAsync()");
-            PluginLogger.Log(LoggingLevel.Trace, "Request: "+ readerRequest.ToString());
+            PluginLogger.Log(LoggingLevel.DEBUG, "ReadAsync()");
+            PluginLogger.Log(LoggingLevel.TRACE, "Request: "+ readerRequest.ToString());
             // The response is built before the delay, so the delay only affects when the caller
             // receives it.
             var readerResponse = MockData.GetReaderResponse(readerRequest);
             await Task.Delay(delayTime);
-            PluginLogger.Log(LoggingLevel.Trace, "Response: "+ readerResponse.ToString());
+            PluginLogger.Log(LoggingLevel.TRACE, "Response: "+ readerResponse.ToString());
             return readerResponse;
         }
 
@@ -206,19 +206,19 @@ namespace MelveDex.Plugin.Mock
             settingsService = new SettingsService(new KeyValueStoreService("MelveDex.Plugin.Mock-" + id));
             keyValueStoreService = new KeyValueStoreService("MelveDex.Plugin.Mock-" + id);
 
-            settingsService.AddSetting(new Setting(SettingType.MockPluginDescription, "Plugin Description", "Mock is a test plugin and does not connect to any device. This is only for testing what responses are possible from the EFT", DataType.ReadOnly, p => true, true, false, true));
-            settingsService.AddSetting(new Setting(SettingType.MockReleaseDate, "Release date", new DateTime(2016, 1, 10), DataType.Date, SettingsService.ValidateDate, true, false, true));
+            settingsService.AddSetting(new Setting(SettingType.Description, "Plugin Description", "Mock is a test plugin and does not connect to any device. This is only for testing what responses are possible from the EFT", DataType.String, p => true, true, false, true));
+            settingsService.AddSetting(new Setting(SettingType.Released, "Release date", new DateTime(2016, 1, 10), DataType.Date, SettingsService.ValidateDate, true, false, true));
             // The delay is in milliseconds. Every mock call that waits uses this value through
             // delayTime.
-            settingsService.AddSetting(new Setting(SettingType.DelayTime, "Delay time for all mock functions in milliseconds", 3000, DataType.Number, SettingsService.ValidateInt, true, false, false));
-            settingsService.AddSetting(new Setting(SettingType.MockAnswer, "The Answer to life", "42", DataType.ReadOnly, p => true, false, false, false));
-            settingsService.AddSetting(new Setting(SettingType.MockInt1, "The Universe", 42, DataType.Number, ValidateInt, false, false, false));
-            settingsService.AddSetting(new Setting(SettingType.MockInt2, "And Everything", 42, DataType.Number, ValidatePositiveNumber, false, false, false));
+            settingsService.AddSetting(new Setting(SettingType.DelayValue, "Delay time for all mock functions in milliseconds", 3000, DataType.Int, SettingsService.ValidateInt, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.Company, "The Answer to life", "42", DataType.String, p => true, false, false, false));
+            settingsService.AddSetting(new Setting(SettingType.ThresholdLimit, "The Universe", 42, DataType.Int, ValidateInt, false, false, false));
+            settingsService.AddSetting(new Setting(SettingType.Days, "And Everything", 42, DataType.Int, ValidatePositiveNumber, false, false, false));
         }
 
         private bool ValidatePositiveNumber(object value)
         {
-            PluginLogger.Log(LoggingLevel.Debug, "Validating positive number");
+            PluginLogger.Log(LoggingLevel.DEBUG, "Validating positive number");
             // Invalid input throws rather than returning false, so true means the value passed. A
             // null value throws on ToString.
             if (!int.TryParse(value.ToString(), out int num))
@@ -235,7 +235,7 @@ namespace MelveDex.Plugin.Mock
 
         private bool ValidateInt(object value)
         {
-            PluginLogger.Log(LoggingLevel.Debug, "Validating int");
+            PluginLogger.Log(LoggingLevel.DEBUG, "Validating int");
             if (!int.TryParse(value.ToString(), out _))
             {
                 throw new ArgumentException("\"Universe\" needs to be an integer value.");
@@ -248,7 +248,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary> 
         public async Task<bool> IsPairedAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "IsPaired()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "IsPaired()");
             return await Task.Run(() =>
             {
                 return true;
@@ -259,7 +259,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public ILineItemsService GetLineItemsService()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "Get Line Item Service");
+            PluginLogger.Log(LoggingLevel.DEBUG, "Get Line Item Service");
             return new LineItemService(PluginLogger);
         }
 
@@ -267,7 +267,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public IPrinterService GetPrinterService()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetPrinterService()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetPrinterService()");
             // The cast holds because CreateSettings always assigns a SettingsService.
             return new Printer((SettingsService)settingsService, PluginLogger);
         }
@@ -277,11 +277,11 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public async Task<Dictionary<EAMProperties, string>> GetPropertiesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetPropertiesAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetPropertiesAsync()");
             return await Task.Run(() => {
                 return new Dictionary<EAMProperties, string>{
-                    {EAMProperties.CurrencyCode, "USD" },
-                    {EAMProperties.CurrencyNumberOfDecimal, "55"}
+                    {EAMProperties.Currency, "USD" },
+                    {EAMProperties.BatchNumber, "55"}
                 };
             });
         }
@@ -291,7 +291,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetPluginFeaturesAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 

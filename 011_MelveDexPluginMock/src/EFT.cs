@@ -73,7 +73,7 @@ namespace MelveDex.Plugin.Mock
         /// must be zero or more: Task.Delay treats -1 as an endless wait and throws below that. The
         /// trailing wait uses integer division, e.g. 1500 gives 750 and 1 gives 0.
         /// </summary>
-        private int delayTime => settingsService.GetValueInt(SettingType.PluginSettingMockDelayTime);
+        private int delayTime => settingsService.GetValueInt(SettingType.DelayValue);
         /// <summary>
         /// One-shot flag. The next call that checks it clears it, so one CancelAsync cancels at
         /// most one call. Calls with no check, such as reports or CreateTokenAsync, leave it set
@@ -103,15 +103,15 @@ namespace MelveDex.Plugin.Mock
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
             PublishProgressUpdate("Processing purchase request");
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(PurchaseAsync)}()");
-            eam.PluginLogger.Log(LoggingLevel.Verbose, purchaseRequest.PrettyPrint());
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(PurchaseAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.TRACE, purchaseRequest.PrettyPrint());
             canCancel = true;
             // Runs before anything is built or stored, so an exception from it leaves the last
             // transaction as it was.
             ErrorCodes.CheckAmountForExceptionHandling(purchaseRequest.AmountBreakdown.TotalAmount);
 
             PublishProgressUpdate("Processing purchase response");
-            eam.PluginLogger.Log(LoggingLevel.Debug, "Request:\n" + purchaseRequest);
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "Request:\n" + purchaseRequest);
 
             var response = MockData.GetBaseTransactionResponse(purchaseRequest);
 
@@ -119,7 +119,7 @@ namespace MelveDex.Plugin.Mock
             // transaction is replaced.
             if (purchaseRequest.TenderType == TenderType.Installments && purchaseRequest.Installments.NumberOfInstallments < 2)
             {
-                throw new EFTException(EFTException.EFTErrorCode.InternalError,
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest,
                     $"Number of installments can not be less than 2");
             }
 
@@ -151,11 +151,11 @@ namespace MelveDex.Plugin.Mock
                 response.TokenData.Id = GenerateTokenId(purchaseRequest.TokenData.Id);
             }
 
-            if (response.AuthorizationStatus.Equals(AuthorizationStatus.PendingVerification))
+            if (response.AuthorizationStatus.Equals(AuthorizationStatus.WaitingForInput))
             {
                 // A signature-pending purchase gets only a signature merchant receipt. Its
                 // customer and additional receipts stay as the base response set them.
-                if (response.ResultCode.Equals(ResultCode.SignatureRequired) ||
+                if (response.ResultCode.Equals(ResultCode.SignatureVerificationNeeded) ||
                     response.VerificationInfo.Find(x => x.VerificationType.Equals(VerificationType.Signature)) != null)
                 {
                     response.MerchantReceipt = MockData.CreateMockMerchantSignatureReceipt(purchaseRequest);
@@ -195,40 +195,40 @@ namespace MelveDex.Plugin.Mock
                 await Task.Delay(delayTime / 2);
             }
 
-            eam.PluginLogger.Log(LoggingLevel.Verbose, "Response:\n" + response);
+            eam.PluginLogger.Log(LoggingLevel.TRACE, "Response:\n" + response);
             // Stored whether cancelled or not. A later void must match this response's amount and
             // EFTTransactionId.
             lastTransactionResponse = response;
-            eam.PluginLogger.Log(LoggingLevel.Verbose, response.PrettyPrint());
+            eam.PluginLogger.Log(LoggingLevel.TRACE, response.PrettyPrint());
             return response;
         }
 
         public async Task<TransactionResponse> PurchaseOfflineAsync(PurchaseRequest purchaseRequest)
         {
             PublishProgressUpdate("Process offline purchase request");
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(PurchaseOfflineAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(PurchaseOfflineAsync)}()");
             canCancel = true;
             // Unlike PurchaseAsync, the wait comes before the amount check, so a rejected amount
             // still takes delayTime to fail.
             await Task.Delay(delayTime);
             ErrorCodes.CheckAmountForExceptionHandling(purchaseRequest.AmountBreakdown.TotalAmount);
 
-            eam.PluginLogger.Log(LoggingLevel.Debug, "Request:\n" + purchaseRequest);
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "Request:\n" + purchaseRequest);
 
             var response = MockData.GetBaseTransactionResponse(purchaseRequest);
 
             if (purchaseRequest.TenderType == TenderType.Installments && purchaseRequest.Installments.NumberOfInstallments < 2)
             {
-                throw new EFTException(EFTException.EFTErrorCode.InternalError,
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest,
                     $"Number of installments can not be less than 2");
             }
             
             // A pending offline sale gets no EFTTransactionId, transaction type or tender from
             // this method. Only a signature-required result also gets a signature merchant
             // receipt.
-            if (response.AuthorizationStatus.Equals(AuthorizationStatus.PendingVerification))
+            if (response.AuthorizationStatus.Equals(AuthorizationStatus.WaitingForInput))
             {
-                if (response.ResultCode.Equals(ResultCode.SignatureRequired))
+                if (response.ResultCode.Equals(ResultCode.SignatureVerificationNeeded))
                 {
                     response.MerchantReceipt = MockData.CreateMockMerchantSignatureReceipt(purchaseRequest);
                 }
@@ -271,7 +271,7 @@ namespace MelveDex.Plugin.Mock
             // Copied after the cancel check, so cancelled offline responses also carry the
             // requested amounts.
             response.AmountBreakdown = purchaseRequest.AmountBreakdown;
-            eam.PluginLogger.Log(LoggingLevel.Verbose, "Response:\n" + response);
+            eam.PluginLogger.Log(LoggingLevel.TRACE, "Response:\n" + response);
             lastTransactionResponse = response;
 
             return response;
@@ -280,16 +280,16 @@ namespace MelveDex.Plugin.Mock
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
             PublishProgressUpdate("Processing void request");
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(VoidAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(VoidAsync)}()");
             canCancel = true;
             await Task.Delay(delayTime);
             ErrorCodes.CheckAmountForExceptionHandling(voidRequest.AmountBreakdown.TotalAmount);
-            eam.PluginLogger.Log(LoggingLevel.Debug, "Request:\n" + voidRequest);
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "Request:\n" + voidRequest);
 
             // A void needs a stored transaction; it throws without touching state.
             if (lastTransactionResponse == null)
             {
-                eam.PluginLogger.Log(LoggingLevel.Error, "Transaction not found, please do a purchase before you do a void");
+                eam.PluginLogger.Log(LoggingLevel.ERROR, "Transaction not found, please do a purchase before you do a void");
                 throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound,
                     "Transaction not found, please do a purchase before you do a void.");
             }
@@ -322,10 +322,10 @@ namespace MelveDex.Plugin.Mock
                 // The void response replaces the purchase. A second void is matched against this
                 // response, not the original purchase.
                 lastTransactionResponse = response;
-                eam.PluginLogger.Log(LoggingLevel.Verbose, "Response:\n" + response);
+                eam.PluginLogger.Log(LoggingLevel.TRACE, "Response:\n" + response);
                 return response;
             }
-            eam.PluginLogger.Log(LoggingLevel.Error, "Last purchase transaction needs to have the same TotalAmount and EFTTransactionId as the Void Request.");
+            eam.PluginLogger.Log(LoggingLevel.ERROR, "Last purchase transaction needs to have the same TotalAmount and EFTTransactionId as the Void Request.");
             throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Last purchase transaction needs to have the same TotalAmount and EFTTransactionId as the Void Request.");
         }
 
@@ -335,11 +335,11 @@ namespace MelveDex.Plugin.Mock
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
             PublishProgressUpdate("Processing refund request");
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(RefundAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(RefundAsync)}()");
             canCancel = true;
             await Task.Delay(delayTime);
             ErrorCodes.CheckAmountForExceptionHandling(refundRequest.AmountBreakdown.TotalAmount);
-            eam.PluginLogger.Log(LoggingLevel.Debug, "Request:\n" + refundRequest);
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "Request:\n" + refundRequest);
 
             PublishProgressUpdate("Processing refund response");
             var response = MockData.GetRefundTransactionResponse(refundRequest);
@@ -359,14 +359,14 @@ namespace MelveDex.Plugin.Mock
             }
 
             lastTransactionResponse = response;
-            eam.PluginLogger.Log(LoggingLevel.Debug, "Response:\n" + response);
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "Response:\n" + response);
             return response;
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
             PublishProgressUpdate("Getting last transaction");
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(GetLastTransactionAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(GetLastTransactionAsync)}()");
             canCancel = true;
             await Task.Delay(delayTime);
             // Only returned on the cancel path; on success it is replaced by the stored
@@ -386,32 +386,32 @@ namespace MelveDex.Plugin.Mock
             canCancel = false;
             if (lastTransactionResponse != null)
             {
-                eam.PluginLogger.Log(LoggingLevel.Verbose, "Response:\n" + response);
+                eam.PluginLogger.Log(LoggingLevel.TRACE, "Response:\n" + response);
                 await Task.Delay(delayTime / 2);
             }
             else
             {
-                eam.PluginLogger.Log(LoggingLevel.Error, "Transaction not found. Only possible to get last transaction");
+                eam.PluginLogger.Log(LoggingLevel.ERROR, "Transaction not found. Only possible to get last transaction");
                 throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Transaction not found. Only possible to get last transaction");
             }
 
             // Returns the stored object itself, not a copy. Changes made by the caller alter the
             // shared last transaction.
             response = lastTransactionResponse;
-            eam.PluginLogger.Log(LoggingLevel.Debug, "Response:\n" + response);
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "Response:\n" + response);
             return response;
         }
 
         public Task<string> GetLastRawTransactionDataAsync()
         {
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(GetLastRawTransactionDataAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(GetLastRawTransactionDataAsync)}()");
             // Gives an empty string, not null, when nothing is stored.
             return Task.FromResult(lastTransactionResponse == null ? string.Empty : lastTransactionResponse.ToString());
         }
 
         public Task CancelAsync()
         {
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(CancelAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(CancelAsync)}()");
             // Only raises the flag. The running call notices it at its own check, so cancelling
             // takes effect at the end of that call's wait.
             if (canCancel)
@@ -432,7 +432,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public async Task<Signature> SignatureCapture(string displayText)
         {
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(SignatureCapture)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(SignatureCapture)}()");
 
             await Task.Delay(delayTime);
             var response = new Signature
@@ -441,7 +441,7 @@ namespace MelveDex.Plugin.Mock
                 MimeType = "image/bmp"
             };
 
-            eam.PluginLogger.Log(LoggingLevel.Debug, "Response:\n" + response);
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "Response:\n" + response);
 
             return response;
         }
@@ -452,25 +452,25 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public Task<SessionResponse> StartSessionAsync(string clientReferenceId)
         {
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(StartSessionAsync)}()");
-            return Task.FromResult(SessionResponse.NotRequired);
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(StartSessionAsync)}()");
+            return Task.FromResult(SessionResponse.Success);
         }
 
         public Task<SessionResponse> FinishSessionAsync()
         {
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(FinishSessionAsync)}()");
-            return Task.FromResult(SessionResponse.NotRequired);
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(FinishSessionAsync)}()");
+            return Task.FromResult(SessionResponse.Success);
         }
 
         public async Task<TransactionResponse> PreAuthAsync(PurchaseRequest purchaseRequest)
         {
             PublishProgressUpdate("Processing pre-auth request");
-            eam.PluginLogger.Log(LoggingLevel.Debug, "PreAuth()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "PreAuth()");
             canCancel = true;
             await Task.Delay(delayTime);
             ErrorCodes.CheckAmountForExceptionHandling(purchaseRequest.AmountBreakdown.TotalAmount);
 
-            eam.PluginLogger.Log(LoggingLevel.Debug, "Request:\n" + purchaseRequest);
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "Request:\n" + purchaseRequest);
 
             var response = MockData.GetBaseTransactionResponse(purchaseRequest);
 
@@ -481,7 +481,7 @@ namespace MelveDex.Plugin.Mock
 
             response.TransactionType = TransactionType.PreAuth;
             // Tender is always CreditCard, whatever the request says.
-            response.TenderType = TenderType.CreditCard;
+            response.TenderType = TenderType.Credit;
 
             if (IsRequestingToken(purchaseRequest.TokenData))
             {
@@ -497,7 +497,7 @@ namespace MelveDex.Plugin.Mock
                 response.EftMessage = "Process cancelled";
                 response.TransactionType = TransactionType.PreAuth;
                 response.AuthorizationStatus = AuthorizationStatus.Cancelled;
-                response.TenderType = TenderType.CreditCard;
+                response.TenderType = TenderType.Credit;
                 response.MerchantReceipt = MockData.CreateMockCancelledReceipt(purchaseRequest, ReceiptType.Merchant);
                 response.CustomerReceipt = MockData.CreateMockCancelledReceipt(purchaseRequest, ReceiptType.Customer);
                 processCancelled = false;
@@ -509,19 +509,19 @@ namespace MelveDex.Plugin.Mock
             }
 
             lastTransactionResponse = response;
-            eam.PluginLogger.Log(LoggingLevel.Verbose, "Response:\n" + response);
+            eam.PluginLogger.Log(LoggingLevel.TRACE, "Response:\n" + response);
             return response;
         }
 
         public async Task<TransactionResponse> FinalizePreAuthAsync(FinalizePreAuthRequest finalizePreAuthRequest)
         {
             PublishProgressUpdate("Processing finalize pre-authorization request");
-            eam.PluginLogger.Log(LoggingLevel.Debug, "PreAuth()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "PreAuth()");
             canCancel = true;
             await Task.Delay(delayTime);
             ErrorCodes.CheckAmountForExceptionHandling(finalizePreAuthRequest.AmountBreakdown.TotalAmount);
 
-            eam.PluginLogger.Log(LoggingLevel.Debug, "Request:\n" + finalizePreAuthRequest);
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "Request:\n" + finalizePreAuthRequest);
 
             var response = MockData.GetBaseTransactionResponse(finalizePreAuthRequest);
 
@@ -533,7 +533,7 @@ namespace MelveDex.Plugin.Mock
             response.CustomerReceipt = MockData.CreateMockCustomerReceipt(finalizePreAuthRequest);
 
             response.TransactionType = TransactionType.FinalizePreAuth;
-            response.TenderType = TenderType.CreditCard;
+            response.TenderType = TenderType.Credit;
 
             PublishProgressUpdate("Processing finalize pre-authorization response");
             await Task.Delay(delayTime);
@@ -542,7 +542,7 @@ namespace MelveDex.Plugin.Mock
                 response.EftMessage = "Process cancelled";
                 response.TransactionType = TransactionType.FinalizePreAuth;
                 response.AuthorizationStatus = AuthorizationStatus.Cancelled;
-                response.TenderType = TenderType.CreditCard;
+                response.TenderType = TenderType.Credit;
                 response.MerchantReceipt = MockData.CreateMockCancelledReceipt(finalizePreAuthRequest, ReceiptType.Merchant);
                 response.CustomerReceipt = MockData.CreateMockCancelledReceipt(finalizePreAuthRequest, ReceiptType.Customer);
                 processCancelled = false;
@@ -554,19 +554,19 @@ namespace MelveDex.Plugin.Mock
             }
 
             lastTransactionResponse = response;
-            eam.PluginLogger.Log(LoggingLevel.Verbose, "Response:\n" + response);
+            eam.PluginLogger.Log(LoggingLevel.TRACE, "Response:\n" + response);
             return response;
         }
 
         public async Task<TransactionResponse> UpdatePreAuthAsync(PurchaseRequest purchaseRequest)
         {
             PublishProgressUpdate("Processing update pre-authorization request");
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(UpdatePreAuthAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(UpdatePreAuthAsync)}()");
             canCancel = true;
             await Task.Delay(delayTime);
             ErrorCodes.CheckAmountForExceptionHandling(purchaseRequest.AmountBreakdown.TotalAmount);
 
-            eam.PluginLogger.Log(LoggingLevel.Debug, "Request:\n" + purchaseRequest);
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "Request:\n" + purchaseRequest);
 
             var response = MockData.GetBaseTransactionResponse(purchaseRequest);
 
@@ -576,7 +576,7 @@ namespace MelveDex.Plugin.Mock
             response.CustomerReceipt = MockData.CreateMockCustomerReceipt(purchaseRequest);
 
             response.TransactionType = TransactionType.UpdatePreAuth;
-            response.TenderType = TenderType.CreditCard;
+            response.TenderType = TenderType.Credit;
 
             PublishProgressUpdate("Processing update pre-authorization response");
             await Task.Delay(delayTime);
@@ -585,7 +585,7 @@ namespace MelveDex.Plugin.Mock
                 response.EftMessage = "Process cancelled";
                 response.TransactionType = TransactionType.UpdatePreAuth;
                 response.AuthorizationStatus = AuthorizationStatus.Cancelled;
-                response.TenderType = TenderType.CreditCard;
+                response.TenderType = TenderType.Credit;
                 response.MerchantReceipt = MockData.CreateMockCancelledReceipt(purchaseRequest, ReceiptType.Merchant);
                 response.CustomerReceipt = MockData.CreateMockCancelledReceipt(purchaseRequest, ReceiptType.Customer);
                 processCancelled = false;
@@ -597,19 +597,19 @@ namespace MelveDex.Plugin.Mock
             }
 
             lastTransactionResponse = response;
-            eam.PluginLogger.Log(LoggingLevel.Verbose, "Response:\n" + response);
+            eam.PluginLogger.Log(LoggingLevel.TRACE, "Response:\n" + response);
             return response;
         }
 
         public async Task<TransactionResponse> CancelPreAuthAsync(VoidRequest voidRequest)
         {
             PublishProgressUpdate("Processing cancel pre-authorization request");
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(CancelPreAuthAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(CancelPreAuthAsync)}()");
             canCancel = true;
             await Task.Delay(delayTime);
             ErrorCodes.CheckAmountForExceptionHandling(voidRequest.AmountBreakdown.TotalAmount);
 
-            eam.PluginLogger.Log(LoggingLevel.Debug, "Request:\n" + voidRequest);
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "Request:\n" + voidRequest);
 
             var response = MockData.GetBaseTransactionResponse(voidRequest);
 
@@ -627,7 +627,7 @@ namespace MelveDex.Plugin.Mock
             {
                 response.EftMessage = "Process cancelled";
                 response.AuthorizationStatus = AuthorizationStatus.Cancelled;
-                response.TenderType = TenderType.CreditCard;
+                response.TenderType = TenderType.Credit;
                 response.MerchantReceipt = MockData.CreateMockCancelledReceipt(voidRequest, ReceiptType.Merchant);
                 response.CustomerReceipt = MockData.CreateMockCancelledReceipt(voidRequest, ReceiptType.Customer);
                 processCancelled = false;
@@ -639,7 +639,7 @@ namespace MelveDex.Plugin.Mock
             }
 
             lastTransactionResponse = response;
-            eam.PluginLogger.Log(LoggingLevel.Verbose, "Response:\n" + response);
+            eam.PluginLogger.Log(LoggingLevel.TRACE, "Response:\n" + response);
             return response;
         }
 
@@ -650,9 +650,9 @@ namespace MelveDex.Plugin.Mock
             // blocks.
             try
             {
-                eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(VerifyAsync)}()");
-                eam.PluginLogger.Log(LoggingLevel.Verbose, "VerificationList: [" + string.Join(",", verificationList) + "]");
-                eam.PluginLogger.Log(LoggingLevel.Verbose, $"TransactionIdentification: {ids}");
+                eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(VerifyAsync)}()");
+                eam.PluginLogger.Log(LoggingLevel.TRACE, "VerificationList: [" + string.Join(",", verificationList) + "]");
+                eam.PluginLogger.Log(LoggingLevel.TRACE, $"TransactionIdentification: {ids}");
 
                 return Task.Run(() =>
                 {
@@ -661,14 +661,14 @@ namespace MelveDex.Plugin.Mock
                     // An empty list is rejected as well as a missing one.
                     if (verificationList == null || verificationList.Count <= 0)
                     {
-                        eam.PluginLogger.Log(LoggingLevel.Error, "Error in VerifyAsync: Empty VerificationList.");
-                        throw new EFTException(EFTException.EFTErrorCode.InternalError, "Error in VerifyAsync: Empty VerificationList.");
+                        eam.PluginLogger.Log(LoggingLevel.ERROR, "Error in VerifyAsync: Empty VerificationList.");
+                        throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Error in VerifyAsync: Empty VerificationList.");
                     }
 
                     if (ids == null)
                     {
-                        eam.PluginLogger.Log(LoggingLevel.Error, "Error in VerifyAsync: Empty TransactionIdentification.");
-                        throw new EFTException(EFTException.EFTErrorCode.InternalError, "Error in VerifyAsync: Empty TransactionIdentification.");
+                        eam.PluginLogger.Log(LoggingLevel.ERROR, "Error in VerifyAsync: Empty TransactionIdentification.");
+                        throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Error in VerifyAsync: Empty TransactionIdentification.");
                     }
 
                     // A missing transaction is reported as a response with ResultCode Unknown, not
@@ -677,11 +677,11 @@ namespace MelveDex.Plugin.Mock
                     {
                         var lostResponse = new TransactionResponse
                         {
-                            ResultCode = ResultCode.Unknown,
+                            ResultCode = ResultCode.Error,
                             EftMessage =
                                 "Last Mock transaction was lost. Please make a new transaction."
                         };
-                        eam.PluginLogger.Log(LoggingLevel.Verbose, lostResponse.ToString());
+                        eam.PluginLogger.Log(LoggingLevel.TRACE, lostResponse.ToString());
                         return lostResponse;
                     }
 
@@ -689,8 +689,8 @@ namespace MelveDex.Plugin.Mock
                     // can be verified.
                     if (lastTransactionResponse.Ids.TransactionId != ids.TransactionId)
                     {
-                        eam.PluginLogger.Log(LoggingLevel.Error, "Error in VerifyAsync: TransactionIdentification.TransactionId does not match last transaction. Only last transaction can be verified.");
-                        throw new EFTException(EFTException.EFTErrorCode.InternalError, "Error in VerifyAsync: TransactionIdentification.TransactionId does not match last transaction.");
+                        eam.PluginLogger.Log(LoggingLevel.ERROR, "Error in VerifyAsync: TransactionIdentification.TransactionId does not match last transaction. Only last transaction can be verified.");
+                        throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Error in VerifyAsync: TransactionIdentification.TransactionId does not match last transaction.");
                     }
 
                     // Same object as the stored transaction, so every change below edits it in
@@ -700,8 +700,8 @@ namespace MelveDex.Plugin.Mock
                     response.Ids = ids;
                     // Starts as authorized. Any failed check below turns it to Declined, and
                     // nothing in the loop turns it back.
-                    response.AuthorizationStatus = AuthorizationStatus.Authorized;
-                    response.ResultCode = ResultCode.Ok;
+                    response.AuthorizationStatus = AuthorizationStatus.Approved;
+                    response.ResultCode = ResultCode.Success;
                     response.VerificationInfo = new List<Verification>();
                     response.TransactionType = lastTransactionResponse.TransactionType;
                     // Checks run in list order and each sets EftMessage, so the last one that
@@ -728,7 +728,7 @@ namespace MelveDex.Plugin.Mock
                                 response.EftMessage = "Transaction declined due to signature rejected.";
                             }
                         }
-                        else if (verification.VerificationType == VerificationType.CardNumber)
+                        else if (verification.VerificationType == VerificationType.CardData)
                         {
                             // Compares with the last four characters, e.g. "455262******0000"
                             // expects "0000". A card number that is empty or shorter than four
@@ -741,9 +741,9 @@ namespace MelveDex.Plugin.Mock
                                 response.EftMessage = "Transaction declined due to CardNumber verification mismatch.";
                             }
                         }
-                        else if (verification.VerificationType == VerificationType.FreebieSelect)
+                        else if (verification.VerificationType == VerificationType.SingleSelection)
                         {
-                            eam.PluginLogger.Log(LoggingLevel.Verbose, $"Verification: {verification}");
+                            eam.PluginLogger.Log(LoggingLevel.TRACE, $"Verification: {verification}");
                             try
                             {
                                 // A value that is not an integer makes int.Parse throw. It is
@@ -752,7 +752,7 @@ namespace MelveDex.Plugin.Mock
                             }
                             catch (Exception e)
                             {
-                                eam.PluginLogger.Log(LoggingLevel.Error, $"Could not complete single selection: {e}");
+                                eam.PluginLogger.Log(LoggingLevel.ERROR, $"Could not complete single selection: {e}");
                                 throw;
                             }
                         }
@@ -763,7 +763,7 @@ namespace MelveDex.Plugin.Mock
                     Task.Delay(delayTime).Wait();
 
                     lastTransactionResponse = response;
-                    eam.PluginLogger.Log(LoggingLevel.Verbose, "Response:\n" + response);
+                    eam.PluginLogger.Log(LoggingLevel.TRACE, "Response:\n" + response);
                     return response;
                 });
             }
@@ -771,7 +771,7 @@ namespace MelveDex.Plugin.Mock
             { throw; }
             catch (Exception ex)
             {
-                eam.PluginLogger.Log(LoggingLevel.Error, "Exception in VerifyAsync(): " + ex.Message);
+                eam.PluginLogger.Log(LoggingLevel.ERROR, "Exception in VerifyAsync(): " + ex.Message);
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, ex.Message);
             }
         }
@@ -779,7 +779,7 @@ namespace MelveDex.Plugin.Mock
         public async Task<TransactionResponse> VerifySignatureAsync(bool signatureConfirmation)
         {
             PublishProgressUpdate("Processing signature verification request");
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(VerifySignatureAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(VerifySignatureAsync)}()");
             canCancel = true;
             await Task.Delay(delayTime);
             // Canned fallback used only when nothing is stored. It carries no amounts.
@@ -798,10 +798,10 @@ namespace MelveDex.Plugin.Mock
                     PAR = "1234567890"
                 },
                 AmountBreakdown = null,
-                AuthorizationStatus = AuthorizationStatus.Authorized,
+                AuthorizationStatus = AuthorizationStatus.Approved,
                 VerificationMethod = EFTVerificationMethod.Signature,
-                ResultCode = ResultCode.Ok,
-                TenderType = TenderType.CreditCard,
+                ResultCode = ResultCode.Success,
+                TenderType = TenderType.Credit,
                 TransactionType = TransactionType.Purchase
             };
 
@@ -829,14 +829,14 @@ namespace MelveDex.Plugin.Mock
             }
 
             lastTransactionResponse = response;
-            eam.PluginLogger.Log(LoggingLevel.Verbose, "Response:\n" + response);
+            eam.PluginLogger.Log(LoggingLevel.TRACE, "Response:\n" + response);
             return response;
         }
 
         public async Task<TransactionResponse> ConfirmVoiceAuthenticationAsync(string authorisationNumber)
         {
             PublishProgressUpdate("Processing voice authentication request");
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(ConfirmVoiceAuthenticationAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(ConfirmVoiceAuthenticationAsync)}()");
             canCancel = true;
             await Task.Delay(delayTime);
             var response = new TransactionResponse
@@ -853,10 +853,10 @@ namespace MelveDex.Plugin.Mock
                     CardIssuer = "American Express",
                     PAR = "1234567890"
                 },
-                AuthorizationStatus = AuthorizationStatus.Authorized,
-                VerificationMethod = EFTVerificationMethod.VoiceAuthorization,
-                ResultCode = ResultCode.Ok,
-                TenderType = TenderType.CreditCard,
+                AuthorizationStatus = AuthorizationStatus.Approved,
+                VerificationMethod = EFTVerificationMethod.VoiceAuthentication,
+                ResultCode = ResultCode.Success,
+                TenderType = TenderType.Credit,
                 TransactionType = TransactionType.Purchase,
                 EftMessage = "AuthCode: " + authorisationNumber
             };
@@ -865,7 +865,7 @@ namespace MelveDex.Plugin.Mock
             if (lastTransactionResponse != null)
             {
                 response = lastTransactionResponse;
-                response.VerificationMethod = EFTVerificationMethod.VoiceAuthorization;
+                response.VerificationMethod = EFTVerificationMethod.VoiceAuthentication;
                 response.EftMessage = "AuthCode: " + authorisationNumber;
             }
 
@@ -886,14 +886,14 @@ namespace MelveDex.Plugin.Mock
             }
 
             lastTransactionResponse = response;
-            eam.PluginLogger.Log(LoggingLevel.Verbose, "Response:\n" + response);
+            eam.PluginLogger.Log(LoggingLevel.TRACE, "Response:\n" + response);
             return response;
         }
 
         public async Task<TransactionResponse> ConfirmAmountAsync(AmountBreakdown amountBreakdown)
         {
             PublishProgressUpdate("Processing amount confirmation request");
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(ConfirmAmountAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(ConfirmAmountAsync)}()");
             canCancel = true;
             await Task.Delay(delayTime);
             // amountBreakdown must be non-null because the canned response reads its cashback
@@ -913,10 +913,10 @@ namespace MelveDex.Plugin.Mock
                     PAR = "1234567890"
                 },
                 AmountBreakdown = null,
-                AuthorizationStatus = AuthorizationStatus.Authorized,
-                VerificationMethod = EFTVerificationMethod.AmountConfirmation,
-                ResultCode = ResultCode.Ok,
-                TenderType = TenderType.CreditCard,
+                AuthorizationStatus = AuthorizationStatus.Approved,
+                VerificationMethod = EFTVerificationMethod.None,
+                ResultCode = ResultCode.Success,
+                TenderType = TenderType.Credit,
                 TransactionType = TransactionType.Purchase,
                 EftMessage = "Cashback Amount: " + amountBreakdown.CashbackAmount
             };
@@ -946,14 +946,14 @@ namespace MelveDex.Plugin.Mock
             }
 
             lastTransactionResponse = response;
-            eam.PluginLogger.Log(LoggingLevel.Verbose, "Response:\n" + response);
+            eam.PluginLogger.Log(LoggingLevel.TRACE, "Response:\n" + response);
             return response;
         }
 
         public async Task<ReportResponse> XReportAsync()
         {
             PublishProgressUpdate("Processing X report");
-            eam.PluginLogger.Log(LoggingLevel.Debug, "GetXReportAsync()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "GetXReportAsync()");
             // Reports have no cancel check and are never stored as the last transaction.
             var report = new ReportResponse()
             {
@@ -965,14 +965,14 @@ namespace MelveDex.Plugin.Mock
             };
             report.Receipt.Lines.Add(x);
             await Task.Delay(delayTime);
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"GetXReportAsync() {report}");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"GetXReportAsync() {report}");
             return report;
         }
 
         public async Task<ReportResponse> ZReportAsync()
         {
             PublishProgressUpdate("Processing Z report");
-            eam.PluginLogger.Log(LoggingLevel.Debug, "GetZReportAsync()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "GetZReportAsync()");
             var report = new ReportResponse()
             {
                 Receipt = new Receipt(ReceiptType.ZReport)
@@ -984,13 +984,13 @@ namespace MelveDex.Plugin.Mock
             report.Receipt.Lines.Add(x);
             await Task.Delay(delayTime);
 
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"GetZReportAsync() {report}");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"GetZReportAsync() {report}");
             return report;
         }
 
         public IGiftCardService GetGiftCardService()
         {
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(GetGiftCardService)}");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(GetGiftCardService)}");
             // Passes the delay value current at this moment. Later settings changes do not reach
             // that gift card service.
             return new GiftCard(delayTime, eam.PluginLogger);
@@ -998,16 +998,16 @@ namespace MelveDex.Plugin.Mock
 
         public Task<TransactionResponse> GetTransactionAsync(TransactionIdentification transactionIdentification)
         {
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(GetTransactionAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(GetTransactionAsync)}()");
             // transactionIdentification must be non-null. It is only logged: the stored
             // transaction, or null, is returned whatever ID is asked for.
-            eam.PluginLogger.Log(LoggingLevel.Debug, transactionIdentification.ToString());
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, transactionIdentification.ToString());
             return Task.Run(() => lastTransactionResponse);
         }
 
         public Task<string> GetRawTransactionAsync(TransactionIdentification transactionIdentification)
         {
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(GetRawTransactionAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(GetRawTransactionAsync)}()");
 
             // Gives an empty string, not null, when nothing is stored.
             if (lastTransactionResponse == null)
@@ -1020,7 +1020,7 @@ namespace MelveDex.Plugin.Mock
 
         public Task<Dictionary<string, string>> GetCardData()
         {
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(GetCardData)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(GetCardData)}()");
 
             // A new dictionary on every call with fixed values, so callers may modify it.
             var cardData = new Dictionary<string, string>();
@@ -1033,7 +1033,7 @@ namespace MelveDex.Plugin.Mock
 
         public Task<CardReadDetails> GetCardDetails(Notification notification)
         {
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(GetCardDetails)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(GetCardDetails)}()");
 
             var cardData = new Dictionary<string, string>();
             cardData.Add("CardName", "MasterCard");
@@ -1057,11 +1057,11 @@ namespace MelveDex.Plugin.Mock
         {
             // Not async, so a missing transaction throws directly to the caller before any task
             // exists. The cardData argument is not used.
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(VerifyCardDataAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(VerifyCardDataAsync)}()");
 
             if (lastTransactionResponse == null)
             {
-                eam.PluginLogger.Log(LoggingLevel.Error, "Last transaction is null, VerifyCardData does not work without doing a purchase first.");
+                eam.PluginLogger.Log(LoggingLevel.ERROR, "Last transaction is null, VerifyCardData does not work without doing a purchase first.");
                 throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Last transaction is null, this function does not work without doing a purchase first.");
             }
 
@@ -1076,8 +1076,8 @@ namespace MelveDex.Plugin.Mock
 
         public async Task<TransactionResponse> CreateTokenAsync(TokenRequest tokenRequest)
         {
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(CreateTokenAsync)}()");
-            eam.PluginLogger.Log(LoggingLevel.Verbose, tokenRequest.ToString());
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(CreateTokenAsync)}()");
+            eam.PluginLogger.Log(LoggingLevel.TRACE, tokenRequest.ToString());
             PublishProgressUpdate("Processing create token request");
             // The delay runs before validation, so invalid requests take delayTime to fail. This
             // call has no cancel window.
@@ -1085,14 +1085,14 @@ namespace MelveDex.Plugin.Mock
 
             if (tokenRequest.TokenData.Initiator == Initiator.Unknown)
             {
-                eam.PluginLogger.Log(LoggingLevel.Error, "Initiator cannot be Unknown");
-                throw new EFTException(EFTException.EFTErrorCode.InvalidArgument, "Initiator cannot be Unknown");
+                eam.PluginLogger.Log(LoggingLevel.ERROR, "Initiator cannot be Unknown");
+                throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "Initiator cannot be Unknown");
             }
 
             if (tokenRequest.TokenData.InitiatorReason == Domain.EFT.Token.Enums.InitiatorReason.Unknown)
             {
-                eam.PluginLogger.Log(LoggingLevel.Error, "InitiatorReason cannot be Unknown");
-                throw new EFTException(EFTException.EFTErrorCode.InvalidArgument, "InitiatorReason cannot be Unknown");
+                eam.PluginLogger.Log(LoggingLevel.ERROR, "InitiatorReason cannot be Unknown");
+                throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "InitiatorReason cannot be Unknown");
             }
 
             // Only the token data, amounts and transaction ID reach the base response builder.
@@ -1101,7 +1101,7 @@ namespace MelveDex.Plugin.Mock
             response.TokenData.Value = GenerateTokenValue(tokenRequest.TokenData.Value);
             response.TokenData.Id = GenerateTokenId(tokenRequest.TokenData.Id);
 
-            eam.PluginLogger.Log(LoggingLevel.Verbose, "Response:\n" + response);
+            eam.PluginLogger.Log(LoggingLevel.TRACE, "Response:\n" + response);
             // Replaces the last transaction, so a following void or verify is matched against this
             // token response.
             lastTransactionResponse = response;

@@ -21,55 +21,55 @@ namespace MelveDex.Plugin.Mock {
       switch (amount) {
         // EFT Exceptions
         case 101.01m:
-          throw new EFTException(GeneralError, $"EFTException thrown for amount {amount}");
+          throw new EFTException(InvalidOperation, $"EFTException thrown for amount {amount}");
         case 101.02m:
           // This is the only case that carries an inner ArgumentException, named with
           // ParamName.Amount.
-          throw new EFTException(InvalidArgument, $"EFTException thrown for amount {amount}", new ArgumentException("Amount exception thrown", ParamName.Amount.ToString()));
+          throw new EFTException(RequestArgumentError, $"EFTException thrown for amount {amount}", new ArgumentException("Amount exception thrown", ParamName.TotalAmount.ToString()));
         case 101.03m:
-          throw new EFTException(DeviceNotConnected, $"EFTException thrown for amount {amount}");
+          throw new EFTException(HostConnection, $"EFTException thrown for amount {amount}");
         case 101.04m:
-          throw new EFTException(DeviceBusy, $"EFTException thrown for amount {amount}");
+          throw new EFTException(SessionAlreadyStarted, $"EFTException thrown for amount {amount}");
         case 101.05m:
           throw new EFTException(Timeout, $"EFTException thrown for amount {amount}");
         case 101.06m:
-          throw new EFTException(Cancelled, $"EFTException thrown for amount {amount}");
+          throw new EFTException(UnableToProcessRequest, $"EFTException thrown for amount {amount}");
         case 101.07m:
           // Unlike 101.02, this throws the EFTArgumentException type itself instead of wrapping an
           // inner exception.
-          throw new EFTArgumentException(InvalidArgument, ParamName.Amount, $"ArgumentException thrown for amount {amount}");
+          throw new EFTArgumentException(RequestArgumentError, ParamName.TotalAmount, $"ArgumentException thrown for amount {amount}");
         case 101.08m:
-          throw new EFTException(MissingArgument, $"ArgumentException thrown for amount {amount}");
+          throw new EFTException(DataMissing, $"ArgumentException thrown for amount {amount}");
         case 101.09m:
-          throw new EFTException(OutOfRange, $"ArgumentException thrown for amount {amount}");
+          throw new EFTException(UnexpectedDataReceived, $"ArgumentException thrown for amount {amount}");
         case 101.10m:
-          throw new EFTException(InvalidFormat, $"ArgumentException thrown for amount {amount}");
+          throw new EFTException(CorruptedDataReceived, $"ArgumentException thrown for amount {amount}");
 
       // EA Exceptions
         case 102.01m:
-          throw new EAException(EAErrorUnknown, $"EAException thrown for amount {amount}");
+          throw new EAException(UnknownEAManagementType, $"EAException thrown for amount {amount}");
         case 102.02m:
-          throw new EAException(EADeviceNotFound, $"EAException thrown for amount {amount}");
+          throw new EAException(TerminalNotFound, $"EAException thrown for amount {amount}");
         case 102.03m:
-          throw new EAException(EAErrorLineItemNotFound, $"EAException thrown for amount {amount}");
+          throw new EAException(MissingInformation, $"EAException thrown for amount {amount}");
         case 102.04m:
-          throw new EAException(EAErrorLineItemCountLow, $"EAException thrown for amount {amount}");
+          throw new EAException(DeviceIsBusy, $"EAException thrown for amount {amount}");
         case 102.05m:
-          throw new EAException(EAErrorLineItemReadOnly, $"EAException thrown for amount {amount}");
+          throw new EAException(CouldNotParseData, $"EAException thrown for amount {amount}");
         case 102.06m:
-          throw new EAException(EAErrorPaymentAmountNonDue, $"EAException thrown for amount {amount}");
+          throw new EAException(FailedToConnect, $"EAException thrown for amount {amount}");
         case 102.07m:
-          throw new EAException(EAErrorPaymentAmountOver, $"EAException thrown for amount {amount}");
+          throw new EAException(Authentication, $"EAException thrown for amount {amount}");
         case 102.08m:
-          throw new EAException(EAErrorPaymentAmountUnder, $"EAException thrown for amount {amount}");
+          throw new EAException(CommunicationFailure, $"EAException thrown for amount {amount}");
         case 102.09m:
-          throw new EAException(EAErrorDeviceReportedError, $"EAException thrown for amount {amount}");
+          throw new EAException(CouldNotConnectWithHostThroughTerminal, $"EAException thrown for amount {amount}");
         case 102.10m:
-          throw new EAException(EAErrorTransactionInProgress, $"EAException thrown for amount {amount}");
+          throw new EAException(SessionInProgress, $"EAException thrown for amount {amount}");
         case 102.11m:
-          throw new EAException(EAErrorMaxWheelDropPayments, $"EAException thrown for amount {amount}");
+          throw new EAException(PairingCodeMismatch, $"EAException thrown for amount {amount}");
         case 102.12m:
-          throw new EAException(EAErrorTenderNotActive, $"EAException thrown for amount {amount}");
+          throw new EAException(ConfigurationError, $"EAException thrown for amount {amount}");
       // Ok for everything else
         default:
           break;

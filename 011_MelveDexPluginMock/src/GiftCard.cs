@@ -32,12 +32,12 @@ namespace MelveDex.Plugin.Mock {
     /// built after the await.
     /// </summary>
     public async Task<Domain.GiftCardResponse> ActivateAsync(Domain.GiftCardRequest giftCardRequest) {
-      this.pluginLogger.Log(LoggingLevel.Verbose, "Activate gift card");
+      this.pluginLogger.Log(LoggingLevel.TRACE, "Activate gift card");
       await Task.Delay(this.delayTime);
       var response = new Domain.GiftCardResponse {
         GiftCardMessage = "CAPTURED",
-        ProcessResult = Domain.GiftCardResultCode.Successful,
-        ResultCode = Domain.ResultCode.Successful,
+        ProcessResult = Domain.GiftCardResultCode.Approved,
+        ResultCode = Domain.ResultCode.Success,
         ProcessId = "19",
         PWCTransactionId = "269230",
         GiftCardTransactionId = "141",
@@ -55,12 +55,12 @@ namespace MelveDex.Plugin.Mock {
     /// fixed 5.00 balance from BalanceInquiryAsync.
     /// </summary>
     public async Task<Domain.GiftCardResponse> AddValueAsync(Domain.GiftCardRequest giftCardRequest) {
-      this.pluginLogger.Log(LoggingLevel.Verbose, "Add value to gift card");
+      this.pluginLogger.Log(LoggingLevel.TRACE, "Add value to gift card");
       await Task.Delay(this.delayTime);
       var response = new Domain.GiftCardResponse {
         GiftCardMessage = "TRANSACTION APPROVED",
-        ProcessResult = Domain.GiftCardResultCode.Successful,
-        ResultCode = Domain.ResultCode.Successful,
+        ProcessResult = Domain.GiftCardResultCode.Approved,
+        ResultCode = Domain.ResultCode.Success,
         ProcessId = "19",
         PWCTransactionId = "269230",
         GiftCardTransactionId = "141",
@@ -78,12 +78,12 @@ namespace MelveDex.Plugin.Mock {
     /// only CurrencyCode is read from the request, so AmountBreakdown must still be non-null.
     /// </summary>
     public async Task<Domain.GiftCardResponse> BalanceInquiryAsync(Domain.GiftCardRequest giftCardRequest) {
-      this.pluginLogger.Log(LoggingLevel.Verbose, "Check balance on gift card");
+      this.pluginLogger.Log(LoggingLevel.TRACE, "Check balance on gift card");
       await Task.Delay(this.delayTime);
       var response = new Domain.GiftCardResponse {
         GiftCardMessage = "COMPLETED",
-        ProcessResult = Domain.GiftCardResultCode.InProgress,
-        ResultCode = Domain.ResultCode.Successful,
+        ProcessResult = Domain.GiftCardResultCode.Completed,
+        ResultCode = Domain.ResultCode.Success,
         ProcessId = "19",
         PWCTransactionId = "269230",
         GiftCardTransactionId = "141",
@@ -100,12 +100,12 @@ namespace MelveDex.Plugin.Mock {
     /// taken from it.
     /// </summary>
     public async Task<Domain.GiftCardResponse> CloseCardAsync(Domain.GiftCardRequest giftCardRequest) {
-      this.pluginLogger.Log(LoggingLevel.Verbose, "Close gift card");
+      this.pluginLogger.Log(LoggingLevel.TRACE, "Close gift card");
       await Task.Delay(this.delayTime);
       var response = new Domain.GiftCardResponse {
         GiftCardMessage = "TRANSACTION APPROVED",
-        ProcessResult = Domain.GiftCardResultCode.Closed,
-        ResultCode = Domain.ResultCode.Successful,
+        ProcessResult = Domain.GiftCardResultCode.Captured,
+        ResultCode = Domain.ResultCode.Success,
         ProcessId = "19",
         PWCTransactionId = "269230",
         GiftCardTransactionId = "141",
@@ -122,12 +122,12 @@ namespace MelveDex.Plugin.Mock {
     /// Returns NotActive with a Successful ResultCode, and both amounts are fixed at 5.00.
     /// </summary>
     public async Task<Domain.GiftCardResponse> DeactivateAsync(Domain.GiftCardRequest giftCardRequest) {
-      this.pluginLogger.Log(LoggingLevel.Verbose, "Deactivate gift card");
+      this.pluginLogger.Log(LoggingLevel.TRACE, "Deactivate gift card");
       await Task.Delay(this.delayTime);
       var response = new Domain.GiftCardResponse {
         GiftCardMessage = "DEACTIVATED",
-        ProcessResult = Domain.GiftCardResultCode.NotActive,
-        ResultCode = Domain.ResultCode.Successful,
+        ProcessResult = Domain.GiftCardResultCode.Voided,
+        ResultCode = Domain.ResultCode.Success,
         ProcessId = "19",
         PWCTransactionId = "269230",
         GiftCardTransactionId = "141",
@@ -145,12 +145,12 @@ namespace MelveDex.Plugin.Mock {
     /// unset.
     /// </summary>
     public async Task<Domain.GiftCardResponse> InitializeAsync(Domain.GiftCardRequest giftCardRequest) {
-      this.pluginLogger.Log(LoggingLevel.Verbose, "Initialize gift card");
+      this.pluginLogger.Log(LoggingLevel.TRACE, "Initialize gift card");
       await Task.Delay(this.delayTime);
       var response = new Domain.GiftCardResponse {
         GiftCardMessage = "INITIALIZED",
-        ProcessResult = Domain.GiftCardResultCode.InProgress,
-        ResultCode = Domain.ResultCode.Successful,
+        ProcessResult = Domain.GiftCardResultCode.Completed,
+        ResultCode = Domain.ResultCode.Success,
         ProcessId = "19",
         PWCTransactionId = "269230",
         GiftCardTransactionId = "141",
@@ -165,23 +165,23 @@ namespace MelveDex.Plugin.Mock {
     /// returning a faulted task.
     /// </summary>
     public Task<Domain.GiftCardResponse> ActivateAsync(decimal amount) {
-      throw new Domain.EFTException(ObsoleteApi, "Function is obsolete. Please use ActivateAsync(GiftCardRequest)");
+      throw new Domain.EFTException(UnsupportedOperation, "Function is obsolete. Please use ActivateAsync(GiftCardRequest)");
     }
 
     public Task<Domain.GiftCardResponse> AddValueAsync(decimal amount) {
-      throw new Domain.EFTException(ObsoleteApi, "Function is obsolete. Please use AddValueAsync(GiftCardRequest)");
+      throw new Domain.EFTException(UnsupportedOperation, "Function is obsolete. Please use AddValueAsync(GiftCardRequest)");
     }
 
     public Task<Domain.GiftCardResponse> BalanceInquiryAsync() {
-      throw new Domain.EFTException(ObsoleteApi, "Function is obsolete. Please use BalanceInquiryAsync(GiftCardRequest)");
+      throw new Domain.EFTException(UnsupportedOperation, "Function is obsolete. Please use BalanceInquiryAsync(GiftCardRequest)");
     }
 
     public Task<Domain.GiftCardResponse> CloseCardAsync() {
-      throw new Domain.EFTException(ObsoleteApi, "Function is obsolete. Please use CloseCardAsync(GiftCardRequest)");
+      throw new Domain.EFTException(UnsupportedOperation, "Function is obsolete. Please use CloseCardAsync(GiftCardRequest)");
     }
 
     public Task<Domain.GiftCardResponse> DeactivateAsync() {
-      throw new Domain.EFTException(ObsoleteApi, "Function is obsolete. Please use DeactivateAsync(GiftCardRequest)");
+      throw new Domain.EFTException(UnsupportedOperation, "Function is obsolete. Please use DeactivateAsync(GiftCardRequest)");
     }
     #endregion
 

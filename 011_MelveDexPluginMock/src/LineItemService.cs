@@ -24,33 +24,33 @@ namespace MelveDex.Plugin.Mock {
     }
 
     public async Task<Domain.LineItemResult> AddLineItems(Domain.AddLineItemRequest request) {
-      this.pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(LineItemService)}.{nameof(AddLineItems)}");
+      this.pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(LineItemService)}.{nameof(AddLineItems)}");
       await Task.Delay(this.delayTime);
-      return Domain.LineItemResult.Approved;
+      return Domain.LineItemResult.Success;
     }
 
     public async Task<Domain.LineItemResult> RemoveAllLineItems() {
-      this.pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(LineItemService)}.{nameof(RemoveAllLineItems)}");
+      this.pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(LineItemService)}.{nameof(RemoveAllLineItems)}");
       await Task.Delay(this.delayTime);
-      return Domain.LineItemResult.Approved;
+      return Domain.LineItemResult.Success;
     }
 
     public async Task<Domain.LineItemResult> RemoveLineItem(Domain.RemoveLineItemRequest request) {
-      this.pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(LineItemService)}.{nameof(RemoveLineItem)}");
+      this.pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(LineItemService)}.{nameof(RemoveLineItem)}");
       await Task.Delay(this.delayTime);
-      return Domain.LineItemResult.Approved;
+      return Domain.LineItemResult.Success;
     }
 
     public async Task<Domain.LineItemResult> ShowLineItemScreen() {
-      this.pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(LineItemService)}.{nameof(ShowLineItemScreen)}");
+      this.pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(LineItemService)}.{nameof(ShowLineItemScreen)}");
       await Task.Delay(this.delayTime);
-      return Domain.LineItemResult.Approved;
+      return Domain.LineItemResult.Success;
     }
 
     public async Task<Domain.LineItemResult> UpdateLineItem(Domain.UpdateLineItemRequest request) {
-      this.pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(LineItemService)}.{nameof(UpdateLineItem)}");
+      this.pluginLogger.Log(LoggingLevel.TRACE, $"{nameof(LineItemService)}.{nameof(UpdateLineItem)}");
       await Task.Delay(this.delayTime);
-      return Domain.LineItemResult.Approved;
+      return Domain.LineItemResult.Success;
     }
   }
 }

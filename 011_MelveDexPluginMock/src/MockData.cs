@@ -106,11 +106,11 @@ namespace MelveDex.Plugin.Mock
           response.Data = "R2l2ZSBhIG1hbiBhIHByb2dyYW0sIGZydXN0cmF0ZSBoaW0gZm9yIGEgZGF5LiBUZWFjaCBhIG1hbiB0byBwcm9ncmFtLCBmcnVzdHJhdGUgaGltIGZvciBhIGxpZmV0aW1lLg==";
           break;
 
-        case ReadType.Rfid:
+        case ReadType.RFID:
           response.Data = "3.14159265358979323846264338327950288419716939937510";
           break;
 
-        case ReadType.Nfc:
+        case ReadType.QRCode:
           response.Data = "6F68206865792C20796F7520666F756E64206D6521";
           break;
 
@@ -141,8 +141,8 @@ namespace MelveDex.Plugin.Mock
         // Simulates a tip entered on the terminal. The total grows by the tip, so a request for
         // 91.01 comes back with TotalAmount 100.00 and TipAmount 8.99.
         case 91.01M:
-          response.AuthorizationStatus = AuthorizationStatus.AUTHORIZED;
-          response.VerificationMethod = EFTVerificationMethod.NONE;
+          response.AuthorizationStatus = AuthorizationStatus.Approved;
+          response.VerificationMethod = EFTVerificationMethod.None;
           response.ResultCode = ResultCode.Success;
           response.EftMessage = "Tip Added on Terminal";
           // The total is raised from its own current value, while the tip is assigned rather than
@@ -154,8 +154,8 @@ namespace MelveDex.Plugin.Mock
         // Food-benefit tender, keyed entry. Issuer, number and expiry are written onto
         // response.CardDetails over the default card values.
         case 92.01M:
-          response.TenderType = TenderType.WIC;
-          response.AuthorizationStatus = AuthorizationStatus.WIC_APPROVED;
+          response.TenderType = TenderType.EBT;
+          response.AuthorizationStatus = AuthorizationStatus.Pending;
           response.ResultCode = ResultCode.Success;
           response.CardDetails.CardIssuerId = "81"; //WIC
           response.CardDetails.CardIssuer = "TestCardIssuer";
@@ -163,22 +163,22 @@ namespace MelveDex.Plugin.Mock
           // This expiry uses a month/year form, unlike the default card's year-month-day form;
           // consumers parsing expiry must accept both.
           response.CardDetails.CardExpiryDate = "12/34";
-          response.VerificationMethod = EFTVerificationMethod.Keyed;
+          response.VerificationMethod = EFTVerificationMethod.CNP;
           break;
 
         // Referral asking the operator to confirm the total. EftMessage is set to empty explicitly
         // rather than left as constructed.
         case 93.01M:
-          response.AuthorizationStatus = AuthorizationStatus.REFERRAL;
-          response.VerificationMethod = EFTVerificationMethod.NONE;
-          response.ResultCode = ResultCode.VerifyTotalAmount;
+          response.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+          response.VerificationMethod = EFTVerificationMethod.None;
+          response.ResultCode = ResultCode.CashBackConfirmationNeeded;
           response.EftMessage = string.Empty;
           response.VerificationInfo = new List<Verification>()
           {
             new Verification()
             {
-              DataType = DataType.CreditCardAmount,
-              VerificationType = VerificationType.YesNoQuestion,
+              DataType = DataType.Decimal,
+              VerificationType = VerificationType.TotalAmount,
               DisplayText = "Please verify total amount",
             }
           };
@@ -187,15 +187,15 @@ namespace MelveDex.Plugin.Mock
         // Same referral shape as 93.01, but the result code and the single prompt ask for a
         // signature instead.
         case 93.02M:
-          response.AuthorizationStatus = AuthorizationStatus.REFERRAL;
-          response.VerificationMethod = EFTVerificationMethod.NONE;
-          response.ResultCode = ResultCode.SignatureNeeded;
+          response.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+          response.VerificationMethod = EFTVerificationMethod.None;
+          response.ResultCode = ResultCode.SignatureVerificationNeeded;
           response.EftMessage = "SignatureVerificationNeeded";
           response.VerificationInfo = new List<Verification>()
           {
             new Verification()
             {
-              DataType = DataType.Signature,
+              DataType = DataType.Bool,
               VerificationType = VerificationType.Signature,
               DisplayText = "Please verify signature",
             }
@@ -205,28 +205,28 @@ namespace MelveDex.Plugin.Mock
         // Three prompts in this order: amount, signature, then last four digits. Callers that walk
         // VerificationInfo must handle more than one entry.
         case 93.03M:
-          response.AuthorizationStatus = AuthorizationStatus.REFERRAL;
-          response.VerificationMethod = EFTVerificationMethod.NONE;
-          response.ResultCode = ResultCode.VerifyTotalAmount;
+          response.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+          response.VerificationMethod = EFTVerificationMethod.None;
+          response.ResultCode = ResultCode.CashBackConfirmationNeeded;
           response.EftMessage = string.Empty;
           response.VerificationInfo = new List<Verification>()
           {
             new Verification()
             {
-              DataType = DataType.CreditCardAmount,
-              VerificationType = VerificationType.YesNoQuestion,
+              DataType = DataType.Decimal,
+              VerificationType = VerificationType.TotalAmount,
               DisplayText = "Please verify total amount",
             },
             new Verification()
             {
-              DataType = DataType.Signature,
+              DataType = DataType.Bool,
               VerificationType = VerificationType.Signature,
               DisplayText = "Please verify signature",
             },
             new Verification()
             {
-              DataType = DataType.CreditCardLast4,
-              VerificationType = VerificationType.RadioGroup,
+              DataType = DataType.Int,
+              VerificationType = VerificationType.CardData,
               DisplayText = "Please verify last 4 digits of card",
             }
           };
@@ -235,16 +235,16 @@ namespace MelveDex.Plugin.Mock
         // A carousel prompt with three choices keyed 1 to 3. The verification method is
         // AddressOnPin while the result code still asks to verify the total.
         case 93.04M:
-          response.AuthorizationStatus = AuthorizationStatus.REFERRAL;
-          response.VerificationMethod = EFTVerificationMethod.AddressOnPin;
-          response.ResultCode = ResultCode.VerifyTotalAmount;
+          response.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+          response.VerificationMethod = EFTVerificationMethod.OfflinePIN;
+          response.ResultCode = ResultCode.CashBackConfirmationNeeded;
           response.EftMessage = string.Empty;
           response.VerificationInfo = new List<Verification>()
           {
             new Verification()
             {
-              DataType = DataType.CreditCardLast4,
-              VerificationType = VerificationType.RadioGroupAsCarousel,
+              DataType = DataType.Int,
+              VerificationType = VerificationType.SingleSelection,
               DisplayText = "Please select a freebie with your purchase",
               AcceptedValues = new List<AcceptedValue>()
               {
@@ -259,75 +259,75 @@ namespace MelveDex.Plugin.Mock
         // Each 101.xx amount throws EFTException with its own error code. The message embeds the
         // total, e.g. "EFTException thrown for amount 101.01".
         case 101.01M:
-          throw new EFTException(EFTException.EFTErrorCode.OtherError, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EFTException(EFTException.EFTErrorCode.InvalidOperation, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}");
         // This is the only case that attaches an inner exception: an ArgumentException whose
         // parameter name is ParamName.Amount.
         case 101.02M:
-          ArgumentException argumentException = new ArgumentException("Amount exception thrown", ParamName.Amount.ToString());
-          throw new EFTException(EFTException.EFTErrorCode.BatchFileDeserializationError, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}", argumentException);
+          ArgumentException argumentException = new ArgumentException("Amount exception thrown", ParamName.TotalAmount.ToString());
+          throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}", argumentException);
         case 101.03M:
-          throw new EFTException(EFTException.EFTErrorCode.PluginLoadFailure, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EFTException(EFTException.EFTErrorCode.HostConnection, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 101.04M:
-          throw new EFTException(EFTException.EFTErrorCode.PluginNotLoaded, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EFTException(EFTException.EFTErrorCode.SessionAlreadyStarted, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 101.05M:
-          throw new EFTException(EFTException.EFTErrorCode.ReaderCommunicationTimeout, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EFTException(EFTException.EFTErrorCode.Timeout, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 101.06M:
-          throw new EFTException(EFTException.EFTErrorCode.ReaderCommunicationError, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}");
         // This is the only amount that throws the EFTArgumentException subtype; it carries
         // ParamName.Amount.
         case 101.07M:
-          throw new EFTArgumentException(EFTException.EFTErrorCode.BatchFileDeserializationError, ParamName.Amount, $"ArgumentException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, $"ArgumentException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 101.08M:
-          throw new EFTException(EFTException.EFTErrorCode.BatchFileReadError, $"ArgumentException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EFTException(EFTException.EFTErrorCode.DataMissing, $"ArgumentException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 101.09M:
-          throw new EFTException(EFTException.EFTErrorCode.ReaderNotConnected, $"ArgumentException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EFTException(EFTException.EFTErrorCode.UnexpectedDataReceived, $"ArgumentException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 101.10M:
-          throw new EFTException(EFTException.EFTErrorCode.CryptoErrorEncrypt, $"ArgumentException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EFTException(EFTException.EFTErrorCode.CorruptedDataReceived, $"ArgumentException thrown for amount {response.AmountBreakdown.TotalAmount}");
         // Each 102.xx amount throws EAException with one error code, covering read-type, token,
         // serialization, network and REST status failures.
         case 102.01M:
-          throw new EAException(EAException.EAErrorCode.ReadTypeNotSupported, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EAException(EAException.EAErrorCode.UnknownEAManagementType, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 102.02M:
-          throw new EAException(EAException.EAErrorCode.VehicleOwnerTokenError, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EAException(EAException.EAErrorCode.TerminalNotFound, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 102.03M:
-          throw new EAException(EAException.EAErrorCode.TokenValidationError, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EAException(EAException.EAErrorCode.MissingInformation, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 102.04M:
-          throw new EAException(EAException.EAErrorCode.RestBadRequest, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EAException(EAException.EAErrorCode.DeviceIsBusy, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 102.05M:
-          throw new EAException(EAException.EAErrorCode.SerializationError, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EAException(EAException.EAErrorCode.CouldNotParseData, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 102.06M:
-          throw new EAException(EAException.EAErrorCode.NetworkUnavailable, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EAException(EAException.EAErrorCode.FailedToConnect, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 102.07M:
-          throw new EAException(EAException.EAErrorCode.RestUnauthorized, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EAException(EAException.EAErrorCode.Authentication, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 102.08M:
-          throw new EAException(EAException.EAErrorCode.RestInternalServerError, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EAException(EAException.EAErrorCode.CommunicationFailure, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 102.09M:
-          throw new EAException(EAException.EAErrorCode.RestBadGateway, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EAException(EAException.EAErrorCode.CouldNotConnectWithHostThroughTerminal, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 102.10M:
-          throw new EAException(EAException.EAErrorCode.RestGatewayTimeout, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EAException(EAException.EAErrorCode.SessionInProgress, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 102.11M:
-          throw new EAException(EAException.EAErrorCode.RestNotAcceptable, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EAException(EAException.EAErrorCode.PairingCodeMismatch, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 102.12M:
-          throw new EAException(EAException.EAErrorCode.RestForbidden, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
+          throw new EAException(EAException.EAErrorCode.ConfigurationError, $"EAException thrown for amount {response.AmountBreakdown.TotalAmount}");
 
         // Declined, timed-out and cancelled outcomes still report ResultCode.Success. The failure
         // is carried by AuthorizationStatus alone, so callers must check both fields.
         case 103.01M:
-          response.AuthorizationStatus = AuthorizationStatus.DECLINED;
-          response.VerificationMethod = EFTVerificationMethod.NONE;
+          response.AuthorizationStatus = AuthorizationStatus.Declined;
+          response.VerificationMethod = EFTVerificationMethod.None;
           response.ResultCode = ResultCode.Success;
           break;
 
 
         case 103.02M:
-          response.AuthorizationStatus = AuthorizationStatus.TIMEOUT;
-          response.VerificationMethod = EFTVerificationMethod.NONE;
+          response.AuthorizationStatus = AuthorizationStatus.None;
+          response.VerificationMethod = EFTVerificationMethod.None;
           response.ResultCode = ResultCode.Success;
           break;
 
         case 103.03M:
-          response.AuthorizationStatus = AuthorizationStatus.CANCELLED;
-          response.VerificationMethod = EFTVerificationMethod.NONE;
+          response.AuthorizationStatus = AuthorizationStatus.Cancelled;
+          response.VerificationMethod = EFTVerificationMethod.None;
           response.ResultCode = ResultCode.Success;
           break;
 
@@ -336,47 +336,47 @@ namespace MelveDex.Plugin.Mock
         // The approved 103.xx amounts differ only in VerificationMethod, which lets each method's
         // handling be exercised on an otherwise normal approval.
         case 103.04M:
-          response.AuthorizationStatus = AuthorizationStatus.AUTHORIZED;
-          response.VerificationMethod = EFTVerificationMethod.KeyedSwipeType;
+          response.AuthorizationStatus = AuthorizationStatus.Approved;
+          response.VerificationMethod = EFTVerificationMethod.MagneticStripe;
           response.ResultCode = ResultCode.Success;
           break;
 
         case 103.05M:
-          response.AuthorizationStatus = AuthorizationStatus.AUTHORIZED;
-          response.VerificationMethod = EFTVerificationMethod.NONE;
+          response.AuthorizationStatus = AuthorizationStatus.Approved;
+          response.VerificationMethod = EFTVerificationMethod.None;
           response.ResultCode = ResultCode.Success;
           break;
 
         case 103.06M:
-          response.AuthorizationStatus = AuthorizationStatus.AUTHORIZED;
-          response.VerificationMethod = EFTVerificationMethod.AddressOnPin;
+          response.AuthorizationStatus = AuthorizationStatus.Approved;
+          response.VerificationMethod = EFTVerificationMethod.OfflinePIN;
           response.ResultCode = ResultCode.Success;
           break;
 
         case 103.07M:
-          response.AuthorizationStatus = AuthorizationStatus.AUTHORIZED;
-          response.VerificationMethod = EFTVerificationMethod.ManuallyKeyedAndVerified;
+          response.AuthorizationStatus = AuthorizationStatus.Approved;
+          response.VerificationMethod = EFTVerificationMethod.MagneticStripeAndSignature;
           response.ResultCode = ResultCode.Success;
           break;
 
         case 103.08M:
-          response.AuthorizationStatus = AuthorizationStatus.AUTHORIZED;
-          response.VerificationMethod = EFTVerificationMethod.ManuallyKeyedAndVerified;
+          response.AuthorizationStatus = AuthorizationStatus.Approved;
+          response.VerificationMethod = EFTVerificationMethod.MagneticStripeAndSignature;
           response.ResultCode = ResultCode.Success;
           break;
 
         case 103.09M:
-          response.AuthorizationStatus = AuthorizationStatus.AUTHORIZED;
-          response.VerificationMethod = EFTVerificationMethod.Optional;
+          response.AuthorizationStatus = AuthorizationStatus.Approved;
+          response.VerificationMethod = EFTVerificationMethod.Unknown;
           response.ResultCode = ResultCode.Success;
           break;
 
         // This is the only branch returning VOIDED; it pairs ResultCode.VoidedByUser with an
         // offline message.
         case 103.10M:
-          response.AuthorizationStatus = AuthorizationStatus.VOIDED;
-          response.VerificationMethod = EFTVerificationMethod.Optional;
-          response.ResultCode = ResultCode.VoidedByUser;
+          response.AuthorizationStatus = AuthorizationStatus.TerminalOffline;
+          response.VerificationMethod = EFTVerificationMethod.Unknown;
+          response.ResultCode = ResultCode.Error;
           response.EftMessage = "Terminal is offline";
           break;
 
@@ -384,38 +384,38 @@ namespace MelveDex.Plugin.Mock
         // ResultCode.VerifyTotalAmount. 103.14 signals it by ResultCode.SurchargeNeeded and sets
         // no message.
         case 103.11M:
-          response.AuthorizationStatus = AuthorizationStatus.REFERRAL;
-          response.VerificationMethod = EFTVerificationMethod.Optional;
-          response.ResultCode = ResultCode.VerifyTotalAmount;
+          response.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+          response.VerificationMethod = EFTVerificationMethod.Unknown;
+          response.ResultCode = ResultCode.CashBackConfirmationNeeded;
           response.EftMessage = "SurchargeNeeded";
           break;
 
         case 103.12M:
-          response.AuthorizationStatus = AuthorizationStatus.REFERRAL;
-          response.VerificationMethod = EFTVerificationMethod.Optional;
-          response.ResultCode = ResultCode.SignatureNeeded;
+          response.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+          response.VerificationMethod = EFTVerificationMethod.Unknown;
+          response.ResultCode = ResultCode.SignatureVerificationNeeded;
           response.EftMessage = "SignatureVerificationNeeded";
           break;
 
         // Voice-authentication referral; both the result code and the message name it.
         case 103.13M:
-          response.AuthorizationStatus = AuthorizationStatus.REFERRAL;
-          response.VerificationMethod = EFTVerificationMethod.Optional;
+          response.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+          response.VerificationMethod = EFTVerificationMethod.Unknown;
           response.ResultCode = ResultCode.VoiceAuthenticationNeeded;
           response.EftMessage = "VoiceAuthenticationNeeded";
           break;
 
         case 103.14M:
-          response.AuthorizationStatus = AuthorizationStatus.REFERRAL;
-          response.VerificationMethod = EFTVerificationMethod.Optional;
-          response.ResultCode = ResultCode.SurchargeNeeded;
+          response.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+          response.VerificationMethod = EFTVerificationMethod.Unknown;
+          response.ResultCode = ResultCode.FurtherInformationNeeded;
           break;
 
         // Every unlisted total is approved without verification. EftMessage and VerificationInfo
         // are left as the constructor set them.
         default:
-          response.AuthorizationStatus = AuthorizationStatus.AUTHORIZED;
-          response.VerificationMethod = EFTVerificationMethod.NONE;
+          response.AuthorizationStatus = AuthorizationStatus.Approved;
+          response.VerificationMethod = EFTVerificationMethod.None;
           response.ResultCode = ResultCode.Success;
           break;
       }
@@ -440,7 +440,7 @@ namespace MelveDex.Plugin.Mock
       // 20%=10.000. Amounts are formatted with the current culture. AdditionalData holds a fixed
       // EMV tag set that is identical in the customer, void and refund receipts, so change all
       // three together. The merchant, signature and additional receipts carry no tags.
-      var receipt = new Receipt(ReceiptType.CustomerCopy)
+      var receipt = new Receipt(ReceiptType.Customer)
       {
         Lines = new List<ReceiptLine>
         {
@@ -642,7 +642,7 @@ namespace MelveDex.Plugin.Mock
     {
       // Merchant copy. Unlike the customer copy, ClientID and the date are fixed text, and only
       // the amount lines follow the request.
-      var receipt = new Receipt(ReceiptType.MerchantCopy)
+      var receipt = new Receipt(ReceiptType.Merchant)
       {
         Lines = new List<ReceiptLine>()
         {
@@ -809,7 +809,7 @@ namespace MelveDex.Plugin.Mock
     public static List<Receipt> CreateMockAdditionalReceipts(BaseRequest request)
     {
       var receipts = new List<Receipt>();
-      Receipt additionalReceipt = new Receipt(ReceiptType.AdditionalReceipt)
+      Receipt additionalReceipt = new Receipt(ReceiptType.Additional)
       {
         Lines = new List<ReceiptLine>()
         {
@@ -976,7 +976,7 @@ namespace MelveDex.Plugin.Mock
     /// </summary>
     public static Receipt CreateMockMerchantSignatureReceipt(BaseRequest request)
     {
-      var receipt = new Receipt(ReceiptType.MerchantCopy)
+      var receipt = new Receipt(ReceiptType.Merchant)
       {
         Lines = new List<ReceiptLine>()
         {
@@ -1147,7 +1147,7 @@ namespace MelveDex.Plugin.Mock
     /// </summary>
     public static Receipt CreateMockVoidCustomerReceipt(BaseRequest request)
     {
-      var receipt = new Receipt(ReceiptType.CustomerCopy)
+      var receipt = new Receipt(ReceiptType.Customer)
       {
         Lines = new List<ReceiptLine>
         {
@@ -1350,7 +1350,7 @@ namespace MelveDex.Plugin.Mock
     /// </summary>
     public static Receipt CreateMockRefundCustomerReceipt(BaseRequest request)
     {
-      var receipt = new Receipt(ReceiptType.CustomerCopy)
+      var receipt = new Receipt(ReceiptType.Customer)
       {
         Lines = new List<ReceiptLine>
         {

@@ -47,7 +47,7 @@ namespace MelveDex.Plugin.Mock
         /// completes at once, -1 waits indefinitely, and other negative values make Task.Delay
         /// throw.
         /// </summary>
-        private int delayTime => settingsService.GetValueInt(SettingType.PrintingDelay);
+        private int delayTime => settingsService.GetValueInt(SettingType.DelayValue);
         private bool finishOnLineFeed { get; set; }
         internal Printer(SettingsService settingsService, PluginLogger pluginLogger)
         {
@@ -80,7 +80,7 @@ namespace MelveDex.Plugin.Mock
 
         public async Task<bool> PrintAsync(string text)
         {
-            pluginLogger.Log(LoggingLevel.Trace, "Print text");
+            pluginLogger.Log(LoggingLevel.TRACE, "Print text");
             await Task.Delay(delayTime);
             return true;
         }
@@ -90,7 +90,7 @@ namespace MelveDex.Plugin.Mock
         /// </summary>
         public async Task<bool> PrintAsync(object bitmap, BitmapType bitmapType)
         {
-            pluginLogger.Log(LoggingLevel.Trace, "Print bitmap");
+            pluginLogger.Log(LoggingLevel.TRACE, "Print bitmap");
             await Task.Delay(delayTime);
             return true;
         }
@@ -101,14 +101,14 @@ namespace MelveDex.Plugin.Mock
 
         public async Task<bool> PrintAsync(List<ReceiptLine> printBuffer)
         {
-            pluginLogger.Log(LoggingLevel.Trace, "Print receipt");
+            pluginLogger.Log(LoggingLevel.TRACE, "Print receipt");
             await Task.Delay(delayTime);
             return true;
         }
 
         public async Task<bool> LineFeed()
         {
-            pluginLogger.Log(LoggingLevel.Trace, "Line feed");
+            pluginLogger.Log(LoggingLevel.TRACE, "Line feed");
             await Task.Delay(delayTime);
             return true;
         }
@@ -128,7 +128,7 @@ namespace MelveDex.Plugin.Mock
 
         public void SetAbsolutePath(string absoluteFilePath)
         {
-            pluginLogger.Log(LoggingLevel.Trace, "Set absolute path");
+            pluginLogger.Log(LoggingLevel.TRACE, "Set absolute path");
         }
 
         #endregion

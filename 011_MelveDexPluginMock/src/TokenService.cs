@@ -40,8 +40,8 @@ namespace MelveDex.Plugin.Mock
                 response.Ids.TransactionId = baseRequest.TransactionId;
                 response.ResultCode = ResultCode.Success;
 
-                response.TransactionType = TransactionType.TokenSubscription;
-                response.VerificationMethod = EFTVerificationMethod.NotProvided;
+                response.TransactionType = TransactionType.Subscription;
+                response.VerificationMethod = EFTVerificationMethod.CNP;
 
                 return response;
             });

@@ -25,7 +25,7 @@ namespace MelveDex.Plugin.DNA
             _settingsService = settingsService;
             _pluginLogger = pluginLogger;
             // This timeout is for when the terminal isn't responsive
-            _timeout = settingsService.GetValueInt(SettingType.DeviceTimeout) * 1000;
+            _timeout = settingsService.GetValueInt(SettingType.TimeoutValue) * 1000;
         }
 
         public async Task SendAsync(object requestObject)
@@ -51,8 +51,8 @@ namespace MelveDex.Plugin.DNA
             // Error in comms
             if (response.ErrorMessage != null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, response.ErrorMessage);
-                throw new EAException(EAException.EAErrorCode.OtherError, response.ErrorMessage);
+                _pluginLogger.Log(LoggingLevel.ERROR, response.ErrorMessage);
+                throw new EAException(EAException.EAErrorCode.Unknown, response.ErrorMessage);
             }
 
             return response;
@@ -67,13 +67,13 @@ namespace MelveDex.Plugin.DNA
             var response = await client.ExecuteAsync(restRequest);
             ResponseHandler.HandleResponseErrorAsync(response.StatusCode, _pluginLogger);
             await Poll(response, restRequest, client);
-            _pluginLogger.Log(LoggingLevel.Information, "Transaction done, calling transaction details");
+            _pluginLogger.Log(LoggingLevel.INFO, "Transaction done, calling transaction details");
 
             // The response left behind by polling is thrown away, so the details returned always
             // come from this extra call.
             response = await client.ExecuteAsync(restRequest);
             var transactionDetails = JsonConvert.DeserializeObject<TransactionDetails>(response.Content);
-            _pluginLogger.Log(LoggingLevel.Information, "Response: " + response.Content);
+            _pluginLogger.Log(LoggingLevel.INFO, "Response: " + response.Content);
 
             return transactionDetails;
         }
@@ -98,8 +98,8 @@ namespace MelveDex.Plugin.DNA
 
                 if (winner == timeoutTask)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Timeout on MelveDex side in polling");
-                    throw new EAException(EAException.EAErrorCode.SocketOpenTimedOut, "Connection timed out");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side in polling");
+                    throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
                 }
                 var currentStatus = "";
                 response = await httpTask;
@@ -112,14 +112,14 @@ namespace MelveDex.Plugin.DNA
                 }
                 catch (JsonReaderException exception)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, $"Json error getting status: {exception.Message}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Json error getting status: {exception.Message}");
                 }
                 // Only a change in content restarts the timeout, so identical 206 answers count
                 // down toward the timeout.
                 if (prevContent != response.Content)
                 {
                     timeoutTask = Task.Delay(_timeout);
-                    _pluginLogger.Log(LoggingLevel.Information, $"Polling the terminal, response: {currentStatus}");
+                    _pluginLogger.Log(LoggingLevel.INFO, $"Polling the terminal, response: {currentStatus}");
                 }
                 prevContent = response.Content;
                 // Waits 300 ms between polls, so there are at most about three requests per

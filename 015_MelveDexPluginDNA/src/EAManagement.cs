@@ -35,41 +35,41 @@ namespace MelveDex.Plugin.DNA
         /// </summary>
         public Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "InitAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "Plugin: MelveDex.Plugin.DNA.Standard");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Plugin: MelveDex.Plugin.DNA.Standard");
 
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in init: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in init: " + ex);
                 return Task.CompletedTask;
             }
         }
 
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "TerminateAsync()");
 
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception ex)
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                _pluginLogger.Log(LoggingLevel.Error, "Error in terminate: " + ex);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in terminate: " + ex);
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetEFT()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetEFT()");
 
             // Each call builds a new EFT object with its own store and services, sharing only the
             // Dal, settings and logger.
@@ -82,25 +82,25 @@ namespace MelveDex.Plugin.DNA
         /// </summary>
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetConnectionStatusAsync()");
 
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Warning, $"GetConnectionStatusAsync() failed: {ex}");
-                OnConnectionStatusChanged(ConnectionStatus.NotConnected);
-                return Task.Run(() => ConnectionStatus.NotConnected);
+                _pluginLogger.Log(LoggingLevel.WARNING, $"GetConnectionStatusAsync() failed: {ex}");
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
 
         public async Task<System.Collections.Generic.List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetPluginFeaturesAsync()");
 
             return await InterfaceService.GetTypesAsync(this);
         }
@@ -108,13 +108,13 @@ namespace MelveDex.Plugin.DNA
 
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetSettings()");
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "SetLogService()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "SetLogService()");
             _pluginLogger.SetLogService(logService);
         }
 
@@ -127,7 +127,7 @@ namespace MelveDex.Plugin.DNA
             // only send events on changes
             if (status != _connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.Notice, "Connection status changed to: " + status);
+                _pluginLogger.Log(LoggingLevel.INFO, "Connection status changed to: " + status);
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

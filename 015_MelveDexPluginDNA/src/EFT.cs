@@ -95,7 +95,7 @@ namespace MelveDex.Plugin.DNA
         /// <exception cref="EFTException">Throws <see cref="EFTException"/> in case of unexpected DAL errors</exception>
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseAsync()");
 
             try
             {
@@ -128,8 +128,8 @@ namespace MelveDex.Plugin.DNA
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Purchase exception: {exception}");
-                throw new EFTException(EFTException.EFTErrorCode.OtherError, "Could not complete the purchase", exception);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Purchase exception: {exception}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", exception);
             }
         }
 
@@ -137,7 +137,7 @@ namespace MelveDex.Plugin.DNA
         /// <exception cref="EFTException">Throws <see cref="EFTException"/> in case of unexpected DAL errors</exception>
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "RefundAsync()");
 
             try
             {
@@ -170,8 +170,8 @@ namespace MelveDex.Plugin.DNA
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Refund exception: {exception}");
-                throw new EFTException(EFTException.EFTErrorCode.OtherError, "Could not complete the refund", exception);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Refund exception: {exception}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", exception);
             }
         }
 
@@ -180,7 +180,7 @@ namespace MelveDex.Plugin.DNA
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
             // Unlike purchase and refund, no progress update is published before a void.
-            _pluginLogger.Log(LoggingLevel.Debug, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VoidAsync()");
 
             try
             {
@@ -210,8 +210,8 @@ namespace MelveDex.Plugin.DNA
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Void exception: {exception}");
-                throw new EFTException(EFTException.EFTErrorCode.OtherError, "Could not void the transaction", exception);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Void exception: {exception}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", exception);
             }
         }
 
@@ -221,7 +221,7 @@ namespace MelveDex.Plugin.DNA
         /// </summary>
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastTransactionAsync()");
 
             try
             {
@@ -244,14 +244,14 @@ namespace MelveDex.Plugin.DNA
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Get last transaction exception: {exception}");
-                throw new EFTException(EFTException.EFTErrorCode.OtherError, "Could not get last transaction", exception);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Get last transaction exception: {exception}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", exception);
             }
         }
 
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -275,8 +275,8 @@ namespace MelveDex.Plugin.DNA
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Get last raw transaction exception: {exception}");
-                throw new EFTException(EFTException.EFTErrorCode.OtherError, "Could not get last raw transaction data", exception);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Get last raw transaction exception: {exception}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", exception);
             }
         }
 
@@ -286,7 +286,7 @@ namespace MelveDex.Plugin.DNA
         /// </summary>
         public Task CancelAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "CancelAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "CancelAsync()");
 
             try
             {
@@ -303,7 +303,7 @@ namespace MelveDex.Plugin.DNA
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Unknown exception in Cancel: {exception}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Unknown exception in Cancel: {exception}");
                 return Task.CompletedTask;
             }
         }
@@ -314,7 +314,7 @@ namespace MelveDex.Plugin.DNA
 
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, $"PublishProgressUpdate(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"PublishProgressUpdate(): Message={message}");
             // Runs subscribers on the calling thread; an exception thrown by a handler falls into
             // the caller's catch and is wrapped as EFTException.
             ProgressUpdate?.Invoke(message);

@@ -74,8 +74,8 @@ namespace MelveDex.Plugin.DNA
 			var lastTransaction = _storeService.GetLastTransaction();
 			if (string.IsNullOrEmpty(lastTransaction.TransactionId))
 			{
-				_pluginLogger.Log(LoggingLevel.Error, "No last transaction id found");
-				throw new EFTException(EFTException.EFTErrorCode.Unspecified, "Transaction not found");
+				_pluginLogger.Log(LoggingLevel.ERROR, "No last transaction id found");
+				throw new EFTException(EFTException.EFTErrorCode.Unknown, "Transaction not found");
 			}
 			var client = requestHandler.CreateRestClient();
 			var pollRequest = requestHandler.CreateRestRequest(null, Method.GET, lastTransaction.TransactionId);

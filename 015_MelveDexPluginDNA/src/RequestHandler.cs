@@ -29,7 +29,7 @@ namespace MelveDex.Plugin.DNA
 			_validation.ValidateAmount(request.AmountBreakdown);
 			var pRequest = new TransactionRequest
 			{
-				TransType = request.TenderType == TenderType.CreditCard ? "CNPSALE" : "SALE",
+				TransType = request.TenderType == TenderType.MOTO ? "CNPSALE" : "SALE",
 				AmountTrans = decimal.ToInt32(request.AmountBreakdown.TotalAmount * 100),
 				Reference = request.TransactionId,
 				AmountGratuity = decimal.ToInt32(request.AmountBreakdown.TipAmount * 100),

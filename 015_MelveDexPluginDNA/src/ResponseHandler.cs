@@ -25,7 +25,7 @@ namespace MelveDex.Plugin.DNA
 			// Attach send error to the response and exit if no response is received
 			if (response == null)
 			{
-				lsResponse.ResultCode = ResultCode.TransactionError;
+				lsResponse.ResultCode = ResultCode.Error;
 				return lsResponse;
 			}
 
@@ -44,11 +44,11 @@ namespace MelveDex.Plugin.DNA
 			lsResponse.AmountBreakdown.CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(response.CurrencyCode ?? string.Empty);
 
 			IReceiptHandler receiptHandler = new ReceiptHandler();
-			lsResponse.CustomerReceipt = receiptHandler.GetReceipt(response, ReceiptType.Customer, settingsService.GetValueInt(SettingType.ReceiptWidth));
-			lsResponse.MerchantReceipt = receiptHandler.GetReceipt(response, ReceiptType.Merchant, settingsService.GetValueInt(SettingType.ReceiptWidth));
+			lsResponse.CustomerReceipt = receiptHandler.GetReceipt(response, ReceiptType.Customer, settingsService.GetValueInt(SettingType.ReceiptLineWidth));
+			lsResponse.MerchantReceipt = receiptHandler.GetReceipt(response, ReceiptType.Merchant, settingsService.GetValueInt(SettingType.ReceiptLineWidth));
 
-			_pluginLogger.Log(LoggingLevel.Information, "\n" + lsResponse.CustomerReceipt.GetReceiptText());
-			_pluginLogger.Log(LoggingLevel.Information, "\n" + lsResponse.MerchantReceipt.GetReceiptText());
+			_pluginLogger.Log(LoggingLevel.INFO, "\n" + lsResponse.CustomerReceipt.GetReceiptText());
+			_pluginLogger.Log(LoggingLevel.INFO, "\n" + lsResponse.MerchantReceipt.GetReceiptText());
 
 			// Authorization status
 			lsResponse.AuthorizationStatus = GetAuthStatus(response.TransApproved, response.TransCancelled);
@@ -72,15 +72,15 @@ namespace MelveDex.Plugin.DNA
 			{
 				case HttpStatusCode.OK:
 				case HttpStatusCode.Accepted:
-					_pluginLogger.Log(LoggingLevel.Information, "Response from StartTransaction: " + restResponse.StatusDescription);
+					_pluginLogger.Log(LoggingLevel.INFO, "Response from StartTransaction: " + restResponse.StatusDescription);
 					return JsonConvert.DeserializeObject<Responses.StartTransaction>(restResponse.Content);
 				case HttpStatusCode.PartialContent:
-					_pluginLogger.Log(LoggingLevel.Error, restResponse.StatusDescription + " - a new transaction cannot be started until the current one completes.");
-					throw new EAException(EAException.EAErrorCode.Unspecified, "A new transaction cannot be started until the current one completes.");
+					_pluginLogger.Log(LoggingLevel.ERROR, restResponse.StatusDescription + " - a new transaction cannot be started until the current one completes.");
+					throw new EAException(EAException.EAErrorCode.Unknown, "A new transaction cannot be started until the current one completes.");
 				default:
 					HandleResponseErrorAsync(restResponse.StatusCode, _pluginLogger);
-					_pluginLogger.Log(LoggingLevel.Error, restResponse.ErrorMessage);
-					throw new EAException(EAException.EAErrorCode.Unspecified, restResponse.ErrorMessage);
+					_pluginLogger.Log(LoggingLevel.ERROR, restResponse.ErrorMessage);
+					throw new EAException(EAException.EAErrorCode.Unknown, restResponse.ErrorMessage);
 			}
 		}
 
@@ -89,17 +89,17 @@ namespace MelveDex.Plugin.DNA
 			switch (statusCode)
 			{
 				case HttpStatusCode.BadRequest:
-					pluginLogger.Log(LoggingLevel.Error, "Bad input parameter");
-					throw new EAException(EAException.EAErrorCode.Unspecified, "Bad input parameter");
+					pluginLogger.Log(LoggingLevel.ERROR, "Bad input parameter");
+					throw new EAException(EAException.EAErrorCode.Unknown, "Bad input parameter");
 				case HttpStatusCode.Forbidden:
-					pluginLogger.Log(LoggingLevel.Error, "Not Authorised");
-					throw new EAException(EAException.EAErrorCode.Unspecified, "Not Authorised");
+					pluginLogger.Log(LoggingLevel.ERROR, "Not Authorised");
+					throw new EAException(EAException.EAErrorCode.Unknown, "Not Authorised");
 				case HttpStatusCode.NotFound:
-					pluginLogger.Log(LoggingLevel.Error, "Transaction response not found or not available");
-					throw new EAException(EAException.EAErrorCode.Unspecified, "Transaction response not found or not available");
+					pluginLogger.Log(LoggingLevel.ERROR, "Transaction response not found or not available");
+					throw new EAException(EAException.EAErrorCode.Unknown, "Transaction response not found or not available");
 				case HttpStatusCode.RequestTimeout:
-					pluginLogger.Log(LoggingLevel.Error, "Request Timeout");
-					throw new EAException(EAException.EAErrorCode.Unspecified, "Request Timeout");
+					pluginLogger.Log(LoggingLevel.ERROR, "Request Timeout");
+					throw new EAException(EAException.EAErrorCode.Unknown, "Request Timeout");
 				default:
 					break;
 			}
@@ -107,12 +107,12 @@ namespace MelveDex.Plugin.DNA
 
 		private static AuthorizationStatus GetAuthStatus(bool approved, bool canceled)
 		{
-			return canceled ? AuthorizationStatus.Canceled : (approved ? AuthorizationStatus.Approved : AuthorizationStatus.Declined);
+			return canceled ? AuthorizationStatus.Cancelled : (approved ? AuthorizationStatus.Approved : AuthorizationStatus.Declined);
 		}
 
 		private static EFTVerificationMethod GetVerificationMethod(bool signature, bool pin)
 		{
-			return (signature && pin) ? EFTVerificationMethod.Both : (signature ? EFTVerificationMethod.Signature : (pin ? EFTVerificationMethod.PIN : EFTVerificationMethod.None));
+			return (signature && pin) ? EFTVerificationMethod.OnlinePINAndSignature : (signature ? EFTVerificationMethod.Signature : (pin ? EFTVerificationMethod.OnlinePIN : EFTVerificationMethod.None));
 		}
 
 		private static TransactionType GetTransType(string transType)
@@ -125,13 +125,13 @@ namespace MelveDex.Plugin.DNA
 				case "REFUND":
 					return TransactionType.Refund;
 				case "AUTHORISATION_ONLY":
-					return TransactionType.Authorise;
+					return TransactionType.PreAuth;
 				case "REVERSAL":
-					return TransactionType.Cancel;
+					return TransactionType.Void;
 				case "SETTLEMENT_ONLY":
-					return TransactionType.Settlement;
+					return TransactionType.FinalizePreAuth;
 				default:
-					return TransactionType.None;
+					return TransactionType.Unknown;
 			}
 		}
 	}

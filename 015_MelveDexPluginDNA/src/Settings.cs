@@ -22,7 +22,7 @@ namespace MelveDex.Plugin.DNA
 
 			settingsService.AddSetting(new Setting
 			{
-				Key = SettingType.ReleaseDate,
+				Key = SettingType.Released,
 				Description = "Release date",
 				Value = new System.DateTime(2024, 3, 6).Date,
 				Type = DataType.Date,
@@ -34,7 +34,7 @@ namespace MelveDex.Plugin.DNA
 
 			settingsService.AddSetting(new Setting()
 			{
-				Key = SettingType.POSGlobalId,
+				Key = SettingType.SerialNumber,
 				Description = "Serial number of the terminal",
 				Value = "",
 				Type = DataType.String,
@@ -46,7 +46,7 @@ namespace MelveDex.Plugin.DNA
 
 			settingsService.AddSetting(new Setting()
 			{
-				Key = SettingType.DNAIP,
+				Key = SettingType.IPAddress,
 				Description = "IP address of terminal",
 				Value = "",
 				Type = DataType.String,
@@ -61,7 +61,7 @@ namespace MelveDex.Plugin.DNA
 				Key = SettingType.DisablePrinting,
 				Description = "Disable printing",
 				Value = false,
-				Type = DataType.BoolDataType,
+				Type = DataType.Bool,
 				VerifyValue = SettingsService.ValidateBool,
 				Required = true,
 				SensitiveData = false,
@@ -70,7 +70,7 @@ namespace MelveDex.Plugin.DNA
 
 			settingsService.AddSetting(new Setting
 			{
-				Key = SettingType.DNATimeout,
+				Key = SettingType.TimeoutValue,
 				Description = "Timeout in seconds",
 				Value = 7200000 / 60000,
 				Type = DataType.Int,
@@ -79,7 +79,7 @@ namespace MelveDex.Plugin.DNA
 
 			settingsService.AddSetting(new Setting
 			{
-				Key = SettingType.ReceiptWidth,
+				Key = SettingType.ReceiptLineWidth,
 				Description = "Receipt Width",
 				Value = 40,
 				Type = DataType.Int,

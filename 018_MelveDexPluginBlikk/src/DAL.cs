@@ -52,9 +52,9 @@ namespace MelveDex.Plugin.Blikk
         public DAL(ISettingsService settingsService, IRestClient client, IPluginLogger pluginLogger, IRequestHandler requestHandler, IResponseHandler responseHandler, IJsonService jsonService)
         {
             _settingService = settingsService;
-            _timeout = settingsService.GetValueInt(SettingType.EFTTimeout);
-            _apiKey = settingsService.GetValueString(SettingType.PrivateKey);
-            _posId = settingsService.GetValueString(SettingType.AlternativeApplicationIdentifier);
+            _timeout = settingsService.GetValueInt(SettingType.TimeoutValue);
+            _apiKey = settingsService.GetValueString(SettingType.KeyIdentifier);
+            _posId = settingsService.GetValueString(SettingType.POSId);
             _client = client;
             _pluginLogger = pluginLogger;
             _requestHandler = requestHandler;
@@ -70,7 +70,7 @@ namespace MelveDex.Plugin.Blikk
         {
             var jsonBody = _jsonService.GenerateJsonBody(paymentRequest);
             var response = await MakeRestRequest(CREATE_PAYMENT_ENDPOINT, jsonBody, Method.POST);
-            _pluginLogger.Log(LoggingLevel.Debug, "Payment post request response: " + response.Content);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Payment post request response: " + response.Content);
             return response;
         }
 
@@ -79,7 +79,7 @@ namespace MelveDex.Plugin.Blikk
             var jsonBody = _jsonService.GenerateJsonBody(cancelRequest);
             var endpoint = CANCEL_PAYMENT_ENDPOINT.Replace("{id}", cancelRequest.Id);
             var response = await MakeRestRequest(endpoint, jsonBody, Method.POST);
-            _pluginLogger.Log(LoggingLevel.Debug, "Cancel post request response: " + response.Content);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Cancel post request response: " + response.Content);
             return response;
         }
 
@@ -90,12 +90,12 @@ namespace MelveDex.Plugin.Blikk
         /// </summary>
         public async Task<PaymentResponse> PollPaymentResult(PaymentId pollRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Polling -> " + pollRequest.Id);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Polling -> " + pollRequest.Id);
             var requestBody = _jsonService.GenerateJsonBody(pollRequest);
-            _pluginLogger.Log(LoggingLevel.Debug, "Request: " + requestBody);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Request: " + requestBody);
             // The setting is read again here, but CancelAfter below restarts the timer with
             // _timeout. The cached constructor value is therefore the one that decides.
-            int timeoutPOS = _settingService.GetValueInt(SettingType.EFTTimeout);
+            int timeoutPOS = _settingService.GetValueInt(SettingType.TimeoutValue);
             using (var cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeoutPOS)))
             {
                 cts.CancelAfter(TimeSpan.FromSeconds(_timeout));
@@ -114,7 +114,7 @@ namespace MelveDex.Plugin.Blikk
                     // do not flood the display.
                     if (response.Status != lastStatus)
                     {
-                        _pluginLogger.Log(LoggingLevel.Trace, $"Polling for {stopwatch.ElapsedMilliseconds / 1000} seconds. Status Code: {response.Status}");
+                        _pluginLogger.Log(LoggingLevel.TRACE, $"Polling for {stopwatch.ElapsedMilliseconds / 1000} seconds. Status Code: {response.Status}");
                         ShowStatus(response.Status);
                         lastStatus = response.Status;
                     }
@@ -126,13 +126,13 @@ namespace MelveDex.Plugin.Blikk
                     }
                 }
 
-                _pluginLogger.Log(LoggingLevel.Info, "Canceling payment - MelveDex Timeout");
+                _pluginLogger.Log(LoggingLevel.INFO, "Canceling payment - MelveDex Timeout");
                 // The cancel reason text is sent to the service and can come back as CancelMessage
                 // in the final response.
                 var cancelRequest = _requestHandler.CreateCancelRequest(pollRequest.Id, "MelveDex Timeout");
                 await PostCancelRequest(cancelRequest);
                 var finalResponse = await GetPollRequest(pollRequest);
-                _pluginLogger.Log(LoggingLevel.Debug, $"Final response: {finalResponse}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Final response: {finalResponse}");
                 return finalResponse;
             }
         }
@@ -163,9 +163,9 @@ namespace MelveDex.Plugin.Blikk
             var response = await ExecuteAsync(request);
             if (response.StatusCode != HttpStatusCode.OK && response.StatusCode != HttpStatusCode.Accepted)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Response error message: " + response.ErrorMessage);
-                _pluginLogger.Log(LoggingLevel.Error, "Response error content: " + response.Content);
-                throw new EAException(EAException.EAErrorCode.CommunicationError, "Failed to complete rest request:" + response.ErrorMessage);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Response error message: " + response.ErrorMessage);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Response error content: " + response.Content);
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Failed to complete rest request:" + response.ErrorMessage);
             }
             return response;
         }
@@ -175,7 +175,7 @@ namespace MelveDex.Plugin.Blikk
             var response = _client.ExecuteAsync(request);
             // Reading Result blocks until the request finishes, so the log line is written before
             // the await returns.
-            _pluginLogger.Log(LoggingLevel.Debug, $"Response: {response.Result.Content}, {response.Result.StatusCode}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"Response: {response.Result.Content}, {response.Result.StatusCode}");
             return await response;
         }
         

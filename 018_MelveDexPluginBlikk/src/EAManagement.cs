@@ -28,46 +28,46 @@ namespace MelveDex.Plugin.Blikk
             _settingsService = Settings.CreateSettings(new SettingsService("MelveDex.Plugin.Blikk-" + id));
             _id = id;
             _pluginLogger = new PluginLogger();
-            _pluginLogger.Log(LoggingLevel.Debug, $"setting type endpoint: {SettingType.RestEndpoint}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"setting type endpoint: {SettingType.Endpoint}");
         }
 
         public Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "InitAsync()");
-            _pluginLogger.Log(LoggingLevel.Info, "Plugin: MelveDex.Plugin.Blikk");
+            _pluginLogger.Log(LoggingLevel.INFO, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "Plugin: MelveDex.Plugin.Blikk");
             try
             {
                 // Reports Connected without contacting the service, because no connection step is
                 // performed.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Warning, "Something failed in Init: " + ex.ToString());
+                _pluginLogger.Log(LoggingLevel.WARNING, "Something failed in Init: " + ex.ToString());
                 return Task.CompletedTask;
             }
         }
 
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception ex)
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                _pluginLogger.Log(LoggingLevel.Warning, "Something failed in Terminate: " + ex.ToString());
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.WARNING, "Something failed in Terminate: " + ex.ToString());
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetEFT()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetEFT()");
             // Each call builds a new EFT, with its own REST client and DAL.
             return new EFT(this, _settingsService, _pluginLogger, _id);
         }
@@ -77,35 +77,35 @@ namespace MelveDex.Plugin.Blikk
         /// </summary>
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => { return ConnectionStatus.Connected; });
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => { return ConnectionStatus.Active; });
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Warning, "GetConnectionStatusAsync() failed: " + ex.ToString());
-                OnConnectionStatusChanged(ConnectionStatus.NotConnected);
-                return Task.Run(() => { return ConnectionStatus.NotConnected; });
+                _pluginLogger.Log(LoggingLevel.WARNING, "GetConnectionStatusAsync() failed: " + ex.ToString());
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => { return ConnectionStatus.Undefined; });
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetSettings()");
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "SetLogService()");
+            _pluginLogger.Log(LoggingLevel.INFO, "SetLogService()");
             _pluginLogger.SetLogService(logService);
         }
 
@@ -117,7 +117,7 @@ namespace MelveDex.Plugin.Blikk
         {
             if (status != connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.Trace, "Connection status changed to: " + status.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, "Connection status changed to: " + status.ToString());
                 connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

@@ -58,7 +58,7 @@ namespace MelveDex.Plugin.Blikk
             // store name in EAManagement.
             _keyValueStoreService = new KeyValueStoreService(" MelveDex.Plugin.Blikk-" + id);
 
-            IRestClient iRestClient = new RestClient(_settingsService.GetValueString(SettingType.RestEndpoint));
+            IRestClient iRestClient = new RestClient(_settingsService.GetValueString(SettingType.Endpoint));
             IRequestHandler iRequestHandler = new RequestHandler(_pluginLogger);
             IResponseHandler iResponseHandler = new ResponseHandler(_pluginLogger);
             IJsonService iJsonService = new JsonService(_pluginLogger);
@@ -73,8 +73,8 @@ namespace MelveDex.Plugin.Blikk
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PurchaseAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseRequest: " + purchaseRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseRequest: " + purchaseRequest.ToString());
             // Validation runs against this instance's feature flags before any request is sent.
             RequestValidationService.ValidatePurchaseRequest(purchaseRequest, this, _pluginLogger.GetLogHandle());
 
@@ -94,7 +94,7 @@ namespace MelveDex.Plugin.Blikk
         /// </summary>
         public async Task CancelAsync()  
         {
-            _pluginLogger.Log(LoggingLevel.Info, "CancelAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "CancelAsync()");
             try
             {
                 var requestHandler = new RequestHandler(_pluginLogger);
@@ -109,8 +109,8 @@ namespace MelveDex.Plugin.Blikk
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Unknown exception in Cancel: " + ex.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.EftDeviceError, "Could not cancel the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Unknown exception in Cancel: " + ex.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not cancel the transaction", ex);
             }
         }
         /// <summary>
@@ -118,8 +118,8 @@ namespace MelveDex.Plugin.Blikk
         /// </summary>
         public Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "RefundAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "RefundRequest: " + refundRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "RefundRequest: " + refundRequest.ToString());
             try
             {
                 var response = new TransactionResponse();
@@ -132,8 +132,8 @@ namespace MelveDex.Plugin.Blikk
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in refund: " + ex.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.EftDeviceError, "Could not complete the refund", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + ex.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
         }
 
@@ -142,8 +142,8 @@ namespace MelveDex.Plugin.Blikk
         /// </summary>
         public Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "VoidAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "VoidRequest: " + voidRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VoidRequest: " + voidRequest.ToString());
             try
             {
                 var response = new TransactionResponse();
@@ -156,8 +156,8 @@ namespace MelveDex.Plugin.Blikk
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in void: " + ex.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.EftDeviceError, "Could not void the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + ex.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
             }
         }
 
@@ -166,11 +166,11 @@ namespace MelveDex.Plugin.Blikk
         /// </summary>
         public Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
             try
             {
                 var response = new TransactionResponse();
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Undefined , this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Unknown , this, _pluginLogger.GetLogHandle());
                 return Task.Run(() => { return response; });
             }
             catch (EngineException)
@@ -179,14 +179,14 @@ namespace MelveDex.Plugin.Blikk
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastTransaction: " + ex.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.EftDeviceError, "Could not get last transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransaction: " + ex.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
         }
 
         public Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
             try
             {
                 // Always returns an empty string.
@@ -198,8 +198,8 @@ namespace MelveDex.Plugin.Blikk
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastRawTransactionData: " + ex.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.EftDeviceError, "Could not get last raw transaction data", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionData: " + ex.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
         }
 
@@ -208,7 +208,7 @@ namespace MelveDex.Plugin.Blikk
         /// </summary>
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"{nameof(PublishProgressUpdate)}(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"{nameof(PublishProgressUpdate)}(): Message={message}");
             ProgressUpdate?.Invoke(message);
         }
     }

@@ -56,7 +56,7 @@ namespace MelveDex.Plugin.Blikk
                 AuthorizationStatus = GetAuthStatus(paymentResponse), 
                 EftMessage = paymentResponse.CancelMessage,
                 TransactionType = TransactionType.Purchase, 
-                VerificationMethod = EFTVerificationMethod.NoCVM,
+                VerificationMethod = EFTVerificationMethod.None,
             };
             return transactionResponse;
         }
@@ -71,9 +71,9 @@ namespace MelveDex.Plugin.Blikk
             {
                 case "SUCCESS":
                 case "CANCELLED":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 default:
-                    return ResultCode.Failed;
+                    return ResultCode.Error;
             }
         }
         /// <summary>
@@ -84,15 +84,15 @@ namespace MelveDex.Plugin.Blikk
             switch (response.Status)
             {
                 case "PENDING":
-                    return AuthorizationStatus.Manual;
+                    return AuthorizationStatus.Pending;
                 case "REJECTED":
-                    return AuthorizationStatus.Decline;
+                    return AuthorizationStatus.Declined;
                 case "SUCCESS":
                     return AuthorizationStatus.Approved;
                 case "CANCELLED":
-                    return AuthorizationStatus.Cancel;
+                    return AuthorizationStatus.Cancelled;
             }
-            return AuthorizationStatus.OtherError;
+            return AuthorizationStatus.None;
         }
 
         /// <summary>
@@ -112,8 +112,8 @@ namespace MelveDex.Plugin.Blikk
                 string pattern = "yyyy-MM-dd HH:mm:ss";
                 return timestamp.ToString(pattern);
             }
-            _pluginLogger.Log(LoggingLevel.Error, "Error in GetDateTime: " + unixTimestampString);
-            throw new EAException(EAException.EAErrorCode.CommunicationError, "Failed to parse unix timestamp string: " + unixTimestampString);
+            _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetDateTime: " + unixTimestampString);
+            throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Failed to parse unix timestamp string: " + unixTimestampString);
         }
     }
 }

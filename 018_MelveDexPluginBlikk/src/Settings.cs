@@ -17,7 +17,7 @@ namespace MelveDex.Plugin.Blikk
             // and endpoint settings below are editable.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.AdapterDescription,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 Value = "Blikk is a payment app that does account transfers instead of the usual acquirers.",
                 Type = DataType.String,
@@ -30,10 +30,10 @@ namespace MelveDex.Plugin.Blikk
             // Release date is fixed and read-only; it is checked with the shared date validator.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ReleaseDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = new DateTime(2025, 05, 19),
-                Type = DataType.DateTime,
+                Type = DataType.Date,
                 VerifyValue = SettingsService.ValidateDate,
                 Required = true,
                 SensitiveData = false,
@@ -43,7 +43,7 @@ namespace MelveDex.Plugin.Blikk
             // Marked as sensitive data, and any value is accepted by its validator.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.APIKey,
+                Key = SettingType.ApiKey,
                 Description = "API key",
                 Value = "your-api-key",
                 Type = DataType.String,
@@ -70,7 +70,7 @@ namespace MelveDex.Plugin.Blikk
             // host.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.APIEndpoint,
+                Key = SettingType.Endpoint,
                 Description = "API endpoint",
                 Value = "https://dev.blikk.tech/pos",
                 Type = DataType.String,
@@ -83,7 +83,7 @@ namespace MelveDex.Plugin.Blikk
             // Timeout is an int with a default of 180, checked with the shared timeout validator.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Timeout,
+                Key = SettingType.TimeoutValue,
                 Description = "Timeout value",
                 Value = 180,
                 Type = DataType.Int,

@@ -27,7 +27,7 @@ namespace MelveDex.Core
         {
             if (string.IsNullOrEmpty(amountString))
             {
-                logger.Log(LoggingLevel.Critical, $"Error when parsing to decimal: Amount string null or empty");
+                logger.Log(LoggingLevel.FATAL, $"Error when parsing to decimal: Amount string null or empty");
 
                 return 0.0m;
             }
@@ -39,9 +39,9 @@ namespace MelveDex.Core
                 return result;
             }
 
-            logger.Log(LoggingLevel.Critical, $"Error when parsing '{amountString}' to decimal: Amount string is incorrectly formatted");
+            logger.Log(LoggingLevel.FATAL, $"Error when parsing '{amountString}' to decimal: Amount string is incorrectly formatted");
 
-            throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidParameterFormat, ParamName.Amount, $"Error when parsing '{amountString}' to decimal: Amount string is incorrectly formatted");
+            throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, $"Error when parsing '{amountString}' to decimal: Amount string is incorrectly formatted");
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace MelveDex.Core
         {
             if (string.IsNullOrEmpty(amountString))
             {
-                logger.Log(LoggingLevel.Critical, $"Error when parsing to decimal: Amount string null or empty");
+                logger.Log(LoggingLevel.FATAL, $"Error when parsing to decimal: Amount string null or empty");
 
                 return 0.0m;
             }
@@ -63,9 +63,9 @@ namespace MelveDex.Core
                 return result;
             }
 
-            logger.Log(LoggingLevel.Critical, $"Error when parsing '{amountString}' to decimal: Amount string is incorrectly formatted");
+            logger.Log(LoggingLevel.FATAL, $"Error when parsing '{amountString}' to decimal: Amount string is incorrectly formatted");
 
-            throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidParameterFormat, ParamName.Amount, $"Error when parsing '{amountString}' to decimal: Amount string is incorrectly formatted");
+            throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, $"Error when parsing '{amountString}' to decimal: Amount string is incorrectly formatted");
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace MelveDex.Core
 
             if (string.IsNullOrEmpty(amountAsString))
             {
-                logger.Log(LoggingLevel.Critical, $"Error when parsing to decimal: Amount string null or empty");
+                logger.Log(LoggingLevel.FATAL, $"Error when parsing to decimal: Amount string null or empty");
             }
             else
             {
@@ -89,7 +89,7 @@ namespace MelveDex.Core
                 else
                 {
                     // Log details of culture before trying to use CultureInfo.CurrentCulture
-                    logger.Log(LoggingLevel.Debug, $"Parsing: AmountString='{amountAsString}', culture='{(object) cultureInfoUS}', currentCulture='{(object) CultureInfo.CurrentCulture}'");
+                    logger.Log(LoggingLevel.DEBUG, $"Parsing: AmountString='{amountAsString}', culture='{(object) cultureInfoUS}', currentCulture='{(object) CultureInfo.CurrentCulture}'");
 
                     try
                     {
@@ -99,7 +99,7 @@ namespace MelveDex.Core
                     }
                     catch (Exception exception)
                     {
-                        logger.Log(LoggingLevel.Critical, $"Error when parsing to decimal: message={exception.Message}");
+                        logger.Log(LoggingLevel.FATAL, $"Error when parsing to decimal: message={exception.Message}");
                     }
                 }
             }
@@ -113,13 +113,13 @@ namespace MelveDex.Core
         {
             if (amount == 0.0m)
             {
-                logger.Log(LoggingLevel.Critical, $"{paramName} cannot be zero");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.MissingParameter, paramName, $"{paramName} cannot be zero");
+                logger.Log(LoggingLevel.FATAL, $"{paramName} cannot be zero");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, paramName, $"{paramName} cannot be zero");
             }
             if (amount < 0.0m)
             {
-                logger.Log(LoggingLevel.Critical, $"{paramName} cannot be lower than zero");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.MissingParameter, paramName, $"{paramName} cannot be lower than zero");
+                logger.Log(LoggingLevel.FATAL, $"{paramName} cannot be lower than zero");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, paramName, $"{paramName} cannot be lower than zero");
             }
         }
 
@@ -129,8 +129,8 @@ namespace MelveDex.Core
             // bound.
             if (amount >= 42949672.0m)
             {
-                logger.Log(LoggingLevel.Critical, $"Amount can't be larger than {42949672U}");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.MissingParameter, paramName, $"Amount can\'t be larger than {42949672U}");
+                logger.Log(LoggingLevel.FATAL, $"Amount can't be larger than {42949672U}");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, paramName, $"Amount can\'t be larger than {42949672U}");
             }
         }
 
@@ -138,8 +138,8 @@ namespace MelveDex.Core
         {
             if (amount < 0.0m)
             {
-                logger.Log(LoggingLevel.Critical, $"{paramName} is the negative number {amount}");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.MissingParameter, paramName, $"{paramName} is a negative number ");
+                logger.Log(LoggingLevel.FATAL, $"{paramName} is the negative number {amount}");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, paramName, $"{paramName} is a negative number ");
             }
         }
 
@@ -150,8 +150,8 @@ namespace MelveDex.Core
         {
             if (amount > 0.0m)
             {
-                logger.Log(LoggingLevel.Critical, $"{paramName} sent in, remove from request");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.UnsupportedIncludeRequest, paramName, $"{paramName} is not supported in plugin ");
+                logger.Log(LoggingLevel.FATAL, $"{paramName} sent in, remove from request");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.NotSupported, paramName, $"{paramName} is not supported in plugin ");
             }
         }
 

@@ -22,7 +22,7 @@ namespace MelveDex.Core
             {
                 if (eam is IEAManagement)
                 {
-                    types.Add(InterfaceTypes.Management);
+                    types.Add(InterfaceTypes.EAManagement);
                 }
 
                 if (eam is IBarcodeReader)
@@ -82,7 +82,7 @@ namespace MelveDex.Core
 
                 if (eam is IExternalConfiguration)
                 {
-                    types.Add(InterfaceTypes.Configuration);
+                    types.Add(InterfaceTypes.ExternalConfiguration);
                 }
 
                 if (eam is ILineItems)
@@ -106,22 +106,22 @@ namespace MelveDex.Core
 
                 if (eam is IPair)
                 {
-                    types.Add(InterfaceTypes.Pairing);
+                    types.Add(InterfaceTypes.Pair);
                 }
 
                 if (eam is IPairOnPOS)
                 {
-                    types.Add(InterfaceTypes.PairingOnPOS);
+                    types.Add(InterfaceTypes.PairOnPOS);
                 }
 
                 if (eam is IPairOnTerminal)
                 {
-                    types.Add(InterfaceTypes.PairingOnTerminal);
+                    types.Add(InterfaceTypes.PairOnTerminal);
                 }
 
                 if (eam is IMobile)
                 {
-                    types.Add(InterfaceTypes.PairingOnMobile);
+                    types.Add(InterfaceTypes.Mobile);
                 }
 
                 if (eam is IProperties)
@@ -131,7 +131,7 @@ namespace MelveDex.Core
 
                 if (eam is IReader)
                 {
-                    types.Add(InterfaceTypes.ReadCustomerData);
+                    types.Add(InterfaceTypes.Reader);
                 }
 
                 if (eam is ICaptureCustomerData)
@@ -221,16 +221,16 @@ namespace MelveDex.Core
                 // Update and cancel are only reported when IPreAuth is also implemented.
                 if (eft is Domain.EFT.IPreAuth)
                 {
-                    types.Add(InterfaceTypes.PreAuthorization);
+                    types.Add(InterfaceTypes.PreAuth);
 
                     if (eft is Domain.EFT.IUpdatePreAuth)
                     {
-                        types.Add(InterfaceTypes.UpdatingPreAuthorization);
+                        types.Add(InterfaceTypes.UpdatePreAuth);
                     }
 
                     if (eft is Domain.EFT.ICancelPreAuth)
                     {
-                        types.Add(InterfaceTypes.CancelPreAuthorization);
+                        types.Add(InterfaceTypes.CancelPreAuth);
                     }
                 }
 
@@ -266,26 +266,26 @@ namespace MelveDex.Core
 
                 // Every EFT object must implement IPayFeatureFlag or the cast throws; each flag
                 // that is true adds its matching type.
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsCashbackFromPOS) { types.Add(InterfaceTypes.IsCashbackFromPOS); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsCashbackOnTerminal) { types.Add(InterfaceTypes.IsCashbackOnTerminal); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsManualEntryFromPOS) { types.Add(InterfaceTypes.IsManualEntryFromPOS); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsMOTOFromPOS) { types.Add(InterfaceTypes.IsMOTOFromPOS); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsProductLevelBlocking) { types.Add(InterfaceTypes.IsProductLevelBlocking); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsReceiptInResponse) { types.Add(InterfaceTypes.IsReceiptInResponse); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsReferencedRefund) { types.Add(InterfaceTypes.IsReferencedRefund); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsStandaloneRefund) { types.Add(InterfaceTypes.IsStandaloneRefund); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsSurchargeFromPOS) { types.Add(InterfaceTypes.IsSurchargeFromPOS); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsTaxFromPOS) { types.Add(InterfaceTypes.IsTaxFromPOS); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsTipFromPOS) { types.Add(InterfaceTypes.IsTipFromPOS); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsTipOnTerminal) { types.Add(InterfaceTypes.IsTipOnTerminal); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsTokenEFT) { types.Add(InterfaceTypes.IsTokenEFT); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsTokenInResponse) { types.Add(InterfaceTypes.IsTokenInResponse); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsVoidAny) { types.Add(InterfaceTypes.IsVoidAny); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsVoucher) { types.Add(InterfaceTypes.IsVoucher); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsVoidHandledAsRefund) { types.Add(InterfaceTypes.IsVoidHandledAsRefund); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsForceFlagPossible) { types.Add(InterfaceTypes.IsForceFlagPossible); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsInstallmentFromPOS) { types.Add(InterfaceTypes.IsInstallmentFromPOS); }
-                if (((Domain.EFT.IPayFeatureFlag)eft).IsInstallmentFromPED) { types.Add(InterfaceTypes.IsInstallmentFromPED); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsCashbackFromPOS) { types.Add(InterfaceTypes.CashbackFromPOS); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsCashbackOnTerminal) { types.Add(InterfaceTypes.CashbackOnTerminal); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsManualEntryFromPOS) { types.Add(InterfaceTypes.ManualEntryFromPOS); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsMOTOFromPOS) { types.Add(InterfaceTypes.MOTOFromPOS); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsProductLevelBlocking) { types.Add(InterfaceTypes.ProductLevelBlocking); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsReceiptInResponse) { types.Add(InterfaceTypes.ReceiptInResponse); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsReferencedRefund) { types.Add(InterfaceTypes.ReferencedRefund); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsStandaloneRefund) { types.Add(InterfaceTypes.StandaloneRefund); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsSurchargeFromPOS) { types.Add(InterfaceTypes.SurchargeFromPOS); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsTaxFromPOS) { types.Add(InterfaceTypes.TaxFromPOS); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsTipFromPOS) { types.Add(InterfaceTypes.TipFromPOS); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsTipOnTerminal) { types.Add(InterfaceTypes.TipOnTerminal); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsTokenEFT) { types.Add(InterfaceTypes.TokenEFT); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsTokenInResponse) { types.Add(InterfaceTypes.TokenInResponse); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsVoidAny) { types.Add(InterfaceTypes.VoidAny); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsVoucher) { types.Add(InterfaceTypes.Voucher); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsVoidHandledAsRefund) { types.Add(InterfaceTypes.VoidHandledAsRefund); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsForceFlagPossible) { types.Add(InterfaceTypes.ForceFlagPossible); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsInstallmentFromPOS) { types.Add(InterfaceTypes.InstallmentFromPOS); }
+                if (((Domain.EFT.IPayFeatureFlag)eft).IsInstallmentFromPED) { types.Add(InterfaceTypes.InstallmentFromPED); }
             });
 
             return types;

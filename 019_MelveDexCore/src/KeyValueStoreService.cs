@@ -67,7 +67,7 @@ namespace MelveDex.Core
             return CrossSettings.Current.AddOrUpdateValue(keyPrefix + key, (int)val);
         }
 
-        public ConnectionType GetConnectionType(string key, ConnectionType defaultValue = ConnectionType.None)
+        public ConnectionType GetConnectionType(string key, ConnectionType defaultValue = ConnectionType.Unknown)
         {
             return (ConnectionType)CrossSettings.Current.GetValueOrDefault(keyPrefix + key, (int)defaultValue);
         }

@@ -95,13 +95,13 @@ namespace MelveDex.Core
             }
             catch (System.Exception exception)
             {
-                logger.Log(LoggingLevel.Error, "TcpClient" + Name + " unable to connect to client: ip " + ip + " Port: " + port + "\nError message: " + exception.Message);
+                logger.Log(LoggingLevel.ERROR, "TcpClient" + Name + " unable to connect to client: ip " + ip + " Port: " + port + "\nError message: " + exception.Message);
                 // Any connect failure is logged and then rethrown as a ConnectionError with the
                 // original exception kept as the inner exception.
-                throw new EAException(EAException.EAErrorCode.ConnectionError, "TcpClient" + Name + " could not establish connection", exception);
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "TcpClient" + Name + " could not establish connection", exception);
             }
 
-            logger.Log(LoggingLevel.Info, "TcpClient" + Name + " successfully connected to client: ip " + ip + " Port: " + port);
+            logger.Log(LoggingLevel.INFO, "TcpClient" + Name + " successfully connected to client: ip " + ip + " Port: " + port);
         }
 
         public async Task Close()
@@ -120,17 +120,17 @@ namespace MelveDex.Core
                     if (this.tcpClient.Connected)
                     {
                         this.tcpClient.GetStream().Close();
-                        logger.Log(LoggingLevel.Info, "TcpClient" + Name + " successfully closed stream");
+                        logger.Log(LoggingLevel.INFO, "TcpClient" + Name + " successfully closed stream");
                     }
 
                     this.tcpClient.Close();
-                    logger.Log(LoggingLevel.Info, "TcpClient" + Name + " successfully closed client");
+                    logger.Log(LoggingLevel.INFO, "TcpClient" + Name + " successfully closed client");
                 });
             }
             catch (System.Exception exception)
             {
-                logger.Log(LoggingLevel.Error, "TcpClient" + Name + " unable to close TcpClient:" + Name + "\nError message: " + exception.Message);
-                throw new EAException(EAException.EAErrorCode.GeneralError, "TcpClient" + Name + " could not close connection.", exception);
+                logger.Log(LoggingLevel.ERROR, "TcpClient" + Name + " unable to close TcpClient:" + Name + "\nError message: " + exception.Message);
+                throw new EAException(EAException.EAErrorCode.Unknown, "TcpClient" + Name + " could not close connection.", exception);
             }
             finally
             {
@@ -140,7 +140,7 @@ namespace MelveDex.Core
                 {
                     this.tcpClient.Dispose();
                     this.tcpClient = null;
-                    logger.Log(LoggingLevel.Info, "TcpClient" + Name + " dispose TcpClient:" + Name + " to free up all resources");
+                    logger.Log(LoggingLevel.INFO, "TcpClient" + Name + " dispose TcpClient:" + Name + " to free up all resources");
                 }
             }
         }
@@ -163,7 +163,7 @@ namespace MelveDex.Core
                          message.Contains(ControlCharacter.ACK.ToString()) ||
                          message.Contains(ControlCharacter.NAK.ToString()))
                     {
-                        logger.Log(LoggingLevel.Debug, "TcpClient" + Name + " sending : " + message);
+                        logger.Log(LoggingLevel.DEBUG, "TcpClient" + Name + " sending : " + message);
                     }
 
                     if (withNewLine)
@@ -181,7 +181,7 @@ namespace MelveDex.Core
                 }
                 else
                 {
-                    throw new EAException(EAException.EAErrorCode.CommunicationError, "TcpClient" + Name + " unable to connect to Network service");
+                    throw new EAException(EAException.EAErrorCode.CommunicationFailure, "TcpClient" + Name + " unable to connect to Network service");
                 }
             });
         }
@@ -224,8 +224,8 @@ namespace MelveDex.Core
                                 // waiting longer cannot succeed.
                                 if (read == -1)
                                 {
-                                    logger.Log(LoggingLevel.Error, "TcpClient" + Name + " connection closed by the remote side");
-                                    throw new EAException(EAException.EAErrorCode.CommunicationError, "Could not communicate with the terminal");
+                                    logger.Log(LoggingLevel.ERROR, "TcpClient" + Name + " connection closed by the remote side");
+                                    throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
                                 }
 
                                 // Each character is cast to a byte, so only its low 8 bits are
@@ -238,8 +238,8 @@ namespace MelveDex.Core
                             }
                             catch (IOException exception)
                             {
-                                logger.Log(LoggingLevel.Error, "TcpClient" + Name + " Exception: " + exception);
-                                throw new EAException(EAException.EAErrorCode.CommunicationError, "Could not communicate with the terminal");
+                                logger.Log(LoggingLevel.ERROR, "TcpClient" + Name + " Exception: " + exception);
+                                throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
                             }
                         }
 
@@ -250,7 +250,7 @@ namespace MelveDex.Core
                             responseData = responseData.Replace("\0", " ");
                             if (!responseData.Equals(lastResponse) && !responseData.Equals("\r\n"))
                             {
-                                logger.Log(LoggingLevel.Debug, "TcpClient" + Name + " receiving: " + responseData);
+                                logger.Log(LoggingLevel.DEBUG, "TcpClient" + Name + " receiving: " + responseData);
                             }
 
                             // A bare CRLF is never stored as the last response, so a later real
@@ -272,12 +272,12 @@ namespace MelveDex.Core
 
                     awaitResponse.Stop();
                     awaitResponse = null;
-                    throw new EAException(EAException.EAErrorCode.TimeoutError, "TcpClient" + Name + ": No response from socket");
+                    throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "TcpClient" + Name + ": No response from socket");
                 });
             }
             else
             {
-                throw new EAException(EAException.EAErrorCode.CommunicationError, "TcpClient" + Name + " unable to connect to Network service");
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, "TcpClient" + Name + " unable to connect to Network service");
             }
         }
 
@@ -308,8 +308,8 @@ namespace MelveDex.Core
                                 int read = respStreamReader.Read();
                                 if (read == -1)
                                 {
-                                    logger.Log(LoggingLevel.Error, "TcpClient" + Name + " connection closed by the remote side");
-                                    throw new EAException(EAException.EAErrorCode.CommunicationError, "Could not communicate with the terminal");
+                                    logger.Log(LoggingLevel.ERROR, "TcpClient" + Name + " connection closed by the remote side");
+                                    throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
                                 }
 
                                 responseData += ((char)read).ToString();
@@ -317,8 +317,8 @@ namespace MelveDex.Core
                             }
                             catch (IOException exception)
                             {
-                                logger.Log(LoggingLevel.Error, "TcpClient" + Name + " Exception: " + exception);
-                                throw new EAException(EAException.EAErrorCode.CommunicationError, "Could not communicate with the terminal");
+                                logger.Log(LoggingLevel.ERROR, "TcpClient" + Name + " Exception: " + exception);
+                                throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
                             }
                         }
 
@@ -329,7 +329,7 @@ namespace MelveDex.Core
                             responseData = responseData.Replace("\0", string.Empty);
                             if (!responseData.Equals(lastResponse) && !responseData.Equals("\r\n"))
                             {
-                                logger.Log(LoggingLevel.Debug, "TcpClient" + Name + " receiving: " + responseData);
+                                logger.Log(LoggingLevel.DEBUG, "TcpClient" + Name + " receiving: " + responseData);
                                 // Here lastResponse is updated only when the reply is logged.
                                 lastResponse = responseData;
                             }
@@ -344,12 +344,12 @@ namespace MelveDex.Core
 
                     awaitResponse.Stop();
                     awaitResponse = null;
-                    throw new EAException(EAException.EAErrorCode.TimeoutError, "TcpClient" + Name + ": No response from socket");
+                    throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "TcpClient" + Name + ": No response from socket");
                 });
             }
             else
             {
-                throw new EAException(EAException.EAErrorCode.CommunicationError, "TcpClient" + Name + " unable to connect to Network service");
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, "TcpClient" + Name + " unable to connect to Network service");
             }
         }
 
@@ -394,7 +394,7 @@ namespace MelveDex.Core
                          message.Contains((byte)ControlCharacter.ACK) ||
                          message.Contains((byte)ControlCharacter.NAK))
                     {
-                        logger.Log(LoggingLevel.Debug, "TcpClient" + Name + " sending : " + Encoding.ASCII.GetString(message).Replace("\0",""));
+                        logger.Log(LoggingLevel.DEBUG, "TcpClient" + Name + " sending : " + Encoding.ASCII.GetString(message).Replace("\0",""));
                     }
 
                     // This is written straight to the NetworkStream, so it needs no Flush.
@@ -402,7 +402,7 @@ namespace MelveDex.Core
                 }
                 else
                 {
-                    throw new EAException(EAException.EAErrorCode.CommunicationError, "TcpClient" + Name + " unable to connect to Network service");
+                    throw new EAException(EAException.EAErrorCode.CommunicationFailure, "TcpClient" + Name + " unable to connect to Network service");
                 }
             });
         }

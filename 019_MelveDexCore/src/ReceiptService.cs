@@ -20,7 +20,7 @@ namespace MelveDex.Core
         /// <param name="isBold">If set to true text of this line is printed as bold/strong text</param>
         public static void CreateLine(string line, ref Receipt receipt, ref string receiptLog, bool isBold)
         {
-            TextWeight textWeight = isBold ? TextWeight.Bold : TextWeight.Normal;
+            TextWeight textWeight = isBold ? TextWeight.BOLD : TextWeight.NORMAL;
             CreateLine(line, textWeight, ref receipt, ref receiptLog);
         }
 
@@ -32,7 +32,7 @@ namespace MelveDex.Core
         /// <param name="receiptLog">Additional string used for logging, in case of UI flow it has to be used, otherwise can be ignored.</param>
         public static void CreateLine(string line, ref Receipt receipt, ref string receiptLog)
         {
-            CreateLine(line, TextWeight.Normal, ref receipt, ref receiptLog);
+            CreateLine(line, TextWeight.NORMAL, ref receipt, ref receiptLog);
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace MelveDex.Core
         public static void CreateLine(string line, ref Receipt receipt)
         {
             var emptyLog = "";
-            CreateLine(line, TextWeight.Normal, ref receipt, ref emptyLog);
+            CreateLine(line, TextWeight.NORMAL, ref receipt, ref emptyLog);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace MelveDex.Core
 
         public static Receipt AlignLineAndCreateLine(string left, string right, int receiptWidth, Receipt receipt, ref string receiptLog)
         {
-            return AlignLineAndCreateLine(left, right, receiptWidth, TextWeight.Normal, receipt, ref receiptLog);
+            return AlignLineAndCreateLine(left, right, receiptWidth, TextWeight.NORMAL, receipt, ref receiptLog);
         }
 
         /// <summary>
@@ -233,19 +233,19 @@ namespace MelveDex.Core
         {
             var isMandatory = false;
 
-            if (!response.AuthorizationStatus.Equals(AuthorizationStatus.Authorized) && !response.AuthorizationStatus.Equals(AuthorizationStatus.FromBuffer))
+            if (!response.AuthorizationStatus.Equals(AuthorizationStatus.Approved) && !response.AuthorizationStatus.Equals(AuthorizationStatus.Pending))
             {
                 isMandatory = true;
             }
-            else if (response.VerificationMethod.Equals(EFTVerificationMethod.ClearCode) || response.VerificationMethod.Equals(EFTVerificationMethod.SignatureOnPaper) || response.VerificationMethod.Equals(EFTVerificationMethod.SignatureOnPinPad) || response.VerificationMethod.Equals(EFTVerificationMethod.BiometricsFingerprint))
+            else if (response.VerificationMethod.Equals(EFTVerificationMethod.OnlinePINAndSignature) || response.VerificationMethod.Equals(EFTVerificationMethod.Signature) || response.VerificationMethod.Equals(EFTVerificationMethod.MagneticStripeAndSignature) || response.VerificationMethod.Equals(EFTVerificationMethod.OfflinePINAndSignature))
             {
                 isMandatory = true;
             }
-            else if (response.AuthorizationStatus.Equals(AuthorizationStatus.DeclinedManuallyByMerchant))
+            else if (response.AuthorizationStatus.Equals(AuthorizationStatus.UserRejected))
             {
                 isMandatory = true;
             }
-            else if (response.ResultCode.Equals(ResultCode.ApprovedWithId))
+            else if (response.ResultCode.Equals(ResultCode.VoiceAuthenticationNeeded))
             {
                 isMandatory = true;
             }
@@ -259,7 +259,7 @@ namespace MelveDex.Core
         public static bool CheckIfMandatoryToPrintMerchantReceipt(TransactionResponse response)
         {
             var isMandatory = false;
-            if (response.ResultCode.Equals(ResultCode.ApprovedMerchantReceipt))
+            if (response.ResultCode.Equals(ResultCode.SignatureVerificationNeeded))
             {
                 isMandatory = true;
             }

@@ -17,7 +17,7 @@ namespace MelveDex.Core
         /// </summary>
         public static void ValidatePurchaseRequest(PurchaseRequest request, IEFT eft, Logger logger)
         {
-            logger.Log(LoggingLevel.Information, "PurchaseRequest: " + request);
+            logger.Log(LoggingLevel.INFO, "PurchaseRequest: " + request);
 
             if (request.OriginalIds == null)
             {
@@ -44,14 +44,14 @@ namespace MelveDex.Core
             // Asking for gratuity is rejected outright when the terminal cannot tip on-device.
             if (request.AskGratuity && !eft.IsTipOnTerminal)
             {
-                logger.Log(LoggingLevel.Error, "AskGratuity set to true but terminal does not support it");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.ArgumentInvalidFormat, ParamName.AskGratuity, "Terminal does not support tipping");
+                logger.Log(LoggingLevel.ERROR, "AskGratuity set to true but terminal does not support it");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.AskGratuity, "Terminal does not support tipping");
             }
         }
 
         public static void ValidateRefundRequest(RefundRequest request, IEFT eft, Logger logger)
         {
-            logger.Log(LoggingLevel.Information, "RefundRequest: " + request);
+            logger.Log(LoggingLevel.INFO, "RefundRequest: " + request);
 
             if (request.OriginalIds == null)
             {
@@ -65,15 +65,15 @@ namespace MelveDex.Core
             // refund, so a terminal lacking that support must reject it.
             if ((request.OriginalIds == null || string.IsNullOrEmpty(request.OriginalIds.EFTTransactionId)) && !eft.IsStandaloneRefund)
             {
-                logger.Log(LoggingLevel.Error, "Missing EFTTransactionId, terminal does not support standalone refund");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.ArgumentInvalidFormat, ParamName.OriginalIds, "Missing transaction reference, terminal does not support standalone refund");
+                logger.Log(LoggingLevel.ERROR, "Missing EFTTransactionId, terminal does not support standalone refund");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.OriginalIds, "Missing transaction reference, terminal does not support standalone refund");
             }
 
             // An id on a terminal without referenced refunds only produces a warning, and the
             // request goes on as a standalone refund.
             if (!string.IsNullOrEmpty(request.OriginalIds?.EFTTransactionId) && !eft.IsReferencedRefund)
             {
-                logger.Log(LoggingLevel.Warning, "Terminal does not support referenced refund, defaulting to standalone refund");
+                logger.Log(LoggingLevel.WARNING, "Terminal does not support referenced refund, defaulting to standalone refund");
             }
         }
 
@@ -82,7 +82,7 @@ namespace MelveDex.Core
         /// </summary>
         public static void ValidateVoidRequest(VoidRequest request, IEFT eft, Logger logger)
         {
-            logger.Log(LoggingLevel.Information, "VoidRequest: " + request);
+            logger.Log(LoggingLevel.INFO, "VoidRequest: " + request);
 
             ValidateBaseRequest(request, eft, logger);
             ValidateTenderType(request.TenderType, eft, logger);
@@ -91,7 +91,7 @@ namespace MelveDex.Core
             // at error level but does not throw.
             if ((!string.IsNullOrEmpty(request.OriginalIds?.EFTTransactionId) || !string.IsNullOrEmpty(request.OriginalIds?.AdditionalId)) && !eft.IsVoidAny)
             {
-                logger.Log(LoggingLevel.Error, "OriginalIds provided but terminal does only support voiding last transaction");
+                logger.Log(LoggingLevel.ERROR, "OriginalIds provided but terminal does only support voiding last transaction");
             }
         }
 
@@ -232,20 +232,20 @@ namespace MelveDex.Core
         {
             if (string.IsNullOrEmpty(request.TransactionId))
             {
-                logger.Log(LoggingLevel.Error, "Transaction Id is missing");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.ArgumentInvalidFormat, ParamName.TransactionId, "Transaction id is missing");
+                logger.Log(LoggingLevel.ERROR, "Transaction Id is missing");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TransactionId, "Transaction id is missing");
             }
 
             if (request.AmountBreakdown == null)
             {
-                logger.Log(LoggingLevel.Error, "AmountBreakdown is null");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.ArgumentInvalidFormat, ParamName.TransactionAmount, "Amount is missing");
+                logger.Log(LoggingLevel.ERROR, "AmountBreakdown is null");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, "Amount is missing");
             }
 
             if (request.ManualEntry && !eft.IsManualEntryFromPOS)
             {
-                logger.Log(LoggingLevel.Error, "ManualEntry is not supported");
-                throw new EFTException(EFTException.EFTErrorCode.FlagNotSupported, "Terminal does not support manual entry");
+                logger.Log(LoggingLevel.ERROR, "ManualEntry is not supported");
+                throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Terminal does not support manual entry");
             }
         }
 
@@ -256,7 +256,7 @@ namespace MelveDex.Core
         {
             if (amount > decimal.Zero)
             {
-                logger.Log(LoggingLevel.Warning, string.Format("{0} is not supported", paramName));
+                logger.Log(LoggingLevel.WARNING, string.Format("{0} is not supported", paramName));
             }
         }
 
@@ -272,36 +272,36 @@ namespace MelveDex.Core
                 case TenderType.GiftCard:
                     if (!(eft is IGiftCard))
                     {
-                        logger.Log(LoggingLevel.Error, string.Format("{0} is not supported", tenderType));
-                        throw new EFTException(EFTException.EFTErrorCode.FlagNotSupported, "Terminal does not support gift cards");
+                        logger.Log(LoggingLevel.ERROR, string.Format("{0} is not supported", tenderType));
+                        throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Terminal does not support gift cards");
                     }
                     break;
                 case TenderType.Installments:
                     if (!(eft is IInstallments))
                     {
-                        logger.Log(LoggingLevel.Error, string.Format("{0} is not supported", tenderType));
-                        throw new EFTException(EFTException.EFTErrorCode.FlagNotSupported, "Terminal does not support installments");
+                        logger.Log(LoggingLevel.ERROR, string.Format("{0} is not supported", tenderType));
+                        throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Terminal does not support installments");
                     }
                     break;
-                case TenderType.Moto:
+                case TenderType.MOTO:
                     if (!eft.IsMOTOFromPOS)
                     {
-                        logger.Log(LoggingLevel.Error, string.Format("{0} is not supported", tenderType));
-                        throw new EFTException(EFTException.EFTErrorCode.FlagNotSupported, "Terminal does not support MOTO");
+                        logger.Log(LoggingLevel.ERROR, string.Format("{0} is not supported", tenderType));
+                        throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Terminal does not support MOTO");
                     }
                     break;
-                case TenderType.Qr:
+                case TenderType.QR:
                     if (!(eft is IQR))
                     {
-                        logger.Log(LoggingLevel.Error, string.Format("{0} is not supported", tenderType));
-                        throw new EFTException(EFTException.EFTErrorCode.FlagNotSupported, "Terminal does not support QR");
+                        logger.Log(LoggingLevel.ERROR, string.Format("{0} is not supported", tenderType));
+                        throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Terminal does not support QR");
                     }
                     break;
                 case TenderType.Voucher:
                     if (!eft.IsVoucher)
                     {
-                        logger.Log(LoggingLevel.Error, string.Format("{0} is not supported", tenderType));
-                        throw new EFTException(EFTException.EFTErrorCode.FlagNotSupported, "Terminal does not support vouchers");
+                        logger.Log(LoggingLevel.ERROR, string.Format("{0} is not supported", tenderType));
+                        throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Terminal does not support vouchers");
                     }
                     break;
                 default:

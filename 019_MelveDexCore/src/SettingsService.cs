@@ -32,7 +32,7 @@ namespace MelveDex.Core
 
             settingList.Add(new Setting
             {
-                Key = SettingType.EngineVersionKey,
+                Key = SettingType.Version,
                 Description = "Engine Version",
                 DefaultValue = version,
                 Type = DataType.String,
@@ -42,7 +42,7 @@ namespace MelveDex.Core
 
             settingList.Add(new Setting
             {
-                Key = SettingType.AppManufacturerKey,
+                Key = SettingType.ApplicationManufacturer,
                 Description = "Application Manufacturer",
                 DefaultValue = "MelriVik",
                 Type = DataType.String,
@@ -83,7 +83,7 @@ namespace MelveDex.Core
             // touches the store.
             if (type != setting.Type)
             {
-                throw new SettingException(SettingErrorCode.TypeMismatch,
+                throw new SettingException(SettingErrorCode.DataTypeMismatch,
                     $"Datatype mismatch for setting {setting.Key}. Expected {type} but got {setting.Type}");
             }
 
@@ -115,12 +115,12 @@ namespace MelveDex.Core
                 // last loaded or set in memory.
                 if (setting.IsReadOnly && !setting.Value.Equals(newValue))
                 {
-                    throw new SettingException(SettingErrorCode.ValueIsReadOnly, "Value is read only");
+                    throw new SettingException(SettingErrorCode.ReadOnly, "Value is read only");
                 }
             }
             catch (InvalidOperationException e)
             {
-                throw new SettingException(SettingErrorCode.KeyNotFoundInStore, "Invalid key was sent in", e);
+                throw new SettingException(SettingErrorCode.InvalidKey, "Invalid key was sent in", e);
             }
 
             // A null verifier accepts every value. Validators mostly throw ArgumentException on
@@ -512,7 +512,7 @@ namespace MelveDex.Core
                     }
                     catch
                     {
-                        setting.Value = ConnectionType.Undefined;
+                        setting.Value = ConnectionType.Unknown;
                     }
 
                     break;

@@ -23,7 +23,7 @@ namespace MelveDex.Core
             var validationWarnings = new List<string>();
 
             // Logs the raw response before any checks, including when it is null.
-            logService?.Log(LoggingLevel.Trace, response?.ToString() ?? "null");
+            logService?.Log(LoggingLevel.TRACE, response?.ToString() ?? "null");
 
             if (response == null)
             {
@@ -35,8 +35,8 @@ namespace MelveDex.Core
             // VerificationInfo gets only the verification checks; the Ids, amount and receipt
             // checks below are skipped.
             if (response.AuthorizationStatus == AuthorizationStatus.WaitingForInput ||
-                response.ResultCode == ResultCode.CashbackConfirmationNeeded ||
-                response.ResultCode == ResultCode.VerificationNeeded ||
+                response.ResultCode == ResultCode.CashBackConfirmationNeeded ||
+                response.ResultCode == ResultCode.FurtherInformationNeeded ||
                 response.ResultCode == ResultCode.SignatureVerificationNeeded ||
                 response.ResultCode == ResultCode.VerifyCardData ||
                 response.ResultCode == ResultCode.VoiceAuthenticationNeeded ||
@@ -101,19 +101,19 @@ namespace MelveDex.Core
             }
 
             // Responses without a tender type are allowed to leave AuthorizationStatus unset.
-            if (response.AuthorizationStatus == AuthorizationStatus.Undefined &&
-                response.TenderType != TenderType.Undefined)
+            if (response.AuthorizationStatus == AuthorizationStatus.None &&
+                response.TenderType != TenderType.Unknown)
             {
                 validationWarnings.Add("TransactionResponse.AuthorizationStatus is not set");
             }
 
-            if (response.VerificationMethod == EFTVerificationMethod.Undefined)
+            if (response.VerificationMethod == EFTVerificationMethod.Unknown)
             {
                 validationWarnings.Add("TransactionResponse.VerificationMethod is not set");
             }
 
             // Undefined as the expected type turns the type check off.
-            if (transType != TransactionType.Undefined && response.TransactionType != transType)
+            if (transType != TransactionType.Unknown && response.TransactionType != transType)
             {
                 validationWarnings.Add(
                     $"TransactionResponse.TransactionType is not {transType}. Value is: {response.TransactionType}");
@@ -124,7 +124,7 @@ namespace MelveDex.Core
                 validationWarnings.Add("TransactionResponse.Token has a value, EFT.IsTokenInResponse = false");
             }
 
-            if (eft.IsReceiptInResponse && response.TenderType != TenderType.Undefined)
+            if (eft.IsReceiptInResponse && response.TenderType != TenderType.Unknown)
             {
                 if (response.MerchantReceipt == null || response.MerchantReceipt.Lines == null ||
                     response.MerchantReceipt.Lines.Count <= 0)
@@ -134,7 +134,7 @@ namespace MelveDex.Core
                 }
             }
 
-            if (eft.IsReceiptInResponse && response.TenderType != TenderType.Undefined)
+            if (eft.IsReceiptInResponse && response.TenderType != TenderType.Unknown)
             {
                 if (response.CustomerReceipt == null || response.CustomerReceipt.Lines == null ||
                     response.CustomerReceipt.Lines.Count <= 0)
@@ -191,8 +191,8 @@ namespace MelveDex.Core
 
             if (response.VerificationInfo != null && response.VerificationInfo.Count > 0)
             {
-                if (response.ResultCode == ResultCode.Approved ||
-                    response.ResultCode == ResultCode.Declined)
+                if (response.ResultCode == ResultCode.Success ||
+                    response.ResultCode == ResultCode.Error)
                 {
                     validationWarnings.Add(
                         $"TransactionResponse.VerificationInfo has value but ResultCode is: {response.ResultCode}");
@@ -201,9 +201,9 @@ namespace MelveDex.Core
                 // VerificationNeeded has no case here, so it only gets the general checks above.
                 switch (response.ResultCode)
                 {
-                    case ResultCode.CashbackConfirmationNeeded:
+                    case ResultCode.CashBackConfirmationNeeded:
                         if (response.VerificationInfo.FirstOrDefault(x =>
-                                x.VerificationType == VerificationType.NoCashbackInput) == null)
+                                x.VerificationType == VerificationType.CashbackAmount) == null)
                         {
                             validationWarnings.Add(
                                 "TransactionResponse.ResultCode is CashbackConfirmationNeeded but it's not in TransactionResponse.VerificationInfo");
@@ -212,7 +212,7 @@ namespace MelveDex.Core
                         break;
                     case ResultCode.SignatureVerificationNeeded:
                         if (response.VerificationInfo.FirstOrDefault(x =>
-                                x.VerificationType == VerificationType.SignatureVerification) == null)
+                                x.VerificationType == VerificationType.Signature) == null)
                         {
                             validationWarnings.Add(
                                 "TransactionResponse.ResultCode is SignatureVerificationNeeded but it's not in TransactionResponse.VerificationInfo");
@@ -231,7 +231,7 @@ namespace MelveDex.Core
                         break;
                     case ResultCode.VerifyCardData:
                         if (response.VerificationInfo.FirstOrDefault(x =>
-                                x.VerificationType == VerificationType.VerifyCardData) == null)
+                                x.VerificationType == VerificationType.CardData) == null)
                         {
                             validationWarnings.Add(
                                 "TransactionResponse.ResultCode is VerifyCardData but it's not in TransactionResponse.VerificationInfo");
@@ -240,7 +240,7 @@ namespace MelveDex.Core
                         break;
                     case ResultCode.VoiceAuthenticationNeeded:
                         if (response.VerificationInfo.FirstOrDefault(x =>
-                                x.VerificationType == VerificationType.VoiceAuthenticationInput) == null)
+                                x.VerificationType == VerificationType.VoiceAuthentication) == null)
                         {
                             validationWarnings.Add(
                                 "TransactionResponse.ResultCode is VoiceAuthenticationNeeded but it's not in TransactionResponse.VerificationInfo");
@@ -253,7 +253,7 @@ namespace MelveDex.Core
                 {
                     switch (info.VerificationType)
                     {
-                        case VerificationType.SignatureVerification:
+                        case VerificationType.Signature:
                             if (response.ResultCode != ResultCode.SignatureVerificationNeeded)
                             {
                                 validationWarnings.Add(
@@ -267,7 +267,7 @@ namespace MelveDex.Core
                             }
 
                             break;
-                        case VerificationType.VerifyCardData:
+                        case VerificationType.CardData:
                             if (response.ResultCode != ResultCode.VerifyCardData)
                             {
                                 validationWarnings.Add(
@@ -281,7 +281,7 @@ namespace MelveDex.Core
                             }
 
                             break;
-                        case VerificationType.VoiceAuthenticationInput:
+                        case VerificationType.VoiceAuthentication:
                             if (response.ResultCode != ResultCode.VoiceAuthenticationNeeded)
                             {
                                 validationWarnings.Add(
@@ -297,7 +297,7 @@ namespace MelveDex.Core
                             break;
                         // CashbackInput is not tied to a ResultCode; only its data type is
                         // checked.
-                        case VerificationType.CashbackInput:
+                        case VerificationType.TotalAmount:
                             if (info.DataType != DataType.Decimal)
                             {
                                 validationWarnings.Add(
@@ -330,7 +330,7 @@ namespace MelveDex.Core
             // warnings.
             validationWarnings.Insert(0, GetValidationHeader(validationWarnings.Count));
             var result = string.Join("\n* ", validationWarnings);
-            logService?.Log(LoggingLevel.Warning, result);
+            logService?.Log(LoggingLevel.WARNING, result);
 
             return result;
         }

@@ -17,7 +17,7 @@ namespace MelveDex.Core
             }
             else
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.IncorrectValue, ParamName.Value,"Could not parse verification to boolean.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.VerificationValue,"Could not parse verification to boolean.");
             }
         }
 
@@ -29,7 +29,7 @@ namespace MelveDex.Core
             }
             else
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.IncorrectValue, ParamName.Value,"Could not parse verification to int.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.VerificationValue,"Could not parse verification to int.");
             }
         }
         
@@ -42,7 +42,7 @@ namespace MelveDex.Core
             }
             else
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.IncorrectValue, ParamName.Value,"Could not parse verification to decimal.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.VerificationValue,"Could not parse verification to decimal.");
             }
         }
     }

@@ -16,9 +16,9 @@ namespace MelveDex.Plugin.EFTPosNZ
     {
         private MelveDexTcpClient client;
         private readonly ISettingsService settingsService;
-        private int timeout => settingsService.GetValueInt(SettingType.Timeout);
-        private int port => settingsService.GetValueInt(SettingType.Port); 
-        private string ip => settingsService.GetValueString(SettingType.Ip);
+        private int timeout => settingsService.GetValueInt(SettingType.TimeoutValue);
+        private int port => settingsService.GetValueInt(SettingType.MainPort); 
+        private string ip => settingsService.GetValueString(SettingType.IPAddress);
         private readonly PluginLogger _pluginLogger;
 
         public DAL(ISettingsService ss, PluginLogger pluginLogger)
@@ -47,7 +47,7 @@ namespace MelveDex.Plugin.EFTPosNZ
                 // instead of looping forever.
                 if (response.Equals(ControlCharacter.NUL.ToString()))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Corrupted data received: " + response);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Corrupted data received: " + response);
                     return false;
                 }
                 else if (responseArr.Length > 4) // POL response. Returned true if Terminal is busy
@@ -95,7 +95,7 @@ namespace MelveDex.Plugin.EFTPosNZ
 
                         if (response.Equals(ControlCharacter.NUL.ToString()))
                         {
-                            _pluginLogger.Log(LoggingLevel.Error, "Corrupted data received: " + response);
+                            _pluginLogger.Log(LoggingLevel.ERROR, "Corrupted data received: " + response);
                             return null; // Most probably due to a timeout issue
                         }
                         else if (responseArr.Length > 1)
@@ -117,7 +117,7 @@ namespace MelveDex.Plugin.EFTPosNZ
                         if (responseArr.Length > 3 && responseArr[1] == "DSP" && progressUpdate != null)
                         {
                             var updateMessage = responseArr[3];
-                            _pluginLogger.Log(LoggingLevel.Trace, $"PublishProgressUpdate(): Message={updateMessage}");
+                            _pluginLogger.Log(LoggingLevel.TRACE, $"PublishProgressUpdate(): Message={updateMessage}");
                             progressUpdate?.Invoke(updateMessage);
                         }
                         

@@ -50,8 +50,8 @@ namespace MelveDex.Plugin.EFTPosNZ
         /// </summary>
         public async Task InitAsync()
         {
-            PluginLogger.Log(LoggingLevel.Trace, nameof(InitAsync) + "()");
-            PluginLogger.Log(LoggingLevel.Trace, "Plugin: MelveDex.Plugin.EFTPosNZ");
+            PluginLogger.Log(LoggingLevel.TRACE, nameof(InitAsync) + "()");
+            PluginLogger.Log(LoggingLevel.TRACE, "Plugin: MelveDex.Plugin.EFTPosNZ");
             try
             {
                 await DAL.ConnectAsync();
@@ -59,14 +59,14 @@ namespace MelveDex.Plugin.EFTPosNZ
                 await DAL.SendAsync(request);
                 if (!await DAL.ReceivePollAsync())
                 {
-                    PluginLogger.Log(LoggingLevel.Warning, "Terminal is busy");
+                    PluginLogger.Log(LoggingLevel.WARNING, "Terminal is busy");
                 }
-                OnConnectionStatusChanged(ConnectionStatus.Up);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
             }
             catch (Exception ex)
             {
-                OnConnectionStatusChanged(ConnectionStatus.Error);
-                PluginLogger.Log(LoggingLevel.Error, "Something failed in Init, e:\n" + ex);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                PluginLogger.Log(LoggingLevel.ERROR, "Something failed in Init, e:\n" + ex);
             }
             finally
             {
@@ -79,41 +79,41 @@ namespace MelveDex.Plugin.EFTPosNZ
         /// </summary>
         public Task TerminateAsync()
         {
-            PluginLogger.Log(LoggingLevel.Trace, nameof(TerminateAsync) + "()");
+            PluginLogger.Log(LoggingLevel.TRACE, nameof(TerminateAsync) + "()");
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Down);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception ex)
             {
-                OnConnectionStatusChanged(ConnectionStatus.Down);
-                PluginLogger.Log(LoggingLevel.Warning, "Something failed in Terminate: " + ex.Message);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                PluginLogger.Log(LoggingLevel.WARNING, "Something failed in Terminate: " + ex.Message);
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            PluginLogger.Log(LoggingLevel.Trace, nameof(GetEFT) + "()");
+            PluginLogger.Log(LoggingLevel.TRACE, nameof(GetEFT) + "()");
             return new EFT(this);
         }
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            PluginLogger.Log(LoggingLevel.Trace, nameof(GetConnectionStatusAsync) + "()");
+            PluginLogger.Log(LoggingLevel.TRACE, nameof(GetConnectionStatusAsync) + "()");
             return Task.Run(() => connectionStatus);
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Trace, nameof(GetPluginFeaturesAsync) + "()");
+            PluginLogger.Log(LoggingLevel.TRACE, nameof(GetPluginFeaturesAsync) + "()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            PluginLogger.Log(LoggingLevel.Trace, "GetSettings()");
+            PluginLogger.Log(LoggingLevel.TRACE, "GetSettings()");
             return settingsService;
         }
 
@@ -123,7 +123,7 @@ namespace MelveDex.Plugin.EFTPosNZ
         /// </summary>
         public void SetLogService(ILogService logService)
         {
-            PluginLogger.Log(LoggingLevel.Trace, nameof(SetLogService) + "()");
+            PluginLogger.Log(LoggingLevel.TRACE, nameof(SetLogService) + "()");
             _pluginLogger.SetLogService(logService);
         }
 
@@ -140,7 +140,7 @@ namespace MelveDex.Plugin.EFTPosNZ
         {
             if (status != this.connectionStatus)
             {
-                PluginLogger.Log(LoggingLevel.Information, "Connection status changed to: " + status);
+                PluginLogger.Log(LoggingLevel.INFO, "Connection status changed to: " + status);
                 this.connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

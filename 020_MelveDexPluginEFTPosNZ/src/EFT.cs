@@ -43,7 +43,7 @@ namespace MelveDex.Plugin.EFTPosNZ
         /// recreating the plugin. Receipts come back in the response only when the terminal is not
         /// printing them.
         /// </summary>
-        public bool IsReceiptInResponse => !eam.GetSettingsService().GetValueBool(SettingType.PrintOnTerminal);
+        public bool IsReceiptInResponse => !eam.GetSettingsService().GetValueBool(SettingType.PrinterOnTerminal);
         /// <summary>
         /// Voids have no terminal message of their own; VoidAsync turns them into refunds.
         /// </summary>
@@ -62,7 +62,7 @@ namespace MelveDex.Plugin.EFTPosNZ
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, nameof(PurchaseAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(PurchaseAsync) + "()");
             try
             {
                 // Reset first so a flag left over from an earlier call cannot keep this call's
@@ -96,7 +96,7 @@ namespace MelveDex.Plugin.EFTPosNZ
                 var purchaseTransactionResponse = ResponseHandler.ProcessPurchaseResponse(test, purchaseRequest, _pluginLogger);
                 // AwaitingVerification keeps the connection open for the signature step; any other
                 // status lets the finally block close it.
-                if (purchaseTransactionResponse.AuthorizationStatus == AuthorizationStatus.AwaitingVerification)
+                if (purchaseTransactionResponse.AuthorizationStatus == AuthorizationStatus.WaitingForInput)
                 {
                     verificationInProgress = true;
                 }
@@ -111,8 +111,8 @@ namespace MelveDex.Plugin.EFTPosNZ
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in purchase: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.IncompleteRequest, "Could not complete the purchase", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
             finally
             {
@@ -127,7 +127,7 @@ namespace MelveDex.Plugin.EFTPosNZ
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, nameof(RefundAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(RefundAsync) + "()");
 
             try
             {
@@ -148,7 +148,7 @@ namespace MelveDex.Plugin.EFTPosNZ
                 eam.LocalStore.SaveLastTransaction(refundRequest.TransactionId, Constants.REFUND, refundRequest.AmountBreakdown.TotalAmount.ToString());
                 await eam.DAL.SendAsync(request);
                 TransactionResponse refundTransactionResponse = ResponseHandler.ProcessRefundResponse(await eam.DAL.ReceiveValidMessageAsync(ProgressUpdate), refundRequest, _pluginLogger);
-                if (refundTransactionResponse.AuthorizationStatus == AuthorizationStatus.AwaitingVerification)
+                if (refundTransactionResponse.AuthorizationStatus == AuthorizationStatus.WaitingForInput)
                 {
                     verificationInProgress = true;
                 }
@@ -163,8 +163,8 @@ namespace MelveDex.Plugin.EFTPosNZ
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in refund: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.IncompleteRequest, "Could not complete the refund", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
             finally
             {
@@ -181,11 +181,11 @@ namespace MelveDex.Plugin.EFTPosNZ
         /// </summary>
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, nameof(VoidAsync) + "()");
-            _pluginLogger.Log(LoggingLevel.Debug, "VoidRequest: " + voidRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(VoidAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VoidRequest: " + voidRequest);
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, "There is no void in EFTPOSNZ, calling refund...");
+                _pluginLogger.Log(LoggingLevel.DEBUG, "There is no void in EFTPOSNZ, calling refund...");
                 RefundRequest refundRequest = new RefundRequest();
                 refundRequest.AmountBreakdown = voidRequest.AmountBreakdown;
                 refundRequest.ManualEntry = voidRequest.ManualEntry;
@@ -201,8 +201,8 @@ namespace MelveDex.Plugin.EFTPosNZ
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in void: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.IncompleteRequest, "Could not void the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
             }
         }
 
@@ -213,12 +213,12 @@ namespace MelveDex.Plugin.EFTPosNZ
         /// </summary>
         public async Task<TransactionResponse> GetTransactionAsync(TransactionIdentification originalIds)
         {
-            _pluginLogger.Log(LoggingLevel.Information, nameof(GetTransactionAsync) + "()");
-            _pluginLogger.Log(LoggingLevel.Debug, "OriginalIds: " + originalIds);
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(GetTransactionAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "OriginalIds: " + originalIds);
 
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, "Sending the last transaction");
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Sending the last transaction");
 
                 string transType = originalIds.AdditionalId;
 
@@ -234,8 +234,8 @@ namespace MelveDex.Plugin.EFTPosNZ
                         rr.TransactionId = originalIds.TransactionId;
                         return await RefundAsync(rr);
                     default:
-                        _pluginLogger.Log(LoggingLevel.Error, "Unable to read last transaction type stored in AdditionalId: " + transType);
-                        throw new EFTException(EFTException.EFTErrorCode.NoTransaction, "Unable to get last transaction type");
+                        _pluginLogger.Log(LoggingLevel.ERROR, "Unable to read last transaction type stored in AdditionalId: " + transType);
+                        throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Unable to get last transaction type");
                 }
             }
             catch (EngineException)
@@ -244,8 +244,8 @@ namespace MelveDex.Plugin.EFTPosNZ
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetTransactionAsync: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.IncompleteRequest, "Could not get the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetTransactionAsync: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", ex);
             }  
         }
 
@@ -260,10 +260,10 @@ namespace MelveDex.Plugin.EFTPosNZ
         /// </summary>
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, nameof(GetLastTransactionAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(GetLastTransactionAsync) + "()");
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, "Sending the last transaction");
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Sending the last transaction");
                 string id = eam.LocalStore.LastTransactionId;
                 string type = eam.LocalStore.LastTransactionType;
 
@@ -273,14 +273,14 @@ namespace MelveDex.Plugin.EFTPosNZ
 
                 if (string.IsNullOrEmpty(id))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Last transaction id is empty");
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidInput, "Last transaction id is empty");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Last transaction id is empty");
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "Last transaction id is empty");
                 }
 
                 if (string.IsNullOrEmpty(type))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Last transaction type is empty");
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidInput, "Last transaction type is empty");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Last transaction type is empty");
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "Last transaction type is empty");
                 }
 
                 switch (type)
@@ -296,8 +296,8 @@ namespace MelveDex.Plugin.EFTPosNZ
                         rr.TransactionId = id;
                         return await RefundAsync(rr);
                     default:
-                        _pluginLogger.Log(LoggingLevel.Error, "Unable to read last transaction type: " + type);
-                        throw new EFTException(EFTException.EFTErrorCode.NoTransaction, "Unable to get last transaction type");
+                        _pluginLogger.Log(LoggingLevel.ERROR, "Unable to read last transaction type: " + type);
+                        throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Unable to get last transaction type");
                 }
             }
             catch (EngineException)
@@ -306,14 +306,14 @@ namespace MelveDex.Plugin.EFTPosNZ
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastTransaction: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.IncompleteRequest, "Could not get last transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransaction: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
         }
 
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, nameof(GetLastRawTransactionDataAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(GetLastRawTransactionDataAsync) + "()");
 
             try
             {
@@ -325,8 +325,8 @@ namespace MelveDex.Plugin.EFTPosNZ
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastRawTransactionData: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.IncompleteRequest, "Could not get last raw transaction data", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionData: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
         }
 
@@ -337,9 +337,9 @@ namespace MelveDex.Plugin.EFTPosNZ
         /// </summary>
         public async Task<TransactionResponse> VerifyAsync(List<Verification> verifications, TransactionIdentification ids)
         {
-            _pluginLogger.Log(LoggingLevel.Information, nameof(VerifyAsync) + "()");
-            eam.PluginLogger.Log(LoggingLevel.Debug, "VerificationList: [" + string.Join(",", verifications) + "]");
-            eam.PluginLogger.Log(LoggingLevel.Debug, $"TransactionIdentification: {ids}");
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(VerifyAsync) + "()");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, "VerificationList: [" + string.Join(",", verifications) + "]");
+            eam.PluginLogger.Log(LoggingLevel.DEBUG, $"TransactionIdentification: {ids}");
             try
             {
                 verificationInProgress = false;
@@ -360,8 +360,8 @@ namespace MelveDex.Plugin.EFTPosNZ
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in VerifyAsync: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.IncompleteRequest, "Could not complete the verification", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in VerifyAsync: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the verification", ex);
             }
             finally
             {
@@ -397,18 +397,18 @@ namespace MelveDex.Plugin.EFTPosNZ
         {
             if(verifications.Count == 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "No verification sent in");
-                throw new EFTException(EFTException.EFTErrorCode.InvalidRequest, "No verification sent in");
+                _pluginLogger.Log(LoggingLevel.ERROR, "No verification sent in");
+                throw new EFTException(EFTException.EFTErrorCode.DataMissing, "No verification sent in");
             }
             else if (verifications[0].VerificationType != VerificationType.Signature)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "EFTPosNZ only supports signature verification. " + verifications[0].VerificationType + " Recieved");
-                throw new EFTException(EFTException.EFTErrorCode.ParamOutOfRange, "EFTPosNZ only supports signature verification.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "EFTPosNZ only supports signature verification. " + verifications[0].VerificationType + " Recieved");
+                throw new EFTException(EFTException.EFTErrorCode.UnsupportedOperation, "EFTPosNZ only supports signature verification.");
             }
             else if (verifications[0].DataType != DataType.Bool)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Signature only supports bool verification. " + verifications[0].DataType + " Recieved");
-                throw new EFTException(EFTException.EFTErrorCode.ParamOutOfRange, "EFTPosNZ only supports bool verification.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Signature only supports bool verification. " + verifications[0].DataType + " Recieved");
+                throw new EFTException(EFTException.EFTErrorCode.UnsupportedOperation, "EFTPosNZ only supports bool verification.");
             }
         }
 
@@ -418,7 +418,7 @@ namespace MelveDex.Plugin.EFTPosNZ
         /// </summary>
         public async Task CancelAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, nameof(CancelAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(CancelAsync) + "()");
 
             string request = RequestHandler.CreateCancelRequest(eam.GetSettingsService(), eam.LocalStore.LastTransactionId);
 
@@ -430,11 +430,11 @@ namespace MelveDex.Plugin.EFTPosNZ
         /// </summary>
         public Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetXReportAsync()");
             try
             {
-                _pluginLogger.Log(LoggingLevel.Warning, "X-Report method is not supported by EFT Pos NZ");
-                throw new EFTException(EFTException.EFTErrorCode.MenuItemNotSupported, "X-Report method is not supported by EFT Pos NZ");
+                _pluginLogger.Log(LoggingLevel.WARNING, "X-Report method is not supported by EFT Pos NZ");
+                throw new EFTException(EFTException.EFTErrorCode.NotSupported, "X-Report method is not supported by EFT Pos NZ");
             }
             catch (EngineException)
             {
@@ -442,14 +442,14 @@ namespace MelveDex.Plugin.EFTPosNZ
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in XReport" + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.IncompleteRequest, "Could not complete X-report");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in XReport" + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report");
             }
         }
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetZReportAsync()");
             try
             {
                 await eam.DAL.ConnectAsync();
@@ -464,7 +464,7 @@ namespace MelveDex.Plugin.EFTPosNZ
                 await eam.DAL.SendAsync(request);
                 ReportResponse response = ResponseHandler.ProcessReportResponse(await eam.DAL.ReceiveValidMessageAsync(ProgressUpdate), _pluginLogger);
 
-                _pluginLogger.Log(LoggingLevel.Debug, response.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, response.ToString());
                 return response;
 
             }
@@ -474,8 +474,8 @@ namespace MelveDex.Plugin.EFTPosNZ
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in ZReport" + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.IncompleteRequest, "Could not complete Z-report");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in ZReport" + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report");
             }
             finally
             {
@@ -488,16 +488,16 @@ namespace MelveDex.Plugin.EFTPosNZ
             // The terminal accepts a total of at most 999999; 1000000 is rejected.
             if(request.AmountBreakdown.TotalAmount > 999999)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "TotalAmount exceeds 999999, TotalAmount: " + request.AmountBreakdown.TotalAmount.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.InvalidInput, "TotalAmount exceed max value");
+                _pluginLogger.Log(LoggingLevel.ERROR, "TotalAmount exceeds 999999, TotalAmount: " + request.AmountBreakdown.TotalAmount.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "TotalAmount exceed max value");
             }
 
             // A TransactionId may be at most 16 characters. A null id throws here and is wrapped
             // as IncompleteRequest.
             if(request.TransactionId.Length > 16)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "TransactionId needs to be less then 17, TransactionId: " + request.TransactionId);
-                throw new EFTException(EFTException.EFTErrorCode.InvalidInput, "TransactionId length needs to be 16 or less");
+                _pluginLogger.Log(LoggingLevel.ERROR, "TransactionId needs to be less then 17, TransactionId: " + request.TransactionId);
+                throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "TransactionId length needs to be 16 or less");
             }
         }
 
@@ -513,14 +513,14 @@ namespace MelveDex.Plugin.EFTPosNZ
 
             if (!await eam.DAL.ReceivePollAsync())
             {
-                _pluginLogger.Log(LoggingLevel.Warning, "Terminal is busy");
-                throw new EAException(EAException.EAErrorCode.EANotReady, "Terminal is busy");
+                _pluginLogger.Log(LoggingLevel.WARNING, "Terminal is busy");
+                throw new EAException(EAException.EAErrorCode.DeviceIsBusy, "Terminal is busy");
             }
         }
 
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"{nameof(PublishProgressUpdate)}(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"{nameof(PublishProgressUpdate)}(): Message={message}");
             ProgressUpdate?.Invoke(message);
         }
     }

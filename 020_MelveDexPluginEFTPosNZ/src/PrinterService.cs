@@ -38,7 +38,7 @@ namespace MelveDex.Plugin.EFTPosNZ
 
         public async Task PrintAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Reprint()");
+            _pluginLogger.Log(LoggingLevel.INFO, "Reprint()");
 
             try
             {
@@ -59,8 +59,8 @@ namespace MelveDex.Plugin.EFTPosNZ
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in Reprint: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.IncompleteRequest, "Could not get or print out the last receipt", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in Reprint: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get or print out the last receipt", ex);
             }
             finally
             {
@@ -79,8 +79,8 @@ namespace MelveDex.Plugin.EFTPosNZ
 
             if (!await eam.DAL.ReceivePollAsync())
             {
-                _pluginLogger.Log(LoggingLevel.Warning, "Terminal is busy");
-                throw new EAException(EAException.EAErrorCode.EANotReady, "Terminal is busy");
+                _pluginLogger.Log(LoggingLevel.WARNING, "Terminal is busy");
+                throw new EAException(EAException.EAErrorCode.DeviceIsBusy, "Terminal is busy");
             }
         }
     }

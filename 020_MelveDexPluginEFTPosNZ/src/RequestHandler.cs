@@ -16,8 +16,8 @@ namespace MelveDex.Plugin.EFTPosNZ
         public static string CreatePurchaseRequest(PurchaseRequest request, ISettingsService ss)
         {
             List<string> purchaseValues = new List<string>();
-            var timeout = ss.GetValueInt(SettingType.TransactionTimeout);
-            var surchargeEnabled = ss.GetValueBool(SettingType.SurchargeEnabled);
+            var timeout = ss.GetValueInt(SettingType.TimeoutValue);
+            var surchargeEnabled = ss.GetValueBool(SettingType.EnableSurcharge);
             purchaseValues.Add(request.TransactionId);
             // A total made up only of cashback (non-zero), or a retry flagged "CSH", becomes a
             // cash-out that carries a single amount. Otherwise it is a purchase carrying the goods
@@ -59,8 +59,8 @@ namespace MelveDex.Plugin.EFTPosNZ
 
         public static string CreateRefundRequest(RefundRequest request, ISettingsService ss)
         {
-            var surchargeEnabled = ss.GetValueBool(SettingType.SurchargeEnabled);
-            var timeout = ss.GetValueInt(SettingType.TransactionTimeout);
+            var surchargeEnabled = ss.GetValueBool(SettingType.EnableSurcharge);
+            var timeout = ss.GetValueInt(SettingType.TimeoutValue);
             List<string> refundValues = new List<string>();
             refundValues.Add(request.TransactionId);
             refundValues.Add("REF");
@@ -82,7 +82,7 @@ namespace MelveDex.Plugin.EFTPosNZ
 
         public static string CreateSignatureVerificationRequest(List<Verification> verifications, TransactionIdentification ids, ISettingsService ss)
         {
-            var timeout = ss.GetValueInt(SettingType.TransactionTimeout);
+            var timeout = ss.GetValueInt(SettingType.TimeoutValue);
             List<string> signatureValues = new List<string>();
             signatureValues.Add(ids.TransactionId);
             signatureValues.Add("SIG");
@@ -101,7 +101,7 @@ namespace MelveDex.Plugin.EFTPosNZ
 
         public static string CreateReprintRequest(ISettingsService ss)
         {
-            var timeout = ss.GetValueInt(SettingType.TransactionTimeout);
+            var timeout = ss.GetValueInt(SettingType.TimeoutValue);
             List<string> reprintValues = new List<string>();
             // A reprint has no transaction of its own, so random digits are used as its id, and
             // the same value is sent again as the last field.
@@ -116,7 +116,7 @@ namespace MelveDex.Plugin.EFTPosNZ
 
         public static string CreateZReportRequest(string sessionId, ISettingsService ss)
         {
-            var timeout = ss.GetValueInt(SettingType.TransactionTimeout);
+            var timeout = ss.GetValueInt(SettingType.TimeoutValue);
             List<string> endOfSessionValues = new List<string>();
             endOfSessionValues.Add(sessionId);
             endOfSessionValues.Add("SET");
@@ -143,7 +143,7 @@ namespace MelveDex.Plugin.EFTPosNZ
 
         public static string CreateCancelRequest(ISettingsService ss, string sessionId) // Cancel button pressed on terminal when in purchase/refund
         {
-            var timeout = ss.GetValueInt(SettingType.TransactionTimeout);
+            var timeout = ss.GetValueInt(SettingType.TimeoutValue);
             List<string> cancelValues = new List<string>();
             cancelValues.Add(sessionId);
             cancelValues.Add("CAN");
@@ -154,7 +154,7 @@ namespace MelveDex.Plugin.EFTPosNZ
         public static string CreatePingRequest(ISettingsService ss)
         {
             string randomString = Helpers.GetRandomDigits(6).ToString();
-            var timeout = ss.GetValueInt(SettingType.TransactionTimeout);
+            var timeout = ss.GetValueInt(SettingType.TimeoutValue);
             List<string> pingValues = new List<string>();
             pingValues.Add(randomString);
             pingValues.Add("POL");

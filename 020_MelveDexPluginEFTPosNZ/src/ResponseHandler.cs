@@ -35,13 +35,13 @@ namespace MelveDex.Plugin.EFTPosNZ
                 transactionResponse.TransactionType = TransactionType.Purchase;
                 transactionResponse.MerchantReceipt = CreateReceipt(responseValues[4], ReceiptType.Merchant);
                 transactionResponse.Ids.AdditionalId = "PUR";
-                transactionResponse.AuthorizationStatus = AuthorizationStatus.WaitingForResponse;
-                transactionResponse.ResultCode = ResultCode.PartialSuccess;
+                transactionResponse.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+                transactionResponse.ResultCode = ResultCode.SignatureVerificationNeeded;
                 transactionResponse.VerificationInfo = new List<Verification>()
                 {
                     new Verification
                     {
-                        DataType = DataType.YesNo,
+                        DataType = DataType.Bool,
                         VerificationType = VerificationType.Signature,
                         DisplayText = responseValues[3],
                     }
@@ -52,7 +52,7 @@ namespace MelveDex.Plugin.EFTPosNZ
             {
                 if (responseValues.Length < 16)
                 {
-                    pluginLogger.Log(LoggingLevel.Warning, "Response contained " + responseValues.Length + " substrings after splitting. Expecting 16");
+                    pluginLogger.Log(LoggingLevel.WARNING, "Response contained " + responseValues.Length + " substrings after splitting. Expecting 16");
                 }
                 transactionResponse.Ids.TransactionId = responseValues[0];
                 transactionResponse.Ids.EFTTransactionId = responseValues[0];
@@ -88,13 +88,13 @@ namespace MelveDex.Plugin.EFTPosNZ
                 transactionResponse.TransactionType = TransactionType.Refund;
                 transactionResponse.CustomerReceipt = CreateReceipt(responseValues[4], ReceiptType.Customer);
                 transactionResponse.Ids.AdditionalId = "REF";
-                transactionResponse.AuthorizationStatus = AuthorizationStatus.WaitingForResponse;
-                transactionResponse.ResultCode = ResultCode.PartialSuccess;
+                transactionResponse.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+                transactionResponse.ResultCode = ResultCode.SignatureVerificationNeeded;
                 transactionResponse.VerificationInfo = new List<Verification>()
                 {
                     new Verification
                     {
-                        DataType = DataType.YesNo,
+                        DataType = DataType.Bool,
                         VerificationType = VerificationType.Signature,
                         DisplayText = responseValues[3],
                     }
@@ -105,7 +105,7 @@ namespace MelveDex.Plugin.EFTPosNZ
             {
                 if (responseValues.Length < 15)
                 {
-                    pluginLogger.Log(LoggingLevel.Warning, "Response contained " + responseValues.Length + " substrings after splitting. Expecting 15");
+                    pluginLogger.Log(LoggingLevel.WARNING, "Response contained " + responseValues.Length + " substrings after splitting. Expecting 15");
                 }
                 transactionResponse.Ids.TransactionId = responseValues[0];
                 transactionResponse.Ids.EFTTransactionId = responseValues[0];
@@ -134,7 +134,7 @@ namespace MelveDex.Plugin.EFTPosNZ
         {
             ReportResponse reportResponse = new ReportResponse();
             string[] responseValues = ProcessBaseResponse(response, pluginLogger);
-            reportResponse.Receipt.ReceiptType = ReceiptType.Insurance;
+            reportResponse.Receipt.ReceiptType = ReceiptType.ZReport;
             if (responseValues[3] != "00" || responseValues[5].Length < 1) //ResultCode is not "Approved"(00) or there is no 5th substring which should include the Z/TOTAL receipt. 
             {
                 return reportResponse;
@@ -193,8 +193,8 @@ namespace MelveDex.Plugin.EFTPosNZ
         {
             if (string.IsNullOrEmpty(response))
             {
-                pluginLogger.Log(LoggingLevel.Error, "Null sent from terminal");
-                throw new EFTException(EFTException.EFTErrorCode.MessageTransmissionError, "Terminal returned empty response");
+                pluginLogger.Log(LoggingLevel.ERROR, "Null sent from terminal");
+                throw new EFTException(EFTException.EFTErrorCode.CorruptedDataReceived, "Terminal returned empty response");
             }
             // Removes framing characters so that the first and last fields do not carry STX or
             // ETX. The LRC char remains and may stick to the last field.
@@ -202,8 +202,8 @@ namespace MelveDex.Plugin.EFTPosNZ
             var responseArr = response.Split(',');
             if (responseArr.Length < 2)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Malformed response sent from terminal: " + response);
-                throw new EFTException(EFTException.EFTErrorCode.MessageTransmissionError, "Terminal returned malformed response");
+                pluginLogger.Log(LoggingLevel.ERROR, "Malformed response sent from terminal: " + response);
+                throw new EFTException(EFTException.EFTErrorCode.CorruptedDataReceived, "Terminal returned malformed response");
             }
             if (responseArr[1] == "ERR")
             {
@@ -220,22 +220,22 @@ namespace MelveDex.Plugin.EFTPosNZ
         {
             if (response.Length < 5)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Unknown error sent from terminal: " + string.Join(",", response));
-                throw new EFTException(EFTException.EFTErrorCode.OtherEFTError, "Unknown error sent from terminal");
+                pluginLogger.Log(LoggingLevel.ERROR, "Unknown error sent from terminal: " + string.Join(",", response));
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, "Unknown error sent from terminal");
             }
 
             switch (response[3])
             {
                 case "02":
-                    pluginLogger.Log(LoggingLevel.Error, "Invalid Request (e.g. formatting or unexpected/unsupported request), error: " + response[4]);
-                    throw new EFTException(EFTException.EFTErrorCode.GenericError, "Invalid Request");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Invalid Request (e.g. formatting or unexpected/unsupported request), error: " + response[4]);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Invalid Request");
 
                 case "08":
-                    pluginLogger.Log(LoggingLevel.Error, "Same reference used for different transactiontype, error: " + response[4]);
-                    throw new EFTException(EFTException.EFTErrorCode.GenericError, "Invalid Reference");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Same reference used for different transactiontype, error: " + response[4]);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Invalid Reference");
                 default:
-                    pluginLogger.Log(LoggingLevel.Error, "Unknown error sent from terminal: " + string.Join(",", response));
-                    throw new EFTException(EFTException.EFTErrorCode.OtherEFTError, "Unknown error sent from terminal");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Unknown error sent from terminal: " + string.Join(",", response));
+                    throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, "Unknown error sent from terminal");
             }
 
 
@@ -271,12 +271,12 @@ namespace MelveDex.Plugin.EFTPosNZ
                 case "03":
                     return AuthorizationStatus.Declined;
                 case "04":
-                    return AuthorizationStatus.ApprovedInsufficient;
+                    return AuthorizationStatus.Pending;
                 case "83":
                     return AuthorizationStatus.Declined;
                 default:
-                    pluginLogger.Log(LoggingLevel.Error, "Unable to parse AuthorizationStatus: " + status);
-                    return AuthorizationStatus.Unknown;
+                    pluginLogger.Log(LoggingLevel.ERROR, "Unable to parse AuthorizationStatus: " + status);
+                    return AuthorizationStatus.None;
             }
         }
 

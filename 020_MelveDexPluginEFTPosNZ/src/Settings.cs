@@ -29,15 +29,15 @@ namespace MelveDex.Plugin.EFTPosNZ
                 IsReadOnly = true
             });
 
-            settingsService.AddSetting(new Setting(SettingType.ReleaseDate, "Release date", new DateTime(2021, 8, 23), DataType.DateTime, SettingsService.ValidateDate, true, false, true));
+            settingsService.AddSetting(new Setting(SettingType.Released, "Release date", new DateTime(2021, 8, 23), DataType.Date, SettingsService.ValidateDate, true, false, true));
 
             //EFT Pos Setup
             settingsService.AddSetting(new Setting(SettingType.IPAddress, "IP Address", "10.160.244.144", DataType.String, SettingsService.ValidateIP, true, false, false));
-            settingsService.AddSetting(new Setting(SettingType.PortNumber, "Port Number", 4444, DataType.Int, SettingsService.ValidatePort, true, false, false));
-            settingsService.AddSetting(new Setting(SettingType.TimeoutPeriod, "Timeout in seconds", 90, DataType.Int, SettingsService.ValidateTimeout, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.MainPort, "Port Number", 4444, DataType.Int, SettingsService.ValidatePort, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.TimeoutValue, "Timeout in seconds", 90, DataType.Int, SettingsService.ValidateTimeout, true, false, false));
             // Merchant numbers outside 1 to 8 fail validation.
-            settingsService.AddSetting(new Setting(SettingType.MerchantNumber, "Merchant Number (1-8)", 1, DataType.Int, ValidateMerchantID, true, false, false));
-            settingsService.AddSetting(new Setting(SettingType.PrintOnTerminal, "Print on terminal", true, DataType.Bool, SettingsService.ValidateBool, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.MerchantID, "Merchant Number (1-8)", 1, DataType.Int, ValidateMerchantID, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.PrinterOnTerminal, "Print on terminal", true, DataType.Bool, SettingsService.ValidateBool, true, false, false));
 
             return settingsService;
         }

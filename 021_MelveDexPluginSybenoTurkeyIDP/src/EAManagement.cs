@@ -51,21 +51,21 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
         /// </summary>
         public Task InitAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, $"InitAsync()");
-            PluginLogger.Log(LoggingLevel.Information, $"Plugin: Sybeno.Turkey.IDP");
+            PluginLogger.Log(LoggingLevel.INFO, $"InitAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, $"Plugin: Sybeno.Turkey.IDP");
 
             try
             {
                 DAL = new DAL(settingsService, id, PluginLogger);
-                OnConnectionStatusChanged(ConnectionStatus.CONNECTING);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
 
                 return Task.Run(() => 0);
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Error, $"Something failed in Init: {e}");
+                PluginLogger.Log(LoggingLevel.ERROR, $"Something failed in Init: {e}");
 
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
                 return Task.Run(() => 0);
             }
         }
@@ -75,18 +75,18 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
         /// </summary>
         public Task TerminateAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, $"TerminateAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, $"TerminateAsync()");
 
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
 
                 return Task.Run(() => 0);
             }
             catch (Exception e)
             {
-                OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
-                PluginLogger.Log(LoggingLevel.Error, $"Something failed in Terminate: {e.Message}");
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                PluginLogger.Log(LoggingLevel.ERROR, $"Something failed in Terminate: {e.Message}");
 
                 return Task.Run(() => 0);
             }
@@ -94,7 +94,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
 
         public IEFT GetEFT()
         {
-            PluginLogger.Log(LoggingLevel.Information, $"GetEFT()");
+            PluginLogger.Log(LoggingLevel.INFO, $"GetEFT()");
 
             // A new EFT is returned on each call, but all of them share this instance's DAL and
             // LocalStore.
@@ -103,7 +103,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, $"GetConnectionStatusAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, $"GetConnectionStatusAsync()");
 
             try
             {
@@ -111,36 +111,36 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Error, $"GetConnectionStatusAsync() failed: {e.Message}");
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
-                return Task.Run(() => ConnectionStatus.ERROR);
+                PluginLogger.Log(LoggingLevel.ERROR, $"GetConnectionStatusAsync() failed: {e.Message}");
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, $"GetPluginFeaturesAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, $"GetPluginFeaturesAsync()");
 
             return await Core.InterfaceService.GetTypesAsync(this);
         }
 
         public async Task<Dictionary<EAMProperties, string>> GetPropertiesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, $"GetPropertiesAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, $"GetPropertiesAsync()");
 
             return await Task.Run(() => new Dictionary<EAMProperties, string>());
         }
 
         public ISettingsService GetSettingsService()
         {
-            PluginLogger.Log(LoggingLevel.Information, $"GetSettings()");
+            PluginLogger.Log(LoggingLevel.INFO, $"GetSettings()");
 
             return settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            PluginLogger.Log(LoggingLevel.Information, $"SetLogService()");
+            PluginLogger.Log(LoggingLevel.INFO, $"SetLogService()");
             PluginLogger.SetLogService(logService);
         }
 
@@ -152,7 +152,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
         {
             if (status != connectionStatus)
             {
-                PluginLogger.Log(LoggingLevel.Warning, $"Connection status changed to: {status.ToString()}");
+                PluginLogger.Log(LoggingLevel.WARNING, $"Connection status changed to: {status.ToString()}");
 
                 connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);

@@ -67,7 +67,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
 
         private ST_BANK_LIST GetBanks()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Get bank list");
+            _pluginLogger.Log(LoggingLevel.INFO, "Get bank list");
 
             var bankList = new ST_BANK_LIST();
             ResponseHandler.CheckForError(eam.DAL.GetBankList(ref bankList), _pluginLogger);
@@ -82,8 +82,8 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
         {
             ST_TRANS stTrans;
 
-            _pluginLogger.Log(LoggingLevel.Information, $"PurchaseAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"PurchaseRequest: {purchaseRequest.ToString()}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"PurchaseRequest: {purchaseRequest.ToString()}");
 
             try
             {
@@ -92,7 +92,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
 
                 // The request struct is built synchronously, so build errors are thrown directly;
                 // errors from the terminal loop surface only through the returned task.
-                return Task.Run(() => ExecutionLoop(ref stTrans, TransactionType.PURCHASE));
+                return Task.Run(() => ExecutionLoop(ref stTrans, TransactionType.Purchase));
             }
             catch (EngineException)
             {
@@ -100,8 +100,8 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Fatal, $"Error in purchase: {e.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.EXECUTION_ERROR, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Error in purchase: {e.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
@@ -112,15 +112,15 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
         {
             ST_TRANS stTrans;
 
-            _pluginLogger.Log(LoggingLevel.Information, $"RefundAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"RefundRequest: {refundRequest.ToString()}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"RefundRequest: {refundRequest.ToString()}");
 
             try
             {
                 stTrans = RequestHandler.CreateRefundRequest(refundRequest, eam.GetSettingsService(), _pluginLogger);
                 eam.LocalStore.SaveLastTransaction(refundRequest.TransactionId);
 
-                return Task.Run(() => ExecutionLoop(ref stTrans, TransactionType.REFUND));
+                return Task.Run(() => ExecutionLoop(ref stTrans, TransactionType.Refund));
             }
             catch (EngineException)
             {
@@ -128,8 +128,8 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Fatal, $"Error in refund: {e.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.EXECUTION_ERROR, "Could not complete the refund", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Error in refund: {e.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
 
@@ -140,15 +140,15 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
         {
             ST_TRANS stTrans;
 
-            _pluginLogger.Log(LoggingLevel.Information, $"VoidAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"VoidRequest: {voidRequest.ToString()}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"VoidRequest: {voidRequest.ToString()}");
 
             try
             {
                 stTrans = RequestHandler.CreateVoidRequest(voidRequest, eam.GetSettingsService(), _pluginLogger);
                 eam.LocalStore.SaveLastTransaction(voidRequest.TransactionId);
 
-                return Task.Run(() => ExecutionLoop(ref stTrans, TransactionType.VOID));
+                return Task.Run(() => ExecutionLoop(ref stTrans, TransactionType.Void));
             }
             catch (EngineException)
             {
@@ -156,8 +156,8 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Fatal, $"Error in void: {e.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.EXECUTION_ERROR, "Could not void the transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Error in void: {e.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
@@ -167,7 +167,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
         /// </summary>
         public Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetLastTransactionAsync()");
 
             try
             {
@@ -182,14 +182,14 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Fatal, $"Error in GetLastTransactionAsync: {e.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.EXECUTION_ERROR, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Error in GetLastTransactionAsync: {e.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
         public Task<string> GetLastRawTransactionDataAsync(TransactionIdentification transactionIdentification)
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -201,14 +201,14 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
             }
             catch(Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Fatal, $"Error in GetLastRawTransactionData: {e.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.EXECUTION_ERROR, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Error in GetLastRawTransactionData: {e.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
         public Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -220,21 +220,21 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Fatal, $"Error in GetLastRawTransactionData: {e.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.EXECUTION_ERROR, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Error in GetLastRawTransactionData: {e.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"{nameof(PublishProgressUpdate)}(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"{nameof(PublishProgressUpdate)}(): Message={message}");
 
             ProgressUpdate?.Invoke(message);
         }
 
         public Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetXReportAsync()");
 
             try
             {
@@ -246,8 +246,8 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Fatal, "Error in XReport" + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.EXECUTION_ERROR, "Could not complete X-report");
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in XReport" + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report");
             }
         }
 
@@ -257,11 +257,11 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
         /// </summary>
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetZReportAsync()");
 
             try
             {
-                var receiptWidth = eam.GetSettingsService().GetValueInt(SettingType.ReceiptPrinterLineWidth);
+                var receiptWidth = eam.GetSettingsService().GetValueInt(SettingType.ReceiptLineWidth);
 
                 var reports = new List<Receipt>() {
                     new Receipt() {
@@ -277,7 +277,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
                     // A bank id of 0 is skipped and logged instead of being sent to the terminal.
                     if (bank is 0)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, "Invalid bank in Z Report");
+                        _pluginLogger.Log(LoggingLevel.ERROR, "Invalid bank in Z Report");
                         continue;
                     }
 
@@ -294,7 +294,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
                     reports.Add(report.MerchantReceipt);
                 }
 
-                return ResponseHandler.GetReportResponse(reports, ReceiptType.Z, _pluginLogger);
+                return ResponseHandler.GetReportResponse(reports, ReceiptType.ZReport, _pluginLogger);
             }
             catch (EngineException)
             {
@@ -302,8 +302,8 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Fatal, "Error in ZReport" +  e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.EXECUTION_ERROR, "Could not complete Z-report");
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in ZReport" +  e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report");
             }
         }
 
@@ -311,7 +311,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
         {
             ST_TRANS request;
 
-            _pluginLogger.Log(LoggingLevel.Information, $"GetTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetTransactionAsync()");
 
             try
             {
@@ -326,14 +326,14 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Fatal, $"Error in GetTransaction: {e.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.EXECUTION_ERROR, "Could not get the transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Error in GetTransaction: {e.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", e);
             }
         }
 
         public Task<string> GetRawTransactionAsync(TransactionIdentification originalIds)
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"GetRawTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetRawTransactionAsync()");
 
             try
             {
@@ -345,8 +345,8 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Fatal, $"Error in GetRawTransactionData: {e.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.EXECUTION_ERROR, "Could not get the raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Error in GetRawTransactionData: {e.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the raw transaction data", e);
             }
         }
 
@@ -364,7 +364,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
                 ResponseHandler.ParseResponse(eam.DAL.ExecuteTransactionStep(ref stTrans, timeout), ref stTrans, ref timeout, ProgressUpdate, IsFromEOD, out reply, _pluginLogger);
             }
             // End-of-day replies are not logged here.
-            if (!IsFromEOD) _pluginLogger.Log(LoggingLevel.Debug, reply.ToString());
+            if (!IsFromEOD) _pluginLogger.Log(LoggingLevel.DEBUG, reply.ToString());
             return reply;
         }
 
@@ -381,34 +381,34 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
                 // request.
                 var TUID = eam.DAL.GenerateTUID();
                 var request = RequestHandler.CreateZReportRequest(bank, TUID, eam.GetSettingsService(), _pluginLogger, "");
-                report = ExecutionLoop(ref request, TransactionType.UNKNOWN, true);
+                report = ExecutionLoop(ref request, TransactionType.Unknown, true);
 
                 // OK_WITH_MESSAGE with TIMEOUT may mean the terminal is still closing the batch,
                 // so its real state is checked after one second.
-                if ((report.ResultCode is ResultCode.OK_WITH_MESSAGE) && (report.AuthorizationStatus is AuthorizationStatus.TIMEOUT)) // Try to check if the report really timed out
+                if ((report.ResultCode is ResultCode.Success) && (report.AuthorizationStatus is AuthorizationStatus.Pending)) // Try to check if the report really timed out
                 {
-                    _pluginLogger.Log(LoggingLevel.Information, "Report not complete, retrying");
+                    _pluginLogger.Log(LoggingLevel.INFO, "Report not complete, retrying");
                     System.Threading.Thread.Sleep(1000);
                     report = await GetTransactionAsync(report.Ids);
 
-                    if (report.AuthorizationStatus is AuthorizationStatus.APPROVED) // Report was not ready to be sent when initiated
+                    if (report.AuthorizationStatus is AuthorizationStatus.Approved) // Report was not ready to be sent when initiated
                     {
-                        _pluginLogger.Log(LoggingLevel.Information, "Report completed, getting report receipt for bank: " + bank);
+                        _pluginLogger.Log(LoggingLevel.INFO, "Report completed, getting report receipt for bank: " + bank);
                         // On the second attempt the batch number from the lookup is sent instead
                         // of the empty string used first.
                         request = RequestHandler.CreateZReportRequest(bank, TUID, eam.GetSettingsService(), _pluginLogger, report.Ids.BatchNumber);
-                        report = ExecutionLoop(ref request, TransactionType.UNKNOWN, true);
+                        report = ExecutionLoop(ref request, TransactionType.Unknown, true);
                     }
                 }
                 return report;
             }
             catch (Exception e)
             {
-                if ((e is EAException e1) && (e1.ErrorCode is EAException.EAErrorCode.TIMEOUT))
+                if ((e is EAException e1) && (e1.ErrorCode is EAException.EAErrorCode.ConnectionTimeout))
                 {
                     return null;
                 }
-                _pluginLogger.Log(LoggingLevel.Fatal, "Z report failed for bank: " + bank);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Z report failed for bank: " + bank);
                 return ResponseHandler.GetFailedZReportResponse(bank, receiptWidth, _pluginLogger);
             }
         }

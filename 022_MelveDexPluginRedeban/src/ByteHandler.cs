@@ -255,8 +255,8 @@ namespace MelveDex.Plugin.Redeban
                 return result;
             }
 
-            logger.Log(LoggingLevel.Error, "El formato del mensaje de respuesta no es el esperado!");
-            throw new EFTException(EFTException.EFTErrorCode.ActionResponseInvalid, "El formato del mensaje de respuesta no es el esperado!");
+            logger.Log(LoggingLevel.ERROR, "El formato del mensaje de respuesta no es el esperado!");
+            throw new EFTException(EFTException.EFTErrorCode.UnexpectedDataReceived, "El formato del mensaje de respuesta no es el esperado!");
         }
 
         /// <summary>
@@ -328,7 +328,7 @@ namespace MelveDex.Plugin.Redeban
                 }
                 else
                 {
-                    logger.Log(LoggingLevel.Error, "El formato del mensaje de respuesta no es el esperado!");
+                    logger.Log(LoggingLevel.ERROR, "El formato del mensaje de respuesta no es el esperado!");
                     byteIndex++;
                 }
             }

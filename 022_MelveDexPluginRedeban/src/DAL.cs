@@ -20,16 +20,16 @@ namespace MelveDex.Plugin.Redeban
         public DAL(ISettingsService settingsService)
         {
             _serialPort = new SerialPort();
-            _serialPort.PortName = settingsService.GetValueString(SettingType.ComputerCommunicationPort);
+            _serialPort.PortName = settingsService.GetValueString(SettingType.MessagePort);
             // The baud rate comes from the POSLogicalNumber setting.
-            _serialPort.BaudRate = settingsService.GetValueInt(SettingType.POSLogicalNumber);
+            _serialPort.BaudRate = settingsService.GetValueInt(SettingType.BaudRate);
             _serialPort.Parity = Parity.None;
             _serialPort.DataBits = 8;
             _serialPort.StopBits = StopBits.One;
             _serialPort.Handshake = Handshake.None;
             // ReadTimeout applies to blocking reads. The async read loop below does not time out
             // on its own; callers bound it with WaitFor.
-            _serialPort.ReadTimeout = settingsService.GetValueInt(SettingType.ConnectionTimeoutMilliseconds);
+            _serialPort.ReadTimeout = settingsService.GetValueInt(SettingType.TimeoutValue);
         }
 
         internal static ConnectionStatus Open(PluginLogger logger)
@@ -37,15 +37,15 @@ namespace MelveDex.Plugin.Redeban
             if (!_serialPort.IsOpen)
             {
                 _serialPort.Open();
-                logger.Log(LoggingLevel.Verbose, "Port Opened");
+                logger.Log(LoggingLevel.TRACE, "Port Opened");
             }
 
             if (_serialPort.IsOpen)
             {
-                return ConnectionStatus.Success;
+                return ConnectionStatus.Active;
             }
 
-            return ConnectionStatus.ErrorConnecting;
+            return ConnectionStatus.Undefined;
         }
 
         internal static void Close(PluginLogger logger)
@@ -57,11 +57,11 @@ namespace MelveDex.Plugin.Redeban
 
             if (!_serialPort.IsOpen)
             {
-                logger.Log(LoggingLevel.Verbose, "Port Closed");
+                logger.Log(LoggingLevel.TRACE, "Port Closed");
             }
             else
             {
-                logger.Log(LoggingLevel.Debug, "Failed to Close COM Port " + _serialPort.PortName);
+                logger.Log(LoggingLevel.DEBUG, "Failed to Close COM Port " + _serialPort.PortName);
             }
         }
 
@@ -72,7 +72,7 @@ namespace MelveDex.Plugin.Redeban
         {
             Open(logger);
             _serialPort.Write(bytes.ToArray(), 0, bytes.Count());
-            logger.Log(LoggingLevel.Debug, "Bytes written to the COM Port\r\n" + logger.LogMessageBytesExtended(bytes.ToArray()));
+            logger.Log(LoggingLevel.DEBUG, "Bytes written to the COM Port\r\n" + logger.LogMessageBytesExtended(bytes.ToArray()));
         }
 
         public static void Acknowledge(PluginLogger logger)
@@ -91,8 +91,8 @@ namespace MelveDex.Plugin.Redeban
                 Task timeOutTask = Task.Delay(timeOut);
                 if (await Task.WhenAny(timeOutTask, task) == timeOutTask)
                 {
-                    logger.Log(LoggingLevel.Error, "Timeout error. You can change this setup in Hardware Station Settings 'POS Timeout for EFT Device Response'");
-                    throw new EFTException(EFTException.EFTErrorCode.DeviceResponseTimeout, "Tiempo de espera de la Caja excedido. Verifique Configuración en Hardware Station");
+                    logger.Log(LoggingLevel.ERROR, "Timeout error. You can change this setup in Hardware Station Settings 'POS Timeout for EFT Device Response'");
+                    throw new EFTException(EFTException.EFTErrorCode.Timeout, "Tiempo de espera de la Caja excedido. Verifique Configuración en Hardware Station");
                 }
 
                 // Reached only after the task has completed, so Result does not block.
@@ -111,8 +111,8 @@ namespace MelveDex.Plugin.Redeban
                     }
                     else
                     {
-                        logger.Log(LoggingLevel.Error, "Error in purchase: " + innerException);
-                        throw new EFTException(EFTException.EFTErrorCode.UnknownError, innerException.Message);
+                        logger.Log(LoggingLevel.ERROR, "Error in purchase: " + innerException);
+                        throw new EFTException(EFTException.EFTErrorCode.Unknown, innerException.Message);
                     }
                 }
 
@@ -124,8 +124,8 @@ namespace MelveDex.Plugin.Redeban
             }
             catch (Exception ex)
             {
-                logger.Log(LoggingLevel.Error, ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, ex.Message);
+                logger.Log(LoggingLevel.ERROR, ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, ex.Message);
             }
         }
 
@@ -151,8 +151,8 @@ namespace MelveDex.Plugin.Redeban
             // it is reported as a connection failure.
             if (response.Count == 0)
             {
-                logger.Log(LoggingLevel.Error, "Response is empty.");
-                throw new EAException(EAException.EAErrorCode.StartupFailed, "No se consiguió establecer comunicación con el datáfono.");
+                logger.Log(LoggingLevel.ERROR, "Response is empty.");
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "No se consiguió establecer comunicación con el datáfono.");
             }
 
             return ResponseHandler.ProcessRedebanResponseMessage(response, logger);
@@ -163,7 +163,7 @@ namespace MelveDex.Plugin.Redeban
         /// </summary>
         private static async Task<List<byte>> ReadFromComPortAsync(PluginLogger logger)
         {
-            logger.Log(LoggingLevel.Verbose, "Attempting to Read From Com Port Async");
+            logger.Log(LoggingLevel.TRACE, "Attempting to Read From Com Port Async");
             List<byte> data = new List<byte>();
             bool reading = true;
 
@@ -173,11 +173,11 @@ namespace MelveDex.Plugin.Redeban
             {
                 if (!port.IsOpen)
                 {
-                    logger.Log(LoggingLevel.Error, "Port is not open when trying to read");
+                    logger.Log(LoggingLevel.ERROR, "Port is not open when trying to read");
                     reading = false;
                 }
 
-                logger.Log(LoggingLevel.Verbose, "Using COM Port " + _serialPort.PortName);
+                logger.Log(LoggingLevel.TRACE, "Using COM Port " + _serialPort.PortName);
                 try
                 {
                     while (reading)
@@ -187,22 +187,22 @@ namespace MelveDex.Plugin.Redeban
                         {
                             byte[] buffer = new byte[bytesToRead];
                             var bytesRead = await port.BaseStream.ReadAsync(buffer, 0, buffer.Length);
-                            logger.Log(LoggingLevel.Verbose, $"{bytesRead} Bytes read in the COM Port: {logger.LogMessageBytes(buffer)}");
+                            logger.Log(LoggingLevel.TRACE, $"{bytesRead} Bytes read in the COM Port: {logger.LogMessageBytes(buffer)}");
                             byte[] array = new byte[bytesRead];
                             Array.Copy(buffer, array, bytesRead);
                             data.AddRange(array);
                             reading = !ByteHandler.FindMessageEnd(data);
                         }
                     }
-                    logger.Log(LoggingLevel.Verbose, "End of message.");
+                    logger.Log(LoggingLevel.TRACE, "End of message.");
                 }
                 catch (EFTException ex)
                 {
-                    logger.Log(LoggingLevel.Error, "Error de lectura en la puerta COM: " + ex);
+                    logger.Log(LoggingLevel.ERROR, "Error de lectura en la puerta COM: " + ex);
                 }
             }
 
-            logger.Log(LoggingLevel.Debug, "Bytes read in the COM Port\r\n" + logger.LogMessageBytesExtended(data.ToArray()));
+            logger.Log(LoggingLevel.DEBUG, "Bytes read in the COM Port\r\n" + logger.LogMessageBytesExtended(data.ToArray()));
             return data;
         }
     }

@@ -12,7 +12,7 @@ namespace MelveDex.Plugin.Redeban
 {
     public class EAManagement : IEAManagement
     {
-        private ConnectionStatus _connectionStatus = ConnectionStatus.Unavailable;
+        private ConnectionStatus _connectionStatus = ConnectionStatus.UnInitialised;
 
         private readonly ISettingsService _settingsService;
         internal DAL dal;
@@ -32,25 +32,25 @@ namespace MelveDex.Plugin.Redeban
 
         public Task InitAsync()
         {
-            PluginLogger.Log(Info, "InitAsync()");
-            PluginLogger.Log(Info, "Plugin: MelveDex.Plugin.Redeban");
+            PluginLogger.Log(INFO, "InitAsync()");
+            PluginLogger.Log(INFO, "Plugin: MelveDex.Plugin.Redeban");
             try
             {
                 // Runs only on the first call; later calls leave the existing DAL in place.
                 if (dal == null)
                 {
-                    PluginLogger.Log(Debug, "Initializing plugin");
+                    PluginLogger.Log(DEBUG, "Initializing plugin");
                     dal = new DAL(_settingsService);
                     //Open && Close to check if communication with the device its ok.
                     OnConnectionStatusChanged(DAL.Open(PluginLogger));
                     return Task.CompletedTask;
                 }
-                PluginLogger.Log(Debug, "Plugin already initialized");
+                PluginLogger.Log(DEBUG, "Plugin already initialized");
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                PluginLogger.Log(Warning, "Something failed in Init: " + e);
+                PluginLogger.Log(WARNING, "Something failed in Init: " + e);
                 return Task.CompletedTask;
             }
             finally
@@ -60,74 +60,74 @@ namespace MelveDex.Plugin.Redeban
                 try
                 {
                     DAL.Close(PluginLogger);
-                    OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                    OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 }
                 catch (Exception e)
                 {
-                    OnConnectionStatusChanged(ConnectionStatus.Unavailable);
-                    PluginLogger.Log(Warning, "Something failed in Init. The system tried to Close the COM Port after attempting to Opening it: " + e);
+                    OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                    PluginLogger.Log(WARNING, "Something failed in Init. The system tried to Close the COM Port after attempting to Opening it: " + e);
                 }
             }
         }
 
         public Task TerminateAsync()
         {
-            PluginLogger.Log(Info, "TerminateAsync()");
+            PluginLogger.Log(INFO, "TerminateAsync()");
             try
             {
                 DAL.Close(PluginLogger);
                 // Clearing the DAL makes the next InitAsync run a full initialization again, and
                 // makes request validation fail until then.
                 dal = null;
-                OnConnectionStatusChanged(ConnectionStatus.Unavailable);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                OnConnectionStatusChanged(ConnectionStatus.Unavailable);
-                PluginLogger.Log(Warning, "Something failed in Terminate: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                PluginLogger.Log(WARNING, "Something failed in Terminate: " + e);
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            PluginLogger.Log(Info, "GetEFT()");
+            PluginLogger.Log(INFO, "GetEFT()");
             return new EFT(this);
         }
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            PluginLogger.Log(Info, "GetConnectionStatusAsync()");
+            PluginLogger.Log(INFO, "GetConnectionStatusAsync()");
             try
             {
                 // Reports Connected without contacting the device.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                PluginLogger.Log(Warning, "GetConnectionStatusAsync() failed: " + e);
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                return Task.Run(() => ConnectionStatus.Disconnected);
+                PluginLogger.Log(WARNING, "GetConnectionStatusAsync() failed: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Inactive);
+                return Task.Run(() => ConnectionStatus.Inactive);
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            PluginLogger.Log(Info, "GetPluginFeaturesAsync()");
+            PluginLogger.Log(INFO, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            PluginLogger.Log(Info, "GetSettings()");
+            PluginLogger.Log(INFO, "GetSettings()");
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            PluginLogger.Log(Info, "SetLogService()");
+            PluginLogger.Log(INFO, "SetLogService()");
             PluginLogger.SetLogService(logService);
         }
 
@@ -137,7 +137,7 @@ namespace MelveDex.Plugin.Redeban
             // status does nothing.
             if (status != _connectionStatus)
             {
-                PluginLogger.Log(Success, "Connection status changed to: " + status);
+                PluginLogger.Log(TRACE, "Connection status changed to: " + status);
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

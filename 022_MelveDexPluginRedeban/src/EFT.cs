@@ -71,8 +71,8 @@ namespace MelveDex.Plugin.Redeban
 
         public async Task<Domain.TransactionResponse> PurchaseAsync(Domain.PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseAsync()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "PurchaseRequest: " + purchaseRequest?.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PurchaseRequest: " + purchaseRequest?.ToString());
 
             return await Task.Run(async () =>
             {
@@ -102,8 +102,8 @@ namespace MelveDex.Plugin.Redeban
                             throw;
                         }
 
-                        _pluginLogger.Log(LoggingLevel.Critical, "Error in purchase: " + inner);
-                        throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.EFTError_Generic, "Could not complete the purchase", inner);
+                        _pluginLogger.Log(LoggingLevel.FATAL, "Error in purchase: " + inner);
+                        throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", inner);
                     }
 
                     throw;
@@ -114,8 +114,8 @@ namespace MelveDex.Plugin.Redeban
                 }
                 catch (Exception ex)
                 {
-                    _pluginLogger.Log(LoggingLevel.Critical, "Error in purchase: " + ex);
-                    throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.EFTError_Generic, "Could not complete the purchase", ex);
+                    _pluginLogger.Log(LoggingLevel.FATAL, "Error in purchase: " + ex);
+                    throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
                 }
                 finally
                 {
@@ -127,7 +127,7 @@ namespace MelveDex.Plugin.Redeban
                     }
                     catch(Exception ex)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, "Couldn't close the COM Port" + ex);
+                        _pluginLogger.Log(LoggingLevel.ERROR, "Couldn't close the COM Port" + ex);
                     }
                 }
             });
@@ -151,7 +151,7 @@ namespace MelveDex.Plugin.Redeban
                     // so the second message is never sent and only an acknowledgement goes back.
                     if (!ResponseHandler.CreateRedebanResponse(out redebanResponse, Domain.TransactionType.Purchase, message))
                     {
-                        pluginLogger.Log(LoggingLevel.Error, "cancelled / card not read / timeout");
+                        pluginLogger.Log(LoggingLevel.ERROR, "cancelled / card not read / timeout");
                         DAL.Acknowledge(pluginLogger);
                         return redebanResponse;
                     }
@@ -168,7 +168,7 @@ namespace MelveDex.Plugin.Redeban
 
                     return redebanResponse;
                 }),
-                _eam.GetSettingsService().GetValueInt(SettingType.TimeOutSettingsId) * 1000 + 2000,
+                _eam.GetSettingsService().GetValueInt(SettingType.TimeoutValue) * 1000 + 2000,
                 _pluginLogger);
         }
 
@@ -179,14 +179,14 @@ namespace MelveDex.Plugin.Redeban
         public Task<Domain.TransactionResponse> RefundAsync(Domain.RefundRequest refundRequest)
         {
             string message = "Las Devoluciones no están soportadas en esta versión. by Redeban";
-            _pluginLogger.Log(LoggingLevel.Critical, message);
-            throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.EFTError_UnsupportedOperation, "Las Devoluciones no están soportadas en esta versión.");
+            _pluginLogger.Log(LoggingLevel.FATAL, message);
+            throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.NotSupported, "Las Devoluciones no están soportadas en esta versión.");
         }
 
         public async Task<Domain.TransactionResponse> VoidAsync(Domain.VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "VoidAsync()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "VoidRequest: " + voidRequest?.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "VoidRequest: " + voidRequest?.ToString());
 
             return await Task.Run(async () =>
             {
@@ -196,7 +196,7 @@ namespace MelveDex.Plugin.Redeban
 
                     // The void password is read from settings on each call, so a change takes
                     // effect on the next void.
-                    var requestMessage = RequestHandler.CreateVoidRequest(voidRequest, _eam.GetSettingsService().GetValueString(SettingType.VoidPasswordSettingsId), _pluginLogger);
+                    var requestMessage = RequestHandler.CreateVoidRequest(voidRequest, _eam.GetSettingsService().GetValueString(SettingType.Password), _pluginLogger);
 
                     PublishProgressUpdate(ProgressStrings.ProcessingVoidRequest);
                     // A void is a single exchange under the same deadline as a purchase: timeout
@@ -206,7 +206,7 @@ namespace MelveDex.Plugin.Redeban
                         {
                             return await DAL.SendAndReceive(requestMessage, false, _pluginLogger);
                         }),
-                        _eam.GetSettingsService().GetValueInt(SettingType.TimeOutSettingsId) * 1000 + 2000,
+                        _eam.GetSettingsService().GetValueInt(SettingType.TimeoutValue) * 1000 + 2000,
                         _pluginLogger);
                     // Acknowledges only when a reply arrived in time; if the wait throws, the
                     // finally block still closes the port.
@@ -231,8 +231,8 @@ namespace MelveDex.Plugin.Redeban
                             throw;
                         }
 
-                        _pluginLogger.Log(LoggingLevel.Critical, "Error in void: " + inner);
-                        throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.EFTError_Generic, "Could not void the transaction", inner);
+                        _pluginLogger.Log(LoggingLevel.FATAL, "Error in void: " + inner);
+                        throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.Unknown, "Could not void the transaction", inner);
                     }
 
                     throw;
@@ -243,8 +243,8 @@ namespace MelveDex.Plugin.Redeban
                 }
                 catch (Exception ex)
                 {
-                    _pluginLogger.Log(LoggingLevel.Critical, "Error in void: " + ex);
-                    throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.EFTError_Generic, "Could not void the transaction", ex);
+                    _pluginLogger.Log(LoggingLevel.FATAL, "Error in void: " + ex);
+                    throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
                 }
                 finally
                 {
@@ -254,7 +254,7 @@ namespace MelveDex.Plugin.Redeban
                     }
                     catch (Exception ex)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, "Couldn't close the COM Port" + ex);
+                        _pluginLogger.Log(LoggingLevel.ERROR, "Couldn't close the COM Port" + ex);
                     }
                 }
             });
@@ -267,13 +267,13 @@ namespace MelveDex.Plugin.Redeban
 
         public Task<Domain.TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastTransactionAsync()");
 
             try
             {
                 // Returns an empty response after validation; the terminal is never queried.
                 var response = new Domain.TransactionResponse();
-                TransactionResponseValidationService.ValidateTransactionResponse(response, Domain.TransactionType.GetLastTransaction, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(response, Domain.TransactionType.Unknown, this, _pluginLogger.GetLogHandle());
 
                 return Task.Run(() =>
                 {
@@ -286,14 +286,14 @@ namespace MelveDex.Plugin.Redeban
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in GetLastTransaction: " + ex);
-                throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.EFTError_Generic, "Could not get last transaction", ex);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in GetLastTransaction: " + ex);
+                throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
         }
 
         public Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -306,8 +306,8 @@ namespace MelveDex.Plugin.Redeban
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in GetLastRawTransactionData: " + ex);
-                throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.EFTError_Generic, "Could not get last raw transaction data", ex);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in GetLastRawTransactionData: " + ex);
+                throw new Domain.EFTException(Domain.EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
         }
     }

@@ -49,8 +49,8 @@ namespace MelveDex.Plugin.Redeban
                 // never carries an unmapped value.
                 default:
                     {
-                        logger.Log(LoggingLevel.Error, $"Formato de mensaje incorrecto: Código Transacción {value} no soportado.");
-                        throw new EFTArgumentException(EFTException.EFTErrorCode.CommunicationMessageInvalid, ParamName.TransactionType, $"Formato de mensaje incorrecto: Código Transacción {value} no soportado.");
+                        logger.Log(LoggingLevel.ERROR, $"Formato de mensaje incorrecto: Código Transacción {value} no soportado.");
+                        throw new EFTArgumentException(EFTException.EFTErrorCode.UnexpectedDataReceived, ParamName.TransactionType, $"Formato de mensaje incorrecto: Código Transacción {value} no soportado.");
                     }
             }
         }
@@ -85,8 +85,8 @@ namespace MelveDex.Plugin.Redeban
                     return TransactionCode.UnifiedFlowInit;
                 default:
                     {
-                        logger.Log(LoggingLevel.Error, $"Formato de mensaje incorrecto: Código Transacción {value} no soportado.");
-                        throw new EFTArgumentException(EFTException.EFTErrorCode.CommunicationMessageInvalid, ParamName.TransactionType, $"Formato de mensaje incorrecto: Código Transacción {value} no soportado.");
+                        logger.Log(LoggingLevel.ERROR, $"Formato de mensaje incorrecto: Código Transacción {value} no soportado.");
+                        throw new EFTArgumentException(EFTException.EFTErrorCode.UnexpectedDataReceived, ParamName.TransactionType, $"Formato de mensaje incorrecto: Código Transacción {value} no soportado.");
                     }
             }
         }

@@ -12,23 +12,23 @@ namespace MelveDex.Plugin.Redeban
         /// </summary>
         private static void ValidateBaseRequest(BaseRequest request, DAL dal, PluginLogger logger)
         {
-            logger.Log(Info, "ValidateBaseRequest");
+            logger.Log(INFO, "ValidateBaseRequest");
 
             if (dal == null)
             {
-                logger.Log(Error, "DAL is null, intialization required.");
-                throw new EAException(EAException.EAErrorCode.NotAvailable, "Debe inicializar la integración con Redeban, reinicie la Caja Registradora.");
+                logger.Log(ERROR, "DAL is null, intialization required.");
+                throw new EAException(EAException.EAErrorCode.SessionInProgress, "Debe inicializar la integración con Redeban, reinicie la Caja Registradora.");
             }
 
             if (string.IsNullOrEmpty(request.StaffId))
             {
-                logger.Log(Warning, "Falta el ID Cajero en la solicitud.");
+                logger.Log(WARNING, "Falta el ID Cajero en la solicitud.");
                 return;
             }
             if (request.StaffId?.Length > 10)
             {
-                logger.Log(Error, "El ID Cajero no tiene un formato correcto. Needs to be a string of maximum length: 10.");
-                throw new EFTException(EFTException.EFTErrorCode.InvalidFormData, "El ID Cajero no tiene un formato correcto.");
+                logger.Log(ERROR, "El ID Cajero no tiene un formato correcto. Needs to be a string of maximum length: 10.");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedDataReceived, "El ID Cajero no tiene un formato correcto.");
             }
         }
 
@@ -39,8 +39,8 @@ namespace MelveDex.Plugin.Redeban
             // Only the upper bound is checked; negative amounts pass here.
             if (amount > MAX_AMOUNT)
             {
-                logger.Log(Error, $"{amountFieldName} no puede ser mayor que {MAX_AMOUNT}.");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidArgument, ParamName.Amount, $"{amountFieldName} no puede ser mayor que {MAX_AMOUNT}.");
+                logger.Log(ERROR, $"{amountFieldName} no puede ser mayor que {MAX_AMOUNT}.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, $"{amountFieldName} no puede ser mayor que {MAX_AMOUNT}.");
             }
         }
 
@@ -57,18 +57,18 @@ namespace MelveDex.Plugin.Redeban
             ValidateBaseRequest(request, dal, logger);
             if (string.IsNullOrEmpty(request.OriginalIds?.EFTTransactionId))
             {
-                logger.Log(Error, "El campo Original EFTTransactionID está vacío en la solicitud, pero es obligatorio en anulaciones.");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidArgument, ParamName.OriginalTransactionId, "El campo Original EFTTransactionID está vacío en la solicitud, pero es obligatorio en anulaciones.");
+                logger.Log(ERROR, "El campo Original EFTTransactionID está vacío en la solicitud, pero es obligatorio en anulaciones.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.OriginalTransactionId, "El campo Original EFTTransactionID está vacío en la solicitud, pero es obligatorio en anulaciones.");
             }
             if (string.IsNullOrEmpty(request.OriginalIds?.MerchantOrderId))
             {
-                logger.Log(Warning,
+                logger.Log(WARNING,
                     "El campo Original MerchantOrderID está vacío en la solicitud, pero es obligatorio en anulaciones. Será reemplezado por una string vacía.");
             }
             // Void requests never send an amount, so a non-zero total is logged and then dropped.
             if (request.AmountBreakdown.TotalAmount != decimal.Zero)
             {
-                logger.Log(Warning, $"Total Amount ({request.AmountBreakdown.TotalAmount}) will be ignored.");
+                logger.Log(WARNING, $"Total Amount ({request.AmountBreakdown.TotalAmount}) will be ignored.");
             }
         }
     }

@@ -14,14 +14,14 @@ namespace MelveDex.Plugin.Redeban
             // A missing acknowledge byte is only logged; parsing continues.
             if (ByteHandler.FindBytePosition(response, 0x06) == -1)
             {
-                logger.Log(Warning, "Could not find acknowledge (0x06) in response.");
+                logger.Log(WARNING, "Could not find acknowledge (0x06) in response.");
             }
 
             // When the start byte is missing, the header stays unset but field parsing still runs.
             short startPosition = (short)ByteHandler.FindBytePosition(response, 0x02);
             if (startPosition == -1)
             {
-                logger.Log(Error, "Could not find message start (0x02) in response.");
+                logger.Log(ERROR, "Could not find message start (0x02) in response.");
             }
             else
             {
@@ -32,8 +32,8 @@ namespace MelveDex.Plugin.Redeban
             startPosition = (short)ByteHandler.FindBytePosition(response, 0x1C);
             if (startPosition == -1)
             {
-                logger.Log(Error, "Could not find separator (0x1C) in response.");
-                throw new EFTException(EFTException.EFTErrorCode.InvalidFormData, "El formato del mensaje de respuesta no es el esperado!");
+                logger.Log(ERROR, "Could not find separator (0x1C) in response.");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedDataReceived, "El formato del mensaje de respuesta no es el esperado!");
             }
 
             ByteHandler.GetResponseFields(response, ref redebanResponseMessage, ref startPosition, logger);
@@ -59,7 +59,7 @@ namespace MelveDex.Plugin.Redeban
 
         public static TransactionResponse CreateTransactionResponse(RedebanResponse redebanResponse, BaseRequest baseRequest, PluginLogger logger)
         {
-            logger.Log(Info, "ProcessTransactionResponse()");
+            logger.Log(INFO, "ProcessTransactionResponse()");
             return new TransactionResponse(baseRequest)
             {
                 // Transaction type
@@ -129,21 +129,21 @@ namespace MelveDex.Plugin.Redeban
 
             return tipoLectura switch
             {
-                "050" => EFTVerificationMethod.SmartCard,
-                "051" => EFTVerificationMethod.SmartCard,
-                "021" => EFTVerificationMethod.ManualCardEntry,
-                "070" => EFTVerificationMethod.ContactlessCoupling,
-                "071" => EFTVerificationMethod.ContactlessCoupling,
-                "017" => EFTVerificationMethod.SignatureVerification,
-                "011" => EFTVerificationMethod.SignatureVerification,
-                _ => EFTVerificationMethod.SignatureVerification
+                "050" => EFTVerificationMethod.OnlinePIN,
+                "051" => EFTVerificationMethod.OnlinePIN,
+                "021" => EFTVerificationMethod.MagneticStripe,
+                "070" => EFTVerificationMethod.CTL,
+                "071" => EFTVerificationMethod.CTL,
+                "017" => EFTVerificationMethod.CNP,
+                "011" => EFTVerificationMethod.CNP,
+                _ => EFTVerificationMethod.CNP
             };
         }
 
         private static ResultCode GetResultCode(string responseCode)
         {
             // Only "00" counts as success; every other code, including null, maps to Failed.
-            return responseCode == "00" ? ResultCode.Success : ResultCode.Failed;
+            return responseCode == "00" ? ResultCode.Success : ResultCode.Error;
         }
 
         private static AuthorizationStatus GetAuthorizationStatus(string responseCode)
@@ -152,10 +152,10 @@ namespace MelveDex.Plugin.Redeban
             return responseCode switch
             {
                 "00" => AuthorizationStatus.Approved,
-                "01" => AuthorizationStatus.Denied,
-                "02" => AuthorizationStatus.Denied,
-                "04" => AuthorizationStatus.WaitingForConfirmation,
-                _ => AuthorizationStatus.Error
+                "01" => AuthorizationStatus.Declined,
+                "02" => AuthorizationStatus.Declined,
+                "04" => AuthorizationStatus.Pending,
+                _ => AuthorizationStatus.None
             };
 
         }
@@ -179,7 +179,7 @@ namespace MelveDex.Plugin.Redeban
             // Debit.
             if (!short.TryParse(feesToDeferPayment, out short fees))
             {
-                logger.Log(Warning,
+                logger.Log(WARNING,
                     $"Fees to Defer Payment had a value {feesToDeferPayment} which could not be parsed into a number. As a result, Tender Type will be Debit.");
                 fees = 0;
             }

@@ -13,7 +13,7 @@ namespace MelveDex.Plugin.Redeban
             settingsService.AddSetting(
                 new ExternalAccessory.Setting
                 {
-                    Key = ExternalAccessory.SettingType.ModuleDescriptionSettingsId,
+                    Key = ExternalAccessory.SettingType.Description,
                     Description = "Plugin Description",
                     Value = "Redeban Plugin",
                     Type = ExternalAccessory.DataType.String,
@@ -27,10 +27,10 @@ namespace MelveDex.Plugin.Redeban
             settingsService.AddSetting(
                 new ExternalAccessory.Setting
                 {
-                    Key = ExternalAccessory.SettingType.ReleaseDateSettingsId,
+                    Key = ExternalAccessory.SettingType.Released,
                     Description = "Release date",
                     Value = DateTime.MinValue,
-                    Type = ExternalAccessory.DataType.DateTime,
+                    Type = ExternalAccessory.DataType.Date,
                     VerifyValue = SettingsService.ValidateDate,
                     Required = true,
                     SensitiveData = false,
@@ -40,7 +40,7 @@ namespace MelveDex.Plugin.Redeban
             settingsService.AddSetting(
                 new ExternalAccessory.Setting
                 {
-                    Key = ExternalAccessory.SettingType.ComPortSettingsId,
+                    Key = ExternalAccessory.SettingType.MessagePort,
                     Description = "COM Port",
                     Type = ExternalAccessory.DataType.String,
                     DefaultValue = "COM1",
@@ -53,7 +53,7 @@ namespace MelveDex.Plugin.Redeban
             settingsService.AddSetting(
                 new ExternalAccessory.Setting
                 {
-                    Key = ExternalAccessory.SettingType.ComPortSpeedSettingsId,
+                    Key = ExternalAccessory.SettingType.BaudRate,
                     Description = "COM Port Baud Rate",
                     Type = ExternalAccessory.DataType.Int,
                     DefaultValue = 9600,
@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.Redeban
             settingsService.AddSetting(
                 new ExternalAccessory.Setting
                 {
-                    Key = ExternalAccessory.SettingType.TimeOutSettingsId,
+                    Key = ExternalAccessory.SettingType.TimeoutValue,
                     Description = "POS Timeout in seconds for EFT Device Response",
                     Type = ExternalAccessory.DataType.Int,
                     VerifyValue = SettingsService.ValidateInt,
@@ -83,7 +83,7 @@ namespace MelveDex.Plugin.Redeban
             settingsService.AddSetting(
                 new ExternalAccessory.Setting
                 {
-                    Key = ExternalAccessory.SettingType.StoreSettingsId,
+                    Key = ExternalAccessory.SettingType.DepartmentId,
                     Description = "Store",
                     DefaultValue = 123,
                     Type = ExternalAccessory.DataType.Int,
@@ -95,7 +95,7 @@ namespace MelveDex.Plugin.Redeban
             settingsService.AddSetting(
                 new ExternalAccessory.Setting
                 {
-                    Key = ExternalAccessory.SettingType.PosNumberSettingsId,
+                    Key = ExternalAccessory.SettingType.POSId,
                     Description = "POS Number",
                     DefaultValue = 123,
                     Type = ExternalAccessory.DataType.Int,
@@ -108,7 +108,7 @@ namespace MelveDex.Plugin.Redeban
             settingsService.AddSetting(
                 new ExternalAccessory.Setting
                 {
-                    Key = ExternalAccessory.SettingType.VoidPasswordSettingsId,
+                    Key = ExternalAccessory.SettingType.Password,
                     Description = "Password for Void/Anulacion",
                     DefaultValue = "1234",
                     Type = ExternalAccessory.DataType.String,

@@ -47,7 +47,7 @@ namespace MelveDex.Factory.Standard2
                 }
                 catch (Exception ex)
                 {
-                    throw new EAException(EAException.EAErrorCode.InvalidEA, "Unable to parse ExternalAccessoryType to string", ex);
+                    throw new EAException(EAException.EAErrorCode.UnknownEAManagementType, "Unable to parse ExternalAccessoryType to string", ex);
                 }
             }
         }
@@ -69,7 +69,7 @@ namespace MelveDex.Factory.Standard2
             }
             catch (Exception ex)
             {
-                throw new EAException(EAException.EAErrorCode.InvalidEA, "Unable to parse plugin to the enum ExternalAccessoryType", ex);
+                throw new EAException(EAException.EAErrorCode.UnknownEAManagementType, "Unable to parse plugin to the enum ExternalAccessoryType", ex);
             }
         }
 
@@ -93,7 +93,7 @@ namespace MelveDex.Factory.Standard2
             }
             catch (Exception ex)
             {
-                throw new EAException(EAException.EAErrorCode.InvalidEA, "Unable to parse plugin to the enum ExternalAccessoryType", ex);
+                throw new EAException(EAException.EAErrorCode.UnknownEAManagementType, "Unable to parse plugin to the enum ExternalAccessoryType", ex);
             }
         }
         /// <summary>
@@ -225,7 +225,7 @@ namespace MelveDex.Factory.Standard2
                     return new Plugin.Nepting.EAManagement(id);
 
                 default:
-                    throw new EAException(EAException.EAErrorCode.InvalidEA, "Unknown EA type");
+                    throw new EAException(EAException.EAErrorCode.UnknownEAManagementType, "Unknown EA type");
             }
         }
     }

@@ -60,11 +60,11 @@ namespace MelveDex.Plugin.Telsarel.Standard
 		/// </summary>
 		public Task InitAsync()
 		{
-			PluginLogger.Log(LoggingLevel.Trace, "InitAsync()");
-			PluginLogger.Log(LoggingLevel.Trace, "Plugin: Telsarel");
+			PluginLogger.Log(LoggingLevel.TRACE, "InitAsync()");
+			PluginLogger.Log(LoggingLevel.TRACE, "Plugin: Telsarel");
 			try
 			{
-				OnConnectionStatusChanged(ConnectionStatus.Connected);
+				OnConnectionStatusChanged(ConnectionStatus.Active);
 				return Task.Run(() =>
 				{
 					return 0;
@@ -72,17 +72,17 @@ namespace MelveDex.Plugin.Telsarel.Standard
 			}
 			catch (Exception err)
 			{
-				PluginLogger.Log(LoggingLevel.Warn, $"Something failed in Init: {err.Message}");
+				PluginLogger.Log(LoggingLevel.WARNING, $"Something failed in Init: {err.Message}");
 				throw;
 			}
 		}
 
 		public Task TerminateAsync()
 		{
-			PluginLogger.Log(LoggingLevel.Trace, "TerminateAsync()");
+			PluginLogger.Log(LoggingLevel.TRACE, "TerminateAsync()");
 			try
 			{
-				OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+				OnConnectionStatusChanged(ConnectionStatus.Inactive);
 
 				return Task.Run(() =>
 				{
@@ -92,23 +92,23 @@ namespace MelveDex.Plugin.Telsarel.Standard
 			catch (Exception err)
 			{
 				// Sets Disconnected again in case the first attempt threw inside an event handler.
-				OnConnectionStatusChanged(ConnectionStatus.Disconnected); 
-				PluginLogger.Log(LoggingLevel.Warn, $"Something failed in Terminate: {err.Message}");
+				OnConnectionStatusChanged(ConnectionStatus.Inactive); 
+				PluginLogger.Log(LoggingLevel.WARNING, $"Something failed in Terminate: {err.Message}");
 				throw;
 			} 
 		}
 		
 		public IEFT GetEFT()
 		{
-			PluginLogger.Log(LoggingLevel.Trace, "GetEFT()");
+			PluginLogger.Log(LoggingLevel.TRACE, "GetEFT()");
 			// A new EFT is created on each call and shares this instance's settings and logger.
 			return new EFT(this);
 		}
 
 		public Task<ConnectionStatus> GetConnectionStatusAsync()
 		{
-			PluginLogger.Log(LoggingLevel.Trace, "GetConnectionStatusAsync()");
-			PluginLogger.Log(LoggingLevel.Debug, "ConnectionStatus: " + connectionStatus.ToString());
+			PluginLogger.Log(LoggingLevel.TRACE, "GetConnectionStatusAsync()");
+			PluginLogger.Log(LoggingLevel.DEBUG, "ConnectionStatus: " + connectionStatus.ToString());
 			return Task.Run(() => {
 				return connectionStatus;
 			});
@@ -116,13 +116,13 @@ namespace MelveDex.Plugin.Telsarel.Standard
 
 		public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
 		{
-			PluginLogger.Log(LoggingLevel.Trace, "GetPluginFeaturesAsync()");
+			PluginLogger.Log(LoggingLevel.TRACE, "GetPluginFeaturesAsync()");
 			return await InterfaceService.GetTypesAsync(this);
 		}
 
 		public async Task<Dictionary<EAMProperties, string>> GetPropertiesAsync()
 		{
-			PluginLogger.Log(LoggingLevel.Trace, "GetPropertiesAsync()");
+			PluginLogger.Log(LoggingLevel.TRACE, "GetPropertiesAsync()");
 			return await Task.Run(() => {
 				return new Dictionary<EAMProperties, string>();
 			});
@@ -130,13 +130,13 @@ namespace MelveDex.Plugin.Telsarel.Standard
 
 		public ISettingsService GetSettingsService()
 		{
-			PluginLogger.Log(LoggingLevel.Trace, "GetSettings()");
+			PluginLogger.Log(LoggingLevel.TRACE, "GetSettings()");
 			return settingsService;
 		}
 		
 		public void SetLogService(ILogService logService)
 		{
-			PluginLogger.Log(LoggingLevel.Trace, "SetLogService()");
+			PluginLogger.Log(LoggingLevel.TRACE, "SetLogService()");
 			PluginLogger.SetLogService(logService);
 		}
 
@@ -151,7 +151,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
         {
             if (status != connectionStatus)
             {
-				PluginLogger.Log(LoggingLevel.Info, "Connection status changed to: " + status.ToString());
+				PluginLogger.Log(LoggingLevel.INFO, "Connection status changed to: " + status.ToString());
                 connectionStatus = status;
                 this.ConnectionStatusChanged?.Invoke(status);
             }

@@ -33,14 +33,14 @@ namespace MelveDex.Plugin.Telsarel.Standard
             this.settingsService = settingsService;
             // The setting is in seconds and the delay is in milliseconds, so a setting of 30 gives
             // 30000.
-            timeout = settingsService.GetValueInt(SettingType.TIMEOUT) * 1000;
-            clerkId = settingsService.GetValueInt(SettingType.CASHIER_ID);
-            accessToken = settingsService.GetValueString(SettingType.PASSWORD);
-            terminalId = settingsService.GetValueString(SettingType.TERMINAL_ID);
+            timeout = settingsService.GetValueInt(SettingType.TimeoutValue) * 1000;
+            clerkId = settingsService.GetValueInt(SettingType.OperatorID);
+            accessToken = settingsService.GetValueString(SettingType.ApiToken);
+            terminalId = settingsService.GetValueString(SettingType.TerminalID);
             // Kept as a string because it is sent as the ReceiptColumns value, either in the JSON
             // body or as a header on a void.
-            receiptWidth = settingsService.GetValueInt(SettingType.RECEIPT_WIDTH).ToString();
-            postalCode = settingsService.GetValueString(SettingType.ADDRESSLINE1);
+            receiptWidth = settingsService.GetValueInt(SettingType.ReceiptLineWidth).ToString();
+            postalCode = settingsService.GetValueString(SettingType.PostalCode);
             this._pluginLogger = eam.PluginLogger;
         }
 
@@ -92,7 +92,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
             request.JsonRequest.ApiOptions.Add("ALLOWPARTIALAUTH");
             string jsonRequestString = JsonConvert.SerializeObject(request.JsonRequest);
             restRequest.AddJsonBody(jsonRequestString);
-            _pluginLogger.Log(LoggingLevel.Information, "Request: " + jsonRequestString);
+            _pluginLogger.Log(LoggingLevel.INFO, "Request: " + jsonRequestString);
             return await ExecuteAsync(restRequest, client);
         }
 
@@ -142,7 +142,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
             }
             string jsonRequestString = JsonConvert.SerializeObject(request.JsonRequest);
             restRequest.AddJsonBody(jsonRequestString);
-            _pluginLogger.Log(LoggingLevel.Information, "Request: " + jsonRequestString);
+            _pluginLogger.Log(LoggingLevel.INFO, "Request: " + jsonRequestString);
             return await ExecuteAsync(restRequest, client);
         }
 
@@ -177,7 +177,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
             request.JsonRequest.Amount.Tax = lsRequest.AmountBreakdown.TaxAmount;
             string jsonRequestString = JsonConvert.SerializeObject(request.JsonRequest);
             restRequest.AddJsonBody(jsonRequestString);
-            _pluginLogger.Log(LoggingLevel.Information, "Request: " + jsonRequestString);
+            _pluginLogger.Log(LoggingLevel.INFO, "Request: " + jsonRequestString);
             return await ExecuteAsync(restRequest, client);
         }
 
@@ -193,7 +193,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
             restRequest = AddDefaultHeaders(restRequest);
             restRequest.AddHeader("ReceiptColumns", receiptWidth);
             // OriginalIds must be set; if it is null this line throws before anything is sent.
-            _pluginLogger.Log(LoggingLevel.Information, "Voiding EFTTransactionId: " + lsRequest.OriginalIds.EFTTransactionId);
+            _pluginLogger.Log(LoggingLevel.INFO, "Voiding EFTTransactionId: " + lsRequest.OriginalIds.EFTTransactionId);
             // The original EFT transaction id is passed as Invoice, not this request's
             // TransactionId.
             restRequest.AddHeader("Invoice", lsRequest.OriginalIds.EFTTransactionId);
@@ -243,7 +243,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
             request.JsonRequest.ApiOptions.Add("ALLOWPARTIALAUTH");
             string jsonRequestString = JsonConvert.SerializeObject(request.JsonRequest);
             restRequest.AddJsonBody(jsonRequestString);
-            _pluginLogger.Log(LoggingLevel.Information, "Request: " + jsonRequestString);
+            _pluginLogger.Log(LoggingLevel.INFO, "Request: " + jsonRequestString);
             return await ExecuteAsync(restRequest, client);
         }
 
@@ -284,7 +284,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
             request.JsonRequest.ApiOptions.Add("ALLOWPARTIALAUTH");
             string jsonRequestString = JsonConvert.SerializeObject(request.JsonRequest);
             restRequest.AddJsonBody(jsonRequestString);
-            _pluginLogger.Log(LoggingLevel.Information, "Request: " + jsonRequestString);
+            _pluginLogger.Log(LoggingLevel.INFO, "Request: " + jsonRequestString);
             return await ExecuteAsync(restRequest, client);
         }
 
@@ -318,7 +318,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
             request.JsonRequest.ReceiptColumns = receiptWidth;
             string jsonRequestString = JsonConvert.SerializeObject(request.JsonRequest);
             restRequest.AddJsonBody(jsonRequestString);
-            _pluginLogger.Log(LoggingLevel.Information, "Request: " + jsonRequestString);
+            _pluginLogger.Log(LoggingLevel.INFO, "Request: " + jsonRequestString);
             return await ExecuteAsync(restRequest, client);
         }
 
@@ -336,12 +336,12 @@ namespace MelveDex.Plugin.Telsarel.Standard
             request.JsonRequest.Amount.Tip = lsRequest.AmountBreakdown.TipAmount;
             // This reads the same TERMINAL_ID setting as the cached terminalId field, but reads it
             // at call time.
-            request.JsonRequest.Device.TerminalId = settingsService.GetValueString(SettingType.TERMINAL_ID);
+            request.JsonRequest.Device.TerminalId = settingsService.GetValueString(SettingType.TerminalID);
             // "N" marks a manually keyed card and "Y" a card present at the terminal.
             request.JsonRequest.Card.Present = lsRequest.ManualEntry ? "N" : "Y";
             string jsonRequestString = JsonConvert.SerializeObject(request.JsonRequest);
             restRequest.AddJsonBody(jsonRequestString);
-            _pluginLogger.Log(LoggingLevel.Information, "Request: " + jsonRequestString);
+            _pluginLogger.Log(LoggingLevel.INFO, "Request: " + jsonRequestString);
             return await ExecuteAsync(restRequest, client);
         }
 
@@ -354,14 +354,14 @@ namespace MelveDex.Plugin.Telsarel.Standard
             restRequest = AddDefaultHeaders(restRequest);
             request.JsonRequest.DateTime = GetDateTime();
             request.JsonRequest.Transaction.Invoice = lsRequest.TransactionId;
-            request.JsonRequest.Device.TerminalId = settingsService.GetValueString(SettingType.TERMINAL_ID);
+            request.JsonRequest.Device.TerminalId = settingsService.GetValueString(SettingType.TerminalID);
             request.JsonRequest.Amount.Total = lsRequest.AmountBreakdown.TotalAmount;
             request.JsonRequest.Amount.Tax = lsRequest.AmountBreakdown.TaxAmount;
             request.JsonRequest.Amount.Tip = lsRequest.AmountBreakdown.TipAmount;
             request.JsonRequest.Card.Present = lsRequest.ManualEntry ? "N" : "Y";
             string jsonRequestString = JsonConvert.SerializeObject(request.JsonRequest);
             restRequest.AddJsonBody(jsonRequestString);
-            _pluginLogger.Log(LoggingLevel.Information, "Request: " + jsonRequestString);
+            _pluginLogger.Log(LoggingLevel.INFO, "Request: " + jsonRequestString);
             return await ExecuteAsync(restRequest, client);
         }
 
@@ -378,11 +378,11 @@ namespace MelveDex.Plugin.Telsarel.Standard
             restRequest = AddDefaultHeaders(restRequest);
             request.JsonRequest.DateTime = GetDateTime();
             request.JsonRequest.Transaction.Invoice = lsRequest.TransactionId;
-            request.JsonRequest.Device.TerminalId = settingsService.GetValueString(SettingType.TERMINAL_ID);
+            request.JsonRequest.Device.TerminalId = settingsService.GetValueString(SettingType.TerminalID);
             request.JsonRequest.Card.Present = lsRequest.ManualEntry ? "N" : "Y";
             string jsonRequestString = JsonConvert.SerializeObject(request.JsonRequest);
             restRequest.AddJsonBody(jsonRequestString);
-            _pluginLogger.Log(LoggingLevel.Information, "Request: " + jsonRequestString);
+            _pluginLogger.Log(LoggingLevel.INFO, "Request: " + jsonRequestString);
             return await ExecuteAsync(restRequest, client);
         }
 
@@ -397,11 +397,11 @@ namespace MelveDex.Plugin.Telsarel.Standard
             // The reason text is a fixed value sent on every deactivation.
             request.JsonRequest.Card.DeactivationReason = "Deactivated";
             request.JsonRequest.Card.Present = lsRequest.ManualEntry ? "N" : "Y";
-            request.JsonRequest.Device.TerminalId = settingsService.GetValueString(SettingType.TERMINAL_ID);
+            request.JsonRequest.Device.TerminalId = settingsService.GetValueString(SettingType.TerminalID);
             request.JsonRequest.Transaction.Invoice = lsRequest.TransactionId;
             string jsonRequestString = JsonConvert.SerializeObject(request.JsonRequest);
             restRequest.AddJsonBody(jsonRequestString);
-            _pluginLogger.Log(LoggingLevel.Information, "Request: " + jsonRequestString);
+            _pluginLogger.Log(LoggingLevel.INFO, "Request: " + jsonRequestString);
             return await ExecuteAsync(restRequest, client);
         }
 
@@ -459,8 +459,8 @@ namespace MelveDex.Plugin.Telsarel.Standard
             // sent to the gateway.
             if (!long.TryParse(request.TransactionId, out _))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "TransactionID is not an integer or is higher than int64 max, ID: " + request.TransactionId);
-                throw new EFTArgumentException(EFTException.EFTErrorCode.general, EFT.ParamName.TransactionId, "TransactionID is not an integer or is higher than int64 max");
+                _pluginLogger.Log(LoggingLevel.ERROR, "TransactionID is not an integer or is higher than int64 max, ID: " + request.TransactionId);
+                throw new EFTArgumentException(EFTException.EFTErrorCode.Unknown, EFT.ParamName.TransactionId, "TransactionID is not an integer or is higher than int64 max");
             }
         }
 
@@ -476,8 +476,8 @@ namespace MelveDex.Plugin.Telsarel.Standard
             // timeout apart from a finished HTTP call, whether that call succeeded or failed.
             if (await Task.WhenAny(httpTask, timeoutTask) == timeoutTask)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Timeout on MelveDex side");
-                throw new EAException(EAException.EAErrorCode.general, "Connection timed out");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
             // httpTask is already complete here, so this await only unwraps the response and does
             // not wait.

@@ -29,7 +29,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
         /// </summary>
         public ResponseHandler(ISettingsService settingsService, EAManagement eam)
         {
-            this.receiptWidth = settingsService.GetValueInt(SettingType.ReceiptWidth);
+            this.receiptWidth = settingsService.GetValueInt(SettingType.ReceiptLineWidth);
             this.currencyCode = CurrencyCodeService.Instance.GetCurrencyCode(settingsService.GetValueString(SettingType.CurrencyCode));
             this._pluginLogger = eam.PluginLogger;
         }
@@ -38,7 +38,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
         {
             // The raw body is logged at Debug before any parsing, so even unparseable replies are
             // kept.
-            this._pluginLogger.Log(LoggingLevel.Debug, $"Response: {response.Content}");
+            this._pluginLogger.Log(LoggingLevel.DEBUG, $"Response: {response.Content}");
             
             EFTResponse eftResponse;
             if (response.StatusCode != HttpStatusCode.OK)
@@ -47,8 +47,8 @@ namespace MelveDex.Plugin.Telsarel.Standard
                 // reported as a lost connection rather than a decline.
                 if (string.IsNullOrEmpty(response.Content))
                 {
-                    this._pluginLogger.Log(LoggingLevel.Error, $"{response.StatusCode}: {response.ErrorMessage}");
-                    throw new EAException(EAException.EAErrorCode.ConnectionLost, "Unable to connect to the device");
+                    this._pluginLogger.Log(LoggingLevel.ERROR, $"{response.StatusCode}: {response.ErrorMessage}");
+                    throw new EAException(EAException.EAErrorCode.ConnectionInterupted, "Unable to connect to the device");
                 }
                 
                 // A body that deserializes to null is also treated as a lost connection, because
@@ -56,8 +56,8 @@ namespace MelveDex.Plugin.Telsarel.Standard
                 var errorResult = JsonConvert.DeserializeObject<ErrorResult>(response.Content);
                 if(errorResult == null)
                 {
-                    this._pluginLogger.Log(LoggingLevel.Error, $"{response.StatusCode}: {response.ErrorMessage}");
-                    throw new EAException(EAException.EAErrorCode.ConnectionLost, "Unable to connect to the device");
+                    this._pluginLogger.Log(LoggingLevel.ERROR, $"{response.StatusCode}: {response.ErrorMessage}");
+                    throw new EAException(EAException.EAErrorCode.ConnectionInterupted, "Unable to connect to the device");
                 }
 
                 return HandleError(errorResult, baseRequest, type);
@@ -71,11 +71,11 @@ namespace MelveDex.Plugin.Telsarel.Standard
             {
                 try
                 {
-                    this._pluginLogger.Log(LoggingLevel.Warn, $"More then one transaction was recieved [1]. Amount: {eftResponse.Result[1].Amount?.ToString()} invoice: {eftResponse.Result[1].Transaction.Invoice}");
+                    this._pluginLogger.Log(LoggingLevel.WARNING, $"More then one transaction was recieved [1]. Amount: {eftResponse.Result[1].Amount?.ToString()} invoice: {eftResponse.Result[1].Transaction.Invoice}");
                 }
                 catch (Exception err)
                 {
-                    this._pluginLogger.Log(LoggingLevel.Warn, $"Result[1] is empty: {err.Message}");
+                    this._pluginLogger.Log(LoggingLevel.WARNING, $"Result[1] is empty: {err.Message}");
                 }
             }
 
@@ -122,16 +122,16 @@ namespace MelveDex.Plugin.Telsarel.Standard
         {
             var lsResponse = new TransactionResponse(lsRequest)
             {
-                AuthorizationStatus = MelveDex.Domain.EFT.AuthorizationStatus.NotSubmitted,
+                AuthorizationStatus = MelveDex.Domain.EFT.AuthorizationStatus.WaitingForInput,
                 EftMessage = "Waiting for EBT validation",
                 ResultCode = ResultCode.Success,
                 TenderType = TenderType.EBT
             };
             var verification = new Verification
             {
-                DataType = DataType.List,
+                DataType = DataType.String,
                 DisplayText = "Verify EBT type: cash, withdrawal or food",
-                VerificationType = VerificationType.EBTType
+                VerificationType = VerificationType.EBT
             };
             lsResponse.VerificationInfo = new List<Verification>();
             lsResponse.VerificationInfo.Add(verification);
@@ -149,11 +149,11 @@ namespace MelveDex.Plugin.Telsarel.Standard
             {
                 try
                 {
-                    this._pluginLogger.Log(LoggingLevel.Warn, $"More then one transaction was recieved [1]. Amount: {gcResponse.Result[1].Amount?.ToString()} invoice: {gcResponse.Result[1].Transaction.Invoice}");
+                    this._pluginLogger.Log(LoggingLevel.WARNING, $"More then one transaction was recieved [1]. Amount: {gcResponse.Result[1].Amount?.ToString()} invoice: {gcResponse.Result[1].Transaction.Invoice}");
                 }
                 catch (Exception err)
                 {
-                    this._pluginLogger.Log(LoggingLevel.Warn, $"Result[1] is empty: {err.Message}");
+                    this._pluginLogger.Log(LoggingLevel.WARNING, $"Result[1] is empty: {err.Message}");
                 }
             }
             var result = gcResponse.Result[0];
@@ -182,7 +182,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
             lsResponse.MaskedCardNumber = result.Card.Number;
             lsResponse.GiftCardTransactionId = result.Transaction.Invoice;
             lsResponse.ProcessResult = GetGiftCardResultCode(result.Transaction.ResponseCode);
-            lsResponse.TenderType = TenderType.GIFTCARD;
+            lsResponse.TenderType = TenderType.GiftCard;
             lsResponse.VerificationMethod = GetGiftCardVerificationMethod(result.Card.EntryMode);
             return lsResponse;
         }
@@ -192,10 +192,10 @@ namespace MelveDex.Plugin.Telsarel.Standard
             // Only chip and swipe are recognised; any other or null entry mode counts as keyed.
             return entryMode switch
             {
-                "1" => GiftCardVerificationMethod.ChipEmv,
-                "2" => GiftCardVerificationMethod.ChipEmv,
-                "M" => GiftCardVerificationMethod.CardSwipe,
-                _ => GiftCardVerificationMethod.KeyedCardNumber
+                "1" => GiftCardVerificationMethod.Unknown,
+                "2" => GiftCardVerificationMethod.Unknown,
+                "M" => GiftCardVerificationMethod.Swiped,
+                _ => GiftCardVerificationMethod.Keyed
             };
         }
 
@@ -207,31 +207,31 @@ namespace MelveDex.Plugin.Telsarel.Standard
             switch (entryMode)
             {
                 case "1":
-                    lsResponse.VerificationMethod = EFTVerificationMethod.ChipEmv;
+                    lsResponse.VerificationMethod = EFTVerificationMethod.OfflinePIN;
                     break;
                 case "2":
-                    lsResponse.VerificationMethod = EFTVerificationMethod.ChipEmv;
+                    lsResponse.VerificationMethod = EFTVerificationMethod.OfflinePIN;
                     break;
                 case "C":
-                    lsResponse.VerificationMethod = EFTVerificationMethod.ContactlessChip;
+                    lsResponse.VerificationMethod = EFTVerificationMethod.CTL;
                     break;
                 case "E":
-                    lsResponse.VerificationMethod = EFTVerificationMethod.ChipFallbackStripe;
+                    lsResponse.VerificationMethod = EFTVerificationMethod.MagneticStripe;
                     break;
                 case "M":
-                    lsResponse.VerificationMethod = EFTVerificationMethod.CardSwipe;
-                    lsResponse.TenderType = TenderType.CREDIT;
+                    lsResponse.VerificationMethod = EFTVerificationMethod.CNP;
+                    lsResponse.TenderType = TenderType.Credit;
                     break;
                 case "Q":
-                    lsResponse.VerificationMethod = EFTVerificationMethod.PasswordVerificationNumber;
-                    lsResponse.TenderType = TenderType.DEBIT;
+                    lsResponse.VerificationMethod = EFTVerificationMethod.OnlinePIN;
+                    lsResponse.TenderType = TenderType.Debit;
                     break;
                 case "R":
-                    lsResponse.VerificationMethod = EFTVerificationMethod.ContactlessChip;
+                    lsResponse.VerificationMethod = EFTVerificationMethod.CTL;
                     break;
                 default:
                     // Unknown entry modes default to PIN verification.
-                    lsResponse.VerificationMethod = EFTVerificationMethod.PasswordVerificationNumber;
+                    lsResponse.VerificationMethod = EFTVerificationMethod.OnlinePIN;
                     break;
             }
 
@@ -264,13 +264,13 @@ namespace MelveDex.Plugin.Telsarel.Standard
                 {
                     ReceiptService.CreateLine(line, ref lsReceipt, ref fullString);
                 }
-                _pluginLogger.Log(LoggingLevel.Debug, $"Receipt:\n{fullString}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Receipt:\n{fullString}");
 
                 return lsReceipt;
             }
             catch (Exception err)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Unable to parce receipt: {err.Message}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Unable to parce receipt: {err.Message}");
                 
                 ReceiptService.CreateLine("Unable to parse receipt", ref lsReceipt, ref fullString, true);
                 return lsReceipt;
@@ -327,16 +327,16 @@ namespace MelveDex.Plugin.Telsarel.Standard
                 // Transaction Processed
                 case "A":
                 case "C":
-                    return AuthorizationStatus.Authorized;
+                    return AuthorizationStatus.Approved;
                 case "P":
-                    return AuthorizationStatus.Authorized;
+                    return AuthorizationStatus.Approved;
                 case "D":
                 case "R":
                 case "e":
                 case "f":
-                    return AuthorizationStatus.NotAuthorized;
+                    return AuthorizationStatus.Declined;
                 default:
-                    return AuthorizationStatus.UnableToConnect;
+                    return AuthorizationStatus.TerminalOffline;
             }
         }
 
@@ -347,16 +347,16 @@ namespace MelveDex.Plugin.Telsarel.Standard
                 // Transaction Processed
                 case "A":
                 case "C":
-                    return GiftCardResultCode.Success;
+                    return GiftCardResultCode.Approved;
                 case "P":
-                    return GiftCardResultCode.Success;
+                    return GiftCardResultCode.Approved;
                 case "D":
                 case "R":
                 case "e":
                 case "f":
                     return GiftCardResultCode.Declined;
                 default:
-                    return GiftCardResultCode.UnableToConnect;
+                    return GiftCardResultCode.Unknown;
             }
         }
 
@@ -367,7 +367,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
         {
             if (type == "S")
             {
-                return TransactionType.Return;
+                return TransactionType.Refund;
             }
 
             if (type == "C")
@@ -377,7 +377,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
 
             if (type == "A")
             {
-                return TransactionType.Settlement;
+                return TransactionType.FinalizePreAuth;
             }
 
             return TransactionType.Purchase;
@@ -393,46 +393,46 @@ namespace MelveDex.Plugin.Telsarel.Standard
 
             // Throws if the error result is empty, because error is then null.
             var errorCode = $"ErrorCode: {error.PrimaryCode}-{error.SecondaryCode} {error.ShortText} - {error.LongText}";
-            _pluginLogger.Log(LoggingLevel.Error, errorCode);
+            _pluginLogger.Log(LoggingLevel.ERROR, errorCode);
 
             switch (error.PrimaryCode.ToString())
             {
                 // Total Amount inccorrect
                 case "9838":
-                    throw new EFTArgumentException(EFTException.EFTErrorCode.ArgumentException,
-                        ParamName.REQ_AMOUNT_TOTAL, "Total amount can not be higher than $999,999.99");
+                    throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError,
+                        ParamName.TotalAmount, "Total amount can not be higher than $999,999.99");
                 // Request Parameter invalid - number format
                 case "9824":
                 case "9036":
                 case "9553":
                 case "9819":
                 case "9846":
-                    throw new EFTException(EFTException.EFTErrorCode.ArgumentException, 
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, 
                         $"Request parameter invalid. See log for more details");
                 // PAN mismatch
                 case "9180":
-                    throw new EFTException(EFTException.EFTErrorCode.Declined, "PAN mismatch, use another card.");
+                    throw new EFTException(EFTException.EFTErrorCode.CardError, "PAN mismatch, use another card.");
                 // Wait for customer to swipe
                 case "9270":
-                    throw new EFTException(EFTException.EFTErrorCode.Declined, "Wait for customer to swipe their card");
+                    throw new EFTException(EFTException.EFTErrorCode.CardError, "Wait for customer to swipe their card");
                 // Transaction failed - original root cause unknown
                 case "9402":
                 case "9842":
                 case "9820":
-                    throw new EFTException(EFTException.EFTErrorCode.Declined, $"Card failed. See log for more details");
+                    throw new EFTException(EFTException.EFTErrorCode.CardError, $"Card failed. See log for more details");
                 // Number does not match
                 case "9836":
-                    throw new EFTException(EFTException.EFTErrorCode.Declined, $"Card mismatch. See log for more details");
+                    throw new EFTException(EFTException.EFTErrorCode.CardError, $"Card mismatch. See log for more details");
                 // Card has expired || invalid expiration month
                 case "9837":
-                    throw new EFTException(EFTException.EFTErrorCode.Declined, $"Card is expired or expiration date invalid");
+                    throw new EFTException(EFTException.EFTErrorCode.CardError, $"Card is expired or expiration date invalid");
                 // Credit return with debit card
                 case "9401":
-                    throw new EFTException(EFTException.EFTErrorCode.RequestNotSupported, 
+                    throw new EFTException(EFTException.EFTErrorCode.NotSupported, 
                         $"Credit returns cannot be processed for debit cards.");
                 // Not supported Debit transaction
                 case "9861":
-                    throw new EFTException(EFTException.EFTErrorCode.RequestNotSupported, 
+                    throw new EFTException(EFTException.EFTErrorCode.NotSupported, 
                         $"Invalid operation. See log for more details");
                 // Transaction not found
                 case "9815":
@@ -446,7 +446,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
                     // hardware and not as a decline.
                     if (error.SecondaryCode == 20)
                     {
-                        throw new EAException(EAException.EAErrorCode.IncorrectComponentError,
+                        throw new EAException(EAException.EAErrorCode.CardReaderFailure,
                             "Terminal was unable to read card, check card reader");
                     }
 
@@ -461,7 +461,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
                     lsResponse.Ids.TransactionId = request.TransactionId;
                     lsResponse.AuthorizationStatus = cancelled;
                     lsResponse.EftMessage = error.LongText;
-                    lsResponse.ResultCode = ResultCode.Declined;
+                    lsResponse.ResultCode = ResultCode.Error;
                     lsResponse.TransactionType = type;
                     break;
                 }
@@ -471,7 +471,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
                 case "1001":
                 // "91XX" only matches that literal text; codes such as 9101 fall to the default.
                 case "91XX":
-                      throw new EAException(EAException.EAErrorCode.UnableToReachHost, 
+                      throw new EAException(EAException.EAErrorCode.CouldNotConnectWithHostThroughTerminal, 
                             "Could not connect to host. See log for more details");
                 // Read timeout || Read timed out || Read after 60 sec || No reply from terminal within 60 seconds
                 case "4003":
@@ -515,14 +515,14 @@ namespace MelveDex.Plugin.Telsarel.Standard
                 // Card not supported
                 case "9179":
                 case "9271":
-                    throw new EFTException(EFTException.EFTErrorCode.Undefined, 
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, 
                         "Unexpected result received. See log for more details");
                 default:
-                    throw new EFTException(EFTException.EFTErrorCode.Undefined, 
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, 
                         "Unexpected result received. See log for more details");
             }
 
-            _pluginLogger.Log(LoggingLevel.Debug, $"TransactionResponse: {lsResponse}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"TransactionResponse: {lsResponse}");
             return lsResponse;
         }
     }

@@ -34,7 +34,7 @@ namespace MelveDex.Plugin.Transbank.Standard
             var saleType = GetSaleType(purchaseRequest.TenderType);
             var transactionAmount = GetAmount(purchaseRequest.AmountBreakdown.TotalAmount) - GetAmount(purchaseRequest.AmountBreakdown.TipAmount);
             var tipAmount = GetAmount(purchaseRequest.AmountBreakdown.TipAmount);
-            var transbankResponse = new TransbankResponse(TransactionType.Creditcard);
+            var transbankResponse = new TransbankResponse(TransactionType.Purchase);
 
             InitiateTransaction(Commands.Sale, saleType, ref transbankResponse);
             _spdh40.set_ValorEnteroLargoLargo(Parameters.TransactionAmount, transactionAmount);
@@ -49,7 +49,7 @@ namespace MelveDex.Plugin.Transbank.Standard
             }
             // With this setting on, TransactionId must parse as an int, or int.Parse throws with
             // the transaction left open.
-            if (_settingsService.GetValueBool(SettingType.SendReceiptNumber))
+            if (_settingsService.GetValueBool(SettingType.UseID))
             {
                 var receiptNumber = int.Parse(purchaseRequest.TransactionId);
                 _spdh40.set_ValorEnteroLargo(Parameters.ReceiptNumber, receiptNumber);
@@ -84,7 +84,7 @@ namespace MelveDex.Plugin.Transbank.Standard
                 _spdh40.set_ValorTexto(Parameters.UniqueNumber, refundRequest.OriginalIds.EFTTransactionId);
             }
 
-            if (_settingsService.GetValueBool(SettingType.SendReceiptNumber))
+            if (_settingsService.GetValueBool(SettingType.UseID))
             {
                 var receiptNumber = int.Parse(refundRequest.TransactionId);
                 _spdh40.set_ValorEnteroLargo(Parameters.ReceiptNumber, receiptNumber);
@@ -117,7 +117,7 @@ namespace MelveDex.Plugin.Transbank.Standard
                 _spdh40.set_ValorTexto(Parameters.UniqueNumber, voidRequest.OriginalIds.EFTTransactionId);
             }
 
-            if (_settingsService.GetValueBool(SettingType.SendReceiptNumber))
+            if (_settingsService.GetValueBool(SettingType.UseID))
             {
                 var receiptNumber = int.Parse(voidRequest.TransactionId);
                 _spdh40.set_ValorEnteroLargo(Parameters.ReceiptNumber, receiptNumber);
@@ -139,7 +139,7 @@ namespace MelveDex.Plugin.Transbank.Standard
             var transbankResponse = new TransbankResponse(TransactionType.Unknown);
             transbankResponse.SPDHData = new SPDHData(_spdh40);
             LogValues();
-            _pluginLogger.Log(LoggingLevel.Information, $"TransbankResponse: {transbankResponse}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"TransbankResponse: {transbankResponse}");
             return transbankResponse;
         }
 
@@ -183,7 +183,7 @@ namespace MelveDex.Plugin.Transbank.Standard
                 transbankResponse.CancelTransactionResult = CancelTransaction();
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, $"TransbankResponse: {transbankResponse}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"TransbankResponse: {transbankResponse}");
         }
 
         /// <summary>
@@ -192,23 +192,23 @@ namespace MelveDex.Plugin.Transbank.Standard
         /// </summary>
         public bool Open()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Open()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Open()");
             // The settings values are cast to short without a range check, so values outside that
             // range wrap silently.
-            var port = (short)_settingsService.GetValueInt(SettingType.Com);
-            var speed = (short)_settingsService.GetValueInt(SettingType.Speed);
+            var port = (short)_settingsService.GetValueInt(SettingType.DepartmentId);
+            var speed = (short)_settingsService.GetValueInt(SettingType.POSId);
             var openResult = _spdh40.Abrir(port, speed);
-            _pluginLogger.Log(LoggingLevel.Information, $"Abrir({port},{speed})");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Abrir({port},{speed})");
             var message = _spdh40.get_ValorTexto(Parameters.Message);
-            _pluginLogger.Log(LoggingLevel.Information, $"OpenResult: {openResult} - Message: {message}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"OpenResult: {openResult} - Message: {message}");
             if (openResult != 0)
             {
                 return false;
             }
 
-            _pluginLogger.Log(LoggingLevel.Debug, "IniciarDia()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "IniciarDia()");
             var dayStartResult = _spdh40.IniciarDia();
-            _pluginLogger.Log(LoggingLevel.Information, $"IniciarDia() - Result: {dayStartResult}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"IniciarDia() - Result: {dayStartResult}");
             if (dayStartResult != 0)
             {
                 return false;
@@ -219,16 +219,16 @@ namespace MelveDex.Plugin.Transbank.Standard
 
         public void Close()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Cerrar()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Cerrar()");
             var result = _spdh40.Cerrar();
-            _pluginLogger.Log(LoggingLevel.Information, $"Cerrar() - Result: {result}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Cerrar() - Result: {result}");
         }
 
         public void FinalizeDay()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "FinalizarDia()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "FinalizarDia()");
             var result = _spdh40.FinalizarDia();
-            _pluginLogger.Log(LoggingLevel.Information, $"FinalizarDia() - Result: {result}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"FinalizarDia() - Result: {result}");
         }
 
         /// <summary>
@@ -237,26 +237,26 @@ namespace MelveDex.Plugin.Transbank.Standard
         /// </summary>
         public void FinalizeTransaction()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "FinalizarTransaccion()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "FinalizarTransaccion()");
             Task.Factory.StartNew(() =>
             {
                 var result = _spdh40.FinalizarTransaccion();
-                _pluginLogger.Log(LoggingLevel.Information, $"FinalizarTransaccion() - Result: {result}");
+                _pluginLogger.Log(LoggingLevel.INFO, $"FinalizarTransaccion() - Result: {result}");
             });
         }
 
         private void InitiateTransaction(string commandType, short saleType, ref TransbankResponse transbankResponse)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, $"IniciarTransaccion('{commandType}', {saleType})");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"IniciarTransaccion('{commandType}', {saleType})");
             transbankResponse.InitializeTransactionResult = _spdh40.IniciarTransaccion(commandType, saleType);
-            _pluginLogger.Log(LoggingLevel.Information, $"IniciarTransaccion() - Result: {transbankResponse.InitializeTransactionResult}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"IniciarTransaccion() - Result: {transbankResponse.InitializeTransactionResult}");
         }
 
         private short ReadCard()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "LeerTarjeta()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "LeerTarjeta()");
             var result = _spdh40.LeerTarjeta();
-            _pluginLogger.Log(LoggingLevel.Information, $"LeerTarjeta() - Result: {result}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"LeerTarjeta() - Result: {result}");
             // When the card read returns -1, values are not logged.
             if (result != -1)
             {
@@ -270,27 +270,27 @@ namespace MelveDex.Plugin.Transbank.Standard
         /// </summary>
         private short ReadCMRCard()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "LeerOnUsCifrado()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "LeerOnUsCifrado()");
             var result = _spdh40.LeerOnUsCifrado();
-            _pluginLogger.Log(LoggingLevel.Information, $"LeerOnUsCifrado() - Result: {result}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"LeerOnUsCifrado() - Result: {result}");
             LogValues();
             return result;
         }
 
         private short ProcessTransaction()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ProcesarTransaccion()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ProcesarTransaccion()");
             var result = _spdh40.ProcesarTransaccion();
-            _pluginLogger.Log(LoggingLevel.Information, $"ProcesarTransaccion() - Result: {result}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"ProcesarTransaccion() - Result: {result}");
             LogValues();
             return result;
         }
 
         private short CancelTransaction()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "CancelarTransaccion()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "CancelarTransaccion()");
             var result = _spdh40.CancelarTransaccion();
-            _pluginLogger.Log(LoggingLevel.Information, $"CancelarTransaccion() - Result: {result}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"CancelarTransaccion() - Result: {result}");
             return result;
         }
 
@@ -349,7 +349,7 @@ namespace MelveDex.Plugin.Transbank.Standard
             sb.AppendLine($"UltimosDigitos[{_spdh40.get_ValorTexto(Parameters.LastFourDigits)}]");
             sb.AppendLine($"ValidaUltimosDigitos[{_spdh40.get_ValorEntero("ValidaUltimosDigitos")}]");
 
-            _pluginLogger.Log(LoggingLevel.Information, sb.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, sb.ToString());
         }
     }
 }

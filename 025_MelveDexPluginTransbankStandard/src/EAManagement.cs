@@ -49,7 +49,7 @@ namespace MelveDex.Plugin.Transbank.Standard
         /// <param name="id">Engine ID</param>
         public EAManagement(string id)
         {
-            connectionStatus = ConnectionStatus.CONNECTION_STATUS_DISCONNECTED;
+            connectionStatus = ConnectionStatus.UnInitialised;
             // The settings key is built from the engine id, including the leading space inside the
             // string.
             settingsService = Settings.CreateSettings(new SettingsService($" MelveDex.Plugin.Transbank.Standard-{id}"));
@@ -76,11 +76,11 @@ namespace MelveDex.Plugin.Transbank.Standard
                     // retry and only log that the plugin is already initialized.
                     if (DAL.Open())
                     {
-                        OnConnectionStatusChanged(ConnectionStatus.CONNECTION_STATUS_CONNECTED);
+                        OnConnectionStatusChanged(ConnectionStatus.Active);
                     }
                     else
                     {
-                        OnConnectionStatusChanged(ConnectionStatus.CONNECTION_ERROR);
+                        OnConnectionStatusChanged(ConnectionStatus.Undefined);
                     }
                 }
                 else
@@ -110,14 +110,14 @@ namespace MelveDex.Plugin.Transbank.Standard
             {
                 DAL?.Close();
                 DAL = null;
-                OnConnectionStatusChanged(ConnectionStatus.CONNECTION_STATUS_DISCONNECTED);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception ex)
             {
                 // Reports disconnected even when Close throws, but DAL is not cleared on this
                 // path.
-                OnConnectionStatusChanged(ConnectionStatus.CONNECTION_STATUS_DISCONNECTED);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 PluginLogger.Log(LoggingLevel.WARNING, "Something failed in Terminate: " + ex);
                 return Task.CompletedTask;
             }
@@ -149,8 +149,8 @@ namespace MelveDex.Plugin.Transbank.Standard
             catch (Exception ex)
             {
                 PluginLogger.Log(LoggingLevel.WARNING, "GetConnectionStatusAsync() failed: " + ex);
-                OnConnectionStatusChanged(ConnectionStatus.CONNECTION_ERROR);
-                return Task.Run(() => ConnectionStatus.CONNECTION_ERROR);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
@@ -192,7 +192,7 @@ namespace MelveDex.Plugin.Transbank.Standard
             // A repeated status is neither logged nor raised.
             if (status != connectionStatus)
             {
-                PluginLogger.Log(LoggingLevel.INFORMATION, "Connection status changed to: " + status.ToString());
+                PluginLogger.Log(LoggingLevel.TRACE, "Connection status changed to: " + status.ToString());
                 connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

@@ -101,7 +101,7 @@ namespace MelveDex.Plugin.Transbank.Standard
                     var response = ResponseHandler.ProcessTransactionResponse(transbankResponse, purchaseRequest, this._pluginLogger);
 
                     // Ensure the response fields with a 'M' or 'O' is filled
-                    TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.PURCHASE, this, this._pluginLogger.GetLogHandle());
+                    TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Purchase, this, this._pluginLogger.GetLogHandle());
 
                     return response;
                 });
@@ -113,7 +113,7 @@ namespace MelveDex.Plugin.Transbank.Standard
             catch (Exception ex)
             {
                 this._pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.PLUGIN_ERROR, "Could not complete the purchase", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
         }
 
@@ -143,7 +143,7 @@ namespace MelveDex.Plugin.Transbank.Standard
                     var response = ResponseHandler.ProcessTransactionResponse(transbankResponse, refundRequest, this._pluginLogger);
 
                     // Ensure the response fields with a 'M' or 'O' is filled
-                    TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.REFUND, this, this._pluginLogger.GetLogHandle());
+                    TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Refund, this, this._pluginLogger.GetLogHandle());
 
                     return response;
                 });
@@ -155,7 +155,7 @@ namespace MelveDex.Plugin.Transbank.Standard
             catch (Exception ex)
             {
                 this._pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.PLUGIN_ERROR, "Could not complete the refund", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
         }
 
@@ -185,7 +185,7 @@ namespace MelveDex.Plugin.Transbank.Standard
                     var response = ResponseHandler.ProcessTransactionResponse(transbankResponse, voidRequest, this._pluginLogger);
 
                     // Ensure the response fields with a 'M' or 'O' is filled
-                    TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.VOID, this, this._pluginLogger.GetLogHandle());
+                    TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Void, this, this._pluginLogger.GetLogHandle());
 
                     return response;
                 });
@@ -197,7 +197,7 @@ namespace MelveDex.Plugin.Transbank.Standard
             catch (Exception ex)
             {
                 this._pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.PLUGIN_ERROR, "Could not void the transaction", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
             }
         }
 
@@ -214,7 +214,7 @@ namespace MelveDex.Plugin.Transbank.Standard
                     var response = ResponseHandler.ProcessLastTransactionResponse(this._eam.DAL.GetLastResponse(), this._pluginLogger);
 
                     // Ensure the response fields with a 'M' or 'O' is filled
-                    TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.NONE, this, this._pluginLogger.GetLogHandle());
+                    TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Unknown, this, this._pluginLogger.GetLogHandle());
 
                     return response;
                 });
@@ -226,7 +226,7 @@ namespace MelveDex.Plugin.Transbank.Standard
             catch (Exception ex)
             {
                 this._pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransaction: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.PLUGIN_ERROR, "Could not get last transaction", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
         }
 
@@ -251,7 +251,7 @@ namespace MelveDex.Plugin.Transbank.Standard
             catch (Exception ex)
             {
                 this._pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionData: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.PLUGIN_ERROR, "Could not get last raw transaction data", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
 
         }
@@ -270,7 +270,7 @@ namespace MelveDex.Plugin.Transbank.Standard
             _pluginLogger.Log(LoggingLevel.DEBUG, "GetXReportAsync()");
             _pluginLogger.Log(LoggingLevel.ERROR, "X reports are not supported in the Transbank plugin");
             // Throws synchronously instead of returning a faulted task.
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, "X reports are not supported in the Transbank plugin");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "X reports are not supported in the Transbank plugin");
         }
 
         ///<inheritdoc/>
@@ -295,7 +295,7 @@ namespace MelveDex.Plugin.Transbank.Standard
             catch (Exception ex)
             {
                 this._pluginLogger.Log(LoggingLevel.ERROR, "Error in ZReportAsync: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.PLUGIN_ERROR, "Could not complete Z-report", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", ex);
             }
         }
     }

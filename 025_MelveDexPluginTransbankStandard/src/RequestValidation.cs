@@ -14,17 +14,17 @@ namespace MelveDex.Plugin.Transbank.Standard
 
         private static void ValidateBaseRequest(BaseRequest request, DAL dal, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "ValidateBaseRequest()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "ValidateBaseRequest()");
             if (dal == null)
             {
-                pluginLogger.Log(LoggingLevel.Critical, "DAL is null, initialization required.");
-                throw new EAException(EAException.EAErrorCode.InitializeRequired, "Initialization required.");
+                pluginLogger.Log(LoggingLevel.FATAL, "DAL is null, initialization required.");
+                throw new EAException(EAException.EAErrorCode.SessionInProgress, "Initialization required.");
             }
 
             // A missing staff id is allowed and only logged.
             if (string.IsNullOrEmpty(request.StaffId))
             {
-                pluginLogger.Log(LoggingLevel.Warning, "Staff Id missing in request");
+                pluginLogger.Log(LoggingLevel.WARNING, "Staff Id missing in request");
             }
             else
             {
@@ -33,8 +33,8 @@ namespace MelveDex.Plugin.Transbank.Standard
                 // rejected, while "-1" passes both checks.
                 if (request.StaffId?.Length > 4 || !short.TryParse(request.StaffId, out staffId))
                 {
-                    pluginLogger.Log(LoggingLevel.Critical, "StaffID not in the correct format. Needs to be a string of numbers only, maximum length: 4.");
-                    throw new EFTException(EFTException.EFTErrorCode.BadStaffID, "StaffID not in the correct format.");
+                    pluginLogger.Log(LoggingLevel.FATAL, "StaffID not in the correct format. Needs to be a string of numbers only, maximum length: 4.");
+                    throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "StaffID not in the correct format.");
                 }
             }
 
@@ -49,8 +49,8 @@ namespace MelveDex.Plugin.Transbank.Standard
         {
             if (amount > MaxAmount)
             {
-                pluginLogger.Log(LoggingLevel.Critical, $"Amount cannot exceed {MaxAmount}");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.BadArgument, ParamName.Amount, $"Amount cannot exceed {MaxAmount}");
+                pluginLogger.Log(LoggingLevel.FATAL, $"Amount cannot exceed {MaxAmount}");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, $"Amount cannot exceed {MaxAmount}");
             }
         }
 
@@ -67,7 +67,7 @@ namespace MelveDex.Plugin.Transbank.Standard
             // proceeds.
             if (string.IsNullOrEmpty(request.OriginalIds?.EFTTransactionId))
             {
-                pluginLogger.Log(LoggingLevel.Critical, "EFTTransactionId missing in refund request");
+                pluginLogger.Log(LoggingLevel.FATAL, "EFTTransactionId missing in refund request");
             }
         }
 
@@ -77,7 +77,7 @@ namespace MelveDex.Plugin.Transbank.Standard
 
             if (string.IsNullOrEmpty(request.OriginalIds?.EFTTransactionId))
             {
-                pluginLogger.Log(LoggingLevel.Critical, "EFTTransactionId missing in void request");
+                pluginLogger.Log(LoggingLevel.FATAL, "EFTTransactionId missing in void request");
             }
         }
     }

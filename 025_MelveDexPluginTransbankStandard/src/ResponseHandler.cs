@@ -12,7 +12,7 @@ namespace MelveDex.Plugin.Transbank.Standard
     /// </summary>
     internal static TransactionResponse ProcessTransactionResponse(TransbankResponse transbankResponse, BaseRequest baseRequest, PluginLogger pluginLogger)
     {
-      pluginLogger.Log(LoggingLevel.Debug, "ProcessTransactionResponse()");
+      pluginLogger.Log(LoggingLevel.DEBUG, "ProcessTransactionResponse()");
       var transactionResponse = new TransactionResponse(baseRequest);
       transactionResponse.TransactionType = transbankResponse.TransactionType;
       transactionResponse.Ids = new TransactionIdentification
@@ -33,7 +33,7 @@ namespace MelveDex.Plugin.Transbank.Standard
       }
       if (transbankResponse.SPDHData.LineasVoucherPromocion > 0)
       {
-        transactionResponse.AdditionalReceipts.Add(GetReceipt(transbankResponse.SPDHData.VoucherPromocion, ReceiptType.Promotion, pluginLogger));
+        transactionResponse.AdditionalReceipts.Add(GetReceipt(transbankResponse.SPDHData.VoucherPromocion, ReceiptType.Additional, pluginLogger));
       }
       transactionResponse.EftMessage = transbankResponse.SPDHData.MensajeRespuesta;
       transactionResponse.CardDetails.CardIssuer = transbankResponse.SPDHData.GlosaTarjeta;
@@ -44,7 +44,7 @@ namespace MelveDex.Plugin.Transbank.Standard
       // check is case-sensitive here, while GetResultCode lowercases the message first.
       if (transbankResponse.ReadCardResult == 0 && transbankResponse.ProcessTransactionResult == 0)
       {
-        transactionResponse.AuthorizationStatus = AuthorizationStatus.Authorized;
+        transactionResponse.AuthorizationStatus = AuthorizationStatus.Approved;
       }
       else if (transbankResponse.SPDHData.MensajeRespuesta.Contains("cancel"))
       {
@@ -52,7 +52,7 @@ namespace MelveDex.Plugin.Transbank.Standard
       }
       else
       {
-        transactionResponse.AuthorizationStatus = AuthorizationStatus.NotAuthorized;
+        transactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
       }
       return transactionResponse;
     }
@@ -63,7 +63,7 @@ namespace MelveDex.Plugin.Transbank.Standard
     /// </summary>
     internal static TransactionResponse ProcessLastTransactionResponse(TransbankResponse transbankResponse, PluginLogger pluginLogger)
     {
-      pluginLogger.Log(LoggingLevel.Debug, "ProcessLastTransactionResponse()");
+      pluginLogger.Log(LoggingLevel.DEBUG, "ProcessLastTransactionResponse()");
       var transactionResponse = new TransactionResponse();
       transactionResponse.TransactionType = transbankResponse.TransactionType;
       transactionResponse.Ids = new TransactionIdentification
@@ -81,7 +81,7 @@ namespace MelveDex.Plugin.Transbank.Standard
       }
       if (transbankResponse.SPDHData.LineasVoucherPromocion > 0)
       {
-        transactionResponse.AdditionalReceipts.Add(GetReceipt(transbankResponse.SPDHData.VoucherPromocion, ReceiptType.Promotion, pluginLogger));
+        transactionResponse.AdditionalReceipts.Add(GetReceipt(transbankResponse.SPDHData.VoucherPromocion, ReceiptType.Additional, pluginLogger));
       }
       transactionResponse.EftMessage = transbankResponse.SPDHData.MensajeRespuesta;
       transactionResponse.CardDetails.CardIssuer = transbankResponse.SPDHData.GlosaTarjeta;
@@ -91,7 +91,7 @@ namespace MelveDex.Plugin.Transbank.Standard
       // Results are never set on the last-response path, so they are read as their default values.
       if (transbankResponse.ReadCardResult == 0 && transbankResponse.ProcessTransactionResult == 0)
       {
-        transactionResponse.AuthorizationStatus = AuthorizationStatus.Authorized;
+        transactionResponse.AuthorizationStatus = AuthorizationStatus.Approved;
       }
       else if (transbankResponse.SPDHData.MensajeRespuesta.Contains("cancel"))
       {
@@ -99,7 +99,7 @@ namespace MelveDex.Plugin.Transbank.Standard
       }
       else
       {
-        transactionResponse.AuthorizationStatus = AuthorizationStatus.NotAuthorized;
+        transactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
       }
       return transactionResponse;
     }
@@ -128,7 +128,7 @@ namespace MelveDex.Plugin.Transbank.Standard
       {
         return ResultCode.Error;
       }
-      return ResultCode.OK;
+      return ResultCode.Success;
     }
 
     private static Receipt GetReceipt(List<string> receiptLines, ReceiptType receiptType, PluginLogger pluginLogger)
@@ -138,7 +138,7 @@ namespace MelveDex.Plugin.Transbank.Standard
       {
         receipt.Lines.Add(new ReceiptLine { Line = line });
       }
-      pluginLogger.Log(LoggingLevel.Information, $"{receiptType} receipt:\n{receipt.GetReceiptText()}");
+      pluginLogger.Log(LoggingLevel.INFO, $"{receiptType} receipt:\n{receipt.GetReceiptText()}");
       return receipt;
     }
 
@@ -152,15 +152,15 @@ namespace MelveDex.Plugin.Transbank.Standard
       switch (tipoLectura)
       {
         case "00": // Manual
-          return EFTVerificationMethod.SignatureVerified;
+          return EFTVerificationMethod.CNP;
         case "01": // tarjeta de banda magnetica
-          return EFTVerificationMethod.PinVerified;
+          return EFTVerificationMethod.MagneticStripe;
         case "02": // tarjeta de chip
           return EFTVerificationMethod.OnlinePIN;
         case "03": // pasiva
         case "04": // contactless
         default:
-          return EFTVerificationMethod.NoPinVerified;
+          return EFTVerificationMethod.CTL;
       }
     }
 

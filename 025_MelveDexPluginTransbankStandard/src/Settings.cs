@@ -13,10 +13,10 @@ namespace MelveDex.Plugin.Transbank.Standard
             // The verifier always returns false, which fits the setting being read-only.
             Setting PluginDescription = new Setting
             {
-                Key = SettingType.PLUGIN_DESCRIPTION,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 DefaultValue = "[DESCRIPTION OF PLUGIN]",
-                Type = DataType.STRING,
+                Type = DataType.String,
                 VerifyValue = (value) => false,
                 Required = true,
                 SensitiveData = false,
@@ -26,10 +26,10 @@ namespace MelveDex.Plugin.Transbank.Standard
             // DateTime.MinValue is the default until a real release date is set.
             Setting PluginReleaseDate = new Setting
             {
-                Key = SettingType.PLUGIN_RELEASE_DATE,
+                Key = SettingType.Released,
                 Description = "Release date",
                 DefaultValue = DateTime.MinValue,
-                Type = DataType.DATETIME,
+                Type = DataType.Date,
                 VerifyValue = SettingsService.ValidateDate,
                 Required = true,
                 SensitiveData = false,
@@ -39,10 +39,10 @@ namespace MelveDex.Plugin.Transbank.Standard
             // This setting is used for the SCTC device 'Tienda'
             Setting Store = new Setting
             {
-                Key = SettingType.STORE_ID,
+                Key = SettingType.DepartmentId,
                 Description = "Store",
                 DefaultValue = 123,
-                Type = DataType.SHORT,
+                Type = DataType.Int,
                 VerifyValue = ValidateIDShort,
                 Required = true,
                 SensitiveData = false,
@@ -52,10 +52,10 @@ namespace MelveDex.Plugin.Transbank.Standard
             // This setting is used for the SCTC device 'Caja'
             Setting POSNumber = new Setting
             {
-                Key = SettingType.POS_NUMBER,
+                Key = SettingType.POSId,
                 Description = "POS Number",
                 DefaultValue = 123,
-                Type = DataType.SHORT,
+                Type = DataType.Int,
                 VerifyValue = ValidateIDShort,
                 Required = true,
                 SensitiveData = false,
@@ -64,10 +64,10 @@ namespace MelveDex.Plugin.Transbank.Standard
 
             Setting UseTransactionIDAsReceiptNumber = new Setting
             {
-                Key = SettingType.USE_POS_AS_RECEIPT_NUMBER,
+                Key = SettingType.UseID,
                 Description = "Use Transaction ID as receipt number (numero boleta)",
                 DefaultValue = false,
-                Type = DataType.BOOLEAN,
+                Type = DataType.Bool,
                 VerifyValue = SettingsService.ValidateBool,
                 Required = true,
                 SensitiveData = false,

@@ -114,14 +114,14 @@ namespace MelraRen
             try
             {
                 // An uninitialised plugin reports DISCONNECTED without touching the device.
-                return plugin.Initialized ? plugin.EAM.GetConnectionStatusAsync().Result : ConnectionStatus.DISCONNECTED;
+                return plugin.Initialized ? plugin.EAM.GetConnectionStatusAsync().Result : ConnectionStatus.UnInitialised;
             }
             catch
             {
                 // Every failure while querying the device maps to NONE, so the caller can tell
                 // "the query failed" apart from "known to be disconnected". Callers get a status,
                 // never an exception, except when the id is unknown.
-                return ConnectionStatus.NONE;
+                return ConnectionStatus.Undefined;
             }
 
         }
@@ -185,7 +185,7 @@ namespace MelraRen
                 plugin.Initialized = false;
                 // A DISCONNECTED event is raised explicitly here, because the plugin's own event
                 // may not fire once it is terminated.
-                plugin.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                plugin.OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
             }
             catch (AggregateException ex)
             {
@@ -822,7 +822,7 @@ namespace MelraRen
                 {
                     foreach(var verify in verification)
                     {
-                        if (verify.DataType == DataType.bool_v)
+                        if (verify.DataType == DataType.Bool)
                         {
                             // VerificationService.ParseBoolean runs only for bool_v entries, and
                             // other data types pass through untouched. A null list throws

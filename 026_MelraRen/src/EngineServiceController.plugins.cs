@@ -29,7 +29,7 @@ namespace MelraRen
             if (!PluginIsSupported(pspType))
             {
                 logService.ServiceLog(LoggingLevel.ERROR, $"{pspType} is not supported in LS Pay Service");
-                throw new ServiceException(ServiceException.ServiceErrorCode.FAILED_TO_CREATE_PLUGIN, $"{pspType} is not supported in LS Pay Service");
+                throw new ServiceException(ServiceException.ServiceErrorCode.PSPTypeNotSupported, $"{pspType} is not supported in LS Pay Service");
             }
 
             // A new plugin always starts uninitialised. Init must be called before most operations

@@ -116,7 +116,7 @@ namespace MelraRen
                 if (string.IsNullOrEmpty(id))
                 {
                     logService.ServiceLog(LoggingLevel.ERROR, "Plugin ID missing");
-                    throw new ServiceException(ServiceException.ServiceErrorCode.PLUGIN_NOT_FOUND, "Plugin ID missing");
+                    throw new ServiceException(ServiceException.ServiceErrorCode.PluginDoesNotExist, "Plugin ID missing");
                 }
                 if (localPluginList == null)
                 {
@@ -127,15 +127,15 @@ namespace MelraRen
                 if (plugin == null)
                 {
                     logService.ServiceLog(LoggingLevel.ERROR, "Plugin not found");
-                    throw new ServiceException(ServiceException.ServiceErrorCode.PLUGIN_NOT_FOUND, "Plugin not found");
+                    throw new ServiceException(ServiceException.ServiceErrorCode.PluginDoesNotExist, "Plugin not found");
                 }
 
                 // Pass false for calls that must work before Init: status, features, settings,
                 // Init itself and removal.
                 if (checkIfInitialized && !plugin.Initialized)
                 {
-                    logService.ServiceLog(LoggingLevel.WARN, "Terminal connection is not initialized: " + id);
-                    throw new ServiceException(ServiceException.ServiceErrorCode.PLUGIN_NOT_INITIALIZED, "Terminal connection is not initialized");
+                    logService.ServiceLog(LoggingLevel.WARNING, "Terminal connection is not initialized: " + id);
+                    throw new ServiceException(ServiceException.ServiceErrorCode.PluginNotInitialized, "Terminal connection is not initialized");
                 }
 
                 return plugin;
@@ -148,12 +148,12 @@ namespace MelraRen
         private EAException GetEAMNotSupportedException(string feature)
         {
             logService.ServiceLog(LoggingLevel.ERROR, feature + " is not supported in this plugin");
-            return new EAException(EAException.EAErrorCode.FEATURE_NOT_SUPPORTED, feature + " is not supported in this plugin");
+            return new EAException(EAException.EAErrorCode.NotSupported, feature + " is not supported in this plugin");
         }
         private EFTException GetEFTNotSupportedException(string feature)
         {
             logService.ServiceLog(LoggingLevel.ERROR, feature + " is not supported in this plugin");
-            return new EFTException(EFTException.EFTErrorCode.FEATURE_NOT_SUPPORTED, feature + " is not supported in this plugin");
+            return new EFTException(EFTException.EFTErrorCode.NotSupported, feature + " is not supported in this plugin");
         }
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace MelraRen
                 {
                     if (lastException == null)
                     {
-                        throw new global::MelveDex.Domain.Settings.SettingException(global::MelveDex.Domain.Settings.SettingErrorCode.SETTING_INVALID, "Not all settings saved successfully, some values have been reset to default. Please verify your settings");
+                        throw new global::MelveDex.Domain.Settings.SettingException(global::MelveDex.Domain.Settings.SettingErrorCode.Unknown, "Not all settings saved successfully, some values have been reset to default. Please verify your settings");
                     }
                     else
                     {

@@ -48,7 +48,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
         /// </summary>
         public async Task<string> ProcessRequestAsync(string request) {
 
-            _pluginLogger.Log(LoggingLevel.Information, "Moneris POST request: \r\n " + request);
+            _pluginLogger.Log(LoggingLevel.INFO, "Moneris POST request: \r\n " + request);
 
 
             try
@@ -58,7 +58,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                var webRequest = (HttpWebRequest)WebRequest.Create(_settingsService.GetValueString(SettingType.MonerisCloudServerUrl));
+                var webRequest = (HttpWebRequest)WebRequest.Create(_settingsService.GetValueString(SettingType.HostAddress));
                 webRequest.Method = "POST";
                 webRequest.ContentType = "application/json";
 
@@ -83,19 +83,19 @@ namespace MelveDex.Plugin.Moneris.Standard {
                     }
 
                     if (httpResponse.StatusCode != HttpStatusCode.OK) {
-                        _pluginLogger.Log(LoggingLevel.Critical, "ProcessRequest error: " + httpResponse.StatusDescription);
-                        throw new EAException(EAException.EAErrorCode.EAConnectionFailed, "Could not communicate with the terminal");
+                        _pluginLogger.Log(LoggingLevel.FATAL, "ProcessRequest error: " + httpResponse.StatusDescription);
+                        throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
                     }
                 }
 
-                _pluginLogger.Log(LoggingLevel.Information, "Moneris POST response: \r\n " + response);
+                _pluginLogger.Log(LoggingLevel.INFO, "Moneris POST response: \r\n " + response);
 
                 return response;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "ProcessRequest error: " + ex.Message);
-                throw new EAException(EAException.EAErrorCode.EAConnectionFailed, "Could not communicate with the terminal", ex);
+                _pluginLogger.Log(LoggingLevel.FATAL, "ProcessRequest error: " + ex.Message);
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal", ex);
             }
         }
 
@@ -124,8 +124,8 @@ namespace MelveDex.Plugin.Moneris.Standard {
 
                     if (cloudWebResponse.StatusCode != HttpStatusCode.OK)
                     {
-                        _pluginLogger.Log(LoggingLevel.Critical, "GetReceiptAsync error: " + cloudWebResponse.StatusDescription);
-                        throw new EAException(EAException.EAErrorCode.EAConnectionFailed, "Could not communicate with the terminal");
+                        _pluginLogger.Log(LoggingLevel.FATAL, "GetReceiptAsync error: " + cloudWebResponse.StatusDescription);
+                        throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
                     }
                 }
 
@@ -133,8 +133,8 @@ namespace MelveDex.Plugin.Moneris.Standard {
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "GetReceiptAsync error: " + ex.Message);
-                throw new EAException(EAException.EAErrorCode.EAConnectionFailed, "Could not communicate with the terminal", ex);
+                _pluginLogger.Log(LoggingLevel.FATAL, "GetReceiptAsync error: " + ex.Message);
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal", ex);
             }
         }
 
@@ -153,7 +153,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                 throw _validationService.ThrowValidationException(validateResponse.Receipt.ResponseCode, validateResponse.Receipt.Message);
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
+            _pluginLogger.Log(LoggingLevel.INFO, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
 
             // The timeout runs as a separate task that cancels the token once the delay ends. The
             // loop only checks the token between polls, so the real wait can exceed the timeout by
@@ -161,7 +161,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
             var tokenSource = new CancellationTokenSource();
             var token = tokenSource.Token;
             var timeout = Task.Run(async () => {
-                await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestTimeOutSeconds) * 1000, token);
+                await Task.Delay(_settingsService.GetValueInt(SettingType.TimeoutValue) * 1000, token);
                 tokenSource.Cancel();
             });
 
@@ -170,7 +170,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
             while (!requestCompleted) {
                 var receiptResponseBody = await GetCloudReceiptUrlAsync(validateResponse.Receipt.ReceiptUrl);
 
-                _pluginLogger.Log(LoggingLevel.Warning, "Raw response: " + receiptResponseBody);
+                _pluginLogger.Log(LoggingLevel.WARNING, "Raw response: " + receiptResponseBody);
 
                 var receiptResponse = JsonConvert.DeserializeObject<MonerisTransResponse>(receiptResponseBody);
 
@@ -211,7 +211,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                 // every branch below returns or throws, so the loop never sees that value as a
                 // completion.
                 if (!bool.TryParse(receiptResponse.Receipt.Error, out requestCompleted) || !requestCompleted) {
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestScanner) * 1000);
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.DelayValue) * 1000);
                 }
                 else {
                     // An error reported before completion still returns the receipt for codes 401,
@@ -222,7 +222,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                     }
 
                     if(bool.TryParse(receiptResponse.Receipt.TimedOut, out var timedOut) && timedOut) {
-                        _pluginLogger.Log(LoggingLevel.Critical, "Pinpad connection has timed out");
+                        _pluginLogger.Log(LoggingLevel.FATAL, "Pinpad connection has timed out");
                         throw _validationService.ThrowTransactionException(receiptResponse.Receipt.ResponseCode);
                     }
 
@@ -236,7 +236,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                 }
             }
 
-            throw new EFTException(EFTException.EFTErrorCode.EFTCommError, "ProcessGetReceiptResponse: Request did not complete correctly");
+            throw new EFTException(EFTException.EFTErrorCode.HostConnection, "ProcessGetReceiptResponse: Request did not complete correctly");
         }
 
         /// <summary>
@@ -249,15 +249,15 @@ namespace MelveDex.Plugin.Moneris.Standard {
 
             if (!_validationService.ValidateReponse(validateResponse))
             {
-                throw new EFTException(EFTException.EFTErrorCode.EFTInvalidData, "Response is not valid");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedDataReceived, "Response is not valid");
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
+            _pluginLogger.Log(LoggingLevel.INFO, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
 
             var tokenSource = new CancellationTokenSource();
             var token = tokenSource.Token;
             var timeout = Task.Run(async () => {
-                await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestTimeOutSeconds) * 1000, token);
+                await Task.Delay(_settingsService.GetValueInt(SettingType.TimeoutValue) * 1000, token);
                 tokenSource.Cancel();
             });
 
@@ -286,7 +286,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                     // This delay takes the token, so a timeout that fires during the wait ends it
                     // with a TaskCanceledException rather than through the cancellation check
                     // above.
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestScanner) * 1000, token);
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.DelayValue) * 1000, token);
                 }
                 else {
                     // An error with an empty or null ErrorCode throws right away, passing that
@@ -301,11 +301,11 @@ namespace MelveDex.Plugin.Moneris.Standard {
 
                     // An in-progress error with a code outside the special list is not fatal here.
                     // Polling simply continues until completion or timeout.
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestScanner) * 1000, token);
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.DelayValue) * 1000, token);
                 }
             }
 
-            throw new EFTException(EFTException.EFTErrorCode.EFTCommError, "ProcessGetReceiptResponse finished without getting a response");
+            throw new EFTException(EFTException.EFTErrorCode.HostConnection, "ProcessGetReceiptResponse finished without getting a response");
         }
 
         /// <summary>
@@ -321,12 +321,12 @@ namespace MelveDex.Plugin.Moneris.Standard {
                 throw _validationService.ThrowValidationException(validateResponse.Receipt.ResponseCode, validateResponse.Receipt.Message);
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, "Moneris GET response: \r\n " + validateResponse.Receipt.ReceiptUrl);
+            _pluginLogger.Log(LoggingLevel.INFO, "Moneris GET response: \r\n " + validateResponse.Receipt.ReceiptUrl);
 
             var tokenSource = new CancellationTokenSource();
             var token = tokenSource.Token;
             var timeout = Task.Run(async () => {
-                await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestTimeOutSeconds) * 1000, token);
+                await Task.Delay(_settingsService.GetValueInt(SettingType.TimeoutValue) * 1000, token);
                 tokenSource.Cancel();
             });
 
@@ -336,7 +336,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                 string receiptResponseBody;
                 receiptResponseBody = await GetCloudReceiptUrlAsync(validateResponse.Receipt.ReceiptUrl);
 
-                _pluginLogger.Log(LoggingLevel.Information, "Transaction Response: " + receiptResponseBody);
+                _pluginLogger.Log(LoggingLevel.INFO, "Transaction Response: " + receiptResponseBody);
 
                 var receiptResponse = JsonConvert.DeserializeObject<BatchResponse>(receiptResponseBody);
 
@@ -360,7 +360,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                     throw _validationService.ThrowTransactionException("999");
                 }
 
-                await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestScanner) * 1000);
+                await Task.Delay(_settingsService.GetValueInt(SettingType.DelayValue) * 1000);
             }
 
             // Reached only if the loop exits without returning, which the branches above do not
@@ -381,12 +381,12 @@ namespace MelveDex.Plugin.Moneris.Standard {
                 throw _validationService.ThrowValidationException(validateResponse.Receipt.ResponseCode, validateResponse.Receipt.Message);
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
+            _pluginLogger.Log(LoggingLevel.INFO, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
 
             var tokenSource = new CancellationTokenSource();
             var token = tokenSource.Token;
             var timeout = Task.Run(async () => {
-                await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestTimeOutSeconds) * 1000, token);
+                await Task.Delay(_settingsService.GetValueInt(SettingType.TimeoutValue) * 1000, token);
                 tokenSource.Cancel();
             });
 
@@ -415,7 +415,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                     throw _validationService.ThrowTransactionException("999");
                 }
 
-                await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestScanner) * 1000);
+                await Task.Delay(_settingsService.GetValueInt(SettingType.DelayValue) * 1000);
             }
 
             throw _validationService.ThrowValidationException(validateResponse.Receipt.ResponseCode, validateResponse.Receipt.Message);
@@ -431,12 +431,12 @@ namespace MelveDex.Plugin.Moneris.Standard {
 
             if (_validationService.ValidateReponse(validateResponse))
             {
-                _pluginLogger.Log(LoggingLevel.Information, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
+                _pluginLogger.Log(LoggingLevel.INFO, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
 
                 var tokenSource = new CancellationTokenSource();
                 var token = tokenSource.Token;
                 var timeout = Task.Run(async () => {
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestTimeOutSeconds) * 1000, token);
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.TimeoutValue) * 1000, token);
                     tokenSource.Cancel();
                 });
 
@@ -460,7 +460,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                         } 
                         else if (receiptResponse.Receipt.Paired == "true")
                         {
-                            _pluginLogger.Log(LoggingLevel.Warning, "Device paired successfully");
+                            _pluginLogger.Log(LoggingLevel.WARNING, "Device paired successfully");
                             return;
                         }
 
@@ -475,7 +475,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                         throw _validationService.ThrowTransactionException("999");
                     }
 
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestScanner) * 1000);
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.DelayValue) * 1000);
                 }
             }
             else
@@ -494,12 +494,12 @@ namespace MelveDex.Plugin.Moneris.Standard {
 
             if (_validationService.ValidateReponse(validateResponse))
             {
-                _pluginLogger.Log(LoggingLevel.Information, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
+                _pluginLogger.Log(LoggingLevel.INFO, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
 
                 var tokenSource = new CancellationTokenSource();
                 var token = tokenSource.Token;
                 var timeout = Task.Run(async () => {
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestTimeOutSeconds) * 1000, token);
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.TimeoutValue) * 1000, token);
                     tokenSource.Cancel();
                 });
 
@@ -521,7 +521,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                         }
                         else if (receiptResponse.Receipt.Paired == "false")
                         {
-                            _pluginLogger.Log(LoggingLevel.Warning, "Device unpaired successfully");
+                            _pluginLogger.Log(LoggingLevel.WARNING, "Device unpaired successfully");
                         }
 
                     }
@@ -535,7 +535,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                         throw _validationService.ThrowTransactionException("999");
                     }
 
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestScanner) * 1000);
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.DelayValue) * 1000);
                 }
             }
             else
@@ -555,12 +555,12 @@ namespace MelveDex.Plugin.Moneris.Standard {
 
             if (_validationService.ValidateReponse(validateResponse))
             {
-                _pluginLogger.Log(LoggingLevel.Information, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
+                _pluginLogger.Log(LoggingLevel.INFO, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
 
                 var tokenSource = new CancellationTokenSource();
                 var token = tokenSource.Token;
                 var timeout = Task.Run(async () => {
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestTimeOutSeconds) * 1000, token);
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.TimeoutValue) * 1000, token);
                     tokenSource.Cancel();
                 });
 
@@ -583,7 +583,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
 
                         // Success is read from InitRequired being "false". Any other value,
                         // including null, is logged as failed but not thrown.
-                        _pluginLogger.Log(LoggingLevel.Warning, "Device update " + (receiptResponse.Receipt.InitRequired == "false" ? "succeed" : "failed"));
+                        _pluginLogger.Log(LoggingLevel.WARNING, "Device update " + (receiptResponse.Receipt.InitRequired == "false" ? "succeed" : "failed"));
 
                     }
                     else if (bool.TryParse(receiptResponse.Receipt.Error, out requestCompleted) && requestCompleted)
@@ -593,11 +593,11 @@ namespace MelveDex.Plugin.Moneris.Standard {
 
                     if (token.IsCancellationRequested)
                     {
-                        _pluginLogger.Log(LoggingLevel.Warning, "Client-side timeout triggered");
+                        _pluginLogger.Log(LoggingLevel.WARNING, "Client-side timeout triggered");
                         return;
                     }
 
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestScanner) * 1000);
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.DelayValue) * 1000);
                 }
             }
             else
@@ -616,12 +616,12 @@ namespace MelveDex.Plugin.Moneris.Standard {
 
             if (_validationService.ValidateReponse(validateResponse))
             {
-                _pluginLogger.Log(LoggingLevel.Information, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
+                _pluginLogger.Log(LoggingLevel.INFO, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
 
                 var tokenSource = new CancellationTokenSource();
                 var token = tokenSource.Token;
                 var timeout = Task.Run(async () => {
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestTimeOutSeconds) * 1000, token);
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.TimeoutValue) * 1000, token);
                     tokenSource.Cancel();
                 });
 
@@ -642,7 +642,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                             throw _validationService.ThrowTransactionException(receiptResponse.Receipt.ErrorCode);
                         }
 
-                        _pluginLogger.Log(LoggingLevel.Warning, "Device initialization " + (receiptResponse.Receipt.InitRequired == "false" ? "succeed" : "failed"));
+                        _pluginLogger.Log(LoggingLevel.WARNING, "Device initialization " + (receiptResponse.Receipt.InitRequired == "false" ? "succeed" : "failed"));
                         
                         return;
                     }
@@ -653,11 +653,11 @@ namespace MelveDex.Plugin.Moneris.Standard {
 
                     if (token.IsCancellationRequested)
                     {
-                        _pluginLogger.Log(LoggingLevel.Warning, "Client-side timeout triggered");
+                        _pluginLogger.Log(LoggingLevel.WARNING, "Client-side timeout triggered");
                         return;
                     }
 
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestScanner) * 1000);
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.DelayValue) * 1000);
                 }
             }
             else
@@ -676,12 +676,12 @@ namespace MelveDex.Plugin.Moneris.Standard {
 
             if (_validationService.ValidateReponse(validateResponse))
             {
-                _pluginLogger.Log(LoggingLevel.Information, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
+                _pluginLogger.Log(LoggingLevel.INFO, "Moneris GET request: \r\n " + validateResponse.Receipt.ReceiptUrl);
 
                 var tokenSource = new CancellationTokenSource();
                 var token = tokenSource.Token;
                 var timeout = Task.Run(async () => {
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestTimeOutSeconds) * 1000, token);
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.TimeoutValue) * 1000, token);
                     tokenSource.Cancel();
                 });
 
@@ -702,7 +702,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
                             throw _validationService.ThrowTransactionException(receiptResponse.Receipt.ErrorCode);
                         }
 
-                        _pluginLogger.Log(LoggingLevel.Warning, "Tip Enablement " + (receiptResponse.Receipt.InitRequired == "false" ? "succeed" : "failed"));
+                        _pluginLogger.Log(LoggingLevel.WARNING, "Tip Enablement " + (receiptResponse.Receipt.InitRequired == "false" ? "succeed" : "failed"));
 
                         return;
 
@@ -714,11 +714,11 @@ namespace MelveDex.Plugin.Moneris.Standard {
 
                     if (token.IsCancellationRequested)
                     {
-                        _pluginLogger.Log(LoggingLevel.Warning, "Client-side timeout triggered");
+                        _pluginLogger.Log(LoggingLevel.WARNING, "Client-side timeout triggered");
                         return;
                     }
 
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.MonerisCloudRequestScanner) * 1000);
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.DelayValue) * 1000);
                 }
             }
             else
@@ -735,7 +735,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
         public async Task<ErnexReceipt> ProcessGiftCardPurchaseRequestAsync(EncErnexGiftPurchase ernexGiftPurchase) {
             ErnexHttpsPostRequest ernexHttpsPostRequest = null;
             await Task.Run(() => {
-                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.MonerisErnexGiftURL), _settingsService.GetValueString(SettingType.MonerisErnexGiftStoreId), _settingsService.GetValueString(SettingType.MonerisErnexGiftApi), ernexGiftPurchase);
+                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.SecondaryHostAddress), _settingsService.GetValueString(SettingType.MerchantID), _settingsService.GetValueString(SettingType.ApiToken), ernexGiftPurchase);
             });
             return ernexHttpsPostRequest.GetReceipt();
         }
@@ -743,7 +743,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
         public async Task<ErnexReceipt> ProcessGiftCardRefundRequestAsync(EncErnexGiftIndRefund ernexGiftRefund) {
             ErnexHttpsPostRequest ernexHttpsPostRequest = null;
             await Task.Run(() => {
-                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.MonerisErnexGiftURL), _settingsService.GetValueString(SettingType.MonerisErnexGiftStoreId), _settingsService.GetValueString(SettingType.MonerisErnexGiftApi), ernexGiftRefund);
+                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.SecondaryHostAddress), _settingsService.GetValueString(SettingType.MerchantID), _settingsService.GetValueString(SettingType.ApiToken), ernexGiftRefund);
             });
             return ernexHttpsPostRequest.GetReceipt();
         }
@@ -751,10 +751,10 @@ namespace MelveDex.Plugin.Moneris.Standard {
         public async Task<ErnexReceipt> ProcessGiftCardVoidRequestAsync(ErnexGiftVoid ernexGiftVoid) {
             ErnexHttpsPostRequest ernexHttpsPostRequest = null;
             await Task.Run(() => {
-                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.MonerisErnexGiftURL), _settingsService.GetValueString(SettingType.MonerisErnexGiftStoreId), _settingsService.GetValueString(SettingType.MonerisErnexGiftApi), ernexGiftVoid);
+                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.SecondaryHostAddress), _settingsService.GetValueString(SettingType.MerchantID), _settingsService.GetValueString(SettingType.ApiToken), ernexGiftVoid);
                 // Only the void request is logged. Its XML is written at Information level before
                 // the receipt is read.
-                _pluginLogger.Log(LoggingLevel.Information, "Moneris POST request: \r\n " + ernexGiftVoid.toXML().ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, "Moneris POST request: \r\n " + ernexGiftVoid.toXML().ToString());
 
             });
             return ernexHttpsPostRequest.GetReceipt(); ;
@@ -763,7 +763,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
         public async Task<ErnexReceipt> ProcessActivateGiftCardRequestAsync(EncErnexGiftActivation ernexGiftActivation) {
             ErnexHttpsPostRequest ernexHttpsPostRequest = null;
             await Task.Run(() => {
-                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.MonerisErnexGiftURL), _settingsService.GetValueString(SettingType.MonerisErnexGiftStoreId), _settingsService.GetValueString(SettingType.MonerisErnexGiftApi), ernexGiftActivation);
+                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.SecondaryHostAddress), _settingsService.GetValueString(SettingType.MerchantID), _settingsService.GetValueString(SettingType.ApiToken), ernexGiftActivation);
             });
             return ernexHttpsPostRequest.GetReceipt();
         }
@@ -771,7 +771,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
         public async Task<ErnexReceipt> ProcessDeactivateGiftCardRequestAsync(EncErnexGiftDeactivation ernexGiftDeactivation) {
             ErnexHttpsPostRequest ernexHttpsPostRequest = null;
             await Task.Run(() => {
-                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.MonerisErnexGiftURL), _settingsService.GetValueString(SettingType.MonerisErnexGiftStoreId), _settingsService.GetValueString(SettingType.MonerisErnexGiftApi), ernexGiftDeactivation);
+                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.SecondaryHostAddress), _settingsService.GetValueString(SettingType.MerchantID), _settingsService.GetValueString(SettingType.ApiToken), ernexGiftDeactivation);
             });
             return ernexHttpsPostRequest.GetReceipt();
         }
@@ -779,8 +779,8 @@ namespace MelveDex.Plugin.Moneris.Standard {
         public async Task<ErnexReceipt> ProcessBalanceInquiryGiftCardRequestAsync(EncErnexGiftCardInq ernexGiftCardInq) {
             ErnexHttpsPostRequest ernexHttpsPostRequest = null;
             await Task.Run(() => {
-                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.MonerisErnexGiftURL),
-                _settingsService.GetValueString(SettingType.MonerisErnexGiftStoreId), _settingsService.GetValueString(SettingType.MonerisErnexGiftApi), ernexGiftCardInq);
+                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.SecondaryHostAddress),
+                _settingsService.GetValueString(SettingType.MerchantID), _settingsService.GetValueString(SettingType.ApiToken), ernexGiftCardInq);
             });
             return ernexHttpsPostRequest.GetReceipt();
         }
@@ -788,7 +788,7 @@ namespace MelveDex.Plugin.Moneris.Standard {
         public async Task<ErnexReceipt> ProcessInitGiftCardRequestAsync(ErnexInitialization ernexInitialization) {
             ErnexHttpsPostRequest ernexHttpsPostRequest = null;
             await Task.Run(() => {
-                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.MonerisErnexGiftURL), _settingsService.GetValueString(SettingType.MonerisErnexGiftStoreId), _settingsService.GetValueString(SettingType.MonerisErnexGiftApi), ernexInitialization);
+                ernexHttpsPostRequest = new ErnexHttpsPostRequest(_settingsService.GetValueString(SettingType.SecondaryHostAddress), _settingsService.GetValueString(SettingType.MerchantID), _settingsService.GetValueString(SettingType.ApiToken), ernexInitialization);
             });
             return ernexHttpsPostRequest.GetReceipt();
         }

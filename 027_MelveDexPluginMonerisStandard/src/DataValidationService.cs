@@ -30,14 +30,14 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             if (string.IsNullOrWhiteSpace(transactionId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "TransactionId can not be empty");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.Validation, ParamName.TransactionId, "TransactionId can not be empty");
+                _pluginLogger.Log(LoggingLevel.ERROR, "TransactionId can not be empty");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TransactionId, "TransactionId can not be empty");
             }
 
             if (totalAmount <= 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "TotalAmount can not be 0");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.Validation, ParamName.Amount, "TotalAmount can not be 0");
+                _pluginLogger.Log(LoggingLevel.ERROR, "TotalAmount can not be 0");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, "TotalAmount can not be 0");
             }
         }
 
@@ -51,20 +51,20 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             if (string.IsNullOrWhiteSpace(transactionId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "TransactionId can not be empty");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.Validation, ParamName.TransactionId, "TransactionId can not be empty");
+                _pluginLogger.Log(LoggingLevel.ERROR, "TransactionId can not be empty");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TransactionId, "TransactionId can not be empty");
             }
 
             if (string.IsNullOrWhiteSpace(referenceNumber))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "AdditionalId can not be empty");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.Validation, ParamName.AdditionalId, "AdditionalId can not be empty");
+                _pluginLogger.Log(LoggingLevel.ERROR, "AdditionalId can not be empty");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.AdditionalId, "AdditionalId can not be empty");
             }
 
             if (totalAmount <= 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "TotalAmount can not be 0");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.Validation, ParamName.Amount, "TotalAmount can not be 0");
+                _pluginLogger.Log(LoggingLevel.ERROR, "TotalAmount can not be 0");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, "TotalAmount can not be 0");
             }
         }
 
@@ -77,14 +77,14 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             if (string.IsNullOrWhiteSpace(transactionId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "TransactionId can not be empty");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.Validation, ParamName.OriginalTransactionId, "TransactionId can not be empty");
+                _pluginLogger.Log(LoggingLevel.ERROR, "TransactionId can not be empty");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.OriginalTransactionId, "TransactionId can not be empty");
             }
 
             if (string.IsNullOrWhiteSpace(eftTransactionId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "EftTransactionId can not be empty");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.Validation, ParamName.OriginalEFTTransactionId, "EftTransactionId can not be empty");
+                _pluginLogger.Log(LoggingLevel.ERROR, "EftTransactionId can not be empty");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.OriginalEFTTransactionId, "EftTransactionId can not be empty");
             }
         }
 
@@ -96,8 +96,8 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             if (string.IsNullOrWhiteSpace(request.TransactionId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "TransactionId can not be empty");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.Validation, ParamName.OriginalTransactionId, "TransactionId can not be empty");
+                _pluginLogger.Log(LoggingLevel.ERROR, "TransactionId can not be empty");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.OriginalTransactionId, "TransactionId can not be empty");
             }
         }
 
@@ -107,17 +107,17 @@ namespace MelveDex.Plugin.Moneris.Standard
             // missing TransactionId rather than raising a NullReferenceException.
             if (string.IsNullOrEmpty(request.OriginalIds?.TransactionId))
             {
-                _pluginLogger.Log(LoggingLevel.Error,
+                _pluginLogger.Log(LoggingLevel.ERROR,
                     "Original TransactionId is missing from request");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.Validation, ParamName.OriginalTransactionId,
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.OriginalTransactionId,
                     "Original TransactionId can not be empty");
             }
 
             if (string.IsNullOrEmpty(request.OriginalIds?.EFTTransactionId))
             {
-                _pluginLogger.Log(LoggingLevel.Error,
+                _pluginLogger.Log(LoggingLevel.ERROR,
                     "Original EFTTransactionId is missing from request");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.Validation, ParamName.EFTTransactionId,
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.EFTTransactionId,
                     "Original EFTTransactionId can not be empty");
             }
 
@@ -132,9 +132,9 @@ namespace MelveDex.Plugin.Moneris.Standard
             // two decimals. Zero and negative amounts are not rejected here.
             if (amount > 9999999.99M)
             {
-                _pluginLogger.Log(LoggingLevel.Error,
+                _pluginLogger.Log(LoggingLevel.ERROR,
                     "Amount is too big, can only be 7 digits.");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidRequest, ParamName.Amount,
+                throw new EFTArgumentException(EFTException.EFTErrorCode.UnableToProcessRequest, ParamName.TotalAmount,
                     "Amount is too big, can only be 7 digits");
             }
 
@@ -144,9 +144,9 @@ namespace MelveDex.Plugin.Moneris.Standard
             // fails. 1.500M also fails, even though it equals 1.5, because it carries scale 3.
             if (BitConverter.GetBytes(Decimal.GetBits(amount)[3])[2] > 2)
             {
-                _pluginLogger.Log(LoggingLevel.Error,
+                _pluginLogger.Log(LoggingLevel.ERROR,
                     "Amount has too many decimal digits, max two.");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidRequest, ParamName.Amount,
+                throw new EFTArgumentException(EFTException.EFTErrorCode.UnableToProcessRequest, ParamName.TotalAmount,
                     "Amount has too many decimal digits, max two");
             }
         }
@@ -158,44 +158,44 @@ namespace MelveDex.Plugin.Moneris.Standard
         /// </summary>
         public EngineException ThrowTransactionException(string errorCode)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "Response code: " + errorCode);
+            _pluginLogger.Log(LoggingLevel.ERROR, "Response code: " + errorCode);
             switch (errorCode)
             {
                 case "101":
-                    return new EFTException(EFTException.EFTErrorCode.InvalidRequest,
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest,
                         "Invalid transaction request parameter such as Amount.");
                 case "103":
-                    return new EFTException(EFTException.EFTErrorCode.InvalidRequest, "Invalid entry method.");
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Invalid entry method.");
                 case "150":
-                    return new EFTException(EFTException.EFTErrorCode.TransactionNotAllowed,
+                    return new EFTException(EFTException.EFTErrorCode.InvalidOperation,
                         "Transaction not allowed.");
                 case "151":
                 case "613":
-                    return new EFTException(EFTException.EFTErrorCode.TransactionNotAllowed,
+                    return new EFTException(EFTException.EFTErrorCode.InvalidOperation,
                         "Card Type not supported.");
                 case "152":
-                    return new EFTException(EFTException.EFTErrorCode.InvalidRequest,
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest,
                         "Refund Limit exceeded: Transaction not allowed.");
                 case "160":
-                    return new EAException(EAException.EAErrorCode.NotImplemented,
+                    return new EAException(EAException.EAErrorCode.NotSupported,
                         "Transaction Not Allowed: Re-initialization required.");
                 case "190":
-                    return new EFTException(EFTException.EFTErrorCode.TransactionNotAllowed,
+                    return new EFTException(EFTException.EFTErrorCode.InvalidOperation,
                         "A card swiped at the ECR and included in the ECR request had a service code of either �2xx� or �6xx�.");
                 case "400":
-                    return new EFTException(EFTException.EFTErrorCode.PaymentDeviceNotAvailable,
+                    return new EFTException(EFTException.EFTErrorCode.Timeout,
                         "Transaction timed out while waiting");
                 case "401":
-                    return new EFTException(EFTException.EFTErrorCode.UnspecifiedError,
+                    return new EFTException(EFTException.EFTErrorCode.Unknown,
                         "The CANCEL key was pressed in response to a cardholder prompt on the terminal.");
                 case "450":
-                    return new EFTException(EFTException.EFTErrorCode.Security, "One or more master keys have been corrupted.");
+                    return new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, "One or more master keys have been corrupted.");
                 case "607":
-                    return new EFTException(EFTException.EFTErrorCode.EFTProcessingError, "EMV card removed prior to completion of the transaction.");
+                    return new EFTException(EFTException.EFTErrorCode.CardError, "EMV card removed prior to completion of the transaction.");
                 case "608":
-                    return new EFTException(EFTException.EFTErrorCode.TransactionNotAllowed, "Process declined by card");
+                    return new EFTException(EFTException.EFTErrorCode.InvalidOperation, "Process declined by card");
                 case "461":
-                    return new EAException(EAException.EAErrorCode.MalformedRequest, "Current batch needs to be closed before Code Download can be initiated.");
+                    return new EAException(EAException.EAErrorCode.ConfigurationError, "Current batch needs to be closed before Code Download can be initiated.");
                 case "903":
                 case "906":
                     return new EAException(EAException.EAErrorCode.ConnectionTimeout,
@@ -204,7 +204,7 @@ namespace MelveDex.Plugin.Moneris.Standard
                     return new EAException(EAException.EAErrorCode.ConnectionTimeout,
                         "Client side timeout waiting for response");
                 default:
-                    return new EFTException(EFTException.EFTErrorCode.UnspecifiedError, $"Unexpected error occurred");
+                    return new EFTException(EFTException.EFTErrorCode.Unknown, $"Unexpected error occurred");
             }
         }
 
@@ -215,35 +215,35 @@ namespace MelveDex.Plugin.Moneris.Standard
         public EngineException ThrowValidationException(string responseCode, string message)
         {
             string standardMessage = $"Response Code {responseCode}: {message}";
-            _pluginLogger.Log(LoggingLevel.Error, standardMessage);
+            _pluginLogger.Log(LoggingLevel.ERROR, standardMessage);
             switch (responseCode)
             {
                 case "900":
-                    return new EAException(EAException.EAErrorCode.InternalError,
+                    return new EAException(EAException.EAErrorCode.Unknown,
                         $"Unexpected error occurred");
                 case "901":
-                    return new EFTException(EFTException.EFTErrorCode.InvalidRequest,
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest,
                         $"Could not parse the request");
                 case "902":
-                    return new EFTException(EFTException.EFTErrorCode.InvalidRequest, $"Invalid request value");
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, $"Invalid request value");
                 case "903":
-                    return new EAException(EAException.EAErrorCode.UnableToConnect,
+                    return new EAException(EAException.EAErrorCode.FailedToConnect,
                         $"Could not establish connection with the terminal");
                 case "904":
-                    return new EAException(EAException.EAErrorCode.DeviceBusy, $"Terminal is busy");
+                    return new EAException(EAException.EAErrorCode.DeviceIsBusy, $"Terminal is busy");
                 case "905":
-                    return new EAException(EAException.EAErrorCode.MalformedRequest,
+                    return new EAException(EAException.EAErrorCode.ConfigurationError,
                         $"Invalid postback URL in settings");
                 case "906":
                     return new EAException(EAException.EAErrorCode.ConnectionTimeout,
                         $"Connection to the terminal timed out");
                 case "907":
-                    return new EAException(EAException.EAErrorCode.ConnectionLost,
+                    return new EAException(EAException.EAErrorCode.ConnectionInterupted,
                         $"Connection to the terminal was interrupted");
                 case "908":
-                    return new EAException(EAException.EAErrorCode.CloudServiceConnectionError, "Could not connect to cloud service");
+                    return new EAException(EAException.EAErrorCode.CouldNotConnectWithHostThroughTerminal, "Could not connect to cloud service");
                 default:
-                    return new EFTException(EFTException.EFTErrorCode.UnspecifiedError, $"Unexpected error occurred");
+                    return new EFTException(EFTException.EFTErrorCode.Unknown, $"Unexpected error occurred");
             }
         }
 

@@ -44,7 +44,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             // transitions and the log is not flooded.
             if (status != connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.Debug, "Connection status changed to: " + status);
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Connection status changed to: " + status);
                 connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }
@@ -52,57 +52,57 @@ namespace MelveDex.Plugin.Moneris.Standard
 
         public async Task<bool> IsPairedAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "IsPaired()");
+            _pluginLogger.Log(LoggingLevel.INFO, "IsPaired()");
             return await Task.Run(() =>
             {
                 // Paired here means only that the last recorded status is Connected; the terminal
                 // itself is not queried.
-                return connectionStatus.Equals(ConnectionStatus.Connected);
+                return connectionStatus.Equals(ConnectionStatus.Active);
             });
         }
 
         // Perform any cold initialisation here, return when done
         public async Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "InitAsync()");
 
             // Need initialize the tip option configurations.
-            _pluginLogger.Log(LoggingLevel.Detail, "Set tip option configurations.");
+            _pluginLogger.Log(LoggingLevel.TRACE, "Set tip option configurations.");
 
             // Tip options are set before gift cards and before Connected is reported, so the
             // terminal is configured by the time the status change goes out.
             await _eamService.SetTipEnablement(new RequestHandler(_settingsService, _pluginLogger));
 
             // Need initialize the gift card configurations.
-            if (!string.IsNullOrEmpty(_settingsService.GetValueString(SettingType.GiftCardKey)))
+            if (!string.IsNullOrEmpty(_settingsService.GetValueString(SettingType.GiftAndLoyaltyCardEcrId)))
             {
-                _pluginLogger.Log(LoggingLevel.Detail, "Initializing GiftCard configurations.");
+                _pluginLogger.Log(LoggingLevel.TRACE, "Initializing GiftCard configurations.");
                 await _giftCardService.InitializeAsync(new GiftCardRequest());
             }
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Detail, "Initialization finished, pair with device if needed. Cloud connected devices only need one pair to be active.");
+                _pluginLogger.Log(LoggingLevel.TRACE, "Initialization finished, pair with device if needed. Cloud connected devices only need one pair to be active.");
                 // Init reports Connected without contacting the terminal; a separate pairing is
                 // expected only when the device is not already paired through the cloud.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
             });
         }
 
         // Perform any terminating activity here
         public async Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
             await Task.Run(() =>
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
             });
         }
 
         //Handle pairing/unpairing as needed
         public async Task<bool> PairDeviceAsync(string pairingCode)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "PairDeviceAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PairDeviceAsync()");
             try
             {
                 var requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -111,19 +111,19 @@ namespace MelveDex.Plugin.Moneris.Standard
                 // response handler built above is never passed on.
                 if (await _eamService.PairDeviceAsync(requestHandler, pairingCode))
                 {
-                    OnConnectionStatusChanged(ConnectionStatus.Connected);
+                    OnConnectionStatusChanged(ConnectionStatus.Active);
                     return true;
                 }
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, string.Format("PairDeviceAsync: {0}", ex.Message));
+                _pluginLogger.Log(LoggingLevel.ERROR, string.Format("PairDeviceAsync: {0}", ex.Message));
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, string.Format("PairDeviceAsync: {0}", ex.Message));
-                throw new EAException(EAException.EAErrorCode.CouldNotPair, "Could not pair with the terminal");
+                _pluginLogger.Log(LoggingLevel.ERROR, string.Format("PairDeviceAsync: {0}", ex.Message));
+                throw new EAException(EAException.EAErrorCode.PairingError, "Could not pair with the terminal");
             }
             // Reached when the service reports failure without throwing; the connection status
             // stays as it was.
@@ -132,7 +132,7 @@ namespace MelveDex.Plugin.Moneris.Standard
 
         public async Task<bool> UnpairDeviceAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "UnpairDeviceAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "UnpairDeviceAsync()");
 
             try
             {
@@ -141,36 +141,36 @@ namespace MelveDex.Plugin.Moneris.Standard
                 if (await _eamService.UnPairDeviceAsync(requestHandler))
                 {
                     // Status moves to Disconnected only after the service confirms the unpairing.
-                    OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                    OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                     return true;
                 }
 
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, string.Format("UnpairDeviceAsync: {0}", ex.Message));
+                _pluginLogger.Log(LoggingLevel.ERROR, string.Format("UnpairDeviceAsync: {0}", ex.Message));
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, string.Format("UnpairDeviceAsync: {0}", ex.Message));
+                _pluginLogger.Log(LoggingLevel.ERROR, string.Format("UnpairDeviceAsync: {0}", ex.Message));
                 // Unpair failures reuse the CouldNotPair error code, so callers cannot tell a
                 // failed unpair from a failed pair by code alone.
-                throw new EAException(EAException.EAErrorCode.CouldNotPair, "Could not unpair the terminal");
+                throw new EAException(EAException.EAErrorCode.PairingError, "Could not unpair the terminal");
             }
             return false;
         }
 
         public async Task UpdateAsync(Configuration config)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "UpdateSetting()");
+            _pluginLogger.Log(LoggingLevel.INFO, "UpdateSetting()");
             try
             {
                 var requestHandler = new RequestHandler(_settingsService, _pluginLogger);
 
                 // Only InitComplete and Init trigger terminal work; any other action completes
                 // silently without contacting the terminal.
-                if (config.terminalAction == TerminalAction.InitComplete)
+                if (config.terminalAction == TerminalAction.Update)
                 {
                     await _eamService.UpdateAsync(requestHandler);
                 }
@@ -184,12 +184,12 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, string.Format("UpdateAsync: {0}", ex.Message));
+                _pluginLogger.Log(LoggingLevel.ERROR, string.Format("UpdateAsync: {0}", ex.Message));
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, string.Format("UpdateAsync: {0}", ex.Message));
+                _pluginLogger.Log(LoggingLevel.ERROR, string.Format("UpdateAsync: {0}", ex.Message));
                 // Non-engine failures are wrapped as Unknown, so the original exception type and
                 // message reach only the log.
                 throw new EAException(EAException.EAErrorCode.Unknown, "Could not update the terminal");
@@ -199,10 +199,10 @@ namespace MelveDex.Plugin.Moneris.Standard
         //Return current connection status as paired/connected/disconnected
         public async Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
             return await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Detail, "Connection status: " + connectionStatus);
+                _pluginLogger.Log(LoggingLevel.TRACE, "Connection status: " + connectionStatus);
                 return connectionStatus;
             });
         }
@@ -210,7 +210,7 @@ namespace MelveDex.Plugin.Moneris.Standard
         //Return supported plugin features
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 

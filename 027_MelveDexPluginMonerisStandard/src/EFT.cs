@@ -76,7 +76,7 @@ namespace MelveDex.Plugin.Moneris.Standard
         *********************/
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, nameof(PurchaseAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.TRACE, nameof(PurchaseAsync) + "()");
 
             // EngineException is rethrown unchanged; any other exception is logged and wrapped as
             // an InternalError EFTException with the original as inner exception.
@@ -112,19 +112,19 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, nameof(PurchaseAsync) + " exception: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, nameof(PurchaseAsync) + " exception: " + ex.Message);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, nameof(PurchaseAsync) + " exception: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.InternalError, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, nameof(PurchaseAsync) + " exception: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, nameof(RefundAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.TRACE, nameof(RefundAsync) + "()");
 
             try
             {
@@ -156,19 +156,19 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, nameof(RefundAsync) + " exception: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, nameof(RefundAsync) + " exception: " + ex.Message);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, nameof(RefundAsync) + " exception: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.InternalError, "Could not complete the refund", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, nameof(RefundAsync) + " exception: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, nameof(VoidAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.TRACE, nameof(VoidAsync) + "()");
 
             try
             {
@@ -199,20 +199,20 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, nameof(VoidAsync) + " exception: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, nameof(VoidAsync) + " exception: " + ex.Message);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, nameof(VoidAsync) + " exception: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.InternalError, "Could not void the transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, nameof(VoidAsync) + " exception: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
         public async Task<TransactionResponse> PreAuthAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "PreAuth()");
-            _pluginLogger.Log(LoggingLevel.Normal, "Pre-Auth Request: " + purchaseRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.TRACE, "PreAuth()");
+            _pluginLogger.Log(LoggingLevel.INFO, "Pre-Auth Request: " + purchaseRequest.ToString());
 
             try
             {
@@ -229,20 +229,20 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, nameof(PreAuthAsync) + " exception: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, nameof(PreAuthAsync) + " exception: " + ex.Message);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "PreAuthAsync exception: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.InternalError, "Could not complete the pre-auth", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "PreAuthAsync exception: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the pre-auth", e);
             }
         }
 
         public async Task<TransactionResponse> FinalizePreAuthAsync(FinalizePreAuthRequest finalizePreAuthRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, nameof(FinalizePreAuthAsync) + "()");
-            _pluginLogger.Log(LoggingLevel.Normal, "Finalize Request: " + finalizePreAuthRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.TRACE, nameof(FinalizePreAuthAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.INFO, "Finalize Request: " + finalizePreAuthRequest.ToString());
 
             try
             {
@@ -264,33 +264,33 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "FinalizePreAuth exception: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "FinalizePreAuth exception: " + ex.Message);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "FinalizePreAuth exception: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.InternalError, "Could not finalize the pre-auth", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "FinalizePreAuth exception: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not finalize the pre-auth", e);
             }
         }
 
         public Task<TransactionResponse> UpdatePreAuthAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, nameof(UpdatePreAuthAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.TRACE, nameof(UpdatePreAuthAsync) + "()");
             // Always throws CommandNotSupported; callers must handle the exception rather than
             // expect a response.
-            throw new EFTException(EFTException.EFTErrorCode.CommandNotSupported, $"{nameof(UpdatePreAuthAsync)} is not supported by Moneris");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"{nameof(UpdatePreAuthAsync)} is not supported by Moneris");
         }
 
         public Task<TransactionResponse> CancelPreAuthAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, nameof(CancelPreAuthAsync) + "()");
-            throw new EFTException(EFTException.EFTErrorCode.CommandNotSupported, $"{nameof(CancelPreAuthAsync)} is not supported by Moneris");
+            _pluginLogger.Log(LoggingLevel.TRACE, nameof(CancelPreAuthAsync) + "()");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"{nameof(CancelPreAuthAsync)} is not supported by Moneris");
         }
 
         public async Task<Dictionary<string, string>> GetCardData()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, nameof(GetCardData) + "()");
+            _pluginLogger.Log(LoggingLevel.TRACE, nameof(GetCardData) + "()");
 
             try
             {
@@ -301,13 +301,13 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, nameof(GetCardData) + " exception: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, nameof(GetCardData) + " exception: " + ex.Message);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "GetCardData exception: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.InternalError, "Could not get card data", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "GetCardData exception: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get card data", e);
             }
         }
 
@@ -316,8 +316,8 @@ namespace MelveDex.Plugin.Moneris.Standard
         /// </summary>
         public async Task<CardReadDetails> GetCardDetails(Notification notification)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, nameof(GetCardDetails) + "()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"Notification: {notification}");
+            _pluginLogger.Log(LoggingLevel.TRACE, nameof(GetCardDetails) + "()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"Notification: {notification}");
 
             IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
             IResponseHandler responseHandler = new ResponseHandler(_settingsService, _pluginLogger);
@@ -332,7 +332,7 @@ namespace MelveDex.Plugin.Moneris.Standard
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, nameof(GetLastTransactionAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.TRACE, nameof(GetLastTransactionAsync) + "()");
 
             try
             {
@@ -348,19 +348,19 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, nameof(GetLastTransactionAsync) + " exception: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, nameof(GetLastTransactionAsync) + " exception: " + ex.Message);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"{nameof(GetLastTransactionAsync)} exception: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.InternalError, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"{nameof(GetLastTransactionAsync)} exception: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, nameof(GetLastRawTransactionDataAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.TRACE, nameof(GetLastRawTransactionDataAsync) + "()");
 
             try
             {
@@ -369,25 +369,25 @@ namespace MelveDex.Plugin.Moneris.Standard
                 var response = await _eftService.GetLastTransactionAsync(requestHandler, responseHandler);
 
                 // Validated as TransactionType.Other because only the raw string form is returned.
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Other, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Unknown, this, _pluginLogger.GetLogHandle());
 
                 return response.ToString();
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, nameof(GetLastRawTransactionDataAsync) + " exception: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, nameof(GetLastRawTransactionDataAsync) + " exception: " + ex.Message);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"{nameof(GetLastRawTransactionDataAsync)} exception: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.InternalError, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"{nameof(GetLastRawTransactionDataAsync)} exception: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
         public async Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetXReportAsync()");
 
             try
             {
@@ -398,19 +398,19 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, nameof(XReportAsync) + " exception: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, nameof(XReportAsync) + " exception: " + ex.Message);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "XReportAsync exception: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.InternalError, "Could not complete X-report", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "XReportAsync exception: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report", e);
             }
         }
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetZReportAsync()");
 
             try
             {
@@ -421,13 +421,13 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, nameof(ZReportAsync) + " exception: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, nameof(ZReportAsync) + " exception: " + ex.Message);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "ZReportAsync exception: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.InternalError, "Could not complete Z-report", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "ZReportAsync exception: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", e);
             }
         }
 
@@ -440,7 +440,7 @@ namespace MelveDex.Plugin.Moneris.Standard
         /// </summary>
         public async Task<TransactionResponse> VerifyAsync(List<Verification> verifications, TransactionIdentification ids)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, nameof(VerifyAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.TRACE, nameof(VerifyAsync) + "()");
             TransactionResponse response = new TransactionResponse();
 
             try
@@ -451,7 +451,7 @@ namespace MelveDex.Plugin.Moneris.Standard
 
                 foreach (var verification in verifications)
                 {
-                    if (verification.VerificationType == VerificationType.TransactionReceipt)
+                    if (verification.VerificationType == VerificationType.PrintReceipt)
                     {
                         // Depends on a gift-card call having already run on this instance;
                         // otherwise the fields keep their defaults or values from an earlier
@@ -489,10 +489,10 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Verification Error: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Verification Error: " + e);
                 // The wrapped EFTException does not carry the original exception; its detail
                 // appears only in the log line above.
-                throw new EFTException(EFTException.EFTErrorCode.InternalError, "Could not complete the verification");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the verification");
             }
         }
 

@@ -223,14 +223,14 @@ namespace MelveDex.Plugin.Moneris.Standard
             TransactionResponse response = new TransactionResponse(purchaseRequest)
             {
                 ResultCode = ResultCode.Success,
-                AuthorizationStatus = AuthorizationStatus.Started,
+                AuthorizationStatus = AuthorizationStatus.WaitingForInput,
             };
 
             Verification verification = new Verification
             {
                 DisplayText = "Please enter CVC/CVV",
-                VerificationType = VerificationType.GiftCard,
-                DataType = DataType.Alphanumerical,
+                VerificationType = VerificationType.CardData,
+                DataType = DataType.String,
                 Value = null
             };
 
@@ -249,14 +249,14 @@ namespace MelveDex.Plugin.Moneris.Standard
             TransactionResponse response = new TransactionResponse(refundRequest)
             {
                 ResultCode = ResultCode.Success,
-                AuthorizationStatus = AuthorizationStatus.Started
+                AuthorizationStatus = AuthorizationStatus.WaitingForInput
             };
 
             Verification verification = new Verification
             {
                 DisplayText = "Please enter CVC/CVV",
-                VerificationType = VerificationType.GiftCard,
-                DataType = DataType.Alphanumerical,
+                VerificationType = VerificationType.CardData,
+                DataType = DataType.String,
                 Value = null
             };
 
@@ -275,14 +275,14 @@ namespace MelveDex.Plugin.Moneris.Standard
             TransactionResponse response = new TransactionResponse(voidRequest)
             {
                 ResultCode = ResultCode.Success,
-                AuthorizationStatus = AuthorizationStatus.Started
+                AuthorizationStatus = AuthorizationStatus.WaitingForInput
             };
 
             Verification verification = new Verification
             {
                 DisplayText = "Please enter CVC/CVV",
-                VerificationType = VerificationType.GiftCard,
-                DataType = DataType.Alphanumerical,
+                VerificationType = VerificationType.CardData,
+                DataType = DataType.String,
                 Value = null
             };
 

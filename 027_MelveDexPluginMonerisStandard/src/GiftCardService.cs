@@ -31,7 +31,7 @@ namespace MelveDex.Plugin.Moneris.Standard
        
         public async Task<GiftCardResponse> InitializeAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GiftCardInit()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GiftCardInit()");
             // Each call builds its own parsing, request and response helpers from the current
             // settings service, so a settings change takes effect on the next call and no helper
             // state is shared between concurrent calls.
@@ -47,12 +47,12 @@ namespace MelveDex.Plugin.Moneris.Standard
             receiptParsingService.LogReceiptData(result);
             // The transaction type passed here tells the response handler which kind of gift card
             // reply to build from the receipt.
-            var giftCardResponse = responseHandler.GiftCardReceiptToGiftCardResponse(result, giftCardRequest, GiftCardTransactionType.Initialize, receiptParsingService);
+            var giftCardResponse = responseHandler.GiftCardReceiptToGiftCardResponse(result, giftCardRequest, GiftCardTransactionType.Init, receiptParsingService);
             return giftCardResponse;
         }
         public async Task<GiftCardResponse> ActivateAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GiftCardActivate()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GiftCardActivate()");
             IReceiptParsingService receiptParsingService = new ReceiptParsingService(_settingsService, _pluginLogger);
             IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
             IResponseHandler responseHandler = new ResponseHandler(_settingsService, _pluginLogger);
@@ -67,19 +67,19 @@ namespace MelveDex.Plugin.Moneris.Standard
         }
         public async Task<GiftCardResponse> AddValueAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GiftCardAddValue()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GiftCardAddValue()");
             IReceiptParsingService receiptParsingService = new ReceiptParsingService(_settingsService, _pluginLogger);
             IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
             IResponseHandler responseHandler = new ResponseHandler(_settingsService, _pluginLogger);
             var magData = await _eftService.GetCardData(requestHandler, responseHandler);
             var ernexGiftCardReq = requestHandler.CreateActivateGiftCardRequest(giftCardRequest, magData);
             var result = await _dal.ProcessActivateGiftCardRequestAsync(ernexGiftCardReq);
-            var giftCardResponse = responseHandler.GiftCardReceiptToGiftCardResponse(result, giftCardRequest, GiftCardTransactionType.AddItem, receiptParsingService);
+            var giftCardResponse = responseHandler.GiftCardReceiptToGiftCardResponse(result, giftCardRequest, GiftCardTransactionType.Deposit, receiptParsingService);
             return giftCardResponse;
         }
         public async Task<GiftCardResponse> BalanceInquiryAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GiftCardBalanceInquiry()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GiftCardBalanceInquiry()");
             IReceiptParsingService receiptParsingService = new ReceiptParsingService(_settingsService, _pluginLogger);
             IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
             IResponseHandler responseHandler = new ResponseHandler(_settingsService, _pluginLogger);
@@ -93,7 +93,7 @@ namespace MelveDex.Plugin.Moneris.Standard
         }
         public async Task<GiftCardResponse> DeactivateAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GiftCardDeactivate()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GiftCardDeactivate()");
             IReceiptParsingService receiptParsingService = new ReceiptParsingService(_settingsService, _pluginLogger);
             IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
             IResponseHandler responseHandler = new ResponseHandler(_settingsService, _pluginLogger);

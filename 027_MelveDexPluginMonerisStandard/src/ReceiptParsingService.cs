@@ -30,7 +30,7 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             _settingsService = settingsService;
             _pluginLogger = pluginLogger;
-            _receiptWidth = _settingsService.GetValueInt(SettingType.ReceiptWidth);
+            _receiptWidth = _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             // and the receipt comes back empty.
             if (language.Equals("3") || language.Equals("5") || language.Equals("7"))
             {
-                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.MonerisTerminalId), _receiptWidth) });
+                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.TerminalID), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine(GetTransactionType(monerisReceipt.GetTransType()), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
@@ -103,7 +103,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             else if (language.Equals("4") || language.Equals("6") || language.Equals("8"))
             {
-                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.MonerisTerminalId), _receiptWidth) });
+                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.TerminalID), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine(GetTransactionType(monerisReceipt.GetTransType()), _receiptWidth) });
 
@@ -180,7 +180,7 @@ namespace MelveDex.Plugin.Moneris.Standard
 
             if (language.Equals("3") || language.Equals("5") || language.Equals("7"))
             {
-                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.MonerisTerminalId), _receiptWidth) });
+                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.TerminalID), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine($"{GetTransactionType(monerisReceipt.GetTransType())}", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
@@ -231,7 +231,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             else if (language.Equals("4") || language.Equals("6") || language.Equals("8"))
             {
-                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.MonerisTerminalId), _receiptWidth) });
+                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.TerminalID), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine($"{GetTransactionType(monerisReceipt.GetTransType())}", _receiptWidth) });
 
@@ -294,7 +294,7 @@ namespace MelveDex.Plugin.Moneris.Standard
 
             if (language.Equals("3") || language.Equals("5") || language.Equals("7"))
             {
-                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.MonerisTerminalId), _receiptWidth) });
+                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.TerminalID), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine($"{GetTransactionType(monerisReceipt.GetTransType())}", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
@@ -330,7 +330,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             else if (language.Equals("4") || language.Equals("6") || language.Equals("8"))
             {
-                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.MonerisTerminalId), _receiptWidth) });
+                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.TerminalID), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine($"{GetTransactionType(monerisReceipt.GetTransType())}", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
@@ -377,7 +377,7 @@ namespace MelveDex.Plugin.Moneris.Standard
 
             if (language.Equals("3") || language.Equals("5") || language.Equals("7"))
             {
-                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.MonerisTerminalId), _receiptWidth) });
+                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.TerminalID), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine($"{GetTransactionType(monerisReceipt.GetTransType())}", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
@@ -406,7 +406,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             else if (language.Equals("4") || language.Equals("6") || language.Equals("8"))
             {
-                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.MonerisTerminalId), _receiptWidth) });
+                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.TerminalID), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine($"{GetTransactionType(monerisReceipt.GetTransType())}", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
@@ -447,7 +447,7 @@ namespace MelveDex.Plugin.Moneris.Standard
 
             if (language.Equals("3") || language.Equals("5") || language.Equals("7"))
             {
-                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.MonerisTerminalId), _receiptWidth) });
+                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.TerminalID), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine($"{GetTransactionType(monerisReceipt.GetTransType())}", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
@@ -475,7 +475,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             else if (language.Equals("4") || language.Equals("6") || language.Equals("8"))
             {
-                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.MonerisTerminalId), _receiptWidth) });
+                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Terminal ID:", _settingsService.GetValueString(SettingType.TerminalID), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine($"{GetTransactionType(monerisReceipt.GetTransType())}", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
@@ -636,63 +636,63 @@ namespace MelveDex.Plugin.Moneris.Standard
         /// </summary>
         public void LogReceiptData(ErnexReceipt monerisReceipt)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "ReceiptId = " + monerisReceipt.GetReceiptId());
-            _pluginLogger.Log(LoggingLevel.Information, "ResponseCode = " + monerisReceipt.GetResponseCode());
-            _pluginLogger.Log(LoggingLevel.Information, "HostReferenceNum = " + monerisReceipt.GetHostReferenceNum());
-            _pluginLogger.Log(LoggingLevel.Information, "TransTime = " + monerisReceipt.GetTransTime());
-            _pluginLogger.Log(LoggingLevel.Information, "TransDate = " + monerisReceipt.GetTransDate());
-            _pluginLogger.Log(LoggingLevel.Information, "TransType = " + monerisReceipt.GetTransType());
-            _pluginLogger.Log(LoggingLevel.Information, "Message = " + monerisReceipt.GetMessage());
-            _pluginLogger.Log(LoggingLevel.Information, "TransCardCode = " + monerisReceipt.GetTransCardCode());
-            _pluginLogger.Log(LoggingLevel.Information, "TransCardType = " + monerisReceipt.GetTransCardType());
-            _pluginLogger.Log(LoggingLevel.Information, "TxnNumber = " + monerisReceipt.GetTxnNumber());
-            _pluginLogger.Log(LoggingLevel.Information, "TimedOut = " + monerisReceipt.GetTimedOut());
-            _pluginLogger.Log(LoggingLevel.Information, "HostTotals = " + monerisReceipt.GetHostTotals());
-            _pluginLogger.Log(LoggingLevel.Information, "DisplayText = " + monerisReceipt.GetDisplayText());
-            _pluginLogger.Log(LoggingLevel.Information, "ReceiptText = " + monerisReceipt.GetReceiptText());
-            _pluginLogger.Log(LoggingLevel.Information, "CardHolderName = " + monerisReceipt.GetCardHolderName());
-            _pluginLogger.Log(LoggingLevel.Information, "VoucherType = " + monerisReceipt.GetVoucherType());
-            _pluginLogger.Log(LoggingLevel.Information, "VoucherText = " + monerisReceipt.GetVoucherText());
-            _pluginLogger.Log(LoggingLevel.Information, "InitialAmount = " + monerisReceipt.GetInitialAmount());
-            _pluginLogger.Log(LoggingLevel.Information, "InitialBalance = " + monerisReceipt.GetInitialBalance());
-            _pluginLogger.Log(LoggingLevel.Information, "BatchNo = " + monerisReceipt.GetBatchNo());
-            _pluginLogger.Log(LoggingLevel.Information, "CurrentBalance = " + monerisReceipt.GetCurrentBalance());
-            _pluginLogger.Log(LoggingLevel.Information, "Benefit = " + monerisReceipt.GetBenefit());
-            _pluginLogger.Log(LoggingLevel.Information, "Language = " + monerisReceipt.GetLanguage());
-            _pluginLogger.Log(LoggingLevel.Information, "Error Code = " + monerisReceipt.GetErrorCode());
-            _pluginLogger.Log(LoggingLevel.Information, "Error Message = " + monerisReceipt.GetErrorMessage());
-            _pluginLogger.Log(LoggingLevel.Information, "ActivationCharge = " + monerisReceipt.GetActivationCharge());
-            _pluginLogger.Log(LoggingLevel.Information, "RemainingBalance = " + monerisReceipt.GetRemainingBalance());
-            _pluginLogger.Log(LoggingLevel.Information, "CardStatus = " + monerisReceipt.GetCardStatus());
-            _pluginLogger.Log(LoggingLevel.Information, "StatusCode = " + monerisReceipt.GetStatusCode());
-            _pluginLogger.Log(LoggingLevel.Information, "StatusMessage = " + monerisReceipt.GetStatusMessage());
+            _pluginLogger.Log(LoggingLevel.INFO, "ReceiptId = " + monerisReceipt.GetReceiptId());
+            _pluginLogger.Log(LoggingLevel.INFO, "ResponseCode = " + monerisReceipt.GetResponseCode());
+            _pluginLogger.Log(LoggingLevel.INFO, "HostReferenceNum = " + monerisReceipt.GetHostReferenceNum());
+            _pluginLogger.Log(LoggingLevel.INFO, "TransTime = " + monerisReceipt.GetTransTime());
+            _pluginLogger.Log(LoggingLevel.INFO, "TransDate = " + monerisReceipt.GetTransDate());
+            _pluginLogger.Log(LoggingLevel.INFO, "TransType = " + monerisReceipt.GetTransType());
+            _pluginLogger.Log(LoggingLevel.INFO, "Message = " + monerisReceipt.GetMessage());
+            _pluginLogger.Log(LoggingLevel.INFO, "TransCardCode = " + monerisReceipt.GetTransCardCode());
+            _pluginLogger.Log(LoggingLevel.INFO, "TransCardType = " + monerisReceipt.GetTransCardType());
+            _pluginLogger.Log(LoggingLevel.INFO, "TxnNumber = " + monerisReceipt.GetTxnNumber());
+            _pluginLogger.Log(LoggingLevel.INFO, "TimedOut = " + monerisReceipt.GetTimedOut());
+            _pluginLogger.Log(LoggingLevel.INFO, "HostTotals = " + monerisReceipt.GetHostTotals());
+            _pluginLogger.Log(LoggingLevel.INFO, "DisplayText = " + monerisReceipt.GetDisplayText());
+            _pluginLogger.Log(LoggingLevel.INFO, "ReceiptText = " + monerisReceipt.GetReceiptText());
+            _pluginLogger.Log(LoggingLevel.INFO, "CardHolderName = " + monerisReceipt.GetCardHolderName());
+            _pluginLogger.Log(LoggingLevel.INFO, "VoucherType = " + monerisReceipt.GetVoucherType());
+            _pluginLogger.Log(LoggingLevel.INFO, "VoucherText = " + monerisReceipt.GetVoucherText());
+            _pluginLogger.Log(LoggingLevel.INFO, "InitialAmount = " + monerisReceipt.GetInitialAmount());
+            _pluginLogger.Log(LoggingLevel.INFO, "InitialBalance = " + monerisReceipt.GetInitialBalance());
+            _pluginLogger.Log(LoggingLevel.INFO, "BatchNo = " + monerisReceipt.GetBatchNo());
+            _pluginLogger.Log(LoggingLevel.INFO, "CurrentBalance = " + monerisReceipt.GetCurrentBalance());
+            _pluginLogger.Log(LoggingLevel.INFO, "Benefit = " + monerisReceipt.GetBenefit());
+            _pluginLogger.Log(LoggingLevel.INFO, "Language = " + monerisReceipt.GetLanguage());
+            _pluginLogger.Log(LoggingLevel.INFO, "Error Code = " + monerisReceipt.GetErrorCode());
+            _pluginLogger.Log(LoggingLevel.INFO, "Error Message = " + monerisReceipt.GetErrorMessage());
+            _pluginLogger.Log(LoggingLevel.INFO, "ActivationCharge = " + monerisReceipt.GetActivationCharge());
+            _pluginLogger.Log(LoggingLevel.INFO, "RemainingBalance = " + monerisReceipt.GetRemainingBalance());
+            _pluginLogger.Log(LoggingLevel.INFO, "CardStatus = " + monerisReceipt.GetCardStatus());
+            _pluginLogger.Log(LoggingLevel.INFO, "StatusCode = " + monerisReceipt.GetStatusCode());
+            _pluginLogger.Log(LoggingLevel.INFO, "StatusMessage = " + monerisReceipt.GetStatusMessage());
             foreach (string cardCode in monerisReceipt.GetCardCodes())
             {
-                _pluginLogger.Log(LoggingLevel.Information, "cardCode = " + cardCode);
-                _pluginLogger.Log(LoggingLevel.Information, "CardCardType = " + monerisReceipt.GetCardCardType(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "CheckMod10 = " + monerisReceipt.GetCheckMod10(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "CheckLanguage = " + monerisReceipt.GetCheckLanguage(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "CVCPrompt = " + monerisReceipt.GetCVCPrompt(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "InfoPrompt = " + monerisReceipt.GetInfoPrompt(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "InitialAmountPrompt = " + monerisReceipt.GetInitialAmountPrompt(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "RefundAllowed = " + monerisReceipt.GetRefundAllowed(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "CardLengthMinimum = " + monerisReceipt.GetCardLengthMinimum(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "CardLengthMaximum = " + monerisReceipt.GetCardLengthMaximum(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "LowBIN1 = " + monerisReceipt.GetLowBIN1(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "HighBIN1 = " + monerisReceipt.GetHighBIN1(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "LowBIN2 = " + monerisReceipt.GetLowBIN2(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "HighBIN2 = " + monerisReceipt.GetHighBIN2(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "LowBIN3 = " + monerisReceipt.GetLowBIN3(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "HighBIN3 = " + monerisReceipt.GetHighBIN3(cardCode));
-                _pluginLogger.Log(LoggingLevel.Information, "LowBIN4 = " + monerisReceipt.GetLowBIN4(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "cardCode = " + cardCode);
+                _pluginLogger.Log(LoggingLevel.INFO, "CardCardType = " + monerisReceipt.GetCardCardType(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "CheckMod10 = " + monerisReceipt.GetCheckMod10(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "CheckLanguage = " + monerisReceipt.GetCheckLanguage(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "CVCPrompt = " + monerisReceipt.GetCVCPrompt(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "InfoPrompt = " + monerisReceipt.GetInfoPrompt(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "InitialAmountPrompt = " + monerisReceipt.GetInitialAmountPrompt(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "RefundAllowed = " + monerisReceipt.GetRefundAllowed(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "CardLengthMinimum = " + monerisReceipt.GetCardLengthMinimum(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "CardLengthMaximum = " + monerisReceipt.GetCardLengthMaximum(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "LowBIN1 = " + monerisReceipt.GetLowBIN1(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "HighBIN1 = " + monerisReceipt.GetHighBIN1(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "LowBIN2 = " + monerisReceipt.GetLowBIN2(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "HighBIN2 = " + monerisReceipt.GetHighBIN2(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "LowBIN3 = " + monerisReceipt.GetLowBIN3(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "HighBIN3 = " + monerisReceipt.GetHighBIN3(cardCode));
+                _pluginLogger.Log(LoggingLevel.INFO, "LowBIN4 = " + monerisReceipt.GetLowBIN4(cardCode));
                 // The trailing newline separates each card code's block from its record-type
                 // entries in the log.
-                _pluginLogger.Log(LoggingLevel.Information, "HighBIN4 = " + monerisReceipt.GetHighBIN4(cardCode) + "\n");
+                _pluginLogger.Log(LoggingLevel.INFO, "HighBIN4 = " + monerisReceipt.GetHighBIN4(cardCode) + "\n");
                 foreach (string recordType in monerisReceipt.GetRecordType(cardCode))
                 {
-                    _pluginLogger.Log(LoggingLevel.Information, "recordType = " + recordType);
-                    _pluginLogger.Log(LoggingLevel.Information, "CardDescription = " + monerisReceipt.GetCardDescription(cardCode, recordType));
-                    _pluginLogger.Log(LoggingLevel.Information, "InfoPromptText = " + monerisReceipt.GetInfoPromptText(cardCode, recordType));
+                    _pluginLogger.Log(LoggingLevel.INFO, "recordType = " + recordType);
+                    _pluginLogger.Log(LoggingLevel.INFO, "CardDescription = " + monerisReceipt.GetCardDescription(cardCode, recordType));
+                    _pluginLogger.Log(LoggingLevel.INFO, "InfoPromptText = " + monerisReceipt.GetInfoPromptText(cardCode, recordType));
                 }
             }
         }

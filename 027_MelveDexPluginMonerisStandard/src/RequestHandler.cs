@@ -47,14 +47,14 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var request = new MonerisEARequest
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = "initialization",
                 Request = new MonerisEAChildRequest
                 {
-                    TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
-                    MerchantId = _settingsService.GetValueString(SettingType.StoreId)
+                    TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
+                    MerchantId = _settingsService.GetValueString(SettingType.MerchantID)
                 }
             };
 
@@ -76,13 +76,13 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var request = new MonerisEARequest
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = "pair",
                 Request = new MonerisEAChildRequest
                 {
-                    TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                    TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                     PairingToken = pin
                 }
             };
@@ -102,13 +102,13 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var request = new MonerisEARequest
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = "unpair",
                 Request = new MonerisEAChildRequest
                 {
-                    TerminalId = _settingsService.GetValueString(SettingType.TerminalId)
+                    TerminalId = _settingsService.GetValueString(SettingType.TerminalID)
                 }
             };
 
@@ -129,13 +129,13 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var request = new MonerisEARequest
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = "cashback",
                 Request = new MonerisEAChildRequest
                 {
-                    EnableCashback = _settingsService.GetValueString(SettingType.CashbackEnabled),
+                    EnableCashback = _settingsService.GetValueString(SettingType.EnableCashback),
                     InteracCashbackLimit = _settingsService.GetValueString(SettingType.InteracCashbackLimit),
                     VisaCashbackLimit = _settingsService.GetValueString(SettingType.VisaCashbackLimit),
                     MastercardCashbackLimit = _settingsService.GetValueString(SettingType.MastercardCashbackLimit),
@@ -161,16 +161,16 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var request = new MonerisEARequest
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = "surcharge",
                 Request = new MonerisEAChildRequest
                 {
-                    EnableSurcharge = _settingsService.GetValueString(SettingType.SurchargeEnabled),
-                    SurchargeFeeOnInterac = _settingsService.GetValueString(SettingType.InteracSurchargeFee),
-                    SurchargeFeeOnInteracCashback = _settingsService.GetValueString(SettingType.InteracCashbackSurchargeFee),
-                    ThresholdLimit = _settingsService.GetValueString(SettingType.SurchargeThresholdLimit)
+                    EnableSurcharge = _settingsService.GetValueString(SettingType.EnableSurcharge),
+                    SurchargeFeeOnInterac = _settingsService.GetValueString(SettingType.SurchargeFeeOnInterac),
+                    SurchargeFeeOnInteracCashback = _settingsService.GetValueString(SettingType.SurchargeFeeOnInteracCashback),
+                    ThresholdLimit = _settingsService.GetValueString(SettingType.ThresholdLimit)
                 }
             };
 
@@ -191,9 +191,9 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var request = new MonerisTransRequest
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = txnType,
                 Request = new MonerisTransChildRequest()
             };
@@ -219,7 +219,7 @@ namespace MelveDex.Plugin.Moneris.Standard
                     amount -= pPurchaseRequest.AmountBreakdown.CashbackAmount;
                 }
 
-                if (_settingsService.GetValueBool(SettingType.SendSubTotal))
+                if (_settingsService.GetValueBool(SettingType.TaxOnSubTotalAmount))
                 {
                     // Uses the amount after cashback is removed, so the subtotal excludes both
                     // cashback and tax. For example, a total of 25.00 with 5.00 cashback and 2.60
@@ -259,9 +259,9 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var request = new MonerisTransRequest
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = txnType,
                 Request = new MonerisTransChildRequest()
             };
@@ -296,9 +296,9 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var request = new MonerisTransRequest
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = "refund",
                 Request = new MonerisTransChildRequest
                 {
@@ -334,9 +334,9 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var request = new MonerisTransRequest
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = "purchaseCorrection",
                 Request = new MonerisTransChildRequest()
             };
@@ -365,9 +365,9 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var request = new MonerisEARequest
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = "getReceipt",
                 Request = new MonerisEAChildRequest()
             };
@@ -397,9 +397,9 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var request = new MonerisBaseRequest
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = "encryptedCardRead"
             };
 
@@ -421,9 +421,9 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var request = new MonerisBaseRequest
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = txnType
             };
 
@@ -442,13 +442,13 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var request = new MonerisEARequest
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = "pedCodeDownload",
                 Request = new MonerisEAChildRequest {
                     Locality = "R",
-                    Address = _settingsService.GetValueString(SettingType.Address),
+                    Address = _settingsService.GetValueString(SettingType.AdditionalIpAddress),
                     Port = "543",
                     Ssl = "1"
                 }
@@ -468,19 +468,19 @@ namespace MelveDex.Plugin.Moneris.Standard
         public string CreateTipEnablementRequest()
         {
             var request = new MonerisEARequest {
-                StoreId = _settingsService.GetValueString(SettingType.StoreId),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
                 ApiToken = _settingsService.GetValueString(SettingType.ApiToken),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalId),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TxnType = "tipPercentageEnablement",
                 Request = new MonerisEAChildRequest {
-                    EnableTip = _settingsService.GetValueString(SettingType.TipEntryType) == TipOption.Disabled.ToString() ? "0" : "1",
-                    TipOnSubtotal = _settingsService.GetValueBool(SettingType.SendSubTotal) ? "1" : "0",
-                    DisplayAmountSelection = _settingsService.GetValueBool(SettingType.TipEntryAmount) ? "1" : "0",
-                    DisplayPercentageSelection = _settingsService.GetValueBool(SettingType.TipEntryPercentage) ? "1" : "0",
-                    PredefinedPercentage1 = _settingsService.GetValueInt(SettingType.TipIncrementPercent) .ToString(),  
-                    PredefinedPercentage2 = _settingsService.GetValueInt(SettingType.TipIncrementPercent2).ToString(),  
-                    PredefinedPercentage3 = _settingsService.GetValueInt(SettingType.TipIncrementPercent3).ToString(),
-                    TipWarningThreshold = _settingsService.GetValueInt(SettingType.TipWarnAbove).ToString()
+                    EnableTip = _settingsService.GetValueString(SettingType.TipOption) == TipOption.Disabled.ToString() ? "0" : "1",
+                    TipOnSubtotal = _settingsService.GetValueBool(SettingType.TaxOnSubTotalAmount) ? "1" : "0",
+                    DisplayAmountSelection = _settingsService.GetValueBool(SettingType.DisplayAmountSelection) ? "1" : "0",
+                    DisplayPercentageSelection = _settingsService.GetValueBool(SettingType.DisplayPercentageSelection) ? "1" : "0",
+                    PredefinedPercentage1 = _settingsService.GetValueInt(SettingType.PredefinedPercentage1) .ToString(),  
+                    PredefinedPercentage2 = _settingsService.GetValueInt(SettingType.PredefinedPercentage2).ToString(),  
+                    PredefinedPercentage3 = _settingsService.GetValueInt(SettingType.PredefinedPercentage3).ToString(),
+                    TipWarningThreshold = _settingsService.GetValueInt(SettingType.TipWarningThreshold).ToString()
                 }
             };
 
@@ -498,10 +498,10 @@ namespace MelveDex.Plugin.Moneris.Standard
         public ErnexInitialization CreateInitGiftCardRequest()
         {
             // The gift card host address and port come from a single setting string.
-            var transaction = new ErnexInitialization(_settingsService.GetValueString(SettingType.MonerisGiftIpAddressAndPort));
+            var transaction = new ErnexInitialization(_settingsService.GetValueString(SettingType.SecondaryHostAddress));
 
             // Logs the full XML of the initialization transaction.
-            _pluginLogger.Log(LoggingLevel.Information, transaction.toXML());
+            _pluginLogger.Log(LoggingLevel.INFO, transaction.toXML());
 
             return transaction;
         }
@@ -518,7 +518,7 @@ namespace MelveDex.Plugin.Moneris.Standard
                 giftCardRequest.TransactionId,
                 giftCardRequest.AmountBreakdown.TotalAmount.ToString("0.00", CultureInfo.InvariantCulture),
                 encryptedCardData,
-                _settingsService.GetValueString(SettingType.MonerisGiftPayAccountId));
+                _settingsService.GetValueString(SettingType.GiftAndLoyaltyCardEcrId));
 
             // The null-conditional guards only giftCardRequest itself. A null CardDetails still
             // throws. The ToString call below also throws on a null request.
@@ -526,8 +526,8 @@ namespace MelveDex.Plugin.Moneris.Standard
 
             // Logs the request's own text, followed only by the transaction type name and not its
             // contents.
-            _pluginLogger.Log(LoggingLevel.Information, giftCardRequest.ToString());
-            _pluginLogger.Log(LoggingLevel.Information, transaction.GetType().Name);
+            _pluginLogger.Log(LoggingLevel.INFO, giftCardRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, transaction.GetType().Name);
 
             return transaction;
         }
@@ -543,12 +543,12 @@ namespace MelveDex.Plugin.Moneris.Standard
             var transaction = new EncErnexGiftDeactivation(
                 string.Empty, 
                 encryptedCardData,
-                _settingsService.GetValueString(SettingType.MonerisGiftPayAccountId));
+                _settingsService.GetValueString(SettingType.GiftAndLoyaltyCardEcrId));
             
             transaction.SetCvdValue(giftCardRequest?.CardDetails.CardVerificationNumber);
 
-            _pluginLogger.Log(LoggingLevel.Information, giftCardRequest.ToString());
-            _pluginLogger.Log(LoggingLevel.Information, transaction.GetType().Name);
+            _pluginLogger.Log(LoggingLevel.INFO, giftCardRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, transaction.GetType().Name);
             
             return transaction;
         }
@@ -563,12 +563,12 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             var transaction = new EncErnexGiftCardInq(
                 encryptedCardData,
-                _settingsService.GetValueString(SettingType.MonerisGiftPayAccountId));
+                _settingsService.GetValueString(SettingType.GiftAndLoyaltyCardEcrId));
 
             transaction.SetCvdValue(giftCardRequest?.CardDetails.CardVerificationNumber);
 
-            _pluginLogger.Log(LoggingLevel.Information, giftCardRequest.ToString());
-            _pluginLogger.Log(LoggingLevel.Information, transaction.GetType().Name);
+            _pluginLogger.Log(LoggingLevel.INFO, giftCardRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, transaction.GetType().Name);
 
             return transaction;
         }
@@ -587,12 +587,12 @@ namespace MelveDex.Plugin.Moneris.Standard
                 transactionId, 
                 totalAmount.ToString("0.00", CultureInfo.InvariantCulture), 
                 encryptedCardData, 
-                _settingsService.GetValueString(SettingType.MonerisGiftPayAccountId));
+                _settingsService.GetValueString(SettingType.GiftAndLoyaltyCardEcrId));
 
             transaction.SetCvdValue(cardVerificationNumber);
 
             // Only the type name is logged, so the card data and CVD are kept out of the log.
-            _pluginLogger.Log(LoggingLevel.Information, transaction.GetType().Name);
+            _pluginLogger.Log(LoggingLevel.INFO, transaction.GetType().Name);
 
             return transaction;
         }
@@ -612,13 +612,13 @@ namespace MelveDex.Plugin.Moneris.Standard
                 transactionId,
                 totalAmount.ToString("0.00", CultureInfo.InvariantCulture),
                 encryptedCardData,
-                _settingsService.GetValueString(SettingType.MonerisGiftPayAccountId),
+                _settingsService.GetValueString(SettingType.GiftAndLoyaltyCardEcrId),
                 string.Empty,
                 referenceNumber);
 
             transaction.SetCvdValue(cardVerificationNumber);
 
-            _pluginLogger.Log(LoggingLevel.Information, transaction.GetType().Name);
+            _pluginLogger.Log(LoggingLevel.INFO, transaction.GetType().Name);
 
             return transaction;
         }
@@ -636,7 +636,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             var transaction = new ErnexGiftVoid(transactionId, eftTransactionId);
             transaction.SetCvdValue(cardVerificationNumber);
 
-            _pluginLogger.Log(LoggingLevel.Information, transaction.GetType().Name);
+            _pluginLogger.Log(LoggingLevel.INFO, transaction.GetType().Name);
 
             return transaction;
         }
@@ -663,7 +663,7 @@ namespace MelveDex.Plugin.Moneris.Standard
                     // so the request must be a JSON object beginning with "{". The URL is inserted
                     // without JSON escaping, so a quote or backslash in the setting would produce
                     // invalid JSON.
-                    request = $"{request.Substring(0, 1)} \"PostbackUrl\": \"{_settingsService.GetValueString(SettingType.PostBackUrl)}\",{request.Substring(1)}";
+                    request = $"{request.Substring(0, 1)} \"PostbackUrl\": \"{_settingsService.GetValueString(SettingType.PostbackUrl)}\",{request.Substring(1)}";
                 }
 
                 if (integration == IntegrationMethod.Both)

@@ -18,7 +18,7 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             get
             {
-                return _settingsService.GetValueInt(SettingType.ERNEX_Size_ExtraWide);
+                return _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
             }
         }
 
@@ -33,7 +33,7 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             // Logged at Critical on every call, so each conversion shows up in the log whatever
             // level is configured.
-            _pluginLogger.Log(LoggingLevel.Critical, "Moneris.MonerisTransResponseToTransactionResponse");
+            _pluginLogger.Log(LoggingLevel.FATAL, "Moneris.MonerisTransResponseToTransactionResponse");
 
             try
             {
@@ -112,7 +112,7 @@ namespace MelveDex.Plugin.Moneris.Standard
                         monerisTransResponse.Receipt.ErrorCode.Equals("608"))
                         transactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
                     else
-                        transactionResponse.AuthorizationStatus = AuthorizationStatus.RetryableError;
+                        transactionResponse.AuthorizationStatus = AuthorizationStatus.None;
 
                     // Gives "Error Code: nnn" only for a numeric error code, and an empty message
                     // otherwise.
@@ -120,7 +120,7 @@ namespace MelveDex.Plugin.Moneris.Standard
                 }
 
                 //Populate Result Code
-                transactionResponse.ResultCode = monerisTransResponse.Receipt.Completed == "true" ? ResultCode.Success : ResultCode.Fail;
+                transactionResponse.ResultCode = monerisTransResponse.Receipt.Completed == "true" ? ResultCode.Success : ResultCode.Error;
 
                 //Populate Amount
                 var parsedTotalAmount = AmountService.ParseAmount(monerisTransResponse.Receipt.Amount);
@@ -168,7 +168,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             {
                 // Any failure during mapping, including a null receipt, is rethrown as an
                 // EFTException carrying the full inner exception text.
-                throw new EFTException(EFTException.EFTErrorCode.APIException, string.Format("Moneris.MonerisTransResponseToTransactionResponse exception {0}", ex));
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, string.Format("Moneris.MonerisTransResponseToTransactionResponse exception {0}", ex));
             }
         }
 
@@ -177,7 +177,7 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             // Builds a response that carries only the result code, the transaction type and one
             // printable receipt, with no ids or amounts.
-            _pluginLogger.Log(LoggingLevel.Critical, "Moneris.MonerisGetReceiptResponseToTransactionResponse");
+            _pluginLogger.Log(LoggingLevel.FATAL, "Moneris.MonerisGetReceiptResponseToTransactionResponse");
 
             try
             {
@@ -185,7 +185,7 @@ namespace MelveDex.Plugin.Moneris.Standard
                 TransactionResponse transactionResponse = new TransactionResponse();
 
                 //Populate Result Code
-                transactionResponse.ResultCode = getReceiptResponse.Receipt.Completed == "true" ? ResultCode.Success : ResultCode.Fail;
+                transactionResponse.ResultCode = getReceiptResponse.Receipt.Completed == "true" ? ResultCode.Success : ResultCode.Error;
 
                 //Populate Transaction Type
                 transactionResponse.TransactionType = GetTransactionType(getReceiptResponse.Receipt?.TxnName);
@@ -214,14 +214,14 @@ namespace MelveDex.Plugin.Moneris.Standard
             }
             catch (Exception ex)
             {
-                throw new EFTException(EFTException.EFTErrorCode.APIException, string.Format("Moneris.MonerisTransResponseToTransactionResponse exception {0}", ex));
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, string.Format("Moneris.MonerisTransResponseToTransactionResponse exception {0}", ex));
             }
         }
 
         //Handler method to convert the Moneris response object to MelveDex response object
         public ReportResponse MonerisBatchResponseToReportResponse(BatchResponse monerisBatchResponse, ReceiptType type)
         {
-            _pluginLogger.Log(LoggingLevel.Critical, "Moneris.MonerisBatchResponseToReportResponse");
+            _pluginLogger.Log(LoggingLevel.FATAL, "Moneris.MonerisBatchResponseToReportResponse");
 
             try
             {
@@ -323,13 +323,13 @@ namespace MelveDex.Plugin.Moneris.Standard
                 // Each report line is logged at Information level after the whole report is built.
                 foreach (ReceiptLine item in reportResponse.Receipt.Lines)
                 {
-                    _pluginLogger.Log(LoggingLevel.Information, item.Line);
+                    _pluginLogger.Log(LoggingLevel.INFO, item.Line);
                 }
                 return reportResponse;
             }
             catch (Exception ex)
             {
-                throw new EFTException(EFTException.EFTErrorCode.APIException, string.Format("Moneris.MonerisBatchResponseToReportResponse exception {0}", ex));
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, string.Format("Moneris.MonerisBatchResponseToReportResponse exception {0}", ex));
             }
         }
 
@@ -359,7 +359,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             {
                 TransactionType = transactionType,
                 TenderType = TenderType.GiftCard,
-                VerificationMethod = EFTVerificationMethod.NoCheck,
+                VerificationMethod = EFTVerificationMethod.None,
                 EftMessage = receipt.GetDisplayText(),
                 AmountBreakdown = new AmountBreakdown()
                 {
@@ -387,7 +387,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             else
             {
                 response.AuthorizationStatus = AuthorizationStatus.Declined;
-                response.ResultCode = ResultCode.Fail;
+                response.ResultCode = ResultCode.Error;
             }
 
             // Purchase gets purchase receipts, and refund and void share the void/refund layout.
@@ -406,7 +406,7 @@ namespace MelveDex.Plugin.Moneris.Standard
                 default:
                     break;
             }
-            _pluginLogger.Log(LoggingLevel.Information, response.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, response.ToString());
             return response;
         }
 
@@ -418,14 +418,14 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             switch (giftCardTransType)
             {
-                case GiftCardTransactionType.GiftCardBalance:
-                case GiftCardTransactionType.GiftCardAdd:
+                case GiftCardTransactionType.Activate:
+                case GiftCardTransactionType.Deposit:
                     return ParseGiftCardActivateResponse(receipt, giftCardRequest, giftCardTransType, receiptParsingService);
-                case GiftCardTransactionType.GiftCardInquiry:
+                case GiftCardTransactionType.Inquiry:
                     return ParseGiftCardInquiryResponse(receipt, giftCardRequest, giftCardTransType, receiptParsingService);
-                case GiftCardTransactionType.GiftCardRemove:
+                case GiftCardTransactionType.Deactivate:
                     return ParseGiftCardDeactivateResponse(receipt, giftCardRequest, giftCardTransType, receiptParsingService);
-                case GiftCardTransactionType.Status:
+                case GiftCardTransactionType.Init:
                     return ParseGiftCardInitResponse(receipt, giftCardRequest, giftCardTransType);
                 default:
                     return ParseGiftCardBaseResponse(receipt, giftCardRequest, giftCardTransType);
@@ -443,9 +443,9 @@ namespace MelveDex.Plugin.Moneris.Standard
                 case "S":
                     return EFTVerificationMethod.Signature;
                 case "P":
-                    return EFTVerificationMethod.PinCode;
+                    return EFTVerificationMethod.OnlinePIN;
                 case "B":
-                    return EFTVerificationMethod.Attended;
+                    return EFTVerificationMethod.OnlinePINAndSignature;
                 case "M":
                     return EFTVerificationMethod.Mobile;
                 case "N":
@@ -464,9 +464,9 @@ namespace MelveDex.Plugin.Moneris.Standard
             switch (cardType.Trim())
             {
                 case "P":
-                    return TenderType.Interact;
+                    return TenderType.Debit;
                 case "C1":
-                    return TenderType.Visa;
+                    return TenderType.Credit;
                 default:
                     return TenderType.Unknown;
             }
@@ -545,7 +545,7 @@ namespace MelveDex.Plugin.Moneris.Standard
                         receipt.Lines.Add(new ReceiptLine()
                         {
                             Line = item,
-                            TextSize = TextSize.Normal
+                            TextSize = TextSize.MEDIUM
                         });
                     }
                     else
@@ -562,7 +562,7 @@ namespace MelveDex.Plugin.Moneris.Standard
                 }
             }
 
-            _pluginLogger.Log(LoggingLevel.Detailed, receipt.GetReceiptText());
+            _pluginLogger.Log(LoggingLevel.TRACE, receipt.GetReceiptText());
             return receipt;
         }
 
@@ -589,7 +589,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             message.AvailableAmount = AmountService.ParseAmount(receipt.GetInitialBalance());
             message.ApprovedAmount = AmountService.ParseAmount(receipt.GetActivationCharge());
             message.CustomerReceipt = receiptParsingService.GetActivationReceipt(receipt, ReceiptType.Customer, giftCardRequest.TransactionId, giftCardRequest.AmountBreakdown.CurrencyCode);
-            _pluginLogger.Log(LoggingLevel.Information, message.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, message.ToString());
             return message;
         }
 
@@ -599,7 +599,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             // For an inquiry, only the current balance is reported. No approved amount is set.
             message.AvailableAmount = AmountService.ParseAmount(receipt.GetCurrentBalance());
             message.CustomerReceipt = receiptParsingService.GetInquiryReceipt(receipt, ReceiptType.Customer, giftCardRequest.AmountBreakdown.CurrencyCode);
-            _pluginLogger.Log(LoggingLevel.Information, message.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, message.ToString());
             return message;
         }
 
@@ -609,7 +609,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             // For deactivation, the available amount is whatever balance was left on the card.
             message.AvailableAmount = AmountService.ParseAmount(receipt.GetRemainingBalance());
             message.CustomerReceipt = receiptParsingService.GetDeactivationReceipt(receipt, ReceiptType.Customer, giftCardRequest.AmountBreakdown.CurrencyCode);
-            _pluginLogger.Log(LoggingLevel.Information, message.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, message.ToString());
             return message;
         }
 
@@ -618,7 +618,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             GiftCardResponse message = ParseGiftCardBaseResponse(receipt, giftCardRequest, giftCardTransType);
             // The status reply overrides the display text with the receipt's own message.
             message.GiftCardMessage = receipt.GetMessage();
-            _pluginLogger.Log(LoggingLevel.Information, message.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, message.ToString());
             return message;
         }
 
@@ -629,7 +629,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             GiftCardResponse message = new GiftCardResponse()
             {
                 TransactionType = giftCardTransType,
-                VerificationMethod = GiftCardVerificationMethod.Swipe,
+                VerificationMethod = GiftCardVerificationMethod.Swiped,
                 TenderType = TenderType.GiftCard,
                 CurrencyCode = (CurrencyCode)giftCardRequest?.AmountBreakdown.CurrencyCode,
                 GiftCardTransactionId = receipt?.GetReceiptId(),
@@ -643,7 +643,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             //check gift card transaction is complete and responseCode is approved or not.
             if (receipt.GetComplete() == "true" && (responseCode == "0" || responseCode == "000"))
             {
-                message.ProcessResult = GiftCardResultCode.Success;
+                message.ProcessResult = GiftCardResultCode.Approved;
                 message.ResultCode = ResultCode.Success;
             }
             else
@@ -651,15 +651,15 @@ namespace MelveDex.Plugin.Moneris.Standard
                 //check response message peform retry
                 if (responseCode == "null")
                 {
-                    message.ProcessResult = GiftCardResultCode.Retry;
-                    message.ResultCode = ResultCode.Fail;
+                    message.ProcessResult = GiftCardResultCode.Declined;
+                    message.ResultCode = ResultCode.Error;
                     message.GiftCardMessage = receipt?.GetErrorMessage();
                 }
                 else
                 {
                     // Any other non-approved reply is also Retry, but the overall ResultCode stays
                     // Success and the display text is kept.
-                    message.ProcessResult = GiftCardResultCode.Retry;
+                    message.ProcessResult = GiftCardResultCode.Declined;
                     message.ResultCode = ResultCode.Success;
                 }
             }

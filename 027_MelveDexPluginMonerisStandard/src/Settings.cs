@@ -37,53 +37,53 @@ namespace MelveDex.Plugin.Moneris.Standard
                 new Setting(SettingType.Description, "Plugin Description", "Moneris is a cloud solution that connects to a terminal using pairing code. A previus setup in a portal is needed before communications can be established. Please readup on the methods available before selection is done.",
                     DataType.String, (value) => { return false; }, true, isReadOnly: true));
             /*************************************/
-            settingsService.AddSetting(new Setting(SettingType.VersionCreationDate, "Release date", new DateTime(2019, 12, 9), DataType.Date, SettingsService.ValidateDate, true, isReadOnly: true));
+            settingsService.AddSetting(new Setting(SettingType.Released, "Release date", new DateTime(2019, 12, 9), DataType.Date, SettingsService.ValidateDate, true, isReadOnly: true));
             /*************************************/
-            settingsService.AddSetting(new Setting(SettingType.ClientConnectionTimeout, "Client side connection timeout in seconds", 60, DataType.Int, ValidateTimeout));
+            settingsService.AddSetting(new Setting(SettingType.TimeoutValue, "Client side connection timeout in seconds", 60, DataType.Int, ValidateTimeout));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.PollingDelay, "Polling delay in seconds. To ensure that Moneris' servers do not mistake your polling requests for a network security attack the recomended value by Moneris is 2 seconds", 2, DataType.Int, ValidateTimeout));
+            settingsService.AddSetting(new Setting(SettingType.DelayValue, "Polling delay in seconds. To ensure that Moneris' servers do not mistake your polling requests for a network security attack the recomended value by Moneris is 2 seconds", 2, DataType.Int, ValidateTimeout));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
             settingsService.AddSetting(new Setting(SettingType.ReceiptLineWidth, "Number of characters in the receipt line", 40, DataType.Int, ValidateReceiptLineWidth, true));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.MerchantId, "Store ID", "Insert StoreID here", DataType.String, ValidateMerchant, true));
+            settingsService.AddSetting(new Setting(SettingType.MerchantID, "Store ID", "Insert StoreID here", DataType.String, ValidateMerchant, true));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.PolygonId, "Terminal No.", "Insert Terminal number here", DataType.String, ValidateTerminalId, true));
+            settingsService.AddSetting(new Setting(SettingType.TerminalID, "Terminal No.", "Insert Terminal number here", DataType.String, ValidateTerminalId, true));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.APIKey, "API Token for cloud connection", "YOUR_API_TOKEN", DataType.String, ValidateAPIKey, isPassword: true));
+            settingsService.AddSetting(new Setting(SettingType.ApiToken, "API Token for cloud connection", "YOUR_API_TOKEN", DataType.String, ValidateAPIKey, isPassword: true));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
             settingsService.AddSetting(new Setting(SettingType.HostAddress, "Moneris Host Address", "https://ippostest.moneris.com/Terminal/", DataType.String, ValidateHostAddress, true));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
             settingsService.AddSetting(new Setting(SettingType.TipOption, "Tip Options", TipOption.ByAmountOrPercentage.ToString(), DataType.String, ValidateTipOption));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.AdjustTaxOnTip, "Tax on subtotal amount. (Tip is excluded from tax)", false, DataType.Bool, SettingsService.ValidateBool));
+            settingsService.AddSetting(new Setting(SettingType.TaxOnSubTotalAmount, "Tax on subtotal amount. (Tip is excluded from tax)", false, DataType.Bool, SettingsService.ValidateBool));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.ShowTipAmountSelection, "Display Tip Amount Selection on terminal", true, DataType.Bool, SettingsService.ValidateBool));
+            settingsService.AddSetting(new Setting(SettingType.DisplayAmountSelection, "Display Tip Amount Selection on terminal", true, DataType.Bool, SettingsService.ValidateBool));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.ShowTipPercentageSelection, "Display Tip Percentage Selection on terminal", true, DataType.Bool, SettingsService.ValidateBool));
+            settingsService.AddSetting(new Setting(SettingType.DisplayPercentageSelection, "Display Tip Percentage Selection on terminal", true, DataType.Bool, SettingsService.ValidateBool));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
             settingsService.AddSetting(new Setting(SettingType.TipWarningThreshold, "TipWarningThreshold", 0, DataType.Int, SettingsService.ValidateInt));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.TipPercentageOption1, "Tip Percentage Option 1", 0, DataType.Int, ValidateTipPercentage));
+            settingsService.AddSetting(new Setting(SettingType.PredefinedPercentage1, "Tip Percentage Option 1", 0, DataType.Int, ValidateTipPercentage));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.TipPercentageOption2, "Tip Percentage Option 2", 0, DataType.Int, ValidateTipPercentage));
+            settingsService.AddSetting(new Setting(SettingType.PredefinedPercentage2, "Tip Percentage Option 2", 0, DataType.Int, ValidateTipPercentage));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.TipPercentageOption3, "Tip Percentage Option 3", 0, DataType.Int, ValidateTipPercentage));
+            settingsService.AddSetting(new Setting(SettingType.PredefinedPercentage3, "Tip Percentage Option 3", 0, DataType.Int, ValidateTipPercentage));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
             settingsService.AddSetting(new Setting(SettingType.IntegrationMethod, "Integration Method", IntegrationMethod.Polling.ToString(), DataType.String, ValidateIntegrationMethod));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
             settingsService.AddSetting(new Setting(SettingType.PostbackUrl, "Postback Url", "http://localdev.example/pay//paymentresponse.aspx", DataType.String, ValidatePostbackUrl, true));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.AutoPrintingTogglePermission, "Host Address (VCCT.MONERIS.COM, VCTT.MONERIS.COM, VCP.MONERIS.COM)", "VCTT.MONERIS.COM", DataType.String, SettingsService.ValidateString, true));
+            settingsService.AddSetting(new Setting(SettingType.AdditionalIpAddress, "Host Address (VCCT.MONERIS.COM, VCTT.MONERIS.COM, VCP.MONERIS.COM)", "VCTT.MONERIS.COM", DataType.String, SettingsService.ValidateString, true));
 
             /*************************************/
             /* ------------------------------ Gift Card Settings ------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.PaymentMethods, "Entry Method (Leave this field empty to allow all card entry methods)", "", DataType.String, ValidateEntryMethod, true));
+            settingsService.AddSetting(new Setting(SettingType.EntryMethod, "Entry Method (Leave this field empty to allow all card entry methods)", "", DataType.String, ValidateEntryMethod, true));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.GiftCardHostAddress, "Gift Card Host Address", "mpg1t.moneris.io", DataType.String, ValidateHostAddress, true));
+            settingsService.AddSetting(new Setting(SettingType.SecondaryHostAddress, "Gift Card Host Address", "mpg1t.moneris.io", DataType.String, ValidateHostAddress, true));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.GiftCardMerchantId, "Gift Card ECR Id", "", DataType.String, (value) => { return true; }, true));
+            settingsService.AddSetting(new Setting(SettingType.GiftAndLoyaltyCardEcrId, "Gift Card ECR Id", "", DataType.String, (value) => { return true; }, true));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.GiftCardLanguageCode, "Language code for gift card response (1=English, 2=French, 3=Bilingual)", "2", DataType.String, SettingsService.ValidateString, true));
+            settingsService.AddSetting(new Setting(SettingType.Language, "Language code for gift card response (1=English, 2=French, 3=Bilingual)", "2", DataType.String, SettingsService.ValidateString, true));
 
             return settingsService;
         }
@@ -97,20 +97,20 @@ namespace MelveDex.Plugin.Moneris.Standard
             // here.
             if (!int.TryParse(value.ToString(), out var number))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Line width must be an interger value");
-                throw new EAException(EAException.EAErrorCode.InvalidValue, "Line width must be an interger value.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Line width must be an interger value");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Line width must be an interger value.");
             }
 
             if (number <= 10)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Line width must be larger than 10");
-                throw new EAException(EAException.EAErrorCode.InvalidValue, "Line width must be larger than 10");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Line width must be larger than 10");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Line width must be larger than 10");
             }
 
             if (number > int.MaxValue)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Line width can't be bigger than " + int.MaxValue);
-                throw new EAException(EAException.EAErrorCode.InvalidValue, "Line width can't be bigger than " + int.MaxValue + ".");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Line width can't be bigger than " + int.MaxValue);
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Line width can't be bigger than " + int.MaxValue + ".");
             }
 
             return true;
@@ -124,8 +124,8 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             if (value.ToString().Length == 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Store ID must be set");
-                throw new EAException(EAException.EAErrorCode.InvalidValue, "Store ID must be set.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Store ID must be set");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Store ID must be set.");
             }
 
             return true;
@@ -135,8 +135,8 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             if (value.ToString().Length == 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Terminal No. must be set");
-                throw new EAException(EAException.EAErrorCode.InvalidValue, "Terminal No. must be set.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Terminal No. must be set");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Terminal No. must be set.");
             }
 
             return true;
@@ -146,8 +146,8 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             if (value.ToString().Length == 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "API Token must be set");
-                throw new EAException(EAException.EAErrorCode.InvalidValue, "API Token must be set.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "API Token must be set");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "API Token must be set.");
             }
 
             return true;
@@ -160,8 +160,8 @@ namespace MelveDex.Plugin.Moneris.Standard
             // them.
             if (!string.IsNullOrEmpty(tipOption.ToString()) && !Enum.GetNames(typeof(TipOption)).Contains(tipOption.ToString()))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not parse value to TipOption, type: " + tipOption);
-                throw new EAException(EAException.EAErrorCode.InvalidValue, "Could not parse value to TipOption");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not parse value to TipOption, type: " + tipOption);
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Could not parse value to TipOption");
             }
 
             return true;
@@ -172,8 +172,8 @@ namespace MelveDex.Plugin.Moneris.Standard
             // Any integer passes, including negatives and values above 100.
             if (!int.TryParse(tipPercentage.ToString(), out _))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not parse value to TipPercentage, type: " + tipPercentage);
-                throw new EAException(EAException.EAErrorCode.InvalidValue, "Could not parse value to TipPercentage");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not parse value to TipPercentage, type: " + tipPercentage);
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Could not parse value to TipPercentage");
             }
 
             return true;
@@ -185,8 +185,8 @@ namespace MelveDex.Plugin.Moneris.Standard
             // example "1".
             if (!Enum.GetNames(typeof(IntegrationMethod)).Contains(method.ToString()) || !Enum.TryParse(method.ToString(), out IntegrationMethod output))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not parse value to IntegrationMethod, type: " + method);
-                throw new EAException(EAException.EAErrorCode.InvalidValue, "Could not parse value to IntegrationMethod");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not parse value to IntegrationMethod, type: " + method);
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Could not parse value to IntegrationMethod");
             }
 
             // postbackUrl is only set once ValidatePostbackUrl has run, so before that it is null
@@ -195,8 +195,8 @@ namespace MelveDex.Plugin.Moneris.Standard
             {
                 if (string.IsNullOrWhiteSpace(postbackUrl))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Postback Url can't be empty when Integration Method is Postback or Both");
-                    throw new EAException(EAException.EAErrorCode.InvalidValue, "Postback Url can't be empty when Integration Method is Postback or Both.");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Postback Url can't be empty when Integration Method is Postback or Both");
+                    throw new EAException(EAException.EAErrorCode.ConfigurationError, "Postback Url can't be empty when Integration Method is Postback or Both.");
                 }
             }
 
@@ -216,8 +216,8 @@ namespace MelveDex.Plugin.Moneris.Standard
                 return true;
             }
 
-            _pluginLogger.Log(LoggingLevel.Error, "Please enter a valid entry method, see moneris documentation for further info on entry methods");
-            throw new EAException(EAException.EAErrorCode.InvalidValue, "Please enter a valid entry method, see moneris documentation for further info on entry methods");
+            _pluginLogger.Log(LoggingLevel.ERROR, "Please enter a valid entry method, see moneris documentation for further info on entry methods");
+            throw new EAException(EAException.EAErrorCode.ConfigurationError, "Please enter a valid entry method, see moneris documentation for further info on entry methods");
         }
 
         private bool ValidatePostbackUrl(object value)
@@ -228,8 +228,8 @@ namespace MelveDex.Plugin.Moneris.Standard
             if (string.IsNullOrWhiteSpace(stringValue))
                 if (integrationMethod == IntegrationMethod.Postback || integrationMethod == IntegrationMethod.Both)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Postback Url can't be empty when Integration Method is Postback or Both");
-                    throw new EAException(EAException.EAErrorCode.InvalidValue, "Postback Url can't be empty when Integration Method is Postback or Both.");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Postback Url can't be empty when Integration Method is Postback or Both");
+                    throw new EAException(EAException.EAErrorCode.ConfigurationError, "Postback Url can't be empty when Integration Method is Postback or Both.");
                 }
 
             // Stored even when empty, which ValidateIntegrationMethod later reads as missing.
@@ -243,8 +243,8 @@ namespace MelveDex.Plugin.Moneris.Standard
             // name and a full URL both pass.
             if (string.IsNullOrWhiteSpace(value.ToString()))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Host address can't be empty");
-                throw new EAException(EAException.EAErrorCode.InvalidValue, "Host address can't be empty.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Host address can't be empty");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Host address can't be empty.");
             }
 
             return true;
@@ -254,15 +254,15 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             if (!int.TryParse(value.ToString(), out var number))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Timeout has to be an integer value");
-                throw new EAException(EAException.EAErrorCode.InvalidValue, "Timeout has to be an integer value.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Timeout has to be an integer value");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Timeout has to be an integer value.");
             }
 
             // Zero passes; only negative values are refused.
             if (number < 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Timeout can't be a negative number");
-                throw new EAException(EAException.EAErrorCode.InvalidValue, "Timeout can't be a negative number.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Timeout can't be a negative number");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Timeout can't be a negative number.");
             }
 
             return true;

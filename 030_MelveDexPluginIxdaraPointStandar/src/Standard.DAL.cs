@@ -62,8 +62,8 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
 
             var disconnectOnExit = false;  //Manage this on a per-transaction basis, so SPIs and other directional transactions can be differentiated 
 
-			_pluginLogger.Log(LoggingLevel.Info, $"POINT request({portStream}): \r\n {request}");
-			_pluginLogger.Log(LoggingLevel.Verbose, $"UseSecondaryPort={useSecondaryPort}; DisconnectOnExit={disconnectOnExit}");
+			_pluginLogger.Log(LoggingLevel.INFO, $"POINT request({portStream}): \r\n {request}");
+			_pluginLogger.Log(LoggingLevel.TRACE, $"UseSecondaryPort={useSecondaryPort}; DisconnectOnExit={disconnectOnExit}");
 
 			// Assigns a new cancellation token every transaction
 			if (!useSecondaryPort)
@@ -91,7 +91,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
 
                     //Close connection when Cancel() is called from CancellationTokenSource
                     using (cts.Token.Register(() => {
-                        _pluginLogger.Log(LoggingLevel.Verbose, "Cancel failed to connect, force closing main socket");
+                        _pluginLogger.Log(LoggingLevel.TRACE, "Cancel failed to connect, force closing main socket");
                         tcpClientMain?.Close();
                     }))
                     {
@@ -112,45 +112,45 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                     var message = response?.Element("RESPONSE")?.Element("RESPONSE_TEXT")?.Value;
                     if (message != null)
                     {
-                        _pluginLogger.Log(LoggingLevel.Info, "Progress update(" + portStream + "): " + message);
+                        _pluginLogger.Log(LoggingLevel.INFO, "Progress update(" + portStream + "): " + message);
                     }
                 }
                 else
                 {
-					_pluginLogger.Log(LoggingLevel.Info,  $"POINT response({portStream}): \r\n {response}");
+					_pluginLogger.Log(LoggingLevel.INFO,  $"POINT response({portStream}): \r\n {response}");
 				}
                 return response;
             }
 			catch (SocketException sockEx)
 			{
-				_pluginLogger.Log(LoggingLevel.Error, "Socket failure(" + portStream + ") " + sockEx.Message);
-				throw new EAException(EAException.EAErrorCode.CouldNotEstablishConnectionWithTheTerminal, "Could not establish connection with the terminal", sockEx);
+				_pluginLogger.Log(LoggingLevel.ERROR, "Socket failure(" + portStream + ") " + sockEx.Message);
+				throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal", sockEx);
 			}
 			catch (IOException ioException)
 			{
-				_pluginLogger.Log(LoggingLevel.Error, "Network communication failure (" + portStream + ") " + ioException.Message);
-				throw new EAException(EAException.EAErrorCode.ConnectionToTheTerminalWasInterrupted, "Connection to the terminal was interrupted", ioException);
+				_pluginLogger.Log(LoggingLevel.ERROR, "Network communication failure (" + portStream + ") " + ioException.Message);
+				throw new EAException(EAException.EAErrorCode.ConnectionInterupted, "Connection to the terminal was interrupted", ioException);
 			}
 			catch (ObjectDisposedException objDEx)
 			{
-				throw new EAException(EAException.EAErrorCode.ConnectionToTheTerminalWasInterrupted, "Connection to the terminal was interrupted", objDEx);
+				throw new EAException(EAException.EAErrorCode.ConnectionInterupted, "Connection to the terminal was interrupted", objDEx);
 			}
 			catch (EAException ex)
 			{
 				//any EAExceptions stop here
-				_pluginLogger.Log(LoggingLevel.Error, $"EAException {ex.Message}");
+				_pluginLogger.Log(LoggingLevel.ERROR, $"EAException {ex.Message}");
 				throw;
 			}
 			catch (Exception ex)
 			{
-				_pluginLogger.Log(LoggingLevel.Error, $"DAL exception {ex}");
-				throw new EAException(EAException.EAErrorCode.CouldNotCommunicateWithTheTerminal, "Could not communicate with the terminal", ex);
+				_pluginLogger.Log(LoggingLevel.ERROR, $"DAL exception {ex}");
+				throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal", ex);
 			}
             finally
             {
                 if (disconnectOnExit)
                 {
-					_pluginLogger.Log(LoggingLevel.Debug, $"Disconnecting");
+					_pluginLogger.Log(LoggingLevel.DEBUG, $"Disconnecting");
                     if (tcpClient != null && tcpClient.Connected)
                     {
                         await tcpClient.Close();
@@ -170,12 +170,12 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
 		public async Task<XDocument> ProcessRequestEncryptedAsync(XDocument request, bool useSecondaryPort, ICryptoService cryptoService, string macLabel, string symmetricKey)
         {
 			var portStream = useSecondaryPort ? "SEC" : "MAIN";
-			_pluginLogger.Log(LoggingLevel.Info, $"POINT request to encrypt ({portStream}): \r\n {request}");
+			_pluginLogger.Log(LoggingLevel.INFO, $"POINT request to encrypt ({portStream}): \r\n {request}");
 
 			var encryptedMsg = EncryptAndWrapMessage(cryptoService, macLabel, symmetricKey, request);
 			var encryptedResponse = await ProcessRequestAsync(encryptedMsg, useSecondaryPort);
 			var plainTextResponse = DecryptAndUnwrapMessage(cryptoService, symmetricKey, encryptedResponse);
-			_pluginLogger.Log(LoggingLevel.Info, $"POINT decrypted response ({portStream}): \r\n {plainTextResponse}");
+			_pluginLogger.Log(LoggingLevel.INFO, $"POINT decrypted response ({portStream}): \r\n {plainTextResponse}");
 			return plainTextResponse;
 		}
 
@@ -233,9 +233,9 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
 			// An already connected client is reused; otherwise a new client replaces it.
 			if (tcpClient == null || !tcpClient.Connected)
 			{
-				_pluginLogger.Log(LoggingLevel.Debug, $"In Ixdara.DAL.ConnectSecondaryAsync");
-                var host = settings.GetValueString(SettingType.IpAddressWifi);
-                var portNumber = settings.GetValueInt(SettingType.PointSecondaryPortNumber);
+				_pluginLogger.Log(LoggingLevel.DEBUG, $"In Ixdara.DAL.ConnectSecondaryAsync");
+                var host = settings.GetValueString(SettingType.IPAddress);
+                var portNumber = settings.GetValueInt(SettingType.SecondaryPort);
                 tcpClient = new MelveDexTcpClient(_pluginLogger.GetLogHandle());
                 var connectTask = tcpClient?.Connect(host, portNumber);
 
@@ -244,22 +244,22 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                 // and a Timeout error is thrown.
                 if (connectTask == await Task.WhenAny(
                         connectTask,
-                        Task.Delay(settings.GetValueInt(SettingType.ConnectionTimeout) * 1000)  //timeout for connection
+                        Task.Delay(settings.GetValueInt(SettingType.TimeoutValue) * 1000)  //timeout for connection
                     ))
                 {
                     // The connect task finishing does not prove success, so the connected state is
                     // checked separately.
                     if (tcpClient?.Connected == false)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, $"Could not connect to terminal on secondary port {portNumber}");
-                        throw new EAException(EAException.EAErrorCode.CouldNotEstablishConnectionWithTheTerminal, "Could not establish connection with the terminal");
+                        _pluginLogger.Log(LoggingLevel.ERROR, $"Could not connect to terminal on secondary port {portNumber}");
+                        throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
                     }
                     return true;
                 }
                 else
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Socket connection timed out");
-                    throw new EAException(EAException.EAErrorCode.Timeout, "Connection to the terminal timed out");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Socket connection timed out");
+                    throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out");
                 }
             }
 
@@ -270,9 +270,9 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
         {
             if (tcpClientMain == null || !tcpClientMain.Connected)
             {
-				_pluginLogger.Log(LoggingLevel.Debug, $"In Ixdara.DAL.ConnectMainAsync");
-				string host = settings.GetValueString(SettingType.IpAddressWifi);
-                int portNumber = settings.GetValueInt(SettingType.PointMainPortNumber);
+				_pluginLogger.Log(LoggingLevel.DEBUG, $"In Ixdara.DAL.ConnectMainAsync");
+				string host = settings.GetValueString(SettingType.IPAddress);
+                int portNumber = settings.GetValueInt(SettingType.MainPort);
 
                 tcpClientMain = new MelveDexTcpClient(_pluginLogger.GetLogHandle());
                 var connectTask = tcpClientMain.Connect(host, portNumber);
@@ -280,21 +280,21 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                 // Same timeout race as the secondary port, using the main port number.
                 if (connectTask == await Task.WhenAny(
                         connectTask,
-                        Task.Delay(settings.GetValueInt(SettingType.ConnectionTimeout) * 1000)  //timeout for connection
+                        Task.Delay(settings.GetValueInt(SettingType.TimeoutValue) * 1000)  //timeout for connection
                     ))
                 {
                     if (!tcpClientMain.Connected)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, $"Could not connect to terminal");
-                        throw new EAException(EAException.EAErrorCode.CouldNotEstablishConnectionWithTheTerminal, "Could not establish connection with the terminal");
+                        _pluginLogger.Log(LoggingLevel.ERROR, $"Could not connect to terminal");
+                        throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
                     }
 
                     return true;
                 }
                 else
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Socket connection timed out");
-                    throw new EAException(EAException.EAErrorCode.Timeout, "Connection to the terminal timed out");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Socket connection timed out");
+                    throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out");
                 }
             }
 

@@ -27,7 +27,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             // The Timeout setting is read in seconds and stored in milliseconds for Task.Delay, so
             // a setting of 30 gives 30000. It is read once here, so later changes to the setting
             // need a new instance.
-            _timeout = settingsService.GetValueInt(SettingType.Timeout) * 1000;
+            _timeout = settingsService.GetValueInt(SettingType.TimeoutValue) * 1000;
         }
 
         public async Task<StartTransaction> SendAndReceiveAsync(IRestClient client, RestRequest restRequest)
@@ -45,10 +45,10 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             // one, throws with the terminal's message.
             if (resultResult.ResponseCode != "OK")
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in response: {resultResult.ResponseMessage}");
-                throw new EAException(EAException.EAErrorCode.Failure, resultResult.ResponseMessage);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in response: {resultResult.ResponseMessage}");
+                throw new EAException(EAException.EAErrorCode.Unknown, resultResult.ResponseMessage);
             }
-            _pluginLogger.Log(LoggingLevel.Debug, $"Result response: {response.Content}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"Result response: {response.Content}");
             return resultResult;
         }
 
@@ -73,7 +73,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
                     // On timeout the pending HTTP task is left running and is never awaited.
                     if (await Task.WhenAny(httpTask, timeoutTask) == timeoutTask)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, "Timeout on MelveDex side in polling");
+                        _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side in polling");
                         throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Connection timed out");
                     }
                     response = await httpTask;
@@ -86,14 +86,14 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
                     }
                     catch (JsonReaderException e)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, "Json error getting status: " + e.Message);
+                        _pluginLogger.Log(LoggingLevel.ERROR, "Json error getting status: " + e.Message);
                     }
 
                     // Only changed replies are logged, which keeps the log from filling with
                     // identical status lines every 300 ms.
                     if (prevContent != response.Content)
                     {
-                        _pluginLogger.Log(LoggingLevel.Debug, "Polling the terminal, response: " + currentStatus);
+                        _pluginLogger.Log(LoggingLevel.DEBUG, "Polling the terminal, response: " + currentStatus);
                     }
                     prevContent = response.Content;
                     await Task.Delay(300);
@@ -115,14 +115,14 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
                 var httpTask = client.ExecuteAsync(restRequest);
                 if (await Task.WhenAny(httpTask, timeoutTask) == timeoutTask)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Timeout on MelveDex side in polling");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side in polling");
                     throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Connection timed out");
                 }
                 response = await httpTask;
                 confirmResponse = JsonConvert.DeserializeObject<ConfirmResponse>(response.Content);
                 await Task.Delay(300);
             }
-            _pluginLogger.Log(LoggingLevel.Debug, $"Confirm response: {response.Content}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"Confirm response: {response.Content}");
             return confirmResponse;
         }
 
@@ -132,10 +132,10 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             var reportResponse = JsonConvert.DeserializeObject<ClosingResponse>(response.Content);
             if (reportResponse.ResponseCode != "OK")
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in response: {reportResponse.ResponseMessage}");
-                throw new EAException(EAException.EAErrorCode.Failure, reportResponse.ResponseMessage);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in response: {reportResponse.ResponseMessage}");
+                throw new EAException(EAException.EAErrorCode.Unknown, reportResponse.ResponseMessage);
             }
-            _pluginLogger.Log(LoggingLevel.Debug, $"Result response: {response.Content}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"Result response: {response.Content}");
             return reportResponse;
         }
 
@@ -147,10 +147,10 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             await Task.Delay(500);
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                _pluginLogger.Log(LoggingLevel.Error, response.ErrorMessage);
+                _pluginLogger.Log(LoggingLevel.ERROR, response.ErrorMessage);
                 // The thrown message carries the response body, while the log gets RestSharp's
                 // error message, which is set mainly for transport failures.
-                throw new EAException(EAException.EAErrorCode.Failure, response.Content);
+                throw new EAException(EAException.EAErrorCode.Unknown, response.Content);
             }
             return response;
         }

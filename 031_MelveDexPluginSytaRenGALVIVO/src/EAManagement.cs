@@ -36,17 +36,17 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
 
         public Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "InitAsync()");
-            _pluginLogger.Log(LoggingLevel.Trace, $"Plugin: {nameof(MelveDex)}.Plugin.SytaRen.GALVIVO");
+            _pluginLogger.Log(LoggingLevel.TRACE, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"Plugin: {nameof(MelveDex)}.Plugin.SytaRen.GALVIVO");
             try
             {
                 // Status is reported as Connected without contacting the terminal.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in init: {e}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in init: {e}");
             }
 
             return Task.CompletedTask;
@@ -54,18 +54,18 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
 
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "TerminateAsync()");
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Terminated);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
                 // Termination is reported even on failure, so the host never keeps a terminated
                 // plugin marked as connected.
-                OnConnectionStatusChanged(ConnectionStatus.Terminated);
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in terminate: {e}");
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in terminate: {e}");
             }
 
             return Task.CompletedTask;
@@ -73,43 +73,43 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
 
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetEFT()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetEFT()");
             return new EFT(_dal, _settingsService, _pluginLogger);
         }
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetConnectionStatusAsync()");
             try
             {
                 // Always answers Connected; the terminal is not queried, so the Disconnected
                 // branch runs only if a status handler throws.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Warning, "GetConnectionStatusAsync() failed: " + e);
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                return Task.Run(() => ConnectionStatus.Disconnected);
+                _pluginLogger.Log(LoggingLevel.WARNING, "GetConnectionStatusAsync() failed: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetSettings()");
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "SetLogService()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "SetLogService()");
             _pluginLogger.SetLogService(logService);
         }
 
@@ -117,7 +117,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         {
             // Repeated reports of the same status are dropped, so subscribers see changes only.
             if (status == _connectionStatus) return;
-            _pluginLogger.Log(LoggingLevel.Info, "Connection status changed to: " + status);
+            _pluginLogger.Log(LoggingLevel.INFO, "Connection status changed to: " + status);
             _connectionStatus = status;
             ConnectionStatusChanged?.Invoke(status);
         }

@@ -63,7 +63,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PurchaseAsync()");
 
             try
             {
@@ -85,14 +85,14 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Purchase exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.FailureElectronicFunds, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Purchase exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "RefundAsync()");
 
             try
             {
@@ -114,14 +114,14 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Refund exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.FailureElectronicFunds, "Could not complete the refund", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Refund exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "VoidAsync()");
 
             try
             {
@@ -143,14 +143,14 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Void exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.FailureElectronicFunds, "Could not void the transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Void exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetLastTransactionAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -167,14 +167,14 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Get last transaction exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.FailureElectronicFunds, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Get last transaction exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetLastRawTransactionDataAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -191,21 +191,21 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Get last raw transaction exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.FailureElectronicFunds, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Get last raw transaction exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
         
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "PublishProgressUpdate(): Message=" + message);
+            _pluginLogger.Log(LoggingLevel.TRACE, "PublishProgressUpdate(): Message=" + message);
             ProgressUpdate?.Invoke(message);
         }
         
         
         public async Task<TransactionResponse> PreAuthAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "PreAuth()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PreAuth()");
 
             try
             {
@@ -229,14 +229,14 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Purchase exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.FailureElectronicFunds, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Purchase exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
         public async Task<TransactionResponse> FinalizePreAuthAsync(FinalizePreAuthRequest finalizePreAuthRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "PreAuth()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PreAuth()");
 
             try
             {
@@ -258,14 +258,14 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Purchase exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.FailureElectronicFunds, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Purchase exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
         public async Task<TransactionResponse> UpdatePreAuthAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "PreAuth()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PreAuth()");
 
             try
             {
@@ -286,14 +286,14 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Purchase exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.FailureElectronicFunds, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Purchase exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
         public async Task<TransactionResponse> CancelPreAuthAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "PreAuth()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PreAuth()");
 
             try
             {
@@ -313,14 +313,14 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Purchase exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.FailureElectronicFunds, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Purchase exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetZReportAsync()");
 
             try
             {
@@ -336,13 +336,13 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             {
                 // Only the exception message is logged here, not the stack trace, unlike the other
                 // operations.
-                _pluginLogger.Log(LoggingLevel.Error, "ZReportAsync exception: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "ZReportAsync exception: " + e.Message);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "ZReportAsync exception: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.FailureElectronicFunds, "Could not complete Z-report", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "ZReportAsync exception: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", e);
             }
         }
 

@@ -49,7 +49,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             };
 
             // Width comes from settings here, unlike GetReceipt, where the caller supplies it.
-            var width = settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.ReceiptWidth);
+            var width = settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.ReceiptLineWidth);
 
             response.Receipt.Lines.Add(new ReceiptLine { Line = ReceiptService.CenterLine("Closing", width) });
             response.Receipt.Lines.Add(new ReceiptLine { Line = ReceiptService.CenterLine(string.Empty, width) });

@@ -26,7 +26,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             ValidateAmount(request.AmountBreakdown);
 
             return new TransactionRequest {
-                SecureString = _settingsService.GetValueString(SettingType.SecureString),
+                SecureString = _settingsService.GetValueString(SettingType.Password),
                 Request = new Requests.Request()
                 {
                     TransactionId = request.TransactionId,
@@ -43,7 +43,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             ValidateAmount(request.AmountBreakdown);
 
             return new TransactionRequest {
-                SecureString = _settingsService.GetValueString(SettingType.SecureString),
+                SecureString = _settingsService.GetValueString(SettingType.Password),
                 Request = new Requests.Request()
                 {
                     TransactionId = request.TransactionId,
@@ -62,7 +62,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         public ReverseRequest CreateVoidRequest(VoidRequest request)
         {
             return new ReverseRequest {
-                SecureString = _settingsService.GetValueString(SettingType.SecureString),
+                SecureString = _settingsService.GetValueString(SettingType.Password),
                 Request = new Requests.Request1()
                 {
                     TransactionId = request.TransactionId,
@@ -81,7 +81,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             ValidateAmount(request.AmountBreakdown);
 
             return new PreAuthCompleteRequest {
-                SecureString = _settingsService.GetValueString(SettingType.SecureString),
+                SecureString = _settingsService.GetValueString(SettingType.Password),
                 Request = new Requests.PreAuthRequest()
                 {
                     TransactionId = request.TransactionId,
@@ -102,7 +102,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             ValidateAmount(request.AmountBreakdown);
 
             return new PreAuthIncrementRequest {
-                SecureString = _settingsService.GetValueString(SettingType.SecureString),
+                SecureString = _settingsService.GetValueString(SettingType.Password),
                 Request = new PreAuthIncrement()
                 {
                     TransactionId = request.TransactionId,
@@ -139,7 +139,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         {
             return new ClosingRequest
             {
-                SecureString = _settingsService.GetValueString(SettingType.SecureString),
+                SecureString = _settingsService.GetValueString(SettingType.Password),
                 Request = new ClosingRequest.Closing()
                 {
                     TransactionId = Guid.NewGuid().ToString().Split('-')[0],
@@ -158,8 +158,8 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         /// </summary>
         private void ValidateAmount(AmountBreakdown amountBreakdown)
         {
-            AmountService.ValidateAmountNotNegative(ParamName.Amount, amountBreakdown.TotalAmount);
-            AmountService.ValidateAmountExceedingUIntValue(ParamName.Amount, amountBreakdown.TotalAmount);
+            AmountService.ValidateAmountNotNegative(ParamName.TotalAmount, amountBreakdown.TotalAmount);
+            AmountService.ValidateAmountExceedingUIntValue(ParamName.TotalAmount, amountBreakdown.TotalAmount);
 
             AmountService.ValidateAmountNotNegative(ParamName.TipAmount, amountBreakdown.TipAmount);
             AmountService.ValidateAmountExceedingUIntValue(ParamName.TipAmount, amountBreakdown.TipAmount);

@@ -21,7 +21,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         {
             var transactionResponse = new TransactionResponse(lsRequest);
             if (response == null) {
-                transactionResponse.ResultCode = ResultCode.Timeout;
+                transactionResponse.ResultCode = ResultCode.Error;
                 return transactionResponse;
             }
 
@@ -45,12 +45,12 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
 
             // Both receipts are built from the same response and width; only the copy footer
             // differs.
-            transactionResponse.MerchantReceipt = _receiptHandler.GetReceipt(response, ReceiptType.Merchant, settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.ReceiptWidth));
-            transactionResponse.CustomerReceipt = _receiptHandler.GetReceipt(response, ReceiptType.Customer, settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.ReceiptWidth));
+            transactionResponse.MerchantReceipt = _receiptHandler.GetReceipt(response, ReceiptType.Merchant, settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.ReceiptLineWidth));
+            transactionResponse.CustomerReceipt = _receiptHandler.GetReceipt(response, ReceiptType.Customer, settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.ReceiptLineWidth));
 
             // Full receipt text, including the card number, is written at debug level.
-            _pluginLogger.Log(Domain.LoggingLevel.Debug, "\n" + transactionResponse.CustomerReceipt.GetReceiptText());
-            _pluginLogger.Log(Domain.LoggingLevel.Debug, "\n" + transactionResponse.MerchantReceipt.GetReceiptText());
+            _pluginLogger.Log(Domain.LoggingLevel.DEBUG, "\n" + transactionResponse.CustomerReceipt.GetReceiptText());
+            _pluginLogger.Log(Domain.LoggingLevel.DEBUG, "\n" + transactionResponse.MerchantReceipt.GetReceiptText());
 
 
             return transactionResponse;
@@ -73,10 +73,10 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         {
             if (cvmTypeList == null || cvmTypeList.Count == 0) return EFTVerificationMethod.None;           
             if (cvmTypeList.Contains(CvmTypeList.NO)) return EFTVerificationMethod.None;            
-            if (cvmTypeList.Contains(CvmTypeList.PIN_ONLINE)) return EFTVerificationMethod.PIN;            
+            if (cvmTypeList.Contains(CvmTypeList.PIN_ONLINE)) return EFTVerificationMethod.OnlinePIN;            
             if (cvmTypeList.Contains(CvmTypeList.SIGNATURE)) return EFTVerificationMethod.Signature;           
-            if (cvmTypeList.Contains(CvmTypeList.PIN_OFFLINE)) return EFTVerificationMethod.PINOffline;            
-            if (cvmTypeList.Contains(CvmTypeList.CUSTOMER_DEVICE)) return EFTVerificationMethod.Consumer_Device; 
+            if (cvmTypeList.Contains(CvmTypeList.PIN_OFFLINE)) return EFTVerificationMethod.OfflinePIN;            
+            if (cvmTypeList.Contains(CvmTypeList.CUSTOMER_DEVICE)) return EFTVerificationMethod.Mobile; 
             return EFTVerificationMethod.None;
         }
 
@@ -85,14 +85,14 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             // Online and offline variants collapse into one type each; MOTO sales also count as
             // Sale.
             return transType switch {
-                "SALE_ONLINE" => TransactionType.Sale,
-                "SALE_OFFLINE" => TransactionType.Sale,
+                "SALE_ONLINE" => TransactionType.Purchase,
+                "SALE_OFFLINE" => TransactionType.Purchase,
                 "PREAUTHORIZATION" => TransactionType.PreAuth,
-                "PREAUTHORIZATION_COMPLETION" => TransactionType.PreAuthFinalize,
-                "PREAUTHORIZATION_INCREMENT" => TransactionType.PreAuthIncrement,
+                "PREAUTHORIZATION_COMPLETION" => TransactionType.FinalizePreAuth,
+                "PREAUTHORIZATION_INCREMENT" => TransactionType.UpdatePreAuth,
                 "RETURN_ONLINE" => TransactionType.Refund,
                 "RETURN_OFFLINE" => TransactionType.Refund,
-                "MOTO_SALE" => TransactionType.Sale,
+                "MOTO_SALE" => TransactionType.Purchase,
                 "UNDEFINED" => TransactionType.Unknown,
                 _ => TransactionType.Unknown
             };
@@ -102,9 +102,9 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         {
             if (responseCode == "OK")
             {
-                return AuthorizationStatus.Authorised;
+                return AuthorizationStatus.Approved;
             }
-            return AuthorizationStatus.Denied;
+            return AuthorizationStatus.Declined;
         }
     }
 }

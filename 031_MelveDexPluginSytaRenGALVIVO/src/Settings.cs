@@ -22,7 +22,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             // Read-only entry. Its verifier always returns false whatever value it is given.
             settingsService.AddSetting(new Setting()
                                        {
-                                           Key = SettingType.PluginImplementationDescription,
+                                           Key = SettingType.Description,
                                            Description = "Plugin Description",
                                            Value = "[DESCRIPTION OF PLUGIN]",
                                            Type = DataType.String,
@@ -39,7 +39,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             // cannot change it.
             settingsService.AddSetting(new Setting()
                                        {
-                                           Key = SettingType.ReleaseDate,
+                                           Key = SettingType.Released,
                                            Description = "Release date",
                                            Value = DateTime.MinValue,
                                            Type = DataType.Date,
@@ -52,7 +52,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             // value before the validators can pass.
             settingsService.AddSetting(new Setting()
                                        {
-                                           Key = SettingType.TerminalSerialNumber,
+                                           Key = SettingType.SerialNumber,
                                            Description = "Serial number of the terminal",
                                            Value = "",
                                            Type = DataType.String,
@@ -66,7 +66,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             // so a wrong value breaks every call.
             settingsService.AddSetting(new Setting()
                                        {
-                                           Key = SettingType.TerminalIpAddress,
+                                           Key = SettingType.IPAddress,
                                            Description = "IP address of terminal",
                                            Value = "",
                                            Type = DataType.String,
@@ -91,7 +91,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             // Registered with SensitiveData set to false.
             settingsService.AddSetting(new Setting()
                                        {
-                                           Key = SettingType.TerminalPassword,
+                                           Key = SettingType.Password,
                                            Description = "Password of the terminal",
                                            Value = "",
                                            Type = DataType.String,
@@ -104,20 +104,20 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             // type gives. The default timeout is 120 seconds.
             settingsService.AddSetting(new Setting()
                                        {
-                                           Key = SettingType.TransactionTimeoutSecs,
+                                           Key = SettingType.TimeoutValue,
                                            Description = "Timeout in seconds",
                                            Value = 120,
-                                           Type = DataType.Number,
+                                           Type = DataType.Int,
                                            VerifyValue = SettingsService.ValidateTimeout,
                                        });
             // Receipt line width in characters, 40 by default, checked by
             // ValidateReceiptLineWidth.
             settingsService.AddSetting(new Setting()
                                        {
-                                           Key = SettingType.ReceiptWidth,
+                                           Key = SettingType.ReceiptLineWidth,
                                            Description = "Receipt Width",
                                            Value = 40,
-                                           Type = DataType.Number,
+                                           Type = DataType.Int,
                                            VerifyValue = SettingsService.ValidateReceiptLineWidth,
                                            Required = true
                                        });

@@ -17,7 +17,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         /// Starts UNCONFIGURED; it changes only through OnConnectionStatusChanged, which leaves it
         /// alone and raises no event when the value is the same.
         /// </summary>
-        protected ConnectionStatus connectionStatus = ConnectionStatus.UNCONFIGURED;
+        protected ConnectionStatus connectionStatus = ConnectionStatus.UnInitialised;
         private readonly ISettingsService settingsService;
 
         internal DAL DAL;
@@ -66,13 +66,13 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         internal async Task ConnectAsync()
         {
             // Failure is only reported through the connection status; it is never thrown.
-            if(await this.DAL.ConnectAsync(this.settingsService.GetValueString(SettingType.IpAddress), this.settingsService.GetValueInt(SettingType.Port), this.PluginLogger))
+            if(await this.DAL.ConnectAsync(this.settingsService.GetValueString(SettingType.IPAddress), this.settingsService.GetValueInt(SettingType.MainPort), this.PluginLogger))
             {
-                OnConnectionStatusChanged(ConnectionStatus.CONNECTED);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
             }
             else
             {
-                OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
             }
         }
 

@@ -149,10 +149,10 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         /// </returns>
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, $"PurchaseRequest: {purchaseRequest}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"PurchaseRequest: {purchaseRequest}");
                 // The connection is opened inside the try block so that a failed connect still
                 // reaches the finally block and CloseConnection runs.
                 await eam.ConnectAsync();
@@ -161,11 +161,11 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                     // This flag is static on RequestHandler, so its value carries over between
                     // calls and instances until the next operation sets it again. If reading the
                     // setting fails, only a warning is logged and the previous value is kept.
-                    RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.UsePOSTxnId);
+                    RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.UseUniquePOSID);
                 }
                 catch (Exception fe)
                 {
-                    _pluginLogger.Log(LoggingLevel.Warn, $"Could not retrieve value for SettingType UseUniquePOSID: Message = {fe.Message}");
+                    _pluginLogger.Log(LoggingLevel.WARNING, $"Could not retrieve value for SettingType UseUniquePOSID: Message = {fe.Message}");
                 }
                 // The request is built only after the flag is set, so it uses this call's setting
                 // value.
@@ -182,12 +182,12 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                     PublishProgressUpdate("Processing purchase request");
                     // Null characters are removed only for logging; the raw response parsed below
                     // still contains them.
-                    _pluginLogger.Log(LoggingLevel.Debug, "(Loop)Raw response: " + rawResponse.Replace("\0", ""));
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "(Loop)Raw response: " + rawResponse.Replace("\0", ""));
                     rawResponse = await eam.DAL.ReceiveSingleMessageAsync();
                 }
 
                 PublishProgressUpdate("Processing purchase response");
-                _pluginLogger.Log(LoggingLevel.Debug, "Raw response: " + rawResponse.Replace("\0", ""));
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Raw response: " + rawResponse.Replace("\0", ""));
                 // The response is seeded from the request so that ResponseHandler fills in
                 // terminal data on top of the request values.
                 var response = ResponseHandler.CreateResponse(rawResponse, new TransactionResponse(purchaseRequest), _pluginLogger, eam.GetSettingsService());
@@ -205,8 +205,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in puchase: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.POSSystemFailure, "Could not complete the purchase", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in puchase: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
             finally
             {
@@ -227,20 +227,20 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         /// </returns>
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, $"RefundRequest: {refundRequest}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"RefundRequest: {refundRequest}");
                 await eam.ConnectAsync();
                 try
                 {
                     // Same static flag as in PurchaseAsync; it is refreshed here so a refund does
                     // not reuse a stale value.
-                    RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.UsePOSTxnId);
+                    RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.UseUniquePOSID);
                 }
                 catch (Exception fe)
                 {
-                    _pluginLogger.Log(LoggingLevel.Warn, $"Could not retrieve value for SettingType UseUniquePOSID: Message = {fe.Message}");
+                    _pluginLogger.Log(LoggingLevel.WARNING, $"Could not retrieve value for SettingType UseUniquePOSID: Message = {fe.Message}");
                 }
                 var request = RequestHandler.CreateRequest(refundRequest, _pluginLogger);
                 PublishProgressUpdate("Waiting for response");
@@ -255,7 +255,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                 }
 
                 PublishProgressUpdate("Processing refund response");
-                _pluginLogger.Log(LoggingLevel.Debug, "Raw response: " + rawResponse.Replace("\0", ""));
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Raw response: " + rawResponse.Replace("\0", ""));
                 var response = ResponseHandler.CreateResponse(rawResponse, new TransactionResponse(refundRequest), _pluginLogger, eam.GetSettingsService());
 
                 // Same order as the purchase: confirm receipt printing first, then validate.
@@ -270,8 +270,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in refund: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.POSSystemFailure, "Could not complete the refund", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
             finally
             {
@@ -292,10 +292,10 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         /// </returns>
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, $"VoidAsync: {voidRequest}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"VoidAsync: {voidRequest}");
                 // Void never sets UseUniquePOSId, so the request is built with whatever value the
                 // last operation left on RequestHandler.
                 await eam.ConnectAsync();
@@ -310,7 +310,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                 }
 
                 PublishProgressUpdate("Processing void response");
-                _pluginLogger.Log(LoggingLevel.Debug, "Raw response: " + rawResponse.Replace("\0", ""));
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Raw response: " + rawResponse.Replace("\0", ""));
                 var response = ResponseHandler.CreateResponse(rawResponse, new TransactionResponse(voidRequest), _pluginLogger, eam.GetSettingsService());
 
                 await SendPrintConfirmationIfNeeded(response);
@@ -324,8 +324,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in coid: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.POSSystemFailure, "Could not void the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in coid: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
             }
             finally
             {
@@ -346,18 +346,18 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         /// </returns>
         public async Task<TransactionResponse> PreAuthAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PreAuth()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PreAuth()");
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, $"PreAuthRequest: {purchaseRequest}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"PreAuthRequest: {purchaseRequest}");
                 await eam.ConnectAsync();
                 try
                 {
-                    RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.UsePOSTxnId);
+                    RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.UseUniquePOSID);
                 }
                 catch (Exception fe)
                 {
-                    _pluginLogger.Log(LoggingLevel.Warn, $"Could not retrieve value for SettingType UseUniquePOSID: Message = {fe.Message}");
+                    _pluginLogger.Log(LoggingLevel.WARNING, $"Could not retrieve value for SettingType UseUniquePOSID: Message = {fe.Message}");
                 }
                 // A pre-auth takes a PurchaseRequest but is built by its own request method; the
                 // response is still validated as PRE_AUTH.
@@ -372,7 +372,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                 }
 
                 PublishProgressUpdate("Processing pre-authorization response");
-                _pluginLogger.Log(LoggingLevel.Debug, "Raw response: " + rawResponse.Replace("\0", ""));
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Raw response: " + rawResponse.Replace("\0", ""));
                 var response = ResponseHandler.CreateResponse(rawResponse, new TransactionResponse(purchaseRequest), _pluginLogger, eam.GetSettingsService());
 
                 await SendPrintConfirmationIfNeeded(response);
@@ -386,8 +386,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in PreAuth: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.POSSystemFailure, "Could not complete the pre-auth", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in PreAuth: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the pre-auth", ex);
             }
             finally
             {
@@ -408,18 +408,18 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         /// </returns>
         public async Task<TransactionResponse> FinalizePreAuthAsync(FinalizePreAuthRequest finalizePreAuthRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "FinalizePreAuthAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "FinalizePreAuthAsync()");
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, $"FinalizePreRequest: {finalizePreAuthRequest}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"FinalizePreRequest: {finalizePreAuthRequest}");
                 await eam.ConnectAsync();
                 try
                 {
-                    RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.UsePOSTxnId);
+                    RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.UseUniquePOSID);
                 }
                 catch (Exception fe)
                 {
-                    _pluginLogger.Log(LoggingLevel.Warn, $"Could not retrieve value for SettingType UseUniquePOSID: Message = {fe.Message}");
+                    _pluginLogger.Log(LoggingLevel.WARNING, $"Could not retrieve value for SettingType UseUniquePOSID: Message = {fe.Message}");
                 }
                 // The finalize request has its own builder and is validated as FINALIZE_PRE_AUTH.
                 var request = RequestHandler.CreateFinalizePreAuthRequest(finalizePreAuthRequest, _pluginLogger);
@@ -433,7 +433,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                 }
 
                 PublishProgressUpdate("Processing finalize pre-authorization response");
-                _pluginLogger.Log(LoggingLevel.Debug, "Raw response: " + rawResponse.Replace("\0", ""));
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Raw response: " + rawResponse.Replace("\0", ""));
                 var response = ResponseHandler.CreateResponse(rawResponse, new TransactionResponse(finalizePreAuthRequest), _pluginLogger, eam.GetSettingsService());
 
                 await SendPrintConfirmationIfNeeded(response);
@@ -447,8 +447,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in FinalizePreAuth: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.POSSystemFailure, "Could not finalize the pre-auth", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in FinalizePreAuth: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not finalize the pre-auth", ex);
             }
             finally
             {
@@ -461,7 +461,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         /// </summary>
         public Task<TransactionResponse> UpdatePreAuthAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "UpdatePreAuthAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "UpdatePreAuthAsync()");
             throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Update pre-authorization is not supported by Global Payments");
         }
 
@@ -470,7 +470,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         /// </summary>
         public Task<TransactionResponse> CancelPreAuthAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "CancelPreAuthAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "CancelPreAuthAsync()");
             throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Cancel pre-authorization is not supported by Global Payments");
         }
 
@@ -479,7 +479,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         /// </summary>
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
             try
             {
                 PublishProgressUpdate("Getting last transaction");
@@ -494,7 +494,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                     rawResponse = await eam.DAL.ReceiveSingleMessageAsync();
                 }
 
-                _pluginLogger.Log(LoggingLevel.Debug, "Raw response: " + rawResponse.Replace("\0", ""));
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Raw response: " + rawResponse.Replace("\0", ""));
                 // No request is available to seed the response, so an empty TransactionResponse is
                 // used. No print confirmation is sent even if receipts are returned.
                 var response = ResponseHandler.CreateResponse(rawResponse, new TransactionResponse(), _pluginLogger, eam.GetSettingsService());
@@ -510,8 +510,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastTransaction: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.POSSystemFailure, "Could not get last transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransaction: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
             finally
             {
@@ -524,7 +524,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         /// </summary>
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"Get last raw transaction exception: ");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Get last raw transaction exception: ");
             try
             {
                 PublishProgressUpdate("Getting last transaction");
@@ -548,8 +548,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastRawTransactionData: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.POSSystemFailure, "Could not get last raw transaction data", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionData: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
             finally
             {
@@ -559,7 +559,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
 
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"{nameof(PublishProgressUpdate)}(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"{nameof(PublishProgressUpdate)}(): Message={message}");
             // The message is always logged, even when nobody is subscribed to the event.
             ProgressUpdate?.Invoke(message);
         }
@@ -569,7 +569,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         /// </summary>
         public Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetXReportAsync()");
             throw new EFTException(EFTException.EFTErrorCode.NotSupported, "XReport method is not supported by Global Payments");
         }
 
@@ -578,7 +578,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         /// </summary>
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetZReportAsync()");
             try
             {
                 PublishProgressUpdate("Processing Z report");
@@ -596,13 +596,13 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                 // Nulls, carriage returns and line feeds are removed before parsing, which the
                 // transaction responses do not do, so the report parser sees one continuous line.
                 rawResponse = rawResponse.Replace("\0", "").Replace("\r", "").Replace("\n", "");
-                _pluginLogger.Log(LoggingLevel.Debug, $"Raw response: {rawResponse}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Raw response: {rawResponse}");
                 var response = ResponseHandler.CreateReportResponse(rawResponse, _pluginLogger, eam.GetSettingsService());
-                _pluginLogger.Log(LoggingLevel.Debug, $"MelveDex response: {response}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"MelveDex response: {response}");
 
                 // This assumes CreateReportResponse always sets Receipt; a null receipt would
                 // throw here, and the exception would be wrapped below.
-                _pluginLogger.Log(LoggingLevel.Info, $"Z-Report:\n{response.Receipt.GetReceiptText()}");
+                _pluginLogger.Log(LoggingLevel.INFO, $"Z-Report:\n{response.Receipt.GetReceiptText()}");
                 return response;
             }
             catch (EngineException)
@@ -611,8 +611,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in Z Report: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.POSSystemFailure, "Could not complete Z-report", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in Z Report: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", ex);
             }
             finally
             {
@@ -632,10 +632,10 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                 // Exactly one message is read as the acknowledgement. It is logged but not checked
                 // against IsValidResponse.
                 var confirmPrintResponse = await eam.DAL.ReceiveSingleMessageAsync();
-                _pluginLogger.Log(LoggingLevel.Debug, "Raw response: " + confirmPrintResponse.Replace("\0", ""));
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Raw response: " + confirmPrintResponse.Replace("\0", ""));
 
-                _pluginLogger.Log(LoggingLevel.Info, "\n" + lsResponse.MerchantReceipt.GetReceiptText());
-                _pluginLogger.Log(LoggingLevel.Info, "\n" + lsResponse.CustomerReceipt.GetReceiptText());
+                _pluginLogger.Log(LoggingLevel.INFO, "\n" + lsResponse.MerchantReceipt.GetReceiptText());
+                _pluginLogger.Log(LoggingLevel.INFO, "\n" + lsResponse.CustomerReceipt.GetReceiptText());
             }
         }
     }

@@ -113,7 +113,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                 }
                 catch 
                 {
-                    pluginLogger.Log(LoggingLevel.WARN, "Data from terminal was to short, data: " + item);
+                    pluginLogger.Log(LoggingLevel.WARNING, "Data from terminal was to short, data: " + item);
                 }
             }
 
@@ -121,8 +121,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
             {
                 // The merchant receipt is built with ReceiptType.customer and the customer receipt
                 // with ReceiptType.merchant.
-                lsResponse.MerchantReceipt = CreateReceipt(resultDataList, ReceiptType.customer, lsResponse.AmountBreakdown.CurrencyCode, ss);
-                lsResponse.CustomerReceipt = CreateReceipt(resultDataList, ReceiptType.merchant, lsResponse.AmountBreakdown.CurrencyCode, ss);
+                lsResponse.MerchantReceipt = CreateReceipt(resultDataList, ReceiptType.Merchant, lsResponse.AmountBreakdown.CurrencyCode, ss);
+                lsResponse.CustomerReceipt = CreateReceipt(resultDataList, ReceiptType.Customer, lsResponse.AmountBreakdown.CurrencyCode, ss);
             }
 
             return lsResponse;
@@ -168,7 +168,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                     }
                 }
 
-                response.Receipt = handler.ProcessReportReceipt(list, extraList, ReceiptType.scanReport);
+                response.Receipt = handler.ProcessReportReceipt(list, extraList, ReceiptType.ZReport);
 
                 return response;
             }
@@ -223,19 +223,19 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
             switch (value)
             {
                 case TransactionCardType.Debit:
-                    return TenderType.DEBIT;
+                    return TenderType.Debit;
                 case TransactionCardType.MasterCard:
-                    return TenderType.CREDIT;
+                    return TenderType.Credit;
                 case TransactionCardType.Cash:
-                    return TenderType.CASH;
+                    return TenderType.Cash;
                 case TransactionCardType.Visa:
-                    return TenderType.CREDIT;
+                    return TenderType.Credit;
                 case TransactionCardType.OtherCreditCard:
-                    return TenderType.CREDIT;
+                    return TenderType.Credit;
                 case TransactionCardType.GiftCard:
-                    return TenderType.GIFTCARD;
+                    return TenderType.GiftCard;
                 default:
-                    return TenderType.NONE;
+                    return TenderType.Unknown;
             }
         }
 
@@ -244,22 +244,22 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
             switch (value)
             {
                 case TransactionType.Purchase:
-                    return MelveDex.Domain.EFT.TransactionType.PURCHASE;
+                    return MelveDex.Domain.EFT.TransactionType.Purchase;
 
                 case TransactionType.PreAuth:
-                    return MelveDex.Domain.EFT.TransactionType.PREAUTH;
+                    return MelveDex.Domain.EFT.TransactionType.PreAuth;
 
                 case TransactionType.Refund:
-                    return MelveDex.Domain.EFT.TransactionType.REFUND;
+                    return MelveDex.Domain.EFT.TransactionType.Refund;
 
                 case TransactionType.Void:
-                    return MelveDex.Domain.EFT.TransactionType.VOID;
+                    return MelveDex.Domain.EFT.TransactionType.Void;
 
                 case TransactionType.Completion:
-                    return MelveDex.Domain.EFT.TransactionType.COMPLETION;
+                    return MelveDex.Domain.EFT.TransactionType.FinalizePreAuth;
 
                 default:
-                    return MelveDex.Domain.EFT.TransactionType.NONE;
+                    return MelveDex.Domain.EFT.TransactionType.Unknown;
             }
         }
 
@@ -272,37 +272,37 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
             switch (value)
             {
                 case TransactionStatus.Approved:
-                    return AuthorizationStatus.AUTHORIZED;
+                    return AuthorizationStatus.Approved;
 
                 case TransactionStatus.PartialApproved:
-                    return AuthorizationStatus.AUTHORIZED;
+                    return AuthorizationStatus.Approved;
 
                 case TransactionStatus.DeclinedByAcquirer:
-                    return AuthorizationStatus.DECLINED;
+                    return AuthorizationStatus.Declined;
 
                 case TransactionStatus.CancelledByUser:
-                    return AuthorizationStatus.CANCELLED;
+                    return AuthorizationStatus.Cancelled;
 
                 case TransactionStatus.TimedOutOnUserInput:
-                    return AuthorizationStatus.DECLINED;
+                    return AuthorizationStatus.Declined;
 
                 case TransactionStatus.TransactionNotCompleted:
-                    return AuthorizationStatus.DECLINED;
+                    return AuthorizationStatus.Declined;
 
                 case TransactionStatus.DeclinedByMerchant:
-                    return AuthorizationStatus.DECLINED;
+                    return AuthorizationStatus.Declined;
 
                 case TransactionStatus.RecordNotFound:
-                    return AuthorizationStatus.DECLINED;
+                    return AuthorizationStatus.Declined;
 
                 case TransactionStatus.TransactionAlreadyVoided:
-                    return AuthorizationStatus.DECLINED;
+                    return AuthorizationStatus.Declined;
 
                 case TransactionStatus.InvalidECRParameter:
-                    return AuthorizationStatus.DECLINED;
+                    return AuthorizationStatus.Declined;
 
                 default:
-                    return AuthorizationStatus.FAILED;
+                    return AuthorizationStatus.TerminalOffline;
             }
         }
 

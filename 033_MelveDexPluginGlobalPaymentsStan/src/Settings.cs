@@ -23,15 +23,15 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         {
             // The verifier always returns false, so this value cannot pass validation; the
             // description is meant to be read-only text.
-            settingsService.AddSetting(new Setting(SettingType.PluginDiscription, "Plugin Description",
+            settingsService.AddSetting(new Setting(SettingType.Description, "Plugin Description",
                 "GlobalPayments is connected with a TCP/IP connection that uses IP and port of the device." +
                 "The Terminal is the server and MelveDex is the client in the TCP/IP communication",
                 DataType.String, (value) => false, true, false, true)
                 );
 
             // Fixed release date, marked required and read-only.
-            settingsService.AddSetting(new Setting(SettingType.ReleaseDate, "Release date",
-             new DateTime(2019, 5, 28), DataType.DateTime, SettingsService.ValidateDate, true, false, true)
+            settingsService.AddSetting(new Setting(SettingType.Released, "Release date",
+             new DateTime(2019, 5, 28), DataType.Date, SettingsService.ValidateDate, true, false, true)
              );
 
             // Default IP is the loopback address; the terminal acts as the TCP server and this
@@ -46,14 +46,14 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
 
             // This setting accepts any value and is optional. EFT reads it before each purchase,
             // refund, pre-auth and finalize.
-            settingsService.AddSetting(new Setting(SettingType.UsePOSTxnId, "Use Unique Id for transaction requests",
-             false, DataType.Boolean, (value) => true, false, false, false)
+            settingsService.AddSetting(new Setting(SettingType.UseUniquePOSID, "Use Unique Id for transaction requests",
+             false, DataType.Bool, (value) => true, false, false, false)
             );
 
             // Receipt width in characters, 40 by default, checked only as an integer.
-            settingsService.AddSetting(new Setting { Key = SettingType.LineWidth, Description = "Receipt line width", DefaultValue = 40, Type = DataType.Int, VerifyValue = SettingsService.ValidateInt, Required = true, SensitiveData = false, IsReadOnly = false });
+            settingsService.AddSetting(new Setting { Key = SettingType.ReceiptLineWidth, Description = "Receipt line width", DefaultValue = 40, Type = DataType.Int, VerifyValue = SettingsService.ValidateInt, Required = true, SensitiveData = false, IsReadOnly = false });
 
-            settingsService.AddSetting(new Setting { Key = SettingType.ReceiptLanguage, Description = "Merchant receipt language (English=\"EN\", French=\"FR\")", DefaultValue = "EN", Type = DataType.String, VerifyValue = ValidateReceiptLanguage, Required = true, SensitiveData = false, IsReadOnly = false });
+            settingsService.AddSetting(new Setting { Key = SettingType.Language, Description = "Merchant receipt language (English=\"EN\", French=\"FR\")", DefaultValue = "EN", Type = DataType.String, VerifyValue = ValidateReceiptLanguage, Required = true, SensitiveData = false, IsReadOnly = false });
 
             return settingsService;
         }

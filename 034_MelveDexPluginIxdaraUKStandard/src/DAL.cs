@@ -17,11 +17,11 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         private readonly PluginLogger _pluginLogger;
         private readonly ISettingsService settingsService;
 
-        private string IPAddress => settingsService.GetValueString(SettingType.IxdaraPinPadVCCIPV4);
-        private int MainPort => settingsService.GetValueInt(SettingType.IxdaraPinPadVCCMainPort);
-        private int MessagePort => settingsService.GetValueInt(SettingType.IxdaraPinPadVCCMessagePort);
-        private int DelayInMilliseconds => settingsService.GetValueInt(SettingType.DelayBetweenAPICalls);
-        private int Timeout => settingsService.GetValueInt(SettingType.EftDefaultTimeout);
+        private string IPAddress => settingsService.GetValueString(SettingType.IPAddress);
+        private int MainPort => settingsService.GetValueInt(SettingType.MainPort);
+        private int MessagePort => settingsService.GetValueInt(SettingType.SecondaryPort);
+        private int DelayInMilliseconds => settingsService.GetValueInt(SettingType.DelayValue);
+        private int Timeout => settingsService.GetValueInt(SettingType.TimeoutValue);
 
         public bool IsMainConnected => client != null && client.Connected;
         public bool IsStatusConnected => status != null && status.Connected;
@@ -39,7 +39,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
         public async Task Connect()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "Message port: " + (status != null && status.Connected == false ? "not connected" : "Already connected"));
+            _pluginLogger.Log(LoggingLevel.INFO, "Message port: " + (status != null && status.Connected == false ? "not connected" : "Already connected"));
             if (!IsStatusConnected)
             {
                 try
@@ -56,7 +56,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 }
             }
 
-            _pluginLogger.Log(LoggingLevel.Info, "Client port: " + (client != null && client.Connected == false ? "not connected" : "Already connected"));
+            _pluginLogger.Log(LoggingLevel.INFO, "Client port: " + (client != null && client.Connected == false ? "not connected" : "Already connected"));
             // Status is connected before main, so if the message port is unreachable no command
             // connection is opened.
             if (!IsMainConnected)

@@ -59,13 +59,13 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             // The DAL is built here, but the Dal property can also build it lazily; most methods
             // use the field directly, which is set only by this constructor.
             dal = new DAL(settingsService, PluginLogger);
-            connectionStatus = ConnectionStatus.Unknown;
+            connectionStatus = ConnectionStatus.UnInitialised;
         }
 
         public async Task InitAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "InitAsync()");
-            PluginLogger.Log(LoggingLevel.Information, "Plugin: Ixdara UK");
+            PluginLogger.Log(LoggingLevel.INFO, "InitAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "Plugin: Ixdara UK");
 
             try
             {
@@ -77,45 +77,45 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             }
             catch (EngineException ex)
             {
-                PluginLogger.Log(LoggingLevel.Error, ex.Message);
+                PluginLogger.Log(LoggingLevel.ERROR, ex.Message);
             }
             catch (Exception ex)
             {
-                PluginLogger.Log(LoggingLevel.Error, ex.Message);
+                PluginLogger.Log(LoggingLevel.ERROR, ex.Message);
             }
         }
 
         public async Task TerminateAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "TerminateAsync()");
-            PluginLogger.Log(LoggingLevel.Verbose, $"Connection status is '{ConnectionStatus.Disconnected}'");
+            PluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
+            PluginLogger.Log(LoggingLevel.TRACE, $"Connection status is '{ConnectionStatus.Inactive}'");
 
             try
             {
                 // The status is set to Disconnected only if Close does not throw; otherwise the
                 // error is logged and the old status stays.
                 await Close();
-                UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Disconnected);
+                UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
             }
             catch (EngineException ex)
             {
-                PluginLogger.Log(LoggingLevel.Error, ex.Message);
+                PluginLogger.Log(LoggingLevel.ERROR, ex.Message);
             }
             catch (Exception ex)
             {
-                PluginLogger.Log(LoggingLevel.Error, ex.Message);
+                PluginLogger.Log(LoggingLevel.ERROR, ex.Message);
             }
         }
 
         public async Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetConnectionStatusAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
 
             // The field is read on a thread-pool thread without locking, so the value may lag a
             // concurrent update.
             return await Task.Run(() =>
             {
-                PluginLogger.Log(LoggingLevel.Debug, "Connection status: " + connectionStatus.ToString());
+                PluginLogger.Log(LoggingLevel.DEBUG, "Connection status: " + connectionStatus.ToString());
 
                 return connectionStatus;
             });
@@ -128,7 +128,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // The status becomes Connected only after the DAL connect finishes without
                 // throwing.
                 await dal.Connect();
-                UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Connected);
+                UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Active);
             }
             catch (Exception e)
             {
@@ -137,10 +137,10 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // EAException.
                 if (ResponseHandler.IsInactive(e))
                 {
-                    UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Disconnected);
+                    UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
                 }
-                PluginLogger.Log(LoggingLevel.Error, "Failed to connect: " + e.Message);
-                throw new EAException(EAException.EAErrorCode.ErrorWhileConnecting, "Could not establish connection with the terminal", e);
+                PluginLogger.Log(LoggingLevel.ERROR, "Failed to connect: " + e.Message);
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal", e);
             }
         }
 
@@ -151,7 +151,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
         internal async Task<StatusCodes> Ping()
         {
-            PluginLogger.Log(LoggingLevel.Information, "Ping()");
+            PluginLogger.Log(LoggingLevel.INFO, "Ping()");
 
             try
             {
@@ -159,13 +159,13 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // EFTException goes through the catch below like any other failure.
                 if (!dal.IsStatusConnected)
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.NoActiveSession, "No active session");
+                    throw new EFTException(EFTException.EFTErrorCode.NoSession, "No active session");
                 }
 
                 string reason;
                 StatusCodes status;
                 status = ResponseHandler.ParseStatusCode(await dal.GetStatus(), out reason);
-                PluginLogger.Log(LoggingLevel.Verbose, $"Ping: {status} - {reason}");
+                PluginLogger.Log(LoggingLevel.TRACE, $"Ping: {status} - {reason}");
 
                 ResponseHandler.CheckStatusForError(status, PluginLogger);
 
@@ -177,10 +177,10 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                     // The two settings are read under swapped-looking names: the password setting
                     // is passed as the pairing code and the pairing code setting as the secret.
                     // PollStatus reads them the same way, so change both together.
-                    string pairingCode = settingsService.GetValueString(SettingType.OPI_PasswordPassword);
-                    string secret = settingsService.GetValueString(SettingType.OPI_PairPairingCode);
+                    string pairingCode = settingsService.GetValueString(SettingType.UserName);
+                    string secret = settingsService.GetValueString(SettingType.Password);
 
-                    PluginLogger.Log(LoggingLevel.Information, "Performing Login for user " + pairingCode);
+                    PluginLogger.Log(LoggingLevel.INFO, "Performing Login for user " + pairingCode);
                     await dal.Send(RequestHandler.CreatePairRequest(pairingCode, secret));
 
                     status = ResponseHandler.ParseStatusCode(await dal.GetStatus(), out reason);
@@ -190,20 +190,20 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
                 // The wait length comes from the MISC_PreFoundTone setting in milliseconds and
                 // blocks the calling thread; with 0 there is no pause.
-                System.Threading.Thread.Sleep(settingsService.GetValueInt(SettingType.MISC_PreFoundTone)); // allows the plugin sometime to process the received message
+                System.Threading.Thread.Sleep(settingsService.GetValueInt(SettingType.DelayValue)); // allows the plugin sometime to process the received message
 
                 // At most two reconnect requests are made here; if the server connection still
                 // fails, that status is returned to the caller instead of throwing.
                 if (status == StatusCodes.ServerConnectionFailed)
                 {
-                    PluginLogger.Log(LoggingLevel.Information, "Server connection failed, request sent to reconnect to server");
+                    PluginLogger.Log(LoggingLevel.INFO, "Server connection failed, request sent to reconnect to server");
                     await dal.Send(RequestHandler.CreateContinueTransactionRequest(ActionIds.ReconnectToServer));
 
                     status = ResponseHandler.ParseStatusCode(await dal.GetStatus(), out reason);
 
                     if (status == StatusCodes.ServerConnectionFailed)
                     {
-                        PluginLogger.Log(LoggingLevel.Information, "Server connection failed, request sent to reconnect to server");
+                        PluginLogger.Log(LoggingLevel.INFO, "Server connection failed, request sent to reconnect to server");
                         await dal.Send(RequestHandler.CreateContinueTransactionRequest(ActionIds.ReconnectToServer));
 
                         status = ResponseHandler.ParseStatusCode(await dal.GetStatus(), out reason);
@@ -217,7 +217,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // Disconnected. The original exception is always rethrown unchanged.
                 if (ResponseHandler.IsInactive(ex))
                 {
-                    UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Disconnected);
+                    UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
                 }
 
                 throw;
@@ -238,13 +238,13 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                     ConnectionStatusChanged(status);
                 }
 
-                PluginLogger.Log(LoggingLevel.Verbose, "Connection status updated to:" + status.ToString());
+                PluginLogger.Log(LoggingLevel.TRACE, "Connection status updated to:" + status.ToString());
             }
         }
 
         public ISettingsService GetSettingsService()
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetSettings()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetSettings()");
             return settingsService;
         }
 
@@ -255,20 +255,20 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
         public IEFT GetEFT()
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetEFT()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetEFT()");
             return new EFT(this, PluginLogger);
         }
 
         public IPrinterService GetPrinterService()
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetPrinterService()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetPrinterService()");
 
             return new PrinterService(this, PluginLogger);
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetPluginFeaturesAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetPluginFeaturesAsync()");
 
             return await InterfaceService.GetTypesAsync(this);
         }
@@ -279,7 +279,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         /// </summary>
         public async Task<bool> PairDeviceAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "PairDeviceAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "PairDeviceAsync()");
 
             try
             {
@@ -294,15 +294,15 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             }
             catch (EngineException ex)
             {
-                PluginLogger.Log(LoggingLevel.Error, ex.Message);
+                PluginLogger.Log(LoggingLevel.ERROR, ex.Message);
                 // EngineException subtypes are passed on as they are; any other error is wrapped
                 // as InvalidPairResult.
                 throw;
             }
             catch (Exception ex)
             {
-                PluginLogger.Log(LoggingLevel.Error, ex.Message);
-                throw new EAException(EAException.EAErrorCode.InvalidPairResult, "Could not pair with the terminal", ex);
+                PluginLogger.Log(LoggingLevel.ERROR, ex.Message);
+                throw new EAException(EAException.EAErrorCode.PairingError, "Could not pair with the terminal", ex);
             }
             finally
             {
@@ -312,7 +312,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
         public async Task<bool> UnpairDeviceAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "UnpairDeviceAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "UnpairDeviceAsync()");
 
             try
             {
@@ -326,7 +326,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // status read here is used as is.
                 if (statusCode == StatusCodes.Ready)
                 {
-                    PluginLogger.Log(LoggingLevel.Information, "Performing Logout");
+                    PluginLogger.Log(LoggingLevel.INFO, "Performing Logout");
                     await dal.Send(RequestHandler.CreateUnPairRequest());
 
                     statusCode = ResponseHandler.ParseStatusCode(await dal.GetStatus(), out reason);
@@ -337,7 +337,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
                 if (statusCode == StatusCodes.ServerConnectionFailed)
                 {
-                    PluginLogger.Log(LoggingLevel.Information, "Server connection failed, request sent to reconnect to server");
+                    PluginLogger.Log(LoggingLevel.INFO, "Server connection failed, request sent to reconnect to server");
                     await dal.Send(RequestHandler.CreateContinueTransactionRequest(ActionIds.ReconnectToServer));
 
                     statusCode = ResponseHandler.ParseStatusCode(await dal.GetStatus(), out reason);
@@ -350,13 +350,13 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             }
             catch (EngineException ex)
             {
-                PluginLogger.Log(LoggingLevel.Error, ex.Message);
+                PluginLogger.Log(LoggingLevel.ERROR, ex.Message);
                 throw;
             }
             catch (Exception ex)
             {
-                PluginLogger.Log(LoggingLevel.Error, ex.Message);
-                throw new EAException(EAException.EAErrorCode.InvalidPairResult, "Could not unpair the terminal", ex);
+                PluginLogger.Log(LoggingLevel.ERROR, ex.Message);
+                throw new EAException(EAException.EAErrorCode.PairingError, "Could not unpair the terminal", ex);
             }
             finally
             {
@@ -366,7 +366,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
         public async Task<bool> IsPairedAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "IsPaired()");
+            PluginLogger.Log(LoggingLevel.INFO, "IsPaired()");
 
             try
             {
@@ -383,13 +383,13 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             }
             catch (EngineException ex)
             {
-                PluginLogger.Log(LoggingLevel.Error, ex.Message);
+                PluginLogger.Log(LoggingLevel.ERROR, ex.Message);
                 throw;
             }
             catch (Exception ex)
             {
-                PluginLogger.Log(LoggingLevel.Error, ex.Message);
-                throw new EAException(EAException.EAErrorCode.InvalidPairResult, "Could not get pair status", ex);
+                PluginLogger.Log(LoggingLevel.ERROR, ex.Message);
+                throw new EAException(EAException.EAErrorCode.PairingError, "Could not get pair status", ex);
             }
             finally
             {
@@ -402,7 +402,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         /// </summary>
         private async Task<StatusCodes> PollStatus()
         {
-            PluginLogger.Log(LoggingLevel.Information, "PollStatus");
+            PluginLogger.Log(LoggingLevel.INFO, "PollStatus");
 
             string reason;
             int reconnectCounter = 0;
@@ -414,7 +414,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // ends on Ready or one of the early returns, so a terminal that stays in another
                 // state keeps this loop running.
                 statusCode = ResponseHandler.ParseStatusCode(await dal.GetStatus(), out reason);
-                PluginLogger.Log(LoggingLevel.Verbose, $"Ping: {statusCode} - {reason}");
+                PluginLogger.Log(LoggingLevel.TRACE, $"Ping: {statusCode} - {reason}");
                 ResponseHandler.CheckStatusForError(statusCode, PluginLogger);
 
                 string pairingCode, secret;
@@ -429,15 +429,15 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                             return statusCode;
                         }
 
-                        pairingCode = settingsService.GetValueString(SettingType.OPI_PasswordPassword);
-                        secret = settingsService.GetValueString(SettingType.OPI_PairPairingCode);
+                        pairingCode = settingsService.GetValueString(SettingType.UserName);
+                        secret = settingsService.GetValueString(SettingType.Password);
 
-                        PluginLogger.Log(LoggingLevel.Information, "Performing Login for user " + pairingCode);
+                        PluginLogger.Log(LoggingLevel.INFO, "Performing Login for user " + pairingCode);
                         await dal.Send(RequestHandler.CreatePairRequest(pairingCode, secret));
                         break;
                     case StatusCodes.UnexpectedLogin:
-                        PluginLogger.Log(LoggingLevel.Information, "Unexpected login, request administration confirmation");
-                        await dal.Send(RequestHandler.CreateAdminConfirmationRequest(ActionIds.ReplaceAccount, settingsService.GetValueString(SettingType.MISC_PasswordValue)));
+                        PluginLogger.Log(LoggingLevel.INFO, "Unexpected login, request administration confirmation");
+                        await dal.Send(RequestHandler.CreateAdminConfirmationRequest(ActionIds.ReplaceAccount, settingsService.GetValueString(SettingType.AdminKey)));
 
                         // A second UnexpectedLogin right after the admin confirmation is returned
                         // to the caller rather than retried, so a rejected confirmation does not
@@ -451,7 +451,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
                         break;
                     case StatusCodes.ServerConnectionFailed:
-                        PluginLogger.Log(LoggingLevel.Information, "Server connection failed, request sent to reconnect to server");
+                        PluginLogger.Log(LoggingLevel.INFO, "Server connection failed, request sent to reconnect to server");
                         await dal.Send(RequestHandler.CreateContinueTransactionRequest(ActionIds.ReconnectToServer));
                         reconnectCounter++;
                         break;

@@ -57,7 +57,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 printerService = new PrinterService(eam, _pluginLogger);
             }
             else
-                throw new EAException(EAException.EAErrorCode.DEVICE_MANAGER_INVALID, "Unknown EA management");
+                throw new EAException(EAException.EAErrorCode.UnknownEAManagementType, "Unknown EA management");
         }
 
         #endregion
@@ -67,7 +67,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         /// <inheritdoc />
         public async Task<SessionResponse> StartSessionAsync(string transactionId)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "StartSessionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "StartSessionAsync()");
 
             try
             {
@@ -75,24 +75,24 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // thrown.
                 await eam.Connect();
 
-                return SessionResponse.SUCCESS;
+                return SessionResponse.Success;
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "StartSession Error: " + ex.Message);
-                return SessionResponse.SESSION_FAILED;
+                _pluginLogger.Log(LoggingLevel.ERROR, "StartSession Error: " + ex.Message);
+                return SessionResponse.StartingSessionUnsuccessful;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "StartSession Error: " + ex.Message);
-                return SessionResponse.SESSION_FAILED;
+                _pluginLogger.Log(LoggingLevel.ERROR, "StartSession Error: " + ex.Message);
+                return SessionResponse.StartingSessionUnsuccessful;
             }
         }
 
         /// <inheritdoc />
         public async Task<SessionResponse> FinishSessionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "FinishSessionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "FinishSessionAsync()");
 
             try
             {
@@ -102,26 +102,26 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 SessionType = TransactionType.Unknown;
                 SessionRequest = new BaseRequest();
 
-                return await Task.Run(() => SessionResponse.SUCCESS);
+                return await Task.Run(() => SessionResponse.Success);
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "FinishSession Error: " + ex.Message);
-                return await Task.Run(() => SessionResponse.SESSION_NOT_FINISHED);
+                _pluginLogger.Log(LoggingLevel.ERROR, "FinishSession Error: " + ex.Message);
+                return await Task.Run(() => SessionResponse.FinishSessionUnsuccessful);
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "FinishSession Error: " + ex.Message);
-                return await Task.Run(() => SessionResponse.SESSION_NOT_FINISHED);
+                _pluginLogger.Log(LoggingLevel.ERROR, "FinishSession Error: " + ex.Message);
+                return await Task.Run(() => SessionResponse.FinishSessionUnsuccessful);
             }
         }
 
         /// <inheritdoc />
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
 
-            _pluginLogger.Log(LoggingLevel.Debug, purchaseRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, purchaseRequest.ToString());
 
             try
             {
@@ -138,7 +138,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // flow fails part way.
                 storeService.SaveTransactionType(TransactionType.Purchase);
 
-                var requestString = RequestHandler.CreatePurchaseRequest(purchaseRequest, eam.GetSettingsService().GetValueInt(SettingType.display_line_length), _pluginLogger);
+                var requestString = RequestHandler.CreatePurchaseRequest(purchaseRequest, eam.GetSettingsService().GetValueInt(SettingType.TokenType), _pluginLogger);
 
                 // Send purchase request and poll for status updates until: 1) card is submitted, 2) end of status flow is reached
                 await eam.dal.Send(requestString);
@@ -157,25 +157,25 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // An inactive-terminal error marks the device unavailable. It is then rethrown
                 // unchanged, so callers still see the EngineException type.
                 if (ResponseHandler.IsInactive(ex))
-                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.UNAVAILABLE);
+                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Purchase Error: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Purchase Error: " + ex.Message);
                 // Every other failure is wrapped as TRANSACTION_FAILED, with the original kept as
                 // the inner exception.
-                throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_FAILED, "Could not complete the purchase", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
         }
 
         /// <inheritdoc />
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
 
-            _pluginLogger.Log(LoggingLevel.Debug, refundRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, refundRequest.ToString());
 
             try
             {
@@ -189,7 +189,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 var storeService = new Communication.StoreService(eam.keyValueStoreService);
                 storeService.SaveTransactionType(TransactionType.Refund);
 
-                var requestString = RequestHandler.CreateRefundRequest(refundRequest, eam.GetSettingsService().GetValueInt(SettingType.display_line_length), _pluginLogger);
+                var requestString = RequestHandler.CreateRefundRequest(refundRequest, eam.GetSettingsService().GetValueInt(SettingType.TokenType), _pluginLogger);
 
                 // Send transaction request and poll for status updates until: 1) card is submitted, 2) end of status flow is reached
                 await eam.dal.Send(requestString);
@@ -202,33 +202,33 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             catch (EngineException ex)
             {
                 if (ResponseHandler.IsInactive(ex))
-                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.UNAVAILABLE);
+                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Refund Error: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_FAILED, "Could not complete the refund", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Refund Error: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
         }
 
         /// <inheritdoc />
         public Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
 
-            _pluginLogger.Log(LoggingLevel.Warning, "Void is not supported in this plugin");
+            _pluginLogger.Log(LoggingLevel.WARNING, "Void is not supported in this plugin");
 
             // This throws synchronously instead of returning a faulted task. The
             // IsVoidHandledAsRefund flag below reports that voids go through refunds instead.
-            throw new EFTException(EFTException.EFTErrorCode.FUNCTION_UNSUPPORTED, "Void is not supported by Ixdara UK, contact Ixdara for further information");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Void is not supported by Ixdara UK, contact Ixdara for further information");
         }
 
         /// <inheritdoc />
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
 
             try
             {
@@ -264,11 +264,11 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 await eam.dal.Close();
 
                 // Delay seems to be required between closing the receipt connection and creating a new connection for the transaction
-                await Task.Delay(eam.settingsService.GetValueInt(SettingType.between_transaction_connection_wait_ms));
+                await Task.Delay(eam.settingsService.GetValueInt(SettingType.DelayValue));
 
                 var merchantReceipt = (Receipt)await GetReceiptOrReport(ReceiptType.Merchant);
                 var transactionResponse = ResponseHandler.ProcessTransactionResponse(response,
-                                                                                     eam.keyValueStoreService.GetString(SettingType.terminal_id.ToString(), ""),
+                                                                                     eam.keyValueStoreService.GetString(SettingType.TerminalID.ToString(), ""),
                                                                                      merchantReceipt,
                                                                                      customerReceipt,
                                                                                      eam.keyValueStoreService, _pluginLogger, null);
@@ -283,14 +283,14 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             catch (EngineException ex)
             {
                 if (ResponseHandler.IsInactive(ex))
-                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.UNAVAILABLE);
+                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "GetLastTransaction Error: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_FAILED, "Could not get last transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "GetLastTransaction Error: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
             finally
             {
@@ -304,7 +304,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         /// <inheritdoc />
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -331,14 +331,14 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             catch (EngineException ex)
             {
                 if (ResponseHandler.IsInactive(ex))
-                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.UNAVAILABLE);
+                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "GetTransactionRaw Error: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_FAILED, "Could not get last raw transaction data", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "GetTransactionRaw Error: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
             finally
             {
@@ -353,7 +353,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         /// <inheritdoc />
         public async Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetXReportAsync()");
 
             try
             {
@@ -362,7 +362,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
                 // Any open connection is closed before the report fetch opens a fresh one.
                 await eam.dal.Close();
-                var xReport = (ReportResponse)await GetReceiptOrReport(ReceiptType.BalanceReport);
+                var xReport = (ReportResponse)await GetReceiptOrReport(ReceiptType.XReport);
 
                 // A null result, meaning no report data came back, is turned into an empty report
                 // rather than null.
@@ -379,9 +379,9 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "XReport Error: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "XReport Error: " + ex.Message);
                 // The original exception is not attached here. Only the log keeps its message.
-                throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_FAILED, "Could not complete X-report");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report");
             }
             finally
             {
@@ -392,7 +392,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         /// <inheritdoc />
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetZReportAsync()");
 
             try
             {
@@ -407,7 +407,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 await eam.dal.Close();
                 // Same connection gap as GetLastTransactionAsync, before the report request opens
                 // a new connection.
-                await Task.Delay(eam.settingsService.GetValueInt(SettingType.between_transaction_connection_wait_ms));
+                await Task.Delay(eam.settingsService.GetValueInt(SettingType.DelayValue));
 
                 var zReport = (ReportResponse)await GetReceiptOrReport(ReceiptType.ZReport);
 
@@ -422,8 +422,8 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "ZReport Error: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_FAILED, "Could not complete Z-report");
+                _pluginLogger.Log(LoggingLevel.ERROR, "ZReport Error: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report");
             }
             finally
             {
@@ -438,7 +438,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         /// <inheritdoc />
         public async Task<TransactionResponse> VerifyAsync(List<Verification> verifications, TransactionIdentification ids)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "VerifyAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VerifyAsync()");
 
             TransactionResponse transactionResponse = null;
 
@@ -452,33 +452,33 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                         transactionResponse = await VerifySignatureAsync(Core.VerificationService.ParseBoolean(verification.Value));
                     else if (verification.VerificationType == VerificationType.VoiceAuthentication)
                         transactionResponse = await ConfirmVoiceAuthenticationAsync(verification.Value.ToString());
-                    else if (verification.VerificationType == VerificationType.AuthorisationCode)
+                    else if (verification.VerificationType == VerificationType.AuthCode)
                         transactionResponse = await VerifyAuthCodeAsync(Core.VerificationService.ParseBoolean(verification.Value));
                     else if (verification.VerificationType == VerificationType.CashbackAmount)
                         transactionResponse = await ConfirmAmountAsync(new AmountBreakdown { CashbackAmount = Core.VerificationService.ParseDecimal(verification.Value) });
-                    else if (verification.VerificationType == VerificationType.CustomerReceipt)
-                        transactionResponse = await VerifyReceiptPrintingAsync(Core.VerificationService.ParseBoolean(verification.Value), VerificationType.CustomerReceipt);
-                    else if (verification.VerificationType == VerificationType.MerchantReceipt)
-                        transactionResponse = await VerifyReceiptPrintingAsync(Core.VerificationService.ParseBoolean(verification.Value), VerificationType.MerchantReceipt);
+                    else if (verification.VerificationType == VerificationType.PrintReceipt)
+                        transactionResponse = await VerifyReceiptPrintingAsync(Core.VerificationService.ParseBoolean(verification.Value), VerificationType.PrintReceipt);
+                    else if (verification.VerificationType == VerificationType.OutOfPaper)
+                        transactionResponse = await VerifyReceiptPrintingAsync(Core.VerificationService.ParseBoolean(verification.Value), VerificationType.OutOfPaper);
                     else
-                        throw new EFTException(EFTException.EFTErrorCode.FUNCTION_UNSUPPORTED, $"VerificationType: {verification.VerificationType} is not supported in Ixdara UK");
+                        throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"VerificationType: {verification.VerificationType} is not supported in Ixdara UK");
                 }
                 return transactionResponse;
             }
             catch (EngineException ex)
             {
                 if (ResponseHandler.IsInactive(ex))
-                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.UNAVAILABLE);
+                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Verification Error: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Verification Error: " + ex.Message);
 
                 // Unsupported-type and other failures end up as TRANSACTION_FAILED here, without
                 // the inner exception.
-                throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_FAILED, "Could not complete the verification");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the verification");
             }
         }
         #endregion
@@ -487,7 +487,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
         public async Task<TransactionResponse> VerifySignatureAsync(bool signatureConfirmation)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "VerifySignatureAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VerifySignatureAsync()");
 
             try
             {
@@ -503,15 +503,15 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             catch (EngineException ex)
             {
                 if (ResponseHandler.IsInactive(ex))
-                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.UNAVAILABLE);
+                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Signature verification Error: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Signature verification Error: " + ex.Message);
 
-                throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_FAILED, "Could not verify the signature");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not verify the signature");
             }
         }
 
@@ -521,7 +521,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
         public async Task<TransactionResponse> ConfirmVoiceAuthenticationAsync(string authorisationNumber)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "ConfirmVoiceAuthenticationAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "ConfirmVoiceAuthenticationAsync()");
 
             try
             {
@@ -559,15 +559,15 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             catch (EngineException ex)
             {
                 if (ResponseHandler.IsInactive(ex))
-                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.UNAVAILABLE);
+                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Voice verification Error: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Voice verification Error: " + ex.Message);
 
-                throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_FAILED, "Could not complete voice authentication");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete voice authentication");
             }
         }
 
@@ -577,7 +577,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
         public async Task<TransactionResponse> ConfirmAmountAsync(AmountBreakdown amountBreakdown)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "ConfirmAmountAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "ConfirmAmountAsync()");
 
             try
             {
@@ -603,21 +603,21 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             catch (EngineException ex)
             {
                 if (ResponseHandler.IsInactive(ex))
-                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.UNAVAILABLE);
+                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Confirm Cashback Error: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Confirm Cashback Error: " + ex.Message);
 
-                throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_FAILED, "Could not confirm the amount");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not confirm the amount");
             }
         }
 
         public async Task<TransactionResponse> VerifyAuthCodeAsync(bool authCodeConfirmation)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "VerifyAuthCodeAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VerifyAuthCodeAsync()");
 
             try
             {
@@ -633,15 +633,15 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             catch (EngineException ex)
             {
                 if (ResponseHandler.IsInactive(ex))
-                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.UNAVAILABLE);
+                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Signature verification Error: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Signature verification Error: " + ex.Message);
 
-                throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_FAILED, "Could not verify the signature");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not verify the signature");
             }
         }
 
@@ -651,7 +651,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
         private async Task<TransactionResponse> VerifyReceiptPrintingAsync(bool printConfirm, VerificationType verificationType)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "VerifyReceiptPrintingAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VerifyReceiptPrintingAsync()");
 
             try
             {
@@ -659,7 +659,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
                 // For the customer receipt the flag chooses printed or not printed. For a merchant
                 // receipt the flag is ignored and a reprint is always requested.
-                if (verificationType == VerificationType.CustomerReceipt)
+                if (verificationType == VerificationType.PrintReceipt)
                 {
                     ActionIds signatureConfirmationActionId = (printConfirm) ? ActionIds.CustomerReceiptPrinted : ActionIds.CustomerReceiptNotPrinted;
                     await eam.dal.Send(RequestHandler.CreateContinueTransactionRequest(signatureConfirmationActionId));
@@ -673,15 +673,15 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             catch (EngineException ex)
             {
                 if (ResponseHandler.IsInactive(ex))
-                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.UNAVAILABLE);
+                    eam.UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Verify Receipt Printing Error: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Verify Receipt Printing Error: " + ex.Message);
 
-                throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_FAILED, "Could not complete the verification");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the verification");
             }
         }
 
@@ -728,12 +728,12 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // not the stop code.
                 if (statusCode == StatusCodes.MerchantReceipt || statusCode == StatusCodes.CustomerReceipt)
                 {
-                    receipt = ResponseHandler.ProcessReceipt(type, response, eam.settingsService.GetValueInt(SettingType.receipt_line_length), out TransactionId, _pluginLogger);
+                    receipt = ResponseHandler.ProcessReceipt(type, response, eam.settingsService.GetValueInt(SettingType.ReceiptLineWidth), out TransactionId, _pluginLogger);
                 }
 
                 if (statusCode == StatusCodes.ReportReceipt)
                 {
-                    receipt = ResponseHandler.ProcessReportResponse(type, response, eam.settingsService.GetValueInt(SettingType.receipt_line_length), _pluginLogger);
+                    receipt = ResponseHandler.ProcessReportResponse(type, response, eam.settingsService.GetValueInt(SettingType.ReceiptLineWidth), _pluginLogger);
                 }
 
                 // Ready means no receipt is available. The loop only gives up on that when
@@ -741,7 +741,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // code.
                 if (statusCode == StatusCodes.Ready) // No receipt available
                 {
-                    if (eam.settingsService.GetValueBool(SettingType.isTransactionConfirmRequired))
+                    if (eam.settingsService.GetValueBool(SettingType.PrinterOnTerminal))
                         break;
                 }
             }
@@ -763,7 +763,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         /// </summary>
         private async Task<TransactionResponse> PollStatus()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PollStatus");
+            _pluginLogger.Log(LoggingLevel.INFO, "PollStatus");
 
             // This first status read is only checked for an immediate receipt-required prompt. The
             // loop then reads status again.
@@ -780,7 +780,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             bool retry = true;
 
             // Handle confirmation that receipt is required on immediate complete transactions
-            if (ResponseHandler.ParseStatusCode(initialStatus, out progressUpdate) == StatusCodes.CustomerReceiptRequired && eam.settingsService.GetValueBool(SettingType.isTransactionConfirmRequired))
+            if (ResponseHandler.ParseStatusCode(initialStatus, out progressUpdate) == StatusCodes.CustomerReceiptRequired && eam.settingsService.GetValueBool(SettingType.PrinterOnTerminal))
             {
                 return ResponseHandler.CreateVerifyReceiptResponse(_pluginLogger);
             }
@@ -797,10 +797,10 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                     // On a first connection timeout the terminal is sent Cancel and status is read
                     // again. Any other EngineException, or a second timeout, is rethrown.
                     if (ex is EAException eaex)
-                        if (eaex.ErrorCode == EAException.EAErrorCode.CONNECTION_TIMEOUT && retry)
+                        if (eaex.ErrorCode == EAException.EAErrorCode.ConnectionTimeout && retry)
                         {
                             var msg = "Connection lost, attempting to recover";
-                            _pluginLogger.Log(LoggingLevel.Error, msg);
+                            _pluginLogger.Log(LoggingLevel.ERROR, msg);
 
                             PublishProgressUpdate(msg);
 
@@ -850,7 +850,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                             statusCode = ResponseHandler.ParseStatusCode(newStatus, out progressUpdate);
                             if (statusCode == StatusCodes.CustomerReceipt)
                             {
-                                customerReceipt = ResponseHandler.ProcessReceipt(ReceiptType.Customer, newStatus, eam.settingsService.GetValueInt(SettingType.receipt_line_length), out transactionId, _pluginLogger);
+                                customerReceipt = ResponseHandler.ProcessReceipt(ReceiptType.Customer, newStatus, eam.settingsService.GetValueInt(SettingType.ReceiptLineWidth), out transactionId, _pluginLogger);
                             }
                         }
                         catch (Exception)
@@ -862,7 +862,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                                 statusCode = ResponseHandler.ParseStatusCode(newStatus, out progressUpdate);
                                 if (statusCode == StatusCodes.CustomerReceipt)
                                 {
-                                    customerReceipt = ResponseHandler.ProcessReceipt(ReceiptType.Customer, newStatus, eam.settingsService.GetValueInt(SettingType.receipt_line_length), out transactionId, _pluginLogger);
+                                    customerReceipt = ResponseHandler.ProcessReceipt(ReceiptType.Customer, newStatus, eam.settingsService.GetValueInt(SettingType.ReceiptLineWidth), out transactionId, _pluginLogger);
                                 }
                             }
                             catch (Exception)
@@ -874,7 +874,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                     // The receipt parse also sets transactionId. Whichever receipt is parsed last
                     // decides the id used in the final response.
                     case StatusCodes.CustomerReceipt:
-                        customerReceipt = ResponseHandler.ProcessReceipt(ReceiptType.Customer, newStatus, eam.settingsService.GetValueInt(SettingType.receipt_line_length), out transactionId, _pluginLogger);
+                        customerReceipt = ResponseHandler.ProcessReceipt(ReceiptType.Customer, newStatus, eam.settingsService.GetValueInt(SettingType.ReceiptLineWidth), out transactionId, _pluginLogger);
                         break;
                     case StatusCodes.PrintingMerchantReceipt:
                         try
@@ -884,7 +884,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                             statusCode = ResponseHandler.ParseStatusCode(newStatus, out progressUpdate);
                             if (statusCode == StatusCodes.MerchantReceipt)
                             {
-                                merchantReceipt = ResponseHandler.ProcessReceipt(ReceiptType.Merchant, newStatus, eam.settingsService.GetValueInt(SettingType.receipt_line_length), out transactionId, _pluginLogger);
+                                merchantReceipt = ResponseHandler.ProcessReceipt(ReceiptType.Merchant, newStatus, eam.settingsService.GetValueInt(SettingType.ReceiptLineWidth), out transactionId, _pluginLogger);
                             }
                         }
                         catch (Exception)
@@ -897,7 +897,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                                 statusCode = ResponseHandler.ParseStatusCode(newStatus, out progressUpdate);
                                 if (statusCode == StatusCodes.MerchantReceipt)
                                 {
-                                    merchantReceipt = ResponseHandler.ProcessReceipt(ReceiptType.Merchant, newStatus, eam.settingsService.GetValueInt(SettingType.receipt_line_length), out transactionId, _pluginLogger);
+                                    merchantReceipt = ResponseHandler.ProcessReceipt(ReceiptType.Merchant, newStatus, eam.settingsService.GetValueInt(SettingType.ReceiptLineWidth), out transactionId, _pluginLogger);
                                 }
                             }
                             catch (Exception)
@@ -908,7 +908,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
                         break;
                     case StatusCodes.MerchantReceipt:
-                        merchantReceipt = ResponseHandler.ProcessReceipt(ReceiptType.Merchant, newStatus, eam.settingsService.GetValueInt(SettingType.receipt_line_length), out transactionId, _pluginLogger);
+                        merchantReceipt = ResponseHandler.ProcessReceipt(ReceiptType.Merchant, newStatus, eam.settingsService.GetValueInt(SettingType.ReceiptLineWidth), out transactionId, _pluginLogger);
                         break;
                     case StatusCodes.OutOfPaperConfirmationRequired:
                         // Each return below hands control back to the POS. The terminal stays

@@ -80,12 +80,12 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                     {
                         // When both receipts arrive, each one overwrites the previous value, so
                         // the last one parsed is what gets returned.
-                        receipt = ResponseHandler.ProcessReceipt(receiptType, response, eam.settingsService.GetValueInt(SettingType.RecieptWidth), out _, _pluginLogger);
+                        receipt = ResponseHandler.ProcessReceipt(receiptType, response, eam.settingsService.GetValueInt(SettingType.ReceiptLineWidth), out _, _pluginLogger);
                     }
 
                     // When the setting says only one receipt prints at a time, a Ready status ends
                     // the loop even if the stop code never arrived.
-                    if (code == Communication.Constants.StatusCodes.Ready && eam.settingsService.GetValueBool(SettingType.OnlyOneReceiptIsPrintedAtATime))
+                    if (code == Communication.Constants.StatusCodes.Ready && eam.settingsService.GetValueBool(SettingType.PrinterOnTerminal))
                     {
                         break;
                     }
@@ -108,8 +108,8 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "PrintAsync Error: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.RefundFailed, "Could not get or print out the last receipt", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "PrintAsync Error: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Could not get or print out the last receipt", ex);
             }
             finally
             {

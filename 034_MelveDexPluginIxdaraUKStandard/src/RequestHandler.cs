@@ -114,8 +114,8 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             {
                 case ReceiptType.Merchant: request += "101"; break;
                 case ReceiptType.Customer: request += "102"; break;
-                case ReceiptType.LastMerchant: request += "1"; break;
-                case ReceiptType.LastCustomer: request += "2"; break;
+                case ReceiptType.XReport: request += "1"; break;
+                case ReceiptType.ZReport: request += "2"; break;
                 default: request = ""; break;
             }
 
@@ -131,8 +131,8 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
             if (request.AmountBreakdown == null || request.AmountBreakdown.TotalAmount <= 0)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Amount is missing");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestFailed, ParamName.Amount, "Amount is missing");
+                pluginLogger.Log(LoggingLevel.ERROR, "Amount is missing");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, "Amount is missing");
             }
 
             // The array has 28 slots and every slot not set here stays null. string.Join writes

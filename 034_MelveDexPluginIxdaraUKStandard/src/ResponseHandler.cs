@@ -106,10 +106,10 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             }
             catch (Exception exception)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Error while parsing receipt: " + exception.Message);
+                pluginLogger.Log(LoggingLevel.ERROR, "Error while parsing receipt: " + exception.Message);
             }
 
-            pluginLogger.Log(LoggingLevel.Verbose, "\n" + transactionReport.GetReceiptText());
+            pluginLogger.Log(LoggingLevel.TRACE, "\n" + transactionReport.GetReceiptText());
 
             return new ReportResponse { Receipt = transactionReport };
         }
@@ -123,23 +123,23 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             switch (authCode)
             {
                 case ResponseCodes.Success:
-                    return AuthorizationStatus.Authorized;
+                    return AuthorizationStatus.Approved;
                 case ResponseCodes.Referred:
                     // A referral is neither approved nor declined until an auth code is entered by
                     // hand, so the status stays Unknown.
-                    return AuthorizationStatus.Unknown; // Authorization code needs to be manually entered
+                    return AuthorizationStatus.WaitingForInput; // Authorization code needs to be manually entered
                 case ResponseCodes.Declined:
                     return AuthorizationStatus.Declined;
                 case ResponseCodes.Canceled:
-                    return AuthorizationStatus.UserCanceled;
+                    return AuthorizationStatus.Cancelled;
                 case ResponseCodes.Authorised:
-                    return AuthorizationStatus.Authorized;
+                    return AuthorizationStatus.Approved;
                 case ResponseCodes.RejectedOrReversed:
                     return AuthorizationStatus.Declined;
                 case ResponseCodes.CommunicationsFailure:
-                    return AuthorizationStatus.Failed;
+                    return AuthorizationStatus.TerminalOffline;
                 default:
-                    return AuthorizationStatus.Failed;
+                    return AuthorizationStatus.TerminalOffline;
             }
         }
          
@@ -165,17 +165,17 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             switch (captureMethod.ToLower())
             {
                 case "contactless":
-                    return EFTVerificationMethod.Contactless;
+                    return EFTVerificationMethod.CTL;
                 case "icc pin only":
-                    return EFTVerificationMethod.Pin;
+                    return EFTVerificationMethod.OnlinePIN;
                 case "icc pin and signature":
-                    return EFTVerificationMethod.Both;
+                    return EFTVerificationMethod.OnlinePINAndSignature;
                 case "icc fallback to signature":
-                    return EFTVerificationMethod.ChipFailedFallbackToSignature;
+                    return EFTVerificationMethod.Signature;
                 case "keyed customer present":
-                    return EFTVerificationMethod.KeyedCustomerPresent;
+                    return EFTVerificationMethod.CNP;
                 default:
-                    return EFTVerificationMethod.Other;
+                    return EFTVerificationMethod.Unknown;
             }
         }
 
@@ -186,23 +186,23 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             switch (resultCode)
             {
                 case ResponseCodes.UnspecifiedError:
-                    pluginLogger.Log(LoggingLevel.Error, "Unspecified error. Check system log for indication of error");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Unspecified error. Check system log for indication of error");
                     throw new EFTException(EFTException.EFTErrorCode.Unknown, "Unspecified error. Check system log for indication of error");
                 case ResponseCodes.Unspecified:
-                    pluginLogger.Log(LoggingLevel.Error, "Unspecified error. Contact Ixdara");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Unspecified error. Contact Ixdara");
                     throw new EFTException(EFTException.EFTErrorCode.Unknown, "Unspecified error. Contact Ixdara");
                 case ResponseCodes.CardWaitTimeout:
-                    pluginLogger.Log(LoggingLevel.Error, "Card wait timeout");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Card wait timeout");
                     throw new EFTException(EFTException.EFTErrorCode.Timeout, "Transaction timed out while waiting");
                 case ResponseCodes.TransactionStoreUnavailable:
-                    pluginLogger.Log(LoggingLevel.Error, "Transaction store unavailable");
-                    throw new EFTException(EFTException.EFTErrorCode.RefTransactionNotFound, "Transaction not found");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Transaction store unavailable");
+                    throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Transaction not found");
                 case ResponseCodes.Timeout:
-                    pluginLogger.Log(LoggingLevel.Error, "Transaction timed out, check if transaction went through");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Transaction timed out, check if transaction went through");
                     throw new EFTException(EFTException.EFTErrorCode.Timeout, "Transaction timed out while waiting, check if transaction went through");
                 case ResponseCodes.ServiceNotAllowed:
-                    pluginLogger.Log(LoggingLevel.Error, "Service not allowed");
-                    throw new EFTException(EFTException.EFTErrorCode.ServicesUnavailable, "Method unavailable at the moment");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Service not allowed");
+                    throw new EFTException(EFTException.EFTErrorCode.HostConnection, "Method unavailable at the moment");
                 case ResponseCodes.Canceled:
                     return;
             }
@@ -211,8 +211,8 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             // codes not handled above return normally.
             if ((int)resultCode < 0)
             {
-                pluginLogger.Log(LoggingLevel.Error, $"Error: {((int)resultCode).ToString("d")} {resultCode}");
-                throw new EFTException(EFTException.EFTErrorCode.EFTResponseInvalid, "Unexpected result received");
+                pluginLogger.Log(LoggingLevel.ERROR, $"Error: {((int)resultCode).ToString("d")} {resultCode}");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, "Unexpected result received");
             }
         }
 
@@ -225,8 +225,8 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             switch (statusCode)
             {
                 case StatusCodes.InvalidConfiguration:
-                    pluginLogger.Log(LoggingLevel.Error, "Invalid configuration");
-                    throw new EAException(EAException.EAErrorCode.NotConnected, "Could not establish connection with the terminal");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Invalid configuration");
+                    throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
             }
         }
 
@@ -239,8 +239,8 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // Any nonzero login result counts as a pairing failure.
                 if ((int)resultCode != 0)
                 {
-                    pluginLogger.Log(LoggingLevel.Error, "Pairing error: " + resultCode.ToString() + " (" + resultCode.ToString("d") + ")");
-                    throw new EAException(EAException.EAErrorCode.ConnectionRefused, "Could not pair with the terminal");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Pairing error: " + resultCode.ToString() + " (" + resultCode.ToString("d") + ")");
+                    throw new EAException(EAException.EAErrorCode.PairingError, "Could not pair with the terminal");
                 }
             }
             catch (EngineException)
@@ -249,8 +249,8 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             }
             catch (Exception e)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Could not parse login response");
-                throw new EAException(EAException.EAErrorCode.BadResponse, "Could not parse the response from the terminal", e);
+                pluginLogger.Log(LoggingLevel.ERROR, "Could not parse login response");
+                throw new EAException(EAException.EAErrorCode.CouldNotParseData, "Could not parse the response from the terminal", e);
             }
         }
 
@@ -346,10 +346,10 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             }
             catch (Exception exception)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Error while parsing receipt: " + exception.Message);
+                pluginLogger.Log(LoggingLevel.ERROR, "Error while parsing receipt: " + exception.Message);
             }
 
-            pluginLogger.Log(LoggingLevel.Verbose, "\n" + transactionReceipt.GetReceiptText());
+            pluginLogger.Log(LoggingLevel.TRACE, "\n" + transactionReceipt.GetReceiptText());
 
             return transactionReceipt;
         }
@@ -396,16 +396,16 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         {
             var transactionResponse = new TransactionResponse
             {
-                ResultCode = ResultCode.Verify,
+                ResultCode = ResultCode.SignatureVerificationNeeded,
                 MerchantReceipt = merchantReceipt,
-                AuthorizationStatus = AuthorizationStatus.Unknown,
+                AuthorizationStatus = AuthorizationStatus.WaitingForInput,
                 VerificationInfo = new List<Verification>
                 {
-                    new Verification{ DataType = DataType.ConfirmationRequest, DisplayText = "Please verify signature", VerificationType = VerificationType.Signature }
+                    new Verification{ DataType = DataType.Bool, DisplayText = "Please verify signature", VerificationType = VerificationType.Signature }
                 },
             };
 
-            pluginLogger.Log(LoggingLevel.Info, transactionResponse.ToString());
+            pluginLogger.Log(LoggingLevel.INFO, transactionResponse.ToString());
 
             return transactionResponse;
         }
@@ -414,16 +414,16 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         {
             var transactionResponse = new TransactionResponse
             {
-                ResultCode = ResultCode.RefreshRequired,
+                ResultCode = ResultCode.CashBackConfirmationNeeded,
                 MerchantReceipt = merchantReceipt,
-                AuthorizationStatus = AuthorizationStatus.Unknown,
+                AuthorizationStatus = AuthorizationStatus.WaitingForInput,
                 VerificationInfo = new List<Verification>
                 {
-                    new Verification{ DataType = DataType.Amount, DisplayText = "Please enter cashback amount", VerificationType = VerificationType.ConfirmCashBackAmount }
+                    new Verification{ DataType = DataType.Decimal, DisplayText = "Please enter cashback amount", VerificationType = VerificationType.CashbackAmount }
                 },
             };
 
-            pluginLogger.Log(LoggingLevel.Info, transactionResponse.ToString());
+            pluginLogger.Log(LoggingLevel.INFO, transactionResponse.ToString());
 
             return transactionResponse;
         }
@@ -435,19 +435,19 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             // only the heading shows.
             if (String.IsNullOrEmpty(status))
             {
-                var previousVoiceReferral = keyValueStoreService.GetString(SettingType.VoiceReferralText.ToString(), "");
+                var previousVoiceReferral = keyValueStoreService.GetString(SettingType.EnableVoiceAuthentication.ToString(), "");
                 var invalidAuthCodeTransactionResponse = new TransactionResponse
                 {
-                    ResultCode = ResultCode.ManualAuthorizationPending,
-                    AuthorizationStatus = AuthorizationStatus.Unknown,
+                    ResultCode = ResultCode.VoiceAuthenticationNeeded,
+                    AuthorizationStatus = AuthorizationStatus.WaitingForInput,
                     EftMessage = "Wrong auth code format, needs to be 2 to 9 alphanumeric only",
                     VerificationInfo = new List<Verification>
                     {
-                        new Verification{ DataType = DataType.Text, DisplayText = "Voice Referral info:\n" + previousVoiceReferral, VerificationType = VerificationType.ManualAuthorisation },
+                        new Verification{ DataType = DataType.String, DisplayText = "Voice Referral info:\n" + previousVoiceReferral, VerificationType = VerificationType.VoiceAuthentication },
                     },
                 };
 
-                pluginLogger.Log(LoggingLevel.Info, invalidAuthCodeTransactionResponse.ToString());
+                pluginLogger.Log(LoggingLevel.INFO, invalidAuthCodeTransactionResponse.ToString());
 
                 return invalidAuthCodeTransactionResponse;
             }
@@ -458,19 +458,19 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             var voiceReferral = status.Remove(0, 24).Replace(";", "\n");
             // The referral text is saved so a later call with an empty status can show it again.
             // Each new referral overwrites the one saved before.
-            keyValueStoreService.AddOrUpdateString(SettingType.VoiceReferralText.ToString(), voiceReferral);
+            keyValueStoreService.AddOrUpdateString(SettingType.EnableVoiceAuthentication.ToString(), voiceReferral);
             var transactionResponse = new TransactionResponse
             {
-                ResultCode = ResultCode.ManualAuthorizationPending,
-                AuthorizationStatus = AuthorizationStatus.Unknown,
+                ResultCode = ResultCode.VoiceAuthenticationNeeded,
+                AuthorizationStatus = AuthorizationStatus.WaitingForInput,
                 EftMessage = status,
                 VerificationInfo = new List<Verification>
                 {
-                    new Verification{ DataType = DataType.Text, DisplayText = "Voice Referral info:\n" + voiceReferral, VerificationType = VerificationType.ManualAuthorisation },
+                    new Verification{ DataType = DataType.String, DisplayText = "Voice Referral info:\n" + voiceReferral, VerificationType = VerificationType.VoiceAuthentication },
                 },
             };
 
-            pluginLogger.Log(LoggingLevel.Info, transactionResponse.ToString());
+            pluginLogger.Log(LoggingLevel.INFO, transactionResponse.ToString());
 
             return transactionResponse;
         }
@@ -483,16 +483,16 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             var issuerInfo = status.Remove(0, 27).Replace(";", "\n");
             var transactionResponse = new TransactionResponse
             {
-                ResultCode = ResultCode.CallIssuerRequired,
-                AuthorizationStatus = AuthorizationStatus.Unknown,
+                ResultCode = ResultCode.FurtherInformationNeeded,
+                AuthorizationStatus = AuthorizationStatus.WaitingForInput,
                 EftMessage = status,
                 VerificationInfo = new List<Verification>
                 {
-                    new Verification{ DataType = DataType.ConfirmationRequest, DisplayText = "Please confirm that AuthCode is correct:\n" + issuerInfo, VerificationType = VerificationType.AuthCodeConfirmation },
+                    new Verification{ DataType = DataType.Bool, DisplayText = "Please confirm that AuthCode is correct:\n" + issuerInfo, VerificationType = VerificationType.AuthCode },
                 },
             };
 
-            pluginLogger.Log(LoggingLevel.Info, transactionResponse.ToString());
+            pluginLogger.Log(LoggingLevel.INFO, transactionResponse.ToString());
 
             return transactionResponse;
         }
@@ -501,15 +501,15 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         {
             var transactionResponse = new TransactionResponse
             {
-                ResultCode = ResultCode.CallIssuerRequired,
-                AuthorizationStatus = AuthorizationStatus.Unknown,
+                ResultCode = ResultCode.FurtherInformationNeeded,
+                AuthorizationStatus = AuthorizationStatus.WaitingForInput,
                 VerificationInfo = new List<Verification>
                 {
-                    new Verification{ DataType = DataType.ConfirmationRequest, DisplayText = "Print customer receipt?", VerificationType = VerificationType.CustomerReceiptPrint }
+                    new Verification{ DataType = DataType.Bool, DisplayText = "Print customer receipt?", VerificationType = VerificationType.PrintReceipt }
                 },
             };
 
-            pluginLogger.Log(LoggingLevel.Info, transactionResponse.ToString());
+            pluginLogger.Log(LoggingLevel.INFO, transactionResponse.ToString());
 
             return transactionResponse;
         }
@@ -518,15 +518,15 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         {
             var transactionResponse = new TransactionResponse
             {
-                ResultCode = ResultCode.CallIssuerRequired,
-                AuthorizationStatus = AuthorizationStatus.Unknown,
+                ResultCode = ResultCode.FurtherInformationNeeded,
+                AuthorizationStatus = AuthorizationStatus.WaitingForInput,
                 VerificationInfo = new List<Verification>
                 {
-                    new Verification{ DataType = DataType.ConfirmationRequest, DisplayText = "Out of Paper, please insert a new roll", VerificationType = VerificationType.ReceiptPrinterFilled }
+                    new Verification{ DataType = DataType.Bool, DisplayText = "Out of Paper, please insert a new roll", VerificationType = VerificationType.OutOfPaper }
                 },
             };
 
-            pluginLogger.Log(LoggingLevel.Info, transactionResponse.ToString());
+            pluginLogger.Log(LoggingLevel.INFO, transactionResponse.ToString());
 
             return transactionResponse;
         }
@@ -544,10 +544,10 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 var errorCode = eaException.ErrorCode;
                 switch (errorCode)
                 {
-                    case EAException.EAErrorCode.Timeout:
-                    case EAException.EAErrorCode.Connection:
-                    case EAException.EAErrorCode.ConnectionLost:
-                    case EAException.EAErrorCode.EFTResponseInvalid:
+                    case EAException.EAErrorCode.ConnectionTimeout:
+                    case EAException.EAErrorCode.CommunicationFailure:
+                    case EAException.EAErrorCode.ConnectionInterupted:
+                    case EAException.EAErrorCode.Unknown:
                         return true;
                 }
                 return false;

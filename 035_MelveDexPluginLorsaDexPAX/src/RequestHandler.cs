@@ -27,7 +27,7 @@ namespace MelveDex.Plugin.LorsaDex.PAX
             this.eam = eam;
             _pluginLogger = eam.PluginLogger;
             // Setting is in seconds; stored as milliseconds for Task.Delay, e.g. 30 becomes 30000.
-            timeout = settingsService.GetValueInt(SettingType.TimeOut) * 1000;
+            timeout = settingsService.GetValueInt(SettingType.TimeoutValue) * 1000;
         }
 
         /// <summary>
@@ -42,8 +42,8 @@ namespace MelveDex.Plugin.LorsaDex.PAX
             var client = new RestClient(reqUrl.AuthEndpoint);
             var request = new RestRequest(reqUrl.Login, Method.POST);
             var login = new Requests.Login {
-                applicationId = settingsService.GetValueString(SettingType.ApplicationId),
-                loginId = settingsService.GetValueString(SettingType.Username),
+                applicationId = settingsService.GetValueString(SettingType.ApplicationID),
+                loginId = settingsService.GetValueString(SettingType.UserName),
                 password = settingsService.GetValueString(SettingType.Password),
             };
             request.AddHeader("Content-type", "application/json");
@@ -54,14 +54,14 @@ namespace MelveDex.Plugin.LorsaDex.PAX
             var response = await ExecuteAsync(request, client);
 
             if (response.StatusCode == HttpStatusCode.OK) {
-                eam.OnConnectionStatusChanged(ConnectionStatus.ConnectionEstablished);
-                _pluginLogger.Log(LoggingLevel.Information, "Response from Log(): " + response.StatusCode);
+                eam.OnConnectionStatusChanged(ConnectionStatus.Active);
+                _pluginLogger.Log(LoggingLevel.INFO, "Response from Log(): " + response.StatusCode);
                 return JsonConvert.DeserializeObject<Responses.Login>(response.Content);
             }
-            eam.OnConnectionStatusChanged(ConnectionStatus.ConnectionTerminated);
-            _pluginLogger.Log(LoggingLevel.Error, "Could not login, response: " + response.Content);
+            eam.OnConnectionStatusChanged(ConnectionStatus.Undefined);
+            _pluginLogger.Log(LoggingLevel.ERROR, "Could not login, response: " + response.Content);
 
-            throw new EAException(EAException.EAErrorCode.SystemError, "Could not establish connection with the terminal");
+            throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
         }
 
         /*======================================================================================*/
@@ -139,14 +139,14 @@ namespace MelveDex.Plugin.LorsaDex.PAX
                 response = await HandleUnauthorizedAsync(loginInfo, request, client);
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, "Raw response from void: " + response.Content + " status code: " + response.StatusCode);
+            _pluginLogger.Log(LoggingLevel.INFO, "Raw response from void: " + response.Content + " status code: " + response.StatusCode);
             return response;
         }
 
         /*======================================================================================*/
         public async Task<Details> PollAndGetResponseAsync(int transactionId, Responses.Login loginInfo)
         {
-            _pluginLogger.Log(LoggingLevel.DataDump, "Getting Transaction Status for ID: " + transactionId);
+            _pluginLogger.Log(LoggingLevel.TRACE, "Getting Transaction Status for ID: " + transactionId);
             CheckSettings();
             var reqUrl = new RequestUrl(settingsService);
             var client = new RestClient(reqUrl.Endpoint);
@@ -163,13 +163,13 @@ namespace MelveDex.Plugin.LorsaDex.PAX
             // Any non-200 state read stops here, before polling starts.
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not StartTransaction, response: " + response.Content);
-                throw new EAException(EAException.EAErrorCode.SystemError, "Failed to Start Transaction");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not StartTransaction, response: " + response.Content);
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Failed to Start Transaction");
             }
 
             await Poll(response.Content, request, client);
 
-            _pluginLogger.Log(LoggingLevel.Information, "Transaction done, calling transaction details");
+            _pluginLogger.Log(LoggingLevel.INFO, "Transaction done, calling transaction details");
 
             // Reuses the client so the renewed token stays attached to the details call.
             request = new RestRequest(reqUrl.TransactionDetails(transactionId));
@@ -177,7 +177,7 @@ namespace MelveDex.Plugin.LorsaDex.PAX
 
             // The details status is not checked; an error body is deserialized as Details.
             var details = JsonConvert.DeserializeObject<Details>(response.Content);
-            _pluginLogger.Log(LoggingLevel.Information, "Response: " + details.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "Response: " + details.ToString());
             return details;
         }
         /*======================================================================================*/
@@ -194,8 +194,8 @@ namespace MelveDex.Plugin.LorsaDex.PAX
                 // timeout.
                 if (await Task.WhenAny(httpTask, timeoutTask) == timeoutTask)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Timeout on MelveDex side in polling");
-                    throw new EAException(EAException.EAErrorCode.TimedOut, "Connection timed out");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side in polling");
+                    throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
                 }
 
                 var tsResponse = await httpTask;
@@ -206,7 +206,7 @@ namespace MelveDex.Plugin.LorsaDex.PAX
                 if (prevContent != tsResponse.Content)
                 {
                     timeoutTask = Task.Delay(timeout);
-                    _pluginLogger.Log(LoggingLevel.Information, "Polling the terminal, response: " + tsResponse.Content);
+                    _pluginLogger.Log(LoggingLevel.INFO, "Polling the terminal, response: " + tsResponse.Content);
                 }
 
                 prevContent = tsResponse.Content;
@@ -238,19 +238,19 @@ namespace MelveDex.Plugin.LorsaDex.PAX
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                _pluginLogger.Log(LoggingLevel.Information, "Response from StartTransaction: " + response.Content);
+                _pluginLogger.Log(LoggingLevel.INFO, "Response from StartTransaction: " + response.Content);
                 var trans = JsonConvert.DeserializeObject<Responses.StartTransaction>(response.Content);
                 // Polling uses the possibly renewed login so it does not sign in again.
                 return await PollAndGetResponseAsync(trans.transactionDetails.transactionId, loginInfo);
             } else {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not StartTransaction, response: " + response.Content);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not StartTransaction, response: " + response.Content);
                 var error = JsonConvert.DeserializeObject<Error>(response.Content);
                 // A body that is empty or not JSON deserializes to null, and the raw status is
                 // reported instead.
                 if (error == null)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Response: " + response.StatusCode + ": " + response.Content);
-                    throw new EAException(EAException.EAErrorCode.UnknownError, response.StatusCode + ": Unable to parse error response, see log for more information");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Response: " + response.StatusCode + ": " + response.Content);
+                    throw new EAException(EAException.EAErrorCode.Unknown, response.StatusCode + ": Unable to parse error response, see log for more information");
                 }
 
                 throw HandleError(error);
@@ -266,8 +266,8 @@ namespace MelveDex.Plugin.LorsaDex.PAX
             var httpTask = client.ExecuteAsync(restRequest);
             var timeoutTask = Task.Delay(timeout);
             if (await Task.WhenAny(httpTask, timeoutTask) == timeoutTask) {
-                _pluginLogger.Log(LoggingLevel.Error, "Timeout on MelveDex side");
-                throw new EAException(EAException.EAErrorCode.TimedOut, "Connection timed out");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
             return await httpTask;
         }
@@ -287,14 +287,14 @@ namespace MelveDex.Plugin.LorsaDex.PAX
         /// </summary>
         private void ValidateAmount(AmountBreakdown amountBreakdown)
         {
-            AmountService.ValidateAmountNotNegative(ParamName.AmountBreakdownTotal, amountBreakdown.TotalAmount);
-            AmountService.ValidateAmountExceedingUIntValue(ParamName.AmountBreakdownTotal, amountBreakdown.TotalAmount);
+            AmountService.ValidateAmountNotNegative(ParamName.TotalAmount, amountBreakdown.TotalAmount);
+            AmountService.ValidateAmountExceedingUIntValue(ParamName.TotalAmount, amountBreakdown.TotalAmount);
 
-            AmountService.ValidateAmountNotNegative(ParamName.AmountBreakdownTip, amountBreakdown.TipAmount);
-            AmountService.ValidateAmountExceedingUIntValue(ParamName.AmountBreakdownTip, amountBreakdown.TipAmount);
+            AmountService.ValidateAmountNotNegative(ParamName.TipAmount, amountBreakdown.TipAmount);
+            AmountService.ValidateAmountExceedingUIntValue(ParamName.TipAmount, amountBreakdown.TipAmount);
 
-            AmountService.ValidateAmountNotNegative(ParamName.AmountBreakdownCashback, amountBreakdown.CashbackAmount);
-            AmountService.ValidateAmountExceedingUIntValue(ParamName.AmountBreakdownCashback, amountBreakdown.CashbackAmount);
+            AmountService.ValidateAmountNotNegative(ParamName.CashbackAmount, amountBreakdown.CashbackAmount);
+            AmountService.ValidateAmountExceedingUIntValue(ParamName.CashbackAmount, amountBreakdown.CashbackAmount);
         }
 
         /// <summary>
@@ -310,9 +310,9 @@ namespace MelveDex.Plugin.LorsaDex.PAX
 
             if (!int.TryParse(id, out var transactionId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not parse EFTTransaction id to int, EFTID: " + id);
-                throw new EFTArgumentException(EFTException.EFTErrorCode.UnsupportedTransactionType,
-                    ParamName.TransactionIdentifierToken, "EFTTransactionId must be a valid number");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not parse EFTTransaction id to int, EFTID: " + id);
+                throw new EFTArgumentException(EFTException.EFTErrorCode.NotSupported,
+                    ParamName.EFTTransactionId, "EFTTransactionId must be a valid number");
             }
             return transactionId;
         }
@@ -323,73 +323,73 @@ namespace MelveDex.Plugin.LorsaDex.PAX
         /// </summary>
         private EngineException HandleError(Error error)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "Code: " + error.code + "\n Message: " + error.message);
+            _pluginLogger.Log(LoggingLevel.ERROR, "Code: " + error.code + "\n Message: " + error.message);
             switch (error.code)
             {
                 case 23: //SYSTEM_PROCESSING
-                    return new EFTException(EFTException.EFTErrorCode.TransactionAlreadyProcessed, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.InvalidOperation, error.message);
                 case 24: //DUPLICATE_POS_TRANSACTION
-                    return new EFTException(EFTException.EFTErrorCode.TransactionAlreadyProcessed, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.InvalidOperation, error.message);
                 case 26: //INVALID_POS_TRANSACTION_ID
-                    return new EFTException(EFTException.EFTErrorCode.SystemError, "Unable to process the request");
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Unable to process the request");
                 case 27: //NO_OPEN_SYSTEM
-                    return new EFTException(EFTException.EFTErrorCode.SystemError, "Unable to process the request");
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Unable to process the request");
                 case 28: //CLOSED_SYSTEM
-                    return new EFTException(EFTException.EFTErrorCode.SystemError, "Unable to process the request");
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Unable to process the request");
                 case 32: //NOT_AUTHORIZED
-                    return new EAException(EAException.EAErrorCode.AuthenticationFailed, "Could not authenticate");
+                    return new EAException(EAException.EAErrorCode.Authentication, "Could not authenticate");
                 case 33: //INVALID_TRANSACTION_TYPE
-                    return new EFTException(EFTException.EFTErrorCode.UnsupportedTransactionType, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.NotSupported, error.message);
                 case 50: //NETWORK_UNAVAILABLE
-                    return new EFTException(EFTException.EFTErrorCode.SystemError, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, error.message);
                 case 61: //DEVICE_NOT_RESPONDING
-                    return new EFTException(EFTException.EFTErrorCode.SystemError, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, error.message);
                 case 62: //TERMINAL_INTERNAL_ERROR
-                    return new EFTException(EFTException.EFTErrorCode.SystemError, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, error.message);
                 case 100: //NOT_LOGGED_IN
-                    return new EAException(EAException.EAErrorCode.ConnectionLost, error.message);
+                    return new EAException(EAException.EAErrorCode.ConnectionInterupted, error.message);
                 case 101: //TRANSACTION_TIMEOUT
-                    return new EFTException(EFTException.EFTErrorCode.CustomerTimeout, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.Timeout, error.message);
                 case 102: //OPERATION_TIMEOUT
-                    return new EAException(EAException.EAErrorCode.ConnectionFailed, "Could not communicate with the terminal");
+                    return new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
                 case 108: //NOT_AUTHENTICATED
-                    return new EAException(EAException.EAErrorCode.AuthenticationFailed, error.message);
+                    return new EAException(EAException.EAErrorCode.Authentication, error.message);
                 case 111: //DECLINED_SIGNATURE
-                    return new EFTException(EFTException.EFTErrorCode.TransactionDeclined, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.CardError, error.message);
                 // A card read error is reported to the engine as a customer timeout.
                 case 119: //CARD_READ_ERROR
-                    return new EFTException(EFTException.EFTErrorCode.CustomerTimeout, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.Timeout, error.message);
                 case 120: //TRANSACTION_REJECTED_DEVICE
-                    return new EFTException(EFTException.EFTErrorCode.TransactionDeclined, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.CardError, error.message);
                 case 121: //TRANSACTION_REJECTED_SYSTEM
-                    return new EFTException(EFTException.EFTErrorCode.SystemError, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, error.message);
                 case 122: //INVALID_PAYMENT_DEVICE
-                    return new EAException(EAException.EAErrorCode.AuthenticationFailed, error.message);
+                    return new EAException(EAException.EAErrorCode.Authentication, error.message);
                 case 126: //NO_TERMINAL_CONFIGURED
-                    return new EAException(EAException.EAErrorCode.InvalidParameter, error.message);
+                    return new EAException(EAException.EAErrorCode.MissingInformation, error.message);
                 case 146: //DEVICE_BUSY
-                    return new EAException(EAException.EAErrorCode.Other, error.message);
+                    return new EAException(EAException.EAErrorCode.DeviceIsBusy, error.message);
                 case 148: //INVALID_USER_CREDENTIALS
-                    return new EAException(EAException.EAErrorCode.AuthenticationFailed, "Could not authenticate");
+                    return new EAException(EAException.EAErrorCode.Authentication, "Could not authenticate");
                 case 149: //CURRENTLY_PERFORMING_OPERATION
-                    return new EAException(EAException.EAErrorCode.Other, "Terminal is busy");
+                    return new EAException(EAException.EAErrorCode.DeviceIsBusy, "Terminal is busy");
                 case 152: //AMOUNT_CHANGED_MISMATCH
-                    return new EFTException(EFTException.EFTErrorCode.InvalidAmount, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.RequestArgumentError, error.message);
                 case 156: //COULD_NOT_PARSE_REQUEST
-                    return new EAException(EAException.EAErrorCode.Other, error.message);
+                    return new EAException(EAException.EAErrorCode.DeviceIsBusy, error.message);
                 case 169: //CERTIFICATE_ERROR
-                    return new EAException(EAException.EAErrorCode.InvalidParameter, error.message);
+                    return new EAException(EAException.EAErrorCode.MissingInformation, error.message);
                 case 176: //ORIGINAL_NOT_FOUND
-                    return new EFTException(EFTException.EFTErrorCode.SystemError, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, error.message);
                 case 177: //ORIGINAL_NOT_MATCH
-                    return new EFTException(EFTException.EFTErrorCode.SystemError, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, error.message);
                 case 178: //ORIGINAL_ALREADY_VOIDED
-                    return new EFTException(EFTException.EFTErrorCode.SystemError, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, error.message);
                 case 200: //UNKNOWN
-                    return new EFTException(EFTException.EFTErrorCode.SystemError, error.message);
+                    return new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, error.message);
                 default:
-                    _pluginLogger.Log(LoggingLevel.Error, "Unknown error code");
-                    return new EFTException(EFTException.EFTErrorCode.UnknownError, error.message);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unknown error code");
+                    return new EFTException(EFTException.EFTErrorCode.Unknown, error.message);
             }
         }
 
@@ -419,12 +419,12 @@ namespace MelveDex.Plugin.LorsaDex.PAX
             var response = await client.ExecuteAsync(request);
 
             if (response.StatusCode == HttpStatusCode.OK) {
-                _pluginLogger.Log(LoggingLevel.Information, "Response from Log(): " + response.StatusCode);
+                _pluginLogger.Log(LoggingLevel.INFO, "Response from Log(): " + response.StatusCode);
                 return JsonConvert.DeserializeObject<Responses.Login>(response.Content);
             }
-            _pluginLogger.Log(LoggingLevel.Error, "Could not login, response: " + response.Content);
+            _pluginLogger.Log(LoggingLevel.ERROR, "Could not login, response: " + response.Content);
 
-            throw new EAException(EAException.EAErrorCode.SystemError, "Failed to login: " + response.Content);
+            throw new EAException(EAException.EAErrorCode.FailedToConnect, "Failed to login: " + response.Content);
         }
 
         /// <summary>
@@ -446,26 +446,26 @@ namespace MelveDex.Plugin.LorsaDex.PAX
         /// </summary>
         private void CheckSettings()
         {
-            var appId = settingsService.GetValueString(SettingType.ApplicationId);
-            var userName = settingsService.GetValueString(SettingType.Username);
+            var appId = settingsService.GetValueString(SettingType.ApplicationID);
+            var userName = settingsService.GetValueString(SettingType.UserName);
             var pass = settingsService.GetValueString(SettingType.Password);
 
             if (string.IsNullOrEmpty(appId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Application ID is empty");
-                throw new EAException(EAException.EAErrorCode.InvalidParameter, "Application ID is empty, please check your settings");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Application ID is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Application ID is empty, please check your settings");
             }
 
             if (string.IsNullOrEmpty(userName))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "User name is empty");
-                throw new EAException(EAException.EAErrorCode.InvalidParameter, "User name is empty, please check your settings");
+                _pluginLogger.Log(LoggingLevel.ERROR, "User name is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "User name is empty, please check your settings");
             }
 
             if (string.IsNullOrEmpty(pass))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Password is empty");
-                throw new EAException(EAException.EAErrorCode.InvalidParameter, "Password is empty, please check your settings");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Password is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Password is empty, please check your settings");
             }
         }
     }

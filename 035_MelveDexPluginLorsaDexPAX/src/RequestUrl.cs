@@ -26,8 +26,8 @@ namespace MelveDex.Plugin.LorsaDex.PAX
         public RequestUrl(MelveDex.Domain.ISettingsService settingsService)
         {
             this.endpoint = settingsService.GetValueString(SettingType.Endpoint);
-            this.authEndpoint = settingsService.GetValueString(SettingType.AuthEndpoint);
-            this.terminalGuid = settingsService.GetValueString(SettingType.EAApplicationNumber);
+            this.authEndpoint = settingsService.GetValueString(SettingType.HttpEndpoint);
+            this.terminalGuid = settingsService.GetValueString(SettingType.TerminalID);
         }
 
         public string AuthEndpoint
@@ -102,7 +102,7 @@ namespace MelveDex.Plugin.LorsaDex.PAX
         {
             if (string.IsNullOrEmpty(endpoint))
             {
-                throw new EAException(EAException.EAErrorCode.InvalidParameter,
+                throw new EAException(EAException.EAErrorCode.MissingInformation,
                     "API endpoint is empty, please check settings");
             }
 
@@ -110,13 +110,13 @@ namespace MelveDex.Plugin.LorsaDex.PAX
             {
                 // The message says ApplicationID, but the check is on the terminal setting, not
                 // the ApplicationId setting.
-                throw new EAException(EAException.EAErrorCode.InvalidParameter,
+                throw new EAException(EAException.EAErrorCode.MissingInformation,
                     "ApplicationID is empty, please check settings");
             }
 
             if (string.IsNullOrEmpty(authEndpoint)) 
             {
-                throw new EAException(EAException.EAErrorCode.InvalidParameter,
+                throw new EAException(EAException.EAErrorCode.MissingInformation,
                     "Authenticating endpoint is empty, please check settings");
             }
         }

@@ -97,8 +97,8 @@ namespace MelveDex.Plugin.Alreza
                         // terminal is contacted.
                         default:{
                             var message = $"Operation {requestObject.Operation} is not supported.";
-                            _pluginLogger.Log(LoggingLevel.Error, message);
-                            throw new EFTException(EFTException.EFTErrorCode.RequestError, message);
+                            _pluginLogger.Log(LoggingLevel.ERROR, message);
+                            throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, message);
                         }
                     }
 
@@ -126,114 +126,114 @@ namespace MelveDex.Plugin.Alreza
             switch (responseCode)
             {
                 case -1:
-                    _pluginLogger.Log(LoggingLevel.Error, "Library failed");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Library failed");
                     throw new EFTException("Library failed");
                 case -2:
-                    _pluginLogger.Log(LoggingLevel.Error, "No Response Received");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "No Response Received");
                     throw new EFTException("No Response Received");
                 case -3:
-                    _pluginLogger.Log(LoggingLevel.Error, "Unable to open port");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unable to open port");
                     throw new EFTException("Unable to open port");
                 case -4:
-                    _pluginLogger.Log(LoggingLevel.Error, "Acknowledgement failed");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Acknowledgement failed");
                     throw new EFTException("Acknowledgement failed");
                 case -5:
-                    _pluginLogger.Log(LoggingLevel.Error, "Wrong buffer");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Wrong buffer");
                     throw new EFTException("Wrong buffer");
                 case 0:
                     return;
                 case 1:
-                    _pluginLogger.Log(LoggingLevel.Error, "Terminal TMS not loaded");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Terminal TMS not loaded");
                     throw new EFTException("Terminal TMS not loaded");
                 case 2:
-                    _pluginLogger.Log(LoggingLevel.Error, "Blocked card");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Blocked card");
                     throw new EFTException("Blocked card");
                 case 3:
-                    _pluginLogger.Log(LoggingLevel.Error, "No active application found");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "No active application found");
                     throw new EFTException("No active application found");
                 case 4:
-                    _pluginLogger.Log(LoggingLevel.Error, "Card read error");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Card read error");
                     throw new EFTException("Card read error");
                 case 5:
-                    _pluginLogger.Log(LoggingLevel.Error, "Insert card only");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Insert card only");
                     throw new EFTException("Insert card only");
                 case 6:
-                    _pluginLogger.Log(LoggingLevel.Error, "Maximum amount limit exceeded");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Maximum amount limit exceeded");
                     throw new EFTException("Maximum amount limit exceeded");
                 case 7:
-                    _pluginLogger.Log(LoggingLevel.Error, "PIN Quit");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "PIN Quit");
                     throw new EFTException("PIN Quit");
                 case 8:
-                    _pluginLogger.Log(LoggingLevel.Error, "Operation cancelled by the user.");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Operation cancelled by the user.");
                     throw new EFTException("Operation cancelled by the user.");
                 case 9:
-                    _pluginLogger.Log(LoggingLevel.Error, "Data Error");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Data Error");
                     throw new EFTException("Data Error");
                 case 10:
-                    _pluginLogger.Log(LoggingLevel.Error, "Card scheme not supported");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Card scheme not supported");
                     throw new EFTException("Card scheme not supported");
                 case 11:
-                    _pluginLogger.Log(LoggingLevel.Error, "Terminal busy");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Terminal busy");
                     throw new EFTException("Terminal busy");
                 case 12:
-                    _pluginLogger.Log(LoggingLevel.Error, "Out of paper");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Out of paper");
                     throw new EFTException("Out of paper");
                 case 13:
-                    _pluginLogger.Log(LoggingLevel.Error, "Nothing to reconcile.");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Nothing to reconcile.");
                     throw new EFTException("Nothing to reconcile.");
                 case 14:
-                    _pluginLogger.Log(LoggingLevel.Error, "De-SAF Processing");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "De-SAF Processing");
                     throw new EFTException("De-SAF Processing");
                 case 15:
-                    _pluginLogger.Log(LoggingLevel.Error, "Transaction not allowed");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Transaction not allowed");
                     throw new EFTException("Transaction not allowed");
                 case 16:
-                    _pluginLogger.Log(LoggingLevel.Error, "Transaction timed out while waiting");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Transaction timed out while waiting");
                     throw new EFTException("Transaction timed out while waiting");
                 case 17:
-                    _pluginLogger.Log(LoggingLevel.Error, "LAN cable not connected");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "LAN cable not connected");
                     throw new EFTException("LAN cable not connected");
                 case 18:
-                    _pluginLogger.Log(LoggingLevel.Error, "SIM not present in device");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "SIM not present in device");
                     throw new EFTException("SIM not present in device");
                 case 19:
-                    _pluginLogger.Log(LoggingLevel.Error, "GPRS down in device");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "GPRS down in device");
                     throw new EFTException("GPRS down in device");
                 case 22:
-                    _pluginLogger.Log(LoggingLevel.Error, "Reconciliation failed");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Reconciliation failed");
                     throw new EFTException("Reconciliation failed");
                 case 24:
-                    _pluginLogger.Log(LoggingLevel.Error, "Magstripe not allowed");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Magstripe not allowed");
                     throw new EFTException("Magstripe not allowed");
                 case 25:
-                    _pluginLogger.Log(LoggingLevel.Error, "DE-SAF failed");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "DE-SAF failed");
                     throw new EFTException("DE-SAF failed");
                 // Reported as VoidNotAllowed, so the app can tell a missing original transaction
                 // apart from a generic failure.
                 case 26:
-                    _pluginLogger.Log(LoggingLevel.Error, "Transaction not found");
-                    throw new EFTException(EFTException.EFTErrorCode.VoidNotAllowed, "Transaction not found");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Transaction not found");
+                    throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Transaction not found");
                 case 27:
-                    _pluginLogger.Log(LoggingLevel.Error, "Transaction reversal not allowed");
-                    throw new EFTException(EFTException.EFTErrorCode.TransactionReversalNotAllowed, "Transaction reversal not allowed");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Transaction reversal not allowed");
+                    throw new EFTException(EFTException.EFTErrorCode.InvalidOperation, "Transaction reversal not allowed");
                 case 28:
-                    _pluginLogger.Log(LoggingLevel.Error, "Refund PAN does not match");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Refund PAN does not match");
                     throw new EFTException("Refund PAN does not match");
                 case 29:
-                    _pluginLogger.Log(LoggingLevel.Error, "WiFi network is down");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "WiFi network is down");
                     throw new EFTException("WiFi network is down");
                 case 30:
-                    _pluginLogger.Log(LoggingLevel.Error, "Invalid password");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Invalid password");
                     throw new EFTException("Invalid password");
                 case 32:
-                    _pluginLogger.Log(LoggingLevel.Error, "Network is down");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Network is down");
                     throw new EFTException("Network is down");
                 case 34:
-                    _pluginLogger.Log(LoggingLevel.Error, "Supervisor password quit");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Supervisor password quit");
                     throw new EFTException("Supervisor password quit");
                 default:
-                    _pluginLogger.Log(LoggingLevel.Error, "An error occurred while processing the request.");
-                    throw new EFTException(EFTException.EFTErrorCode.GenericError, 
+                    _pluginLogger.Log(LoggingLevel.ERROR, "An error occurred while processing the request.");
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, 
                         "An error occurred while processing the request.");
             }
         }

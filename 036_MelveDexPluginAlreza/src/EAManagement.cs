@@ -52,22 +52,22 @@ namespace MelveDex.Plugin.Alreza
         /// </summary>
         public Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "InitAsync()");
-            _pluginLogger.Log(LoggingLevel.Trace, "Plugin: MelveDex.Plugin.Alreza");
+            _pluginLogger.Log(LoggingLevel.TRACE, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "Plugin: MelveDex.Plugin.Alreza");
 
             try
             {
                 // Status comes from the SDK setup check. Exceptions are logged and swallowed, so
                 // init never fails toward the host app, and the status is then left unchanged.
                 OnConnectionStatusChanged(!MadaSdkWrapper.CheckSetup(_pluginLogger)
-                    ? ConnectionStatus.FAILED_TO_CONNECT
-                    : ConnectionStatus.CONNECTED);                
+                    ? ConnectionStatus.Undefined
+                    : ConnectionStatus.Active);                
 
                 return Task.CompletedTask;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in init: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in init: " + ex);
                 return Task.CompletedTask;
             }
         }
@@ -77,19 +77,19 @@ namespace MelveDex.Plugin.Alreza
         /// </summary>
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "TerminateAsync()");
 
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception ex)
             {
                 // DISCONNECTED is raised again on failure so listeners are told even if the first
                 // attempt threw.
-                OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
-                _pluginLogger.Log(LoggingLevel.Error, "Error in terminate: " + ex);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in terminate: " + ex);
                 return Task.CompletedTask;
             }
         }
@@ -101,7 +101,7 @@ namespace MelveDex.Plugin.Alreza
         /// <returns>IEFT Implementation</returns>
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetEFT()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetEFT()");
             return new EFT(_dal, _settingsService, _pluginLogger, _id);
         }
 
@@ -111,26 +111,26 @@ namespace MelveDex.Plugin.Alreza
         /// <returns>The connection status</returns>
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetConnectionStatusAsync()");
 
             try
             {
                 // Always reports CONNECTED without probing the terminal. The catch branch is
                 // reached only if a status-changed handler throws.
-                OnConnectionStatusChanged(ConnectionStatus.CONNECTED);
-                return Task.Run(() => ConnectionStatus.CONNECTED);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Warning, "GetConnectionStatusAsync() failed: " + ex);
-                OnConnectionStatusChanged(ConnectionStatus.FAILED_TO_CONNECT);
-                return Task.Run(() => ConnectionStatus.FAILED_TO_CONNECT);
+                _pluginLogger.Log(LoggingLevel.WARNING, "GetConnectionStatusAsync() failed: " + ex);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
@@ -141,7 +141,7 @@ namespace MelveDex.Plugin.Alreza
         /// <returns>Collection of settings</returns>
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetSettings()");
             return _settingsService;
         }
 
@@ -151,7 +151,7 @@ namespace MelveDex.Plugin.Alreza
         /// <param name="logService"></param>
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "SetLogService()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "SetLogService()");
             _pluginLogger.SetLogService(logService);
         }
 
@@ -164,7 +164,7 @@ namespace MelveDex.Plugin.Alreza
         {
             if (status == _connectionStatus) return;
 
-            _pluginLogger.Log(LoggingLevel.Information, $"Connection status changed to: {status}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Connection status changed to: {status}");
             _connectionStatus = status;
             ConnectionStatusChanged?.Invoke(status);
         }

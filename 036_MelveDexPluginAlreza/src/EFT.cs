@@ -157,7 +157,7 @@ namespace MelveDex.Plugin.Alreza
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PurchaseAsync()");
             
             try
             {
@@ -198,15 +198,15 @@ namespace MelveDex.Plugin.Alreza
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error,"Purchase exception: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete the purchase", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR,"Purchase exception: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
         }
 
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "RefundAsync()");
 
             try
             {
@@ -242,15 +242,15 @@ namespace MelveDex.Plugin.Alreza
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error,"Refund exception: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete the refund", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR,"Refund exception: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
         }
 
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "VoidAsync()");
 
             try
             {
@@ -289,15 +289,15 @@ namespace MelveDex.Plugin.Alreza
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error,"Void exception: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not void the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR,"Void exception: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
             }
         }
 
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetLastTransactionAsync()");
 
             try
             {
@@ -333,8 +333,8 @@ namespace MelveDex.Plugin.Alreza
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error,"Get last transaction exception: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not get last transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR,"Get last transaction exception: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
         }
 
@@ -345,7 +345,7 @@ namespace MelveDex.Plugin.Alreza
         /// </summary>
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -376,8 +376,8 @@ namespace MelveDex.Plugin.Alreza
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error,"Get last raw transaction exception: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError,
+                _pluginLogger.Log(LoggingLevel.ERROR,"Get last raw transaction exception: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not get last raw transaction data", ex);
             }
         }
@@ -393,7 +393,7 @@ namespace MelveDex.Plugin.Alreza
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetZReportAsync()");
 
             try
             {
@@ -414,8 +414,8 @@ namespace MelveDex.Plugin.Alreza
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error,"ZReport Exception: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete Z-report", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR,"ZReport Exception: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", ex);
             }
         }
 
@@ -425,7 +425,7 @@ namespace MelveDex.Plugin.Alreza
         /// </summary>
         private void PublishProgressUpdate(string message)
         {           
-            _pluginLogger.Log(LoggingLevel.Trace, $"PublishProgressUpdate(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"PublishProgressUpdate(): Message={message}");
             ProgressUpdate?.Invoke(message);
         }
     }

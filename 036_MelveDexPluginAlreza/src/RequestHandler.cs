@@ -51,8 +51,8 @@ namespace MelveDex.Plugin.Alreza
             {
                 // Logs only the message; the full exception travels as the inner exception of the
                 // EFTException.
-                _pluginLogger.Log(LoggingLevel.Error, "CreateRefundRequest() - Error creating refund request. See inner exception for details\r\n" + x.Message);
-                throw new EFTException(EFTException.EFTErrorCode.ErrorCreatingRequestPayload, "Error creating refund request. See inner exception for details", x);
+                _pluginLogger.Log(LoggingLevel.ERROR, "CreateRefundRequest() - Error creating refund request. See inner exception for details\r\n" + x.Message);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Error creating refund request. See inner exception for details", x);
             }
         }
 
@@ -85,7 +85,7 @@ namespace MelveDex.Plugin.Alreza
         public Contracts.Request CreateZReportRequest()
         {
             // Marked as a report so the response handler builds a receipt of type Report.
-            return new Contracts.Request(Operation.ZReport){ReceiptType = ReceiptType.Report};
+            return new Contracts.Request(Operation.ZReport){ReceiptType = ReceiptType.ZReport};
         }
 
         private string GetTransactionDate(string dateTimeStr)
@@ -97,7 +97,7 @@ namespace MelveDex.Plugin.Alreza
                 return transactionDateTime.ToString("ddMMyyyy");
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, $"Date time string {dateTimeStr} could not be parsed to the format yyyyMMddHHmms.");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Date time string {dateTimeStr} could not be parsed to the format yyyyMMddHHmms.");
             return string.Empty;
         }
 

@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.Alreza
                 AmountBreakdown = {TotalAmount = AmountService.ParseStringToDecimal(response.TransactionAmount), CurrencyCode = request.AmountBreakdown.CurrencyCode },
                 AuthorizationStatus = GetAuthorizationStatus(response.TransactionResponse),
                 VerificationMethod = EFTVerificationMethod.Unknown,
-                ResultCode = ResultCode.Approved,
+                ResultCode = ResultCode.Success,
                 TransactionType = GetTransactionType(transactionType, response.TransactionTypeAsReadable),
                 EftMessage = response.TransactionResponseEnglish //expose eft message directly because the response format is not readable
             };
@@ -90,7 +90,7 @@ namespace MelveDex.Plugin.Alreza
         {
             var receipt = new Receipt(request.ReceiptType);
 
-            var eft_DEVICE_MAX_CHARS = _settingsService.GetValueInt(SettingType.TerminalLineWidth);
+            var eft_DEVICE_MAX_CHARS = _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
             // Anything not starting with exactly this doctype yields an empty receipt rather than
             // a parse attempt.
             if (!result.HtmlReceipt.StartsWith("<!DOCTYPE html>"))
@@ -115,7 +115,7 @@ namespace MelveDex.Plugin.Alreza
                     // The line just before the terminal heading is dropped; Last throws if the
                     // section is still empty at that point.
                     var serialNoLine = currentReceiptSection.Lines.Last();
-                    _pluginLogger.Log(LoggingLevel.Information, $"Removing receipt line {serialNoLine.Line}");
+                    _pluginLogger.Log(LoggingLevel.INFO, $"Removing receipt line {serialNoLine.Line}");
                     currentReceiptSection.Lines.RemoveAt(currentReceiptSection.Lines.IndexOf(serialNoLine));
                     // Peeks at the next font node; indexing past the end throws when the heading
                     // is the last node.
@@ -182,7 +182,7 @@ namespace MelveDex.Plugin.Alreza
                 receipt.Lines.AddRange(section.Lines);
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, $"{request.ReceiptType} Receipt - {receipt.PrettyPrint()}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"{request.ReceiptType} Receipt - {receipt.PrettyPrint()}");
             
             return new ReportResponse {Receipt = receipt};
         }
@@ -257,7 +257,7 @@ namespace MelveDex.Plugin.Alreza
                             break;
                     }
                     
-                    receiptLines.Add(new ReceiptLine(lineResult) {TextWeight = TextWeight.Normal, TextSize = GetTextSize(node)});
+                    receiptLines.Add(new ReceiptLine(lineResult) {TextWeight = TextWeight.NORMAL, TextSize = GetTextSize(node)});
                 }
             }
             return receiptLines;
@@ -317,21 +317,21 @@ namespace MelveDex.Plugin.Alreza
             switch (size)
             {
                 case "2":
-                    return TextSize.Small;
+                    return TextSize.SMALL;
                 case "3":
                 case "4":
-                    return TextSize.Medium;
+                    return TextSize.MEDIUM;
                 case "5":
-                    return TextSize.Medium;
+                    return TextSize.MEDIUM;
                 default:
-                    return TextSize.Medium;
+                    return TextSize.MEDIUM;
             }
         }
 
         private static TextWeight GetTextWeight(HtmlNode fontNode)
         {
             var bNode = fontNode.SelectSingleNode("b");
-            return bNode == null ? TextWeight.Normal : TextWeight.Bold;
+            return bNode == null ? TextWeight.NORMAL : TextWeight.BOLD;
         }
 
         private static TransactionType GetTransactionType(TransactionType typeFromRequest, string typeInResponse)
@@ -397,7 +397,7 @@ namespace MelveDex.Plugin.Alreza
         /// </summary>
         private Receipt ParseHtmlReceipt(string htmlReceipt, ReceiptType type)
         {
-            var eft_DEVICE_MAX_CHARS = _settingsService.GetValueInt(SettingType.TerminalLineWidth);
+            var eft_DEVICE_MAX_CHARS = _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
             var receipt = new Receipt(type);
             if (!htmlReceipt.StartsWith("<!DOCTYPE html>"))
             {
@@ -433,7 +433,7 @@ namespace MelveDex.Plugin.Alreza
                 }
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, $"Receipt type {type} - {receipt.PrettyPrint()}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Receipt type {type} - {receipt.PrettyPrint()}");
             return receipt;
         }
     }

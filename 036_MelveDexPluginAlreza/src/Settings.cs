@@ -22,7 +22,7 @@ namespace MelveDex.Plugin.Alreza
                 Key = SettingType.Description,
                 Description = "Plugin Description",
                 Value = "Alreza offers TCP and USB connections to the terminal. Configure settings accordingly",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = value => false,
                 Required = true,
                 SensitiveData = false,
@@ -31,7 +31,7 @@ namespace MelveDex.Plugin.Alreza
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ReleaseDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = new DateTime(2025, 06, 19),
                 Type = DataType.Date,
@@ -45,10 +45,10 @@ namespace MelveDex.Plugin.Alreza
             // other value makes it throw a settings error when it is built.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.TerminalConnectionType,
+                Key = SettingType.Connection,
                 Description = "Connection to the terminal. TCP or USB",
                 Value = "TCP",
-                Type = DataType.Text,
+                Type = DataType.String,
                 Required = true,
                 SensitiveData = false,
                 IsReadOnly = false
@@ -58,10 +58,10 @@ namespace MelveDex.Plugin.Alreza
             // an ASCII string ending in a null byte.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.IP,
+                Key = SettingType.IPAddress,
                 Description = "IP Address of the terminal. Only required when using TCP connection",
                 Value = "",
-                Type = DataType.Text,
+                Type = DataType.String,
                 Required = false,
                 SensitiveData = false,
                 IsReadOnly = false
@@ -72,29 +72,29 @@ namespace MelveDex.Plugin.Alreza
             // becomes port 3.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Port,
+                Key = SettingType.MainPort,
                 Description = "TCP port of the terminal or COM name of the terminal.",
                 Value = "6100",
-                Type = DataType.Text,
+                Type = DataType.String,
                 Required = false,
                 SensitiveData = false,
                 IsReadOnly = false
             });
             settingsService.AddSetting(new Setting
             {
-                Key =  SettingType.MaxLineLength,
+                Key =  SettingType.ReceiptLineWidth,
                 Description = "Number of characters in the receipt line",
                 Value = 40,
                 DefaultValue = 40,
-                Type = DataType.Integer
+                Type = DataType.Int
             });
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Timeout,
+                Key = SettingType.TimeoutValue,
                 Description = "Timeout setting in seconds",
                 Value = 60,
-                Type = DataType.Integer,
+                Type = DataType.Int,
                 VerifyValue = SettingsService.ValidateTimeout,
                 Required = false,
                 SensitiveData = false,
@@ -107,7 +107,7 @@ namespace MelveDex.Plugin.Alreza
                 Key = SettingType.BaudRate,
                 Description = "BAUD Rate of the serial connection to the payment terminal.",
                 Value = 9600,
-                Type = DataType.Integer,
+                Type = DataType.Int,
                 Required = false,
                 SensitiveData = false,
                 IsReadOnly = false
@@ -121,7 +121,7 @@ namespace MelveDex.Plugin.Alreza
                 Key = SettingType.DisablePrinting,
                 Description = "Disables printing at the payment terminal",
                 Value = true,
-                Type = DataType.Boolean,
+                Type = DataType.Bool,
                 Required = false,
                 SensitiveData = false,
                 IsReadOnly = false
@@ -130,10 +130,10 @@ namespace MelveDex.Plugin.Alreza
             // If this is left empty, the wrapper falls back to a Logs\MadaLogs folder next to the
             // plugin assembly. The folder is created if it does not exist.
             settingsService.AddSetting(new Setting(
-                SettingType.MadaLogsFilePath,
+                SettingType.FilePath,
                 "Mada Logs File Path",
                 @"C:\MelveDex\alreza\MadaLogs",
-                DataType.Text,
+                DataType.String,
                 SettingsService.ValidateString,
                 false,
                 false,

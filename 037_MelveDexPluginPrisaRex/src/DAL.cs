@@ -42,7 +42,7 @@ namespace MelveDex.Plugin.PrisaRex
         {
             var result = await MakePostRequest(requestBody);
 
-            _pluginLogger.Log(LoggingLevel.Verbose, "Response from StartTransaction: " + result.Content);
+            _pluginLogger.Log(LoggingLevel.TRACE, "Response from StartTransaction: " + result.Content);
 
             return result;
         }
@@ -52,7 +52,7 @@ namespace MelveDex.Plugin.PrisaRex
             var result = await MakePostRequest(requestBody, logRequest);
 
             if(logQuery)
-                _pluginLogger.Log(LoggingLevel.Verbose, "Response from QueryOrder: " + result.Content);
+                _pluginLogger.Log(LoggingLevel.TRACE, "Response from QueryOrder: " + result.Content);
 
             return result;
         }
@@ -61,7 +61,7 @@ namespace MelveDex.Plugin.PrisaRex
         {
             var result = await MakePostRequest(requestBody);
 
-            _pluginLogger.Log(LoggingLevel.Verbose, "Response from Report: " + result.Content);
+            _pluginLogger.Log(LoggingLevel.TRACE, "Response from Report: " + result.Content);
 
             return result;
         }
@@ -83,7 +83,7 @@ namespace MelveDex.Plugin.PrisaRex
             };
             var requestJson = JsonConvert.SerializeObject(requestBody, settings);
             if(logRequest)
-                _pluginLogger.Log(LoggingLevel.Verbose, "Request Body: " + requestJson);
+                _pluginLogger.Log(LoggingLevel.TRACE, "Request Body: " + requestJson);
 
             restRequest.AddJsonBody(requestJson);
 
@@ -91,9 +91,9 @@ namespace MelveDex.Plugin.PrisaRex
 
             if (result.StatusCode != HttpStatusCode.OK)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not complete post request: " + result.Content);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not complete post request: " + result.Content);
 
-                throw new EAException(EAException.EAErrorCode.AttemptedTransaction, "Failed to complete post request:" + result.Content);
+                throw new EAException(EAException.EAErrorCode.CouldNotConnectWithHostThroughTerminal, "Failed to complete post request:" + result.Content);
             }
 
             return result;
@@ -105,12 +105,12 @@ namespace MelveDex.Plugin.PrisaRex
         /// </summary>
         public async Task<Responses.QueryOrder> PollTransactionResult(string transactionNumber, TransactionType type, QueryOrder queryOrder)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Getting Transaction Status for ID: " + transactionNumber);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Getting Transaction Status for ID: " + transactionNumber);
             Responses.QueryOrder queryResult = null;
             
             queryResult = await QueryPollAsync(queryOrder);
 
-            _pluginLogger.Log(LoggingLevel.Verbose, "Polling Result: " + queryResult);
+            _pluginLogger.Log(LoggingLevel.TRACE, "Polling Result: " + queryResult);
 
             return queryResult;
         }
@@ -131,7 +131,7 @@ namespace MelveDex.Plugin.PrisaRex
                 while (!cancelToken.Token.IsCancellationRequested)
                 {
                     //We wait before sending off the request
-                    await Task.Delay(_settingsService.GetValueInt(SettingType.PollingIntervalMs));
+                    await Task.Delay(_settingsService.GetValueInt(SettingType.DelayValue));
 
                     //We don't log every single query (for polling we know it will just be an in progress status)
                     var result = await PostQueryOrderRequestAsync(queryOrder, false, false);
@@ -145,7 +145,7 @@ namespace MelveDex.Plugin.PrisaRex
                     // early.
                     if (queryResult.Code != "0")
                     {
-                        _pluginLogger.Log(LoggingLevel.Warn, $"Warning in polling:\nCode: {queryResult.Code}\nMessage: {queryResult.Msg}");
+                        _pluginLogger.Log(LoggingLevel.WARNING, $"Warning in polling:\nCode: {queryResult.Code}\nMessage: {queryResult.Msg}");
                         continue;
                     }
 
@@ -154,7 +154,7 @@ namespace MelveDex.Plugin.PrisaRex
                     if (queryResult.ParsedData.TransStatus != 0 &&
                         queryResult.ParsedData.TransStatus != 9)
                     {
-                        _pluginLogger.Log(LoggingLevel.Verbose, "Transaction status (HAPPY PATH): " + queryResult.ParsedData.TransStatus);
+                        _pluginLogger.Log(LoggingLevel.TRACE, "Transaction status (HAPPY PATH): " + queryResult.ParsedData.TransStatus);
                         return queryResult;
                     }
                 }
@@ -162,7 +162,7 @@ namespace MelveDex.Plugin.PrisaRex
                 //Happens when the cancellation token triggers
                 var timeoutResult = await PostQueryOrderRequestAsync(queryOrder, true, true); //We log this one to see why the transaction may have failed, since all polling attempts failed
                 var queryTimeoutResult = _responseHandler.ParseQueryOrderPostResponse(timeoutResult, true);
-                _pluginLogger.Log(LoggingLevel.Verbose, "Transaction status (UNHAPPY PATH): " + queryTimeoutResult.ParsedData.TransStatus);
+                _pluginLogger.Log(LoggingLevel.TRACE, "Transaction status (UNHAPPY PATH): " + queryTimeoutResult.ParsedData.TransStatus);
                 return queryTimeoutResult;
             }
         }
@@ -178,8 +178,8 @@ namespace MelveDex.Plugin.PrisaRex
 
             if (await Task.WhenAny(httpTask, timeoutTask) == timeoutTask)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Timeout on MelveDex side");
-                throw new EAException(EAException.EAErrorCode.ConnectionTimedOut, "Connection timed out");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
 
             return await httpTask;

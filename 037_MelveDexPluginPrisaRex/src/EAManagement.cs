@@ -47,19 +47,19 @@ namespace MelveDex.Plugin.PrisaRex
         /// <returns></returns>
         public Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "InitAsync()");
-            _pluginLogger.Log(LoggingLevel.Trace, "Plugin: MelveDex.Plugin.PrisaRex");
+            _pluginLogger.Log(LoggingLevel.TRACE, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "Plugin: MelveDex.Plugin.PrisaRex");
 
             try
             {
                 // The terminal is reached over a stateless web API, so there is nothing to open;
                 // init just reports Connected.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Warn, "Init failed: " + ex);
+                _pluginLogger.Log(LoggingLevel.WARNING, "Init failed: " + ex);
                 return Task.CompletedTask;
             }
         }
@@ -70,11 +70,11 @@ namespace MelveDex.Plugin.PrisaRex
         /// <returns></returns>
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "TerminateAsync()");
 
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
 
                 return Task.CompletedTask;
             }
@@ -82,8 +82,8 @@ namespace MelveDex.Plugin.PrisaRex
             {
                 // The status is set to Disconnected on failure too, so the POS never stays marked
                 // as connected after a terminate.
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                _pluginLogger.Log(LoggingLevel.Warn, "Terminate failed: " + ex);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.WARNING, "Terminate failed: " + ex);
                 return Task.CompletedTask;
             }
         }
@@ -94,7 +94,7 @@ namespace MelveDex.Plugin.PrisaRex
         /// <returns>The EFT services.</returns>
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetEFT()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetEFT()");
             // Every call creates a new EFT bound to this instance and its shared settings and
             // logger.
             return new EFT(this, _settingsService, _pluginLogger, _id);
@@ -106,20 +106,20 @@ namespace MelveDex.Plugin.PrisaRex
         /// <returns></returns>
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetConnectionStatusAsync()");
 
             try
             {
                 // The terminal is not contacted, so Connected is always reported. Real terminal
                 // availability shows up per transaction through the offline check.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Warn, "GetConnectionStatusAsync() failed: " + ex);
-                OnConnectionStatusChanged(ConnectionStatus.Error);
-                return Task.Run(() => ConnectionStatus.Error);
+                _pluginLogger.Log(LoggingLevel.WARNING, "GetConnectionStatusAsync() failed: " + ex);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
@@ -129,7 +129,7 @@ namespace MelveDex.Plugin.PrisaRex
         /// <returns></returns>
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetPluginFeaturesAsync()");
             return await MelveDex.Core.InterfaceService.GetTypesAsync(this);
         }
 
@@ -139,7 +139,7 @@ namespace MelveDex.Plugin.PrisaRex
         /// <returns></returns>
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetSettings()");
             return _settingsService;
         }
 
@@ -149,7 +149,7 @@ namespace MelveDex.Plugin.PrisaRex
         /// <param name="logService"></param>
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "SetLogService()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "SetLogService()");
             _pluginLogger.SetLogService(logService);
             
         }
@@ -165,7 +165,7 @@ namespace MelveDex.Plugin.PrisaRex
             // the enum's default.
             if (status != _connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.Debug, "Connection status changed to: " + status);
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Connection status changed to: " + status);
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

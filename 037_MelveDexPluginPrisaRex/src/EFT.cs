@@ -105,7 +105,7 @@ namespace MelveDex.Plugin.PrisaRex
         /// </summary>
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $@"PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $@"PurchaseAsync()");
 
             // Validate purchase request
             Core.RequestValidationService.ValidatePurchaseRequest(purchaseRequest, this, _pluginLogger.GetLogHandle());
@@ -128,7 +128,7 @@ namespace MelveDex.Plugin.PrisaRex
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
             // Validate refund request
-            _pluginLogger.Log(LoggingLevel.Verbose, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "RefundAsync()");
             Core.RequestValidationService.ValidateRefundRequest(refundRequest, this, _pluginLogger.GetLogHandle());
 
             var requestHandler = new RequestHandler(_settingsService, _pluginLogger, _encryptionService);
@@ -146,7 +146,7 @@ namespace MelveDex.Plugin.PrisaRex
         /// </summary>
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "VoidAsync()");
             Core.RequestValidationService.ValidateVoidRequest(voidRequest, this, _pluginLogger.GetLogHandle());
 
             var requestHandler = new RequestHandler(_settingsService, _pluginLogger, _encryptionService);
@@ -163,7 +163,7 @@ namespace MelveDex.Plugin.PrisaRex
         /// </summary>
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetLastTransactionAsync()");
 
             var requestHandler = new RequestHandler(_settingsService, _pluginLogger, _encryptionService);
             var responseHandler = new ResponseHandler(_pluginLogger);
@@ -171,7 +171,7 @@ namespace MelveDex.Plugin.PrisaRex
 
             var lastTransactionResponse = await _eftService.GetLastTransactionAsync(requestHandler, responseHandler, storeService);
             // Validate transaction response
-            Core.TransactionResponseValidationService.ValidateTransactionResponse(lastTransactionResponse, TransactionType.GetLast, this, _pluginLogger.GetLogHandle());
+            Core.TransactionResponseValidationService.ValidateTransactionResponse(lastTransactionResponse, TransactionType.Unknown, this, _pluginLogger.GetLogHandle());
             return lastTransactionResponse;
         }
 
@@ -184,7 +184,7 @@ namespace MelveDex.Plugin.PrisaRex
             /*
              * not supported
              */
-            _pluginLogger.Log(LoggingLevel.Verbose, $@"GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $@"GetLastRawTransactionDataAsync()");
             try
             {
                 return Task.Run(() => { return ""; });
@@ -195,7 +195,7 @@ namespace MelveDex.Plugin.PrisaRex
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $@"Error in GetLastRawTransactionData: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $@"Error in GetLastRawTransactionData: " + ex);
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
         }
@@ -207,10 +207,10 @@ namespace MelveDex.Plugin.PrisaRex
         /// </summary>
         public async Task<TransactionResponse> GetTransactionAsync(TransactionIdentification originalIds)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $@"GetTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $@"GetTransactionAsync()");
             try
             {
-                _pluginLogger.Log(LoggingLevel.Verbose, $@"GetLastTransactionAsync()");
+                _pluginLogger.Log(LoggingLevel.TRACE, $@"GetLastTransactionAsync()");
 
                 var requestHandler = new RequestHandler(_settingsService, _pluginLogger, _encryptionService);
                 var responseHandler = new ResponseHandler(_pluginLogger);
@@ -218,7 +218,7 @@ namespace MelveDex.Plugin.PrisaRex
 
                 var lastTransaction = await _eftService.GetTransaction(originalIds, requestHandler, responseHandler);
                 // Validate transaction response
-                Core.TransactionResponseValidationService.ValidateTransactionResponse(lastTransaction, TransactionType.GetLast, this, _pluginLogger.GetLogHandle());
+                Core.TransactionResponseValidationService.ValidateTransactionResponse(lastTransaction, TransactionType.Unknown, this, _pluginLogger.GetLogHandle());
                 return lastTransaction;
             }
             catch (EngineException)
@@ -227,7 +227,7 @@ namespace MelveDex.Plugin.PrisaRex
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $@"Error in GetTransaction: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $@"Error in GetTransaction: " + ex);
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", ex);
             }
         }
@@ -240,7 +240,7 @@ namespace MelveDex.Plugin.PrisaRex
             /*
              * not supported
              */
-            _pluginLogger.Log(LoggingLevel.Verbose, $@"GetRawTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $@"GetRawTransactionAsync()");
 
             try
             {
@@ -255,7 +255,7 @@ namespace MelveDex.Plugin.PrisaRex
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $@"Error in GetRawTransactionData: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $@"Error in GetRawTransactionData: " + ex);
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the raw transaction data", ex);
             }
         }
@@ -265,7 +265,7 @@ namespace MelveDex.Plugin.PrisaRex
         /// </summary>
         public async Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetXReportAsync()");
 
             var requestHandler = new RequestHandler(_settingsService, _pluginLogger, _encryptionService);
             var responseHandler = new ResponseHandler(_pluginLogger);
@@ -275,7 +275,7 @@ namespace MelveDex.Plugin.PrisaRex
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetZReportAsync()");
 
             var requestHandler = new RequestHandler(_settingsService, _pluginLogger, _encryptionService);
             var responseHandler = new ResponseHandler(_pluginLogger);
@@ -296,7 +296,7 @@ namespace MelveDex.Plugin.PrisaRex
             }
 
             _lastMessage = message;
-            _pluginLogger.Log(LoggingLevel.Verbose, $@"PublishProgressUpdate(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $@"PublishProgressUpdate(): Message={message}");
             // The null-conditional invoke means no subscribers is not an error.
             ProgressUpdate?.Invoke(message);
         }

@@ -41,7 +41,7 @@ namespace MelveDex.Plugin.PrisaRex
             // afterwards would not match the signature.
             startPurchase = (StartTransaction)(await _encryptionService.PreRequestScriptAsync(startPurchase));
 
-            _pluginLogger.Log(LoggingLevel.Verbose, "Purchase Request: " + startPurchase);
+            _pluginLogger.Log(LoggingLevel.TRACE, "Purchase Request: " + startPurchase);
 
             return startPurchase;
         }
@@ -57,7 +57,7 @@ namespace MelveDex.Plugin.PrisaRex
             startRefund.OrigMerchantOrderNo = lsRequest.OriginalIds.TransactionId;
             startRefund = (StartTransaction)(await _encryptionService.PreRequestScriptAsync(startRefund));
 
-            _pluginLogger.Log(LoggingLevel.Verbose, "Refund Request: " + startRefund);
+            _pluginLogger.Log(LoggingLevel.TRACE, "Refund Request: " + startRefund);
 
             return startRefund;
         }
@@ -74,7 +74,7 @@ namespace MelveDex.Plugin.PrisaRex
             startVoid.OrigMerchantOrderNo = lsRequest.OriginalIds.TransactionId;
             startVoid = (StartTransaction)(await _encryptionService.PreRequestScriptAsync(startVoid));
 
-            _pluginLogger.Log(LoggingLevel.Verbose, "Void Request: " + startVoid);
+            _pluginLogger.Log(LoggingLevel.TRACE, "Void Request: " + startVoid);
 
             return startVoid;
         }
@@ -96,7 +96,7 @@ namespace MelveDex.Plugin.PrisaRex
                 case TransactionType.Refund:
                     request.Method = "order.refund.query";
                     break;
-                case TransactionType.Cancel:
+                case TransactionType.Void:
                     request.Method = "order.refund.query";
                     break;
             }
@@ -111,11 +111,11 @@ namespace MelveDex.Plugin.PrisaRex
 
             Report request = new Report(CreateBasicRequest());
 
-            request.MerchantNo = _settingsService.GetValueString(SettingType.MerchantId);
+            request.MerchantNo = _settingsService.GetValueString(SettingType.MerchantID);
             request.Method = "reconcile.trans.summarize";
             // The report currency is fixed rather than taken from a transaction amount.
             request.PriceCurrency = "ZAR";
-            request.TerminalSn = _settingsService.GetValueString(SettingType.TerminalId);
+            request.TerminalSn = _settingsService.GetValueString(SettingType.TerminalID);
             // This blocks on the async signing call until it completes.
             request = (Report)_encryptionService.PreRequestScriptAsync(request).Result;
 
@@ -129,7 +129,7 @@ namespace MelveDex.Plugin.PrisaRex
         {
             return new QueryOrder(CreateBasicRequest())
             {
-                MerchantNo = _settingsService.GetValueString(SettingType.MerchantId),
+                MerchantNo = _settingsService.GetValueString(SettingType.MerchantID),
                 MerchantOrderNo = merchantOrderNumber,
                 TransNo = transactionNumber
             };
@@ -143,7 +143,7 @@ namespace MelveDex.Plugin.PrisaRex
         {
             return new PrisaRexBaseRequest()
             {
-                AppId = _settingsService.GetValueString(SettingType.PrisaRexApplicationId),
+                AppId = _settingsService.GetValueString(SettingType.ApplicationID),
                 Charset = "UTF-8",
                 Format = "JSON",
                 SignType = "RSA2",
@@ -160,15 +160,15 @@ namespace MelveDex.Plugin.PrisaRex
             return new StartTransaction(CreateBasicRequest())
             {
                 Description = "Transaction",
-                Expires = _settingsService.GetValueInt(SettingType.TransactionTimeoutSeconds),
+                Expires = _settingsService.GetValueInt(SettingType.TimeoutValue),
                 MerchantOrderNo = transactionRequest.TransactionId,
                 MessageReceivingApplication = "WISECASHIER",
                 Method = "wisehub.cloud.pay.order",
                 OrderAmount = transactionRequest.AmountBreakdown.TotalAmount,
                 PriceCurrency = transactionRequest.AmountBreakdown.CurrencyCode.ToString(),
-                MerchantNo = _settingsService.GetValueString(SettingType.MerchantId),
-                StoreNo = _settingsService.GetValueString(SettingType.StoreNumber),
-                TerminalSn = _settingsService.GetValueString(SettingType.TerminalId)
+                MerchantNo = _settingsService.GetValueString(SettingType.MerchantID),
+                StoreNo = _settingsService.GetValueString(SettingType.DepartmentId),
+                TerminalSn = _settingsService.GetValueString(SettingType.TerminalID)
             };
         }
 
@@ -178,14 +178,14 @@ namespace MelveDex.Plugin.PrisaRex
         /// </summary>
         private void ValidateAmount(AmountBreakdown amountBreakdown)
         {
-            AmountService.ValidateAmountNotNegative(ParamName.Amount, amountBreakdown.TotalAmount);
-            AmountService.ValidateAmountExceedingUIntValue(ParamName.Amount, amountBreakdown.TotalAmount);
+            AmountService.ValidateAmountNotNegative(ParamName.TotalAmount, amountBreakdown.TotalAmount);
+            AmountService.ValidateAmountExceedingUIntValue(ParamName.TotalAmount, amountBreakdown.TotalAmount);
 
             AmountService.ValidateAmountNotNegative(ParamName.TipAmount, amountBreakdown.TipAmount);
             AmountService.ValidateAmountExceedingUIntValue(ParamName.TipAmount, amountBreakdown.TipAmount);
 
-            AmountService.ValidateAmountNotNegative(ParamName.CashBackAmount, amountBreakdown.CashbackAmount);
-            AmountService.ValidateAmountExceedingUIntValue(ParamName.CashBackAmount, amountBreakdown.CashbackAmount);
+            AmountService.ValidateAmountNotNegative(ParamName.CashbackAmount, amountBreakdown.CashbackAmount);
+            AmountService.ValidateAmountExceedingUIntValue(ParamName.CashbackAmount, amountBreakdown.CashbackAmount);
         }
 
         /// <summary>
@@ -193,30 +193,30 @@ namespace MelveDex.Plugin.PrisaRex
         /// </summary>
         private void CheckSettings()
         {
-            string appId = _settingsService.GetValueString(SettingType.PrisaRexApplicationId);
-            string merchantId = _settingsService.GetValueString(SettingType.MerchantId);
-            string storeNumber = _settingsService.GetValueString(SettingType.StoreNumber);
-            string terminalId = _settingsService.GetValueString(SettingType.TerminalId);
+            string appId = _settingsService.GetValueString(SettingType.ApplicationID);
+            string merchantId = _settingsService.GetValueString(SettingType.MerchantID);
+            string storeNumber = _settingsService.GetValueString(SettingType.DepartmentId);
+            string terminalId = _settingsService.GetValueString(SettingType.TerminalID);
 
             if (string.IsNullOrEmpty(appId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Application ID is empty");
-                throw new EAException(EAException.EAErrorCode.BadRequest, "Application ID is empty, please check your settings");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Application ID is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Application ID is empty, please check your settings");
             }
             if (string.IsNullOrEmpty(merchantId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Merchant ID is empty");
-                throw new EAException(EAException.EAErrorCode.BadRequest, "Merchant ID is empty, please check your settings");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Merchant ID is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Merchant ID is empty, please check your settings");
             }
             if (string.IsNullOrEmpty(storeNumber))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Store Number is empty");
-                throw new EAException(EAException.EAErrorCode.BadRequest, "Store Number is empty, please check your settings");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Store Number is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Store Number is empty, please check your settings");
             }
             if (string.IsNullOrEmpty(terminalId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Terminal ID is empty");
-                throw new EAException(EAException.EAErrorCode.BadRequest, "Terminal ID is empty, please check your settings");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Terminal ID is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Terminal ID is empty, please check your settings");
             }
         }
     }

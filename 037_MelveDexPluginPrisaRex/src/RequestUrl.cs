@@ -14,7 +14,7 @@ namespace MelveDex.Plugin.PrisaRex
 
         public RequestUrl(ISettingsService settingsService)
         {
-            endpoint = settingsService.GetValueString(SettingType.PaymentPostEndpoint);
+            endpoint = settingsService.GetValueString(SettingType.Endpoint);
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace MelveDex.Plugin.PrisaRex
         {
             if (String.IsNullOrEmpty(endpoint))
             {
-                throw new EAException(EAException.EAErrorCode.BadRequest, "API endpoint is empty, please check settings");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "API endpoint is empty, please check settings");
             }
         }
     }

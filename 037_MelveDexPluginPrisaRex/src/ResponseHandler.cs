@@ -34,7 +34,7 @@ namespace MelveDex.Plugin.PrisaRex
             {
                 transactionResponse.ParsedData = JsonConvert.DeserializeObject<TransactionData>(transactionResponse.Data);
             }
-            _pluginLogger.Log(LoggingLevel.Info, "Transaction Response: " + transactionResponse?.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "Transaction Response: " + transactionResponse?.ToString());
             return transactionResponse;
         }
 
@@ -51,7 +51,7 @@ namespace MelveDex.Plugin.PrisaRex
             }
             if (logResponse)
             {
-                _pluginLogger.Log(LoggingLevel.Info, "Query Order Response: " + queryResponse?.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, "Query Order Response: " + queryResponse?.ToString());
             }
             
             return queryResponse;
@@ -67,7 +67,7 @@ namespace MelveDex.Plugin.PrisaRex
                 reportResponse.ParsedData = JsonConvert.DeserializeObject<ReportData>(reportResponse.Data);
             }
 
-            _pluginLogger.Log(LoggingLevel.Info, "XReport Response: " + reportResponse?.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "XReport Response: " + reportResponse?.ToString());
             return reportResponse;
         }
 
@@ -109,7 +109,7 @@ namespace MelveDex.Plugin.PrisaRex
         {
             TransactionResponse response = new TransactionResponse(baseRequest)
             {
-                ResultCode = ResultCode.Failed,
+                ResultCode = ResultCode.Error,
                 AmountBreakdown = { TotalAmount = requestBody.OrderAmount,
                                      CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(requestBody.PriceCurrency)},
                 Ids = { TransactionDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")},
@@ -221,7 +221,7 @@ namespace MelveDex.Plugin.PrisaRex
                             totalVoidTransactions += int.Parse(totalNum);
                             break;
                         default:
-                            _pluginLogger.Log(LoggingLevel.Info, "Unknown transaction type: " + transType);
+                            _pluginLogger.Log(LoggingLevel.INFO, "Unknown transaction type: " + transType);
                             break;
                     }
                 }
@@ -241,7 +241,7 @@ namespace MelveDex.Plugin.PrisaRex
             receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Total Void Amount:", totalVoidAmount.ToString("0.00"), maxCharsInLine) });
             receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Void Transactions:", totalVoidTransactions.ToString(), maxCharsInLine) });            
 
-            _pluginLogger.Log(LoggingLevel.Debug, receipt.PrettyPrint());
+            _pluginLogger.Log(LoggingLevel.DEBUG, receipt.PrettyPrint());
 
             return receipt;
         }
@@ -265,7 +265,7 @@ namespace MelveDex.Plugin.PrisaRex
                 response.Ids.EFTTransactionId = queryOrdersRes.TransNo;
                 response.TransactionType = transactionType;
 
-                if (transactionType == Domain.EFT.TransactionType.Sale)
+                if (transactionType == Domain.EFT.TransactionType.Purchase)
                 {
                     response.Ids.TransactionDateTime = ConvertDateTimeFormat(queryOrdersRes.TransEndTime);
                     response.CardDetails.CardNumber = queryOrdersRes.PayUserAccountId;
@@ -297,8 +297,8 @@ namespace MelveDex.Plugin.PrisaRex
 
             }
             catch (Exception ex) {
-                _pluginLogger.Log(LoggingLevel.Error, "Received unknown response from the device, got:\n"+queryResult);
-                throw new EFTException(EFTException.EFTErrorCode.ParsingError, "Could not parse the request", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Received unknown response from the device, got:\n"+queryResult);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Could not parse the request", ex);
             }
         }
         
@@ -317,7 +317,7 @@ namespace MelveDex.Plugin.PrisaRex
                     return ResultCode.Success;
                 case 0:
                 default:
-                    return ResultCode.Failed;
+                    return ResultCode.Error;
             }
         }
 
@@ -327,9 +327,9 @@ namespace MelveDex.Plugin.PrisaRex
             switch (PayScenario)
             {
                 case "SWIPE_CARD":
-                    return TenderType.Card;
+                    return TenderType.Credit;
                 case "SCANQR_PAY":
-                    return TenderType.DigitalWallet;
+                    return TenderType.QR;
                 default:
                     return TenderType.Unknown;
             }
@@ -340,15 +340,15 @@ namespace MelveDex.Plugin.PrisaRex
             switch (code)
             {
                 case 0:
-                    return AuthorizationStatus.Paying;
+                    return AuthorizationStatus.Pending;
                 case 1:
-                    return AuthorizationStatus.Closed;
+                    return AuthorizationStatus.Declined;
                 case 2:
                     return AuthorizationStatus.Approved;
                 case 3:
                     return AuthorizationStatus.Cancelled;
                 default:
-                    return AuthorizationStatus.Unknown;
+                    return AuthorizationStatus.None;
             }
         }
 
@@ -357,7 +357,7 @@ namespace MelveDex.Plugin.PrisaRex
             switch (type)
             {
                 case 1:
-                    return TransactionType.Sale;
+                    return TransactionType.Purchase;
                 case 2:
                     return TransactionType.Void;
                 case 3:
@@ -556,7 +556,7 @@ namespace MelveDex.Plugin.PrisaRex
                 }
                 catch (Exception ex)
                 {
-                    _pluginLogger.Log(LoggingLevel.Warn, "Failed to parse PayChannelTransNo, got: " + input + "\n" + ex.ToString());
+                    _pluginLogger.Log(LoggingLevel.WARNING, "Failed to parse PayChannelTransNo, got: " + input + "\n" + ex.ToString());
                 }
             }
             return (MID, TID, RRN);

@@ -20,7 +20,7 @@ namespace MelveDex.Plugin.PrisaRex
                 Key = SettingType.Description,
                 Description = "Plugin Description",
                 Value = "PrisaRex Plugin",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = (value) => false,
                 Required = true,
                 SensitiveData = false,
@@ -32,7 +32,7 @@ namespace MelveDex.Plugin.PrisaRex
             // read-only, and it is checked by ValidateDate.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.SampleDate,
+                Key = SettingType.Released,
                 Description = "12/22/23",
                 Value = DateTime.MinValue,
                 Type = DataType.Date,
@@ -45,10 +45,10 @@ namespace MelveDex.Plugin.PrisaRex
             // FROM API DOC
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ApplicationId,
+                Key = SettingType.ApplicationID,
                 Description = "Application ID",
                 Value = "<applicationId>",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = (value) => true,
                 Required = true,
                 SensitiveData = false,
@@ -59,10 +59,10 @@ namespace MelveDex.Plugin.PrisaRex
             // placeholders that must be replaced.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.MerchantNumber,
+                Key = SettingType.MerchantID,
                 Description = "Merchant Number",
                 Value = "<merchantNumber>",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = (value) => true,
                 Required = true,
                 SensitiveData = false,
@@ -71,10 +71,10 @@ namespace MelveDex.Plugin.PrisaRex
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.StoreNumber,
+                Key = SettingType.DepartmentId,
                 Description = "Store Number",
                 Value = "<storeNumber>",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = (value) => true,
                 Required = true,
                 SensitiveData = false,
@@ -83,10 +83,10 @@ namespace MelveDex.Plugin.PrisaRex
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.TerminalSn,
+                Key = SettingType.TerminalID,
                 Description = "Terminal SN",
                 Value = "<terminalSn>",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = (value) => true,
                 Required = true,
                 SensitiveData = false,
@@ -97,10 +97,10 @@ namespace MelveDex.Plugin.PrisaRex
             // The default is a masked placeholder, not a key.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.RsaKey,
+                Key = SettingType.Secret,
                 Description = "APP RSA Private Key",
                 Value = "**********",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = (value) => true,
                 Required = true,
                 SensitiveData = true,
@@ -111,10 +111,10 @@ namespace MelveDex.Plugin.PrisaRex
             // ValidatePath.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ApiEndpoint,
+                Key = SettingType.Endpoint,
                 Description = "API endpoint",
                 Value = "https://open.paycloud.africa/api/entry",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = SettingsService.ValidatePath,
                 Required = true,
                 SensitiveData = false,
@@ -124,7 +124,7 @@ namespace MelveDex.Plugin.PrisaRex
             // sample setup value
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.EftRequestTimeout,
+                Key = SettingType.TimeoutValue,
                 Description = "Transaction expiry time in seconds",
                 Value = 60,
                 Type = DataType.Int,
@@ -151,7 +151,7 @@ namespace MelveDex.Plugin.PrisaRex
             // measured in seconds. It is also required, unlike the two timeouts.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.PollingFrequency,
+                Key = SettingType.DelayValue,
                 Description = "Polling frequency in milliseconds",
                 Value = 1000,
                 Type = DataType.Int,

@@ -92,7 +92,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
             {
                 // Any load failure (a bad path, a missing type, or a failed construction) is
                 // reported as an invalid module state rather than as a communication error.
-                throw new EAException(EAException.EAErrorCode.InvalidModuleState, exception.ToString());
+                throw new EAException(EAException.EAErrorCode.SessionInProgress, exception.ToString());
             }
         }
 
@@ -116,7 +116,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
             }
             catch (Exception exception)
             {
-                throw new EAException(EAException.EAErrorCode.DeviceCommunicationError, exception.ToString());
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, exception.ToString());
             }
         }
     }

@@ -15,7 +15,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
     /// </summary>
     public class EAManagement : IEAManagement
     {
-        private ConnectionStatus _connectionStatus = ConnectionStatus.NotInitialized;
+        private ConnectionStatus _connectionStatus = ConnectionStatus.UnInitialised;
         private readonly IPluginLogger _pluginLogger;
         private readonly ISettingsService _settingsService;
         private readonly string _pluginId;
@@ -32,77 +32,77 @@ namespace MelveDex.Plugin.MultiPay.Standard
 
         public Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "InitAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "Plugin: MelveDex.Plugin.MultiPay.Standard");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Plugin: MelveDex.Plugin.MultiPay.Standard");
             try
             {
                 // Reports Connected without contacting the terminal, because the library is loaded
                 // only when an operation runs.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Something failed in Init: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Something failed in Init: " + e);
                 return Task.CompletedTask;
             }                      
         }
 
         public async Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "TerminateAsync()");
             try
             {
                 // Both paths end in NotInitialized, so termination always leaves the status reset
                 // even if an event handler throws.
-                OnConnectionStatusChanged(ConnectionStatus.NotInitialized);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
             }
             catch (Exception e)
             {
-                OnConnectionStatusChanged(ConnectionStatus.NotInitialized);
-                _pluginLogger.Log(LoggingLevel.Error, "Something failed in Terminate: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Something failed in Terminate: " + e);
             }
         }
 
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetEFT()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetEFT()");
             return new EFT(_settingsService, _pluginLogger, _pluginId);
         }
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetConnectionStatusAsync()");
             try
             {
                 // The status is asserted rather than probed; the Error path is reached only if a
                 // subscriber to the status event throws.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "GetConnectionStatusAsync() failed: " + e);
-                OnConnectionStatusChanged(ConnectionStatus.Error);
-                return Task.Run(() => ConnectionStatus.Error);
+                _pluginLogger.Log(LoggingLevel.ERROR, "GetConnectionStatusAsync() failed: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetSettings()");
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Debug,"SetLogService()");
+            _pluginLogger.Log(LoggingLevel.DEBUG,"SetLogService()");
             _pluginLogger.SetLogService(logService);
         }
 
@@ -113,7 +113,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
         public void OnConnectionStatusChanged(ConnectionStatus status)
         {
             if (status == _connectionStatus) return;
-            _pluginLogger.Log(LoggingLevel.Warning, "Connection status changed to: " + status);
+            _pluginLogger.Log(LoggingLevel.WARNING, "Connection status changed to: " + status);
             _connectionStatus = status;
             ConnectionStatusChanged?.Invoke(status);
         }

@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
         /// </summary>
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseAsync()");
             try
             {
                 RequestValidationService.ValidatePurchaseRequest(purchaseRequest, this, _pluginLogger.GetLogHandle());
@@ -86,14 +86,14 @@ namespace MelveDex.Plugin.MultiPay.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in purchase: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.ExecutionFailed, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in purchase: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
         
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "RefundAsync()");
             try
             {
                 RequestValidationService.ValidateRefundRequest(refundRequest, this, _pluginLogger.GetLogHandle());
@@ -109,14 +109,14 @@ namespace MelveDex.Plugin.MultiPay.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in refund: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.ExecutionFailed, "Could not complete the refund", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in refund: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
           
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VoidAsync()");
             try
             {
                 RequestValidationService.ValidateVoidRequest(voidRequest, this, _pluginLogger.GetLogHandle());
@@ -132,8 +132,8 @@ namespace MelveDex.Plugin.MultiPay.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in void: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.ExecutionFailed, "Could not void the transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in void: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
@@ -143,7 +143,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
         /// </summary>
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastTransactionAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);   
@@ -151,7 +151,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
                 var response = await _eftService.GetTransactionResponseAsync(requestHandler, responseHandler);
                 // The wait length comes from the ReprintDelayInSeconds setting and gives the
                 // terminal time between the two requests; a value of zero means no wait.
-                await Task.Delay(TimeSpan.FromSeconds(_settingsService.GetValueInt(SettingType.ReprintDelayInSeconds)));
+                await Task.Delay(TimeSpan.FromSeconds(_settingsService.GetValueInt(SettingType.DelayValue)));
                 var receipts = await _eftService.RePrintResponseAsync(requestHandler, responseHandler);
                 response.MerchantReceipt = receipts.MerchantReceipt;
                 response.CustomerReceipt = receipts.CustomerReceipt;
@@ -166,8 +166,8 @@ namespace MelveDex.Plugin.MultiPay.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in GetLastTransactionAsync: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.ExecutionFailed, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in GetLastTransactionAsync: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
@@ -176,7 +176,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
         /// </summary>
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastRawTransactionDataAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);  
@@ -197,14 +197,14 @@ namespace MelveDex.Plugin.MultiPay.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in GetLastRawTransactionData: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.ExecutionFailed, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in GetLastRawTransactionData: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
         public async Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetXReportAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);    
@@ -218,14 +218,14 @@ namespace MelveDex.Plugin.MultiPay.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in XReport: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.ExecutionFailed, "Could not complete X-report", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in XReport: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report", e);
             }
         }
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetZReportAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);      
@@ -239,8 +239,8 @@ namespace MelveDex.Plugin.MultiPay.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in ZReport: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.ExecutionFailed, "Could not complete Z-report", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in ZReport: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", e);
             }
         }
         
@@ -251,7 +251,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
         /// </summary>
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Warning, "PublishProgressUpdate() Message: " + message);
+            _pluginLogger.Log(LoggingLevel.WARNING, "PublishProgressUpdate() Message: " + message);
             ProgressUpdate?.Invoke(message);
         }
     }

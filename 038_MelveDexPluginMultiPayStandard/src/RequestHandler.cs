@@ -69,14 +69,14 @@ namespace MelveDex.Plugin.MultiPay.Standard
             {
                 Amount = (int) (request.AmountBreakdown.TotalAmount * 100),
                 TransactionId = request.TransactionId,
-                MainIp = _settingsService.GetValueString(SettingType.MainIp),
+                MainIp = _settingsService.GetValueString(SettingType.IPAddress),
                 MainPort = _settingsService.GetValueInt(SettingType.MainPort).ToString(),
-                ListenerStatusIp = _settingsService.GetValueString(SettingType.ListenerStatusIp),
-                ListenerStatusPort = _settingsService.GetValueInt(SettingType.ListenerStatusPort).ToString(),
-                TmoRev = _settingsService.GetValueInt(SettingType.TmoRev),
+                ListenerStatusIp = _settingsService.GetValueString(SettingType.AdditionalIpAddress),
+                ListenerStatusPort = _settingsService.GetValueInt(SettingType.MessagePort).ToString(),
+                TmoRev = _settingsService.GetValueInt(SettingType.TimeoutValue),
                 PrintReceipt = 0,
             };
-            _pluginLogger.Log(LoggingLevel.Info, multiPayRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, multiPayRequest.ToString());
             return multiPayRequest;
         }
 
@@ -89,14 +89,14 @@ namespace MelveDex.Plugin.MultiPay.Standard
             var infoRequest = new MultiPayRequest
             {
                 CloseSession = Session,
-                MainIp = _settingsService.GetValueString(SettingType.MainIp),
+                MainIp = _settingsService.GetValueString(SettingType.IPAddress),
                 MainPort = _settingsService.GetValueInt(SettingType.MainPort).ToString(),
-                ListenerStatusIp = _settingsService.GetValueString(SettingType.ListenerStatusIp),
-                ListenerStatusPort = _settingsService.GetValueInt(SettingType.ListenerStatusPort).ToString(),
-                TmoRev = _settingsService.GetValueInt(SettingType.TmoRev),
+                ListenerStatusIp = _settingsService.GetValueString(SettingType.AdditionalIpAddress),
+                ListenerStatusPort = _settingsService.GetValueInt(SettingType.MessagePort).ToString(),
+                TmoRev = _settingsService.GetValueInt(SettingType.TimeoutValue),
                 PrintReceipt = 0,
             };
-            _pluginLogger.Log(LoggingLevel.Info, infoRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, infoRequest.ToString());
             return infoRequest;
         }
 
@@ -108,10 +108,10 @@ namespace MelveDex.Plugin.MultiPay.Standard
         {
             var infoRequest = new MultiPayRequest
             {
-                MainIp = _settingsService.GetValueString(SettingType.MainIp),
+                MainIp = _settingsService.GetValueString(SettingType.IPAddress),
                 MainPort = _settingsService.GetValueInt(SettingType.MainPort).ToString(),
             };
-            _pluginLogger.Log(LoggingLevel.Info, infoRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, infoRequest.ToString());
             return infoRequest;
         }
     }

@@ -23,7 +23,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
         {
             var transactionResponse = new TransactionResponse(purchaseRequest);
             var response = _multiPayMapperService.PurchaseMultiPayResponse(cMsg);
-            _pluginLogger.Log(LoggingLevel.Information, response.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, response.ToString());
             // Amounts are only filled when the receipt carries one; otherwise TotalAmount and
             // TipAmount keep their defaults.
             if (!string.IsNullOrEmpty(response.ReceiptObject.Amount))
@@ -60,7 +60,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
         {
             var transactionResponse = new TransactionResponse(refundRequest);
             var response = _multiPayMapperService.RefundMultiPayResponse(cMsg);
-            _pluginLogger.Log(LoggingLevel.Information, response.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, response.ToString());
             if (!string.IsNullOrEmpty(response.ReceiptObject.Amount))
             {
                 transactionResponse.AmountBreakdown.TotalAmount = AmountService.ParseStringToDecimalInvariantCulture(response.ReceiptObject.Amount);
@@ -91,7 +91,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
         {
             var transactionResponse = new TransactionResponse(voidRequest);
             var response = _multiPayMapperService.VoidMultiPayResponse(cMsg);
-            _pluginLogger.Log(LoggingLevel.Information, response.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, response.ToString());
             if (!string.IsNullOrEmpty(response.ReceiptObject.Amount))
             {
                 transactionResponse.AmountBreakdown.TotalAmount = AmountService.ParseStringToDecimalInvariantCulture(response.ReceiptObject.Amount);
@@ -121,7 +121,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
             var transactionResponse = new TransactionResponse();
 
             var response = _multiPayMapperService.GetLastTransMultiPayResponse(cMsgGetLastTrans);
-            _pluginLogger.Log(LoggingLevel.Information, response.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, response.ToString());
             transactionResponse.AmountBreakdown.TotalAmount = AmountService.ParseStringToDecimalInvariantCulture(response.ReceiptObject.Amount);
             transactionResponse.ResultCode = GetResultCode(response.Result);
             transactionResponse.AuthorizationStatus = GetAuthStatus(response.Result);
@@ -139,7 +139,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
             var transactionResponse = new TransactionResponse();
 
             var response = _multiPayMapperService.RePrintMultiPayResponse(cMsgRePrint);
-            _pluginLogger.Log(LoggingLevel.Information, response.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, response.ToString());
             // No result fields are set first, so the mandatory-print flags are judged on a default
             // response.
             transactionResponse.CustomerReceipt = CreateReceipt(response.Receipt, ReceiptType.Customer,
@@ -153,21 +153,21 @@ namespace MelveDex.Plugin.MultiPay.Standard
         public ReportResponse ProcessXReportAsyncResponse(string cMsg)
         {
             ReportResponse response = new ReportResponse();
-            _pluginLogger.Log(LoggingLevel.Information, "MultiPayRawResponse: " + cMsg);
+            _pluginLogger.Log(LoggingLevel.INFO, "MultiPayRawResponse: " + cMsg);
             var xReportMultiPayResponse = _multiPayMapperService.XReportMultiPayResponse(cMsg);
-            _pluginLogger.Log(LoggingLevel.Information, xReportMultiPayResponse.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, xReportMultiPayResponse.ToString());
             // The X report is tagged as a Recovery receipt while the Z report below uses ZReport;
             // both are aligned to 60 columns.
-            response.Receipt = CreateReceipt(xReportMultiPayResponse.Receipt, 60, ReceiptType.Recovery);
+            response.Receipt = CreateReceipt(xReportMultiPayResponse.Receipt, 60, ReceiptType.XReport);
             return response;
         }
 
         public ReportResponse ProcessZReportAsyncResponse(string cMsg)
         {
             ReportResponse response = new ReportResponse();
-            _pluginLogger.Log(LoggingLevel.Information, "MultiPayRawResponse: " + cMsg);
+            _pluginLogger.Log(LoggingLevel.INFO, "MultiPayRawResponse: " + cMsg);
             var zReportMultiPayResponse = _multiPayMapperService.ZReportMultiPayResponse(cMsg);
-            _pluginLogger.Log(LoggingLevel.Information, zReportMultiPayResponse.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, zReportMultiPayResponse.ToString());
             response.Receipt = CreateReceipt(zReportMultiPayResponse.Receipt, 60, ReceiptType.ZReport);
             return response;
         }
@@ -182,14 +182,14 @@ namespace MelveDex.Plugin.MultiPay.Standard
             {
                 return ResultCode.Success;
             }
-            return ResultCode.Failure;
+            return ResultCode.Error;
         }
 
         private AuthorizationStatus GetAuthStatus(string result)
         {
             if (result == "OK")
             {
-                return AuthorizationStatus.Authorized;
+                return AuthorizationStatus.Approved;
             }
             return AuthorizationStatus.Declined;
         }
@@ -209,7 +209,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
             {
                 return TransactionType.Void;
             }
-            return TransactionType.None;
+            return TransactionType.Unknown;
         }
 
         /// <summary>
@@ -219,13 +219,13 @@ namespace MelveDex.Plugin.MultiPay.Standard
         {
             if (string.IsNullOrEmpty(code))
             {
-                return TenderType.Undefinded;
+                return TenderType.Unknown;
             }
             if (string.Equals(code, "00"))
             {
-                return TenderType.Visa;
+                return TenderType.Credit;
             }
-            return TenderType.Mastercard;
+            return TenderType.Debit;
         }
 
         /// <summary>
@@ -236,19 +236,19 @@ namespace MelveDex.Plugin.MultiPay.Standard
             switch (method)
             {
                 case "ICC":
-                    return EFTVerificationMethod.Ptc;
+                    return EFTVerificationMethod.OfflinePIN;
                 case "MAG":
-                    return EFTVerificationMethod.OnlinePin;
+                    return EFTVerificationMethod.OnlinePIN;
                 case "MAN":
-                    return EFTVerificationMethod.Ptc;
+                    return EFTVerificationMethod.OfflinePIN;
                 case "CLI":
-                    return EFTVerificationMethod.Contactless;
+                    return EFTVerificationMethod.CTL;
                 case "CLM":
-                    return EFTVerificationMethod.OnlinePin;
+                    return EFTVerificationMethod.OnlinePIN;
                 case "CTLS ICC":
-                    return EFTVerificationMethod.Contactless;
+                    return EFTVerificationMethod.CTL;
                 default:
-                    return EFTVerificationMethod.NotSpecified;
+                    return EFTVerificationMethod.Unknown;
             }
         }
 

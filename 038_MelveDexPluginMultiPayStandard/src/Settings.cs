@@ -27,10 +27,10 @@ namespace MelveDex.Plugin.MultiPay.Standard
             // DateTime.MinValue is the default and must still pass ValidateDate.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.TimeStamp,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = DateTime.MinValue,
-                Type = DataType.DateTime,
+                Type = DataType.Date,
                 VerifyValue = SettingsService.ValidateDate,
                 Required = true,
                 SensitiveData = false,
@@ -40,7 +40,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
             // Default address of the terminal that the plugin connects to on MainPort.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.IpAddress,
+                Key = SettingType.IPAddress,
                 Description = "IP Address",
                 Value = "192.168.169.87",
                 Type = DataType.String,
@@ -55,7 +55,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
                 Key = SettingType.MainPort,
                 Description = "Main Port",
                 Value = 40001,
-                Type = DataType.Integer,
+                Type = DataType.Int,
                 VerifyValue = SettingsService.ValidatePort,
                 Required = true,
                 SensitiveData = false,
@@ -64,7 +64,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ListenerIp,
+                Key = SettingType.AdditionalIpAddress,
                 Description = "ListenerIp",
                 Value = "127.0.0.1",
                 Type = DataType.String,
@@ -78,10 +78,10 @@ namespace MelveDex.Plugin.MultiPay.Standard
             // StartListening logs the error and returns false.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ListenerPort,
+                Key = SettingType.MessagePort,
                 Description = "Listener Port",
                 Value = 2570,
-                Type = DataType.Integer,
+                Type = DataType.Int,
                 VerifyValue = SettingsService.ValidatePort,
                 Required = false,
                 SensitiveData = false,
@@ -90,10 +90,10 @@ namespace MelveDex.Plugin.MultiPay.Standard
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Timeout,
+                Key = SettingType.TimeoutValue,
                 Description = "Timeout in seconds",
                 Value = 60,
-                Type = DataType.Integer,
+                Type = DataType.Int,
                 VerifyValue = SettingsService.ValidateTimeout,
                 Required = true,
                 SensitiveData = false,
@@ -104,10 +104,10 @@ namespace MelveDex.Plugin.MultiPay.Standard
             // transaction arrives before requesting its receipts.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.DelayAfterTransactionReceipts,
+                Key = SettingType.DelayValue,
                 Description = "The delay in seconds between receiving the last transaction and obtaining its receipts",
                 Value = 5,
-                Type = DataType.Integer,
+                Type = DataType.Int,
                 VerifyValue = SettingsService.ValidateInt,
                 Required = true,
                 SensitiveData = false,
@@ -116,7 +116,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.DllPath,
+                Key = SettingType.FilePath,
                 Description = "Dll default path",
                 Value = "C:\\EPP2\\Interop.PAGAMENTOLib.dll",
                 Type = DataType.String,

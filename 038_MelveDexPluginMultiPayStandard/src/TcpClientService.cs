@@ -30,7 +30,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
             _pluginLogger = pluginLogger;
 
             _serverIp = IPAddress.Parse("127.0.0.1");
-            _serverPort = settingService.GetValueInt(SettingType.ListenerPort);
+            _serverPort = settingService.GetValueInt(SettingType.MessagePort);
         }
 
         /// <inheritdoc />
@@ -50,7 +50,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "An error occurred while starting the listener: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "An error occurred while starting the listener: " + e.Message);
                 return false;
             }
         }
@@ -66,7 +66,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "An error occurred while stopping the listener: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "An error occurred while stopping the listener: " + e.Message);
                 return false;
             }
         }
@@ -87,7 +87,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "An error occurred while listening for messages: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "An error occurred while listening for messages: " + e.Message);
             }
         }
 
@@ -131,7 +131,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "An error occurred while reading data: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "An error occurred while reading data: " + ex.Message);
             }
         }
 

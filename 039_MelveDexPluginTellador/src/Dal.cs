@@ -27,7 +27,7 @@ namespace MelveDex.Plugin.Tellador
             // The setting is in seconds and Task.Delay takes milliseconds, so a value of 30
             // becomes 30000. A setting of 0 makes every timed call race a delay that completes at
             // once.
-            _timeout = settingsService.GetValueInt(SettingType.EndpointTimeout) * 1000;
+            _timeout = settingsService.GetValueInt(SettingType.TimeoutValue) * 1000;
 
             // The serial connection is built with a fixed argument of 3, so no setting changes
             // which port is used.
@@ -38,7 +38,7 @@ namespace MelveDex.Plugin.Tellador
 
         public async Task<CashierHandler> ConnectAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "Connecting to terminal");
+            _pluginLogger.Log(LoggingLevel.INFO, "Connecting to terminal");
             // Connection failures are only logged here, and the same handler is still returned.
             // Callers cannot tell success from failure by the return value.
             try
@@ -52,7 +52,7 @@ namespace MelveDex.Plugin.Tellador
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Failed to connect to terminal " + e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Failed to connect to terminal " + e);
             }
 
             return _cashierHandler;
@@ -64,15 +64,15 @@ namespace MelveDex.Plugin.Tellador
         /// </summary>
         public async Task<CashierHandler> CheckConnection()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "Checking connection status");
+            _pluginLogger.Log(LoggingLevel.INFO, "Checking connection status");
 
             if (_cashierHandler.IsConnected())
             {
-                _pluginLogger.Log(LoggingLevel.Info, "Connection is active");
+                _pluginLogger.Log(LoggingLevel.INFO, "Connection is active");
                 return _cashierHandler;
             }
 
-            _pluginLogger.Log(LoggingLevel.Info, "Connection is inactive");
+            _pluginLogger.Log(LoggingLevel.INFO, "Connection is inactive");
 
             return await ConnectAsync();
         }
@@ -196,9 +196,9 @@ namespace MelveDex.Plugin.Tellador
                 return task.Result;
             }
 
-            _pluginLogger.Log(LoggingLevel.Exception, "Timeout on MelveDex side");
+            _pluginLogger.Log(LoggingLevel.FATAL, "Timeout on MelveDex side");
 
-            throw new EAException(EAException.EAErrorCode.Timeout, "Connection timed out");
+            throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
         }
 
     }

@@ -35,8 +35,8 @@ namespace MelveDex.Plugin.Tellador
 
         public async Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "InitAsync()");
-            _pluginLogger.Log(LoggingLevel.Info, $"Plugin: {GetType().Namespace}");
+            _pluginLogger.Log(LoggingLevel.INFO, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Plugin: {GetType().Namespace}");
 
             try
             {
@@ -44,35 +44,35 @@ namespace MelveDex.Plugin.Tellador
 
                 // ConnectAsync catches its own exceptions, so this path reports Connected even
                 // when the terminal did not connect.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, $"Error in init: {e}");
-                OnConnectionStatusChanged(ConnectionStatus.TerminalNotAvailable);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Error in init: {e}");
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
             }
         }
 
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
 
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.NoConnection);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                OnConnectionStatusChanged(ConnectionStatus.NoConnection);
-                _pluginLogger.Log(LoggingLevel.Exception, $"Error in terminate: {e}");
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Error in terminate: {e}");
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GetEFT()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetEFT()");
             return new EFT(_dal, _settingsService, _pluginLogger, _id);
         }
 
@@ -82,24 +82,24 @@ namespace MelveDex.Plugin.Tellador
         /// </summary>
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
 
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"GetConnectionStatusAsync() failed: {e}");
-                OnConnectionStatusChanged(ConnectionStatus.TerminalNotAvailable);
-                return Task.Run(() => ConnectionStatus.TerminalNotAvailable);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"GetConnectionStatusAsync() failed: {e}");
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetPluginFeaturesAsync()");
 
             var interfaceTypes = await InterfaceService.GetTypesAsync(this);
             return interfaceTypes;
@@ -107,14 +107,14 @@ namespace MelveDex.Plugin.Tellador
 
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetSettings()");
 
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "SetLogService()");
+            _pluginLogger.Log(LoggingLevel.INFO, "SetLogService()");
             _pluginLogger.SetLogService(logService);
         }
 
@@ -127,7 +127,7 @@ namespace MelveDex.Plugin.Tellador
                 return;
             }
 
-            _pluginLogger.Log(LoggingLevel.Debug, "Connection status changed to: " + status);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Connection status changed to: " + status);
             _connectionStatus = status;
             ConnectionStatusChanged?.Invoke(status);
         }

@@ -63,7 +63,7 @@ namespace MelveDex.Plugin.Tellador
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"PurchaseAsync()");
             // The Arabic text is shown to the user as the progress message before the terminal
             // call starts.
             PublishProgressUpdate("في تَقَدم");
@@ -87,14 +87,14 @@ namespace MelveDex.Plugin.Tellador
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, $"Purchase exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.EFTError, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Purchase exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"RefundAsync()");
             PublishProgressUpdate("في تَقَدم");
 
             try
@@ -116,14 +116,14 @@ namespace MelveDex.Plugin.Tellador
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, $"Refund exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.EFTError, "Could not complete the refund", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Refund exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"VoidAsync()");
             PublishProgressUpdate("في تَقَدم");
 
             try
@@ -145,14 +145,14 @@ namespace MelveDex.Plugin.Tellador
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, $"Void exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.EFTError, "Could not void the transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Void exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetLastTransactionAsync()");
             PublishProgressUpdate("في تَقَدم");
 
             try
@@ -174,14 +174,14 @@ namespace MelveDex.Plugin.Tellador
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, $"Get last transaction exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.EFTError, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Get last transaction exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetLastRawTransactionDataAsync()");
             PublishProgressUpdate("في تَقَدم");
 
             try
@@ -203,8 +203,8 @@ namespace MelveDex.Plugin.Tellador
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, $"Get last raw transaction exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.EFTError, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Get last raw transaction exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
@@ -212,7 +212,7 @@ namespace MelveDex.Plugin.Tellador
 
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"PublishProgressUpdate(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"PublishProgressUpdate(): Message={message}");
 
             ProgressUpdate?.Invoke(message);
         }
@@ -224,7 +224,7 @@ namespace MelveDex.Plugin.Tellador
         {
             // The log text names GetLastTransactionAsync although this method looks up a specific
             // transaction.
-            _pluginLogger.Log(LoggingLevel.Info, $"GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetLastTransactionAsync()");
             PublishProgressUpdate("في تَقَدم");
 
             try
@@ -244,14 +244,14 @@ namespace MelveDex.Plugin.Tellador
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, $"Get last transaction exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.EFTError, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Get last transaction exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
         public async Task<string> GetRawTransactionAsync(TransactionIdentification originalIds)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetLastTransactionAsync()");
             PublishProgressUpdate("في تَقَدم");
 
             try
@@ -270,8 +270,8 @@ namespace MelveDex.Plugin.Tellador
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, $"Get last transaction exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.EFTError, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Get last transaction exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 

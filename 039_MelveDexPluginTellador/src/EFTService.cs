@@ -87,8 +87,8 @@ namespace MelveDex.Plugin.Tellador
 
             if (string.IsNullOrEmpty(lastTransaction.TransactionId) && string.IsNullOrEmpty(lastTransaction.OrderId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "No last transaction id found");
-                throw new EFTException(EFTException.EFTErrorCode.EFTLastTransactionNotFound, "Transaction not found");
+                _pluginLogger.Log(LoggingLevel.ERROR, "No last transaction id found");
+                throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Transaction not found");
             }
                 
             TelladorRequest request = requestHandler.CreateGetLastTransactionRequest(lastTransaction.TransactionId, lastTransaction.OrderId);

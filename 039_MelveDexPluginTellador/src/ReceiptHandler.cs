@@ -38,13 +38,13 @@ namespace MelveDex.Plugin.Tellador
             // The left side shows the server's date while the right side shows the local clock
             // time at printing, so the two halves can disagree near midnight.
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine(rh.ConvertDateTimeFormat(header.serverTimestamp), DateTime.Now.ToString("HH:mm:ss"), width) });
-            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("FCRN: ", body.telladorReference, width), TextSize = TextSize.Medium });
-            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.CenterLine(header.status.statusDesc, width), TextSize = TextSize.Medium });
+            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("FCRN: ", body.telladorReference, width), TextSize = TextSize.MEDIUM });
+            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.CenterLine(header.status.statusDesc, width), TextSize = TextSize.MEDIUM });
             // The amount is rounded to two decimals and then parsed back with the current culture,
             // so a culture with a comma separator changes what prints and the value loses trailing
             // zeros, for example 12.50 prints as 12.5.
             string totalAmountValue = String.Format("{0:0.00}", body.amount);
-            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("Total Amount:", "", decimal.Parse(totalAmountValue) + " " + Convert.ToString(rp.GetCurrencyCode(body.currency)), width), TextSize = TextSize.Medium });
+            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("Total Amount:", "", decimal.Parse(totalAmountValue) + " " + Convert.ToString(rp.GetCurrencyCode(body.currency)), width), TextSize = TextSize.MEDIUM });
             // Tips are read straight from the body and formatted with two decimals, for example 3
             // prints as 3.00.
             string tipsValue = body.tips.ToString("0.00") ?? string.Empty;
@@ -54,10 +54,10 @@ namespace MelveDex.Plugin.Tellador
             // still prints with no value after it.
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("Merchant ID:" + (body.receiptInfo == null ? string.Empty : body.receiptInfo.merchantId), "", width) });
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("Terminal ID:" + (body.receiptInfo == null ? string.Empty : body.receiptInfo.terminalId), "", width) });
-            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.CenterLine(body.transactionType, width), TextSize = TextSize.Medium  });
+            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.CenterLine(body.transactionType, width), TextSize = TextSize.MEDIUM  });
             // Only receiptInfo is checked for null, so a receiptInfo without cardInfo throws here
             // and at the Application ID line.
-            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.CenterLine((body.receiptInfo == null ? string.Empty : body.receiptInfo.cardInfo.cardAcctId), width), TextSize = TextSize.Medium });
+            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.CenterLine((body.receiptInfo == null ? string.Empty : body.receiptInfo.cardInfo.cardAcctId), width), TextSize = TextSize.MEDIUM });
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine((body.receiptInfo == null ? string.Empty : body.receiptInfo.pinMode), "", width) });
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("Receipt No: ", (body.receiptInfo == null ? string.Empty : body.receiptInfo.receiptNumber), width) });
             // The value comes from body.paymentOption, yet it is left blank whenever receiptInfo
@@ -69,7 +69,7 @@ namespace MelveDex.Plugin.Tellador
             receipt.Lines.Add(new ReceiptLine() { Line = new string('-', width) });
             // The footer prints the enum name of the receipt type followed by "copy", so renaming
             // an enum member changes the printed text.
-            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.CenterLine(Convert.ToString(type) + " copy", width), TextSize = TextSize.Medium });
+            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.CenterLine(Convert.ToString(type) + " copy", width), TextSize = TextSize.MEDIUM });
             return receipt;
         }
 
@@ -97,10 +97,10 @@ namespace MelveDex.Plugin.Tellador
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.CenterLine(body.btc, width) });
             receipt.Lines.Add(new ReceiptLine() { Line = new string('*', width) });
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine(rh.ConvertDateTimeFormat(header.serverTimestamp), DateTime.Now.ToString("HH:mm:ss"), width) });
-            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("FCRN:", body.telladorReference, width), TextSize = TextSize.Medium });
-            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.CenterLine(header.status.statusDesc, width), TextSize = TextSize.Medium });
+            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("FCRN:", body.telladorReference, width), TextSize = TextSize.MEDIUM });
+            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.CenterLine(header.status.statusDesc, width), TextSize = TextSize.MEDIUM });
             string totalAmountValue = String.Format("{0:0.00}", body.amount);
-            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("Total Amount:", "", decimal.Parse(totalAmountValue) + " " + Convert.ToString(rp.GetCurrencyCode(body.currency)), width), TextSize = TextSize.Medium });
+            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("Total Amount:", "", decimal.Parse(totalAmountValue) + " " + Convert.ToString(rp.GetCurrencyCode(body.currency)), width), TextSize = TextSize.MEDIUM });
             // Tips live inside receiptInfo here, so a missing receiptInfo prints a blank amount
             // that is still followed by the currency code.
             string tipsValue = body.receiptInfo == null ? string.Empty : body.receiptInfo.tips.ToString("0.00") ?? string.Empty;
@@ -108,15 +108,15 @@ namespace MelveDex.Plugin.Tellador
             receipt.Lines.Add(new ReceiptLine() { Line = new string('-', width) });
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("Merchant ID:" + (body.receiptInfo == null ? string.Empty : body.receiptInfo.merchantId), "", width) });
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("Terminal ID:" + (body.receiptInfo == null ? string.Empty : body.receiptInfo.terminalId), "", width) });
-            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("", body.transactionType, "", width), TextSize = TextSize.Medium });
-            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("", (body.receiptInfo == null ? string.Empty : body.receiptInfo.cardInfo.cardAcctId), "", width), TextSize = TextSize.Medium });
+            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("", body.transactionType, "", width), TextSize = TextSize.MEDIUM });
+            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("", (body.receiptInfo == null ? string.Empty : body.receiptInfo.cardInfo.cardAcctId), "", width), TextSize = TextSize.MEDIUM });
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine((body.receiptInfo == null ? string.Empty : body.receiptInfo.pinMode), "", width) });
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("Receipt No: ", (body.receiptInfo == null ? string.Empty : body.receiptInfo.receiptNumber), width) });
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("Application: ", body.receiptInfo == null ? string.Empty : body.paymentOption, width) });
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("Application ID: ", (body.receiptInfo == null ? string.Empty : body.receiptInfo.cardInfo.appID), width) });
             receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("RRN: " + (body.receiptInfo == null ? string.Empty : body.receiptInfo.rrn), "AuthID: " + (body.receiptInfo == null ? string.Empty : body.receiptInfo.authId), width) });
             receipt.Lines.Add(new ReceiptLine() { Line = new string('-', width) });
-            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("", Convert.ToString(type) + " copy", "", width), TextSize = TextSize.Medium });
+            receipt.Lines.Add(new ReceiptLine() { Line = MelveDex.Core.ReceiptService.AlignLine("", Convert.ToString(type) + " copy", "", width), TextSize = TextSize.MEDIUM });
             return receipt;
         }
 

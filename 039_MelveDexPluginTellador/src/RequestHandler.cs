@@ -50,9 +50,9 @@ namespace MelveDex.Plugin.Tellador
                 Currency = request.AmountBreakdown.CurrencyCode.ToString(),
                 DisplayInvoice = true,
                 OrderId = request.TransactionId,
-                Username = _settingsService.GetValueString(SettingType.TelladorUserName),
-                Password = _settingsService.GetValueString(SettingType.TelladorPassword),                
-                Receipt = _settingsService.GetValueBool(SettingType.TelladorReceipt),
+                Username = _settingsService.GetValueString(SettingType.UserName),
+                Password = _settingsService.GetValueString(SettingType.Password),                
+                Receipt = _settingsService.GetValueBool(SettingType.ReceiptAutoPrint),
                 AutoConfirm = true
             };
             return purchaseRequest;
@@ -79,9 +79,9 @@ namespace MelveDex.Plugin.Tellador
                 DisplayInvoice = true,
                 Fcrn = request.OriginalIds.EFTTransactionId,
                 OrderId = null,
-                Username = _settingsService.GetValueString(SettingType.TelladorUserName),
-                Password = _settingsService.GetValueString(SettingType.TelladorPassword),                
-                Receipt = _settingsService.GetValueBool(SettingType.TelladorReceipt),
+                Username = _settingsService.GetValueString(SettingType.UserName),
+                Password = _settingsService.GetValueString(SettingType.Password),                
+                Receipt = _settingsService.GetValueBool(SettingType.ReceiptAutoPrint),
                 AutoConfirm = true,
             };
 
@@ -102,9 +102,9 @@ namespace MelveDex.Plugin.Tellador
             // reference to identify the payment.
             TelladorRequest voidRequest = new TelladorRequest
             {
-                Username = _settingsService.GetValueString(SettingType.TelladorUserName),
-                Password = _settingsService.GetValueString(SettingType.TelladorPassword),                
-                Receipt = _settingsService.GetValueBool(SettingType.TelladorReceipt),
+                Username = _settingsService.GetValueString(SettingType.UserName),
+                Password = _settingsService.GetValueString(SettingType.Password),                
+                Receipt = _settingsService.GetValueBool(SettingType.ReceiptAutoPrint),
                 OrderId = null,
                 Fcrn = request.OriginalIds.EFTTransactionId,
                 DisplayInvoice = true,
@@ -127,9 +127,9 @@ namespace MelveDex.Plugin.Tellador
             // purchase, refund and void.
             TelladorRequest telladorRequest = new TelladorRequest
             {
-                Username = _settingsService.GetValueString(SettingType.TelladorUserName),
-                Password = _settingsService.GetValueString(SettingType.TelladorPassword),                
-                Receipt = _settingsService.GetValueBool(SettingType.TelladorReceipt),
+                Username = _settingsService.GetValueString(SettingType.UserName),
+                Password = _settingsService.GetValueString(SettingType.Password),                
+                Receipt = _settingsService.GetValueBool(SettingType.ReceiptAutoPrint),
                 DisplayInvoice = true,
                 Fcrn = transactionId,
                 OrderId = orderId
@@ -151,9 +151,9 @@ namespace MelveDex.Plugin.Tellador
             // keep their model defaults.
             TelladorRequest telladorRequest = new TelladorRequest
             {
-                Username = _settingsService.GetValueString(SettingType.TelladorUserName),
-                Password = _settingsService.GetValueString(SettingType.TelladorPassword),                
-                Receipt = _settingsService.GetValueBool(SettingType.TelladorReceipt),
+                Username = _settingsService.GetValueString(SettingType.UserName),
+                Password = _settingsService.GetValueString(SettingType.Password),                
+                Receipt = _settingsService.GetValueBool(SettingType.ReceiptAutoPrint),
                 Fcrn = eftTransactionId.EFTTransactionId
             };
             return telladorRequest;

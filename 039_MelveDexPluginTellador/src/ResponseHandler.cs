@@ -50,17 +50,17 @@ namespace MelveDex.Plugin.Tellador
             // handle exceptions to be visible in the app
             if (response == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Purchase exception: ");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Purchase exception: ");
 
-                throw new EFTException(EFTException.EFTErrorCode.EFTNotSupported, "Could not parse the response from the terminal");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal");
             }
             // A reply without transactionType is taken as a terminal-side failure, and its status
             // description becomes the exception text.
             if (response.body.transactionType == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, response.header.status.statusDesc);
+                _pluginLogger.Log(LoggingLevel.ERROR, response.header.status.statusDesc);
 
-                throw new EFTException(EFTException.EFTErrorCode.EFTNotSupported, response.header.status.statusDesc);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, response.header.status.statusDesc);
             }
 
             responseToOS.Ids.TransactionId = purchaseRequest.TransactionId ?? string.Empty;
@@ -105,8 +105,8 @@ namespace MelveDex.Plugin.Tellador
 
              // Full receipt text is written at Debug level, so it appears in the logs whenever
              // debug logging is enabled.
-             _pluginLogger.Log(LoggingLevel.Debug, "\n" + responseToOS.CustomerReceipt.GetReceiptText());
-             _pluginLogger.Log(LoggingLevel.Debug, "\n" + responseToOS.MerchantReceipt.GetReceiptText());
+             _pluginLogger.Log(LoggingLevel.DEBUG, "\n" + responseToOS.CustomerReceipt.GetReceiptText());
+             _pluginLogger.Log(LoggingLevel.DEBUG, "\n" + responseToOS.MerchantReceipt.GetReceiptText());
 
              return responseToOS;
         }
@@ -123,16 +123,16 @@ namespace MelveDex.Plugin.Tellador
             // handle exceptions to be visible in the app
             if (response == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Refund exception: ");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Refund exception: ");
 
-                throw new EFTException(EFTException.EFTErrorCode.EFTNotSupported, "Could not parse the response from the terminal");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal");
             }
 
             if (response.body.transactionType == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, response.header.status.statusDesc);
+                _pluginLogger.Log(LoggingLevel.ERROR, response.header.status.statusDesc);
 
-                throw new EFTException(EFTException.EFTErrorCode.EFTNotSupported, response.header.status.statusDesc);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, response.header.status.statusDesc);
             }
 
             responseToOS.Ids.TransactionId = refundRequest.TransactionId ?? string.Empty;
@@ -160,8 +160,8 @@ namespace MelveDex.Plugin.Tellador
             responseToOS.CustomerReceipt = receiptHandler.CreateReceipt(response.body, response.header, ReceiptType.Customer,
                 _settingsService.GetValueInt(SettingType.ReceiptLineWidth));
 
-            _pluginLogger.Log(LoggingLevel.Debug, "\n" + responseToOS.CustomerReceipt.GetReceiptText());
-            _pluginLogger.Log(LoggingLevel.Debug, "\n" + responseToOS.MerchantReceipt.GetReceiptText());
+            _pluginLogger.Log(LoggingLevel.DEBUG, "\n" + responseToOS.CustomerReceipt.GetReceiptText());
+            _pluginLogger.Log(LoggingLevel.DEBUG, "\n" + responseToOS.MerchantReceipt.GetReceiptText());
 
             return responseToOS;
         }
@@ -177,16 +177,16 @@ namespace MelveDex.Plugin.Tellador
             // handle exceptions to be visible in the app
             if (response == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Void exception: ");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Void exception: ");
 
-                throw new EFTException(EFTException.EFTErrorCode.EFTNotSupported, "Could not parse the response from the terminal");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal");
             }
 
             if (response.body.transactionType == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, response.header.status.statusDesc);
+                _pluginLogger.Log(LoggingLevel.ERROR, response.header.status.statusDesc);
 
-                throw new EFTException(EFTException.EFTErrorCode.EFTNotSupported, response.header.status.statusDesc);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, response.header.status.statusDesc);
             }
 
             responseToOS.Ids.TransactionId = voidRequest.TransactionId ?? string.Empty;
@@ -211,8 +211,8 @@ namespace MelveDex.Plugin.Tellador
                             _settingsService.GetValueInt(SettingType.ReceiptLineWidth));
             responseToOS.CustomerReceipt = receiptHandler.CreateReceipt(response.body, response.header, ReceiptType.Customer,
                             _settingsService.GetValueInt(SettingType.ReceiptLineWidth));
-            _pluginLogger.Log(LoggingLevel.Debug, "\n" + responseToOS.CustomerReceipt.GetReceiptText());
-            _pluginLogger.Log(LoggingLevel.Debug, "\n" + responseToOS.MerchantReceipt.GetReceiptText());
+            _pluginLogger.Log(LoggingLevel.DEBUG, "\n" + responseToOS.CustomerReceipt.GetReceiptText());
+            _pluginLogger.Log(LoggingLevel.DEBUG, "\n" + responseToOS.MerchantReceipt.GetReceiptText());
 
             return responseToOS;
         }
@@ -226,20 +226,20 @@ namespace MelveDex.Plugin.Tellador
         {
             TransactionResponse responseToOS = new TransactionResponse();
 
-            _pluginLogger.Log(LoggingLevel.Debug, $"ProcessPaymentInquiryResponse response: {response}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"ProcessPaymentInquiryResponse response: {response}");
             // handle exceptions to be visible in the app
             if (response == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Void exception: ");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Void exception: ");
 
-                throw new EFTException(EFTException.EFTErrorCode.EFTNotSupported, "Could not parse the response from the terminal");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal");
             }
 
             if (response.body.transactionType == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, response.header.status.statusDesc);
+                _pluginLogger.Log(LoggingLevel.ERROR, response.header.status.statusDesc);
 
-                throw new EFTException(EFTException.EFTErrorCode.EFTNotSupported, response.header.status.statusDesc);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, response.header.status.statusDesc);
             }
 
             if (lastTransaction != null)
@@ -275,8 +275,8 @@ namespace MelveDex.Plugin.Tellador
             responseToOS.CustomerReceipt = receiptHandler.CreateInquiryReceipt(response.body, response.header, ReceiptType.Customer,
                 _settingsService.GetValueInt(SettingType.ReceiptLineWidth));
 
-                _pluginLogger.Log(LoggingLevel.Debug, "\n" + responseToOS.CustomerReceipt.GetReceiptText());
-                _pluginLogger.Log(LoggingLevel.Debug,  "\n" + responseToOS.MerchantReceipt.GetReceiptText());
+                _pluginLogger.Log(LoggingLevel.DEBUG, "\n" + responseToOS.CustomerReceipt.GetReceiptText());
+                _pluginLogger.Log(LoggingLevel.DEBUG,  "\n" + responseToOS.MerchantReceipt.GetReceiptText());
             
 
             return responseToOS;
@@ -288,7 +288,7 @@ namespace MelveDex.Plugin.Tellador
         /// </summary>
         private static AuthorizationStatus GetAuthStatus(long? statusCode)
         {
-            return statusCode == 1 ? AuthorizationStatus.Authorized : AuthorizationStatus.CommunicationsError;
+            return statusCode == 1 ? AuthorizationStatus.Approved : AuthorizationStatus.TerminalOffline;
         }
 
         /// <summary>
@@ -299,7 +299,7 @@ namespace MelveDex.Plugin.Tellador
             switch (transType)
             {
                 case "Sale":
-                    return TransactionType.Sale;
+                    return TransactionType.Purchase;
                 case "Refund":
                     return TransactionType.Refund;
                 case "Void":
@@ -322,7 +322,7 @@ namespace MelveDex.Plugin.Tellador
             if (pinMode.Equals("Online"))
                 return EFTVerificationMethod.OnlinePIN;
 
-            return EFTVerificationMethod.PINCapabilityUnknown;
+            return EFTVerificationMethod.Unknown;
 
         }
 
@@ -359,7 +359,7 @@ namespace MelveDex.Plugin.Tellador
                 case "Meeza Card":
                 case "Maestro":
                 case "Mobile Wallets":
-                    return TenderType.Card;
+                    return TenderType.Credit;
                 
                 case "bnpl":
                 case "VALU":
@@ -371,10 +371,10 @@ namespace MelveDex.Plugin.Tellador
                 case "Forsa":
                 case "Deall":
                 case "Sympl":
-                    return TenderType.Bnpl;
+                    return TenderType.Installments;
                 
                 default:
-                    return TenderType.Card;
+                    return TenderType.Credit;
             }
         }
 

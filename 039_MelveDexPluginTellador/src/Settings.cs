@@ -34,7 +34,7 @@ namespace MelveDex.Plugin.Tellador
              // The release date defaults to DateTime.MinValue and is read-only.
              settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ReleaseDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = DateTime.MinValue,
                 Type = DataType.Date,
@@ -47,7 +47,7 @@ namespace MelveDex.Plugin.Tellador
             // Connection setting
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.JournalServerPort,
+                Key = SettingType.TimeoutValue,
                 Description = "Timeout in sec  *Note: Payment can still be successful on terminal if timeout occurs*",
                 DefaultValue = 180,
                 Type = DataType.Int,
@@ -59,7 +59,7 @@ namespace MelveDex.Plugin.Tellador
             // values.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Username,
+                Key = SettingType.UserName,
                 Description = "Username",
                 DefaultValue = "username",
                 Type = DataType.String,
@@ -92,7 +92,7 @@ namespace MelveDex.Plugin.Tellador
              // Terminal auto-print is off by default.
              settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ReceiptAutoPrintOnTerminal,
+                Key = SettingType.ReceiptAutoPrint,
                 Description = "Receipt Auto Print on Terminal",
                 Value = false,
                 Type = DataType.Bool,

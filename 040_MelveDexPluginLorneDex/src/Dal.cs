@@ -16,10 +16,10 @@ namespace MelveDex.Plugin.LorneDex
         private readonly MelveDexTcpClient _client;
         private readonly PluginLogger _pluginLogger;
 
-        private int timeout => _settingsService.GetValueInt(SettingType.PaymentTerminalTimeout);
-        private int port => _settingsService.GetValueInt(SettingType.PaymentConnectionPort);
-        private string ip => _settingsService.GetValueString(SettingType.PaymentConnectionIP);
-        public int ReceiptLineWidth => _settingsService.GetValueInt(SettingType.EFTReceiptLineWidth);
+        private int timeout => _settingsService.GetValueInt(SettingType.TimeoutValue);
+        private int port => _settingsService.GetValueInt(SettingType.MainPort);
+        private string ip => _settingsService.GetValueString(SettingType.IPAddress);
+        public int ReceiptLineWidth => _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
         public DAL(ISettingsService ss, PluginLogger pluginLogger)
         {
             _settingsService = ss;
@@ -58,7 +58,7 @@ namespace MelveDex.Plugin.LorneDex
                 // A lone NUL is treated as corrupted data and ends polling with false.
                 if (response.Equals(ControlCharacter.NUL.ToString()))
                 {
-                    _pluginLogger.Log(LoggingLevel.Information, "Corrupted data received: " + response);
+                    _pluginLogger.Log(LoggingLevel.INFO, "Corrupted data received: " + response);
                     return false;
                 }
                 else if (rawResponse.Length > 4)
@@ -108,7 +108,7 @@ namespace MelveDex.Plugin.LorneDex
                 // Split always yields at least one element, so only the NUL check decides here.
                 if (response.Equals(ControlCharacter.NUL.ToString()) || rawMessage.Length == 0)
                 {
-                    _pluginLogger.Log(LoggingLevel.Information, "Corrupted data received: " + response);
+                    _pluginLogger.Log(LoggingLevel.INFO, "Corrupted data received: " + response);
                     return null;
                 }
                 else if (rawMessage[0] == "198")

@@ -50,44 +50,44 @@ namespace MelveDex.Plugin.LorneDex
 
         public Task InitAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "InitAsync()");
-            PluginLogger.Log(LoggingLevel.Information, "Plugin: MelveDex.Plugin.LorneDex");
+            PluginLogger.Log(LoggingLevel.INFO, "InitAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "Plugin: MelveDex.Plugin.LorneDex");
 
             try
             {
                 // No connection is opened here; each operation connects and closes on its own, so
                 // the status is reported as Connected without checking the service.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Error, "Something failed in Init: " + e);
+                PluginLogger.Log(LoggingLevel.ERROR, "Something failed in Init: " + e);
                 return Task.CompletedTask;
             }
         }
 
         public Task TerminateAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "TerminateAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Terminated);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
                 // Reported even on failure so the host never keeps treating a terminated plug-in
                 // as live.
-                OnConnectionStatusChanged(ConnectionStatus.Terminated);
-                PluginLogger.Log(LoggingLevel.Error, "Something failed in Terminate: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                PluginLogger.Log(LoggingLevel.ERROR, "Something failed in Terminate: " + e);
                 return Task.CompletedTask; 
             }
         }
 
         public IEFT GetEFT() 
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetEFT()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetEFT()");
             // Each call returns a new EFT, but all of them share this instance's DAL, so
             // operations from two EFT objects at once would use the same connection.
             return new EFT(this);
@@ -95,37 +95,37 @@ namespace MelveDex.Plugin.LorneDex
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetConnectionStatusAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
             try
             {
                 // Always reports Connected without probing the service; a failed terminal only
                 // shows up when an operation throws.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Error, "GetConnectionStatusAsync() failed: " + e);
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                return Task.Run(() => ConnectionStatus.Disconnected);
+                PluginLogger.Log(LoggingLevel.ERROR, "GetConnectionStatusAsync() failed: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
         
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetPluginFeaturesAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService() 
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetSettings()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetSettings()");
             return _settingsService; 
         }
         
         public void SetLogService(ILogService logService)
         {
-            PluginLogger.Log(LoggingLevel.Information, "SetLogService()");
+            PluginLogger.Log(LoggingLevel.INFO, "SetLogService()");
             PluginLogger.SetLogService(logService);
         }
         
@@ -137,7 +137,7 @@ namespace MelveDex.Plugin.LorneDex
         {
             if (status != _connectionStatus)
             {
-                PluginLogger.Log(LoggingLevel.Debug, "Connection status changed to: " + status.ToString());
+                PluginLogger.Log(LoggingLevel.DEBUG, "Connection status changed to: " + status.ToString());
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

@@ -71,8 +71,8 @@ namespace MelveDex.Plugin.LorneDex
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "PurchaseAsync()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "PurchaseRequest: " + purchaseRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PurchaseRequest: " + purchaseRequest.ToString());
 
             try
             {
@@ -87,7 +87,7 @@ namespace MelveDex.Plugin.LorneDex
                 var response = ResponseHandler.ProcessTransactionResponse(await _eam.DAL.ReceiveValidMessageAsync(), purchaseRequest, _eam.DAL.ReceiptLineWidth);
                 TransactionResponseValidationService.ValidateTransactionResponse(
                     response,
-                    TransactionType.Sale,
+                    TransactionType.Purchase,
                     this,
                     _pluginLogger.GetLogHandle());
                 return response;
@@ -98,8 +98,8 @@ namespace MelveDex.Plugin.LorneDex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in purchase: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in purchase: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
             finally
             {
@@ -111,8 +111,8 @@ namespace MelveDex.Plugin.LorneDex
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "RefundAsync()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "RefundRequest: " + refundRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "RefundRequest: " + refundRequest.ToString());
 
             try
             {
@@ -135,8 +135,8 @@ namespace MelveDex.Plugin.LorneDex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in refund: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not complete the refund", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in refund: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
             finally 
             {
@@ -146,8 +146,8 @@ namespace MelveDex.Plugin.LorneDex
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "VoidAsync()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "VoidRequest: " + voidRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "VoidRequest: " + voidRequest.ToString());
 
             try
             {
@@ -170,8 +170,8 @@ namespace MelveDex.Plugin.LorneDex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in void: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not void the transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in void: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
             finally
             {
@@ -181,7 +181,7 @@ namespace MelveDex.Plugin.LorneDex
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
 
             try
             {
@@ -197,7 +197,7 @@ namespace MelveDex.Plugin.LorneDex
                 var response = ResponseHandler.ProcessTransactionResponse(raw, request, _eam.DAL.ReceiptLineWidth);
                 TransactionResponseValidationService.ValidateTransactionResponse(
                     response,
-                    TransactionType.NotDefined,
+                    TransactionType.Unknown,
                     this,
                     _pluginLogger.GetLogHandle()); 
                 return response;
@@ -208,8 +208,8 @@ namespace MelveDex.Plugin.LorneDex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in GetLastTransaction: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in GetLastTransaction: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
             finally
             {
@@ -219,7 +219,7 @@ namespace MelveDex.Plugin.LorneDex
 
         public Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
             try
             {
                 // Always returns an empty string; the raw message is not kept between calls.
@@ -231,20 +231,20 @@ namespace MelveDex.Plugin.LorneDex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in GetLastRawTransactionData: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in GetLastRawTransactionData: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"{nameof(PublishProgressUpdate)}(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"{nameof(PublishProgressUpdate)}(): Message={message}");
             ProgressUpdate?.Invoke(message);
         }
         
         public Task<TransactionResponse> VerifyAsync(List<Verification> verifications, TransactionIdentification ids)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "VerifyAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VerifyAsync()");
             try
             {
                 foreach (var verification in verifications)
@@ -256,7 +256,7 @@ namespace MelveDex.Plugin.LorneDex
                 // verification list.
                 TransactionResponseValidationService.ValidateTransactionResponse(
                     response,
-                    TransactionType.NotDefined,
+                    TransactionType.Unknown,
                     this,
                     _pluginLogger.GetLogHandle());
                 return Task.Run(() => response);
@@ -267,17 +267,17 @@ namespace MelveDex.Plugin.LorneDex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Verification Error: " + e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Verification Error: " + e);
                 // Unlike the other operations, the original exception is only logged, not attached
                 // as the inner exception.
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not complete the verification");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the verification");
             }
            
         }
 
         public async Task<ReportResponse> XReportAsync() 
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetXReportAsync()");
 
             try
             {
@@ -298,8 +298,8 @@ namespace MelveDex.Plugin.LorneDex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "XReport Error: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not complete X-report", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "XReport Error: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report", e);
             }
             finally
             {
@@ -309,7 +309,7 @@ namespace MelveDex.Plugin.LorneDex
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetZReportAsync()");
 
             try
             {
@@ -331,8 +331,8 @@ namespace MelveDex.Plugin.LorneDex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "ZReport Error: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not complete Z-report", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "ZReport Error: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", e);
             }
             finally
             {

@@ -15,16 +15,16 @@ namespace MelveDex.Plugin.LorneDex
     class RequestHandler
     {
         private readonly ISettingsService _settingsService;
-        private string customerNumber => _settingsService.GetValueInt(SettingType.PaymentMethodCode).ToString();
-        private string storeNumber => _settingsService.GetValueInt(SettingType.StoreNumber).ToString();
-        private string posNumber => _settingsService.GetValueInt(SettingType.PosId).ToString();
+        private string customerNumber => _settingsService.GetValueInt(SettingType.MerchantID).ToString();
+        private string storeNumber => _settingsService.GetValueInt(SettingType.DepartmentId).ToString();
+        private string posNumber => _settingsService.GetValueInt(SettingType.POSId).ToString();
 
         /// <summary>
         /// Both report codes come from the XReportType setting; with a setting of 1, the Z code is
         /// "31" and the X code is "21".
         /// </summary>
-        private string zReportType => (_settingsService.GetValueInt(SettingType.XReportType) + 30).ToString();
-        private string xReportType => (_settingsService.GetValueInt(SettingType.XReportType) + 20).ToString();
+        private string zReportType => (_settingsService.GetValueInt(SettingType.ReportDetails) + 30).ToString();
+        private string xReportType => (_settingsService.GetValueInt(SettingType.ReportDetails) + 20).ToString();
 
         public RequestHandler(ISettingsService ss)
         {
@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.LorneDex
         {
             (string numOpCo, TransactionType type) = GetNumOpCoAndTypeFromAdditionalId(request.OriginalIds.AdditionalId);
             // A refund is voided with type 12; every other original type is voided with 11.
-            string voidType = type == TransactionType.refund ? "12" : "11";
+            string voidType = type == TransactionType.Refund ? "12" : "11";
             var message = CreateRequestHeader(request.StaffId ?? "");
             message.Add(voidType);
             message.Add(GetAmount(request.AmountBreakdown.TotalAmount));
@@ -145,7 +145,7 @@ namespace MelveDex.Plugin.LorneDex
                 if (additionalIds.Length >= 2)
                 {
                     numOpCo = additionalIds[0];
-                    TransactionType type = TransactionType.purchase;
+                    TransactionType type = TransactionType.Purchase;
                     // Enum.TryParse is case-sensitive here and also accepts numeric strings.
                     if (Enum.TryParse(additionalIds[1], out type))
                         return (numOpCo, type);
@@ -156,7 +156,7 @@ namespace MelveDex.Plugin.LorneDex
                 numOpCo = additionalId;
             }
 
-            return (numOpCo, TransactionType.purchase);
+            return (numOpCo, TransactionType.Purchase);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace MelveDex.Plugin.LorneDex
     {
         readonly ISettingsService settingsService;
 
-        string posNumber => this.settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.TPVId).ToString();
+        string posNumber => this.settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.POSId).ToString();
 
         /// <summary>
         /// Only a reply whose first field is exactly "0" counts as success. Any other value,
@@ -203,14 +203,14 @@ namespace MelveDex.Plugin.LorneDex
             switch (type)
             {
                 case "VENTA":
-                    return TransactionType.Sale;
+                    return TransactionType.Purchase;
                 case "DEVOLUCION":
                     return TransactionType.Refund;
                 case "ANUL.VENTA":
                 case "ANUL.DEVOL":
                     return TransactionType.Void;
                 default:
-                    return TransactionType.NotSet;
+                    return TransactionType.Unknown;
             }
         }
 
@@ -223,14 +223,14 @@ namespace MelveDex.Plugin.LorneDex
             switch (type)
             {
                 case "1":
-                    return EFTVerificationMethod.Offline;
+                    return EFTVerificationMethod.OfflinePIN;
                 case "2":
-                    return EFTVerificationMethod.PinAndSign;
+                    return EFTVerificationMethod.OnlinePINAndSignature;
                 case "3":
                 case "4":
-                    return EFTVerificationMethod.Manual;
+                    return EFTVerificationMethod.CNP;
                 default:
-                    return EFTVerificationMethod.NotSet;
+                    return EFTVerificationMethod.Unknown;
             }
         }
 
@@ -290,7 +290,7 @@ namespace MelveDex.Plugin.LorneDex
             // it is present, fields 2 to 7 are read, so it needs at least eight fields.
             if (rawResponse.Receipt != null)
                 receipt = rawResponse.Receipt.Split(';');
-            var customerReceipt = new Receipt(ReceiptType.Client);
+            var customerReceipt = new Receipt(ReceiptType.Customer);
 
             customerReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("TPV", "3", width) });
             customerReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("Ticket", response[2], width) });
@@ -330,7 +330,7 @@ namespace MelveDex.Plugin.LorneDex
             {
                 customerReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("", "TRANSACTION CURRENCY", "", width) });
                 // Field 3 of the conversion payload is printed medium and bold, above field 2.
-                customerReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("", receipt[3], "", width), TextSize = TextSize.Medium, TextWeight=TextWeight.Bold });
+                customerReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("", receipt[3], "", width), TextSize = TextSize.MEDIUM, TextWeight=TextWeight.BOLD });
                 customerReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("", receipt[2], "", width) });
                 customerReceipt.Lines.Add(new ReceiptLine { Line = new string(' ', width) });
                 customerReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("", "Exchange Rate", "", width) });
@@ -413,7 +413,7 @@ namespace MelveDex.Plugin.LorneDex
             merchantReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("", "TRANSACTION CURRENCY", "", width) });
             if (rawResponse.Receipt != null)
             {
-                merchantReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("", receipt[3], "", width), TextSize = TextSize.Medium, TextWeight = TextWeight.Bold });
+                merchantReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("", receipt[3], "", width), TextSize = TextSize.MEDIUM, TextWeight = TextWeight.BOLD });
                 merchantReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("", receipt[2], "", width) });
                 merchantReceipt.Lines.Add(new ReceiptLine { Line = new string(' ', width) });
                 merchantReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("", "Exchange Rate", "", width) });

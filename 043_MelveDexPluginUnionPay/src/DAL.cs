@@ -29,7 +29,7 @@ namespace MelveDex.Plugin.UnionPay
 		{
 			if (!Directory.Exists(GMCLocation))
 			{
-				pluginLogger.Log(LoggingLevel.Error, "GMC Folder is not in C:\\MelveDex. Please install the GMC Folder in to the correct path.");
+				pluginLogger.Log(LoggingLevel.ERROR, "GMC Folder is not in C:\\MelveDex. Please install the GMC Folder in to the correct path.");
 				return false;
 			}
 			return true;

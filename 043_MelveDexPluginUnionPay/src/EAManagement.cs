@@ -53,18 +53,18 @@ namespace MelveDex.Plugin.UnionPay
 		/// <returns>A task that can be awaited</returns>
 		public Task InitAsync()
 		{
-			this.PluginLogger.Log(LoggingLevel.Verbose, "InitAsync()");
+			this.PluginLogger.Log(LoggingLevel.TRACE, "InitAsync()");
 			// Connected here means only that the install folder was found; the terminal itself is
 			// not contacted.
 			return Task.Run(() =>
 			{
 				if (DAL.CheckSetup(this.PluginLogger))
 				{
-					OnConnectionStatusChanged(ConnectionStatus.Connected);
+					OnConnectionStatusChanged(ConnectionStatus.Active);
 				}
 				else
 				{
-					OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+					OnConnectionStatusChanged(ConnectionStatus.Inactive);
 				}
 			});
 		}
@@ -75,7 +75,7 @@ namespace MelveDex.Plugin.UnionPay
 		/// <returns>A task that can be awaited</returns>
 		public Task TerminateAsync()
 		{
-			this.PluginLogger.Log(LoggingLevel.Verbose, "TerminateAsync()");
+			this.PluginLogger.Log(LoggingLevel.TRACE, "TerminateAsync()");
 			// Nothing is released because no connection is held open; the status is left
 			// unchanged.
 			return Task.FromResult(0);
@@ -87,7 +87,7 @@ namespace MelveDex.Plugin.UnionPay
 		/// <returns>An EFT interface</returns>
 		public IEFT GetEFT()
 		{
-			this.PluginLogger.Log(LoggingLevel.Verbose, "GetEFT()");
+			this.PluginLogger.Log(LoggingLevel.TRACE, "GetEFT()");
 			// Each call returns a new EFT object bound to this manager.
 			return new EFT(this);
 		}
@@ -98,7 +98,7 @@ namespace MelveDex.Plugin.UnionPay
 		/// <returns>A task containing the connection status</returns>
 		public async Task<ConnectionStatus> GetConnectionStatusAsync()
 		{
-			this.PluginLogger.Log(LoggingLevel.Verbose, "GetConnectionStatusAsync()");
+			this.PluginLogger.Log(LoggingLevel.TRACE, "GetConnectionStatusAsync()");
 			return await Task.Run(() => this._connectionStatus);
 		}
 
@@ -108,19 +108,19 @@ namespace MelveDex.Plugin.UnionPay
 		/// <returns>A task containing the list of interfaces that this external accessory supports</returns>
 		public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
 		{
-			this.PluginLogger.Log(LoggingLevel.Verbose, "GetPluginFeaturesAsync()");
+			this.PluginLogger.Log(LoggingLevel.TRACE, "GetPluginFeaturesAsync()");
 			return await InterfaceService.GetTypesAsync(this);
 		}
 
 		public ISettingsService GetSettingsService()
 		{
-			this.PluginLogger.Log(LoggingLevel.Verbose, "GetSettings()");
+			this.PluginLogger.Log(LoggingLevel.TRACE, "GetSettings()");
 			return _settingsService;
 		}
 
 		public void SetLogService(ILogService logService)
 		{
-			this.PluginLogger.Log(LoggingLevel.Verbose, "SetLogService()");
+			this.PluginLogger.Log(LoggingLevel.TRACE, "SetLogService()");
 			this.PluginLogger.SetLogService(logService);
 		}
 
@@ -132,7 +132,7 @@ namespace MelveDex.Plugin.UnionPay
 		{
 			if (status != this._connectionStatus)
 			{
-				this.PluginLogger.Log(LoggingLevel.Information, "Connection status changed to: " + status.ToString());
+				this.PluginLogger.Log(LoggingLevel.INFO, "Connection status changed to: " + status.ToString());
 				this._connectionStatus = status;
 				ConnectionStatusChanged?.Invoke(status);
 			}

@@ -58,15 +58,15 @@ namespace MelveDex.Plugin.UnionPay {
         /// <exception cref="EFTInitializationException">If the device is not initialized properly</exception>
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest) {
                         
-            _pluginLogger.Log(LoggingLevel.Info, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
             
             try {
                 // QR purchases must carry the scanned code. It is checked here, before any native
                 // call, so a missing code fails fast as a VALUE_ERROR and not as a terminal error.
-                if (purchaseRequest.TenderType == TenderType.Qr) {
+                if (purchaseRequest.TenderType == TenderType.QR) {
                     if (string.IsNullOrEmpty(purchaseRequest.QRCode)){
-                        _pluginLogger.Log(LoggingLevel.Error, "QR code is missing in the purchase request");
-                        throw new EFTArgumentException(EFTException.EFTErrorCode.VALUE_ERROR, ParamName.QRCode, "QR code is missing in the request");
+                        _pluginLogger.Log(LoggingLevel.ERROR, "QR code is missing in the purchase request");
+                        throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.QRCode, "QR code is missing in the request");
                     }
                     
                     return await QRPurchaseAsync(purchaseRequest);
@@ -94,13 +94,13 @@ namespace MelveDex.Plugin.UnionPay {
                     return result;
                 });
             } catch (EngineException e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in purhcase: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in purhcase: " + e.Message);
                 // EngineException and its subtypes pass through unchanged so their specific error
                 // codes survive. Anything else is wrapped as GENERAL_ERROR.
                 throw;
             } catch (Exception e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in purhcase: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERAL_ERROR, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in purhcase: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
         
@@ -108,12 +108,12 @@ namespace MelveDex.Plugin.UnionPay {
         /// <exception cref="EFTArgumentException">If wrong parameters are sent in the request</exception>
         /// <exception cref="EFTInitializationException">If the device is not initialized properly</exception>
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest) {
-            _pluginLogger.Log(LoggingLevel.Info, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
             
             try {
                 // Unlike purchase, no QR field is checked here. The QR refund request is built
                 // from whatever the request holds.
-                if (refundRequest.TenderType == TenderType.Qr) {
+                if (refundRequest.TenderType == TenderType.QR) {
                     return await QRRefundAsync(refundRequest);
                 }
                 
@@ -134,11 +134,11 @@ namespace MelveDex.Plugin.UnionPay {
                     return result;
                 });
             } catch (EngineException e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in refund: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + e.Message);
                 throw;
             } catch (Exception e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in refund: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERAL_ERROR, "Could not complete the refund", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
         
@@ -146,10 +146,10 @@ namespace MelveDex.Plugin.UnionPay {
         /// <exception cref="EFTArgumentException">If wrong parameters are sent in the request</exception>
         /// <exception cref="EFTInitializationException">If the device is not initialized properly</exception>
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest) {
-            _pluginLogger.Log(LoggingLevel.Info, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
             
             try {
-                if (voidRequest.TenderType == TenderType.Qr) {
+                if (voidRequest.TenderType == TenderType.QR) {
                     return await QRVoidAsync(voidRequest);
                 }
                 
@@ -170,11 +170,11 @@ namespace MelveDex.Plugin.UnionPay {
                     return result;
                 });
             } catch (EngineException e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in void: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + e.Message);
                 throw;
             } catch (Exception e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in void: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERAL_ERROR, "Could not void the transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
@@ -183,7 +183,7 @@ namespace MelveDex.Plugin.UnionPay {
         /// whatever the terminal actually returns.
         /// </summary>
         public async Task<TransactionResponse> GetLastTransactionAsync() {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
             
             try {
                 return await Task<TransactionResponse>.Run(() => {
@@ -213,24 +213,24 @@ namespace MelveDex.Plugin.UnionPay {
                     return result;
                 });
             } catch (EngineException e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastTransactionAsync: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransactionAsync: " + e.Message);
                 throw;
             } catch (Exception e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastTransactionAsync: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERAL_ERROR, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransactionAsync: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
         public async Task<TransactionResponse> GetTransactionAsync(TransactionIdentification transactionIdentification) {
-            _pluginLogger.Log(LoggingLevel.Info, "GetTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetTransactionAsync()");
             
             try {
                 return await Task.Run(() => {
                     // The id check is inside Task.Run, so an empty id surfaces when the task is
                     // awaited and keeps its VALUE_ERROR code.
                     if (string.IsNullOrEmpty(transactionIdentification.TransactionId)) {
-                        _pluginLogger.Log(LoggingLevel.Error, "TransactionId is null or empty");
-                        throw new EFTArgumentException(EFTException.EFTErrorCode.VALUE_ERROR, ParamName.RequestedTransactionReference, "Transaciton ID is null or empty. Please send in a Transaction ID when calling GetTransaction()");
+                        _pluginLogger.Log(LoggingLevel.ERROR, "TransactionId is null or empty");
+                        throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TransactionId, "Transaciton ID is null or empty. Please send in a Transaction ID when calling GetTransaction()");
                     }
                     
                     // Call in request handler
@@ -256,7 +256,7 @@ namespace MelveDex.Plugin.UnionPay {
                     // Unknown for validation.
                     result.TransactionType = TransactionType.Unknown;
                     if (transactionIdentification.AdditionalId?.Contains("QR") == true) {
-                        result.TenderType = TenderType.Qr;
+                        result.TenderType = TenderType.QR;
                     }
                     
                     // Validate transaction response
@@ -265,11 +265,11 @@ namespace MelveDex.Plugin.UnionPay {
                     return result;
                 });
             } catch (EngineException e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetTransaction: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetTransaction: " + e.Message);
                 throw;
             } catch (Exception e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetTransaction: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERAL_ERROR, "Could not get the transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetTransaction: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", e);
             }
         }
 
@@ -278,7 +278,7 @@ namespace MelveDex.Plugin.UnionPay {
         /// GetLastRawTransactionDataAsync and returns the undecoded response text.
         /// </summary>
         public async Task<string> GetRawTransactionAsync(TransactionIdentification transactionIdentification) {
-            _pluginLogger.Log(LoggingLevel.Info, "GetRawTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetRawTransactionAsync()");
             
             try {
                 return await Task<string>.Run(() => {
@@ -290,15 +290,15 @@ namespace MelveDex.Plugin.UnionPay {
                     DAL.bankall(request, response);
                     UnionResponse unionResponse = new UnionResponse(response, _pluginLogger);
                     
-                    _pluginLogger.Log(LoggingLevel.Debug, "Raw reprint response: " + unionResponse.FullResponse);
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "Raw reprint response: " + unionResponse.FullResponse);
                     
                     return unionResponse.FullResponse;
                 });
             } catch (EngineException) {
                 throw;
             } catch (Exception e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastRawTransactionDataAsync: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERAL_ERROR, "Could not get the raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionDataAsync: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the raw transaction data", e);
             }
         }
 
@@ -307,7 +307,7 @@ namespace MelveDex.Plugin.UnionPay {
         /// </summary>
         /// <exception cref="EFTException">Throws exception on errors</exception>
         public async Task<string> GetLastRawTransactionDataAsync() {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
             
             try {
                 return await Task<string>.Run(() => {
@@ -319,15 +319,15 @@ namespace MelveDex.Plugin.UnionPay {
                     DAL.bankall(request, response);
                     UnionResponse unionResponse = new UnionResponse(response, _pluginLogger);
                     
-                    _pluginLogger.Log(LoggingLevel.Debug, "Raw reprint response: " + unionResponse.FullResponse);
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "Raw reprint response: " + unionResponse.FullResponse);
                     
                     return unionResponse.FullResponse;
                 });
             } catch (EngineException) {
                 throw;
             } catch (Exception e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastRawTransactionDataAsync: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERAL_ERROR, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionDataAsync: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
@@ -335,7 +335,7 @@ namespace MelveDex.Plugin.UnionPay {
         /// Only the Z-report is available, so this always throws NOT_SUPPORTED.
         /// </summary>
         public Task<ReportResponse> XReportAsync() {
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, "X-report is not supported in UnionPay, only Z-report is supported.");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "X-report is not supported in UnionPay, only Z-report is supported.");
         }
 
         /// <exception cref="EFTException">On null request and some other issue</exception>
@@ -344,7 +344,7 @@ namespace MelveDex.Plugin.UnionPay {
         public Task<ReportResponse> ZReportAsync() {
             // Not async, so only exceptions raised before Task.Run starts reach these catch
             // blocks. Failures inside the task come back in the returned task unwrapped.
-            _pluginLogger.Log(LoggingLevel.Info, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetZReportAsync()");
             
             try {
                 return Task<ReportResponse>.Run(() => {
@@ -370,16 +370,16 @@ namespace MelveDex.Plugin.UnionPay {
                     // one combined receipt.
                     response.Receipt.Lines.AddRange(responseQR.Receipt.Lines);
 
-                    _pluginLogger.Log(LoggingLevel.Debug, "Response: " + response.ToString());
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "Response: " + response.ToString());
 
                     return response;
                 });
             } catch (EngineException e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in Z-report: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in Z-report: " + e.Message);
                 throw;
             } catch (Exception e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in Z-report: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERAL_ERROR, "Could not complete Z-report", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in Z-report: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", e);
             }
         }
         
@@ -388,7 +388,7 @@ namespace MelveDex.Plugin.UnionPay {
         /// and wrapped there a second time.
         /// </summary>
         private Task<TransactionResponse> QRPurchaseAsync(PurchaseRequest purchaseRequest) {
-            _pluginLogger.Log(LoggingLevel.Info, "QRPurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "QRPurchaseAsync()");
             
             try {
                 return Task<TransactionResponse>.Run(() => {
@@ -414,11 +414,11 @@ namespace MelveDex.Plugin.UnionPay {
                     return result;
                 });
             } catch (EngineException e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in QRPurchase: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in QRPurchase: " + e.Message);
                 throw;
             } catch (Exception e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in QRPurchase: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERAL_ERROR, "Could not complete the QR purchase", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in QRPurchase: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the QR purchase", e);
             }
         }
         
@@ -427,7 +427,7 @@ namespace MelveDex.Plugin.UnionPay {
         /// Refund.
         /// </summary>
         private Task<TransactionResponse> QRRefundAsync(RefundRequest refundRequest) {
-            _pluginLogger.Log(LoggingLevel.Info, "QRRefundAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "QRRefundAsync()");
             
             try {
                 return Task<TransactionResponse>.Run(() => {
@@ -448,11 +448,11 @@ namespace MelveDex.Plugin.UnionPay {
                     return result;
                 });
             } catch (EngineException e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in QRRefund: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in QRRefund: " + e.Message);
                 throw;
             } catch (Exception e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in QRRefund: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERAL_ERROR, "Could not complete the QR refund", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in QRRefund: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the QR refund", e);
             }
         }
                     
@@ -460,7 +460,7 @@ namespace MelveDex.Plugin.UnionPay {
         /// Same flow as QRPurchaseAsync, tagging the result with "QR" and validating it as a Void.
         /// </summary>
         private Task<TransactionResponse> QRVoidAsync(VoidRequest voidRequest) {
-            _pluginLogger.Log(LoggingLevel.Info, "QRVoidAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "QRVoidAsync()");
             
             try {
                 return Task<TransactionResponse>.Run(() => {
@@ -481,11 +481,11 @@ namespace MelveDex.Plugin.UnionPay {
                     return result;
                 });
             } catch (EngineException e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in QRVoid: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in QRVoid: " + e.Message);
                 throw;
             } catch (Exception e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in QRVoid: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERAL_ERROR, "Could not void the QR transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in QRVoid: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the QR transaction", e);
             }
         }
     }

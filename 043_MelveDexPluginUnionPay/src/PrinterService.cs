@@ -27,7 +27,7 @@ namespace MelveDex.Plugin.UnionPay {
         /// handlers, so they are not wrapped as EAException.
         /// </summary>
         public Task PrintAsync() {
-            _pluginLogger.Log(LoggingLevel.Info, "Reprint()");
+            _pluginLogger.Log(LoggingLevel.INFO, "Reprint()");
             
             try {
                 return Task.Run(() => {
@@ -41,14 +41,14 @@ namespace MelveDex.Plugin.UnionPay {
                     // Call in response handler
                     UnionResponse unionResponse = new UnionResponse(response, _pluginLogger);
                     
-                    _pluginLogger.Log(LoggingLevel.Debug, "Raw reprint response: " + unionResponse.FullResponse);
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "Raw reprint response: " + unionResponse.FullResponse);
                     return;
                 });
             } catch (EngineException) {
                 throw;
             } catch (Exception e) {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in reprint: " + e.Message);
-                throw new EAException(EAException.EAErrorCode.GENERAL_ERROR, "Could not reprint the last receipt", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in reprint: " + e.Message);
+                throw new EAException(EAException.EAErrorCode.PrintingError, "Could not reprint the last receipt", e);
             }
         }
     }

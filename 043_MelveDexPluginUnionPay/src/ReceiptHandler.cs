@@ -29,13 +29,13 @@ namespace MelveDex.Plugin.UnionPay
             }
             catch
             {
-                pluginLogger.Log(LoggingLevel.Warning, "Unable to read receipt.txt at C:\\MelveDex\\gmc Please check if the location is correct");
+                pluginLogger.Log(LoggingLevel.WARNING, "Unable to read receipt.txt at C:\\MelveDex\\gmc Please check if the location is correct");
                 return new Receipt();
             }
-            var merchantReceipt = new Receipt(ReceiptType.MerchantReceipt);
+            var merchantReceipt = new Receipt(ReceiptType.Merchant);
             merchantReceipt.Lines = new List<ReceiptLine>();
 
-            var customerReceipt = new Receipt(ReceiptType.CustomerReceipt);
+            var customerReceipt = new Receipt(ReceiptType.Customer);
             customerReceipt.Lines = new List<ReceiptLine>();
 
             // Take last 64 rows of receipt file. 64 rows ensures we get at least one Merchant Receipt
@@ -62,15 +62,15 @@ namespace MelveDex.Plugin.UnionPay
             }
             catch (Exception e)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Failed to get the receipt in GMC/receipt.txt.\n" + e.Message);
-                throw new EFTException(EFTErrorCode.CouldNotParse, "Could not parse the response from the terminal", e);
+                pluginLogger.Log(LoggingLevel.ERROR, "Failed to get the receipt in GMC/receipt.txt.\n" + e.Message);
+                throw new EFTException(EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
             }
 
-            if (type == ReceiptType.CustomerReceipt)
+            if (type == ReceiptType.Customer)
             {
                 return customerReceipt;
             }
-            else if (type == ReceiptType.MerchantReceipt)
+            else if (type == ReceiptType.Merchant)
             {
                 return merchantReceipt;
             }
@@ -95,12 +95,12 @@ namespace MelveDex.Plugin.UnionPay
             }
             catch
             {
-                pluginLogger.Log(LoggingLevel.Warning, "Unable to read receipt.txt at C:\\MelveDex\\gmc Please check if the location is correct");
+                pluginLogger.Log(LoggingLevel.WARNING, "Unable to read receipt.txt at C:\\MelveDex\\gmc Please check if the location is correct");
                 report.Receipt = new Receipt();
                 return report;
             }
 
-            var receipt = new Receipt(ReceiptType.Report);
+            var receipt = new Receipt(ReceiptType.ZReport);
             receipt.Lines = new List<ReceiptLine>();
 
             try
@@ -115,8 +115,8 @@ namespace MelveDex.Plugin.UnionPay
             }
             catch (Exception e)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Unable to parse data in receipt.txt, e.message: " + e.Message);
-                throw new EFTException(EFTErrorCode.CommunicationFailure, "Could not parse the response from the terminal", e);
+                pluginLogger.Log(LoggingLevel.ERROR, "Unable to parse data in receipt.txt, e.message: " + e.Message);
+                throw new EFTException(EFTErrorCode.CorruptedDataReceived, "Could not parse the response from the terminal", e);
 
             }
 
@@ -136,8 +136,8 @@ namespace MelveDex.Plugin.UnionPay
             }
             catch
             {
-                pluginLogger.Log(LoggingLevel.Error, "Unable to read receipt.txt at C:\\MelveDex\\gmc Please check if the location is correct");
-                throw new EFTException(EFTErrorCode.RecieptHandlerError, "Unable to read receipt.txt at C:\\MelveDex\\gmc Please check if the location is correct");
+                pluginLogger.Log(LoggingLevel.ERROR, "Unable to read receipt.txt at C:\\MelveDex\\gmc Please check if the location is correct");
+                throw new EFTException(EFTErrorCode.DataMissing, "Unable to read receipt.txt at C:\\MelveDex\\gmc Please check if the location is correct");
             }
 
             // Find line containing EFTTransactionId in receipt.txt file
@@ -154,8 +154,8 @@ namespace MelveDex.Plugin.UnionPay
                 }
             }
 
-            pluginLogger.Log(LoggingLevel.Error, "Unable to find the transaction with the EFTTransaction ID: " + eftTransactionId);
-            throw new EFTException(EFTErrorCode.TransactionDoesNotExist, "Transaction not found");
+            pluginLogger.Log(LoggingLevel.ERROR, "Unable to find the transaction with the EFTTransaction ID: " + eftTransactionId);
+            throw new EFTException(EFTErrorCode.TransactionNotFound, "Transaction not found");
         }
     }
 }

@@ -14,19 +14,19 @@ namespace MelveDex.Plugin.UnionPay
     {
         public static char[] CreatePurchaseRequest(PurchaseRequest request, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Info, "PurchaseRequest: " + request.ToString());
+            pluginLogger.Log(LoggingLevel.INFO, "PurchaseRequest: " + request.ToString());
             CheckIfAmountIsMissing(request.AmountBreakdown);
             var baseRequest = CreateBaseRequest(request, pluginLogger);
-            baseRequest.TransactionType = GetTransactionType(TransactionType.Payment, pluginLogger).ToCharArray();
+            baseRequest.TransactionType = GetTransactionType(TransactionType.Purchase, pluginLogger).ToCharArray();
             var returnRequest = baseRequest.ConstructRequest();
-            pluginLogger.Log(LoggingLevel.Info, "Raw purchase request: " + returnRequest);
+            pluginLogger.Log(LoggingLevel.INFO, "Raw purchase request: " + returnRequest);
             baseRequest.LogInfo();
             return returnRequest.ToCharArray();
         }
 
         public static char[] CreateQRPurchaseRequest(PurchaseRequest request, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Info, "QRPurchaseRequest: " + request.ToString());
+            pluginLogger.Log(LoggingLevel.INFO, "QRPurchaseRequest: " + request.ToString());
             CheckIfAmountIsMissing(request.AmountBreakdown);
             var baseRequest = CreateBaseRequest(request, pluginLogger);
             baseRequest.ApplicationType = RequestItems.ApplicationType.QRCode.ToCharArray();
@@ -36,16 +36,16 @@ namespace MelveDex.Plugin.UnionPay
                 request.QRCode += " ";
             }
             baseRequest.QRInfo = request.QRCode.ToCharArray();
-            baseRequest.TransactionType = GetTransactionType(TransactionType.Payment, pluginLogger).ToCharArray();
+            baseRequest.TransactionType = GetTransactionType(TransactionType.Purchase, pluginLogger).ToCharArray();
             var returnRequest = baseRequest.ConstructRequest();
-            pluginLogger.Log(LoggingLevel.Info, "Raw QR purchase request: " + returnRequest);
+            pluginLogger.Log(LoggingLevel.INFO, "Raw QR purchase request: " + returnRequest);
             baseRequest.LogInfo();
             return returnRequest.ToCharArray();
         }
 
         public static char[] CreateQRRefundRequest(RefundRequest request, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Info, "QRRefundRequest: " + request.ToString());
+            pluginLogger.Log(LoggingLevel.INFO, "QRRefundRequest: " + request.ToString());
             CheckIfAmountIsMissing(request.AmountBreakdown);
             var baseRequest = CreateBaseRequest(request, pluginLogger);
             baseRequest.ApplicationType = RequestItems.ApplicationType.QRCode.ToCharArray();
@@ -54,14 +54,14 @@ namespace MelveDex.Plugin.UnionPay
                 pluginLogger).ToCharArray();
             baseRequest.OriginalTransactionDate = FormatDateFromUTC(request.OriginalIds?.TransactionDateTime, pluginLogger).ToCharArray();
             var returnRequest = baseRequest.ConstructRequest();
-            pluginLogger.Log(LoggingLevel.Info, "Raw QR refund request: " + returnRequest);
+            pluginLogger.Log(LoggingLevel.INFO, "Raw QR refund request: " + returnRequest);
             baseRequest.LogInfo();
             return returnRequest.ToCharArray();
         }
 
         public static char[] CreateQRVoidRequest(VoidRequest request, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Info, "QRVoidRequest: " + request.ToString());
+            pluginLogger.Log(LoggingLevel.INFO, "QRVoidRequest: " + request.ToString());
             var baseRequest = CreateBaseRequest(request, pluginLogger);
             baseRequest.ApplicationType = RequestItems.ApplicationType.QRCode.ToCharArray();
             baseRequest.TransactionType = GetTransactionType(TransactionType.Void, pluginLogger).ToCharArray();
@@ -77,33 +77,33 @@ namespace MelveDex.Plugin.UnionPay
             // "123" becomes "000123".
             baseRequest.OriginalDocumentNumber = FixIdLength(request.OriginalIds?.AdditionalId, 6, ParamName.OriginalAdditionalId, pluginLogger).ToCharArray();
             var returnRequest = baseRequest.ConstructRequest();
-            pluginLogger.Log(LoggingLevel.Info, "Raw QR Void request: " + returnRequest);
+            pluginLogger.Log(LoggingLevel.INFO, "Raw QR Void request: " + returnRequest);
             baseRequest.LogInfo();
             return returnRequest.ToCharArray();
         }
 
         public static char[] CreateRefundRequest(RefundRequest request, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Info, "RefundRequest: " + request.ToString());
+            pluginLogger.Log(LoggingLevel.INFO, "RefundRequest: " + request.ToString());
             CheckIfAmountIsMissing(request.AmountBreakdown);
             var baseRequest = CreateBaseRequest(request, pluginLogger);
             baseRequest.TransactionType = GetTransactionType(TransactionType.Refund, pluginLogger).ToCharArray();
             baseRequest.OriginalEFTTransactionId = FixIdLength(request.OriginalIds?.EFTTransactionId, 12, ParamName.OriginalEFTTransactionId, pluginLogger).ToCharArray();
             baseRequest.OriginalTransactionDate = FormatDateFromUTC(request.OriginalIds?.TransactionDateTime, pluginLogger).ToCharArray();
             var returnRequest = baseRequest.ConstructRequest();
-            pluginLogger.Log(LoggingLevel.Info, "Raw refund request: " + returnRequest);
+            pluginLogger.Log(LoggingLevel.INFO, "Raw refund request: " + returnRequest);
             baseRequest.LogInfo();
             return returnRequest.ToCharArray();
         }
 
         public static char[] CreateVoidRequest(VoidRequest request, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Info, "VoidRequest: " + request.ToString());
+            pluginLogger.Log(LoggingLevel.INFO, "VoidRequest: " + request.ToString());
             var baseRequest = CreateBaseRequest(request, pluginLogger);
             baseRequest.TransactionType = GetTransactionType(TransactionType.Void, pluginLogger).ToCharArray();
             baseRequest.OriginalDocumentNumber = FixIdLength(request.OriginalIds?.AdditionalId, 6, ParamName.OriginalAdditionalId, pluginLogger).ToCharArray();
             var returnRequest = baseRequest.ConstructRequest();
-            pluginLogger.Log(LoggingLevel.Info, "Raw void request: " + returnRequest);
+            pluginLogger.Log(LoggingLevel.INFO, "Raw void request: " + returnRequest);
             baseRequest.LogInfo();
             return returnRequest.ToCharArray();
         }
@@ -117,7 +117,7 @@ namespace MelveDex.Plugin.UnionPay
             // transaction.
             request.OriginalDocumentNumber = "000000".ToCharArray();
             var returnRequest = request.ConstructRequest();
-            pluginLogger.Log(LoggingLevel.Info, "Raw reprint request: " + returnRequest);
+            pluginLogger.Log(LoggingLevel.INFO, "Raw reprint request: " + returnRequest);
             request.LogInfo();
             return returnRequest.ToCharArray();
         }
@@ -133,17 +133,17 @@ namespace MelveDex.Plugin.UnionPay
             // ProcessResponse decides which application the lookup targets.
             if (ids.AdditionalId.Contains("QR"))
             {
-                pluginLogger.Log(LoggingLevel.Info, "Getting a QR Transaction");
+                pluginLogger.Log(LoggingLevel.INFO, "Getting a QR Transaction");
                 request.ApplicationType = RequestItems.ApplicationType.QRCode.ToCharArray();
             }
             else
             {
-                pluginLogger.Log(LoggingLevel.Info, "Getting a Bank Card Transaction");
+                pluginLogger.Log(LoggingLevel.INFO, "Getting a Bank Card Transaction");
                 request.ApplicationType = RequestItems.ApplicationType.BankCard.ToCharArray();
             }
             
             var returnRequest = request.ConstructRequest();
-            pluginLogger.Log(LoggingLevel.Info, "Raw reprint request: " + returnRequest);
+            pluginLogger.Log(LoggingLevel.INFO, "Raw reprint request: " + returnRequest);
             request.LogInfo();
             return returnRequest.ToCharArray();
         }
@@ -154,7 +154,7 @@ namespace MelveDex.Plugin.UnionPay
             request.LRCcheck = CreateLRC();
             request.TransactionType = RequestItems.UMSTransactionType.Settlement.ToCharArray();
             var returnRequest = request.ConstructRequest();
-            pluginLogger.Log(LoggingLevel.Info, "Raw BankCard Z-report request: " + returnRequest);
+            pluginLogger.Log(LoggingLevel.INFO, "Raw BankCard Z-report request: " + returnRequest);
             request.LogInfo();
             return returnRequest.ToCharArray();
         }
@@ -166,7 +166,7 @@ namespace MelveDex.Plugin.UnionPay
             request.TransactionType = RequestItems.UMSTransactionType.Settlement.ToCharArray();
             request.ApplicationType = RequestItems.ApplicationType.QRCode.ToCharArray();
             var returnRequest = request.ConstructRequest();
-            pluginLogger.Log(LoggingLevel.Info, "Raw QR Z-report request: " + returnRequest);
+            pluginLogger.Log(LoggingLevel.INFO, "Raw QR Z-report request: " + returnRequest);
             request.LogInfo();
             return returnRequest.ToCharArray();
         }
@@ -190,19 +190,19 @@ namespace MelveDex.Plugin.UnionPay
         {
             if (ab.SurchargeAmount > 0)
             {
-                pluginLogger.Log(LoggingLevel.Warning, "Surcharge amount sent in, this is not sent to the terminal. Only TotalAmount is sent to the terminal.");
+                pluginLogger.Log(LoggingLevel.WARNING, "Surcharge amount sent in, this is not sent to the terminal. Only TotalAmount is sent to the terminal.");
             }
             if (ab.CashbackAmount > 0)
             {
-                pluginLogger.Log(LoggingLevel.Warning, "Cashback amount sent in, this is not sent to the terminal. Only TotalAmount is sent to the terminal.");
+                pluginLogger.Log(LoggingLevel.WARNING, "Cashback amount sent in, this is not sent to the terminal. Only TotalAmount is sent to the terminal.");
             }
             if (ab.TaxAmount > 0)
             {
-                pluginLogger.Log(LoggingLevel.Warning, "Tax amount sent in, this is not sent to the terminal. Only TotalAmount is sent to the terminal.");
+                pluginLogger.Log(LoggingLevel.WARNING, "Tax amount sent in, this is not sent to the terminal. Only TotalAmount is sent to the terminal.");
             }
             if (ab.TipAmount > 0)
             {
-                pluginLogger.Log(LoggingLevel.Warning, "Tip amount sent in, this is not sent to the terminal. Only TotalAmount is sent to the terminal.");
+                pluginLogger.Log(LoggingLevel.WARNING, "Tip amount sent in, this is not sent to the terminal. Only TotalAmount is sent to the terminal.");
             }
         }
 
@@ -210,15 +210,15 @@ namespace MelveDex.Plugin.UnionPay
         {
             switch (type)
             {
-                case TransactionType.Payment:
+                case TransactionType.Purchase:
                     return RequestItems.UMSTransactionType.Payment;
                 case TransactionType.Refund:
                     return RequestItems.UMSTransactionType.Refund;
                 case TransactionType.Void:
                     return RequestItems.UMSTransactionType.Void;
                 default:
-                    pluginLogger.Log(LoggingLevel.Error, "Unable to convert the Transaction type " + type.ToString());
-                    throw new EFTException(EFTErrorCode.CouldNotParse, "Could not parse the request");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Unable to convert the Transaction type " + type.ToString());
+                    throw new EFTException(EFTErrorCode.UnableToProcessResponse, "Could not parse the request");
             }
         }
 
@@ -233,8 +233,8 @@ namespace MelveDex.Plugin.UnionPay
             }
             catch (Exception e)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Unable to parse the date from client, value: " + date);
-                throw new EFTException(EFTErrorCode.CouldNotParse, "Could not parse the request", e);
+                pluginLogger.Log(LoggingLevel.ERROR, "Unable to parse the date from client, value: " + date);
+                throw new EFTException(EFTErrorCode.UnableToProcessResponse, "Could not parse the request", e);
             }
         }
 
@@ -261,7 +261,7 @@ namespace MelveDex.Plugin.UnionPay
         {
             if (ab == null)
             {
-                throw new EFTArgumentException(EFTErrorCode.InvalidArguments, ParamName.AmountBreakdown, "AmountBreakdown can't be null");
+                throw new EFTArgumentException(EFTErrorCode.RequestArgumentError, ParamName.AmountBreakdown, "AmountBreakdown can't be null");
             }
             AmountService.ValidateIsMissing(ParamName.TotalAmount, ab.TotalAmount);
         }
@@ -288,7 +288,7 @@ namespace MelveDex.Plugin.UnionPay
             if (value.Length > 50)
             {
                 throw new EFTArgumentException(
-                    EFTErrorCode.InvalidArguments,
+                    EFTErrorCode.RequestArgumentError,
                     ParamName.TransactionId,
                     "TransactionId can not exceed 50 characters."
                 );
@@ -312,8 +312,8 @@ namespace MelveDex.Plugin.UnionPay
             {
                 if (id.Length > length)
                 {
-                    pluginLogger.Log(LoggingLevel.Error, "ID " + param.ToString() + " is too long: " + id);
-                    throw new EFTArgumentException(EFTErrorCode.InvalidArguments, 
+                    pluginLogger.Log(LoggingLevel.ERROR, "ID " + param.ToString() + " is too long: " + id);
+                    throw new EFTArgumentException(EFTErrorCode.RequestArgumentError, 
                         param,  param.ToString() + " is too long, it needs to be " + length + " long");
                 }
 
@@ -321,7 +321,7 @@ namespace MelveDex.Plugin.UnionPay
                 // dif != 0 always holds here, because empty ids are handled by the else branch.
                 if (dif < length && dif != 0)
                 {
-                    pluginLogger.Log(LoggingLevel.Info, "id is too short adding 0 in front");
+                    pluginLogger.Log(LoggingLevel.INFO, "id is too short adding 0 in front");
                     while (id.Length < length)
                     {
                         id = id.Insert(0, "0");

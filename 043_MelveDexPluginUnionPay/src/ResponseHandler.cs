@@ -16,7 +16,7 @@ namespace MelveDex.Plugin.UnionPay
         public static TransactionResponse ProcessResponse(byte[] response, BaseRequest request, PluginLogger pluginLogger, bool isQR = false)
         {
             var umsResponse = new UnionResponse(response, pluginLogger);
-            pluginLogger.Log(LoggingLevel.Info, "Message from terminal: " + umsResponse.FullResponse);
+            pluginLogger.Log(LoggingLevel.INFO, "Message from terminal: " + umsResponse.FullResponse);
             var melveDexReponse = new TransactionResponse(request);
             melveDexReponse.AmountBreakdown = new AmountBreakdown();
             // An empty status or "0" gives Undetermined rather than Authorised. A non-"00" return
@@ -43,12 +43,12 @@ namespace MelveDex.Plugin.UnionPay
                     melveDexReponse.Ids.AdditionalId += "QR";
                 }
                 
-                melveDexReponse.MerchantReceipt = ReceiptHandler.GetReceipt(ReceiptType.MerchantReceipt, pluginLogger);
-                melveDexReponse.CustomerReceipt = ReceiptHandler.GetReceipt(ReceiptType.CustomerReceipt, pluginLogger);
+                melveDexReponse.MerchantReceipt = ReceiptHandler.GetReceipt(ReceiptType.Merchant, pluginLogger);
+                melveDexReponse.CustomerReceipt = ReceiptHandler.GetReceipt(ReceiptType.Customer, pluginLogger);
                 melveDexReponse.Ids.TransactionDateTime = FormatDateToUTC(umsResponse.Date, pluginLogger);
                 melveDexReponse.CardDetails.CardIssuer = umsResponse.CardIssuer + "|" + umsResponse.BankId;
                 melveDexReponse.TenderType = GetTenderType(umsResponse.TenderType);
-                melveDexReponse.VerificationMethod = EFTVerificationMethod.Unspecified;
+                melveDexReponse.VerificationMethod = EFTVerificationMethod.Unknown;
                 // This overwrites the TransactionId set a few lines above with the terminal's own
                 // order number.
                 melveDexReponse.Ids.TransactionId = umsResponse.ERPOrderNo;
@@ -94,14 +94,14 @@ namespace MelveDex.Plugin.UnionPay
         public static void ValidateZReportResponse(byte[] bankReport, byte[] qrReport, PluginLogger pluginLogger)
         {
             var rep1 = Encoding.GetEncoding("gb2312").GetString(bankReport);
-            pluginLogger.Log(LoggingLevel.Info, "Response from bank card report: " + rep1);
+            pluginLogger.Log(LoggingLevel.INFO, "Response from bank card report: " + rep1);
             var rep2 = Encoding.GetEncoding("gb2312").GetString(qrReport);
-            pluginLogger.Log(LoggingLevel.Info, "\nResponse from QR report: " + rep2);
+            pluginLogger.Log(LoggingLevel.INFO, "\nResponse from QR report: " + rep2);
             var umsResponse = new UnionResponse(bankReport, pluginLogger);
             if (!(umsResponse.ReturnCode.Equals(ResponseItems.ResponseCode.ReportSuccess)))
             {
-                pluginLogger.Log(LoggingLevel.Error, "Error validating Z report: " + umsResponse.RespChin);
-                throw new EFTException(EFTErrorCode.SettlementFailed, "Could not complete Z-report");
+                pluginLogger.Log(LoggingLevel.ERROR, "Error validating Z report: " + umsResponse.RespChin);
+                throw new EFTException(EFTErrorCode.UnableToProcessRequest, "Could not complete Z-report");
             }
         }
 
@@ -110,11 +110,11 @@ namespace MelveDex.Plugin.UnionPay
             switch(t)
             {
                 case ResponseItems.CardType.Debit:
-                    return TenderType.BankCardDebit;
+                    return TenderType.Debit;
                 case ResponseItems.CardType.Credit:
-                    return TenderType.BankCardCredit;
+                    return TenderType.Credit;
                 default:
-                    return TenderType.None;
+                    return TenderType.Unknown;
             }
         }
 
@@ -136,8 +136,8 @@ namespace MelveDex.Plugin.UnionPay
             }
             catch (Exception e)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Unable to parse Date Time from UMS. Value: " + date);
-                throw new EFTException(EFTErrorCode.CouldNotParse, "Could not parse the response from the terminal", e);
+                pluginLogger.Log(LoggingLevel.ERROR, "Unable to parse Date Time from UMS. Value: " + date);
+                throw new EFTException(EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
             }
         }
 
@@ -146,35 +146,35 @@ namespace MelveDex.Plugin.UnionPay
             // A host network error throws instead of returning a result.
             if (uResponse.ReturnCode == ResponseItems.ResponseCode.HostNetworkError)
             {
-                pluginLogger.Log(LoggingLevel.Error, "HandleUnsuccessfulTransaction: " + uResponse.ReturnCode + ": " + uResponse.RespChin);
-                throw new EFTException(EFTErrorCode.NoConnectionToHost, "Terminal could not connect to the host");
+                pluginLogger.Log(LoggingLevel.ERROR, "HandleUnsuccessfulTransaction: " + uResponse.ReturnCode + ": " + uResponse.RespChin);
+                throw new EFTException(EFTErrorCode.HostConnection, "Terminal could not connect to the host");
             }
             lsResponse.AmountBreakdown.TotalAmount = request.AmountBreakdown.TotalAmount;
             lsResponse.AmountBreakdown.CurrencyCode = request.AmountBreakdown.CurrencyCode;
             lsResponse.Ids.TransactionId = request.TransactionId;
-            lsResponse.AuthorizationStatus = AuthorizationStatus.NotAuthorised;
+            lsResponse.AuthorizationStatus = AuthorizationStatus.Declined;
             // User cancel and "original does not exist" count as a successful call whose
             // transaction was not authorised; every other code counts as Failed.
             if (uResponse.ReturnCode.Equals(ResponseItems.ResponseCode.UserCanceled)
                 || uResponse.ReturnCode.Equals(ResponseItems.ResponseCode.OriginalTransactionDoesNotExist))
             {
-                lsResponse.ResultCode = ResultCode.Successful;
+                lsResponse.ResultCode = ResultCode.Success;
             }
             else
             {
-                lsResponse.ResultCode = ResultCode.Failed;
+                lsResponse.ResultCode = ResultCode.Error;
             }
             return lsResponse;
         }
 
         private static AuthorizationStatus GetAuthStatus(string uAuth, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Info, "Transaction Status: " + uAuth);
+            pluginLogger.Log(LoggingLevel.INFO, "Transaction Status: " + uAuth);
             if (uAuth == string.Empty || uAuth == ResponseItems.TransactionStatus.Success)
             {
-                return AuthorizationStatus.Undetermined;
+                return AuthorizationStatus.None;
             }
-            return AuthorizationStatus.NotAuthorised;
+            return AuthorizationStatus.Declined;
         }
     }
 }

@@ -8,10 +8,10 @@ namespace MelveDex.Plugin.UnionPay {
         internal static ISettingsService CreateSettings(ISettingsService settingsService) {
             // The description is read-only. The validator rejects every value, and the flag
             // arguments are passed through as given.
-            settingsService.AddSetting(new Setting(SettingType.PluginDescription, "Plugin Description", "Union Pay", DataType.String, value => false, true, false,
+            settingsService.AddSetting(new Setting(SettingType.Description, "Plugin Description", "Union Pay", DataType.String, value => false, true, false,
                                                    true));
             // The release date is fixed here and checked with the shared date validator.
-            settingsService.AddSetting(new Setting(SettingType.PluginCreatedDate, "Release date", new DateTime(2021, 4, 13), DataType.DateTime,
+            settingsService.AddSetting(new Setting(SettingType.Released, "Release date", new DateTime(2021, 4, 13), DataType.Date,
                                                    SettingsService.ValidateDate, true, false, true));
             return settingsService;
         }

@@ -101,7 +101,7 @@ namespace MelveDex.Plugin.UnionPay
 			logHeader.Append(this.LoggingHelper(QRInfo.Length, "QRInfo"));
 			logHeader.Append(this.LoggingHelper(UMSOrderId.Length, "UMSOrderId"));
 			logHeader.Append(this.LoggingHelper(TransactionId.Length, "TransactionId"));
-			_pluginLogger.Log(LoggingLevel.Debug, logHeader.ToString());
+			_pluginLogger.Log(LoggingLevel.DEBUG, logHeader.ToString());
 
 			var sb = new StringBuilder();
 			sb.Append(ApplicationType);
@@ -128,7 +128,7 @@ namespace MelveDex.Plugin.UnionPay
 			sb.Append("|");
 			sb.Append(TransactionId);
 			sb.Append("|");
-			_pluginLogger.Log(LoggingLevel.Debug, sb.ToString());
+			_pluginLogger.Log(LoggingLevel.DEBUG, sb.ToString());
 		}
 
 		/// <summary>

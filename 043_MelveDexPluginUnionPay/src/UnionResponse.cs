@@ -83,8 +83,8 @@ namespace MelveDex.Plugin.UnionPay
 			}
 			catch (Exception exception)
 			{
-				this._pluginLogger.Log(LoggingLevel.Error, "Error parsing UnionResponse: " + exception.Message);
-				throw new EFTException(EFTException.EFTErrorCode.ParserError, "Could not parse the response from the terminal", exception);
+				this._pluginLogger.Log(LoggingLevel.ERROR, "Error parsing UnionResponse: " + exception.Message);
+				throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", exception);
 			}
 		}
 

@@ -60,7 +60,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey
 
         public EAManagement(string id)
         {
-            connectionStatus = ConnectionStatus.CONNECTING;
+            connectionStatus = ConnectionStatus.UnInitialised;
             // The id is part of the store key, so each instance keeps a separate set of settings.
             settingsService = Settings.CreateSettings(new Core.SettingsService("MelveDex.Plugin.Sybeno.Turkey-" + id));
         }
@@ -79,7 +79,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey
             {
                 // The DAL is built with the COM port read at this moment. PairDeviceAsync reads
                 // the setting again when it pairs.
-                DAL = new DAL(settingsService.GetValueString(SettingType.COM_PORT), PluginLogger);
+                DAL = new DAL(settingsService.GetValueString(SettingType.MessagePort), PluginLogger);
                 // A pairing EAException is logged and turned into DISCONNECTED with a false
                 // result. InitAsync therefore completes even when the terminal is unreachable.
                 await PairDeviceAsync();
@@ -104,7 +104,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                 PluginLogger.Log(LoggingLevel.DEBUG, "TerminateAsync()");
 
                 // Only reports DISCONNECTED. The DAL is neither released nor cleared.
-                OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                OnConnectionStatusChanged(ConnectionStatus.Inactive);
             });
         }
 
@@ -126,7 +126,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey
             {
                 // Every status query pings the terminal and may raise ConnectionStatusChanged as a
                 // side effect.
-                OnConnectionStatusChanged(DAL.Ping() ? ConnectionStatus.CONNECTED : ConnectionStatus.DISCONNECTED);
+                OnConnectionStatusChanged(DAL.Ping() ? ConnectionStatus.Active : ConnectionStatus.Inactive);
 
                 return connectionStatus;
             });
@@ -155,7 +155,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                     // reports for the configured department and tax counts.
                     return new Dictionary<EAMProperties, string>()
                     {
-                        { EAMProperties.GET_IP_ADDRESS, DAL.GetProperties(settingsService.GetValueInt(SettingType.SYBENO_NUMBER_OF_DEPARTMENTS), settingsService.GetValueInt(SettingType.SYBENO_NUMBER_OF_TAXES)) },
+                        { EAMProperties.DepartmentTable, DAL.GetProperties(settingsService.GetValueInt(SettingType.DepartmentId), settingsService.GetValueInt(SettingType.TaxOnSubTotalAmount)) },
                     };
                 }
                 catch (EngineException)
@@ -186,9 +186,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                 try
                 {
                     // Any other property is ignored without an error.
-                    if (property == EAMProperties.GET_IP_ADDRESS)
+                    if (property == EAMProperties.DepartmentTable)
                     {
-                        DAL.SetProperties(value, settingsService.GetValueInt(SettingType.SYBENO_NUMBER_OF_DEPARTMENTS), settingsService.GetValueString(SettingType.SYBENO_ADMIN_PASSWORD));
+                        DAL.SetProperties(value, settingsService.GetValueInt(SettingType.DepartmentId), settingsService.GetValueString(SettingType.Password));
                     }
                 }
                 catch (EngineException)
@@ -252,14 +252,14 @@ namespace MelveDex.Plugin.Sybeno.Turkey
             PluginLogger.Log(LoggingLevel.DEBUG, "PairDeviceAsync()");
             try
             {
-                await DAL.Pair(settingsService.GetValueString(SettingType.COM_PORT));
-                OnConnectionStatusChanged(ConnectionStatus.CONNECTED);
+                await DAL.Pair(settingsService.GetValueString(SettingType.MessagePort));
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return true;
             }
             catch (EAException ex)
             {
                 PluginLogger.Log(LoggingLevel.ERROR, ex.Message);
-                OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 return false;
             }
         }
@@ -274,7 +274,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey
             {
                 // Requires both the DAL's pairing flag and a CONNECTED status. Either alone yields
                 // false.
-                return DAL.IsPaired() && connectionStatus.Equals(ConnectionStatus.CONNECTED);
+                return DAL.IsPaired() && connectionStatus.Equals(ConnectionStatus.Active);
             });
         }
 
@@ -288,7 +288,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey
             {
                 // Nothing is sent to the terminal. The result is true only while the status is not
                 // CONNECTED.
-                return !connectionStatus.Equals(ConnectionStatus.CONNECTED);
+                return !connectionStatus.Equals(ConnectionStatus.Active);
             });
         }
 

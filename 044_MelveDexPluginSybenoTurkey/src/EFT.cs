@@ -162,7 +162,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                     RequestHandler.ValidateRequest(purchaseRequest);
                     // The configured terminal ID is read from settings on every payment, so edits
                     // take effect without reinitialising.
-                    TransactionResponse ret = eam.DAL.GetPayment(purchaseRequest, TransactionType.PURCHASE, eam.GetSettingsService().GetValueString(SettingType.SYBENO_TERMINAL_SUBDOMESTIC_NBR));
+                    TransactionResponse ret = eam.DAL.GetPayment(purchaseRequest, TransactionType.Purchase, eam.GetSettingsService().GetValueString(SettingType.TerminalID));
                     _pluginLogger.Log(LoggingLevel.DEBUG, "TransactionResponse: " + ret.ToString());
                     ProgressUpdate?.Invoke("Payment approved");
                     
@@ -176,9 +176,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                 {
                     // Only connection errors flip the status to DISCONNECTED. Other terminal
                     // errors leave it unchanged.
-                    if (ex.ErrorCode == EAException.EAErrorCode.CONNECTION_ERROR)
+                    if (ex.ErrorCode == EAException.EAErrorCode.FailedToConnect)
                     {
-                        eam.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                        eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                     }
                     throw ex;
                 }
@@ -209,7 +209,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                 try
                 {
                     RequestHandler.ValidateRequest(voidRequest);
-                    response = eam.DAL.GetPayment(voidRequest, TransactionType.VOID, eam.GetSettingsService().GetValueString(SettingType.SYBENO_TERMINAL_SUBDOMESTIC_NBR));
+                    response = eam.DAL.GetPayment(voidRequest, TransactionType.Void, eam.GetSettingsService().GetValueString(SettingType.TerminalID));
                     
                     ProgressUpdate?.Invoke("Void approved");
                 }
@@ -219,9 +219,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                 }
                 catch (EAException ex)
                 {
-                    if (ex.ErrorCode == EAException.EAErrorCode.CONNECTION_ERROR)
+                    if (ex.ErrorCode == EAException.EAErrorCode.FailedToConnect)
                     {
-                        eam.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                        eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                     }
                     throw ex;
                 }
@@ -253,7 +253,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                 try
                 {
                     RequestHandler.ValidateRequest(refundRequest);
-                    response = eam.DAL.GetPayment(refundRequest, TransactionType.REFUND, eam.GetSettingsService().GetValueString(SettingType.SYBENO_TERMINAL_SUBDOMESTIC_NBR));
+                    response = eam.DAL.GetPayment(refundRequest, TransactionType.Refund, eam.GetSettingsService().GetValueString(SettingType.TerminalID));
 
                     ProgressUpdate?.Invoke("Refund approved");
                 }
@@ -263,9 +263,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                 }
                 catch (EAException ex)
                 {
-                    if (ex.ErrorCode == EAException.EAErrorCode.CONNECTION_ERROR)
+                    if (ex.ErrorCode == EAException.EAErrorCode.FailedToConnect)
                     {
-                        eam.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                        eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                     }
                     throw ex;
                 }
@@ -297,9 +297,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey
             }
             catch (EAException ex)
             {
-                if (ex.ErrorCode == EAException.EAErrorCode.CONNECTION_ERROR)
+                if (ex.ErrorCode == EAException.EAErrorCode.FailedToConnect)
                 {
-                    eam.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                    eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 }
                 throw ex;
             }
@@ -318,7 +318,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey
             
             // Thrown directly instead of returning a faulted task, so callers see it at the call
             // itself, not at await.
-            throw new EFTException(EFTException.EFTErrorCode.OPERATION_NOT_SUPPORTED, "GetLastRawTransactionData is not supported in SybenoTurkey");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "GetLastRawTransactionData is not supported in SybenoTurkey");
         }
 
         /// <summary>
@@ -340,11 +340,11 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                     ProgressUpdate?.Invoke("Starting session");
                     // An EFTException becomes FAIL. Other exception types propagate to the caller.
                     eam.DAL.StartTransaction();
-                    return SessionResponse.OK;
+                    return SessionResponse.Success;
                 }
                 catch (EFTException)
                 {
-                    return SessionResponse.FAIL;
+                    return SessionResponse.StartingSessionUnsuccessful;
                 }
             });
         }
@@ -367,11 +367,11 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                     // Failures map to ERROR here, not FAIL as in StartSessionAsync, so callers can
                     // tell the two apart.
                     eam.DAL.FinishTransaction();
-                    return SessionResponse.OK;
+                    return SessionResponse.Success;
                 }
                 catch (EFTException)
                 {
-                    return SessionResponse.ERROR;
+                    return SessionResponse.FinishSessionUnsuccessful;
                 }
             });  
         }
@@ -385,17 +385,17 @@ namespace MelveDex.Plugin.Sybeno.Turkey
         {
             switch (type)
             {
-                case TransactionType.PURCHASE:
+                case TransactionType.Purchase:
                     return TTicketType.TProcessSale;
-                case TransactionType.STANDALONE_RETURN:
+                case TransactionType.CreditNote:
                     return TTicketType.TGiderPusulasi;
-                case TransactionType.INVOICE:
+                case TransactionType.Invoice:
                     return TTicketType.TInvoice;
-                case TransactionType.VOID:
-                case TransactionType.REFUND:
+                case TransactionType.Void:
+                case TransactionType.Refund:
                     return TTicketType.TInfo;
                 default:
-                    throw new EFTException(EFTException.EFTErrorCode.OPERATION_NOT_SUPPORTED, $"Transaction type '{type}' is not supported in Sybeno Turkey");
+                    throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"Transaction type '{type}' is not supported in Sybeno Turkey");
             }
         }
         /// <summary>
@@ -416,16 +416,16 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                 {
                     return new ReportResponse
                     {
-                        Receipt = eam.DAL.XReport(eam.GetSettingsService().GetValueString(SettingType.SYBENO_ADMIN_PASSWORD))
+                        Receipt = eam.DAL.XReport(eam.GetSettingsService().GetValueString(SettingType.Password))
                     };
                 });
 
             }
             catch (EAException ex)
             {
-                if (ex.ErrorCode == EAException.EAErrorCode.CONNECTION_ERROR)
+                if (ex.ErrorCode == EAException.EAErrorCode.FailedToConnect)
                 {
-                    eam.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                    eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 }
                 throw ex;
             }
@@ -457,7 +457,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                 {
                     return new ReportResponse
                     {
-                        Receipt = eam.DAL.ZReport(eam.GetSettingsService().GetValueString(SettingType.SYBENO_ADMIN_PASSWORD))
+                        Receipt = eam.DAL.ZReport(eam.GetSettingsService().GetValueString(SettingType.Password))
                     };
                     
                 });
@@ -465,9 +465,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey
             }
             catch (EAException ex)
             {
-                if (ex.ErrorCode == EAException.EAErrorCode.CONNECTION_ERROR)
+                if (ex.ErrorCode == EAException.EAErrorCode.FailedToConnect)
                 {
-                    eam.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                    eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 }
                 throw ex;
             }
@@ -497,9 +497,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey
             }
             catch (EAException ex)
             {
-                if (ex.ErrorCode == EAException.EAErrorCode.CONNECTION_ERROR)
+                if (ex.ErrorCode == EAException.EAErrorCode.FailedToConnect)
                 {
-                    eam.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                    eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 }
                 throw ex;
             }
@@ -529,9 +529,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey
             }
             catch (EAException ex)
             {
-                if (ex.ErrorCode == EAException.EAErrorCode.CONNECTION_ERROR)
+                if (ex.ErrorCode == EAException.EAErrorCode.FailedToConnect)
                 {
-                    eam.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                    eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 }
                 throw ex;
             }
@@ -565,9 +565,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey
             }
             catch (EAException ex)
             {
-                if (ex.ErrorCode == EAException.EAErrorCode.CONNECTION_ERROR)
+                if (ex.ErrorCode == EAException.EAErrorCode.FailedToConnect)
                 {
-                    eam.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                    eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 }
                 throw ex;
             }

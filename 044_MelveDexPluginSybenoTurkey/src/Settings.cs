@@ -16,15 +16,15 @@ namespace MelveDex.Plugin.Sybeno.Turkey
         internal static ISettingsService CreateSettings(ISettingsService settingsService)
         {
             // The validator rejects every value.
-            settingsService.AddSetting(new Setting(SettingType.PLUGIN_DESCRIPTION, "Plugin Description", "Sybeno for Turkey", DataType.STRING, value => false, editable: true));
-            settingsService.AddSetting(new Setting(SettingType.COM_PORT, "COM port of terminal (ex. 'COM5')", "COM5", DataType.STRING, value => SettingsService.ValidateCOMPort(value)));
-            settingsService.AddSetting(new Setting(SettingType.SYBENO_TERMINAL_SUBDOMESTIC_NBR, "Terminal ID", "12345678", DataType.STRING, value => SettingsService.ValidateTerminalId(value)));            
-            settingsService.AddSetting(new Setting(SettingType.SYBENO_ADMIN_PASSWORD, "Admin password on terminal for functions such as Z report or standalone refund", "0000", DataType.STRING, value => SettingsService.ValidateTerminalId(value)));
+            settingsService.AddSetting(new Setting(SettingType.Description, "Plugin Description", "Sybeno for Turkey", DataType.String, value => false, editable: true));
+            settingsService.AddSetting(new Setting(SettingType.MessagePort, "COM port of terminal (ex. 'COM5')", "COM5", DataType.String, value => SettingsService.ValidateCOMPort(value)));
+            settingsService.AddSetting(new Setting(SettingType.TerminalID, "Terminal ID", "12345678", DataType.String, value => SettingsService.ValidateTerminalId(value)));            
+            settingsService.AddSetting(new Setting(SettingType.Password, "Admin password on terminal for functions such as Z report or standalone refund", "0000", DataType.String, value => SettingsService.ValidateTerminalId(value)));
             // The value is parsed from its string form. Non-numeric input makes int.Parse throw,
             // and zero or negative values are rejected.
-            settingsService.AddSetting(new Setting(SettingType.SYBENO_NUMBER_OF_DEPARTMENTS, "Number of departments", 12, DataType.INT, value => int.Parse(value.ToString()) > 0));
+            settingsService.AddSetting(new Setting(SettingType.DepartmentId, "Number of departments", 12, DataType.Int, value => int.Parse(value.ToString()) > 0));
             // Same rule as the department count: the value must parse as an integer above zero.
-            settingsService.AddSetting(new Setting(SettingType.SYBENO_NUMBER_OF_TAXES, "Number of tax rates", 8, DataType.INT, value => int.Parse(value.ToString()) > 0));
+            settingsService.AddSetting(new Setting(SettingType.TaxOnSubTotalAmount, "Number of tax rates", 8, DataType.Int, value => int.Parse(value.ToString()) > 0));
             return settingsService;
         }
     }

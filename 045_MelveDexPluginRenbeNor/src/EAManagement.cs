@@ -39,81 +39,81 @@ namespace MelveDex.Plugin.RenbeNor
         }
         public Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"InitAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"InitAsync()");
 
-            _pluginLogger.Log(LoggingLevel.Info, "Plugin: MelveDex.Plugin.RenbeNor");
+            _pluginLogger.Log(LoggingLevel.INFO, "Plugin: MelveDex.Plugin.RenbeNor");
             try
             {
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in init: {e}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in init: {e}");
                 return Task.CompletedTask;
             }
         }
 
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"TerminateAsync()");
             try
             {
                 // Reporting Disconnected fires the event only if the stored status was something
                 // else, so terminating twice raises it once.
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
 
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in terminate: {e}");
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in terminate: {e}");
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GetEFT()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetEFT()");
 
             return new EFT(_dal, _settingsService, _pluginLogger);
         }
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetConnectionStatusAsync()");
             try
             {
                 // Always reports Connected without contacting the terminal; the catch branch is
                 // reached only if a ConnectionStatusChanged subscriber throws.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => ConnectionStatus.Connected );
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active );
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Warning, $"GetConnectionStatusAsync() failed: {e}");
-                OnConnectionStatusChanged(ConnectionStatus.NotConnected);
-                return Task.Run(() => ConnectionStatus.NotConnected );
+                _pluginLogger.Log(LoggingLevel.WARNING, $"GetConnectionStatusAsync() failed: {e}");
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined );
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetPluginFeaturesAsync()");
 
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GetSettings()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetSettings()");
 
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"SetLogService()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"SetLogService()");
 
             _pluginLogger.SetLogService(logService);
         }
@@ -126,7 +126,7 @@ namespace MelveDex.Plugin.RenbeNor
         {
             if (status != _connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.Debug, $"Connection status changed to: {status}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Connection status changed to: {status}");
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

@@ -82,7 +82,7 @@ namespace MelveDex.Plugin.RenbeNor
         
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"PurchaseAsync()");
             try
             {
             
@@ -108,15 +108,15 @@ namespace MelveDex.Plugin.RenbeNor
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Purchase exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionError,
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Purchase exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not complete the purchase", e);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"RefundAsync()");
             try
             {
                 RequestValidationService.ValidateRefundRequest(refundRequest, this, _pluginLogger.GetLogHandle());
@@ -134,15 +134,15 @@ namespace MelveDex.Plugin.RenbeNor
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Refund exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionError,
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Refund exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not complete the refund", e);
             }
         }
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"VoidAsync()");
             try
             {
                 RequestValidationService.ValidateVoidRequest(voidRequest, this, _pluginLogger.GetLogHandle());
@@ -160,15 +160,15 @@ namespace MelveDex.Plugin.RenbeNor
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Void exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionError,
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Void exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not void the transaction", e);
             }
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetLastTransactionAsync()");
             try
             {
 
@@ -188,15 +188,15 @@ namespace MelveDex.Plugin.RenbeNor
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Get last transaction exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionError,
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Get last transaction exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not get last transaction", e);
             }
         }
 
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetLastRawTransactionDataAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler.RequestHandler(_settingsService, _pluginLogger);
@@ -215,15 +215,15 @@ namespace MelveDex.Plugin.RenbeNor
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Get last raw transaction exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionError,
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Get last raw transaction exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not get last raw transaction data", e);
             }
         }
 
         public async Task<TransactionResponse> VerifyAsync(List<Verification> verifications, TransactionIdentification ids)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"VerifyAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"VerifyAsync()");
             try
             {
                 // Only a response handler is needed because the service call takes no request
@@ -231,7 +231,7 @@ namespace MelveDex.Plugin.RenbeNor
                 IResponseHandler responseHandler = new ResponseHandler.ResponseHandler(_settingsService, _pluginLogger);
 
                 var response = await _eftService.VerifyAsync(responseHandler, verifications);
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Verify, this,
+                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Unknown, this,
                     _pluginLogger.GetLogHandle());
                 return response;
             }
@@ -241,8 +241,8 @@ namespace MelveDex.Plugin.RenbeNor
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Purchase exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionError,
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Purchase exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not complete the purchase", e);
             }
         }
@@ -252,13 +252,13 @@ namespace MelveDex.Plugin.RenbeNor
         /// </summary>
         public Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Error, "XReportAsync - RenbeNor does not support mid day reports");
-            throw new EFTException(EFTException.EFTErrorCode.FunctionalityNotSupportedInPlugin, "RenbeNor does not support mid day reports");
+            _pluginLogger.Log(LoggingLevel.ERROR, "XReportAsync - RenbeNor does not support mid day reports");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "RenbeNor does not support mid day reports");
         }
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetZReportAsync()");
             try
             {
                 IResponseHandler responseHandler = new ResponseHandler.ResponseHandler(_settingsService, _pluginLogger);
@@ -274,8 +274,8 @@ namespace MelveDex.Plugin.RenbeNor
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"ZReport Exception: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionError,
+                _pluginLogger.Log(LoggingLevel.ERROR, $"ZReport Exception: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not complete Z-report", e);
             }
         }
@@ -286,7 +286,7 @@ namespace MelveDex.Plugin.RenbeNor
         /// </summary>
         public void PublishProgressUpdate(object sender, string message)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"PublishProgressUpdate(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"PublishProgressUpdate(): Message={message}");
             ProgressUpdate?.Invoke(message);
         }
     }

@@ -16,7 +16,7 @@ namespace MelveDex.Plugin.RenbeNor
             // fixed.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.PluginName,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 Value = "RenbeNor plugin",
                 Type = DataType.String,
@@ -28,10 +28,10 @@ namespace MelveDex.Plugin.RenbeNor
             
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.ReleaseDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = new System.DateTime(2024, 8, 7),
-                Type = DataType.DateTime,
+                Type = DataType.Date,
                 VerifyValue = SettingsService.ValidateDate,
                 Required = true,
                 SensitiveData = false,
@@ -40,19 +40,19 @@ namespace MelveDex.Plugin.RenbeNor
             
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.ConnectionType,
+                Key = SettingType.Connection,
                 Description = "Connection type",
-                Value = ConnectionType.Wifi,
-                Type = DataType.EnumType,
+                Value = ConnectionType.TCP,
+                Type = DataType.ConnectionType,
                 VerifyValue = value => true,
                 Required = true,
-                DefaultValue = ConnectionType.Wifi
+                DefaultValue = ConnectionType.TCP
             });
 
             // Terminal address the plugin connects to; ValidateIP checks any replacement value.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Ip,
+                Key = SettingType.IPAddress,
                 Description = "IP Address of the PED",
                 Value = "192.168.68.68",
                 Type = DataType.String,
@@ -63,7 +63,7 @@ namespace MelveDex.Plugin.RenbeNor
             // Port on the terminal. The separate port below is the one the POS itself listens on.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Port,
+                Key = SettingType.MainPort,
                 Description = "TCP Port of the PED. Contact RenbeNor to change this.",
                 Value = 8900,
                 Type = DataType.Int,
@@ -87,7 +87,7 @@ namespace MelveDex.Plugin.RenbeNor
             // an int when building the listener.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Timeout,
+                Key = SettingType.TimeoutValue,
                 Description = "Timeout setting for TCP connections to the PED in seconds",
                 Value = 60,
                 Type = DataType.Int,
@@ -101,7 +101,7 @@ namespace MelveDex.Plugin.RenbeNor
             // as an IP address.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.SecondaryIp,
+                Key = SettingType.AdditionalIpAddress,
                 Description = "IP address for POS to listen for requests from PED",
                 Value = "127.0.0.1",
                 Type = DataType.String,
@@ -113,7 +113,7 @@ namespace MelveDex.Plugin.RenbeNor
             // is set.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ReceiptWidth,
+                Key = SettingType.ReceiptLineWidth,
                 Description = "Receipt line width",
                 DefaultValue = 40,
                 Type = DataType.Int,

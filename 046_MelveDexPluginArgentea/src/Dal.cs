@@ -55,15 +55,15 @@ namespace MelveDex.Plugin.Argentea
         {
             try
             {
-                var path = _settingsService.GetValueString(SettingType.DllPath);
+                var path = _settingsService.GetValueString(SettingType.FilePath);
                 var assembly = Assembly.LoadFrom(path);
                 var type = assembly.GetType("PAGAMENTOLib.argpayClass");
                 return Activator.CreateInstance(type);
             }
             catch(Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Dll cannot be found: " + exception);
-                throw new EAException(EAException.EAErrorCode.OpenError, exception.ToString());   
+                _pluginLogger.Log(LoggingLevel.ERROR, "Dll cannot be found: " + exception);
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, exception.ToString());   
             }
         }
 
@@ -88,8 +88,8 @@ namespace MelveDex.Plugin.Argentea
             }
             catch(Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, methodName + exception);
-                throw new EAException(EAException.EAErrorCode.CommunicationError, exception.ToString());                   
+                _pluginLogger.Log(LoggingLevel.ERROR, methodName + exception);
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, exception.ToString());                   
             }
         }
     }

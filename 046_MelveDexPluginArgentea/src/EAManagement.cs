@@ -27,80 +27,80 @@ namespace MelveDex.Plugin.Argentea
 
         public Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "InitAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "Plugin: MelveDex.Plugin.Argentea");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Plugin: MelveDex.Plugin.Argentea");
 
             try
             {
                 // Connected is reported without contacting the terminal; the vendor library is
                 // only loaded when a transaction runs.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in init: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in init: " + e);
                 return Task.CompletedTask;
             }
         }
 
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "TerminateAsync()");
 
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.NotConnected);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
                 // NotConnected is raised again here so the status is set even if the first
                 // notification threw.
-                OnConnectionStatusChanged(ConnectionStatus.NotConnected);
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in terminate: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in terminate: " + e);
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetEFT()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetEFT()");
             return new EFT(_settingsService, _pluginLogger);
         }
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetConnectionStatusAsync()");
             try
             {
                 // Status is always reported as Connected because no terminal check is made here.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Warning, "GetConnectionStatusAsync() failed: " + e);
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                return Task.Run(() => ConnectionStatus.Disconnected);
+                _pluginLogger.Log(LoggingLevel.WARNING, "GetConnectionStatusAsync() failed: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetSettings()");
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "SetLogService()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "SetLogService()");
             _pluginLogger.SetLogService(logService);
         }
 
@@ -112,7 +112,7 @@ namespace MelveDex.Plugin.Argentea
         {
             if (status != _connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.Control, "Connection status changed to: " + status);
+                _pluginLogger.Log(LoggingLevel.INFO, "Connection status changed to: " + status);
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

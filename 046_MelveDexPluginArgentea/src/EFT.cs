@@ -51,7 +51,7 @@ namespace MelveDex.Plugin.Argentea
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseAsync()");
             try
             {
                 // Validation runs against this object's feature flags, so a request using a
@@ -77,14 +77,14 @@ namespace MelveDex.Plugin.Argentea
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Purchase exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.OtherError, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Purchase exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "RefundAsync()");
             try
             {
                 RequestValidationService.ValidateRefundRequest(refundRequest, this, _pluginLogger.GetLogHandle());
@@ -103,14 +103,14 @@ namespace MelveDex.Plugin.Argentea
 			}
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in refund: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.OtherError, "Could not complete the refund", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VoidAsync()");
             try
             {
                 RequestValidationService.ValidateVoidRequest(voidRequest, this, _pluginLogger.GetLogHandle());
@@ -127,14 +127,14 @@ namespace MelveDex.Plugin.Argentea
 			}
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in void: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.OtherError, "Could not void the transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastTransactionAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -142,7 +142,7 @@ namespace MelveDex.Plugin.Argentea
                 TransactionResponse response = await _eftService.GetTransactionResponseAsync(requestHandler, responseHandler);
                 // Waits the configured number of seconds after fetching, before validation and
                 // return; a zero setting means no wait.
-                await Task.Delay(TimeSpan.FromSeconds(_settingsService.GetValueInt(SettingType.GetLastTransResponseDelay)));
+                await Task.Delay(TimeSpan.FromSeconds(_settingsService.GetValueInt(SettingType.DelayValue)));
                 
                 // The expected type is taken from the response itself, because the last
                 // transaction may be a purchase, refund or void.
@@ -156,14 +156,14 @@ namespace MelveDex.Plugin.Argentea
 			}
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in GetLastTransactionAsync: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.OtherError, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransactionAsync: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastRawTransactionDataAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -184,14 +184,14 @@ namespace MelveDex.Plugin.Argentea
 			}
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in GetLastRawTransactionData: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.OtherError, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionData: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
         public async Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetXReportAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -207,14 +207,14 @@ namespace MelveDex.Plugin.Argentea
 			}
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in XReport: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.OtherError, "Could not complete X-report", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in XReport: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report", e);
             }
         }
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetZReportAsync()");
             try
             {
                 IRequestHandler requestHandler = new RequestHandler(_settingsService, _pluginLogger);
@@ -228,14 +228,14 @@ namespace MelveDex.Plugin.Argentea
 			}
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Error in ZReport: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.OtherError, "Could not complete Z-report", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in ZReport: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", e);
             }
         }
 
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "PublishProgressUpdate(): Message=" + message);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PublishProgressUpdate(): Message=" + message);
             ProgressUpdate?.Invoke(message);
         }
     }

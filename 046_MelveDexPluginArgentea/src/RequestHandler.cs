@@ -104,15 +104,15 @@ namespace MelveDex.Plugin.Argentea
             {
                 Amount = (int)(request.AmountBreakdown.TotalAmount * 100),
                 TransactionId = request.TransactionId,
-                MainIp = _settingsService.GetValueString(SettingType.IpAddress),
-                MainPort = _settingsService.GetValueInt(SettingType.Port).ToString(),
-                ListenerStatusIp = _settingsService.GetValueString(SettingType.ListenerStatusIp),
-                ListenerStatusPort = _settingsService.GetValueInt(SettingType.ListenerStatusPort).ToString(),
-                TmoRev = _settingsService.GetValueInt(SettingType.TimeToDisplay),
+                MainIp = _settingsService.GetValueString(SettingType.IPAddress),
+                MainPort = _settingsService.GetValueInt(SettingType.MainPort).ToString(),
+                ListenerStatusIp = _settingsService.GetValueString(SettingType.AdditionalIpAddress),
+                ListenerStatusPort = _settingsService.GetValueInt(SettingType.MessagePort).ToString(),
+                TmoRev = _settingsService.GetValueInt(SettingType.TimeoutValue),
                 PrintReceipt = 0
             };
             // The full request, including the transaction id, is written at LoggedData level.
-            _pluginLogger.Log(LoggingLevel.LoggedData, argenteaRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.TRACE, argenteaRequest.ToString());
             return argenteaRequest;
         }
 
@@ -121,14 +121,14 @@ namespace MelveDex.Plugin.Argentea
             var argenteaRequest = new ArgenteaRequest
             {
                 CloseSession = Session,
-                MainIp = _settingsService.GetValueString(SettingType.IpAddress),
-                MainPort = _settingsService.GetValueInt(SettingType.Port).ToString(),
-                ListenerStatusIp = _settingsService.GetValueString(SettingType.ListenerStatusIp),
-                ListenerStatusPort = _settingsService.GetValueInt(SettingType.ListenerStatusPort).ToString(),
-                TmoRev = _settingsService.GetValueInt(SettingType.TimeToDisplay),
+                MainIp = _settingsService.GetValueString(SettingType.IPAddress),
+                MainPort = _settingsService.GetValueInt(SettingType.MainPort).ToString(),
+                ListenerStatusIp = _settingsService.GetValueString(SettingType.AdditionalIpAddress),
+                ListenerStatusPort = _settingsService.GetValueInt(SettingType.MessagePort).ToString(),
+                TmoRev = _settingsService.GetValueInt(SettingType.TimeoutValue),
                 PrintReceipt = 0
             };
-            _pluginLogger.Log(LoggingLevel.LoggedData, argenteaRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.TRACE, argenteaRequest.ToString());
             return argenteaRequest;
         }
 
@@ -140,10 +140,10 @@ namespace MelveDex.Plugin.Argentea
         {
             var argenteaRequest = new ArgenteaRequest
             {
-                MainIp = _settingsService.GetValueString(SettingType.IpAddress),
-                MainPort = _settingsService.GetValueInt(SettingType.Port).ToString()
+                MainIp = _settingsService.GetValueString(SettingType.IPAddress),
+                MainPort = _settingsService.GetValueInt(SettingType.MainPort).ToString()
             };
-            _pluginLogger.Log(LoggingLevel.LoggedData, argenteaRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.TRACE, argenteaRequest.ToString());
             return argenteaRequest;
         }
     }

@@ -31,10 +31,10 @@ namespace MelveDex.Plugin.Argentea
         public TransactionResponse ProcessPurchaseResponse(string cMsg, PurchaseRequest purchaseRequest)
         {
             var result = new TransactionResponse(purchaseRequest);
-            _pluginLogger.Log(LoggingLevel.Information, "ArgenteaRawResponse: " + cMsg);
+            _pluginLogger.Log(LoggingLevel.INFO, "ArgenteaRawResponse: " + cMsg);
 
             var argenteaResponse = _argenteaMapperService.PurchaseArgenteaResponse(cMsg);
-            _pluginLogger.Log(LoggingLevel.Information, argenteaResponse.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, argenteaResponse.ToString());
 
             if (!String.IsNullOrEmpty(argenteaResponse.Amount))
             {
@@ -69,10 +69,10 @@ namespace MelveDex.Plugin.Argentea
         public TransactionResponse ProcessRefundResponse(string cMsg, RefundRequest refundRequest)
         {
             var result = new TransactionResponse(refundRequest);
-            _pluginLogger.Log(LoggingLevel.Information, "ArgenteaRawResponse: " + cMsg);
+            _pluginLogger.Log(LoggingLevel.INFO, "ArgenteaRawResponse: " + cMsg);
 
             var argenteaResponse = _argenteaMapperService.RefundArgenteaResponse(cMsg);
-            _pluginLogger.Log(LoggingLevel.Information, argenteaResponse.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, argenteaResponse.ToString());
 
             if (!String.IsNullOrEmpty(argenteaResponse.Amount))
             {
@@ -101,10 +101,10 @@ namespace MelveDex.Plugin.Argentea
         public TransactionResponse ProcessVoidResponse(string cMsg, VoidRequest voidRequest)
         {
             var result = new TransactionResponse(voidRequest);
-            _pluginLogger.Log(LoggingLevel.Information, "ArgenteaRawResponse: " + cMsg);
+            _pluginLogger.Log(LoggingLevel.INFO, "ArgenteaRawResponse: " + cMsg);
 
             var argenteaResponse = _argenteaMapperService.VoidArgenteaResponse(cMsg);
-            _pluginLogger.Log(LoggingLevel.Information, argenteaResponse.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, argenteaResponse.ToString());
 
             if (!String.IsNullOrEmpty(argenteaResponse.Amount))
             {
@@ -132,10 +132,10 @@ namespace MelveDex.Plugin.Argentea
         public TransactionResponse ProcessGetLastTransResponse(string cMsgGetLastTrans)
         {
             var result = new TransactionResponse();
-            _pluginLogger.Log(LoggingLevel.Information, "ArgenteaRawResponse: " + cMsgGetLastTrans);
+            _pluginLogger.Log(LoggingLevel.INFO, "ArgenteaRawResponse: " + cMsgGetLastTrans);
 
             var argenteaResponse = _argenteaMapperService.GetLastTransArgenteaResponse(cMsgGetLastTrans);
-            _pluginLogger.Log(LoggingLevel.Information, argenteaResponse.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, argenteaResponse.ToString());
 
             result.AmountBreakdown.TotalAmount = AmountService.ParseStringToDecimal(argenteaResponse.Amount) / 100;
             result.ResultCode = GetResultCode(argenteaResponse.Result);
@@ -151,10 +151,10 @@ namespace MelveDex.Plugin.Argentea
         public TransactionResponse ProcessRePrintResponse(string cMsgRePrint)
         {
             var result = new TransactionResponse();
-            _pluginLogger.Log(LoggingLevel.Information, "ArgenteaRawResponse: " + cMsgRePrint);
+            _pluginLogger.Log(LoggingLevel.INFO, "ArgenteaRawResponse: " + cMsgRePrint);
 
             var argenteaResponse = _argenteaMapperService.RePrintArgenteaResponse(cMsgRePrint);
-            _pluginLogger.Log(LoggingLevel.Information, argenteaResponse.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, argenteaResponse.ToString());
 
             result.CustomerReceipt = (CreateReceipt(argenteaResponse.Receipt, ReceiptType.Customer,
                 ReceiptService.CheckIfMandatoryToPrintCustomerReceipt(result)));
@@ -171,11 +171,11 @@ namespace MelveDex.Plugin.Argentea
         public ReportResponse ProcessXReportAsyncResponse(string cMsg)
         {
             var result = new ReportResponse();
-            _pluginLogger.Log(LoggingLevel.Information, "ArgenteaRawResponse: " + cMsg);
+            _pluginLogger.Log(LoggingLevel.INFO, "ArgenteaRawResponse: " + cMsg);
 
             var argenteaResponse = _argenteaMapperService.XReportArgenteaResponse(cMsg);
-            _pluginLogger.Log(LoggingLevel.Information, argenteaResponse.ToString());
-            result.Receipt = CreateReceipt(argenteaResponse.Receipt, 60, ReceiptType.ExecutiveReport);
+            _pluginLogger.Log(LoggingLevel.INFO, argenteaResponse.ToString());
+            result.Receipt = CreateReceipt(argenteaResponse.Receipt, 60, ReceiptType.XReport);
 
             return result;
         }
@@ -183,12 +183,12 @@ namespace MelveDex.Plugin.Argentea
         public ReportResponse ProcessZReportAsyncResponse(string cMsg)
         {
             var result = new ReportResponse();
-            _pluginLogger.Log(LoggingLevel.Information, "ArgenteaRawResponse: " + cMsg);
+            _pluginLogger.Log(LoggingLevel.INFO, "ArgenteaRawResponse: " + cMsg);
 
             var argenteaResponse = _argenteaMapperService.ZReportArgenteaResponse(cMsg);
-            _pluginLogger.Log(LoggingLevel.Information, argenteaResponse.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, argenteaResponse.ToString());
 
-            result.Receipt = CreateReceipt(argenteaResponse.Receipt, 60, ReceiptType.EODReport);
+            result.Receipt = CreateReceipt(argenteaResponse.Receipt, 60, ReceiptType.ZReport);
 
             return result;
         }
@@ -240,7 +240,7 @@ namespace MelveDex.Plugin.Argentea
             else if (transactionType == "VOID")
                 return TransactionType.Void;
             else
-                return TransactionType.Default;
+                return TransactionType.Unknown;
         }
 
         /// <summary>
@@ -254,11 +254,11 @@ namespace MelveDex.Plugin.Argentea
             }
             if (String.Equals(code, "00"))
             {
-                return TenderType.CreditCard;
+                return TenderType.Credit;
             }
             else
             {
-                return TenderType.DebitCard;
+                return TenderType.Debit;
             }
         }
 

@@ -16,7 +16,7 @@ namespace MelveDex.Plugin.Argentea
             // VerifyValue always returns false, which matches the value being read-only.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.PluginDescription,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 Value = "Argentea plugin",
                 Type = DataType.String,
@@ -29,10 +29,10 @@ namespace MelveDex.Plugin.Argentea
             // The release date is a read-only placeholder of DateTime.MinValue.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.PluginDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = DateTime.MinValue,
-                Type = DataType.DateTime,
+                Type = DataType.Date,
                 VerifyValue = SettingsService.ValidateDate,
                 Required = true,
                 SensitiveData = false,
@@ -42,7 +42,7 @@ namespace MelveDex.Plugin.Argentea
             // The only editable setting; its default points at the interop library path.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.DLLPath,
+                Key = SettingType.FilePath,
                 Description = "Dll default path",
                 Value = "C:\\EPP2\\Interop.PAGAMENTOLib.dll",
                 Type = DataType.String,

@@ -51,8 +51,8 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
                 return new EncryptionCredentialDetails()
                 {
                     AdyenCryptoVersion = 1,
-                    KeyIdentifier = _settingsService.GetValueString(SettingType.KeyIdentifierForLocalConnection),
-                    Password = _settingsService.GetValueString(SettingType.KeyPassphraseForLocalConnection),
+                    KeyIdentifier = _settingsService.GetValueString(SettingType.KeyIdentifier),
+                    Password = _settingsService.GetValueString(SettingType.Password),
                     KeyVersion = 1
                 };
             }
@@ -68,8 +68,8 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
                 var clientConfig = new Config
                 {
                     Environment = Adyen.Model.Environment.Test,
-                    LocalTerminalApiEndpoint = "https://" + _settingsService.GetValueString(SettingType.LocalConnectionUrl) + ":8443/nexo/",
-                    Timeout = _settingsService.GetValueInt(SettingType.TimeoutBetweenConnections) * 1000
+                    LocalTerminalApiEndpoint = "https://" + _settingsService.GetValueString(SettingType.IPAddress) + ":8443/nexo/",
+                    Timeout = _settingsService.GetValueInt(SettingType.TimeoutValue) * 1000
                 };
 
                 // Check if production is active
@@ -98,7 +98,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
             catch (Exception e)
             {
                 // Logged and rethrown so callers still see the original failure.
-                _pluginLogger.Log(LoggingLevel.Error, "Unable to initialize connection: e: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Unable to initialize connection: e: " + e);
                 throw;
             }
         }
@@ -114,8 +114,8 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
                 // service.
                 if (_terminalApiLocalService == null)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "TerminalApiLocalService is not initialized");
-                    throw new EAException(EAException.EAErrorCode.ProcessTransactionError, "TerminalApiLocalService is not initialized");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "TerminalApiLocalService is not initialized");
+                    throw new EAException(EAException.EAErrorCode.SessionInProgress, "TerminalApiLocalService is not initialized");
                 }
                 // The request goes out encrypted with credentials read from settings at this
                 // moment.
@@ -139,8 +139,8 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
 
                 if (_localPaymentsService == null)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "LocalPaymentsService is not initialized");
-                    throw new EAException(EAException.EAErrorCode.ProcessTransactionError, "LocalPaymentsService is not initialized");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "LocalPaymentsService is not initialized");
+                    throw new EAException(EAException.EAErrorCode.SessionInProgress, "LocalPaymentsService is not initialized");
                 }
                 // This call is synchronous; the method returns an already completed task.
                 return _localPaymentsService.Payments(requestData);
@@ -157,20 +157,20 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
         /// </summary>
         public override Task<PaymentCaptureResponse> ProcessFinalizePreAuthAsync(PaymentCaptureRequest paymentCaptureRequest, string originalId)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "PreAuth not supported in local connection");
-            throw new EFTException(EFTException.EFTErrorCode.EFTOperationNotSupported, "PreAuth not supported in local connection");
+            _pluginLogger.Log(LoggingLevel.ERROR, "PreAuth not supported in local connection");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "PreAuth not supported in local connection");
         }
 
         public override Task<PaymentAmountUpdateResponse> ProcessUpdatePreAuthAsync(PaymentAmountUpdateRequest paymentAmountUpdateRequest, string originalId)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "Update PreAuth not supported in local connection");
-            throw new EFTException(EFTException.EFTErrorCode.EFTOperationNotSupported, "Update PreAuth not supported in local connection");
+            _pluginLogger.Log(LoggingLevel.ERROR, "Update PreAuth not supported in local connection");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Update PreAuth not supported in local connection");
         }
 
         public override Task<ModificationResult> ProcessCancelPreAuthAsync(CancelOrRefundRequest cancelPreAuthRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "Cancel PreAuth not supported in local connection");
-            throw new EFTException(EFTException.EFTErrorCode.EFTOperationNotSupported, "Cancel PreAuth not supported in local connection");
+            _pluginLogger.Log(LoggingLevel.ERROR, "Cancel PreAuth not supported in local connection");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Cancel PreAuth not supported in local connection");
         }
         #endregion
     }

@@ -24,7 +24,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
             : this(settingsService: new SettingsService($"MelveDex.Plugin.AdyenLocal-{id}"), pluginLogger: new PluginLogger())
         {
         }
-        private ConnectionStatus _connectionStatus = ConnectionStatus.NoConnection;
+        private ConnectionStatus _connectionStatus = ConnectionStatus.UnInitialised;
 
         internal EAManagement(ISettingsService settingsService, IPluginLogger pluginLogger)
         {
@@ -49,12 +49,12 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
         {
             try
             {
-                _pluginLogger.Log(LoggingLevel.Information, $"GetConnectionStatusAsync()");
+                _pluginLogger.Log(LoggingLevel.INFO, $"GetConnectionStatusAsync()");
 
                 await PingService();
                 // PingService may already have set Error, but returning without throwing is taken
                 // as Connected here.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 
                 // Returns the cached status, which may differ from this call's outcome if it was
                 // already equal.
@@ -62,8 +62,8 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not get connection status: " + e);
-                OnConnectionStatusChanged(ConnectionStatus.Error);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not get connection status: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
                 return (_connectionStatus);
             }
         }
@@ -76,7 +76,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
 
         public async Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"InitAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"InitAsync()");
 
             try
             {
@@ -87,17 +87,17 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
             }
             catch (Exception e)
             {               
-                _pluginLogger.Log(LoggingLevel.Error, "Unable to Initialize the connection: " + e.Message);
-                OnConnectionStatusChanged(ConnectionStatus.Error);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Unable to Initialize the connection: " + e.Message);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
             }
         }
 
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"TerminateAsync()");
             // Status goes to Error before the connection closes, so listeners never see Connected
             // for a closed link.
-            OnConnectionStatusChanged(ConnectionStatus.Error);
+            OnConnectionStatusChanged(ConnectionStatus.Undefined);
             _dal.CloseConnection();
             return Task.CompletedTask;
         }
@@ -108,13 +108,13 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
         /// </summary>
         public async Task PingService()
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"Ping()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Ping()");
 
             try
             {
-                if (await _dal.DiagnosticsAsync(_settingsService.GetValueString(SettingType.PingRequest)))
+                if (await _dal.DiagnosticsAsync(_settingsService.GetValueString(SettingType.TerminalID)))
                 {
-                    OnConnectionStatusChanged(ConnectionStatus.Connected);
+                    OnConnectionStatusChanged(ConnectionStatus.Active);
                     return;
                 }
 
@@ -126,20 +126,20 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
                 await InitAsync();
 
                 // test communication
-                if (await _dal.DiagnosticsAsync(_settingsService.GetValueString(SettingType.PingRequest)))
+                if (await _dal.DiagnosticsAsync(_settingsService.GetValueString(SettingType.TerminalID)))
                 {
-                    OnConnectionStatusChanged(ConnectionStatus.Connected);
+                    OnConnectionStatusChanged(ConnectionStatus.Active);
                     return;
                 }
 
                 // We all tried and could not communicate with the terminal.
-                OnConnectionStatusChanged(ConnectionStatus.Error);                
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);                
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, e.Message);
                 // Every exception, whatever its cause, surfaces as a PingTimeOut error.
-                throw new EAException(EAException.EAErrorCode.PingTimeOut, "Could not communicate with the terminal", e);
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal", e);
             }
         }
 
@@ -149,7 +149,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
             if (status == _connectionStatus)
                 return;
 
-            _pluginLogger.Log(LoggingLevel.Debug, "Connection status changed to: " + status.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Connection status changed to: " + status.ToString());
 
             _connectionStatus = status;
             // The event is raised on the caller's thread, after the field is updated.
@@ -163,7 +163,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
 
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"GetSettings()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetSettings()");
             return _settingsService;
         }
 
@@ -174,7 +174,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GetPluginFeaturesAsync()");
 
             return await InterfaceService.GetTypesAsync(this);
         }

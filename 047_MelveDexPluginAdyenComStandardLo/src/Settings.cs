@@ -14,7 +14,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
         /// </summary>
         internal static ISettingsService CreateSettings(ISettingsService settingsService)
         {
-            settingsService.AddSetting(new Setting(SettingType.PluginDescription,
+            settingsService.AddSetting(new Setting(SettingType.Description,
                 "Plugin Description",
                 "Adyen Local connects with an IP address and port, you can find those information on the terminal.",
                 DataType.String,
@@ -24,7 +24,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
                 true));
 
             // Fixed release date shown as a read-only setting.
-            settingsService.AddSetting(new Setting(SettingType.ReleaseDate,
+            settingsService.AddSetting(new Setting(SettingType.Released,
                 "Release date",
                 new DateTime(2018, 11, 19),
                 DataType.Date,
@@ -35,7 +35,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
 
             // Only the host is stored; the scheme, port 8443 and path are appended when the client
             // is configured.
-            settingsService.AddSetting(new Setting(SettingType.LocalConnectionUrl,
+            settingsService.AddSetting(new Setting(SettingType.IPAddress,
                 "IP for local connection",
                 "127.0.0.1",
                 DataType.String,
@@ -43,22 +43,22 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
 
             // The default values here are placeholders that pass ValidateKey and ValidatePassword,
             // which only reject empty text.
-            settingsService.AddSetting(new Setting(SettingType.KeyIdentifierForLocalConnection,
+            settingsService.AddSetting(new Setting(SettingType.KeyIdentifier,
                 "Key for local connection",
                 "KeyIdentifier",
                 DataType.String,
                 ValidateKey, false, true, false));
 
-            settingsService.AddSetting(new Setting(SettingType.KeyPassphraseForLocalConnection,
+            settingsService.AddSetting(new Setting(SettingType.Password,
                 "Key Passphrase for local connection",
                 "KeyPassphrase",
                 DataType.String,
                 ValidatePassword, false, true, false));
 
-            settingsService.AddSetting(new Setting(SettingType.UseCertificateFoLocalConnection,
+            settingsService.AddSetting(new Setting(SettingType.UseEncryption,
                 "Use certificate validation [Obsolete] (User needs to setup certificate to use local connection) ",
                 false,
-                DataType.bool_,
+                DataType.Bool,
                 SettingsService.ValidateBool, false, false, false));
 
             return settingsService;
@@ -71,7 +71,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
         private static bool ValidateKey(object value)
         {
             if (value.ToString().Length == 0)
-                throw new EAException(EAException.EAErrorCode.InvalidSettingInformation, "Key must be set.");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Key must be set.");
 
             return true;
         }
@@ -79,7 +79,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
         private static bool ValidatePassword(object value)
         {
             if (value.ToString().Length == 0)
-                throw new EAException(EAException.EAErrorCode.InvalidSettingInformation, "Password must be set.");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Password must be set.");
 
             return true;
         }
@@ -87,7 +87,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
         private static bool ValidateUsername(object value)
         {
             if (value.ToString().Length == 0)
-                throw new EAException(EAException.EAErrorCode.InvalidSettingInformation, "User name must be set.");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "User name must be set.");
 
             return true;
         }

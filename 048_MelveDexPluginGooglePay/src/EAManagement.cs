@@ -69,7 +69,7 @@ namespace MelveDex.Plugin.GooglePay
             try
             {
                 //Say the connection is immediately fine, update the status accordingly
-                OnConnectionStatusChanged(ConnectionStatus.CONNECTED);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
             }
             catch (Exception e)
             {
@@ -86,14 +86,14 @@ namespace MelveDex.Plugin.GooglePay
             // plugin as stopped even if a status-change handler throws.
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.TERMINATED);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
                 // If the first attempt threw after storing the status, this call does nothing
                 // because the status already matches.
-                OnConnectionStatusChanged(ConnectionStatus.TERMINATED);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 PluginLogger.Log(LoggingLevel.ERROR, $"Something failed in Terminate: {e.ToString()}");
                 return Task.CompletedTask;
             }
@@ -119,7 +119,7 @@ namespace MelveDex.Plugin.GooglePay
             catch (Exception e)
             {
                 PluginLogger.Log(LoggingLevel.ERROR, $"GetConnectionStatusAsync() failed: {e.ToString()}");
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
                 return Task.Run(() => _connectionStatus);
             }
         }
@@ -155,7 +155,7 @@ namespace MelveDex.Plugin.GooglePay
             // repeated Init or Terminate calls raise no duplicate events.
             if (status != _connectionStatus)
             {
-                PluginLogger.Log(LoggingLevel.INFORMATION, $"Connection status changed to: {status.ToString()}");
+                PluginLogger.Log(LoggingLevel.INFO, $"Connection status changed to: {status.ToString()}");
                 // The field is updated before listeners are invoked, so a handler that reads the
                 // status sees the new value; an exception thrown by a handler still leaves the new
                 // status stored.

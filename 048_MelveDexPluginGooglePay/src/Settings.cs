@@ -20,11 +20,11 @@ namespace MelveDex.Plugin.GooglePay
             // validation is rejected and the default text stays in place.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ADAPTER_DESCRIPTION,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 DefaultValue = "Here you can access all the settings needed for GooglePay. The only purpose for this plugin is to handle settings, there is no EFT functionality",
                 Value = "Here you can access all the settings needed for GooglePay. The only purpose for this plugin is to handle settings, there is no EFT functionality",
-                Type = DataType.STRING,
+                Type = DataType.String,
                 VerifyValue = value => { return false; },
                 Required = true,
                 SensitiveData = false,
@@ -36,11 +36,11 @@ namespace MelveDex.Plugin.GooglePay
             // read-only and has no real value here.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.RELEASE_DATE_TIME,
+                Key = SettingType.Released,
                 Description = "Release date",
                 DefaultValue = DateTime.MinValue,
                 Value = DateTime.MinValue,
-                Type = DataType.DATE,
+                Type = DataType.Date,
                 VerifyValue = SettingsService.ValidateDate,
                 Required = true,
                 SensitiveData = false,
@@ -50,10 +50,10 @@ namespace MelveDex.Plugin.GooglePay
             // The merchant name and the later settings are editable and required, so the host must
             // keep a non-empty value for each.
             settingsService.AddSetting(new Setting(
-            key: SettingType.MERCHANT_NAME,
+            key: SettingType.Company,
             description: "Enter merchant Name",
             defaultValue: "Rapyd",
-            type: DataType.STRING,
+            type: DataType.String,
             verifyValue: SettingsService.ValidateString,
             required: true,
             sensitiveData: false,
@@ -63,10 +63,10 @@ namespace MelveDex.Plugin.GooglePay
             // Expects a two-letter ISO 3166-1 alpha-2 code, but ValidateString does not check the
             // format, so any string passes.
             settingsService.AddSetting(new Setting(
-            key: SettingType.GOOGLEPAY_COUNTRY_CODE,
+            key: SettingType.Country,
             description: "Country code using ISO 3166-1 alpha-2",
             defaultValue: "IS",
-            type: DataType.STRING,
+            type: DataType.String,
             verifyValue: SettingsService.ValidateString,
             required: true,
             sensitiveData: false,
@@ -75,10 +75,10 @@ namespace MelveDex.Plugin.GooglePay
             // This is a bool setting checked with the string validator, so the validator only sees
             // the value's string form.
             settingsService.AddSetting(new Setting(
-            key: SettingType.GOOGLEPAY_ENABLE_TEST,
+            key: SettingType.Environment,
             description: "Test environment",
             defaultValue: true,
-            type: DataType.BOOL,
+            type: DataType.Bool,
             verifyValue: SettingsService.ValidateString,
             required: true,
             sensitiveData: false,
@@ -87,10 +87,10 @@ namespace MelveDex.Plugin.GooglePay
             // The default is a JSON text with a placeholder merchant id; it is stored as a plain
             // string and its JSON is not checked here.
             settingsService.AddSetting(new Setting(
-             key: SettingType.GOOGLEPAY_CXP_TOKENIZATION_SPECIFICATIONS,
+             key: SettingType.Specifications,
              description: "Tokenization Specifications ",
              defaultValue: "{\"type\": \"PAYMENT_GATEWAY\", \"parameters\": {\"gateway\": \"rapyd\", \"gatewayMerchantId\": \"YOUR_MERCHANT_ID\"}}",
-             type: DataType.STRING,
+             type: DataType.String,
              verifyValue: SettingsService.ValidateString,
              required: true,
              sensitiveData: false,

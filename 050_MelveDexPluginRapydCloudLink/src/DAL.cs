@@ -46,9 +46,9 @@ namespace MelveDex.Plugin.RapydCloudLink
         /// </summary>
         public async Task<IRestResponse> RegisterTerminal()
         {
-            var deviceId = _settingsService.GetValueString(SettingType.Setting_PairingCodeOrSerial);
+            var deviceId = _settingsService.GetValueString(SettingType.SerialNumber);
             var request = new RestRequest(REGISTER_ENDPOINT, Method.POST);
-            request.AddHeader(API_KEY_HEADER, _settingsService.GetValueString(SettingType.Setting_DeviceAPIKey));
+            request.AddHeader(API_KEY_HEADER, _settingsService.GetValueString(SettingType.ApiKey));
             var deviceTokenRequest = new RegisterRequest
             {
                 SerialNumber = deviceId
@@ -60,10 +60,10 @@ namespace MelveDex.Plugin.RapydCloudLink
 
         public async Task<string> FetchDeviceToken()
         {
-            var deviceId = _settingsService.GetValueString(SettingType.Setting_PairingCodeOrSerial);
+            var deviceId = _settingsService.GetValueString(SettingType.SerialNumber);
             // The pairing code or serial is put into the path unescaped, so it must be URL-safe.
             var request = new RestRequest($"{DEVICE_TOKEN_ENDPOINT}/{deviceId}", Method.GET);
-            request.AddHeader(API_KEY_HEADER, _settingsService.GetValueString(SettingType.Setting_DeviceAPIKey));
+            request.AddHeader(API_KEY_HEADER, _settingsService.GetValueString(SettingType.ApiKey));
 
             // Token fetch gives up after 60 seconds of one-second waits plus request time; any
             // non-200 reply, including errors, is treated as "not ready yet" and retried.
@@ -127,7 +127,7 @@ namespace MelveDex.Plugin.RapydCloudLink
         {
 	        var request = new RestRequest(endpoint, method);
 
-	        request.AddHeader(API_KEY_HEADER, _settingsService.GetValueString(SettingType.Setting_DeviceAPIKey));
+	        request.AddHeader(API_KEY_HEADER, _settingsService.GetValueString(SettingType.ApiKey));
 
             var serializerSettings = new JsonSerializerSettings()
             {
@@ -159,38 +159,38 @@ namespace MelveDex.Plugin.RapydCloudLink
 	        switch (requestResponse.StatusCode)
 	        {
 		        case HttpStatusCode.NotFound:
-			        _pluginLogger.Log(LoggingLevel.Error, $"Not Found: {requestResponse.StatusCode}");
+			        _pluginLogger.Log(LoggingLevel.ERROR, $"Not Found: {requestResponse.StatusCode}");
 			        throw new EAException(EAException.EAErrorCode.TerminalNotFound,
 				        $"Terminal Not Found: {requestResponse.Content}");
 
 		        case HttpStatusCode.BadRequest:
-			        _pluginLogger.Log(LoggingLevel.Error, $"Bad Request: {requestResponse.StatusCode}");
-			        throw new EAException(EAException.EAErrorCode.BadParameters,
+			        _pluginLogger.Log(LoggingLevel.ERROR, $"Bad Request: {requestResponse.StatusCode}");
+			        throw new EAException(EAException.EAErrorCode.MissingInformation,
 				        $"Bad Request: {requestResponse.Content}");
 
 		        case HttpStatusCode.RequestTimeout:
-			        _pluginLogger.Log(LoggingLevel.Error, $"Request timed out: {requestResponse.Content}");
-			        throw new EAException(EAException.EAErrorCode.RequestTimeout, $"Request timed out: {requestResponse.Content}");
+			        _pluginLogger.Log(LoggingLevel.ERROR, $"Request timed out: {requestResponse.Content}");
+			        throw new EAException(EAException.EAErrorCode.ConnectionTimeout, $"Request timed out: {requestResponse.Content}");
 
 		        case HttpStatusCode.Unauthorized:
-                    _pluginLogger.Log(LoggingLevel.Error, $"Unauthorized: {requestResponse.Content}");
-                    throw new EAException(EAException.EAErrorCode.Unauthorized, $"Unauthorized: {requestResponse.Content}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Unauthorized: {requestResponse.Content}");
+                    throw new EAException(EAException.EAErrorCode.Authentication, $"Unauthorized: {requestResponse.Content}");
 
                 // Any other non-success status, including server errors, becomes
                 // EAErrorCode.Unknown with the response body as the message.
                 default:
-			        _pluginLogger.Log(LoggingLevel.Error, $"Unknown exception: {requestResponse.Content}");
+			        _pluginLogger.Log(LoggingLevel.ERROR, $"Unknown exception: {requestResponse.Content}");
 			        throw new EAException(EAException.EAErrorCode.Unknown, $"Unknown exception: {requestResponse.Content}");
 	        }
         }
 
         public async Task<QueryResponse> PollTransactionResult(QueryOrder queryOrderObject)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "Getting transaction status for polling ID: " + queryOrderObject.PollId);
+            _pluginLogger.Log(LoggingLevel.INFO, "Getting transaction status for polling ID: " + queryOrderObject.PollId);
 
             var response = await QueryPollAsync(queryOrderObject);
 
-            _pluginLogger.Log(LoggingLevel.Debug, $"Polling Result: {response}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"Polling Result: {response}");
 
             return response;
         }
@@ -207,13 +207,13 @@ namespace MelveDex.Plugin.RapydCloudLink
             // there are at most about 60 polls before the final one below.
             var pollEndpoint = CreatePollEndpoint(queryOrder.PollId);
             using var cts = new CancellationTokenSource();
-            cts.CancelAfter(TimeSpan.FromSeconds(_settingsService.GetValueInt(SettingType.Setting_TransactionTimeout)));
+            cts.CancelAfter(TimeSpan.FromSeconds(_settingsService.GetValueInt(SettingType.TimeoutValue)));
 
             var queryResponse = new QueryResponse();
 
             while (!cts.Token.IsCancellationRequested)
             {
-	            await Task.Delay(_settingsService.GetValueInt(SettingType.Setting_QueryPollDelayMilliseconds));
+	            await Task.Delay(_settingsService.GetValueInt(SettingType.DelayValue));
 
 	            // MakeGetRequest throws EAException on any status other than 200 or 202, which
 	            // ends polling at once rather than retrying.
@@ -227,7 +227,7 @@ namespace MelveDex.Plugin.RapydCloudLink
 	            if (queryResponse.EventType == default(EventType) ||
 	                queryResponse.EventType == EventType.TERMINAL_BUSY)
 	            {
-		            _pluginLogger.Log(LoggingLevel.DebugHigh, $"Polling status: {queryResponse.EventType}");
+		            _pluginLogger.Log(LoggingLevel.TRACE, $"Polling status: {queryResponse.EventType}");
 	            }
 
 	            /* Terminal has already processed the transaction or encountered an error during polling e.g. Screen Timeout, Terminal did not respond */
@@ -236,7 +236,7 @@ namespace MelveDex.Plugin.RapydCloudLink
 	                     queryResponse.EventType == EventType.SALE_CANCELLED ||
                          queryResponse.EventType == EventType.SALE_VOIDED)
 	            {
-		            _pluginLogger.Log(LoggingLevel.Debug, $"Transaction status: {queryResponse.EventType}");
+		            _pluginLogger.Log(LoggingLevel.DEBUG, $"Transaction status: {queryResponse.EventType}");
 		            return queryResponse;
 	            }
             }
@@ -250,7 +250,7 @@ namespace MelveDex.Plugin.RapydCloudLink
                 //parse the last poll call
                 queryResponse = _responseHandler.ParseQueryResponse(rapydResponse);
 
-                _pluginLogger.Log(LoggingLevel.Debug, $"Transaction status: {queryResponse.EventType}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Transaction status: {queryResponse.EventType}");
                 return queryResponse;
             }
         }
@@ -262,12 +262,12 @@ namespace MelveDex.Plugin.RapydCloudLink
             var httpTask = client.ExecuteAsync(request);
             // Reuses Setting_TransactionTimeout as the per-request limit, so one slow request can
             // take as long as the whole polling window.
-            var timeoutTask = Task.Delay(TimeSpan.FromSeconds(_settingsService.GetValueInt(SettingType.Setting_TransactionTimeout)));
+            var timeoutTask = Task.Delay(TimeSpan.FromSeconds(_settingsService.GetValueInt(SettingType.TimeoutValue)));
 
             if (await Task.WhenAny(httpTask, timeoutTask) == timeoutTask)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Timeout on MelveDex side");
-                throw new EAException(EAException.EAErrorCode.RequestTimeout, "Connection timed out");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
 
             return await httpTask;

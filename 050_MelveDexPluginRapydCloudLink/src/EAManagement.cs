@@ -39,7 +39,7 @@ namespace MelveDex.Plugin.RapydCloudLink
 
             // The base URL is read once here; changing Setting_BaseURL later has no effect on this
             // instance's client.
-            IRestClient restClient = new RestClient(_settingsService.GetValueString(SettingType.Setting_BaseURL));
+            IRestClient restClient = new RestClient(_settingsService.GetValueString(SettingType.Endpoint));
             IResponseHandler responseHandler = new ResponseHandler(_pluginLogger);
             _dal = new DAL(_settingsService, _pluginLogger, responseHandler, restClient);
             _storeService = new StoreService(_keyValueStoreService);
@@ -48,77 +48,77 @@ namespace MelveDex.Plugin.RapydCloudLink
 
         public Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "InitAsync()");
-            _pluginLogger.Log(LoggingLevel.Info, "Plugin: MelveDex.Plugin.RapydCloudLink");
+            _pluginLogger.Log(LoggingLevel.INFO, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "Plugin: MelveDex.Plugin.RapydCloudLink");
 
             try
             {
                 // Status is reported as Connected without contacting the service.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in init: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in init: " + e);
                 return Task.CompletedTask;
             }
         }
 
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in terminate: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in terminate: " + e);
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetEFT()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetEFT()");
             return _eft;
         }
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
             try
             {
                 // Always reports Connected; the catch can only be reached if an event handler
                 // throws.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Warning, $"GetConnectionStatusAsync() failed: " + e);
-                OnConnectionStatusChanged(ConnectionStatus.Error);
-                return Task.Run(() => ConnectionStatus.Error);
+                _pluginLogger.Log(LoggingLevel.WARNING, $"GetConnectionStatusAsync() failed: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetSettings()");
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "SetLogService()");
+            _pluginLogger.Log(LoggingLevel.INFO, "SetLogService()");
             _pluginLogger.SetLogService(logService);
         }
 
@@ -128,7 +128,7 @@ namespace MelveDex.Plugin.RapydCloudLink
             // silent.
             if (status != _connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.DebugHigh, "Connection status changed to: " + status.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, "Connection status changed to: " + status.ToString());
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }
@@ -136,7 +136,7 @@ namespace MelveDex.Plugin.RapydCloudLink
 
         public async Task<bool> PairDeviceAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "Pairing device");
+            _pluginLogger.Log(LoggingLevel.INFO, "Pairing device");
 
             var deviceToken = _storeService.GetDeviceToken();
             // Pairing only runs when no token is stored; an existing token is kept even if no
@@ -160,14 +160,14 @@ namespace MelveDex.Plugin.RapydCloudLink
         {
             var deviceToken = _storeService.GetDeviceToken();
 
-            _pluginLogger.Log(LoggingLevel.Debug, "Device Token: " + (string.IsNullOrEmpty(deviceToken) ? "not set" : "set"));
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Device Token: " + (string.IsNullOrEmpty(deviceToken) ? "not set" : "set"));
 
             return Task.FromResult(!string.IsNullOrEmpty(deviceToken));
         }
 
         public Task<bool> UnpairDeviceAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "Unpairing device");
+            _pluginLogger.Log(LoggingLevel.INFO, "Unpairing device");
 
             _storeService.ClearDeviceToken();
             // The correlation id is cleared with the token so nothing from the old pairing carries

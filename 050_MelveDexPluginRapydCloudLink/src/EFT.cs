@@ -72,7 +72,7 @@ namespace MelveDex.Plugin.RapydCloudLink
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
 
             try
             {
@@ -95,14 +95,14 @@ namespace MelveDex.Plugin.RapydCloudLink
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Purchase exception: {ex}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionFailed, "Could not complete the purchase", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Purchase exception: {ex}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
 
             try
             {
@@ -121,14 +121,14 @@ namespace MelveDex.Plugin.RapydCloudLink
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Refund exception: {ex}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionFailed, "Could not complete the refund", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Refund exception: {ex}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
         }
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
 
             try
             {
@@ -147,14 +147,14 @@ namespace MelveDex.Plugin.RapydCloudLink
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Void exception: {ex}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionFailed, "Could not void the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Void exception: {ex}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
             }
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
 
             try
             {
@@ -174,8 +174,8 @@ namespace MelveDex.Plugin.RapydCloudLink
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Get last transaction exception: {ex}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionFailed, "Could not get last transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Get last transaction exception: {ex}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
         }
 
@@ -185,7 +185,7 @@ namespace MelveDex.Plugin.RapydCloudLink
         /// </summary>
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -204,8 +204,8 @@ namespace MelveDex.Plugin.RapydCloudLink
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Get last raw transaction exception: {ex}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionFailed, "Could not get last raw transaction data", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Get last raw transaction exception: {ex}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
         }
 
@@ -215,7 +215,7 @@ namespace MelveDex.Plugin.RapydCloudLink
         /// </summary>
         public async Task CancelAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "CancelAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "CancelAsync()");
 
             try
             {
@@ -226,7 +226,7 @@ namespace MelveDex.Plugin.RapydCloudLink
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Cancel exception: {ex}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Cancel exception: {ex}");
             }
         }
 
@@ -236,10 +236,10 @@ namespace MelveDex.Plugin.RapydCloudLink
         /// </summary>
         public async Task<TransactionResponse> PreAuthAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PreAuth()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PreAuth()");
             // The whole request is written at verbose level, so its string form ends up in the
             // log.
-            _pluginLogger.Log(LoggingLevel.Verbose, "PurchaseRequest: " + purchaseRequest);
+            _pluginLogger.Log(LoggingLevel.TRACE, "PurchaseRequest: " + purchaseRequest);
 
             try
             {
@@ -256,15 +256,15 @@ namespace MelveDex.Plugin.RapydCloudLink
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"PreAuth Exception: {ex}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionFailed, "Could not complete the pre-auth", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"PreAuth Exception: {ex}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the pre-auth", ex);
             }
         }
 
         public async Task<TransactionResponse> FinalizePreAuthAsync(FinalizePreAuthRequest finalizePreAuthRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "FinalizePreAuthAsync()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "finalizePreAuthRequest: " + finalizePreAuthRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "FinalizePreAuthAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "finalizePreAuthRequest: " + finalizePreAuthRequest);
 
             try
             {
@@ -282,8 +282,8 @@ namespace MelveDex.Plugin.RapydCloudLink
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"FinalizePreAuth Exception: {ex}");
-                throw new EFTException(EFTException.EFTErrorCode.TransactionFailed, "Could not finalize the pre-auth", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"FinalizePreAuth Exception: {ex}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not finalize the pre-auth", ex);
             }
         }
 
@@ -293,7 +293,7 @@ namespace MelveDex.Plugin.RapydCloudLink
         /// </summary>
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PublishProgressUpdate(): Message=" + message);
+            _pluginLogger.Log(LoggingLevel.INFO, "PublishProgressUpdate(): Message=" + message);
             this.ProgressUpdate?.Invoke(message);
         }
     }

@@ -51,13 +51,13 @@ internal class EFTService
             // GetLastTransaction and Cancel can reach this sale if the poll fails.
             storeService.SavePollId(saleRequest.PollId);
             storeService.SaveCorrelationId(saleRequest.CorrelationId);
-            storeService.SaveLastTransactionType(TransactionType.EFT_PURCHASE);
+            storeService.SaveLastTransactionType(TransactionType.Purchase);
             var queryOrder = requestHandler.CreateQueryObject(saleRequest.PollId);
             var queryResponse = await _dal.PollTransactionResult(queryOrder);
             PublishProgressUpdate("Processing purchase response");
             
             var purchaseResponse =
-                responseHandler.ProcessPollResults(queryResponse, TransactionType.EFT_PURCHASE, purchaseRequest);
+                responseHandler.ProcessPollResults(queryResponse, TransactionType.Purchase, purchaseRequest);
             return purchaseResponse;
         }
         catch (EngineException e)
@@ -66,8 +66,8 @@ internal class EFTService
         }
         catch (Exception e)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "Error in purchase: " + e);
-            throw new EFTException(EFTException.EFTErrorCode.Uncertain, "Could not complete the purchase", e);
+            _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + e);
+            throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
         }
     }
     public async Task<TransactionResponse> RefundAsync(RefundRequest lsRefundRequest, IRequestHandler requestHandler,
@@ -91,13 +91,13 @@ internal class EFTService
             // No correlation id is saved here, so a later cancel uses the one from the last
             // purchase.
             storeService.SavePollId(refundRequest.PollId);
-            storeService.SaveLastTransactionType(TransactionType.EFT_REFUND);
+            storeService.SaveLastTransactionType(TransactionType.Refund);
             var queryOrder = requestHandler.CreateQueryObject(refundRequest.PollId);
             var queryResponse = await _dal.PollTransactionResult(queryOrder);
             PublishProgressUpdate("Processing refund response");
             
             var refundResponse =
-                responseHandler.ProcessPollResults(queryResponse, TransactionType.EFT_REFUND, lsRefundRequest);
+                responseHandler.ProcessPollResults(queryResponse, TransactionType.Refund, lsRefundRequest);
             return refundResponse;
         }
         catch (EngineException e)
@@ -106,8 +106,8 @@ internal class EFTService
         }
         catch (Exception e)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "Error in refund: " + e);
-            throw new EFTException(EFTException.EFTErrorCode.Uncertain, "Could not complete the refund", e);
+            _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + e);
+            throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
         }
     }
     public async Task<TransactionResponse> VoidAsync(VoidRequest lsVoidRequest, IRequestHandler requestHandler,
@@ -129,12 +129,12 @@ internal class EFTService
             
             PublishProgressUpdate("Data received");
             storeService.SavePollId(voidRequest.PollId);
-            storeService.SaveLastTransactionType(TransactionType.EFT_VOID);
+            storeService.SaveLastTransactionType(TransactionType.Void);
             var queryOrder = requestHandler.CreateQueryObject(voidRequest.PollId);
             var queryResponse = await _dal.PollTransactionResult(queryOrder);
             PublishProgressUpdate("Processing void response");
            
-            var voidResponse = responseHandler.ProcessPollResults(queryResponse, TransactionType.EFT_VOID, lsVoidRequest); 
+            var voidResponse = responseHandler.ProcessPollResults(queryResponse, TransactionType.Void, lsVoidRequest); 
             return voidResponse;
         }
         catch(EngineException e)
@@ -143,8 +143,8 @@ internal class EFTService
         }
         catch (Exception e)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "Error in void: " + e);
-            throw new EFTException(EFTException.EFTErrorCode.Uncertain, "Could not void the transaction", e);
+            _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + e);
+            throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
         }
     }
     /// <summary>
@@ -170,8 +170,8 @@ internal class EFTService
         }
         catch (Exception e)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastTransaction: " + e);
-            throw new EFTException(EFTException.EFTErrorCode.Uncertain, "Could not get last transaction", e);
+            _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransaction: " + e);
+            throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
         }
     }
     public async Task CancelAsync(IRequestHandler requestHandler, IResponseHandler responseHandler, IStoreService storeService)
@@ -194,8 +194,8 @@ internal class EFTService
         }
         catch (Exception e)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "Error in Cancel: " + e);
-            throw new EFTException(EFTException.EFTErrorCode.Uncertain, "Could not cancel the transaction", e);
+            _pluginLogger.Log(LoggingLevel.ERROR, "Error in Cancel: " + e);
+            throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not cancel the transaction", e);
         }
     }
     /// <summary>
@@ -214,8 +214,8 @@ internal class EFTService
         }
         catch (Exception e)
         {
-            _pluginLogger.Log(LoggingLevel.Error, $"Error in preauth: " + e);
-            throw new EFTException(EFTException.EFTErrorCode.Uncertain, "Could not complete the pre-auth", e);
+            _pluginLogger.Log(LoggingLevel.ERROR, $"Error in preauth: " + e);
+            throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the pre-auth", e);
         }
     }
     public async Task<TransactionResponse> FinalizePreAuthAsync(FinalizePreAuthRequest finalizePreAuthRequest,

@@ -34,16 +34,16 @@ namespace MelveDex.Plugin.RapydCloudLink
             // Printing on the reader is turned off for every request built here.
             transactionRequest.DisablePrinting = true;
             transactionRequest.ReferenceId = lsRequest.TransactionId;
-            transactionRequest.Language = _settingsService.GetValueString(SettingType.EFTLanguage);
+            transactionRequest.Language = _settingsService.GetValueString(SettingType.Language);
             // Poll and correlation ids are fresh GUIDs on every request, so no two requests share
             // them even when they are for the same transaction.
             transactionRequest.PollId = GenerateGuid();
             transactionRequest.DeviceToken = deviceToken;
             transactionRequest.CorrelationId = GenerateGuid();
             // The EFT timeout setting becomes the request's time to live.
-            transactionRequest.TimeToLive = _settingsService.GetValueInt(SettingType.EFTTimeout);
+            transactionRequest.TimeToLive = _settingsService.GetValueInt(SettingType.TimeoutValue);
             transactionRequest.EndStateApplication = null;
-            _pluginLogger.Log(LoggingLevel.Debug, "Purchase Request: " + transactionRequest);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Purchase Request: " + transactionRequest);
             return transactionRequest;
         }
       
@@ -54,13 +54,13 @@ namespace MelveDex.Plugin.RapydCloudLink
             transactionRequest.Amount = ((int)(lsRequest.AmountBreakdown.TotalAmount * 100)).ToString();
             transactionRequest.DisablePrinting = true;
             transactionRequest.ReferenceId = lsRequest.TransactionId;
-            transactionRequest.Language = _settingsService.GetValueString(SettingType.EFTLanguage);
+            transactionRequest.Language = _settingsService.GetValueString(SettingType.Language);
             transactionRequest.PollId = GenerateGuid();
             transactionRequest.DeviceToken = deviceToken;
             transactionRequest.CorrelationId = GenerateGuid();
-            transactionRequest.TimeToLive = _settingsService.GetValueInt(SettingType.EFTTimeout);
+            transactionRequest.TimeToLive = _settingsService.GetValueInt(SettingType.TimeoutValue);
             transactionRequest.EndStateApplication = null;
-            _pluginLogger.Log(LoggingLevel.Debug, "Refund Request: " + transactionRequest);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Refund Request: " + transactionRequest);
             return transactionRequest;
         }
         
@@ -75,13 +75,13 @@ namespace MelveDex.Plugin.RapydCloudLink
             transactionRequest.Amount = ((int)(lsRequest.AmountBreakdown.TotalAmount * 100)).ToString();
             transactionRequest.DisablePrinting = true;
             transactionRequest.ReferenceId = lsRequest.TransactionId;
-            transactionRequest.Language = _settingsService.GetValueString(SettingType.EFTLanguage);
+            transactionRequest.Language = _settingsService.GetValueString(SettingType.Language);
             transactionRequest.PollId = GenerateGuid();
             transactionRequest.DeviceToken = deviceToken;
             transactionRequest.CorrelationId = GenerateGuid();
-            transactionRequest.TimeToLive = _settingsService.GetValueInt(SettingType.EFTTimeout);
+            transactionRequest.TimeToLive = _settingsService.GetValueInt(SettingType.TimeoutValue);
             transactionRequest.EndStateApplication = null;
-            _pluginLogger.Log(LoggingLevel.Debug, "Void Request: " + transactionRequest);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Void Request: " + transactionRequest);
             return transactionRequest;
         }
         
@@ -94,7 +94,7 @@ namespace MelveDex.Plugin.RapydCloudLink
             var transactionRequest = new TransactionRequest(transactionType);
             transactionRequest.DeviceToken = deviceToken;
             transactionRequest.CorrelationId = correlationId;
-            _pluginLogger.Log(LoggingLevel.Debug, "Cancel Request: " + transactionRequest);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Cancel Request: " + transactionRequest);
             return transactionRequest;
         }
       
@@ -105,12 +105,12 @@ namespace MelveDex.Plugin.RapydCloudLink
         /// </summary>
         private void ValidateAmount(AmountBreakdown amountBreakdown)
         {
-            AmountService.ValidateAmountNotNegative(ParamName.AmountBreakdown_TotalAmount, amountBreakdown.TotalAmount);
-            AmountService.ValidateAmountExceedingUIntValue(ParamName.AmountBreakdown_TotalAmount, amountBreakdown.TotalAmount);
-            AmountService.ValidateAmountNotNegative(ParamName.AmountBreakdown_TipAmount, amountBreakdown.TipAmount);
-            AmountService.ValidateAmountExceedingUIntValue(ParamName.AmountBreakdown_TipAmount, amountBreakdown.TipAmount);
-            AmountService.ValidateAmountNotNegative(ParamName.AmountBreakdown_CashbackAmount, amountBreakdown.CashbackAmount);
-            AmountService.ValidateAmountExceedingUIntValue(ParamName.AmountBreakdown_CashbackAmount, amountBreakdown.CashbackAmount);
+            AmountService.ValidateAmountNotNegative(ParamName.TotalAmount, amountBreakdown.TotalAmount);
+            AmountService.ValidateAmountExceedingUIntValue(ParamName.TotalAmount, amountBreakdown.TotalAmount);
+            AmountService.ValidateAmountNotNegative(ParamName.TipAmount, amountBreakdown.TipAmount);
+            AmountService.ValidateAmountExceedingUIntValue(ParamName.TipAmount, amountBreakdown.TipAmount);
+            AmountService.ValidateAmountNotNegative(ParamName.CashbackAmount, amountBreakdown.CashbackAmount);
+            AmountService.ValidateAmountExceedingUIntValue(ParamName.CashbackAmount, amountBreakdown.CashbackAmount);
         }
 
         private string GenerateGuid() => global::System.Guid.NewGuid().ToString();

@@ -31,14 +31,14 @@ internal class ResponseHandler : IResponseHandler
     public TokenResponse ParseTokenResponse(IRestResponse response)
     {
         var parsedResponse = JsonConvert.DeserializeObject<TokenResponse>(response.Content);
-        _pluginLogger.Log(LoggingLevel.Info,"Token Response: " + parsedResponse);
+        _pluginLogger.Log(LoggingLevel.INFO,"Token Response: " + parsedResponse);
         return parsedResponse;
     }
 
     public InitiateResponse ParseInitiateResponse(IRestResponse response)
     {
         var parsedResponse = JsonConvert.DeserializeObject<InitiateResponse>(response.Content);
-        _pluginLogger.Log(LoggingLevel.Info,"Initiate Response: " + parsedResponse);
+        _pluginLogger.Log(LoggingLevel.INFO,"Initiate Response: " + parsedResponse);
         return parsedResponse;
     }
 
@@ -86,9 +86,9 @@ internal class ResponseHandler : IResponseHandler
         var response = new TransactionResponse();
         if (requestResponse.StatusCode == HttpStatusCode.OK)
         {
-            response.AuthorizationStatus = AuthorizationStatus.AUTH_CANCELLED;
+            response.AuthorizationStatus = AuthorizationStatus.Cancelled;
         }
-        response.ResultCode = ResultCode.SUCCESSFUL;
+        response.ResultCode = ResultCode.Success;
         return response;
     }
 
@@ -103,8 +103,8 @@ internal class ResponseHandler : IResponseHandler
         if (pollResponse.EventType == EventType.SALE_CANCELLED)
         {
            
-            response.ResultCode = ResultCode.SUCCESSFUL;
-            response.AuthorizationStatus = AuthorizationStatus.AUTH_CANCELLED;
+            response.ResultCode = ResultCode.Success;
+            response.AuthorizationStatus = AuthorizationStatus.Cancelled;
             response.TransactionType = transactionType;
             return response;
         }
@@ -148,7 +148,7 @@ internal class ResponseHandler : IResponseHandler
         var parsedResponse = JsonConvert.DeserializeObject<QueryResponse>(response.Content);
         // Logs the raw body rather than the parsed object, so the log still shows content that
         // failed to map.
-        _pluginLogger.Log(LoggingLevel.Info,"Query Response: " + response.Content);
+        _pluginLogger.Log(LoggingLevel.INFO,"Query Response: " + response.Content);
         return parsedResponse;
     }
 
@@ -159,8 +159,8 @@ internal class ResponseHandler : IResponseHandler
     private ResultCode GetResultCode(EventType eventType)
     {
         if (eventType == EventType.SALE_COMPLETED || eventType == EventType.SALE_VOIDED)
-            return ResultCode.SUCCESSFUL;
-        return ResultCode.UNSUCCESSFUL;
+            return ResultCode.Success;
+        return ResultCode.Error;
     }
 
     private string GetEftMessage(QueryResponse pollResponse)
@@ -184,21 +184,21 @@ internal class ResponseHandler : IResponseHandler
         switch (pollResponse.EventType)
         {
             case EventType.SALE_RECEIVED:
-                return AuthorizationStatus.AUTH_NOT_ACTIVATED;
+                return AuthorizationStatus.Pending;
             case EventType.TERMINAL_ERROR:
-                return AuthorizationStatus.AUTH_DECLINED;
+                return AuthorizationStatus.Declined;
             // This guard must stay above the plain SALE_COMPLETED case, or declined sales would be
             // reported as approved.
             case EventType.SALE_COMPLETED when pollResponse.TerminalResponse.Result == "Declined":
-                return AuthorizationStatus.AUTH_DECLINED;
+                return AuthorizationStatus.Declined;
             case EventType.SALE_COMPLETED:
-                return AuthorizationStatus.AUTH_APPROVED;
+                return AuthorizationStatus.Approved;
             case EventType.SALE_CANCELLED:
-                return AuthorizationStatus.AUTH_CANCELLED;
+                return AuthorizationStatus.Cancelled;
             case EventType.SALE_VOIDED:
-                return AuthorizationStatus.AUTH_APPROVED;
+                return AuthorizationStatus.Approved;
             default:
-                return AuthorizationStatus.AUTH_ERROR;
+                return AuthorizationStatus.None;
         }
     }
 
@@ -266,13 +266,13 @@ internal class ResponseHandler : IResponseHandler
         switch (v)
         {
             case "1": 
-                return TextSize.NORMAL;
+                return TextSize.MEDIUM;
             case "5":
                 return TextSize.LARGE;
             case "9": 
-                return TextSize.EXTRA_LARGE;
+                return TextSize.BIG;
             default:
-                return TextSize.NORMAL;
+                return TextSize.MEDIUM;
         }
 
     }
@@ -319,7 +319,7 @@ internal class ResponseHandler : IResponseHandler
     {
         var response = new TransactionResponse(baseRequest)
         {
-            ResultCode = ResultCode.UNSUCCESSFUL,
+            ResultCode = ResultCode.Error,
             AmountBreakdown =
             {
                 TotalAmount = transactionRequest.Amount.ParseStringToDecimal(),
@@ -332,7 +332,7 @@ internal class ResponseHandler : IResponseHandler
         };
     
         response.Ids.TransactionDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-        response.AuthorizationStatus = AuthorizationStatus.AUTH_CANCELLED;
+        response.AuthorizationStatus = AuthorizationStatus.Cancelled;
         response.TransactionType = transactionRequest.TransactionType;
         response.EftMessage = initiateResponse.Detail;
         // Clears the stored device token on this exact message so a later call does not reuse a

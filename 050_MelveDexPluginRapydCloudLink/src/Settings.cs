@@ -18,7 +18,7 @@ internal static class Settings
         // Plugin Description - SettingType.PluginDescription
         settingsService.AddSetting(new Setting
         {
-            Key = SettingType.PluginDescription,
+            Key = SettingType.Description,
             Description = "Plugin Description",
             Value = "Cloud based implementation of Rapyd. In case of inconsistent errors when starting transactions, try adjusting Polling frequency to 2000 or 3000 (default is 1000)",
             Type = DataType.String,
@@ -31,10 +31,10 @@ internal static class Settings
         // Release Date - SettingType.ReleaseDate
         settingsService.AddSetting(new Setting
         {
-            Key = SettingType.ReleaseDate,
+            Key = SettingType.Released,
             Description = "Release date",
             Value = new DateTime(2024, 11, 1),
-            Type = DataType.DateTime,
+            Type = DataType.Date,
             VerifyValue = SettingsService.ValidateDate,
             Required = true,
             SensitiveData = false,
@@ -44,7 +44,7 @@ internal static class Settings
         // API Endpoint - SettingType.CloudLinkApiEndpoint
         settingsService.AddSetting(new Setting
         {
-            Key = SettingType.CloudLinkApiEndpoint,
+            Key = SettingType.Endpoint,
             Description = "Rapyd Cloudlink API endpoint",
             Value = "https://cloudlink.uat.dalmero.com/CloudLinkApi/",
             Type = DataType.String,
@@ -57,7 +57,7 @@ internal static class Settings
         // API Key - SettingType.CloudLinkApiKey
         settingsService.AddSetting(new Setting
         {
-            Key = SettingType.CloudLinkApiKey,
+            Key = SettingType.ApiKey,
             Description = "Rapyd Cloud Link API Key",
             Value = "**********",
             Type = DataType.String,
@@ -70,7 +70,7 @@ internal static class Settings
         // Timeout - SettingType.TimeoutSetting
         settingsService.AddSetting(new Setting
         {
-            Key = SettingType.TimeoutSetting,
+            Key = SettingType.TimeoutValue,
             Description = "Timeout value for requests",
             Value = 120,
             Type = DataType.Int,
@@ -83,7 +83,7 @@ internal static class Settings
         // Polling Frequency - SettingType.PollingFrequency
         settingsService.AddSetting(new Setting
         {
-            Key = SettingType.PollingFrequency,
+            Key = SettingType.DelayValue,
             Description = "Polling frequency in milliseconds",
             Value = 1000,
             Type = DataType.Int,
@@ -96,7 +96,7 @@ internal static class Settings
         // Terminal SN - SettingType.TerminalSn
         settingsService.AddSetting(new Setting
         {
-            Key = SettingType.TerminalSn,
+            Key = SettingType.SerialNumber,
             Description = "Terminal SN",
             Value = "<terminalSn>",
             Type = DataType.String,

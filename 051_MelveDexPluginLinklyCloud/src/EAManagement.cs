@@ -42,7 +42,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
 
         public async Task PrintAsync() 
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "Reprint()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "Reprint()");
             try
             {
                 var token = await eaManagement.GetTokenAsync();
@@ -62,14 +62,14 @@ namespace MelveDex.Plugin.Linkly.Cloud
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Reprint() Exception occurred: " + ex);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Reprint() Exception occurred: " + ex);
                 throw new EAException(EAException.EAErrorCode.Unknown, "Could not reprint the last receipt", ex);
             }
         }
 
         public async Task PrintAsync(TransactionIdentification ids)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "Reprint()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "Reprint()");
             try
             {
                 // A null or empty transaction id sends nothing and returns without error.
@@ -88,7 +88,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Reprint() Exception occurred: " + ex);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Reprint() Exception occurred: " + ex);
                 throw new EAException(EAException.EAErrorCode.Unknown, "Could not reprint the receipt", ex);
             }
         }
@@ -136,7 +136,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
             // same status produce no event.
             if (status != _connectionStatus)
             {
-                PluginLogger.Log(LoggingLevel.Information, "Connection status changed to: " + status.ToString());
+                PluginLogger.Log(LoggingLevel.INFO, "Connection status changed to: " + status.ToString());
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }
@@ -144,10 +144,10 @@ namespace MelveDex.Plugin.Linkly.Cloud
 
         public async Task InitAsync()
         {
-            PluginLogger.Log(LoggingLevel.Trace, "InitAsync()");
+            PluginLogger.Log(LoggingLevel.TRACE, "InitAsync()");
             await Task.Run(() =>
             {
-                PluginLogger.Log(LoggingLevel.Debug, "Initialization finished, pair with device if needed. Cloud connected devices only need one pair to be active.");
+                PluginLogger.Log(LoggingLevel.DEBUG, "Initialization finished, pair with device if needed. Cloud connected devices only need one pair to be active.");
                 // Forces the next GetTokenAsync to request a new token even if one is stored.
                 tokenValidDatetime = DateTime.MinValue;
             });
@@ -155,7 +155,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
 
         public async Task TerminateAsync()
         {
-            PluginLogger.Log(LoggingLevel.Trace, "TerminateAsync()");
+            PluginLogger.Log(LoggingLevel.TRACE, "TerminateAsync()");
             await Task.Run(() =>
             {
             });
@@ -163,10 +163,10 @@ namespace MelveDex.Plugin.Linkly.Cloud
 
         public async Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            PluginLogger.Log(LoggingLevel.Trace, "GetConnectionStatusAsync()");
+            PluginLogger.Log(LoggingLevel.TRACE, "GetConnectionStatusAsync()");
             return await Task.Run(() =>
             {
-                PluginLogger.Log(LoggingLevel.Debug, "Connection status: " + _connectionStatus.ToString());
+                PluginLogger.Log(LoggingLevel.DEBUG, "Connection status: " + _connectionStatus.ToString());
                 return _connectionStatus;
             });
         }
@@ -188,7 +188,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Trace, "GetPluginFeaturesAsync()");
+            PluginLogger.Log(LoggingLevel.TRACE, "GetPluginFeaturesAsync()");
             // Feature list is derived from the interfaces this instance implements.
             return await InterfaceService.GetTypesAsync(this);
         }
@@ -197,7 +197,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
 
         public async Task<bool> IsPairedAsync()
         {
-            PluginLogger.Log(LoggingLevel.Trace, "IsPaired()");
+            PluginLogger.Log(LoggingLevel.TRACE, "IsPaired()");
             return await Task.Run(() =>
             {
                 // A non-empty stored secret counts as paired; the terminal is not contacted.
@@ -207,7 +207,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
 
         public async Task<bool> PairDeviceAsync(string pairingCode)
         {
-            PluginLogger.Log(LoggingLevel.Trace, "PairDeviceAsync()");
+            PluginLogger.Log(LoggingLevel.TRACE, "PairDeviceAsync()");
             var request = requestConstructor.CreatePairRequest(settingsService, pairingCode);
 
             try
@@ -222,9 +222,9 @@ namespace MelveDex.Plugin.Linkly.Cloud
                     keyValueStoreService.AddOrUpdateString(SettingType.Secret.ToString(), pairingResult.Secret);
                     // Clears any token issued under the previous secret so the next GetTokenAsync
                     // requests one for the new pairing.
-                    keyValueStoreService.AddOrUpdateString(SettingType.Token.ToString(), string.Empty);
-                    PluginLogger.Log(LoggingLevel.Information, string.Format("Device paired successfully"));
-                    OnConnectionStatusChanged(ConnectionStatus.Connected);
+                    keyValueStoreService.AddOrUpdateString(SettingType.ApiToken.ToString(), string.Empty);
+                    PluginLogger.Log(LoggingLevel.INFO, string.Format("Device paired successfully"));
+                    OnConnectionStatusChanged(ConnectionStatus.Active);
                     return true;
                 }
             }
@@ -234,8 +234,8 @@ namespace MelveDex.Plugin.Linkly.Cloud
             }
             catch (Exception ex)
             {
-                PluginLogger.Log(LoggingLevel.Critical, "PairDeviceAsync exception: " + ex);
-                throw new EAException(EAException.EAErrorCode.CouldNotPairWithDevice, "Could not pair with the terminal", ex);
+                PluginLogger.Log(LoggingLevel.FATAL, "PairDeviceAsync exception: " + ex);
+                throw new EAException(EAException.EAErrorCode.PairingError, "Could not pair with the terminal", ex);
             }
 
             return false;
@@ -244,8 +244,8 @@ namespace MelveDex.Plugin.Linkly.Cloud
         public Task<bool> UnpairDeviceAsync()
         {
             // Always throws; pairing can only be replaced by pairing again with a new code.
-            PluginLogger.Log(LoggingLevel.Critical, "UnpairDeviceAsync is not supported by Linkly");
-            throw new EAException(EAException.EAErrorCode.UnpairIsNotSupported, "UnpairDeviceAsync is not supported by Linkly");
+            PluginLogger.Log(LoggingLevel.FATAL, "UnpairDeviceAsync is not supported by Linkly");
+            throw new EAException(EAException.EAErrorCode.NotSupported, "UnpairDeviceAsync is not supported by Linkly");
         }
         #endregion Pairing (IPairOnPOS)
 
@@ -268,16 +268,16 @@ namespace MelveDex.Plugin.Linkly.Cloud
         {
             try
             {
-                PluginLogger.Log(LoggingLevel.Trace, "GetTokenAsync()");
+                PluginLogger.Log(LoggingLevel.TRACE, "GetTokenAsync()");
                 // Pairing is signalled only by a non-empty stored secret; without it no token
                 // request is attempted.
                 if (string.IsNullOrEmpty(keyValueStoreService.GetString(SettingType.Secret.ToString(), "")))
                 {
-                    PluginLogger.Log(LoggingLevel.Critical, "Terminal pairing is required");
-                    throw new EAException(EAException.EAErrorCode.NotConfigured, "Terminal pairing is required");
+                    PluginLogger.Log(LoggingLevel.FATAL, "Terminal pairing is required");
+                    throw new EAException(EAException.EAErrorCode.DevicePairingNeeded, "Terminal pairing is required");
                 }
 
-                if(!string.IsNullOrEmpty(keyValueStoreService.GetString(SettingType.Token.ToString(), "")))
+                if(!string.IsNullOrEmpty(keyValueStoreService.GetString(SettingType.ApiToken.ToString(), "")))
                 {
                     // Reuses the stored token only while at least five minutes of validity remain;
                     // e.g. a token expiring in 4 minutes is replaced. tokenValidDatetime lives
@@ -286,12 +286,12 @@ namespace MelveDex.Plugin.Linkly.Cloud
                     if ((tokenValidDatetime - DateTime.Now).TotalMinutes >= 5)
                     {
                         // Logs the expiry of the cached token being reused.
-                        PluginLogger.Log(LoggingLevel.Debug, string.Format("Get new token successful, valid until {0}", tokenValidDatetime));
-                        return keyValueStoreService.GetString(SettingType.Token.ToString(), "");
+                        PluginLogger.Log(LoggingLevel.DEBUG, string.Format("Get new token successful, valid until {0}", tokenValidDatetime));
+                        return keyValueStoreService.GetString(SettingType.ApiToken.ToString(), "");
                     }
                 }
 
-                PluginLogger.Log(LoggingLevel.Debug, "No existing valid token found. Retrieving new token.");
+                PluginLogger.Log(LoggingLevel.DEBUG, "No existing valid token found. Retrieving new token.");
                 var request = requestConstructor.CreateTokenRequest(settingsService, keyValueStoreService.GetString(SettingType.Secret.ToString(), ""));
                 var response = await dal.ProcessTokenRequestAsync(request);
                 var tokenResult = JsonConvert.DeserializeObject<TokenResponse>(response);
@@ -299,10 +299,10 @@ namespace MelveDex.Plugin.Linkly.Cloud
                 // A missing or non-numeric expiry leaves expirySeconds at 0, so the token is
                 // treated as expired and the next call fetches a new one.
                 int.TryParse(tokenResult.ExpirySeconds, out expirySeconds);
-                keyValueStoreService.AddOrUpdateString(SettingType.Token.ToString(), tokenResult.Token);
+                keyValueStoreService.AddOrUpdateString(SettingType.ApiToken.ToString(), tokenResult.Token);
                 tokenValidDatetime = DateTime.Now.AddSeconds(expirySeconds);
-                PluginLogger.Log(LoggingLevel.Debug, string.Format("Get new token successful, valid until {0}", tokenValidDatetime));
-                return keyValueStoreService.GetString(SettingType.Token.ToString(), "");
+                PluginLogger.Log(LoggingLevel.DEBUG, string.Format("Get new token successful, valid until {0}", tokenValidDatetime));
+                return keyValueStoreService.GetString(SettingType.ApiToken.ToString(), "");
             }
             catch (EngineException)
             {
@@ -310,7 +310,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
             }
             catch (Exception ex)
             {
-                PluginLogger.Log(LoggingLevel.Critical, "GetTokenAsync exception: " + ex);
+                PluginLogger.Log(LoggingLevel.FATAL, "GetTokenAsync exception: " + ex);
                 throw new EAException(EAException.EAErrorCode.Unknown, "Could not get token", ex);
             }
         }

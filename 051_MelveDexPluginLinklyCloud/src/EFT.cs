@@ -161,11 +161,11 @@ namespace MelveDex.Plugin.Linkly.Cloud
             {
                 // _pluginLogger is never assigned on this path, so this call never logs; the
                 // exception below is the only signal of the bad configuration.
-                _pluginLogger?.Log(LoggingLevel.Error, "Unknown EA management");
+                _pluginLogger?.Log(LoggingLevel.ERROR, "Unknown EA management");
 
                 // Failing here means no EFT instance can exist with null collaborators, so the
                 // other methods need no null checks on them.
-                throw new EAException(EAException.EAErrorCode.BadConfiguration, "Unknown EA management");
+                throw new EAException(EAException.EAErrorCode.UnknownEAManagementType, "Unknown EA management");
             }
         }
 
@@ -174,14 +174,14 @@ namespace MelveDex.Plugin.Linkly.Cloud
         {
             // Logs the call only; the full request is logged at verbose level once validation
             // starts.
-            _pluginLogger.Log(LoggingLevel.Info, $"{nameof(PurchaseAsync)}()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"{nameof(PurchaseAsync)}()");
 
             try
             {
                 PublishProgressUpdate("Validating data");
 
                 //Check that the request does not conatin invalid data.
-                _pluginLogger.Log(LoggingLevel.Verbose, $"Purchase Request: {purchaseRequest}");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"Purchase Request: {purchaseRequest}");
                 // Validation runs before any network call, so a bad request never costs a token
                 // fetch or a new serial number.
                 VerifyBaseRequestData(purchaseRequest);
@@ -195,10 +195,10 @@ namespace MelveDex.Plugin.Linkly.Cloud
                 // GetLastTransactionAsync and GetLastRawTransactionDataAsync later read back, so
                 // "last" means the most recent request that reached this step, even if it then
                 // failed.
-                eaManagement.keyValueStoreService.AddOrUpdateString(SettingType.SerialNum.ToString(), System.Guid.NewGuid().ToString());
+                eaManagement.keyValueStoreService.AddOrUpdateString(SettingType.SerialNumber.ToString(), System.Guid.NewGuid().ToString());
                 // Read back from the store instead of using the new GUID directly, so the value
                 // sent is exactly the one persisted for later status lookups.
-                string serialNum = eaManagement.keyValueStoreService.GetString(SettingType.SerialNum.ToString(), "");
+                string serialNum = eaManagement.keyValueStoreService.GetString(SettingType.SerialNumber.ToString(), "");
 
                 PublishProgressUpdate("Sending purchase request");
 
@@ -214,7 +214,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
                 TransactionResponse response = responseConstructor.TransResponseToTransactionResponse(strResponse, purchaseRequest, _pluginLogger);
 
                 // Manually set the transaction type when the response doesn't give one.
-                if (response.TransactionType == TransactionType.All)
+                if (response.TransactionType == TransactionType.Unknown)
                 {
                     // Set before validation, so the validator checks a purchase and not the
                     // catch-all type.
@@ -235,19 +235,19 @@ namespace MelveDex.Plugin.Linkly.Cloud
             }
             catch (System.Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "PurchaseAsync() Exception occurred: " + e?.ToString());
+                _pluginLogger.Log(LoggingLevel.ERROR, "PurchaseAsync() Exception occurred: " + e?.ToString());
 
                 // Any other failure, such as a network or parse error, becomes a
                 // CouldNotPerformAction error with the original exception kept as the inner
                 // exception.
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotPerformAction, "Could not complete the purchase", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
         /// <inheritdoc cref="IEFT.VoidAsync(VoidRequest)" />
         public Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "Void is not supported by Linkly. Please perform Refund.");
+            _pluginLogger.Log(LoggingLevel.ERROR, "Void is not supported by Linkly. Please perform Refund.");
 
             // Callers are told to refund instead; this matches IsVoidHandledAsRefund being true.
             throw new EFTException(EFTException.EFTErrorCode.NotSupported,
@@ -257,13 +257,13 @@ namespace MelveDex.Plugin.Linkly.Cloud
         /// <inheritdoc cref="IEFT.RefundAsync(RefundRequest)" />
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"{nameof(RefundAsync)}()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"{nameof(RefundAsync)}()");
             try
             {
                 PublishProgressUpdate("Validating data");
 
                 //Check that the request does not conatin invalid data.
-                _pluginLogger.Log(LoggingLevel.Verbose, $"Refund Request: {refundRequest}");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"Refund Request: {refundRequest}");
                 VerifyBaseRequestData(refundRequest);
 
                 PublishProgressUpdate("Getting token");
@@ -273,8 +273,8 @@ namespace MelveDex.Plugin.Linkly.Cloud
 
                 // Like a purchase, each refund replaces the stored serial number that the
                 // last-transaction lookups use.
-                eaManagement.keyValueStoreService.AddOrUpdateString(SettingType.SerialNum.ToString(), System.Guid.NewGuid().ToString());
-                string serialNum = eaManagement.keyValueStoreService.GetString(SettingType.SerialNum.ToString(), "");
+                eaManagement.keyValueStoreService.AddOrUpdateString(SettingType.SerialNumber.ToString(), System.Guid.NewGuid().ToString());
+                string serialNum = eaManagement.keyValueStoreService.GetString(SettingType.SerialNumber.ToString(), "");
 
                 PublishProgressUpdate("Sending refund request");
 
@@ -291,7 +291,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
                 // so the validator can see TransactionType.All.
                 TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Refund, this, _pluginLogger.GetLogHandle());
 
-                if (response.TransactionType == TransactionType.All)
+                if (response.TransactionType == TransactionType.Unknown)
                 {
                     response.TransactionType = TransactionType.Refund;
                 }
@@ -304,16 +304,16 @@ namespace MelveDex.Plugin.Linkly.Cloud
             }
             catch (System.Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "RefundAsync() Exception occurred: " + e?.ToString());
+                _pluginLogger.Log(LoggingLevel.ERROR, "RefundAsync() Exception occurred: " + e?.ToString());
 
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotPerformAction, "Could not complete the refund", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
 
         /// <inheritdoc cref="IEFT.GetLastTransactionAsync()" />
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"{nameof(GetLastTransactionAsync)}()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"{nameof(GetLastTransactionAsync)}()");
 
             try
             {
@@ -325,7 +325,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
                 PublishProgressUpdate("Sending get last transaction request");
 
                 // Send request and get response.
-                string strResponse = await eaManagement.dal.ProcessTransactionStatusRequestAsync(eaManagement.keyValueStoreService.GetString(SettingType.SerialNum.ToString(), ""), token, true);
+                string strResponse = await eaManagement.dal.ProcessTransactionStatusRequestAsync(eaManagement.keyValueStoreService.GetString(SettingType.SerialNumber.ToString(), ""), token, true);
 
                 PublishProgressUpdate("Received get last transaction response");
 
@@ -344,16 +344,16 @@ namespace MelveDex.Plugin.Linkly.Cloud
             }
             catch (System.Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "GetLastTransactionAsync() Exception occurred: " + e?.ToString());
+                _pluginLogger.Log(LoggingLevel.ERROR, "GetLastTransactionAsync() Exception occurred: " + e?.ToString());
 
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotPerformAction, "Could not get last transaction", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
         /// <inheritdoc cref="IEFT.GetLastRawTransactionDataAsync()" />
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"{nameof(GetLastRawTransactionDataAsync)}()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"{nameof(GetLastRawTransactionDataAsync)}()");
 
             try
             {
@@ -365,11 +365,11 @@ namespace MelveDex.Plugin.Linkly.Cloud
                 PublishProgressUpdate("Sending get last raw transaction request");
 
                 // Send request and get response.
-                string strResponse = await eaManagement.dal.ProcessTransactionStatusRequestAsync(eaManagement.keyValueStoreService.GetString(SettingType.SerialNum.ToString(), ""), token, true);
+                string strResponse = await eaManagement.dal.ProcessTransactionStatusRequestAsync(eaManagement.keyValueStoreService.GetString(SettingType.SerialNumber.ToString(), ""), token, true);
 
                 PublishProgressUpdate("Received get last raw transaction response");
 
-                _pluginLogger.Log(LoggingLevel.Verbose, $"GetLastRawTransaction Response: {strResponse}");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"GetLastRawTransaction Response: {strResponse}");
 
                 return strResponse;
             }
@@ -379,16 +379,16 @@ namespace MelveDex.Plugin.Linkly.Cloud
             }
             catch (System.Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "GetLastRawTransactionDataAsync() Exception occurred: " + e?.ToString());
+                _pluginLogger.Log(LoggingLevel.ERROR, "GetLastRawTransactionDataAsync() Exception occurred: " + e?.ToString());
 
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotPerformAction, "Could not get last raw transaction data", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
         /// <inheritdoc cref="IEFT.XReportAsync()" />
         public async Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetXReportAsync()");
 
             try
             {
@@ -399,8 +399,8 @@ namespace MelveDex.Plugin.Linkly.Cloud
 
                 // Reports also replace the stored serial number, so a last-transaction lookup
                 // after an X or Z report asks for the report's serial, not the last payment's.
-                eaManagement.keyValueStoreService.AddOrUpdateString(SettingType.SerialNum.ToString(), System.Guid.NewGuid().ToString());
-                string serialNum = eaManagement.keyValueStoreService.GetString(SettingType.SerialNum.ToString(), "");
+                eaManagement.keyValueStoreService.AddOrUpdateString(SettingType.SerialNumber.ToString(), System.Guid.NewGuid().ToString());
+                string serialNum = eaManagement.keyValueStoreService.GetString(SettingType.SerialNumber.ToString(), "");
 
                 PublishProgressUpdate("Sending pre-settlement request");
 
@@ -413,7 +413,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
                 // Convert response.
                 ReportResponse response = responseConstructor.SettlementResponseToReportResponse(strResponse, ReceiptType.XReport, _pluginLogger);
 
-                _pluginLogger.Log(LoggingLevel.Verbose, $"XReport Response: {response}");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"XReport Response: {response}");
 
                 return response;
             }
@@ -423,16 +423,16 @@ namespace MelveDex.Plugin.Linkly.Cloud
             }
             catch (System.Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "GetXReportAsync() Exception occurred: " + e?.ToString());
+                _pluginLogger.Log(LoggingLevel.ERROR, "GetXReportAsync() Exception occurred: " + e?.ToString());
 
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotPerformAction, "Could not complete X-report", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report", e);
             }
         }
 
         /// <inheritdoc cref="IEFT.ZReportAsync()" />
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetZReportAsync()");
 
             try
             {
@@ -441,8 +441,8 @@ namespace MelveDex.Plugin.Linkly.Cloud
                 // Get token.
                 string token = await eaManagement.GetTokenAsync();
 
-                eaManagement.keyValueStoreService.AddOrUpdateString(SettingType.SerialNum.ToString(), System.Guid.NewGuid().ToString());
-                string serialNum = eaManagement.keyValueStoreService.GetString(SettingType.SerialNum.ToString(), "");
+                eaManagement.keyValueStoreService.AddOrUpdateString(SettingType.SerialNumber.ToString(), System.Guid.NewGuid().ToString());
+                string serialNum = eaManagement.keyValueStoreService.GetString(SettingType.SerialNumber.ToString(), "");
 
                 PublishProgressUpdate("Sending settlement request");
 
@@ -455,7 +455,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
                 // Convert response.
                 ReportResponse response = responseConstructor.SettlementResponseToReportResponse(strResponse, ReceiptType.ZReport, _pluginLogger);
 
-                _pluginLogger.Log(LoggingLevel.Verbose, $"ZReport Response: {response}");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"ZReport Response: {response}");
 
                 return response;
             }
@@ -465,9 +465,9 @@ namespace MelveDex.Plugin.Linkly.Cloud
             }
             catch (System.Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "GetZReportAsync() Exception occurred: " + e?.ToString());
+                _pluginLogger.Log(LoggingLevel.ERROR, "GetZReportAsync() Exception occurred: " + e?.ToString());
 
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotPerformAction, "Could not complete Z-report", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", e);
             }
         }
 
@@ -491,17 +491,17 @@ namespace MelveDex.Plugin.Linkly.Cloud
             // Whitespace-only ids are rejected along with null and empty ones.
             if (string.IsNullOrWhiteSpace(request.TransactionId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Client reference id must have value.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Client reference id must have value.");
 
-                throw new EFTArgumentException(EFTException.EFTErrorCode.BadParameter, ParamName.TransactionId, "Client reference id must have value.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TransactionId, "Client reference id must have value.");
             }
 
             // Make sure that cashbackamount doesn't exceede totalamount.
             if (request.AmountBreakdown.CashbackAmount > request.AmountBreakdown.TotalAmount)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "AmountBreakdown.TotalAmount cannot be less than AmountBreakdown.CashbackAmount.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "AmountBreakdown.TotalAmount cannot be less than AmountBreakdown.CashbackAmount.");
 
-                throw new EFTArgumentException(EFTException.EFTErrorCode.BadParameter, ParamName.AmountBreakdown, "AmountBreakdown.TotalAmount cannot be less than AmountBreakdown.CashbackAmount.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.AmountBreakdown, "AmountBreakdown.TotalAmount cannot be less than AmountBreakdown.CashbackAmount.");
             }
 
             // The total must be non-zero; cashback may be zero. Example: total 10.00 with cashback
@@ -523,27 +523,27 @@ namespace MelveDex.Plugin.Linkly.Cloud
             // remaining checks and passes.
             if (isRequired && amount == 0.0M)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Amount can't be zero.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Amount can't be zero.");
 
-                throw new EFTArgumentException(EFTException.EFTErrorCode.BadParameter, paramName, "Amount can't be zero.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, paramName, "Amount can't be zero.");
             }
             else if (amount < 0.0M)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Amount can't be less than zero.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Amount can't be less than zero.");
 
-                throw new EFTArgumentException(EFTException.EFTErrorCode.BadParameter, paramName, "Amount can't be less than zero.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, paramName, "Amount can't be less than zero.");
             }
             else if (amount > 9999999.99M)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Amount is too big, can only be 7 digits.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Amount is too big, can only be 7 digits.");
 
-                throw new EFTArgumentException(EFTException.EFTErrorCode.BadParameter, paramName, "Amount is too big, can only be 7 digits.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, paramName, "Amount is too big, can only be 7 digits.");
             }
             else if (BitConverter.GetBytes(decimal.GetBits(amount)[3])[2] > 2)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Amount has too many decimal digits, max two.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Amount has too many decimal digits, max two.");
 
-                throw new EFTArgumentException(EFTException.EFTErrorCode.BadParameter, paramName, "Amount has too many decimal digits, max two.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, paramName, "Amount has too many decimal digits, max two.");
             }
         }
     }

@@ -81,38 +81,38 @@ namespace MelveDex.Plugin.Linkly.Cloud
             // These are defaults; per the summary, existing POS values are kept. Descriptive
             // entries use validators that always return false.
             settingsService.AddSetting(new Setting(
-                SettingType.PluginDescription, "Plugin Description",
+                SettingType.Description, "Plugin Description",
                 "Linkly is a cloud solution that connects to a terminal using pairing code.",
                 DataType.String, (value => false), true, false, true));
 
             settingsService.AddSetting(new Setting(
-                SettingType.ReleaseDate, "Release date",
+                SettingType.Released, "Release date",
                 new DateTime(2021, 1, 25),
                 DataType.Date, SettingsService.ValidateDate, true, false, true));
 
             settingsService.AddSetting(new Setting(
-                SettingType.VendorID, "POS Vendor ID",
+                SettingType.SoftwareManufacturer, "POS Vendor ID",
                 "00000000-0000-0000-0000-000000000000",
                 DataType.String, value => false, true, false, true));
 
             settingsService.AddSetting(new Setting(
-                SettingType.PosName, "POS Name",
+                SettingType.SoftwareName, "POS Name",
                 "MelriVik",
                 DataType.String, value => false, true, false, true));
 
             settingsService.AddSetting(new Setting(
-                SettingType.PosVersion, "POS Version",
+                SettingType.SoftwareVersion, "POS Version",
                 "17.2",
                 DataType.String, value => false, true, false, true));
 
             // The all-zero default passes ValidatePOSID because it parses as a GUID.
             settingsService.AddSetting(new Setting(
-                SettingType.POSID, "POS ID",
+                SettingType.POSId, "POS ID",
                 "00000000-0000-0000-0000-000000000000",
                 DataType.String, ValidatePOSID, true, false, false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.Username, "Username",
+                SettingType.UserName, "Username",
                 "Insert username here",
                 DataType.String, ValidateUsername, true, false, false));
 
@@ -124,28 +124,28 @@ namespace MelveDex.Plugin.Linkly.Cloud
                 DataType.String, ValidatePassword, true, true, false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.AuthEndpoint, "Authentication endpoint",
+                SettingType.HttpEndpoint, "Authentication endpoint",
                 "https://auth.sandbox.cloud.pceftpos.com/v1/",
                 DataType.String, SettingsService.ValidatePath, true, false, false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.TransEndpoint, "Transaction endpoint",
+                SettingType.Endpoint, "Transaction endpoint",
                 "https://rest.pos.sandbox.cloud.pceftpos.com/v1/",
                 DataType.String, SettingsService.ValidatePath, true, false, false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.Merchant, "Merchant",
+                SettingType.MerchantID, "Merchant",
                 "00",
                 DataType.String, ValidateMerchant, true, false, false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.Application, "Application",
+                SettingType.ApplicationID, "Application",
                 "00",
                 DataType.String, ValidateApplication, true, false, false));
 
             // Boolean settings accept any value; their validator always returns true.
             settingsService.AddSetting(new Setting(
-                SettingType.TipEnabled, "Enable Tip",
+                SettingType.TipOption, "Enable Tip",
                 false,
                 DataType.Bool, (value => true), false, false, false));
 
@@ -160,7 +160,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
                 DataType.String, ValidateReprintType, true, false, false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.AllowCut, "Cut Receipt",
+                SettingType.CutReceipt, "Cut Receipt",
                 false,
                 DataType.Bool, (value => true), false, false, false));
 
@@ -184,16 +184,16 @@ namespace MelveDex.Plugin.Linkly.Cloud
             // Check if POSID is empty
             if (value.ToString().Length == 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "POS ID must be set");
+                _pluginLogger.Log(LoggingLevel.ERROR, "POS ID must be set");
 
-                throw new EAException(EAException.EAErrorCode.BadParameter, "POS ID must be set.");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "POS ID must be set.");
             }
 
             if (!Guid.TryParse(value.ToString(), out Guid guid))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "POS ID must be a GUID");
+                _pluginLogger.Log(LoggingLevel.ERROR, "POS ID must be a GUID");
 
-                throw new EAException(EAException.EAErrorCode.BadParameter, "POS ID must be a GUID.");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "POS ID must be a GUID.");
             }
 
             return true;
@@ -210,9 +210,9 @@ namespace MelveDex.Plugin.Linkly.Cloud
             // though the message says 1 or 2.
             if (value.ToString() != "00" && value.ToString() != "02")
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Application must be 1 or 2. Please refer to http://linkly.com.au/apidoc/REST/#application for details.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Application must be 1 or 2. Please refer to http://linkly.com.au/apidoc/REST/#application for details.");
 
-                throw new EAException(EAException.EAErrorCode.BadParameter, "Application must be 1 or 2. Please refer to http://linkly.com.au/apidoc/REST/#application for details.");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Application must be 1 or 2. Please refer to http://linkly.com.au/apidoc/REST/#application for details.");
             }
 
             return true;
@@ -223,9 +223,9 @@ namespace MelveDex.Plugin.Linkly.Cloud
             // Exact string match: only "0", "1" or "9" pass, so " 9" or "09" fail.
             if (value.ToString() != "0" && value.ToString() != "1" && value.ToString() != "9")
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Receipt Auto Print must be 0, 1 or 9. Please refer to http://linkly.com.au/apidoc/REST/?csharp#receiptautoprint for details.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Receipt Auto Print must be 0, 1 or 9. Please refer to http://linkly.com.au/apidoc/REST/?csharp#receiptautoprint for details.");
 
-                throw new EAException(EAException.EAErrorCode.BadParameter, "Receipt Auto Print must be 0, 1 or 9. Please refer to http://linkly.com.au/apidoc/REST/?csharp#receiptautoprint for details.");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Receipt Auto Print must be 0, 1 or 9. Please refer to http://linkly.com.au/apidoc/REST/?csharp#receiptautoprint for details.");
             }
 
             return true;
@@ -235,9 +235,9 @@ namespace MelveDex.Plugin.Linkly.Cloud
         {
             if (value.ToString() != "1" && value.ToString() != "2")
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Reprint Type must be 1 or 2.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Reprint Type must be 1 or 2.");
 
-                throw new EAException(EAException.EAErrorCode.BadParameter, "Reprint Type must be 1 or 2.");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Reprint Type must be 1 or 2.");
             }
 
             return true;
@@ -248,9 +248,9 @@ namespace MelveDex.Plugin.Linkly.Cloud
             // An empty string fails, but whitespace counts as set.
             if (value.ToString().Length == 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, message + " must be set");
+                _pluginLogger.Log(LoggingLevel.ERROR, message + " must be set");
 
-                throw new EAException(EAException.EAErrorCode.BadParameter, message + " must be set.");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, message + " must be set.");
             }
 
             return true;

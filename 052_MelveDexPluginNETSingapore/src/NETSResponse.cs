@@ -207,10 +207,10 @@ namespace MelveDex.Plugin.NETSingapore
 			// lines its ReceiptType is MERCHANT.
 			var receipt = GetReceipt() ?? CreateNETSReceipt(receiptWidth);
 			response.CustomerReceipt = receipt;
-			response.CustomerReceipt.ReceiptType  = ReceiptType.CUSTOMER;
+			response.CustomerReceipt.ReceiptType  = ReceiptType.Customer;
 
 			response.MerchantReceipt = receipt;
-			response.MerchantReceipt.ReceiptType = ReceiptType.MERCHANT;
+			response.MerchantReceipt.ReceiptType = ReceiptType.Merchant;
 
 			response.AdditionalData.Add(new AdditionalData { Key = "Bank", Value = "NETS" });
 			return response;
@@ -224,7 +224,7 @@ namespace MelveDex.Plugin.NETSingapore
 		{
 			var receipt = new Receipt(receiptType);
 			_keyValuePairs.TryGetValue("02", out var receiptHeader);
-			var receivedReceiptHeaderTag = receiptType == ReceiptType.BANK_SETTLEMENT ? "NETS Settlement Result: " :
+			var receivedReceiptHeaderTag = receiptType == ReceiptType.ZReport ? "NETS Settlement Result: " :
 				"NETS PreSettlement Result: ";
 
 			receipt.Lines.Add(new ReceiptLine { Line = receivedReceiptHeaderTag });
@@ -314,15 +314,15 @@ namespace MelveDex.Plugin.NETSingapore
 				case "I4":
 				case "I0":
 				case "I1":
-					return TenderType.EFT;
+					return TenderType.MOTO;
 				case "I7":
 				case "I8":
-					return TenderType.SLAMCash;
+					return TenderType.Credit;
 			}
 
 			// For function codes not listed, the tender type comes from the request, or None when
 			// there is no request.
-			return _baseRequest?.TenderType ?? TenderType.None;
+			return _baseRequest?.TenderType ?? TenderType.Unknown;
 		}
 
 		private decimal GetTransactionAmount()
@@ -360,15 +360,15 @@ namespace MelveDex.Plugin.NETSingapore
 				case "30"://Terminal Sale
 				case "I0"://NETS Sale
 				case "I7"://SLAMCash Sale
-					return TransactionType.SALE;
+					return TransactionType.Purchase;
 				case "I4"://NETS Refund
-					return TransactionType.REFUND;
+					return TransactionType.Refund;
 				case "I1"://NETS Void
 				case "13":
-					return TransactionType.VOID;
+					return TransactionType.Void;
 			}
 
-			return TransactionType.None;
+			return TransactionType.Unknown;
 		}
 
 		private ResultCode GetResultCode()
@@ -378,9 +378,9 @@ namespace MelveDex.Plugin.NETSingapore
 				case "00":
 				case "51":
 					// Response code 51 counts as a success here as well as 00.
-					return ResultCode.SUCCESS;
+					return ResultCode.Success;
 				default:
-					return ResultCode.FAILED;
+					return ResultCode.Error;
 			}
 		}
 
@@ -390,15 +390,15 @@ namespace MelveDex.Plugin.NETSingapore
 			// Approval needs both the HC field and the response code to be "00".
 			if (hostCodeVal == "00" && _responseCode == "00")
 			{
-				return AuthorizationStatus.APPROVED;
+				return AuthorizationStatus.Approved;
 			}
 
 			if (hostCodeVal == "US" || _responseCode == "US")
 			{
-				return AuthorizationStatus.SIGNATURE_MISMATCH;
+				return AuthorizationStatus.UserRejected;
 			}
 
-			return AuthorizationStatus.DECLINED;
+			return AuthorizationStatus.Declined;
 		}
 
 		public override string ToString()

@@ -42,8 +42,8 @@ namespace MelveDex.Plugin.NETSingapore
         /// <inheritdoc cref="IEAManagement.InitAsync" />
         public async Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "InitAsync()");
-            _pluginLogger.Log(LoggingLevel.Information, "Plugin: MelveDex.Plugin.NETSingapore");
+            _pluginLogger.Log(LoggingLevel.INFO, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "Plugin: MelveDex.Plugin.NETSingapore");
             
             try
             {
@@ -51,25 +51,25 @@ namespace MelveDex.Plugin.NETSingapore
                 // InitAsync itself does not fail.
                 await DAL.ConnectAsync();
                 
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Something failed in Init: " + e);
-                OnConnectionStatusChanged(ConnectionStatus.Faulted);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Something failed in Init: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
             }
         }
 
         /// <inheritdoc cref="IEAManagement.TerminateAsync" />
         public async Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
 
             try
             {
                 // The status changes to Disconnected before the link is closed, so listeners hear
                 // of it even if CloseAsync throws.
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
 
                 await DAL.CloseAsync();
             }
@@ -77,15 +77,15 @@ namespace MelveDex.Plugin.NETSingapore
             {
                 // On failure this repeats Disconnected, which raises nothing because the status
                 // already matches.
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                _pluginLogger.Log(LoggingLevel.Critical, "Something failed in Terminate: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Something failed in Terminate: " + e);
             }
         }
 
         /// <inheritdoc cref="IEAManagement.GetEFT" />
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetEFT()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetEFT()");
             
             return new NETSingapore.EFT(this, _pluginLogger);
         }
@@ -93,27 +93,27 @@ namespace MelveDex.Plugin.NETSingapore
         /// <inheritdoc cref="IEAManagement.GetConnectionStatusAsync" />
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
             
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 // Always reports Connected without checking the link, and sets the stored status
                 // to match.
-                return Task.Run(() => ConnectionStatus.Connected);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "GetConnectionStatusAsync() failed: " + e);
-                OnConnectionStatusChanged(ConnectionStatus.Faulted);
-                return Task.Run(() => ConnectionStatus.Faulted);
+                _pluginLogger.Log(LoggingLevel.FATAL, "GetConnectionStatusAsync() failed: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
         
         /// <inheritdoc cref="IEAManagement.GetPluginFeaturesAsync" />
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetPluginFeaturesAsync()");
             
             return await InterfaceService.GetTypesAsync(this);
         }
@@ -121,7 +121,7 @@ namespace MelveDex.Plugin.NETSingapore
         /// <inheritdoc cref="IEAManagement.GetSettingsService" />
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetSettings()");
             
             return _settingsService;
         }
@@ -129,7 +129,7 @@ namespace MelveDex.Plugin.NETSingapore
         /// <inheritdoc cref="IEAManagement.SetLogService" />
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "SetLogService()");
+            _pluginLogger.Log(LoggingLevel.INFO, "SetLogService()");
             
             _pluginLogger.SetLogService(logService);
         }
@@ -145,7 +145,7 @@ namespace MelveDex.Plugin.NETSingapore
         {
             if (status != _connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.Detail, "Connection status changed to: " + status);
+                _pluginLogger.Log(LoggingLevel.TRACE, "Connection status changed to: " + status);
                 
                 _connectionStatus = status;
                 // Listeners are only told about real changes; setting the same status twice stays

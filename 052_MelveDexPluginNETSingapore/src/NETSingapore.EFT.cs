@@ -103,8 +103,8 @@ namespace MelveDex.Plugin.NETSingapore
         {
             // Every operation follows the same flow: build the request bytes, send and poll for
             // the reply, parse it, then validate it for its transaction type.
-            _pluginLogger.Log(LoggingLevel.Information, "PurchaseAsync()");
-            _pluginLogger.Log(LoggingLevel.Trace, $"PurchaseRequest: {purchaseRequest}");
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"PurchaseRequest: {purchaseRequest}");
 
             try
             {
@@ -113,11 +113,11 @@ namespace MelveDex.Plugin.NETSingapore
                 var requestHandler = new RequestHandler(_pluginLogger, _keyValueStore, _eam.GetSettingsService());
                 var byteRequest = requestHandler.CreatePurchaseRequest(purchaseRequest);
                 
-                _pluginLogger.Log(LoggingLevel.Detail, "Request (HEX): " + FormattingHelper.ByteArrayToHexString(byteRequest, true));
+                _pluginLogger.Log(LoggingLevel.TRACE, "Request (HEX): " + FormattingHelper.ByteArrayToHexString(byteRequest, true));
                 
                 var byteResponse = await _eam.DAL.SendAndReceivePollAsync(byteRequest);
                 
-                _pluginLogger.Log(LoggingLevel.Detail, "Response (HEX): " + FormattingHelper.ByteArrayToHexString(byteResponse, true));
+                _pluginLogger.Log(LoggingLevel.TRACE, "Response (HEX): " + FormattingHelper.ByteArrayToHexString(byteResponse, true));
 
                 var responseHandler = new ResponseHandler(_pluginLogger, _keyValueStore, _eam.GetSettingsService());
                 // The request is passed along so the parser can tell the bank from its
@@ -141,8 +141,8 @@ namespace MelveDex.Plugin.NETSingapore
         /// <inheritdoc cref="IEFT.RefundAsync" />
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "RefundAsync()");
-            _pluginLogger.Log(LoggingLevel.Trace, $"RefundRequest: {refundRequest}");
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"RefundRequest: {refundRequest}");
             
             try
             {
@@ -171,8 +171,8 @@ namespace MelveDex.Plugin.NETSingapore
         /// <inheritdoc cref="IEFT.VoidAsync" />
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "VoidAsync()");
-            _pluginLogger.Log(LoggingLevel.Trace, $"VoidRequest: {voidRequest}");
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"VoidRequest: {voidRequest}");
             
             try
             {
@@ -201,7 +201,7 @@ namespace MelveDex.Plugin.NETSingapore
         /// <inheritdoc cref="IEFT.GetLastTransactionAsync" />
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
 
             try
             {
@@ -215,7 +215,7 @@ namespace MelveDex.Plugin.NETSingapore
                 // reply as a last-transaction reply.
                 var transactionResponse = responseHandler.GetTransactionResponse(byteResponse, null);
                 
-                TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.Last, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.Unknown, this, _pluginLogger.GetLogHandle());
 
                 return transactionResponse;
             }
@@ -232,7 +232,7 @@ namespace MelveDex.Plugin.NETSingapore
         /// <inheritdoc cref="IEFT.GetLastRawTransactionDataAsync" />
         public Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -255,7 +255,7 @@ namespace MelveDex.Plugin.NETSingapore
         /// <returns>The X-report</returns>
         public async Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetXReportAsync()");
 
             try
             {
@@ -274,7 +274,7 @@ namespace MelveDex.Plugin.NETSingapore
 
                 var combinedXReport = responseHandler.CombineReports(netsXReport, ocbcXReport);
                 
-                _pluginLogger.Log(LoggingLevel.Trace, $"X Report:\n{combinedXReport.Receipt.GetReceiptText()}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"X Report:\n{combinedXReport.Receipt.GetReceiptText()}");
 
                 return combinedXReport;
             }
@@ -294,7 +294,7 @@ namespace MelveDex.Plugin.NETSingapore
         /// <returns>The Z-report</returns>
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetZReportAsync()");
 
             try
             {
@@ -318,7 +318,7 @@ namespace MelveDex.Plugin.NETSingapore
                 // The merged report lists NETS first and then OCBC, under the NETS receipt type.
                 var combinedZReport = responseHandler.CombineReports(netsZReport, ocbcZReport);
                 
-                _pluginLogger.Log(LoggingLevel.Trace, $"Z Report:\n{combinedZReport.Receipt.GetReceiptText()}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Z Report:\n{combinedZReport.Receipt.GetReceiptText()}");
 
                 return combinedZReport;
             }
@@ -363,9 +363,9 @@ namespace MelveDex.Plugin.NETSingapore
                 }
             }
                 
-            _pluginLogger.Log(LoggingLevel.Error, $"Error in {functionName}: {e}");
+            _pluginLogger.Log(LoggingLevel.ERROR, $"Error in {functionName}: {e}");
             
-            return new EFTException(EFTException.EFTErrorCode.Unspecified, exceptionMessage, e);
+            return new EFTException(EFTException.EFTErrorCode.Unknown, exceptionMessage, e);
         }
     }
 }

@@ -64,7 +64,7 @@ namespace MelveDex.Plugin.NETSingapore
         {
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.DeveloperDescription,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 Value = "The NETSingapore plugin supports both ethernet and serial port (RS232) communication. " +
                         "Start by selecting the connection type and then input the settings required for each connection type.",
@@ -77,10 +77,10 @@ namespace MelveDex.Plugin.NETSingapore
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.DateBuild,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = new System.DateTime(2024, 1, 4),
-                Type = DataType.DateTime,
+                Type = DataType.Date,
                 VerifyValue = SettingsService.ValidateDate,
                 Required = true,
                 SensitiveData = false,
@@ -89,7 +89,7 @@ namespace MelveDex.Plugin.NETSingapore
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.TerminalResponseTimeout,
+                Key = SettingType.TimeoutValue,
                 Description = "Timeout in seconds",
                 DefaultValue = 120,
                 Type = DataType.Int,
@@ -102,7 +102,7 @@ namespace MelveDex.Plugin.NETSingapore
             // DiagnosticInfo holds the connection type that picks between serial and TCP.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.DiagnosticInfo,
+                Key = SettingType.Connection,
                 Description = "Connection type (\"ETH\" or \"RS232\")",
                 DefaultValue = "RS232",
                 Type = DataType.String,
@@ -128,7 +128,7 @@ namespace MelveDex.Plugin.NETSingapore
             // MerchantReceiptSignatureThreshold holds the serial baud rate.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.MerchantReceiptSignatureThreshold,
+                Key = SettingType.BaudRate,
                 Description = "Baud rate (RS232 connection only)",
                 DefaultValue = 9600,
                 Type = DataType.Int,
@@ -141,7 +141,7 @@ namespace MelveDex.Plugin.NETSingapore
             // PrintReceiptAsInformation holds the terminal IP address.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.PrintReceiptAsInformation,
+                Key = SettingType.IPAddress,
                 Description = "Terminal IP Address (ETH connection only)",
                 DefaultValue = "127.0.0.1",
                 Type = DataType.String,
@@ -154,7 +154,7 @@ namespace MelveDex.Plugin.NETSingapore
             // ReceiptApproved holds the terminal TCP port.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ReceiptApproved,
+                Key = SettingType.MainPort,
                 Description = "Terminal port number (ETH connection only)",
                 DefaultValue = 3000,
                 Type = DataType.Int,
@@ -167,7 +167,7 @@ namespace MelveDex.Plugin.NETSingapore
             // Read on each response to set the receipt width, 40 columns by default.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ReceiptLineLength,
+                Key = SettingType.ReceiptLineWidth,
                 Description = "Receipt line width",
                 DefaultValue = 40,
                 Type = DataType.Int,

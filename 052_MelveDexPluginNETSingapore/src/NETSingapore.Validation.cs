@@ -20,8 +20,8 @@ namespace MelveDex.Plugin.NETSingapore
             // Throws if TransactionId is null, since Length is read without a null check.
             if (baseRequest.TransactionId.Length != 12)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "TransactionId needs to be exactly 12 characters.");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidArguments, ParamName.TransactionId, "TransactionId needs to be exactly 12 characters.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "TransactionId needs to be exactly 12 characters.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TransactionId, "TransactionId needs to be exactly 12 characters.");
             }
         }
 
@@ -31,9 +31,9 @@ namespace MelveDex.Plugin.NETSingapore
             
             // NETS only refunds card tenders; any other NETS tender has to be reversed with a
             // void.
-            if (bank == Constants.BankType.NETS && refundRequest.TenderType != TenderType.Card)
+            if (bank == Constants.BankType.NETS && refundRequest.TenderType != TenderType.Credit)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "This NETS transaction cannot be refunded. Needs to be voided.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "This NETS transaction cannot be refunded. Needs to be voided.");
                 throw new EFTException(EFTException.EFTErrorCode.NotSupported, "This NETS transaction cannot be refunded. Needs to be voided.");
             }
             ValidateOriginalIds(refundRequest.OriginalIds, TransactionType.Refund, refundRequest.TenderType, bank);
@@ -59,13 +59,13 @@ namespace MelveDex.Plugin.NETSingapore
             
             if (originalIds == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"OriginalIds missing. Standalone {transactionType} is not supported in NETSingapore {bank}.");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidArguments, ParamName.OriginalIds, $"OriginalIds missing. Standalone {transactionType} is not supported in NETSingapore {bank}.");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"OriginalIds missing. Standalone {transactionType} is not supported in NETSingapore {bank}.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.OriginalIds, $"OriginalIds missing. Standalone {transactionType} is not supported in NETSingapore {bank}.");
             }
             if (string.IsNullOrEmpty(originalIds.EFTTransactionId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"OriginalIds.EFTTransactionId missing. Standalone {transactionType} is not supported in NETSingapore {bank}.");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidArguments, ParamName.EFTTransactionId, $"OriginalIds.EFTTransactionId missing. Standalone {transactionType} is not supported in NETSingapore {bank}.");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"OriginalIds.EFTTransactionId missing. Standalone {transactionType} is not supported in NETSingapore {bank}.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.EFTTransactionId, $"OriginalIds.EFTTransactionId missing. Standalone {transactionType} is not supported in NETSingapore {bank}.");
             }
 
             // OCBC needs only the terminal's id, so TransactionId is not checked for it.
@@ -76,8 +76,8 @@ namespace MelveDex.Plugin.NETSingapore
             
             if (string.IsNullOrEmpty(originalIds.TransactionId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"OriginalIds.TransactionId missing. Standalone {transactionType} is not supported in NETSingapore {bank}.");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidArguments, ParamName.OriginalTransactionId, $"OriginalIds.TransactionId missing. Standalone {transactionType} is not supported in NETSingapore {bank}.");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"OriginalIds.TransactionId missing. Standalone {transactionType} is not supported in NETSingapore {bank}.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.OriginalTransactionId, $"OriginalIds.TransactionId missing. Standalone {transactionType} is not supported in NETSingapore {bank}.");
             }
         }
     }

@@ -100,7 +100,7 @@ namespace MelveDex.Plugin.NETSingapore
                 case TenderType.MOTO:
                     _functionCode = "I0";
                     break;
-                case TenderType.CUP:
+                case TenderType.Credit:
                     _functionCode = "I7";
                     // This is the same amount already set above.
                     _amount = FormattingHelper.GetAmountString(purchaseRequest.AmountBreakdown.TotalAmount);
@@ -152,7 +152,7 @@ namespace MelveDex.Plugin.NETSingapore
                 case TenderType.MOTO:
                     _functionCode = "I1";
                     break;
-                case TenderType.CUP:
+                case TenderType.Credit:
                     _functionCode = "I8";
                     break;
                 default:
@@ -178,7 +178,7 @@ namespace MelveDex.Plugin.NETSingapore
         {
             _isSerialCommunication = isSerialCommunication;
             // Any receipt type other than MID or Customer leaves the function code null.
-            if (receiptType == ReceiptType.MID)
+            if (receiptType == ReceiptType.ZReport)
             {
                 _functionCode = "81";
             }

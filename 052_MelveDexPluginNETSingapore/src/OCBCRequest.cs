@@ -63,7 +63,7 @@ namespace MelveDex.Plugin.NETSingapore
 		/// </summary>
 		internal OCBCRequest(ReceiptType receiptType)
 		{
-			if (receiptType == ReceiptType.BANK_SETTLEMENT)
+			if (receiptType == ReceiptType.ZReport)
 			{
 				_transactionType = 83;//'S'
 				_timestamp = DateTime.Now.ToString("yyyyMMddHHmmss");
@@ -95,7 +95,7 @@ namespace MelveDex.Plugin.NETSingapore
 		{
 			switch (tenderType)
 			{
-				case TenderType.SLAMCash:
+				case TenderType.Credit:
 					return 49;//1
 				default:
 					return 48;//0

@@ -71,7 +71,7 @@ namespace MelveDex.Plugin.NETSingapore
 
         internal OCBCResponse(byte[] byteResponse, ReceiptType receiptType)
         {
-            if (receiptType == ReceiptType.Settlement)
+            if (receiptType == ReceiptType.ZReport)
             {
                 // A settlement reply uses its own length table. Only the fields read here are
                 // kept, and every other member stays null.
@@ -117,7 +117,7 @@ namespace MelveDex.Plugin.NETSingapore
 
             // Only an approved or declined reply gets receipts and the bank tag. Any other status,
             // such as AuthenticationRequired for "TA", is returned with the IDs and amounts alone.
-            if (response.AuthorizationStatus != AuthorizationStatus.Authorized
+            if (response.AuthorizationStatus != AuthorizationStatus.Approved
                 && response.AuthorizationStatus != AuthorizationStatus.Declined)
             {
                 return response;
@@ -140,7 +140,7 @@ namespace MelveDex.Plugin.NETSingapore
         {
             var receipt = new Receipt(receiptType);
 
-            if (receiptType == ReceiptType.PreSettlement)
+            if (receiptType == ReceiptType.XReport)
             {
                 receipt.Lines.Add(new ReceiptLine() { Line = "OCBC PreSettlement Result: " });
                 receipt.Lines.Add(new ReceiptLine() { Line = "Not available." });
@@ -293,18 +293,18 @@ namespace MelveDex.Plugin.NETSingapore
                 case "91":
                     {
                         return isSigned
-                            ? EFTVerificationMethod.SwipedChipSignature
-                            : EFTVerificationMethod.SwipeChipPin;
+                            ? EFTVerificationMethod.MagneticStripeAndSignature
+                            : EFTVerificationMethod.MagneticStripe;
                     }
                 case "07":
-                    return EFTVerificationMethod.Contactless;
+                    return EFTVerificationMethod.CTL;
                 case "01":
-                    return EFTVerificationMethod.Manual;
+                    return EFTVerificationMethod.CNP;
                 default:
                     {
                         return isSigned
-                            ? EFTVerificationMethod.TipOn
-                            : EFTVerificationMethod.TipOff;
+                            ? EFTVerificationMethod.Signature
+                            : EFTVerificationMethod.OnlinePIN;
                     }
             }
         }
@@ -317,9 +317,9 @@ namespace MelveDex.Plugin.NETSingapore
             switch (_responseCode)
             {
                 case "00":
-                    return AuthorizationStatus.Authorized;
+                    return AuthorizationStatus.Approved;
                 case "TA":
-                    return AuthorizationStatus.AuthenticationRequired;
+                    return AuthorizationStatus.WaitingForInput;
                 default:
                     return AuthorizationStatus.Declined;
             }
@@ -346,12 +346,12 @@ namespace MelveDex.Plugin.NETSingapore
             // Transaction type 1 is explicit credit card sale
             if (_transactionType == "1")
             {
-                return TenderType.CreditCard;
+                return TenderType.Credit;
             }
 
             if (_entryMode == "03")
             {
-                return TenderType.ForeignCurrency;
+                return TenderType.QR;
             }
 
             // Otherwise we use what is sent in the request

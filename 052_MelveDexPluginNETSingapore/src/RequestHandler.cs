@@ -54,26 +54,26 @@ namespace MelveDex.Plugin.NETSingapore
                     // the ID, amount and currency of the original. NETS recovery needs nothing
                     // stored.
                     _keyValueStore.AddOrUpdateString("LastOCBCTransactionData", ocbcRequest.GetRecoveryData());
-                    _pluginLogger.Log(LoggingLevel.Information, "Request: " + ocbcRequest);
+                    _pluginLogger.Log(LoggingLevel.INFO, "Request: " + ocbcRequest);
                 }
                 else
                 {
                     var netsRequest = new NETSRequest(request, _isSerialCommunication);
                     byteRequest = netsRequest.Bytes;
 
-                    _pluginLogger.Log(LoggingLevel.Information, "Request: " + netsRequest);
+                    _pluginLogger.Log(LoggingLevel.INFO, "Request: " + netsRequest);
                 }
 
                 // The enum value is stored here, while refund and void store the literals 1 and 0.
                 // Recovery checks for 1, so BankType.OCBC must keep the value 1.
                 _keyValueStore.AddOrUpdateInt("LastTransactionBankType", (int)bankToUse);
 
-                _pluginLogger.Log(LoggingLevel.Information, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
+                _pluginLogger.Log(LoggingLevel.INFO, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
                 return byteRequest;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Failed to create request: " + ex);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Failed to create request: " + ex);
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not parse the request");
             }
         }
@@ -97,7 +97,7 @@ namespace MelveDex.Plugin.NETSingapore
                     _keyValueStore.AddOrUpdateInt("LastTransactionBankType", 1);
                     _keyValueStore.AddOrUpdateString("LastOCBCTransactionData", ocbcRequest.GetRecoveryData());
 
-                    _pluginLogger.Log(LoggingLevel.Information, "Request: " + ocbcRequest);
+                    _pluginLogger.Log(LoggingLevel.INFO, "Request: " + ocbcRequest);
                 }
                 else
                 {
@@ -106,15 +106,15 @@ namespace MelveDex.Plugin.NETSingapore
 
                     // Save identification for Last Transaction use by NETS banks.
                     _keyValueStore.AddOrUpdateInt("LastTransactionBankType", 0);
-                    _pluginLogger.Log(LoggingLevel.Information, "Request: " + netsRequest);
+                    _pluginLogger.Log(LoggingLevel.INFO, "Request: " + netsRequest);
                 }
 
-                _pluginLogger.Log(LoggingLevel.Information, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
+                _pluginLogger.Log(LoggingLevel.INFO, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
                 return byteRequest;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Failed to create request: " + ex);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Failed to create request: " + ex);
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not parse the request");
             }
         }
@@ -139,7 +139,7 @@ namespace MelveDex.Plugin.NETSingapore
                     _keyValueStore.AddOrUpdateInt("LastTransactionBankType", 1);
                     _keyValueStore.AddOrUpdateString("LastOCBCTransactionData", ocbcRequest.GetRecoveryData());
 
-                    _pluginLogger.Log(LoggingLevel.Information, "Request: " + ocbcRequest);
+                    _pluginLogger.Log(LoggingLevel.INFO, "Request: " + ocbcRequest);
                 }
                 else
                 {
@@ -148,15 +148,15 @@ namespace MelveDex.Plugin.NETSingapore
 
                     // Save identification for Last Transaction use by NETS banks.
                     _keyValueStore.AddOrUpdateInt("LastTransactionBankType", 0);
-                    _pluginLogger.Log(LoggingLevel.Information, "Request: " + netsRequest);
+                    _pluginLogger.Log(LoggingLevel.INFO, "Request: " + netsRequest);
                 }
 
-                _pluginLogger.Log(LoggingLevel.Information, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
+                _pluginLogger.Log(LoggingLevel.INFO, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
                 return byteRequest;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Failed to create request: " + ex);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Failed to create request: " + ex);
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not parse the request");
             }
         }
@@ -165,15 +165,15 @@ namespace MelveDex.Plugin.NETSingapore
         {
             try
             {
-                var netsRequest = new NETSRequest(ReceiptType.Settlement, _isSerialCommunication);
+                var netsRequest = new NETSRequest(ReceiptType.ZReport, _isSerialCommunication);
                 var byteRequest = netsRequest.Bytes;
-                _pluginLogger.Log(LoggingLevel.Information, "Request: " + netsRequest);
-                _pluginLogger.Log(LoggingLevel.Information, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
+                _pluginLogger.Log(LoggingLevel.INFO, "Request: " + netsRequest);
+                _pluginLogger.Log(LoggingLevel.INFO, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
                 return byteRequest;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Failed to create request: " + ex);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Failed to create request: " + ex);
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not parse the request");
             }
         }
@@ -182,15 +182,15 @@ namespace MelveDex.Plugin.NETSingapore
         {
             try
             {
-                var netsRequest = new NETSRequest(ReceiptType.PreSettlement, _isSerialCommunication);
+                var netsRequest = new NETSRequest(ReceiptType.XReport, _isSerialCommunication);
                 var byteRequest = netsRequest.Bytes;
-                _pluginLogger.Log(LoggingLevel.Information, "Request: " + netsRequest);
-                _pluginLogger.Log(LoggingLevel.Information, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
+                _pluginLogger.Log(LoggingLevel.INFO, "Request: " + netsRequest);
+                _pluginLogger.Log(LoggingLevel.INFO, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
                 return byteRequest;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Failed to create request: " + ex);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Failed to create request: " + ex);
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not parse the request");
             }
         }
@@ -199,15 +199,15 @@ namespace MelveDex.Plugin.NETSingapore
         {
             try
             {
-                var ocbcRequest = new OCBCRequest(ReceiptType.Settlement);
+                var ocbcRequest = new OCBCRequest(ReceiptType.ZReport);
                 var byteRequest = ocbcRequest.Bytes;
-                _pluginLogger.Log(LoggingLevel.Information, "Request: " + ocbcRequest);
-                _pluginLogger.Log(LoggingLevel.Information, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
+                _pluginLogger.Log(LoggingLevel.INFO, "Request: " + ocbcRequest);
+                _pluginLogger.Log(LoggingLevel.INFO, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
                 return byteRequest;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Failed to create request: " + ex);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Failed to create request: " + ex);
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not parse the request");
             }
         }
@@ -233,21 +233,21 @@ namespace MelveDex.Plugin.NETSingapore
                     // [3]  $"{SingaporeISOConstants.IsoCurrencyToCurrencyCode[request.AmountBreakdown.CurrencyCode]}"
                     if (dataItems.Length != 4)
                     {
-                        _pluginLogger.Log(LoggingLevel.Critical, "Recovery data missing or corrupted. Recovery data={" + transactionData + "}");
-                        throw new EFTException(EFTException.EFTErrorCode.LastTransactionNotFound, "Could not get last transaction");
+                        _pluginLogger.Log(LoggingLevel.FATAL, "Recovery data missing or corrupted. Recovery data={" + transactionData + "}");
+                        throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Could not get last transaction");
                     }
 
                     var ocbcRequest = new OCBCRequest(dataItems);
                     byteRequest = ocbcRequest.Bytes;
-                    _pluginLogger.Log(LoggingLevel.Information, "Request: " + ocbcRequest);
-                    _pluginLogger.Log(LoggingLevel.Information, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
+                    _pluginLogger.Log(LoggingLevel.INFO, "Request: " + ocbcRequest);
+                    _pluginLogger.Log(LoggingLevel.INFO, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
                 }
                 else
                 {
                     var netsRequest = new NETSRequest(_isSerialCommunication);
                     byteRequest = netsRequest.Bytes;
-                    _pluginLogger.Log(LoggingLevel.Information, "Request: " + netsRequest);
-                    _pluginLogger.Log(LoggingLevel.Information, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
+                    _pluginLogger.Log(LoggingLevel.INFO, "Request: " + netsRequest);
+                    _pluginLogger.Log(LoggingLevel.INFO, "Request: " + System.Text.Encoding.ASCII.GetString(byteRequest).Replace("\0", string.Empty));
                 }
 
                 return byteRequest;
@@ -258,7 +258,7 @@ namespace MelveDex.Plugin.NETSingapore
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Failed to create request: " + ex);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Failed to create request: " + ex);
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not parse the request");
             }
         }

@@ -17,7 +17,7 @@ namespace MelveDex.Plugin.NETSingapore
         /// Read on every use, so a changed receipt width setting applies to the next response
         /// without rebuilding the handler.
         /// </summary>
-        private int _receiptWidth => _settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.ReceiptLineLength);
+        private int _receiptWidth => _settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.ReceiptLineWidth);
 
         internal ResponseHandler(PluginLogger pluginLogger, IKeyValueStoreService keyValueStore, ISettingsService settingsService)
         {
@@ -37,10 +37,10 @@ namespace MelveDex.Plugin.NETSingapore
             if (bankType == Constants.BankType.OCBC)
             {
                 var ocbcResponse = new OCBC.OCBCResponse(byteResponse, request);
-                _pluginLogger.Log(LoggingLevel.Detail, ocbcResponse.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, ocbcResponse.ToString());
 
                 var ocbcTransactionResponse = ocbcResponse.ToTransactionResponse(_receiptWidth);
-                _pluginLogger.Log(LoggingLevel.Information, ocbcTransactionResponse.MerchantReceipt.GetReceiptText());
+                _pluginLogger.Log(LoggingLevel.INFO, ocbcTransactionResponse.MerchantReceipt.GetReceiptText());
                 return ocbcTransactionResponse;
             }
             else
@@ -49,10 +49,10 @@ namespace MelveDex.Plugin.NETSingapore
                 // last-transaction lookup.
                 var isLastTransactionResponse = request == null;
                 var netsResponse = new NETS.NETSResponse(byteResponse, request, _isSerialCommunication, isLastTransactionResponse);
-                _pluginLogger.Log(LoggingLevel.Detail, netsResponse.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, netsResponse.ToString());
                 
                 var netsTransactionResponse = netsResponse.ToTransactionResponse(_receiptWidth);
-                _pluginLogger.Log(LoggingLevel.Information, netsTransactionResponse.MerchantReceipt.GetReceiptText());
+                _pluginLogger.Log(LoggingLevel.INFO, netsTransactionResponse.MerchantReceipt.GetReceiptText());
                 return netsTransactionResponse;
             }
         }
@@ -66,14 +66,14 @@ namespace MelveDex.Plugin.NETSingapore
             if (bank == Constants.BankType.OCBC)
             {
                 var ocbcResponse = new OCBC.OCBCResponse(byteResponse, receiptType);
-                _pluginLogger.Log(LoggingLevel.Detail, ocbcResponse.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, ocbcResponse.ToString());
             
                 var ocbcTransactionResponse = ocbcResponse.ToReportResponse(_receiptWidth, receiptType);
                 return ocbcTransactionResponse;
             }
 
             var netsResponse = new NETS.NETSResponse(byteResponse, _isSerialCommunication);
-            _pluginLogger.Log(LoggingLevel.Detail, netsResponse.ToString());
+            _pluginLogger.Log(LoggingLevel.TRACE, netsResponse.ToString());
             
             return netsResponse.ToReportResponse(_receiptWidth, receiptType);
         }

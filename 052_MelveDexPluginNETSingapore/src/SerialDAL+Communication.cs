@@ -17,7 +17,7 @@ namespace MelveDex.Plugin.NETSingapore
 		/// </summary>
 		public async Task ConnectAsync()
 		{
-			_pluginLogger.Log(LoggingLevel.Error, "SerialPort.Open()");
+			_pluginLogger.Log(LoggingLevel.ERROR, "SerialPort.Open()");
 			await Task.Run(() => 
 			{
 				// Opening runs on a worker thread so the caller's thread is not held while the
@@ -28,7 +28,7 @@ namespace MelveDex.Plugin.NETSingapore
 
         public async Task CloseAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Error, "SerialPort.Close()");
+            _pluginLogger.Log(LoggingLevel.ERROR, "SerialPort.Close()");
             await Task.Run(() =>
             {
                 _serialPort.Close();
@@ -76,7 +76,7 @@ namespace MelveDex.Plugin.NETSingapore
 						// Received just an ACK
 						if (buffer[0] == ControlCharacter.ACK)
 						{
-							_pluginLogger.Log(LoggingLevel.Error, "Received ACK");
+							_pluginLogger.Log(LoggingLevel.ERROR, "Received ACK");
 							continue;
 						}
 
@@ -95,14 +95,14 @@ namespace MelveDex.Plugin.NETSingapore
                     continueRead = !IsLastMessage(data);
 					if (!continueRead)
 					{
-						_pluginLogger.Log(LoggingLevel.Error, "Data received: " + FormattingHelper.ByteArrayToHexString(data, true));
+						_pluginLogger.Log(LoggingLevel.ERROR, "Data received: " + FormattingHelper.ByteArrayToHexString(data, true));
 						// The LRC covers everything except the final byte, which is the received
 						// LRC itself.
 						byte lrc = CommunicationHelper.CalculateLRC(data.GetRange(0, data.Count - 1));
 						if (lrc != data.Last())
 						{
-							_pluginLogger.Log(LoggingLevel.Error, $"Calculated LRC: {FormattingHelper.GetByteAsHexString(lrc)}");
-							_pluginLogger.Log(LoggingLevel.Error, $"LRC: {FormattingHelper.GetByteAsHexString(data.Last())}");
+							_pluginLogger.Log(LoggingLevel.ERROR, $"Calculated LRC: {FormattingHelper.GetByteAsHexString(lrc)}");
+							_pluginLogger.Log(LoggingLevel.ERROR, $"LRC: {FormattingHelper.GetByteAsHexString(data.Last())}");
 							HandleLRCMismatch(ref data, ref receiveCounter, ref continueRead);
 						}
 						else
@@ -123,7 +123,7 @@ namespace MelveDex.Plugin.NETSingapore
 			//We always ensure that serialport is open because sometimes it will stay at Closed state
 			if (!_serialPort.IsOpen)
 			{
-				_pluginLogger.Log(LoggingLevel.Error, $"SerialPort closed. Calling SerialPort.Open()");
+				_pluginLogger.Log(LoggingLevel.ERROR, $"SerialPort closed. Calling SerialPort.Open()");
 				_serialPort.Open();
 			}
 		}
@@ -133,15 +133,15 @@ namespace MelveDex.Plugin.NETSingapore
 			// If the timeout is zero, any tick after the start time throws at once.
 			if ((Environment.TickCount > startTime + _timeout))
 			{
-				_pluginLogger.Log(LoggingLevel.Critical, "Connection to the terminal timed out while waiting for a response.");
-				throw new EAException(EAException.EAErrorCode.TimeoutError, "Connection to the terminal timed out while waiting for a response.");
+				_pluginLogger.Log(LoggingLevel.FATAL, "Connection to the terminal timed out while waiting for a response.");
+				throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out while waiting for a response.");
 			}
 		}
 
 		private void SendAck()
 		{
             _serialPort.Write(ACK, 0, ACK.Length);
-			_pluginLogger.Log(LoggingLevel.Error, "Sent ACK");
+			_pluginLogger.Log(LoggingLevel.ERROR, "Sent ACK");
 		}
 
 		private void HandleNAKReceived(byte[] message, ref int sendCounter)
@@ -150,11 +150,11 @@ namespace MelveDex.Plugin.NETSingapore
 			// the exchange.
 			if (sendCounter >= 2)
 			{
-				_pluginLogger.Log(LoggingLevel.Critical, "Received NAK 3 times. Re-send attempts exceeded.");
-				throw new EAException(EAException.EAErrorCode.TerminalError, "Could not communicate with the terminal");
+				_pluginLogger.Log(LoggingLevel.FATAL, "Received NAK 3 times. Re-send attempts exceeded.");
+				throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
 			}
 
-			_pluginLogger.Log(LoggingLevel.Warning, $"Received NAK. Re-sending message. Re-send attempts: {sendCounter}");
+			_pluginLogger.Log(LoggingLevel.WARNING, $"Received NAK. Re-sending message. Re-send attempts: {sendCounter}");
 			_serialPort.Write(message, 0, message.Length);
 			sendCounter++;
 		}
@@ -164,12 +164,12 @@ namespace MelveDex.Plugin.NETSingapore
 			// Two NAK replies are allowed; the third bad checksum fails the exchange.
 			if (receiveCounter >= 2)
 			{
-				_pluginLogger.Log(LoggingLevel.Critical, "LRC mismatch. Received invalid data 3 times. Retry attempts exceeded.");
-				throw new EAException(EAException.EAErrorCode.TerminalError, "Could not communicate with the terminal");
+				_pluginLogger.Log(LoggingLevel.FATAL, "LRC mismatch. Received invalid data 3 times. Retry attempts exceeded.");
+				throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
 			}
 
 			_serialPort.Write(NAK, 0, NAK.Length);
-			_pluginLogger.Log(LoggingLevel.Error, $"LRC mismatch. Sent NAK. Retry attempts: {receiveCounter}");
+			_pluginLogger.Log(LoggingLevel.ERROR, $"LRC mismatch. Sent NAK. Retry attempts: {receiveCounter}");
 
 			// The partial frame is discarded so that the terminal's retransmission is read from an
 			// empty buffer.

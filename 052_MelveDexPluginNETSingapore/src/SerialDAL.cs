@@ -43,17 +43,17 @@ namespace MelveDex.Plugin.NETSingapore
         /// <summary>
         /// Gets the timeout value being used in milliseconds.
         /// </summary>
-        int _timeout { get { return _settingsService.GetValueInt(SettingType.Timeout) * 1000; } }
+        int _timeout { get { return _settingsService.GetValueInt(SettingType.TimeoutValue) * 1000; } }
 
         /// <summary>
         /// Gets the terminal port baud rate being used.
         /// </summary>
-        int _baudRate { get { return _settingsService.GetValueInt(SettingType.TerminalPortBaudRate); } }
+        int _baudRate { get { return _settingsService.GetValueInt(SettingType.BaudRate); } }
 
         /// <summary>
         /// Gets the terminal port being used.
         /// </summary>
-        string _port { get { return _settingsService.GetValueString(SettingType.TerminalPort); } }
+        string _port { get { return _settingsService.GetValueString(SettingType.SerialNumber); } }
         #endregion
 
         #region Initializers

@@ -14,7 +14,7 @@ namespace MelveDex.Plugin.NETSingapore
 		internal static bool IsSerialCommunication(ISettingsService settingsService)
         {
             // Any value other than RS232, in any case, selects TCP; a null setting throws.
-            return settingsService.GetValueString(SettingType.Compatibility).ToUpper() == "RS232";
+            return settingsService.GetValueString(SettingType.Connection).ToUpper() == "RS232";
         }	
     }
 }

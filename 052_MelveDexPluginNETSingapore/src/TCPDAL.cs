@@ -31,17 +31,17 @@ namespace MelveDex.Plugin.NETSingapore
         /// <summary>
         /// Gets the Timeout value being used (in seconds).
         /// </summary>
-        int _timeout { get { return _settingsService.GetValueInt(SettingType.Timeout); } }
+        int _timeout { get { return _settingsService.GetValueInt(SettingType.TimeoutValue); } }
 
         /// <summary>
         /// Gets the port being used.
         /// </summary>
-        int _port { get { return _settingsService.GetValueInt(SettingType.TerminalTcpPort); } }
+        int _port { get { return _settingsService.GetValueInt(SettingType.MainPort); } }
 
         /// <summary>
         /// Gets the IP Address being used.
         /// </summary>
-        string _ip { get { return _settingsService.GetValueString(SettingType.TerminalIp); } }
+        string _ip { get { return _settingsService.GetValueString(SettingType.IPAddress); } }
 
         byte[] ACK = new byte[] { (byte)ControlCharacter.ACK };
 
@@ -98,7 +98,7 @@ namespace MelveDex.Plugin.NETSingapore
                 // Received ACK
                 if (Encoding.ASCII.GetString(response) == ControlCharacter.ACK.ToString())
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Received ACK");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Received ACK");
                     // After an ACK, the actual response is read as a separate receive.
                     response = await _client.ReceiveBytes(string.Empty);
                     break;
@@ -111,10 +111,10 @@ namespace MelveDex.Plugin.NETSingapore
                     // NAK throws.
                     if (sendCounter >= 3)
                     {
-                        throw new EAException(EAException.EAErrorCode.TerminalError, "Could not communicate with the terminal");
+                        throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
                     }
 
-                    _pluginLogger.Log(LoggingLevel.Error, $"Received NAK. Re-sending message. Retry attempts: {sendCounter}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Received NAK. Re-sending message. Retry attempts: {sendCounter}");
                     sendCounter++;
                 }
                 else
@@ -130,7 +130,7 @@ namespace MelveDex.Plugin.NETSingapore
             if ((message[0] == ControlCharacter.STX) || (message[0] == ControlCharacter.NAK))
             {
                 await _client.Send(ACK);
-                _pluginLogger.Log(LoggingLevel.Error, "Sent ACK");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Sent ACK");
             }
 
             return response;

@@ -23,7 +23,7 @@ namespace MelveDex.Plugin.Rapyd
 
         public async Task<IRestResponse> ExecuteAsync(IRestRequest restRequest)
         {
-            var url = settingsService.GetValueString(SettingType.SERVICE_URL);
+            var url = settingsService.GetValueString(SettingType.HttpEndpoint);
 
             // A trailing slash is removed so that joining it with the "/v1/..." resource does not
             // produce a double slash. An empty URL would fail on the index.
@@ -31,7 +31,7 @@ namespace MelveDex.Plugin.Rapyd
             {
                 url = url.Remove(url.Length-1, 1);
             }
-            var timeoutMs = settingsService.GetValueInt(SettingType.TCP_TIMEOUT)* 1000;
+            var timeoutMs = settingsService.GetValueInt(SettingType.TimeoutValue)* 1000;
             var client = new RestClient(url);
             var httpTask = client.ExecuteAsync(restRequest);
             var timeoutTask = Task.Delay(timeoutMs);
@@ -40,7 +40,7 @@ namespace MelveDex.Plugin.Rapyd
             if (await Task.WhenAny(httpTask, timeoutTask) == timeoutTask)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side");
-                throw new EAException(EAException.EAErrorCode.CONNECTION_TIMEOUT, "Connection timed out");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
 
             var httpResponse = await httpTask;

@@ -56,17 +56,17 @@ namespace MelveDex.Plugin.Rapyd
 
                 if(result.StatusCode == HttpStatusCode.OK) {
                     PluginLogger.Log(LoggingLevel.INFO, "Successfully pinged the Rapyd service");
-                    OnConnectionStatusChanged(ConnectionStatus.CONNECTED);
+                    OnConnectionStatusChanged(ConnectionStatus.Active);
                 } else {
                     PluginLogger.Log(LoggingLevel.ERROR, "Unable to ping the Rapyd service");
-                    OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                    OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 }
             }
             catch(Exception ex)
             {
                 // Failures are only logged here, so the connection status keeps its previous
                 // value.
-                PluginLogger.Log(LoggingLevel.EXCEPTION, "Something failed in Init: " + ex.ToString());
+                PluginLogger.Log(LoggingLevel.FATAL, "Something failed in Init: " + ex.ToString());
             }
         }
 
@@ -74,12 +74,12 @@ namespace MelveDex.Plugin.Rapyd
         {
             PluginLogger.Log(LoggingLevel.DEBUG, "TerminateAsync()");
             try {
-                OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception ex) {
-                OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
-                PluginLogger.Log(LoggingLevel.EXCEPTION, "Something failed in Terminate: " + ex.ToString());
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                PluginLogger.Log(LoggingLevel.FATAL, "Something failed in Terminate: " + ex.ToString());
                 return Task.CompletedTask;
             }
         }
@@ -100,10 +100,10 @@ namespace MelveDex.Plugin.Rapyd
 
                 if(result.StatusCode == HttpStatusCode.OK) {
                     PluginLogger.Log(LoggingLevel.INFO, "Successfully pinged the Rapyd service");
-                    OnConnectionStatusChanged(ConnectionStatus.CONNECTED);
+                    OnConnectionStatusChanged(ConnectionStatus.Active);
                 } else {
                     PluginLogger.Log(LoggingLevel.ERROR, "Unable to ping the Rapyd service");
-                    OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                    OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 }
 
                 // A status other than OK still returns normally. Only exceptions, such as a
@@ -111,8 +111,8 @@ namespace MelveDex.Plugin.Rapyd
                 return connectionStatus;
             }
             catch (Exception ex) {
-                PluginLogger.Log(LoggingLevel.EXCEPTION, "GetConnectionStatusAsync() failed: " + ex.ToString());
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
+                PluginLogger.Log(LoggingLevel.FATAL, "GetConnectionStatusAsync() failed: " + ex.ToString());
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
                 return connectionStatus;
             }
         }

@@ -65,10 +65,10 @@ namespace MelveDex.Plugin.Rapyd
         /// <returns>Payment method Response</returns>
         public async Task<PaymentMethodResponse> AddPaymentMethodAsync(PaymentMethodRequest paymentMethodRequest, string connectionId)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "AddPaymentMethodAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "AddPaymentMethodAsync()");
             try
             {
-                _pluginLogger.Log(LoggingLevel.Trace, paymentMethodRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, paymentMethodRequest.ToString());
 
                 var requestHandler = new RequestHandler(eam.GetSettingsService(), _pluginLogger);
                 var responseHandler = new ResponseHandler(_pluginLogger);
@@ -83,8 +83,8 @@ namespace MelveDex.Plugin.Rapyd
 
                     if (customerResponse.Status.Status == "ERROR")
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, "Could not add payment method " + customerResponse.Status.Message);
-                        throw new EFTException(EFTException.EFTErrorCode.HostError, $"Unable to add payment method {customerResponse.Status.Message}");
+                        _pluginLogger.Log(LoggingLevel.ERROR, "Could not add payment method " + customerResponse.Status.Message);
+                        throw new EFTException(EFTException.EFTErrorCode.HostConnection, $"Unable to add payment method {customerResponse.Status.Message}");
                     }
                 }
                 else
@@ -99,8 +99,8 @@ namespace MelveDex.Plugin.Rapyd
 
                 if (customerToken.Status.Status == "ERROR")
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Could not create card token " + customerToken.Status.Message);
-                    throw new EFTException(EFTException.EFTErrorCode.HostError, $"Unable to add payment method {customerToken.Status.Message}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Could not create card token " + customerToken.Status.Message);
+                    throw new EFTException(EFTException.EFTErrorCode.HostConnection, $"Unable to add payment method {customerToken.Status.Message}");
                 }
 
                 // The redirect URL goes out before the wait is registered, so a webhook that
@@ -114,7 +114,7 @@ namespace MelveDex.Plugin.Rapyd
                 webhookResponses.Add(customerResponse.Data.Id, tcs);
                 var checkoutResponse = await ExecuteAsync(tcs.Task, customerResponse.Data.Id);
                 var paymentMethodResponse = responseHandler.ProcessPaymentMethodResponse(checkoutResponse, paymentMethodRequest);
-                _pluginLogger.Log(LoggingLevel.Trace, paymentMethodResponse.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, paymentMethodResponse.ToString());
                 return paymentMethodResponse;
             }
             catch (EngineException)
@@ -123,8 +123,8 @@ namespace MelveDex.Plugin.Rapyd
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in AddPaymentMethodAsync: " + e?.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete add payment method", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in AddPaymentMethodAsync: " + e?.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete add payment method", e);
             }
         }
         /// <summary>
@@ -135,10 +135,10 @@ namespace MelveDex.Plugin.Rapyd
         /// <returns>CheckoutResponse object</returns>
         public async Task<CheckoutResponse> CheckoutAsync(CheckoutRequest checkoutRequest, string connectionId)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "Checkout()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Checkout()");
             try
             {
-                _pluginLogger.Log(LoggingLevel.Trace, checkoutRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, checkoutRequest.ToString());
 
                 var requestHandler = new RequestHandler(eam.GetSettingsService(), _pluginLogger);
                 var responseHandler = new ResponseHandler(_pluginLogger);
@@ -148,7 +148,7 @@ namespace MelveDex.Plugin.Rapyd
                 // The body is parsed here only to check the status and the next action.
                 // ProcessCheckoutResponse later parses the raw response again.
                 var rapydResponse = JsonConvert.DeserializeObject<JsonResponses.CheckoutResponse>(response.Content);
-                _pluginLogger.Log(LoggingLevel.Trace, $"Checkout content: {response.Content}");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"Checkout content: {response.Content}");
 
                 // A provider error comes back as a FAIL response carrying the requested amount,
                 // not as an exception.
@@ -157,10 +157,10 @@ namespace MelveDex.Plugin.Rapyd
                     CheckoutResponse errorCheckoutResponse = new CheckoutResponse();
 
                     errorCheckoutResponse.Payment.Amount = checkoutRequest.Amount;
-                    errorCheckoutResponse.Status = Status.FAIL;
+                    errorCheckoutResponse.Status = Status.Error;
                     errorCheckoutResponse.Message = rapydResponse.Status.Message;
 
-                    _pluginLogger.Log(LoggingLevel.Trace, errorCheckoutResponse.ToString());
+                    _pluginLogger.Log(LoggingLevel.TRACE, errorCheckoutResponse.ToString());
                     return errorCheckoutResponse;
                 }
 
@@ -176,14 +176,14 @@ namespace MelveDex.Plugin.Rapyd
                     var executeResponse = await ExecuteAsync(tcs.Task, rapydResponse.Data.CustomerToken);
                     // A successful webhook result is thrown away. The returned response is built
                     // from the original checkout reply, not from the webhook.
-                    if (executeResponse.Status == Status.FAIL)
+                    if (executeResponse.Status == Status.Error)
                     {
                         return executeResponse;
                     }
                 }
 
                 checkoutResponse = responseHandler.ProcessCheckoutResponse(response, checkoutRequest);
-                _pluginLogger.Log(LoggingLevel.Trace, checkoutResponse.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, checkoutResponse.ToString());
                 return checkoutResponse;
             }
             catch (EngineException)
@@ -192,8 +192,8 @@ namespace MelveDex.Plugin.Rapyd
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in CheckoutAsync: " + e?.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete checkout", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in CheckoutAsync: " + e?.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete checkout", e);
             }
         }
 
@@ -208,18 +208,18 @@ namespace MelveDex.Plugin.Rapyd
             // The setting is in seconds and is converted to milliseconds, so the default of 120
             // gives a 120000 ms delay. A value of 0 makes the delay finish at once, so an
             // immediate timeout is likely.
-            var timeOutSec = eam.GetSettingsService().GetValueInt(SettingType.Timeout) * 1000;
+            var timeOutSec = eam.GetSettingsService().GetValueInt(SettingType.TimeoutValue) * 1000;
             var timeoutTask = Task.Delay(timeOutSec);
             if (await Task.WhenAny(webhookTask, timeoutTask) == timeoutTask)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Timeout on MelveDex side");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side");
                 // The entry is removed so a late webhook is ignored and the same id can be
                 // registered again.
                 if (webhookResponses.TryGetValue(id, out var tcs))
                 {
                     webhookResponses.Remove(id);
                 }
-                throw new EAException(EAException.EAErrorCode.Timeout, "Connection timed out");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
             return await webhookTask;
         }
@@ -244,7 +244,7 @@ namespace MelveDex.Plugin.Rapyd
          /// </summary>
          private void PublishUrlGenerated(string url, string connectionId)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{nameof(PublishUrlGenerated)}(): Message={url}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(PublishUrlGenerated)}(): Message={url}");
             UrlGeneratedEngine?.Invoke(url, connectionId);
             UrlGenerated?.Invoke(url);
         }
@@ -254,10 +254,10 @@ namespace MelveDex.Plugin.Rapyd
         /// </summary>
         public async Task<RefundResponse> RefundAsync(RefundRequest refundRequest, string connectionId)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "RefundAsync()");
             try
             {
-                 _pluginLogger.Log(LoggingLevel.Trace, refundRequest.ToString());
+                 _pluginLogger.Log(LoggingLevel.TRACE, refundRequest.ToString());
     
                 var requestHandler = new RequestHandler(eam.GetSettingsService(), _pluginLogger);
                 var responseHandler = new ResponseHandler(_pluginLogger);
@@ -265,7 +265,7 @@ namespace MelveDex.Plugin.Rapyd
                 var request = requestHandler.CreateRefund(refundRequest);
                 var response = await eam.DAL.ExecuteAsync(request);
                 var rapydResponse = JsonConvert.DeserializeObject<JsonResponses.RefundResponse>(response.Content);
-                _pluginLogger.Log(LoggingLevel.Trace, $"Refund content: {response.Content}");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"Refund content: {response.Content}");
 
                 // A provider error is returned as FAIL with the provider message, and no amount is
                 // set.
@@ -273,15 +273,15 @@ namespace MelveDex.Plugin.Rapyd
                 {
                     RefundResponse errorRefundResponse = new RefundResponse();
 
-                    errorRefundResponse.Status = Status.FAIL;
+                    errorRefundResponse.Status = Status.Error;
                     errorRefundResponse.Message = rapydResponse.Status.Message;
 
-                    _pluginLogger.Log(LoggingLevel.Trace, errorRefundResponse.ToString());
+                    _pluginLogger.Log(LoggingLevel.TRACE, errorRefundResponse.ToString());
                     return errorRefundResponse;
                 }
                 refundResponse = responseHandler.ProcessRefundResponse(response, refundRequest);
                 
-                _pluginLogger.Log(LoggingLevel.Trace, refundResponse.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, refundResponse.ToString());
                 return refundResponse;
             }catch (EngineException)
             {
@@ -289,8 +289,8 @@ namespace MelveDex.Plugin.Rapyd
             }
             catch(Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in RefundAsync: " + e?.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete refund", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in RefundAsync: " + e?.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete refund", e);
             }
         }
         /// <summary>
@@ -299,8 +299,8 @@ namespace MelveDex.Plugin.Rapyd
         /// <param name="originalPayment">Payment to search for</param>
         public async Task<CheckoutResponse> GetTransactionAsync(Payment originalPayment)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "GetTransactionAsync()");
-            _pluginLogger.Log(LoggingLevel.Trace, $"Payment: {originalPayment}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"Payment: {originalPayment}");
 
             try
             {
@@ -318,7 +318,7 @@ namespace MelveDex.Plugin.Rapyd
                     return new CheckoutResponse()
                     {
                         Payment = { Amount = originalPayment.Amount },
-                        Status = Status.FAIL,
+                        Status = Status.Error,
                         Message = getTransactionResponse.Status.Message
                     };
                 }
@@ -338,8 +338,8 @@ namespace MelveDex.Plugin.Rapyd
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetTransactionAsync: " + e?.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete GetTransaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetTransactionAsync: " + e?.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete GetTransaction", e);
             }
         }
     }

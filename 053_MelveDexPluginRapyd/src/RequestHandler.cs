@@ -48,9 +48,9 @@ namespace MelveDex.Plugin.Rapyd
             _pluginLogger.Log(LoggingLevel.DEBUG, "CreateCardToken");
             var createCardTokenrequest = new CardTokenRequest();
 
-            var successUrl = ss.GetValueString(SettingType.SUCCESS_URL);
+            var successUrl = ss.GetValueString(SettingType.RedirectUrl);
             // ToUpper throws if COUNTRY_CODE is not set.
-            var countryCode = ss.GetValueString(SettingType.COUNTRY_CODE).ToUpper();
+            var countryCode = ss.GetValueString(SettingType.Country).ToUpper();
 
             createCardTokenrequest.Customer = customer.Data.Id;
             createCardTokenrequest.Country = countryCode;
@@ -67,18 +67,18 @@ namespace MelveDex.Plugin.Rapyd
             _pluginLogger.Log(LoggingLevel.DEBUG, "CreateCheckout");
             // Wallet tenders carry a JSON token in CardToken instead of a saved card id, so they
             // are routed to their own builders.
-            if (checkoutRequest.TenderType == TenderType.APPLEPAY)
+            if (checkoutRequest.TenderType == TenderType.ApplePay)
             {
                 return CreateApplePayCheckout(checkoutRequest);
             }
-            else if(checkoutRequest.TenderType == TenderType.GOOGLEPAY)
+            else if(checkoutRequest.TenderType == TenderType.GooglePay)
             {
                 return CreateGooglePayCheckout(checkoutRequest);
             }
 
             // The same success URL is used for cancel, error and completion, so every outcome
             // returns the customer to one page.
-            var successUrl = ss.GetValueString(SettingType.SUCCESS_URL);
+            var successUrl = ss.GetValueString(SettingType.RedirectUrl);
 
             var createCheckoutrequest = new JsonRequests.CheckoutRequest();
 
@@ -91,7 +91,7 @@ namespace MelveDex.Plugin.Rapyd
             createCheckoutrequest.PaymentMethod = checkoutRequest.CardToken;
             // With card-on-file payments enabled, the payment is sent as an unscheduled
             // merchant-initiated charge.
-            if(ss.GetValueBool(SettingType.COF_PAYMENTS))
+            if(ss.GetValueBool(SettingType.SkipAuthorization))
             {
                 createCheckoutrequest.InitiationType = "unscheduled";
             }
@@ -122,10 +122,10 @@ namespace MelveDex.Plugin.Rapyd
                 applePayToken = JsonConvert.DeserializeObject<ApplePayToken>(checkoutRequest.CardToken);
             } catch (Exception e) {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Unable to parse ApplePay token: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.UNPARSABLE_RESPONSE, "Apple Pay token is incorrect", e);
+                throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "Apple Pay token is incorrect", e);
             }
 
-            var countryCode = ss.GetValueString(SettingType.COUNTRY_CODE).ToUpper();
+            var countryCode = ss.GetValueString(SettingType.Country).ToUpper();
 
             var applePayCheckoutRequest = new ApplePayCheckoutRequest();
 
@@ -173,7 +173,7 @@ namespace MelveDex.Plugin.Rapyd
                 googlePayToken = JsonConvert.DeserializeObject<GooglePayToken>(checkoutRequest.CardToken);
             } catch (Exception e) {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Unable to parse GooglePay token: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.UNPARSABLE_RESPONSE, "Google Pay token is incorrect", e);
+                throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "Google Pay token is incorrect", e);
             }
 
             var googlePayCheckoutRequest = new GooglePayCheckoutRequest();
@@ -241,8 +241,8 @@ namespace MelveDex.Plugin.Rapyd
             // DateTime.Now is converted through its local offset, so the Unix seconds are still
             // UTC-based. A clock skew against the provider can still make requests fail.
             var timestamp = new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds().ToString();
-            var accessKey = ss.GetValueString(SettingType.ACCESS_KEY);
-            var secretKey = ss.GetValueString(SettingType.SECRET_KEY);
+            var accessKey = ss.GetValueString(SettingType.UserName);
+            var secretKey = ss.GetValueString(SettingType.Password);
             var signature = GetSignature(method.ToString().ToLower(), fullResource, salt, timestamp, accessKey, secretKey, body);
 
             if(!string.IsNullOrEmpty(body))
@@ -275,7 +275,7 @@ namespace MelveDex.Plugin.Rapyd
                 }
             } catch (Exception) {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error generating salt");
-                throw new EAException(EAException.EAErrorCode.UNKNOWN, "Error generating salt");
+                throw new EAException(EAException.EAErrorCode.Unknown, "Error generating salt");
             }
         }
 
@@ -307,7 +307,7 @@ namespace MelveDex.Plugin.Rapyd
                 return signature;
             } catch (Exception) {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error generating signature");
-                throw new EAException(EAException.EAErrorCode.SIGNATURE_ERROR, "Error generating signature");
+                throw new EAException(EAException.EAErrorCode.Authentication, "Error generating signature");
             }
         }
     }

@@ -34,7 +34,7 @@ namespace MelveDex.Plugin.Rapyd
             } catch (Exception e) {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Unable to parse response from Create Customer, e: " + e);
                 _pluginLogger.Log(LoggingLevel.ERROR, "Unable to parse response from Create Customer, Response.Content: " + response.Content);
-                throw new EFTException(EFTException.EFTErrorCode.UNKNOWN, "Unable to parse response from Create Customer");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Unable to parse response from Create Customer");
             }
         }
 
@@ -46,7 +46,7 @@ namespace MelveDex.Plugin.Rapyd
             } catch (Exception e) {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Unable to parse response from Create Card Token, e: " + e);
                 _pluginLogger.Log(LoggingLevel.ERROR, "Unable to parse response from Create Card Token, Response.Content: " + response.Content);
-                throw new EFTException(EFTException.EFTErrorCode.UNKNOWN, "Unable to parse response from Create Customer");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Unable to parse response from Create Customer");
             }
         }
 
@@ -78,7 +78,7 @@ namespace MelveDex.Plugin.Rapyd
             if (res.Status.Status == "ERROR") {
                 // On error, the requested amount is echoed back together with the provider's
                 // message.
-                return new CheckoutResponse() { Payment = { Amount = checkoutRequest.Amount }, Status = Status.ERROR, Message = res.Status.Message };
+                return new CheckoutResponse() { Payment = { Amount = checkoutRequest.Amount }, Status = Status.Error, Message = res.Status.Message };
             }
 
             checkoutResponse.Payment.Amount = checkoutRequest.Amount;            
@@ -105,7 +105,7 @@ namespace MelveDex.Plugin.Rapyd
             var refundResponse = new RefundResponse();
 
             if (res.Status.Status == "ERROR") {
-                return new RefundResponse() { Payment = { Amount = refundRequest.Payment.Amount }, Status = Status.ERROR, Message = res.Status.Message };
+                return new RefundResponse() { Payment = { Amount = refundRequest.Payment.Amount }, Status = Status.Error, Message = res.Status.Message };
             }
 
             // The refunded amount reported by the provider is used, not the requested one.
@@ -124,10 +124,10 @@ namespace MelveDex.Plugin.Rapyd
         {
             switch (status)
             {
-                case "ERROR": return Status.ERROR;
-                case "SUCCESS": return Status.SUCCESS;
-                case "CANCELLED": return Status.CANCELLED;
-                default: return Status.UNKNOWN;
+                case "ERROR": return Status.Error;
+                case "SUCCESS": return Status.Success;
+                case "CANCELLED": return Status.Cancelled;
+                default: return Status.Unknown;
             }
         }
 
@@ -136,7 +136,7 @@ namespace MelveDex.Plugin.Rapyd
             if (response.StatusCode != HttpStatusCode.OK)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "StatusCode is not OK, it is: " + response.StatusCode.ToString() + " Message: " + response.ErrorMessage);
-                throw new EFTException(EFTException.EFTErrorCode.UNKNOWN, "Unable to connect to Rapyd Service");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Unable to connect to Rapyd Service");
             }
         }
     }

@@ -17,7 +17,7 @@ namespace MelveDex.Plugin.Rapyd
             // passes validation.
             settingsService.AddSetting(new ExternalAccessoryManagement.Setting()
             {
-                Key = ExternalAccessoryManagement.SettingType.PluginDescription,
+                Key = ExternalAccessoryManagement.SettingType.Description,
                 Description = "Plugin Description",
                 DefaultValue = "Rapyd uses redirect URL to get payment and customer information to make payments.",
                 Value = "Rapyd uses redirect URL to get payment and customer information to make payments.",
@@ -30,7 +30,7 @@ namespace MelveDex.Plugin.Rapyd
             
             settingsService.AddSetting(new ExternalAccessoryManagement.Setting()
             {
-                Key = ExternalAccessoryManagement.SettingType.ReleaseDate,
+                Key = ExternalAccessoryManagement.SettingType.Released,
                 Description = "Release date",
                 DefaultValue = new DateTime(2022, 06, 02),
                 Value = new DateTime(2022, 06, 02),
@@ -43,7 +43,7 @@ namespace MelveDex.Plugin.Rapyd
 
             // Base URL for Rapyd requests. It is stored under the generic Custom key.
             settingsService.AddSetting(new ExternalAccessoryManagement.Setting(
-                ExternalAccessoryManagement.SettingType.Custom,
+                ExternalAccessoryManagement.SettingType.HttpEndpoint,
                 "Http endpoint for the Rapyd service",
                  "https://sandboxapi.rapyd.net",
                 ExternalAccessoryManagement.DataType.String,
@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.Rapyd
              // Access key stored under the User type.
              settingsService.AddSetting(new ExternalAccessoryManagement.Setting()
             {
-                Key = ExternalAccessoryManagement.SettingType.User,
+                Key = ExternalAccessoryManagement.SettingType.UserName,
                 Description ="Access Key",
                 DefaultValue = "YOUR_ACCESS_KEY",
                 Type = ExternalAccessoryManagement.DataType.String,
@@ -80,17 +80,17 @@ namespace MelveDex.Plugin.Rapyd
 
             // Wait for a webhook, in seconds. ExecuteAsync multiplies it by 1000.
             settingsService.AddSetting(new ExternalAccessoryManagement.Setting(
-                            ExternalAccessoryManagement.SettingType.Timeout,
+                            ExternalAccessoryManagement.SettingType.TimeoutValue,
                             "Timeout in sec",
                             120,
-                            ExternalAccessoryManagement.DataType.Integer,
+                            ExternalAccessoryManagement.DataType.Int,
                             SettingsService.ValidateInt,
                                 true, false, false));
             
              // Redirect URL stored under the TestMerchantId1 type. It must pass URL validation.
              settingsService.AddSetting(new ExternalAccessoryManagement.Setting()
             {
-                Key = ExternalAccessoryManagement.SettingType.TestMerchantId1,
+                Key = ExternalAccessoryManagement.SettingType.RedirectUrl,
                 Description = "Redirect URL",
                 DefaultValue = "https://www.merchant.example/",
                 Type = ExternalAccessoryManagement.DataType.String,
@@ -102,7 +102,7 @@ namespace MelveDex.Plugin.Rapyd
             // Two-letter country code stored under the ExtensionName type.
             settingsService.AddSetting(new ExternalAccessoryManagement.Setting()
             {
-                Key = ExternalAccessoryManagement.SettingType.ExtensionName,
+                Key = ExternalAccessoryManagement.SettingType.Country,
                 Description = "Country code using ISO 3166-1 alpha-2",
                 DefaultValue = "IS",
                 Type = ExternalAccessoryManagement.DataType.String,
@@ -116,10 +116,10 @@ namespace MelveDex.Plugin.Rapyd
             // the 3DS prompt.
             settingsService.AddSetting(new ExternalAccessoryManagement.Setting()
             {
-                Key = ExternalAccessoryManagement.SettingType.ManualAPIProcessing,
+                Key = ExternalAccessoryManagement.SettingType.SkipAuthorization,
                 Description = "Skip authorization. If set to true the user will not be prompted with 3DS authentication in checkout. Be advised, this will put all the liability on the merchant if there is any issues with payment.",
                 DefaultValue = false,
-                Type = MelveDex.Domain.ExternalAccessoryManagement.DataType.Boolean,
+                Type = MelveDex.Domain.ExternalAccessoryManagement.DataType.Bool,
                 VerifyValue = SettingsService.ValidateBool,
                 Required = true,
                 SensitiveData = false,

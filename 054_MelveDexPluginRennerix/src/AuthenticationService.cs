@@ -36,7 +36,7 @@ internal class AuthenticationService : IAuthenticationService
     /// <returns> A boolean which indicates if the store id is correct</returns>
     private async Task<bool> CheckStoreIdAsync()
     {
-        var storeSettings = _settingsService.GetValueString(SettingType.StoreId);
+        var storeSettings = _settingsService.GetValueString(SettingType.MerchantID);
 
         var stores = await GetStoreList();
         // On a 401, one token refresh is tried and the list is fetched again. A second 401 is not
@@ -89,8 +89,8 @@ internal class AuthenticationService : IAuthenticationService
         var requestUrl = new RequestUrl(_settingsService);
         var responseHandler = new ResponseHandler(_eam);
         var dal = new DAL(_eam);
-        var terminalSettings = _settingsService.GetValueString(SettingType.TerminalId);
-        var storeSettings = _settingsService.GetValueString(SettingType.StoreId);
+        var terminalSettings = _settingsService.GetValueString(SettingType.TerminalID);
+        var storeSettings = _settingsService.GetValueString(SettingType.MerchantID);
         var accessToken = _eam.KeyValueStoreService.GetString("rennerixAccessToken", "");
         // Terminals are listed under the configured store, so this only makes sense after
         // CheckStoreIdAsync has accepted that store.
@@ -110,7 +110,7 @@ internal class AuthenticationService : IAuthenticationService
     {
         var result = await GetDeviceCodeAsync();
         var login = JsonConvert.DeserializeObject<Login>(result.Content)!;
-        _pluginLogger.Log(LoggingLevel.Debug, login.ToString());
+        _pluginLogger.Log(LoggingLevel.DEBUG, login.ToString());
         return login;
     }
 
@@ -168,8 +168,8 @@ internal class AuthenticationService : IAuthenticationService
                 return true;
             }
         }
-        _pluginLogger.Log(LoggingLevel.Error, "Could not get correct store, please check your settings ");
-        throw new EAException(EAException.EAErrorCode.NetworkError, "Could not establish connection with the terminal");
+        _pluginLogger.Log(LoggingLevel.ERROR, "Could not get correct store, please check your settings ");
+        throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
     }
 
     public bool CheckIfTokenIsEmpty()
@@ -201,18 +201,18 @@ internal class AuthenticationService : IAuthenticationService
             return true;
         }
         
-        _pluginLogger.Log(LoggingLevel.Warn, "Could not refresh token");
+        _pluginLogger.Log(LoggingLevel.WARNING, "Could not refresh token");
         return false;
     }
 
     public async Task AssignTokenAsync(string deviceCode)
     {
-        _pluginLogger.Log(LoggingLevel.Debug, "AssignTokenAsync()");
+        _pluginLogger.Log(LoggingLevel.DEBUG, "AssignTokenAsync()");
         var result = await GetAuthenticationAsync(deviceCode);
         var accessToken = result.AccessToken;
         var refreshToken = result.RefreshToken;
-        _pluginLogger.Log(LoggingLevel.Debug, "AccessToken received: " + (accessToken != null));
-        _pluginLogger.Log(LoggingLevel.Debug, "RefreshToken received: " + (refreshToken != null));
+        _pluginLogger.Log(LoggingLevel.DEBUG, "AccessToken received: " + (accessToken != null));
+        _pluginLogger.Log(LoggingLevel.DEBUG, "RefreshToken received: " + (refreshToken != null));
         if (accessToken != null)
         {
             _eam.KeyValueStoreService.AddOrUpdateString("rennerixAccessToken", accessToken);
@@ -223,8 +223,8 @@ internal class AuthenticationService : IAuthenticationService
         }
         else 
         {
-            _pluginLogger.Log(LoggingLevel.Error, "Error in authentication: Cannot assign access token ");
-            throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete the verification\n Access Token could not be assigned");
+            _pluginLogger.Log(LoggingLevel.ERROR, "Error in authentication: Cannot assign access token ");
+            throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the verification\n Access Token could not be assigned");
         }
     }
 }

@@ -32,7 +32,7 @@ namespace MelveDex.Plugin.Rennerix
             _settingsService = eam.GetSettingsService();
             // The setting is in seconds and is turned into milliseconds for Task.Delay and
             // CancelAfter. For example, a setting of 30 gives 30000.
-            _timeout = _settingsService.GetValueInt(SettingType.Timeout) * 1000;
+            _timeout = _settingsService.GetValueInt(SettingType.TimeoutValue) * 1000;
         }
 
         /// <summary>
@@ -51,13 +51,13 @@ namespace MelveDex.Plugin.Rennerix
             // The HTTP task is not cancelled and keeps running in the background.
             if (await Task.WhenAny(httpTask, timeoutTask) == timeoutTask)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Timeout on MelveDex side");
-                throw new EAException(EAException.EAErrorCode.Timeout, "Connection timed out");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
 
             IRestResponse response = await httpTask;
 
-            _pluginLogger.Log(LoggingLevel.Info, "Status Code: " + response.StatusCode + "\n" + response.Content);
+            _pluginLogger.Log(LoggingLevel.INFO, "Status Code: " + response.StatusCode + "\n" + response.Content);
             return response;
         }
 
@@ -88,8 +88,8 @@ namespace MelveDex.Plugin.Rennerix
 
                 if (await Task.WhenAny(httpTask, timeoutTask) == timeoutTask)
                 {
-                    _pluginLogger.Log(LoggingLevel.Exception, "Timeout on MelveDex side");
-                    throw new EAException(EAException.EAErrorCode.Timeout, "Connection timed out");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side");
+                    throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
                 }
                 response = await httpTask;
 
@@ -133,15 +133,15 @@ namespace MelveDex.Plugin.Rennerix
                 response = await httpTask;
                 authResponse = JsonConvert.DeserializeObject<Responses.Authentication>(response.Content);
 
-                _pluginLogger.Log(LoggingLevel.Info, "Status Code: " + response.StatusCode + "\n" + response.Content);
+                _pluginLogger.Log(LoggingLevel.INFO, "Status Code: " + response.StatusCode + "\n" + response.Content);
             }
 
             // This runs after the loop whatever the last status was. A 200 that comes back after
             // the deadline still ends in a Timeout exception.
             if (cts.Token.IsCancellationRequested)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Timeout on MelveDex side");
-                throw new EAException(EAException.EAErrorCode.Timeout, "Connection timed out");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
 
             return response;

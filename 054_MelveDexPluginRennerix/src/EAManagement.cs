@@ -64,29 +64,29 @@ namespace MelveDex.Plugin.Rennerix
 
         public async Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Events, nameof(InitAsync) + "()");
-            _pluginLogger.Log(LoggingLevel.Events, "Plugin: MelveDex.Plugin.Rennerix");
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(InitAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.INFO, "Plugin: MelveDex.Plugin.Rennerix");
         }
 
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Events, nameof(TerminateAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(TerminateAsync) + "()");
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.None);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                OnConnectionStatusChanged(ConnectionStatus.None);
-                _pluginLogger.Log(LoggingLevel.Warning, "Something failed in Terminate: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.WARNING, "Something failed in Terminate: " + e);
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Events, nameof(GetEFT) + "()");
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(GetEFT) + "()");
 
             // Each call builds a new EFT, separate from the Eft field.
             return new EFT(this, _pluginLogger);
@@ -94,40 +94,40 @@ namespace MelveDex.Plugin.Rennerix
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Events, nameof(GetConnectionStatusAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(GetConnectionStatusAsync) + "()");
 
             try
             {
                 // Always reports Ready without contacting the service, so the catch branch is
                 // reached only if a status handler throws.
-                OnConnectionStatusChanged(ConnectionStatus.Ready);
-                return Task.Run(() => { return ConnectionStatus.Ready; });
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => { return ConnectionStatus.Active; });
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Warning, nameof(GetConnectionStatusAsync) + "() failed: " + e);
-                OnConnectionStatusChanged(ConnectionStatus.Error);
-                return Task.Run(() => { return ConnectionStatus.Error; });
+                _pluginLogger.Log(LoggingLevel.WARNING, nameof(GetConnectionStatusAsync) + "() failed: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => { return ConnectionStatus.Undefined; });
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Events, nameof(GetPluginFeaturesAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(GetPluginFeaturesAsync) + "()");
 
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Events, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetSettings()");
 
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Events, nameof(SetLogService) + "()");
+            _pluginLogger.Log(LoggingLevel.INFO, nameof(SetLogService) + "()");
 
             _pluginLogger.SetLogService(logService);
         }
@@ -137,7 +137,7 @@ namespace MelveDex.Plugin.Rennerix
             // once.
             if (status != _connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.Identification, $"Connection status changed to: {status}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Connection status changed to: {status}");
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }
@@ -149,13 +149,13 @@ namespace MelveDex.Plugin.Rennerix
         {
             if (await IsPairedAsync())
             {
-                _pluginLogger.Log(LoggingLevel.Events, "Device already paired");
+                _pluginLogger.Log(LoggingLevel.INFO, "Device already paired");
                 // Paired means device code, access token and the authenticated flag are all
                 // non-empty in the store.
                 return await Task.FromResult(true);
             }
 
-            _pluginLogger.Log(LoggingLevel.Events, "Pairing device");
+            _pluginLogger.Log(LoggingLevel.INFO, "Pairing device");
 
             Login assignDeviceRequest = await _authenticationService.AssignDeviceCodeAsync();
 
@@ -190,7 +190,7 @@ namespace MelveDex.Plugin.Rennerix
 
         public Task<bool> UnpairDeviceAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Events, "Unpair device - clearing KeyValueStore");
+            _pluginLogger.Log(LoggingLevel.INFO, "Unpair device - clearing KeyValueStore");
             try
             {
                 // Clears exactly the keys IsPairedAsync checks, plus the refresh token, so
@@ -209,7 +209,7 @@ namespace MelveDex.Plugin.Rennerix
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error unpairing device: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error unpairing device: " + ex.Message);
                 return Task.FromResult(false);
             }
         }

@@ -148,8 +148,8 @@ namespace MelveDex.Plugin.Rennerix
         /// </summary>
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PurchaseAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseRequest: " + purchaseRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseRequest: " + purchaseRequest);
             try
             {
                 PublishProgressUpdate("Processing purchase request");
@@ -171,8 +171,8 @@ namespace MelveDex.Plugin.Rennerix
                     // exception, so the caller receives an ordinary result.
                     return new TransactionResponse(purchaseRequest)
                     {
-                        ResultCode = ResultCode.Failed,
-                        AuthorizationStatus = AuthorizationStatus.NotAuthorized,
+                        ResultCode = ResultCode.Error,
+                        AuthorizationStatus = AuthorizationStatus.Declined,
                         EftMessage = "Device Not Paired"
                     };
                 }
@@ -220,15 +220,15 @@ namespace MelveDex.Plugin.Rennerix
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in purchase: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete the purchase", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "RefundAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "RefundRequest: " + refundRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "RefundRequest: " + refundRequest);
             try
             {
                 PublishProgressUpdate("Processing refund request");
@@ -247,8 +247,8 @@ namespace MelveDex.Plugin.Rennerix
                 {
                     var transactionResponse = new TransactionResponse(refundRequest)
                     {
-                        ResultCode = ResultCode.Failed,
-                        AuthorizationStatus = AuthorizationStatus.NotAuthorized,
+                        ResultCode = ResultCode.Error,
+                        AuthorizationStatus = AuthorizationStatus.Declined,
                         EftMessage = "Device Not Paired"
                     };
                     return transactionResponse;
@@ -276,8 +276,8 @@ namespace MelveDex.Plugin.Rennerix
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in refund: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete the refund", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
         }
 
@@ -288,8 +288,8 @@ namespace MelveDex.Plugin.Rennerix
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
             // Treated as a refund by default
-            _pluginLogger.Log(LoggingLevel.Info, "VoidAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "VoidRequest: " + voidRequest);
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VoidRequest: " + voidRequest);
             try
             {
                 RefundRequest refundRequest = new RefundRequest
@@ -310,14 +310,14 @@ namespace MelveDex.Plugin.Rennerix
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in void: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not void the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
             }
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
             try
             {
                 PublishProgressUpdate("Getting last transaction");
@@ -337,7 +337,7 @@ namespace MelveDex.Plugin.Rennerix
                 var body = Newtonsoft.Json.JsonConvert.DeserializeObject<RetrieveListResponse>(response.Content)!;
 
                 var transactionResponse = responseHandler.ProcessResponsesList(body, offline);
-                TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.GetLastTransaction,
+                TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.Unknown,
                     this, _pluginLogger.GetLogHandle());
                 return transactionResponse;
             }
@@ -347,14 +347,14 @@ namespace MelveDex.Plugin.Rennerix
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastTransaction: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not get last transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransaction: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
         }
 
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
             try
             {
                 PublishProgressUpdate("Getting last transaction");
@@ -381,15 +381,15 @@ namespace MelveDex.Plugin.Rennerix
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastRawTransactionData: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not get last raw transaction data", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionData: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
         }
 
         public async Task<TransactionResponse> GetTransactionAsync(TransactionIdentification originalIds)
         {
             // This method and GetRawTransactionAsync log under the GetLastTransactionAsync name.
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
             try
             {
                 PublishProgressUpdate("Getting transaction");
@@ -424,14 +424,14 @@ namespace MelveDex.Plugin.Rennerix
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetTransaction: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not get the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetTransaction: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", ex);
             }
         }
 
         public async Task<string> GetRawTransactionAsync(TransactionIdentification originalIds)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
             try
             {
                 PublishProgressUpdate("Getting transaction");
@@ -460,8 +460,8 @@ namespace MelveDex.Plugin.Rennerix
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetRawTransaction: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not get the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetRawTransaction: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", ex);
             }
         }
         
@@ -492,13 +492,13 @@ namespace MelveDex.Plugin.Rennerix
                     // up as an exception.
                     TransactionResponseValidationService.ValidateTransactionResponse(
                         responseHandler.ProcessResponse(cancelTransactionResponse, CancelRequest, offline),
-                        TransactionType.GetLastTransaction, this, _pluginLogger.GetLogHandle());
+                        TransactionType.Unknown, this, _pluginLogger.GetLogHandle());
                 }
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in cancel: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not cancel the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in cancel: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not cancel the transaction", ex);
             }
         }
 
@@ -506,7 +506,7 @@ namespace MelveDex.Plugin.Rennerix
 
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PublishProgressUpdate(): Message="+message);
+            _pluginLogger.Log(LoggingLevel.INFO, "PublishProgressUpdate(): Message="+message);
             // Skipped when there are no subscribers. The message is still logged.
             ProgressUpdate?.Invoke(message);
         }

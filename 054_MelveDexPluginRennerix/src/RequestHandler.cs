@@ -98,7 +98,7 @@ namespace MelveDex.Plugin.Rennerix
             code.GrantType = "urn:ietf:params:oauth:grant-type:device_code";
             request.AddParameter("application/x-www-form-urlencoded", "grant_type=" + code.GrantType + "&device_code=" + code.DeviceCode + "&client_id=" + code.ClientId + "&client_secret=" + code.ClientSecret, ParameterType.RequestBody);
 
-            _pluginLogger.Log(LoggingLevel.Info, code.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, code.ToString());
             return (request, client);
         }
 
@@ -172,8 +172,8 @@ namespace MelveDex.Plugin.Rennerix
 
             StartTransaction request = new StartTransaction
             {
-                StoreId = _settingsService.GetValueString(SettingType.StoreGuid),
-                TerminalId = _settingsService.GetValueString(SettingType.TerminalGuid),
+                StoreId = _settingsService.GetValueString(SettingType.MerchantID),
+                TerminalId = _settingsService.GetValueString(SettingType.TerminalID),
                 TransactionType = "SALE",
                 MerchantReference = lsRequest.TransactionId,
                 RequestedAmount = new RequestedAmount
@@ -235,7 +235,7 @@ namespace MelveDex.Plugin.Rennerix
 
             RetrieveList requestBody = new RetrieveList();
 
-            requestBody.StoreId = _settingsService.GetValueString(SettingType.StoreGuid);
+            requestBody.StoreId = _settingsService.GetValueString(SettingType.MerchantID);
             requestBody.Status = "SUCCESSFUL";
             // Asking for status SUCCESSFUL with a limit of 1 returns at most one transaction for
             // the store.
@@ -275,7 +275,7 @@ namespace MelveDex.Plugin.Rennerix
                 // The body is serialized here with Newtonsoft so the JsonProperty names apply. It
                 // is logged in full before it is sent.
                 var json = JsonConvert.SerializeObject(requestBody);
-                _pluginLogger.Log(LoggingLevel.Info, json);
+                _pluginLogger.Log(LoggingLevel.INFO, json);
                 request.AddJsonBody(json);
             }
 
@@ -292,45 +292,45 @@ namespace MelveDex.Plugin.Rennerix
             // ids are required even for the sign-in requests.
             string clientId = _clientId;
             string clientSecret = _clientSecret;
-            string authEndpoint = _settingsService.GetValueString(SettingType.AuthorizationEndpoint);
-            string apiEndpoint = _settingsService.GetValueString(SettingType.APIEndpoint);
-            string storeId = _settingsService.GetValueString(SettingType.StoreGuid);
-            string terminalId = _settingsService.GetValueString(SettingType.TerminalGuid);
+            string authEndpoint = _settingsService.GetValueString(SettingType.HttpEndpoint);
+            string apiEndpoint = _settingsService.GetValueString(SettingType.Endpoint);
+            string storeId = _settingsService.GetValueString(SettingType.MerchantID);
+            string terminalId = _settingsService.GetValueString(SettingType.TerminalID);
 
             if (string.IsNullOrEmpty(clientId))
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Client ID is empty");
-                throw new EAException(EAException.EAErrorCode.SettingsAreEmpty, "Client ID is empty, please check your settings");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Client ID is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Client ID is empty, please check your settings");
             }
 
             if (string.IsNullOrEmpty(clientSecret))
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Client Secret is empty");
-                throw new EAException(EAException.EAErrorCode.SettingsAreEmpty, "Client Secret is empty, please check your settings");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Client Secret is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Client Secret is empty, please check your settings");
             }
 
             if (string.IsNullOrEmpty(authEndpoint))
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Authentication Endpoint is empty");
-                throw new EAException(EAException.EAErrorCode.SettingsAreEmpty, "Auth Endpoint is empty please check your settings");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Authentication Endpoint is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Auth Endpoint is empty please check your settings");
             }
 
             if(string.IsNullOrEmpty(apiEndpoint))
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "API Endpoint is empty");
-                throw new EAException(EAException.EAErrorCode.SettingsAreEmpty, "API Endpoint is empty please check your settings");
+                _pluginLogger.Log(LoggingLevel.ERROR, "API Endpoint is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "API Endpoint is empty please check your settings");
             }
 
             if (string.IsNullOrEmpty(storeId))
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Store ID is empty");
-                throw new EAException(EAException.EAErrorCode.SettingsAreEmpty, "Store ID is empty please check your settings");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Store ID is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Store ID is empty please check your settings");
             }
 
             if (string.IsNullOrEmpty(terminalId))
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Terminal ID is empty");
-                throw new EAException(EAException.EAErrorCode.SettingsAreEmpty, "Terminal ID is empty please check your settings");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Terminal ID is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Terminal ID is empty please check your settings");
             }
         }
         /// <summary>

@@ -29,9 +29,9 @@ namespace MelveDex.Plugin.Rennerix
         /// <param name="settingsService">The <see cref="ISettingsService"/> to use for retrieving settings.</param>
         public RequestUrl(ISettingsService settingsService)
         {
-            _endpoint = settingsService.GetValueString(SettingType.APIEndpoint);
-            _authEndpoint = settingsService.GetValueString(SettingType.AuthorizationEndpoint);
-            _terminalGuid = settingsService.GetValueString(SettingType.TerminalGuid);
+            _endpoint = settingsService.GetValueString(SettingType.Endpoint);
+            _authEndpoint = settingsService.GetValueString(SettingType.HttpEndpoint);
+            _terminalGuid = settingsService.GetValueString(SettingType.TerminalID);
 
         }
         public string AuthEndpoint => _authEndpoint;

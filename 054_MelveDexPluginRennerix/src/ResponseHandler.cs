@@ -90,9 +90,9 @@ namespace MelveDex.Plugin.Rennerix
 			{
 				// If details itself is null, building this message throws again and the
 				// EFTException below is never reached.
-				_pluginLogger.Log(LoggingLevel.Critical, "Received unknown response from the device, got:\n" + details.Description + "\n " + details.ToString());
+				_pluginLogger.Log(LoggingLevel.FATAL, "Received unknown response from the device, got:\n" + details.Description + "\n " + details.ToString());
 
-				throw new EFTException(EFTException.EFTErrorCode.UnknownTrxResponse, "Could not parse the request", e);
+				throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Could not parse the request", e);
 			}
 		}
 
@@ -133,9 +133,9 @@ namespace MelveDex.Plugin.Rennerix
 			}
 			catch (Exception e)
 			{
-				_pluginLogger.Log(LoggingLevel.Critical, "Received unknown response from the device");
+				_pluginLogger.Log(LoggingLevel.FATAL, "Received unknown response from the device");
 
-				throw new EFTException(EFTException.EFTErrorCode.UnknownTrxResponse, "Could not parse the request", e);
+				throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Could not parse the request", e);
 			}
 		}
 
@@ -188,9 +188,9 @@ namespace MelveDex.Plugin.Rennerix
 				}
 				catch (Exception e)
 				{
-					_pluginLogger.Log(LoggingLevel.Critical, "Received unknown response from the device, got:\n" + paymentDetailsResponse.Description + "\n " + paymentDetailsResponse.ToString());
+					_pluginLogger.Log(LoggingLevel.FATAL, "Received unknown response from the device, got:\n" + paymentDetailsResponse.Description + "\n " + paymentDetailsResponse.ToString());
 
-					throw new EFTException(EFTException.EFTErrorCode.UnknownTrxResponse, "Could not parse the request", e);
+					throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Could not parse the request", e);
 				}
 			}
 			
@@ -206,13 +206,13 @@ namespace MelveDex.Plugin.Rennerix
 		{
 			if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Created)
 			{
-				_eam.OnConnectionStatusChanged(ConnectionStatus.Ready);
-				_pluginLogger.Log(LoggingLevel.Debug, "Response from Log(): " + response.Content);
+				_eam.OnConnectionStatusChanged(ConnectionStatus.Active);
+				_pluginLogger.Log(LoggingLevel.DEBUG, "Response from Log(): " + response.Content);
 				return true;
 			}
 
-			_eam.OnConnectionStatusChanged(ConnectionStatus.Error);
-			_pluginLogger.Log(LoggingLevel.Error, "Could not send request, response: " + response.Content);
+			_eam.OnConnectionStatusChanged(ConnectionStatus.Undefined);
+			_pluginLogger.Log(LoggingLevel.ERROR, "Could not send request, response: " + response.Content);
 			return false;
 		}
 		
@@ -234,7 +234,7 @@ namespace MelveDex.Plugin.Rennerix
 				case "REFUND":
 					return TransactionType.Refund;
 				default:
-					return TransactionType.Unspecified;
+					return TransactionType.Unknown;
 			}
 		}
 		
@@ -242,7 +242,7 @@ namespace MelveDex.Plugin.Rennerix
 		{
 			if (httpStatus)
 				return ResultCode.Success;
-			return ResultCode.Failure;
+			return ResultCode.Error;
 		}
 		
 		private AuthorizationStatus GetAuthStatus(string authStatus)
@@ -254,13 +254,13 @@ namespace MelveDex.Plugin.Rennerix
 				case "CANCELLING":
 					return AuthorizationStatus.Cancelled;
 				case "SUCCESSFUL":
-					return AuthorizationStatus.Authorized;
+					return AuthorizationStatus.Approved;
 				case "PENDING":
-					return AuthorizationStatus.PendingAuthorization;
+					return AuthorizationStatus.Pending;
 				case "FAILED":
-					return AuthorizationStatus.Refused;
+					return AuthorizationStatus.Declined;
 				default:
-					return AuthorizationStatus.Error;
+					return AuthorizationStatus.None;
 			}
 		}
 		
@@ -273,23 +273,23 @@ namespace MelveDex.Plugin.Rennerix
 				case "Manual":
 					return EFTVerificationMethod.None;
 				case "SIGNATURE":
-					return EFTVerificationMethod.PaperSigned;
+					return EFTVerificationMethod.Signature;
 				case "ONLINE_PIN":
-					return EFTVerificationMethod.OnlinePin;
+					return EFTVerificationMethod.OnlinePIN;
 				case "OFFLINE_PIN":
-					return EFTVerificationMethod.OfflinePin;
+					return EFTVerificationMethod.OfflinePIN;
 				case "OFFLINE_PIN_PLUS_SIGNATURE":
-					return EFTVerificationMethod.OfflinePinPlusSignature;
+					return EFTVerificationMethod.OfflinePINAndSignature;
 				case "SECURED_ELECTRONIC_COMMERCE":
-					return EFTVerificationMethod.ECommerceSecure;
+					return EFTVerificationMethod.CNP;
 				case "ELECTRONIC_SIGNATURE":
-					return EFTVerificationMethod.PaperSigned;
+					return EFTVerificationMethod.Signature;
 				case "ON_DEVICE":
 					return EFTVerificationMethod.None;
 				case "NONE":
 					return EFTVerificationMethod.None;
 				default:
-					return EFTVerificationMethod.ECommerceSecure;
+					return EFTVerificationMethod.CNP;
 			}
 		}
 
@@ -302,13 +302,13 @@ namespace MelveDex.Plugin.Rennerix
 			var transactionResponse =
 				new TransactionResponse(purchaseRequest)
 				{
-					AuthorizationStatus = AuthorizationStatus.VerificationRequired,
-					ResultCode = ResultCode.VerificationRequired,
+					AuthorizationStatus = AuthorizationStatus.WaitingForInput,
+					ResultCode = ResultCode.FurtherInformationNeeded,
 					VerificationInfo = new List<Verification>()
 				};
 			transactionResponse.VerificationInfo.Add(new Verification {
-				DataType = DataType.QR,
-				VerificationType = VerificationType.ContinueCheckout,
+				DataType = DataType.Bool,
+				VerificationType = VerificationType.Unknown,
 				DisplayText = "Please verify your authentication with this link and push yes when done:\n" + url
 			});
 

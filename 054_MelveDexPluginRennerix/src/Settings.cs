@@ -21,7 +21,7 @@ namespace MelveDex.Plugin.Rennerix
             // cannot be edited.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.PluginDescription,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 Value = "Connect to service running on Rennerix terminal",
                 Type = DataType.String,
@@ -32,7 +32,7 @@ namespace MelveDex.Plugin.Rennerix
             });
             // Read-only release date, validated as a date.
             settingsService.AddSetting(new Setting(
-                key: SettingType.PluginReleaseDate,
+                key: SettingType.Released,
                 description: "Release date",
                 value: new DateTime(2024, 2, 8),
                 type: DataType.Date,
@@ -44,7 +44,7 @@ namespace MelveDex.Plugin.Rennerix
             // usable.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Terminal,
+                Key = SettingType.TerminalID,
                 Description = "Terminal GUID",
                 Value = "",
                 Type = DataType.String,
@@ -56,7 +56,7 @@ namespace MelveDex.Plugin.Rennerix
             // Same as the terminal setting: empty by default and required.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.RetailOrganization,
+                Key = SettingType.MerchantID,
                 Description = "Store GUID",
                 Value = "",
                 Type = DataType.String,
@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.Rennerix
             // Default base address for API calls, editable and validated with ValidatePath.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ApiEndpoint,
+                Key = SettingType.Endpoint,
                 Description = "API Endpoint",
                 Value = "https://api.rennerix.com",
                 Type = DataType.String,
@@ -80,7 +80,7 @@ namespace MelveDex.Plugin.Rennerix
             // Separate host for login and token calls, kept apart from the API endpoint.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.AuthenticationEndpoint,
+                Key = SettingType.HttpEndpoint,
                 Description = "Authentication endpoint",
                 Value = "https://id.rennerix.com",
                 Type = DataType.String,
@@ -91,7 +91,7 @@ namespace MelveDex.Plugin.Rennerix
             });
             // Optional; defaults to 90 seconds and is checked by ValidateTimeout.
             settingsService.AddSetting(new Setting(
-                key: SettingType.TimeoutInSeconds,
+                key: SettingType.TimeoutValue,
                 description: "Timeout in seconds",
                 value: 90,
                 type: DataType.Int,

@@ -21,7 +21,7 @@ namespace MelveDex.Plugin.PlanetPayment.Standard
             // here.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.PluginDescription,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 Value = "PlanetPayment is connected with a TCP/IP connection that uses IP and port of the device",
                 Type = DataType.String,
@@ -35,7 +35,7 @@ namespace MelveDex.Plugin.PlanetPayment.Standard
             // whether it passes.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.PluginReleaseDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = DateTime.MinValue,
                 Type = DataType.Date,
@@ -49,7 +49,7 @@ namespace MelveDex.Plugin.PlanetPayment.Standard
             // DAL.ConnectAsync.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.Timeout,
+                Key = SettingType.TimeoutValue,
                 Description = "Timeout in seconds",
 				Value = 30,
                 Type = DataType.Int,
@@ -63,7 +63,7 @@ namespace MelveDex.Plugin.PlanetPayment.Standard
             // here.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.IpAddress,
+                Key = SettingType.IPAddress,
                 Description = "IP Address",
                 Value = "127.0.0.1",
                 Type = DataType.String,
@@ -90,7 +90,7 @@ namespace MelveDex.Plugin.PlanetPayment.Standard
             // every request that carries a location.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.LocationId,
+                Key = SettingType.MerchantID,
                 Description = "Location ID",
                 Value = "001849",
                 Type = DataType.String,
@@ -103,7 +103,7 @@ namespace MelveDex.Plugin.PlanetPayment.Standard
             // Kept as a string for the same reason; it is sent as EmvTerminalId.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.TerminalId,
+                Key = SettingType.TerminalID,
                 Description = "Terminal ID",
                 Value = "00002733",
                 Type = DataType.String,
@@ -130,7 +130,7 @@ namespace MelveDex.Plugin.PlanetPayment.Standard
             // only what that validator allows.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.PreAuthCreateTokenAmount,
+                Key = SettingType.TokenPreAuthAmount,
                 Description = "Amount for PreAuth to create token",
                 Value = 1,
                 Type = DataType.Int,

@@ -25,7 +25,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         internal ConnectionStatus LoadBaxi()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "LoadBaxi()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "LoadBaxi()");
             // The old control is closed and disposed only when it is open. A control that exists
             // but is not open just loses its handlers and is replaced without Dispose.
             if (baxi != null)
@@ -46,7 +46,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             // eventHandler.
             SubscribeToAllBaxiEvents();
             int openCode = baxi.Open();
-            _pluginLogger.Log(LoggingLevel.Info, "BaxiCtrl.Open() result: " + openCode);
+            _pluginLogger.Log(LoggingLevel.INFO, "BaxiCtrl.Open() result: " + openCode);
             // Open signals failure with 0, not with a nonzero code, so 0 maps to
             // ConnectionStatus.Error. Events are unsubscribed first so a control that failed to
             // open does not push callbacks into eventHandler.
@@ -57,23 +57,23 @@ namespace MelveDex.Plugin.Nets.Baxi
                 // point at configuration rather than at the link.
                 if (baxi.MethodRejectCode >= 7401 && baxi.MethodRejectCode <= 7431)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Failed to connect. Reason: Bad BAXI Property: " + baxi.MethodRejectInfo);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Failed to connect. Reason: Bad BAXI Property: " + baxi.MethodRejectInfo);
                 }
                 else
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Failed to connect. Reason: " + baxi.MethodRejectInfo);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Failed to connect. Reason: " + baxi.MethodRejectInfo);
                 }
-                return ConnectionStatus.Error;
+                return ConnectionStatus.Undefined;
             }
             else
             {
-                return ConnectionStatus.OK;
+                return ConnectionStatus.Active;
             }
         }
 
         internal void UnloadBaxi()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "UnloadBaxi()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "UnloadBaxi()");
             // Outstanding tasks are ended before the control goes away, so none is left waiting on
             // a terminal that will no longer answer.
             eventHandler?.taskHandler?.TerminateAllTasks();
@@ -92,7 +92,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             int returnCode = baxi.Administration(administrationArgs);
             if (returnCode == 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"BaxiCtrl.Administration() rejected. Reject Reason: {baxi.MethodRejectInfo}. Reject Code: {baxi.MethodRejectCode}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"BaxiCtrl.Administration() rejected. Reject Reason: {baxi.MethodRejectInfo}. Reject Code: {baxi.MethodRejectCode}");
             }
             return returnCode;
         }
@@ -102,18 +102,18 @@ namespace MelveDex.Plugin.Nets.Baxi
             int returnCode = baxi.TransferAmount(transferAmountArgs);
             if (returnCode == 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"BaxiCtrl.TransferAmount() rejected. Reject Reason: {baxi.MethodRejectInfo}. Reject Code: {baxi.MethodRejectCode}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"BaxiCtrl.TransferAmount() rejected. Reject Reason: {baxi.MethodRejectInfo}. Reject Code: {baxi.MethodRejectCode}");
             }
             return returnCode;
         }
 
         internal int SendJson(SendJsonArgs sendJsonArgs)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "SendJson: " + sendJsonArgs.JsonData);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "SendJson: " + sendJsonArgs.JsonData);
             int returnCode = baxi.SendJson(sendJsonArgs);
             if (returnCode == 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error,
+                _pluginLogger.Log(LoggingLevel.ERROR,
                     $"BaxiCtrl.SendJson() rejected. Reject Reason: {baxi.MethodRejectInfo}. Reject Code: {baxi.MethodRejectCode}");
             }
             return returnCode;
@@ -124,11 +124,11 @@ namespace MelveDex.Plugin.Nets.Baxi
             // TldField is decoded as ASCII only for the log line, so bytes outside ASCII show up
             // altered in the log but the request is sent unchanged.
             string tldData = System.Text.Encoding.ASCII.GetString(sendTldArgs.TldField);
-            _pluginLogger.Log(LoggingLevel.Trace, $"SendTld - TLD type={sendTldArgs.TldType}, TLD data={tldData}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"SendTld - TLD type={sendTldArgs.TldType}, TLD data={tldData}");
             int returnCode = baxi.SendTLD(sendTldArgs);
             if (returnCode == 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error,
+                _pluginLogger.Log(LoggingLevel.ERROR,
                     $"BaxiCtrl.SendTld() rejected. Reject Reason: {baxi.MethodRejectInfo}. Reject Code: {baxi.MethodRejectCode}");
             }
             return returnCode;
@@ -161,10 +161,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             string terminalDeviceData = $"TerminalDeviceData_TLD = [{BitConverter.ToString(baxi.TerminalDeviceData_TLD)}]";
             return new Dictionary<EAMProperties, string>
             {
-                { EAMProperties.TerminalVersion, baxiVersion },
-                { EAMProperties.MachineType, baxi.TermType },
+                { EAMProperties.Version, baxiVersion },
+                { EAMProperties.Type, baxi.TermType },
                 { EAMProperties.SerialNumber, baxi.TerminalID },
-                { EAMProperties.TerminalDeviceData_TLD, terminalDeviceData }
+                { EAMProperties.DeviceModel, terminalDeviceData }
             };
         }
 
@@ -177,11 +177,11 @@ namespace MelveDex.Plugin.Nets.Baxi
                 LogFilePrefix = "lspaylog",
                 AlwaysUseTotalAmountInExtendedLM = 1,
                 SocketListener = GetSocketListenerValue(),
-                LogFilePath = settingsService.GetValueString(SettingType.LogFilePath),
-                ComPort = settingsService.GetValueInt(SettingType.ComPort),
-                HostIpAddress = settingsService.GetValueString(SettingType.HostIpAddress),
-                HostPort = settingsService.GetValueInt(SettingType.HostPort),
-                SocketListenerPort = settingsService.GetValueInt(SettingType.SocketListenerPort),
+                LogFilePath = settingsService.GetValueString(SettingType.FilePath),
+                ComPort = settingsService.GetValueInt(SettingType.MessagePort),
+                HostIpAddress = settingsService.GetValueString(SettingType.IPAddress),
+                HostPort = settingsService.GetValueInt(SettingType.MainPort),
+                SocketListenerPort = settingsService.GetValueInt(SettingType.SecondaryPort),
                 BaudRate = settingsService.GetValueInt(SettingType.BaudRate),
                 VendorInfoExtended = GetVendorInfoString()
             };
@@ -190,7 +190,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         void SubscribeToAllBaxiEvents()
         {
             if (baxi == null) return;
-            _pluginLogger.Log(LoggingLevel.Trace, "SubscribeToAllBaxiEvents()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "SubscribeToAllBaxiEvents()");
 
             baxi.OnDisplayText += new DisplayTextEventHandler(eventHandler.HandleDisplayTextEvent);
             baxi.OnPrintText += new PrintTextEventHandler(eventHandler.HandlePrinterTextEvent);
@@ -206,7 +206,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         void UnsubscribeFromAllBaxiEvents()
         {
             if (baxi == null) return;
-            _pluginLogger.Log(LoggingLevel.Trace, "UnsubscribeFromAllBaxiEvents()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "UnsubscribeFromAllBaxiEvents()");
 
             // Removal works on a fresh delegate because delegates over the same target and method
             // compare equal. This list must stay in step with SubscribeToAllBaxiEvents or handlers
@@ -225,9 +225,9 @@ namespace MelveDex.Plugin.Nets.Baxi
         private string GetVendorInfoString()
         {
             string applicationName = "LSR";
-            string merchant = settingsService.GetValueString(SettingType.Merchant);
-            string vendorSoftware = settingsService.GetValueString(SettingType.VendorSoftware);
-            string vendorSoftwareVersion = settingsService.GetValueString(SettingType.VendorSoftwareVersion);
+            string merchant = settingsService.GetValueString(SettingType.ApplicationManufacturer);
+            string vendorSoftware = settingsService.GetValueString(SettingType.SoftwareName);
+            string vendorSoftwareVersion = settingsService.GetValueString(SettingType.Version);
 
             // Yields four fields, each followed by a semicolon. For example, merchant M, software
             // S and version 1 give "LSR;M;S;1;". An empty setting still keeps its separator.
@@ -248,25 +248,25 @@ namespace MelveDex.Plugin.Nets.Baxi
                 switch (rejectCode)
                 {
                     case 7100:
-                        _pluginLogger.Log(LoggingLevel.Error, $"MethodRejectCode {rejectCode} - Processing previous command");
-                        throw new EAException(EAErrorCode.Other, "Processing previous command");
+                        _pluginLogger.Log(LoggingLevel.ERROR, $"MethodRejectCode {rejectCode} - Processing previous command");
+                        throw new EAException(EAErrorCode.DeviceIsBusy, "Processing previous command");
                     case 7101:
-                        _pluginLogger.Log(LoggingLevel.Error, $"MethodRejectCode {rejectCode} - Unable to process command");
-                        throw new EAException(EAErrorCode.Other, "Unable to process command");
+                        _pluginLogger.Log(LoggingLevel.ERROR, $"MethodRejectCode {rejectCode} - Unable to process command");
+                        throw new EAException(EAErrorCode.DeviceIsBusy, "Unable to process command");
                     // 7102 and 7103 are the only codes mapped to ConnectionProblem; the rest map
                     // to Other.
                     case 7102:
                     case 7103:
-                        _pluginLogger.Log(LoggingLevel.Error, $"MethodRejectCode {rejectCode} - Could not communicate with the terminal");
-                        throw new EAException(EAErrorCode.ConnectionProblem, "Could not communicate with the terminal");
+                        _pluginLogger.Log(LoggingLevel.ERROR, $"MethodRejectCode {rejectCode} - Could not communicate with the terminal");
+                        throw new EAException(EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
                     case 7104:
-                        _pluginLogger.Log(LoggingLevel.Error, $"MethodRejectCode {rejectCode} - Terminal busy");
-                        throw new EAException(EAErrorCode.Other, "Terminal busy");
+                        _pluginLogger.Log(LoggingLevel.ERROR, $"MethodRejectCode {rejectCode} - Terminal busy");
+                        throw new EAException(EAErrorCode.DeviceIsBusy, "Terminal busy");
                     case 7106:
-                        _pluginLogger.Log(LoggingLevel.Error, $"MethodRejectCode {rejectCode} - Terminal has rebooted");
-                        throw new EAException(EAErrorCode.Other, "Terminal has rebooted");
+                        _pluginLogger.Log(LoggingLevel.ERROR, $"MethodRejectCode {rejectCode} - Terminal has rebooted");
+                        throw new EAException(EAErrorCode.DeviceIsBusy, "Terminal has rebooted");
                     default:
-                        _pluginLogger.Log(LoggingLevel.Warning, $"MethodRejectCode {rejectCode} - Unknown reject code");
+                        _pluginLogger.Log(LoggingLevel.WARNING, $"MethodRejectCode {rejectCode} - Unknown reject code");
                         break;
                 }
             }
@@ -274,7 +274,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         private int GetSocketListenerValue()
         {
-            string connectionType = settingsService.GetValueString(SettingType.ConnectionType);
+            string connectionType = settingsService.GetValueString(SettingType.Connection);
             // "ETH" is matched without regard to case and turns the socket listener on (1). Any
             // other value turns it off (0). A null setting would throw here.
             return connectionType.ToUpper() == "ETH" ? 1 : 0;

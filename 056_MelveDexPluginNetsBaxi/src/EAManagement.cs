@@ -47,7 +47,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             settingsService = Settings.CreateSettings(settingsService);
             // Starting as Terminating ensures the first real status differs, so
             // OnConnectionStatusChanged raises the event.
-            connectionStatus = ConnectionStatus.Terminating;
+            connectionStatus = ConnectionStatus.UnInitialised;
             eventHandler = new EventHandler(settingsService, PluginLogger);
             eventHandler.ConnectionStatusChanged += OnConnectionStatusChanged;
             eventHandler.taskHandler = new TaskHandler();
@@ -56,12 +56,12 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public async Task InitAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "InitAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "InitAsync()");
             try
             {
                 await Task.Run(() =>
                 {
-                    connectionStatus = ConnectionStatus.Terminating;
+                    connectionStatus = ConnectionStatus.UnInitialised;
                     ConnectionStatus status = dal.LoadBaxi();
                     OnConnectionStatusChanged(status);
                 });
@@ -70,14 +70,14 @@ namespace MelveDex.Plugin.Nets.Baxi
             {
                 // The original exception is logged only at Verbose level, and callers see a
                 // generic ResourceNotAvailable error.
-                PluginLogger.Log(LoggingLevel.Verbose, e.Message);
-                throw new EAException(EAException.EAErrorCode.ResourceNotAvailable, "Could not establish connection with the terminal");
+                PluginLogger.Log(LoggingLevel.TRACE, e.Message);
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
             }
         }
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetConnectionStatusAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetConnectionStatusAsync()");
             return Task.Run(() =>
             {
                 return connectionStatus;
@@ -86,19 +86,19 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public IEFT GetEFT()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetEFT()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetEFT()");
             return new EFT(this, _pluginId);
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetPluginFeaturesAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetSettings()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetSettings()");
             return settingsService;
         }
 
@@ -109,11 +109,11 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public Task TerminateAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "TerminateAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "TerminateAsync()");
             return Task.Run(() =>
             {
                 dal.UnloadBaxi();
-                OnConnectionStatusChanged(ConnectionStatus.NotConnected);
+                OnConnectionStatusChanged(ConnectionStatus.Inactive);
             });
         }
 
@@ -127,7 +127,7 @@ namespace MelveDex.Plugin.Nets.Baxi
                 }
                 catch (Exception e)
                 {
-                    PluginLogger.Log(LoggingLevel.Verbose, e.Message);
+                    PluginLogger.Log(LoggingLevel.TRACE, e.Message);
                     throw new EAException(e.Message);
                 }
             });
@@ -135,7 +135,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public Task SetPropertyAsync(EAMProperties property, string value)
         {
-            throw new EAException(EAException.EAErrorCode.NotImplemented, "SetProperyAsync is not supported in Nets.Baxi");
+            throw new EAException(EAException.EAErrorCode.NotSupported, "SetProperyAsync is not supported in Nets.Baxi");
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             {
                 connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
-                PluginLogger.Log(LoggingLevel.Verbose, "OnConnectionStatusChanged() Connection status updated to: " + status.ToString());
+                PluginLogger.Log(LoggingLevel.TRACE, "OnConnectionStatusChanged() Connection status updated to: " + status.ToString());
             }
         }
     }

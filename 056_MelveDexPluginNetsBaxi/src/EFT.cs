@@ -25,14 +25,14 @@ namespace MelveDex.Plugin.Nets.Baxi
         /// The settings are read on every access, not cached, so a setting changed at runtime
         /// applies to the next request.
         /// </summary>
-        private string operID => eam.GetSettingsService().GetValueString(Domain.ExternalAccessoryManagement.SettingType.OperId);
+        private string operID => eam.GetSettingsService().GetValueString(Domain.ExternalAccessoryManagement.SettingType.OperatorID);
         /// <summary>
         /// The setting is stored in seconds and converted to milliseconds here. For example, a
         /// setting of 30 gives 30000.
         /// </summary>
-        private int timeoutMs => eam.GetSettingsService().GetValueInt(Domain.ExternalAccessoryManagement.SettingType.Timeout) * 1000;
-        private bool loyaltyEnabled => eam.GetSettingsService().GetValueBool(Domain.ExternalAccessoryManagement.SettingType.LoyaltyEnabled);
-        private bool reconciliationEnabled => eam.GetSettingsService().GetValueBool(Domain.ExternalAccessoryManagement.SettingType.ReconciliationEnabled);
+        private int timeoutMs => eam.GetSettingsService().GetValueInt(Domain.ExternalAccessoryManagement.SettingType.TimeoutValue) * 1000;
+        private bool loyaltyEnabled => eam.GetSettingsService().GetValueBool(Domain.ExternalAccessoryManagement.SettingType.EnableLoyalty);
+        private bool reconciliationEnabled => eam.GetSettingsService().GetValueBool(Domain.ExternalAccessoryManagement.SettingType.ReportDetails);
 
         public event EFTProgressUpdate ProgressUpdate;
 
@@ -78,7 +78,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         /// </summary>
         public Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(Domain.LoggingLevel.Information, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(Domain.LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
             // These catch blocks only see exceptions thrown while the task is being started.
             // Exceptions thrown inside the lambda, including those from CheckError, reach the
             // caller through the returned task. The same pattern is used in every public operation
@@ -99,26 +99,26 @@ namespace MelveDex.Plugin.Nets.Baxi
                     eventHandler.taskHandler.StartRawTransactionTask(_pluginLogger);
 
                     var request = RequestHandler.CreateGetLastTransactionRequest(operID);
-                    _pluginLogger.Log(Domain.LoggingLevel.Debug, "GetLastRawTransactionDataAsync() GetLastTransactionRequest: " + StringFormat(request));
+                    _pluginLogger.Log(Domain.LoggingLevel.DEBUG, "GetLastRawTransactionDataAsync() GetLastTransactionRequest: " + StringFormat(request));
                     eam.dal.SendAdministrationRequest(request);
 
                     var result = await eventHandler.taskHandler.GetRawTransactionResult(_pluginLogger);
 
                     CheckError("Could not get last raw transaction data");
 
-                    _pluginLogger.Log(Domain.LoggingLevel.Trace, "GetLastRawTransactionDataAsync() " + result);
+                    _pluginLogger.Log(Domain.LoggingLevel.TRACE, "GetLastRawTransactionDataAsync() " + result);
                     return result;
                 });
             }
             catch (Domain.EngineException e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "GetLastRawTransactionDataAsync() Exception occurred: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "GetLastRawTransactionDataAsync() Exception occurred: " + e);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "GetLastRawTransactionDataAsync() Exception occurred: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not get last raw transaction data");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "GetLastRawTransactionDataAsync() Exception occurred: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data");
             }
         }
 
@@ -129,7 +129,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         /// </summary>
         public Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(Domain.LoggingLevel.Information, "GetLastTransactionAsync()");
+            _pluginLogger.Log(Domain.LoggingLevel.INFO, "GetLastTransactionAsync()");
             try
             {
                 return Task.Run(async () =>
@@ -147,7 +147,7 @@ namespace MelveDex.Plugin.Nets.Baxi
                     var receiptRequest = RequestHandler.CreateGetLastReceiptRequest(operID);
                     var lastTransactionArgs = RequestHandler.CreateGetLastTransactionRequest(operID);
 
-                    _pluginLogger.Log(Domain.LoggingLevel.Debug, "GetLastTransactionAsync() GetLastReceiptRequest: " + StringFormat(receiptRequest));
+                    _pluginLogger.Log(Domain.LoggingLevel.DEBUG, "GetLastTransactionAsync() GetLastReceiptRequest: " + StringFormat(receiptRequest));
                     eam.dal.SendAdministrationRequest(receiptRequest);
 
                     await eventHandler.taskHandler.GetTerminalReadyEvent(_pluginLogger);
@@ -155,7 +155,7 @@ namespace MelveDex.Plugin.Nets.Baxi
                     // fresh ready event, not the one just consumed.
                     eventHandler.taskHandler.StartTerminalReadyEventTask(_pluginLogger);
 
-                    _pluginLogger.Log(Domain.LoggingLevel.Debug, "GetLastTransactionAsync() GetLastTransactionRequest: " + StringFormat(lastTransactionArgs));
+                    _pluginLogger.Log(Domain.LoggingLevel.DEBUG, "GetLastTransactionAsync() GetLastTransactionRequest: " + StringFormat(lastTransactionArgs));
                     eam.dal.SendAdministrationRequest(lastTransactionArgs);
 
                     var result = await eventHandler.taskHandler.GetTransactionResult(_pluginLogger);
@@ -178,19 +178,19 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
             catch (Domain.EngineException e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "GetLastTransactionAsync() Exception occurred: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "GetLastTransactionAsync() Exception occurred: " + e);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "GetLastTransactionAsync() Exception occurred: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not get last transaction");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "GetLastTransactionAsync() Exception occurred: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction");
             }
         }
 
         public Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(Domain.LoggingLevel.Information, "PurchaseAsync()");
+            _pluginLogger.Log(Domain.LoggingLevel.INFO, "PurchaseAsync()");
             try
             {
                 return Task.Run(async () =>
@@ -231,7 +231,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
                             result = ResponseHandler.GetLoyaltyCardResponse(cardDetails.CardDetails, cardDetails.AuthorizationStatus, purchaseRequest);
 
-                            _pluginLogger.Log(Domain.LoggingLevel.Information, "Silent cancel");
+                            _pluginLogger.Log(Domain.LoggingLevel.INFO, "Silent cancel");
                             var cancelRequest = RequestHandler.CreateSilentCancelRequest(operID);
                             eam.dal.SendAdministrationRequest(cancelRequest);
                         }
@@ -263,13 +263,13 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
             catch (Domain.EngineException e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "PurchaseAsync() Exception occurred: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "PurchaseAsync() Exception occurred: " + e);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "PurchaseAsync() Exception occurred: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not complete the purchase");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "PurchaseAsync() Exception occurred: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase");
             }
         }
 
@@ -279,7 +279,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         /// </summary>
         public Task<TransactionResponse> PurchaseOfflineAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(Domain.LoggingLevel.Information, "PurchaseOfflineAsync()");
+            _pluginLogger.Log(Domain.LoggingLevel.INFO, "PurchaseOfflineAsync()");
             try
             {
                 return Task.Run(async () =>
@@ -307,19 +307,19 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
             catch (Domain.EngineException e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "PurchaseOfflineAsync() Exception occurred: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "PurchaseOfflineAsync() Exception occurred: " + e);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "PurchaseOfflineAsync() Exception occurred: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not complete the offline purchase");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "PurchaseOfflineAsync() Exception occurred: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the offline purchase");
             }
         }
 
         public Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(Domain.LoggingLevel.Information, "RefundAsync()");
+            _pluginLogger.Log(Domain.LoggingLevel.INFO, "RefundAsync()");
             try
             {
                 return Task.Run(async () =>
@@ -347,19 +347,19 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
             catch (Domain.EngineException e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "RefundAsync() Exception occurred: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "RefundAsync() Exception occurred: " + e);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "RefundAsync() Exception occurred: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not complete the refund");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "RefundAsync() Exception occurred: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund");
             }
         }
 
         public Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(Domain.LoggingLevel.Information, "VoidAsync()");
+            _pluginLogger.Log(Domain.LoggingLevel.INFO, "VoidAsync()");
             try
             {
                 return Task.Run(async () =>
@@ -387,13 +387,13 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
             catch (Domain.EngineException e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "VoidAsync() Exception occurred: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "VoidAsync() Exception occurred: " + e);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "VoidAsync() Exception occurred: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not void the transaction");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "VoidAsync() Exception occurred: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction");
             }
         }
 
@@ -403,7 +403,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         /// </summary>
         public Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(Domain.LoggingLevel.Information, "GetXReportAsync()");
+            _pluginLogger.Log(Domain.LoggingLevel.INFO, "GetXReportAsync()");
             try
             {
                 return Task.Run(async () =>
@@ -442,19 +442,19 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
             catch (Domain.EngineException e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "GetXReportAsync() Exception occurred: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "GetXReportAsync() Exception occurred: " + e);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "GetXReportAsync() Exception occurred: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not complete X-report");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "GetXReportAsync() Exception occurred: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report");
             }
         }
 
         public Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(Domain.LoggingLevel.Information, "GetZReportAsync()");
+            _pluginLogger.Log(Domain.LoggingLevel.INFO, "GetZReportAsync()");
             try
             {
                 return Task.Run(async () =>
@@ -474,7 +474,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
                         eventHandler.taskHandler.StartTerminalReadyEventTask(_pluginLogger);
 
-                        _pluginLogger.Log(Domain.LoggingLevel.Information, "Starting settlement");
+                        _pluginLogger.Log(Domain.LoggingLevel.INFO, "Starting settlement");
                         if (eam.dal.SendAdministrationRequest(settlementRequest) is 0)
                         {
                             eventHandler.taskHandler.TerminateAllTasks();
@@ -497,7 +497,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
                     eventHandler.taskHandler.StartReportTask(_pluginLogger);
 
-                    _pluginLogger.Log(Domain.LoggingLevel.Information, "Getting Z-report");
+                    _pluginLogger.Log(Domain.LoggingLevel.INFO, "Getting Z-report");
                     if (eam.dal.SendAdministrationRequest(requestFactory) is 0)
                     {
                         eventHandler.taskHandler.TerminateAllTasks();
@@ -511,7 +511,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
                     result.Receipt.ReceiptType = ReceiptType.ZReport;
 
-                    _pluginLogger.Log(Domain.LoggingLevel.Trace, "Z-Report: \n" + result.Receipt.GetReceiptText());
+                    _pluginLogger.Log(Domain.LoggingLevel.TRACE, "Z-Report: \n" + result.Receipt.GetReceiptText());
 
                     await eventHandler.taskHandler.GetTerminalReadyEvent(_pluginLogger);
 
@@ -520,13 +520,13 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
             catch (Domain.EngineException e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "GetZReportAsync() Exception occurred: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "GetZReportAsync() Exception occurred: " + e);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "GetZReportAsync() Exception occurred: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not complete Z-report");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "GetZReportAsync() Exception occurred: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report");
             }
         }
 
@@ -538,7 +538,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         {
             try
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Information, "CancelAsync()");
+                _pluginLogger.Log(Domain.LoggingLevel.INFO, "CancelAsync()");
                 return Task.Run(() =>
                 {
                     // If only the card-read task is running and no transaction has started, the
@@ -561,21 +561,21 @@ namespace MelveDex.Plugin.Nets.Baxi
                         {
                             eventHandler.taskHandler.TerminateAllTasks();
                             eam.dal.HandleMethodRejected();
-                            _pluginLogger.Log(Domain.LoggingLevel.Error, "Could not cancel the transaction");
-                            throw new EFTException(EFTException.EFTErrorCode.InitializationFailed, "Could not cancel the transaction");
+                            _pluginLogger.Log(Domain.LoggingLevel.ERROR, "Could not cancel the transaction");
+                            throw new EFTException(EFTException.EFTErrorCode.FailureToStartSession, "Could not cancel the transaction");
                         }
                     }
                 });
             }
             catch (Domain.EngineException e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "CancelAsync() Exception occurred: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "CancelAsync() Exception occurred: " + e);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "CancelAsync() Exception occurred: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not cancel the transaction");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "CancelAsync() Exception occurred: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not cancel the transaction");
             }
         }
 
@@ -608,13 +608,13 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
             catch (Domain.EngineException e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "PreAuth() Exception occurred: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "PreAuth() Exception occurred: " + e);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "PreAuth() Exception occurred: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not complete the pre-auth");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "PreAuth() Exception occurred: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the pre-auth");
             }
         }
 
@@ -629,7 +629,7 @@ namespace MelveDex.Plugin.Nets.Baxi
                     // order applies to update and cancel below.
                     if (string.IsNullOrEmpty(finalizePreAuthRequest.OriginalIds?.AdditionalId))
                     {
-                        throw new EFTArgumentException(EFTException.EFTErrorCode.ArgumentNull, ParamName.AdditionalId, "Original additional ID is required to finalize pre-authorization");
+                        throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, ParamName.AdditionalId, "Original additional ID is required to finalize pre-authorization");
                     }
 
                     eventHandler.taskHandler = new TaskHandler();
@@ -642,26 +642,26 @@ namespace MelveDex.Plugin.Nets.Baxi
 
                     var transferAmountArgs = RequestHandler.CreateFinalizePreAuthRequest(finalizePreAuthRequest, operID);
 
-                    var result = await BaxiTransferAmount(finalizePreAuthRequest, transferAmountArgs, TransactionType.FinishPreAuth, "FinalizePreAuthAsync()");
+                    var result = await BaxiTransferAmount(finalizePreAuthRequest, transferAmountArgs, TransactionType.FinalizePreAuth, "FinalizePreAuthAsync()");
 
                     SaveTransactionIdAndType(result.Ids.TransactionId, result.TransactionType, result.Ids.EFTTransactionId);
 
                     CheckError("Could not finalize the pre-auth");
 
-                    TransactionResponseValidationService.ValidateTransactionResponse(result, TransactionType.FinishPreAuth, this, _pluginLogger.GetLogHandle());
+                    TransactionResponseValidationService.ValidateTransactionResponse(result, TransactionType.FinalizePreAuth, this, _pluginLogger.GetLogHandle());
 
                     return result;
                 });
             }
             catch (Domain.EngineException e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "FinalizePreAuthAsync() Exception occurred: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "FinalizePreAuthAsync() Exception occurred: " + e);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "FinalizePreAuthAsync() Exception occurred: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not finalize the pre-auth");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "FinalizePreAuthAsync() Exception occurred: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not finalize the pre-auth");
             }
         }
 
@@ -673,7 +673,7 @@ namespace MelveDex.Plugin.Nets.Baxi
                 {
                     if (string.IsNullOrEmpty(purchaseRequest.OriginalIds?.AdditionalId))
                     {
-                        throw new EFTArgumentException(EFTException.EFTErrorCode.ArgumentNull, ParamName.AdditionalId, "Original additional ID is required to update pre-authorization");
+                        throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, ParamName.AdditionalId, "Original additional ID is required to update pre-authorization");
                     }
 
                     eventHandler.taskHandler = new TaskHandler();
@@ -703,13 +703,13 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
             catch (Domain.EngineException e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "UpdatePreAuthAsync() Exception occurred: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "UpdatePreAuthAsync() Exception occurred: " + e);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "UpdatePreAuthAsync() Exception occurred: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not update the pre-auth");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "UpdatePreAuthAsync() Exception occurred: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not update the pre-auth");
             }
         }
 
@@ -721,7 +721,7 @@ namespace MelveDex.Plugin.Nets.Baxi
                 {
                     if (string.IsNullOrEmpty(voidRequest.OriginalIds?.AdditionalId))
                     {
-                        throw new EFTArgumentException(EFTException.EFTErrorCode.ArgumentNull, ParamName.AdditionalId, "Original additional ID is required to cancel pre-authorization");
+                        throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, ParamName.AdditionalId, "Original additional ID is required to cancel pre-authorization");
                     }
 
                     eventHandler.taskHandler = new TaskHandler();
@@ -747,13 +747,13 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
             catch (Domain.EngineException e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "CancelPreAuthAsync() Exception occurred: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "CancelPreAuthAsync() Exception occurred: " + e);
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "CancelPreAuthAsync() Exception occurred: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not cancel the pre-auth");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "CancelPreAuthAsync() Exception occurred: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not cancel the pre-auth");
             }
         }
 
@@ -770,8 +770,8 @@ namespace MelveDex.Plugin.Nets.Baxi
         internal async Task<TransactionResponse> BaxiTransferAmount(BaseRequest request, TransferAmountArgs amountArgs, TransactionType transactionType, string caller)
         {
             caller += ' ';
-            _pluginLogger.Log(Domain.LoggingLevel.Debug, caller + request.ToString());
-            _pluginLogger.Log(Domain.LoggingLevel.Debug, caller + StringFormat(amountArgs));
+            _pluginLogger.Log(Domain.LoggingLevel.DEBUG, caller + request.ToString());
+            _pluginLogger.Log(Domain.LoggingLevel.DEBUG, caller + StringFormat(amountArgs));
 
             // The type is set before sending, so event callbacks that fill in the response already
             // see the requested type.
@@ -795,7 +795,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             response.AmountBreakdown.CashbackAmount = request.AmountBreakdown.CashbackAmount;
             response.TransactionType = transactionType;
 
-            _pluginLogger.Log(Domain.LoggingLevel.Debug, caller + "BaxiCtrl.TransferAmount() result: " + result);
+            _pluginLogger.Log(Domain.LoggingLevel.DEBUG, caller + "BaxiCtrl.TransferAmount() result: " + result);
 
             return response;
         }
@@ -806,8 +806,8 @@ namespace MelveDex.Plugin.Nets.Baxi
         internal async Task<GiftCardResponse> BaxiTransferAmount(GiftCardRequest request, TransferAmountArgs amountArgs, string caller)
         {
             caller += ' ';
-            _pluginLogger.Log(Domain.LoggingLevel.Debug, caller + request.ToString());
-            _pluginLogger.Log(Domain.LoggingLevel.Debug, caller + StringFormat(amountArgs));
+            _pluginLogger.Log(Domain.LoggingLevel.DEBUG, caller + request.ToString());
+            _pluginLogger.Log(Domain.LoggingLevel.DEBUG, caller + StringFormat(amountArgs));
 
             int result = eam.dal.SendTransferAmountRequest(amountArgs);
 
@@ -822,7 +822,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
             response.CurrencyCode = request.AmountBreakdown.CurrencyCode;
 
-            _pluginLogger.Log(Domain.LoggingLevel.Debug, caller + "BaxiCtrl.TransferAmount() result: " + result);
+            _pluginLogger.Log(Domain.LoggingLevel.DEBUG, caller + "BaxiCtrl.TransferAmount() result: " + result);
 
             return response;
         }
@@ -834,7 +834,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         {
             return Task.Run(async () =>
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Information, "GetCardDetails()");
+                _pluginLogger.Log(Domain.LoggingLevel.INFO, "GetCardDetails()");
                 await AssertConnectionOrReconnect("GetCardDetails()");
 
                 eventHandler.StartTLDTask("3001");
@@ -853,7 +853,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
                 CheckError("Unexpected result received");
 
-                _pluginLogger.Log(Domain.LoggingLevel.Trace, "GetCardDetails() " + result);
+                _pluginLogger.Log(Domain.LoggingLevel.TRACE, "GetCardDetails() " + result);
                 return result;
             });
         }
@@ -867,7 +867,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             eam.eventHandler.ProgressUpdateEvent -= PublishProgressUpdate;
             eam.eventHandler.ProgressUpdateEvent += PublishProgressUpdate;
 
-            if (!connectionStatus.Equals(ConnectionStatus.Connected))
+            if (!connectionStatus.Equals(ConnectionStatus.Active))
             {
                 await Reconnect(caller);
             }
@@ -890,14 +890,14 @@ namespace MelveDex.Plugin.Nets.Baxi
                     throw engineEx;
                 }
 
-                throw new EFTException(EFTException.EFTErrorCode.Other, errorString);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, errorString);
             }
         }
 
         private async Task Reconnect(string caller)
         {
             caller += ' ';
-            _pluginLogger.Log(Domain.LoggingLevel.Error, caller + "No connection to device - trying to reconnect...");
+            _pluginLogger.Log(Domain.LoggingLevel.ERROR, caller + "No connection to device - trying to reconnect...");
 
             // The connection is torn down before the pending tasks are ended, and both happen
             // before re-initialising. This way no stale awaiter receives events from the new
@@ -915,10 +915,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             eventHandler.taskHandler.StartTerminalReadyEventTask(_pluginLogger);
 
             var result = await eventHandler.taskHandler.GetReconnectResult(timeoutMs, _pluginLogger);
-            if (!result.Equals(ConnectionStatus.Connected))
+            if (!result.Equals(ConnectionStatus.Active))
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, caller + "Could not establish connection with the terminal");
-                throw new EAException(EAException.EAErrorCode.MissingPairing, "Could not establish connection with the terminal");
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, caller + "Could not establish connection with the terminal");
+                throw new EAException(EAException.EAErrorCode.DevicePairingNeeded, "Could not establish connection with the terminal");
             }
             
             // After a successful reconnect, the method waits a fixed 3000 ms and then for a ready
@@ -926,7 +926,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             await Task.Delay(3000);
             await eventHandler.taskHandler.GetTerminalReadyEvent(_pluginLogger);
 
-            _pluginLogger.Log(Domain.LoggingLevel.Trace, caller + "Reconnected to device");
+            _pluginLogger.Log(Domain.LoggingLevel.TRACE, caller + "Reconnected to device");
         }
 
         /// <summary>
@@ -936,23 +936,23 @@ namespace MelveDex.Plugin.Nets.Baxi
         /// </summary>
         private void SaveTransactionIdAndType(string transactionId, TransactionType transactionType, string eftTransactionId)
         {
-            _pluginLogger.Log(Domain.LoggingLevel.Information, string.Format("SaveTransactionIdAndType({0},{1},{2})", transactionId, (int)transactionType, eftTransactionId));
+            _pluginLogger.Log(Domain.LoggingLevel.INFO, string.Format("SaveTransactionIdAndType({0},{1},{2})", transactionId, (int)transactionType, eftTransactionId));
             char separator = '\u001C';
             bool successfulAddOperation = _keyValueStore.AddOrUpdateString("lastTransactionId", $"{transactionId}{separator}{transactionType}{separator}{eftTransactionId}");
-            _pluginLogger.Log(Domain.LoggingLevel.Debug, string.Format("SaveTransactionIdAndType Result = {0}", successfulAddOperation));
+            _pluginLogger.Log(Domain.LoggingLevel.DEBUG, string.Format("SaveTransactionIdAndType Result = {0}", successfulAddOperation));
         }
 
         private (string transactionId, TransactionType transactionType) GetLastTrxIdAndTypeIfEftTrxIdMatch(string eftTransactionId)
         {
-            _pluginLogger.Log(Domain.LoggingLevel.Information, $"GetLastTrxIdAndTypeIfEftTrxIdMatch({eftTransactionId})");
+            _pluginLogger.Log(Domain.LoggingLevel.INFO, $"GetLastTrxIdAndTypeIfEftTrxIdMatch({eftTransactionId})");
             var lastTransactionIds = _keyValueStore.GetString("lastTransactionId", "");
-            _pluginLogger.Log(Domain.LoggingLevel.Debug, $"lastTransactionIds = {lastTransactionIds}");
+            _pluginLogger.Log(Domain.LoggingLevel.DEBUG, $"lastTransactionIds = {lastTransactionIds}");
             char separator = '\u001C';
             // A missing record or a record without the separator means nothing can be matched, so
             // this returns an empty id and None.
             if (string.IsNullOrEmpty(lastTransactionIds) || !lastTransactionIds.Contains(separator.ToString()))
             {
-                return (String.Empty, TransactionType.None);
+                return (String.Empty, TransactionType.Unknown);
             }
 
             var splittedIds = lastTransactionIds.Split(separator);
@@ -961,11 +961,11 @@ namespace MelveDex.Plugin.Nets.Baxi
             // count, and the record is then treated as unmatched.
             if (splittedIds.Length != 3)
             {
-                return (String.Empty, TransactionType.None);
+                return (String.Empty, TransactionType.Unknown);
             }
 
             var transactionId = splittedIds[0];
-            var transactionType = TransactionType.None;
+            var transactionType = TransactionType.Unknown;
             // TryParse accepts both names and numbers. IsDefined rejects numbers that are not
             // members of the enum, and in that case the type stays None while the id is still
             // used.
@@ -977,7 +977,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             // Otherwise the last transaction came from elsewhere.
             if (splittedIds[2] != eftTransactionId)
             {
-                return (String.Empty, TransactionType.None);
+                return (String.Empty, TransactionType.Unknown);
             }
 
             return (transactionId, transactionType);
@@ -985,7 +985,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(Domain.LoggingLevel.Debug, "PublishProgressUpdate() Message: " + message);
+            _pluginLogger.Log(Domain.LoggingLevel.DEBUG, "PublishProgressUpdate() Message: " + message);
             ProgressUpdate?.Invoke(message);
         }
 

@@ -66,7 +66,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         {
             try
             {
-                _pluginLogger.Log(LoggingLevel.Info, "HandlePrinterTextEvent fired up. PrintText:\n" + args.PrintText);
+                _pluginLogger.Log(LoggingLevel.INFO, "HandlePrinterTextEvent fired up. PrintText:\n" + args.PrintText);
                 // Printouts containing "ERROR" are logged but never attached to any response.
                 if (!args.PrintText.Contains("ERROR"))
                 {
@@ -88,7 +88,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "HandlePrinterTextEvent exception raised: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "HandlePrinterTextEvent exception raised: " + ex);
                 taskHandler.HandleError(ex);
             }
         }
@@ -101,7 +101,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         {
             try
             {
-                _pluginLogger.Log(LoggingLevel.Info, "HandleLocalModeEvent fired up. " + StringFormat(args));
+                _pluginLogger.Log(LoggingLevel.INFO, "HandleLocalModeEvent fired up. " + StringFormat(args));
                 switch (args.Result)
                 {
                     // Result values 0, 2 and 3 (OK, rejected, loyalty in TransactionResultEnum)
@@ -110,12 +110,12 @@ namespace MelveDex.Plugin.Nets.Baxi
                     case 0:
                     case 2:
                     case 3:
-                        SetConnectionStatus(ConnectionStatus.Connected);
+                        SetConnectionStatus(ConnectionStatus.Active);
                         // A report expects the admin result (1); any other result while a report
                         // is pending is treated as a failed report.
                         if (taskHandler.reportTask != null)
                         {
-                            taskHandler.HandleError(new EFTException(EFTException.EFTErrorCode.BtlTransactionError, "Failed to get report."));
+                            taskHandler.HandleError(new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Failed to get report."));
                         }
                         else if (taskHandler.transactionTask != null)
                         {
@@ -138,7 +138,7 @@ namespace MelveDex.Plugin.Nets.Baxi
                     // transaction is left untouched here.
                     case 1:
                         {
-                            SetConnectionStatus(ConnectionStatus.Connected);
+                            SetConnectionStatus(ConnectionStatus.Active);
                             if (taskHandler.giftCardTask != null)
                             {
                                 ResponseHandler.ProcessTransactionResponse(args, ref taskHandler.giftCardResponse, settingsService);
@@ -152,20 +152,20 @@ namespace MelveDex.Plugin.Nets.Baxi
                         }
                     // 99 is UnknownResult; it is taken to mean the terminal could not be reached.
                     case 99:
-                        _pluginLogger.Log(LoggingLevel.Error, "Could not establish connection with the terminal");
-                        SetConnectionStatus(ConnectionStatus.Error);
-                        taskHandler.HandleError(new EAException(EAException.EAErrorCode.CouldNotConnectBaxi, "Could not establish connection with the terminal"));
+                        _pluginLogger.Log(LoggingLevel.ERROR, "Could not establish connection with the terminal");
+                        SetConnectionStatus(ConnectionStatus.Undefined);
+                        taskHandler.HandleError(new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not establish connection with the terminal"));
                         break;
                     default:
-                        _pluginLogger.Log(LoggingLevel.Warn, "Unexpected result received");
-                        SetConnectionStatus(ConnectionStatus.Error);
-                        taskHandler.HandleError(new EAException(EAException.EAErrorCode.UnexpectedResult, "Unexpected result received"));
+                        _pluginLogger.Log(LoggingLevel.WARNING, "Unexpected result received");
+                        SetConnectionStatus(ConnectionStatus.Undefined);
+                        taskHandler.HandleError(new EAException(EAException.EAErrorCode.CouldNotParseData, "Unexpected result received"));
                         break;
                 }
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "HandleLocalModeEvent exception raised: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "HandleLocalModeEvent exception raised: " + ex);
                 taskHandler.HandleError(ex);
             }
         }
@@ -177,7 +177,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         /// </summary>
         public void HandleErrorEvent(object sender, BaxiErrorEventArgs args)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "HandleErrorEvent fired up. ErrorString: " + args.ErrorString + ". ErrorCode: " + args.ErrorCode.ToString());
+            _pluginLogger.Log(LoggingLevel.ERROR, "HandleErrorEvent fired up. ErrorString: " + args.ErrorString + ". ErrorCode: " + args.ErrorCode.ToString());
             switch (args.ErrorCode)
             {
                 case 2011:
@@ -192,29 +192,29 @@ namespace MelveDex.Plugin.Nets.Baxi
                 case 6006:
                 case 7009:
                 case 7013:
-                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.CouldNotConnectBaxi, "Could not communicate with the terminal"));
+                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal"));
                     break;
                 case 2102:
                 case 2112:
-                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.EAConnectionTimedOut, "Connection to the terminal timed out"));
+                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out"));
                     break;
                 case 2106:
                 case 2116:
                 case 7005:
-                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.CouldNotConnect, "Could not establish connection with the terminal"));
+                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal"));
                     break;
                 case 7012:
                 case 7015:
-                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.Busy, "Terminal is busy"));
+                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.DeviceIsBusy, "Terminal is busy"));
                     break;
                 case 7016:
-                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.Busy, "Terminal Reboot Detected"));
+                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.DeviceIsBusy, "Terminal Reboot Detected"));
                     break;
                 case 7007:
-                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.ObsoleteTerminalVersion, "Obsolete terminal version"));
+                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.NotSupported, "Obsolete terminal version"));
                     break;
                 case 7008:
-                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.CouldNotContactHost, "Could not contact host"));
+                    taskHandler.HandleError(new EAException(EAException.EAErrorCode.CouldNotConnectWithHostThroughTerminal, "Could not contact host"));
                     break;
                 default:
                     taskHandler.HandleError(new EAException(EAException.EAErrorCode.Unknown, "Unexpected result received"));
@@ -224,17 +224,17 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public void HandleJsonReceivedEvent(object sender, JsonReceivedArgs args)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, $"HandleJsonReceivedEvent fired up. JsonString: {args.JsonString}\n");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"HandleJsonReceivedEvent fired up. JsonString: {args.JsonString}\n");
         }
 
         public void HandleStdRspEvent(object sender, StdRspReceivedArgs args)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, $"HandleStdRspEvent fired up. Response: {args.Response}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"HandleStdRspEvent fired up. Response: {args.Response}");
         }
 
         public void HandleTerminalReadyEvent(object sender, TerminalReadyEventArgs args)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "HandleTerminalReadyEvent fired up");
+            _pluginLogger.Log(LoggingLevel.TRACE, "HandleTerminalReadyEvent fired up");
             // TrySetResult is used so a repeated ready event, after the task has completed, is
             // ignored rather than throwing.
             taskHandler.terminalReadyEventTask?.TrySetResult(result: true);
@@ -244,7 +244,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         {
             try
             {
-                _pluginLogger.Log(LoggingLevel.Info, "HandleLastFinancialResultEvent fired up. " + StringFormat(args));
+                _pluginLogger.Log(LoggingLevel.INFO, "HandleLastFinancialResultEvent fired up. " + StringFormat(args));
                 // A raw request takes the untouched result data and has priority over a processed
                 // transaction response.
                 if (taskHandler.rawTransactionTask != null)
@@ -259,7 +259,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "HandleLastFinancialResultEvent exception raised: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "HandleLastFinancialResultEvent exception raised: " + ex);
                 taskHandler.HandleError(ex);
             }
         }
@@ -271,7 +271,7 @@ namespace MelveDex.Plugin.Nets.Baxi
                 // The null check on args only protects this line; the logging line below still
                 // dereferences args.
                 string text = ((args != null) ? Encoding.ASCII.GetString(args.TldData) : string.Empty);
-                _pluginLogger.Log(LoggingLevel.Trace, $"TLDReceived - TLD type={args.TldType}, TLD data={text}");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"TLDReceived - TLD type={args.TldType}, TLD data={text}");
                 // "1013" is the card-insert-status tag (TLDTag.CardInsertStatus). The match is a
                 // substring test on the whole ASCII text, so those digits anywhere in the data
                 // also trigger it.
@@ -303,7 +303,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "HandleTLDReceivedEvent exception raised: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "HandleTLDReceivedEvent exception raised: " + ex);
                 taskHandler.HandleError(ex);
             }
         }
@@ -315,7 +315,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         {
             if (!string.IsNullOrEmpty(requestedTLDTag))
             {
-                _pluginLogger.Log(LoggingLevel.Trace, $"EventHandler.SetRequestedTLDTag({requestedTLDTag})");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"EventHandler.SetRequestedTLDTag({requestedTLDTag})");
                 RequestedTLDTag = requestedTLDTag;
             }
         }

@@ -21,7 +21,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         /// </summary>
         private string operID
         {
-            get { return this.settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.EF_BAXI_OperatorID); }
+            get { return this.settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.OperatorID); }
         }
 
         /// <summary>
@@ -44,14 +44,14 @@ namespace MelveDex.Plugin.Nets.Baxi
         /// </summary>
         public Task<GiftCardResponse> ActivateAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Error, $"GiftCardActivate() - Not supported.");
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, $"ActivateAsync() is not supported by Nets Baxi.");
+            _pluginLogger.Log(LoggingLevel.ERROR, $"GiftCardActivate() - Not supported.");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"ActivateAsync() is not supported by Nets Baxi.");
         }
 
         public Task<GiftCardResponse> ActivateAsync(decimal Amount)
         {
-            _pluginLogger.Log(LoggingLevel.Error, $"GiftCardActivate() - Not supported.");
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, $"ActivateAsync() is not supported by Nets Baxi.");
+            _pluginLogger.Log(LoggingLevel.ERROR, $"GiftCardActivate() - Not supported.");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"ActivateAsync() is not supported by Nets Baxi.");
         }
 
         /************************************************************************************************************
@@ -64,7 +64,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public Task<GiftCardResponse> AddValueAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GiftCardAddValue()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GiftCardAddValue()");
 
             try
             {
@@ -88,19 +88,19 @@ namespace MelveDex.Plugin.Nets.Baxi
 
                     // The transfer response carries no operation kind of its own here, so it is
                     // stamped as an add-value before returning.
-                    response.TransactionType = GiftCardTransactionType.ADD_VALUE;
+                    response.TransactionType = GiftCardTransactionType.Deposit;
                     return response;
                 });
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"GiftCardAddValue() Exception occurred: {ex}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"GiftCardAddValue() Exception occurred: {ex}");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"GiftCardAddValue() Exception occurred: {ex}");
-                throw new EFTException(EFTException.EFTErrorCode.UNDEFINED_ERROR, "");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"GiftCardAddValue() Exception occurred: {ex}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "");
             }
         }
 
@@ -124,7 +124,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public Task<GiftCardResponse> BalanceInquiryAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"GiftCardBalanceInquiry()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"GiftCardBalanceInquiry()");
 
             try
             {
@@ -141,19 +141,19 @@ namespace MelveDex.Plugin.Nets.Baxi
                     var response = await this.eft.BaxiTransferAmount(giftCardRequest, requestArgs, $"GiftCardBalanceInquiry()");
 
                     // Marks the response as a balance inquiry.
-                    response.TransactionType = GiftCardTransactionType.BALANCE_INQUIRY;
+                    response.TransactionType = GiftCardTransactionType.Inquiry;
                     return response;
                 });
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"GiftCardBalanceInquiry() Exception occurred: {ex}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"GiftCardBalanceInquiry() Exception occurred: {ex}");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"GiftCardBalanceInquiry() Exception occurred: {ex}");
-                throw new EFTException(EFTException.EFTErrorCode.UNDEFINED_ERROR, "");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"GiftCardBalanceInquiry() Exception occurred: {ex}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "");
             }
         }
 
@@ -172,32 +172,32 @@ namespace MelveDex.Plugin.Nets.Baxi
         /// </summary>
         public Task<GiftCardResponse> InitializeAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Error, $"GiftCardInit() - Not supported.");
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, $"InitializeAsync() is not supported by Nets Baxi.");
+            _pluginLogger.Log(LoggingLevel.ERROR, $"GiftCardInit() - Not supported.");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"InitializeAsync() is not supported by Nets Baxi.");
         }
 
         public Task<GiftCardResponse> CloseCardAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Error, $"GiftCardCloseCard() - Not supported.");
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, $"CloseCardAsync() is not supported by Nets Baxi.");
+            _pluginLogger.Log(LoggingLevel.ERROR, $"GiftCardCloseCard() - Not supported.");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"CloseCardAsync() is not supported by Nets Baxi.");
         }
 
         public Task<GiftCardResponse> CloseCardAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Error, $"GiftCardCloseCard() - Not supported.");
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, $"CloseCardAsync() is not supported by Nets Baxi.");
+            _pluginLogger.Log(LoggingLevel.ERROR, $"GiftCardCloseCard() - Not supported.");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"CloseCardAsync() is not supported by Nets Baxi.");
         }
 
         public Task<GiftCardResponse> DeactivateAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Error, $"GiftCardDeactivate() - Not supported.");
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, $"DeactivateAsync() is not supported by Nets Baxi.");
+            _pluginLogger.Log(LoggingLevel.ERROR, $"GiftCardDeactivate() - Not supported.");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"DeactivateAsync() is not supported by Nets Baxi.");
         }
 
         public Task<GiftCardResponse> DeactivateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Error, $"GiftCardDeactivate() - Not supported.");
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, $"DeactivateAsync() is not supported by Nets Baxi.");
+            _pluginLogger.Log(LoggingLevel.ERROR, $"GiftCardDeactivate() - Not supported.");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"DeactivateAsync() is not supported by Nets Baxi.");
         }
     }
 }

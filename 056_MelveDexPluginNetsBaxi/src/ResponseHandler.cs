@@ -22,7 +22,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         public static void ProcessTransactionResponse(LocalModeEventArgs args, ref TransactionResponse response, ISettingsService settingsService)
         {
             // Read setting
-            bool showCardScheme = settingsService.GetValueBool(SettingType.NetsBaxi_ShowCardScheme);
+            bool showCardScheme = settingsService.GetValueBool(SettingType.UseID);
 
             // Set id's
             response.Ids.EFTTransactionId = args.StanAuth;
@@ -34,11 +34,11 @@ namespace MelveDex.Plugin.Nets.Baxi
 
             // Set result code and message
             (string eftMessage, bool successful) = RejectionReasons.GetResultDetails(args.RejectionSource, args.RejectionReason, args.ResponseCode, false);
-            response.ResultCode = successful ? ResultCode.Ok : ResultCode.Failure;
+            response.ResultCode = successful ? ResultCode.Success : ResultCode.Error;
             response.EftMessage = eftMessage;
 
             response.VerificationMethod = GetVerificationMethod(args.VerificationMethod, args.ResponseCode);
-            response.TenderType = TenderType.Card;
+            response.TenderType = TenderType.Credit;
 
             response.CardDetails.CardNumber = args.TruncatedPan;
             // With the setting on, the numeric issuer id is shown instead of the issuer name, so
@@ -82,11 +82,11 @@ namespace MelveDex.Plugin.Nets.Baxi
             // Set result code and message
             (string giftCardMessage, bool successful) = RejectionReasons.GetResultDetails(args.RejectionSource, args.RejectionReason, args.ResponseCode, false);
 
-            bool showCardScheme = settingsService.GetValueBool(SettingType.NetsBaxi_ShowCardScheme);
+            bool showCardScheme = settingsService.GetValueBool(SettingType.UseID);
 
             // Available amount is only set when 'Returning balance after transaction' is enabled in the terminal
             response.AvailableAmount = args.TotalAmount / 100m;
-            response.ResultCode = successful ? ResultCode.Ok : ResultCode.Failure;
+            response.ResultCode = successful ? ResultCode.Success : ResultCode.Error;
             response.GiftCardMessage = giftCardMessage;
             response.GiftCardTransactionId = args.StanAuth;
             response.MaskedCardNumber = args.TruncatedPan;
@@ -101,7 +101,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         public static void ProcessTransactionResponse(LastFinancialResultEventArgs args, ref TransactionResponse response, ISettingsService settingsService)
         {
             // Read setting
-            bool showCardScheme = settingsService.GetValueBool(SettingType.NetsBaxi_ShowCardScheme);
+            bool showCardScheme = settingsService.GetValueBool(SettingType.UseID);
 
             //Set id's
             response.Ids.EFTTransactionId = args.StanAuth;
@@ -113,11 +113,11 @@ namespace MelveDex.Plugin.Nets.Baxi
             // Set result code and message
             bool isRefund = response.TransactionType == TransactionType.Refund;
             (string eftMessage, bool successful) = RejectionReasons.GetResultDetails(args.RejectionSource, args.RejectionReason, args.ResponseCode, isRefund);
-            response.ResultCode = successful ? ResultCode.Ok : ResultCode.Failure;
+            response.ResultCode = successful ? ResultCode.Success : ResultCode.Error;
             response.EftMessage = eftMessage;
 
             response.VerificationMethod = GetVerificationMethod(args.VerificationMethod, args.ResponseCode);
-            response.TenderType = TenderType.Card;
+            response.TenderType = TenderType.Credit;
 
             response.CardDetails.CardNumber = args.TruncatedPan;
             response.CardDetails.CardIssuer = showCardScheme ? args.IssuerId.ToString() : args.CardIssuerName;
@@ -137,7 +137,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
 
             // in settings if signature is to be printed on terminal, new page characters are to be removed
-            bool printOnTerminal = settingsService.GetValueBool(SettingType.NetsBaxiPrintOnTerminal);
+            bool printOnTerminal = settingsService.GetValueBool(SettingType.PrinterOnTerminal);
             if (printOnTerminal)
             {
                 // The split always yields at least one element, so indexing the last line is valid
@@ -186,7 +186,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
 
             // in settings if signature is to be printed on terminal, new page characters are to be removed
-            bool printOnTerminal = settingsService.GetValueBool(SettingType.NetsBaxiPrintOnTerminal);
+            bool printOnTerminal = settingsService.GetValueBool(SettingType.PrinterOnTerminal);
             // The count check guards the last-line lookup; the split never returns an empty array,
             // so it always passes in practice.
             if (printOnTerminal && eftReceipt.Count > 0)
@@ -277,7 +277,7 @@ namespace MelveDex.Plugin.Nets.Baxi
         public static TransactionResponse GetLoyaltyCardResponse(CardDetails cardDetails, AuthorizationStatus authStatus, PurchaseRequest request)
         {
             TransactionResponse response = new TransactionResponse(request);
-            response.TenderType = TenderType.LoyaltyCard;
+            response.TenderType = TenderType.Loyalty;
             response.AuthorizationStatus = authStatus;
             response.CardDetails = cardDetails;
             response.VerificationMethod = EFTVerificationMethod.None;
@@ -354,8 +354,8 @@ namespace MelveDex.Plugin.Nets.Baxi
                 0 => GiftCardResultCode.Approved,
                 1 => GiftCardResultCode.Approved, //NYInitialized
                 3 => GiftCardResultCode.Approved, //NYSent
-                2 => GiftCardResultCode.Denied, //Declined
-                _ => GiftCardResultCode.Abort, //Cancelled or other
+                2 => GiftCardResultCode.Declined, //Declined
+                _ => GiftCardResultCode.Unknown, //Cancelled or other
             };
         }
 
@@ -365,7 +365,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             // is reported as Offline even when the result is 0.
             if (responseCode == "Z3" || responseCode == "91")
             {
-                return AuthorizationStatus.Offline;
+                return AuthorizationStatus.TerminalOffline;
             }
 
             return result switch
@@ -374,7 +374,7 @@ namespace MelveDex.Plugin.Nets.Baxi
                 1 => AuthorizationStatus.Approved, //NIYInitialized
                 3 => AuthorizationStatus.Approved, //NIYSent
                 2 => rejectionReason != null && rejectionReason.StartsWith("2") ? AuthorizationStatus.Cancelled : AuthorizationStatus.Declined,
-                _ => AuthorizationStatus.HostNotResponding,//Aborted etc
+                _ => AuthorizationStatus.None,//Aborted etc
             };
         }
 
@@ -382,10 +382,10 @@ namespace MelveDex.Plugin.Nets.Baxi
         {
             return verificationCode switch
             {
-                0 => responseCode == "Y3" || responseCode == "Z1" || responseCode == "Z3" ? EFTVerificationMethod.Online : EFTVerificationMethod.ChosenByMerchant,
+                0 => responseCode == "Y3" || responseCode == "Z1" || responseCode == "Z3" ? EFTVerificationMethod.OfflinePIN : EFTVerificationMethod.OnlinePIN,
                 1 => EFTVerificationMethod.Signature,
                 2 => EFTVerificationMethod.None,
-                4 => EFTVerificationMethod.ContactlessPurchasePin,
+                4 => EFTVerificationMethod.CTL,
                 _ => EFTVerificationMethod.Unknown
             };
         }

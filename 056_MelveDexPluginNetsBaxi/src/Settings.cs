@@ -17,10 +17,10 @@ namespace MelveDex.Plugin.Nets.Baxi
 
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.EF_Description,
+                Key = Domain.ExternalAccessoryManagement.SettingType.Description,
                 Description = "Plugin Description",
                 DefaultValue = "Nets Baxi supports both USB and ETH connections. Set the connection type under \"Connection type\".",
-                Type = DataType.STRING,
+                Type = DataType.String,
                 VerifyValue = value => { return false; },
                 Required = true,
                 SensitiveData = false,
@@ -30,10 +30,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             // Positional form: key, description, default, type, validator, then the required,
             // sensitive and read-only flags, in that order.
             settingsService.AddSetting(new Setting(
-                SettingType.EF_Release_Date,
+                SettingType.Released,
                 "Release date",
                 new DateTime(2021, 07, 07),
-                DataType.DATE,
+                DataType.Date,
                 SettingsService.ValidateDate,
                 true,
                 false,
@@ -44,10 +44,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             // of returning false.
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.EF_BAXI_ConnectionType,
+                Key = Domain.ExternalAccessoryManagement.SettingType.Connection,
                 Description = "Connection type (\"USB\" or \"ETH\")",
                 DefaultValue = "USB",
-                Type = DataType.STRING,
+                Type = DataType.String,
                 VerifyValue = ValidateConnectionType,
                 Required = true,
                 SensitiveData = false,
@@ -56,10 +56,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             // Used only for USB connections, so it is not required.
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.EF_BAXI_usbPort,
+                Key = Domain.ExternalAccessoryManagement.SettingType.MessagePort,
                 Description = "COM Port (USB connection only)",
                 DefaultValue = 10,
-                Type = DataType.INT,
+                Type = DataType.Int,
                 VerifyValue = SettingsService.ValidatePort,
                 Required = false,
                 SensitiveData = false,
@@ -68,10 +68,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             // Required even when the connection type is USB.
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.ETH_HOST_IP,
+                Key = Domain.ExternalAccessoryManagement.SettingType.IPAddress,
                 Description = "Host IP address",
                 DefaultValue = "203.0.113.10",
-                Type = DataType.STRING,
+                Type = DataType.String,
                 VerifyValue = SettingsService.ValidateIP,
                 Required = true,
                 SensitiveData = false,
@@ -79,10 +79,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             });
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.ETH_HOST_PORT,
+                Key = Domain.ExternalAccessoryManagement.SettingType.MainPort,
                 Description = "Host port",
                 DefaultValue = 9670,
-                Type = DataType.INT,
+                Type = DataType.Int,
                 VerifyValue = SettingsService.ValidatePort,
                 Required = true,
                 SensitiveData = false,
@@ -90,10 +90,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             });
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.ETH_LISTENER_PORT,
+                Key = Domain.ExternalAccessoryManagement.SettingType.SecondaryPort,
                 Description = "Socket listener port for ETH connection",
                 DefaultValue = 6001,
-                Type = DataType.INT,
+                Type = DataType.Int,
                 VerifyValue = SettingsService.ValidatePort,
                 Required = false,
                 SensitiveData = false,
@@ -103,10 +103,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             // Empty by default and accepted without any check.
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.EF_POS,
+                Key = Domain.ExternalAccessoryManagement.SettingType.POSId,
                 Description = "Unique POS ID",
                 DefaultValue = "",
-                Type = DataType.STRING,
+                Type = DataType.String,
                 VerifyValue = value => { return true; },
                 Required = false,
                 SensitiveData = false,
@@ -116,10 +116,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             // validation.
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.EF_BAXI_OperatorID,
+                Key = Domain.ExternalAccessoryManagement.SettingType.OperatorID,
                 Description = "Operator ID",
                 DefaultValue = "0000",
-                Type = DataType.STRING,
+                Type = DataType.String,
                 VerifyValue = value => { return true; },
                 Required = true,
                 SensitiveData = false,
@@ -128,10 +128,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             // Any string is accepted; the path is not checked for existence.
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.EF_BAXI_logfilepath,
+                Key = Domain.ExternalAccessoryManagement.SettingType.FilePath,
                 Description = "Baxi log file path",
                 DefaultValue = "C:\\baxi\\logfiles",
-                Type = DataType.STRING,
+                Type = DataType.String,
                 VerifyValue = value => { return true; },
                 Required = true,
                 SensitiveData = false,
@@ -140,10 +140,10 @@ namespace MelveDex.Plugin.Nets.Baxi
 
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.EF_BAXI_BaudRate,
+                Key = Domain.ExternalAccessoryManagement.SettingType.BaudRate,
                 Description = "Baud rate",
                 DefaultValue = 57600,
-                Type = DataType.INT,
+                Type = DataType.Int,
                 VerifyValue = SettingsService.ValidateInt,
                 Required = true,
                 SensitiveData = false,
@@ -152,10 +152,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             // Given in seconds; ValidateInt checks the type only, not the range.
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.EF_BAXI_WaitingTime,
+                Key = Domain.ExternalAccessoryManagement.SettingType.TimeoutValue,
                 Description = "Timeout in seconds",
                 DefaultValue = 90,
-                Type = DataType.INT,
+                Type = DataType.Int,
                 VerifyValue = SettingsService.ValidateInt,
                 Required = true,
                 SensitiveData = false,
@@ -165,10 +165,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             // used for.
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.EF_BAXI_ConfigureMessengerResetCause,
+                Key = Domain.ExternalAccessoryManagement.SettingType.UseID,
                 Description = "Use card issuer ID",
                 DefaultValue = false,
-                Type = DataType.BOOLEAN,
+                Type = DataType.Bool,
                 VerifyValue = SettingsService.ValidateBool,
                 Required = true,
                 SensitiveData = false,
@@ -177,10 +177,10 @@ namespace MelveDex.Plugin.Nets.Baxi
 
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.EF_REMOVE_FORM_FEED,
+                Key = Domain.ExternalAccessoryManagement.SettingType.PrinterOnTerminal,
                 Description = "Remove Form feed (\\f) character from receipts, character is commonly used as page separator",
                 DefaultValue = false,
-                Type = DataType.BOOLEAN,
+                Type = DataType.Bool,
                 VerifyValue = SettingsService.ValidateBool,
                 Required = true,
                 SensitiveData = false,
@@ -189,10 +189,10 @@ namespace MelveDex.Plugin.Nets.Baxi
 
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.EF_BAXI_SupportLoyalty,
+                Key = Domain.ExternalAccessoryManagement.SettingType.EnableLoyalty,
                 Description = "Enable loyalty",
                 DefaultValue = false,
-                Type = DataType.BOOLEAN,
+                Type = DataType.Bool,
                 VerifyValue = SettingsService.ValidateBool,
                 Required = true,
                 SensitiveData = false,
@@ -202,10 +202,10 @@ namespace MelveDex.Plugin.Nets.Baxi
             // With the default true, GetZReport runs a reconciliation.
             settingsService.AddSetting(new Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.EF_BAXI_ConfigureMessengerEnableReconciliationZ,
+                Key = Domain.ExternalAccessoryManagement.SettingType.ReportDetails,
                 Description = "EFT \"GetZReport()\" performs reconciliation",
                 DefaultValue = true,
-                Type = DataType.BOOLEAN,
+                Type = DataType.Bool,
                 VerifyValue = SettingsService.ValidateBool,
                 Required = true,
                 SensitiveData = false,
@@ -231,7 +231,7 @@ namespace MelveDex.Plugin.Nets.Baxi
                 case "ETH":
                     break;
                 default:
-                    throw new Domain.ExternalAccessoryManagement.EAException(Domain.ExternalAccessoryManagement.EAException.EAErrorCode.INVALID_SETTING_VALUE, $"Connection type '{connectionType}' is not valid. Please enter value 'USB' for USB connection or 'ETH' for ethernet connection");
+                    throw new Domain.ExternalAccessoryManagement.EAException(Domain.ExternalAccessoryManagement.EAException.EAErrorCode.ConfigurationError, $"Connection type '{connectionType}' is not valid. Please enter value 'USB' for USB connection or 'ETH' for ethernet connection");
             }
 
             return true;

@@ -33,39 +33,39 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public void StartTransactionTask(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "StartTransactionTask()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "StartTransactionTask()");
             transactionResponse = new TransactionResponse();
             transactionTask = new TaskCompletionSource<TransactionResponse>();
         }
         
         public void StartRawTransactionTask(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "StartRawTransactionTask()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "StartRawTransactionTask()");
             rawTransactionTask = new TaskCompletionSource<string>();
         }
 
         public void StartReportTask(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "StartReportTask()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "StartReportTask()");
             reportResponse = new ReportResponse();
             reportTask = new TaskCompletionSource<ReportResponse>();
         }
 
         public void StartReconnectTask(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "StartReconnectTask()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "StartReconnectTask()");
             reconnectTask = new TaskCompletionSource<ConnectionStatus>();
         }
 
         public void StartTerminalReadyEventTask(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "StartTerminalReadyEventTask()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "StartTerminalReadyEventTask()");
             terminalReadyEventTask = new TaskCompletionSource<bool>();
         }
 
         public void StartTLDTask(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "StartTLDTask()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "StartTLDTask()");
             // This is a stopgap solution for early cancel of transaction. When TLD results cancels early the last local mode result is nullified tur transactionResponse.
             // If it has been nullified dy a... rather timed issue many things might happen
             transactionResponse = transactionResponse ?? new TransactionResponse();
@@ -75,14 +75,14 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public void StartGiftCardTask(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "StartGiftCardTask()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "StartGiftCardTask()");
             giftCardResponse = new GiftCardResponse();
             giftCardTask = new TaskCompletionSource<GiftCardResponse>();
         }
 
         public void CancelTLDTask(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "CancelTLDTask()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "CancelTLDTask()");
             transactionResponse.AuthorizationStatus = AuthorizationStatus.Cancelled;
             // CancelTLDTask expects transactionResponse to be non-null, which StartTLDTask
             // ensures.
@@ -91,7 +91,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public async Task<TransactionResponse> GetTransactionResult(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "GetTransactionResult()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "GetTransactionResult()");
             var result = await transactionTask.Task;
             // Clearing after the await means the next Start call must come before another Get; a
             // Get without a Start dereferences null.
@@ -102,7 +102,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public async Task<string> GetRawTransactionResult(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "GetRawTransactionResult()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "GetRawTransactionResult()");
             var result = await rawTransactionTask.Task;
             rawTransactionTask = null;
             
@@ -111,7 +111,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public async Task<ReportResponse> GetReportResult(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "GetReportResult()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "GetReportResult()");
             var result = await reportTask.Task;
             reportTask = null;
             reportResponse = null;
@@ -120,16 +120,16 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public async Task<ConnectionStatus> GetReconnectResult(int timeout, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "GetReconnectResult()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "GetReconnectResult()");
             return await Task.Run(async () =>
             {
                 Task timeoutTask = Task.Delay(timeout);
                 if (await Task.WhenAny(reconnectTask.Task, timeoutTask) == timeoutTask)
                 {
-                    pluginLogger.Log(LoggingLevel.Error, "Reconnecting timed out");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Reconnecting timed out");
                     // On timeout the task is completed with NotConnected, so reading Result below
                     // never blocks.
-                    reconnectTask.TrySetResult(ConnectionStatus.NotConnected);
+                    reconnectTask.TrySetResult(ConnectionStatus.Inactive);
                 }
                 ConnectionStatus result = reconnectTask.Task.Result;
                 reconnectTask = null;
@@ -139,7 +139,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public async Task<bool> GetTerminalReadyEvent(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "GetTerminalReadyEvent()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "GetTerminalReadyEvent()");
             bool result = await terminalReadyEventTask.Task;
             terminalReadyEventTask = null;
             return result;
@@ -147,13 +147,13 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public async Task<TransactionResponse> GetTLDResult(int timeout, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "GetTLDResult()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "GetTLDResult()");
             return await Task.Run(async () =>
             {
                 Task timeoutTask = Task.Delay(timeout);
                 if (await Task.WhenAny(TLDTask.Task, timeoutTask) == timeoutTask)
                 {
-                    pluginLogger.Log(LoggingLevel.Error, "GetTLDResult timed out");
+                    pluginLogger.Log(LoggingLevel.ERROR, "GetTLDResult timed out");
                     // HandleError completes TLDTask with null, so on timeout the caller receives
                     // null and must read the error field.
                     HandleError(new EFTException(EFTException.EFTErrorCode.Timeout, "Transaction timed out."));
@@ -167,7 +167,7 @@ namespace MelveDex.Plugin.Nets.Baxi
 
         public async Task<GiftCardResponse> GetGiftCardResult(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, "GetTransactionResult()");
+            pluginLogger.Log(LoggingLevel.DEBUG, "GetTransactionResult()");
             var result = await giftCardTask.Task;
             giftCardTask = null;
             giftCardResponse = null;

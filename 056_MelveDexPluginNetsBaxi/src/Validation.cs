@@ -13,23 +13,23 @@ namespace MelveDex.Plugin.Nets.Baxi
         {
             if (request.AmountBreakdown.TipAmount > 0m)
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidParameter, ParamName.TipAmount, "Tips are not supported in Nets Baxi requests. To use tips, configure the terminal to allow tips and use the terminal to handle tips.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TipAmount, "Tips are not supported in Nets Baxi requests. To use tips, configure the terminal to allow tips and use the terminal to handle tips.");
             }
             else if (request.AmountBreakdown.TaxAmount > 0m)
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidParameter, ParamName.TaxAmount, "Tax amount is not supported in Nets Baxi.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TaxAmount, "Tax amount is not supported in Nets Baxi.");
             }
             else if (request.AmountBreakdown.SurchargeAmount > 0m)
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidParameter, ParamName.SurchargeAmount, "Surcharge is not supported in Nets Baxi.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.SurchargeAmount, "Surcharge is not supported in Nets Baxi.");
             }
             else if (request.AmountBreakdown.PointAmount > 0m)
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidParameter, ParamName.PointAmount, "Points are not supported in Nets Baxi.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.PointAmount, "Points are not supported in Nets Baxi.");
             }
             else if (!string.IsNullOrEmpty(request.Token))
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidParameter, ParamName.Token, "Tokens are not supported in Nets Baxi.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.Token, "Tokens are not supported in Nets Baxi.");
             }
         }
         #endregion

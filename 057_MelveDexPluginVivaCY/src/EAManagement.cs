@@ -51,34 +51,34 @@ namespace MelveDex.Plugin.VivaCY
     /// </summary>
     public async Task InitAsync()
     {
-      PluginLogger.Log(LoggingLevel.Default, "InitAsync()");
-      PluginLogger.Log(LoggingLevel.Default, "Plugin: MelveDex.Plugin.VivaCY");
+      PluginLogger.Log(LoggingLevel.TRACE, "InitAsync()");
+      PluginLogger.Log(LoggingLevel.TRACE, "Plugin: MelveDex.Plugin.VivaCY");
       try
       {
         await DAL.ConnectAsync();
-        OnConnectionStatusChanged(ConnectionStatus.ConnectedAndIdle);
+        OnConnectionStatusChanged(ConnectionStatus.Active);
         await DAL.CloseAsync();
       }
       catch (Exception ex)
       {
-        PluginLogger.Log(LoggingLevel.Error, "Something failed in Init: " + ex.ToString());
+        PluginLogger.Log(LoggingLevel.ERROR, "Something failed in Init: " + ex.ToString());
       }
     }
 
     public async Task TerminateAsync()
     {
-      PluginLogger.Log(LoggingLevel.Default, "TerminateAsync()");
+      PluginLogger.Log(LoggingLevel.TRACE, "TerminateAsync()");
       
       try
       {
         // NotConnected is reported whether or not the close succeeds.
         await DAL.CloseAsync();
-        OnConnectionStatusChanged(ConnectionStatus.NotConnected);
+        OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
       }
       catch (Exception ex)
       {
-        OnConnectionStatusChanged(ConnectionStatus.NotConnected);
-        PluginLogger.Log(LoggingLevel.Error, "Something failed in Terminate: " + ex.ToString());
+        OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+        PluginLogger.Log(LoggingLevel.ERROR, "Something failed in Terminate: " + ex.ToString());
       }
     }
 
@@ -87,7 +87,7 @@ namespace MelveDex.Plugin.VivaCY
     /// </summary>
     public IEFT GetEFT()
     {
-      PluginLogger.Log(LoggingLevel.Default, "GetEFT()");
+      PluginLogger.Log(LoggingLevel.TRACE, "GetEFT()");
       return new EFT(this);
     }
 
@@ -96,35 +96,35 @@ namespace MelveDex.Plugin.VivaCY
     /// </summary>
     public Task<ConnectionStatus> GetConnectionStatusAsync()
     {
-      PluginLogger.Log(LoggingLevel.Default, "GetConnectionStatusAsync()");
+      PluginLogger.Log(LoggingLevel.TRACE, "GetConnectionStatusAsync()");
       try
       {
-        OnConnectionStatusChanged(ConnectionStatus.ConnectedAndIdle);
-        return Task.Run(() => { return ConnectionStatus.ConnectedAndIdle; });
+        OnConnectionStatusChanged(ConnectionStatus.Active);
+        return Task.Run(() => { return ConnectionStatus.Active; });
       }
       catch (Exception ex)
       {
-        PluginLogger.Log(LoggingLevel.Error, "GetConnectionStatusAsync() failed: " + ex.ToString());
-        OnConnectionStatusChanged(ConnectionStatus.ConnectionLost);
-        return Task.Run(() => { return ConnectionStatus.ConnectionLost; });
+        PluginLogger.Log(LoggingLevel.ERROR, "GetConnectionStatusAsync() failed: " + ex.ToString());
+        OnConnectionStatusChanged(ConnectionStatus.Undefined);
+        return Task.Run(() => { return ConnectionStatus.Undefined; });
       }
     }
 
     public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
     {
-      PluginLogger.Log(LoggingLevel.Default, "GetPluginFeaturesAsync()");
+      PluginLogger.Log(LoggingLevel.TRACE, "GetPluginFeaturesAsync()");
       return await Core.InterfaceService.GetTypesAsync(this);
     }
 
     public ISettingsService GetSettingsService()
     {
-      PluginLogger.Log(LoggingLevel.Default, "GetSettings()");
+      PluginLogger.Log(LoggingLevel.TRACE, "GetSettings()");
       return _settingsService;
     }
 
     public void SetLogService(ILogService logService)
     {
-      PluginLogger.Log(LoggingLevel.Default, "SetLogService()");
+      PluginLogger.Log(LoggingLevel.TRACE, "SetLogService()");
       PluginLogger.SetLogService(logService);
     }
 
@@ -136,7 +136,7 @@ namespace MelveDex.Plugin.VivaCY
     {
       if (status != _connectionStatus)
       {
-        PluginLogger.Log(LoggingLevel.Information, "Connection status changed to: " + status.ToString());
+        PluginLogger.Log(LoggingLevel.INFO, "Connection status changed to: " + status.ToString());
         _connectionStatus = status;
         ConnectionStatusChanged?.Invoke(status);
       }

@@ -52,8 +52,8 @@ namespace MelveDex.Plugin.VivaCY
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "PurchaseAsync()");
-            _pluginLogger.Log(LoggingLevel.Info, $"PurchaseRequest: {purchaseRequest}");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"PurchaseRequest: {purchaseRequest}");
 
             try
             {
@@ -103,8 +103,8 @@ namespace MelveDex.Plugin.VivaCY
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in purchase: " + e.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.General, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + e.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
             finally
             {
@@ -116,8 +116,8 @@ namespace MelveDex.Plugin.VivaCY
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "RefundAsync()");
-            _pluginLogger.Log(LoggingLevel.Info, $"RefundRequest: {refundRequest}");
+            _pluginLogger.Log(LoggingLevel.TRACE, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"RefundRequest: {refundRequest}");
 
             try
             {
@@ -158,8 +158,8 @@ namespace MelveDex.Plugin.VivaCY
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in refund: " + e.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.General, "Could not complete the refund", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + e.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
             finally
             {
@@ -169,8 +169,8 @@ namespace MelveDex.Plugin.VivaCY
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "VoidAsync()");
-            _pluginLogger.Log(LoggingLevel.Info, $"VoidRequest: {voidRequest}");
+            _pluginLogger.Log(LoggingLevel.TRACE, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"VoidRequest: {voidRequest}");
 
             try
             {
@@ -212,8 +212,8 @@ namespace MelveDex.Plugin.VivaCY
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in void: " + e.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.General, "Could not void the transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + e.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
             finally
             {
@@ -228,7 +228,7 @@ namespace MelveDex.Plugin.VivaCY
         /// </summary>
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetLastTransactionAsync()");
 
             try
             {
@@ -237,22 +237,22 @@ namespace MelveDex.Plugin.VivaCY
                 var transactionType = _eam.LocalStore.LastTransactionType;
                 var merchantId = _eam.LocalStore.LastMerchantId;
 
-                _pluginLogger.Log(LoggingLevel.Info, "Sending the last transaction");
+                _pluginLogger.Log(LoggingLevel.INFO, "Sending the last transaction");
 
                 if (string.IsNullOrEmpty(transactionId))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Last transaction id is empty");
-                    throw new EFTException(EFTException.EFTErrorCode.FormatError, "Last transaction id is empty");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Last transaction id is empty");
+                    throw new EFTException(EFTException.EFTErrorCode.DataMissing, "Last transaction id is empty");
                 }
                 if (string.IsNullOrEmpty(transactionType))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Last transaction type is empty");
-                    throw new EFTException(EFTException.EFTErrorCode.FormatError, "Last transaction type is empty");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Last transaction type is empty");
+                    throw new EFTException(EFTException.EFTErrorCode.DataMissing, "Last transaction type is empty");
                 }
                 if (string.IsNullOrEmpty(merchantId))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Last merchant id is empty");
-                    throw new EFTException(EFTException.EFTErrorCode.FormatError, "Last merchant id is empty");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Last merchant id is empty");
+                    throw new EFTException(EFTException.EFTErrorCode.DataMissing, "Last merchant id is empty");
                 }
 
                 var sessionId = Helpers.GetRandomDigits(6).ToString();
@@ -305,8 +305,8 @@ namespace MelveDex.Plugin.VivaCY
                         }
                     // Any stored type other than "A" or "Z" is unsupported.
                     default:
-                        _pluginLogger.Log(LoggingLevel.Error, $"Unable to read last transaction type: {transactionType}");
-                        throw new EFTException(EFTException.EFTErrorCode.TransactionTypeNotSupported, "Unable to get last transaction type");
+                        _pluginLogger.Log(LoggingLevel.ERROR, $"Unable to read last transaction type: {transactionType}");
+                        throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Unable to get last transaction type");
                 }
             }
             catch (EngineException)
@@ -315,8 +315,8 @@ namespace MelveDex.Plugin.VivaCY
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastTransaction: " + e.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.General, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransaction: " + e.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
             finally
             {
@@ -330,7 +330,7 @@ namespace MelveDex.Plugin.VivaCY
         /// </summary>
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -343,8 +343,8 @@ namespace MelveDex.Plugin.VivaCY
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastRawTransactionData: " + e.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.General, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionData: " + e.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
@@ -354,29 +354,29 @@ namespace MelveDex.Plugin.VivaCY
         /// </summary>
         public Task<SessionResponse> StartSessionAsync(string transactionId)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "StartSessionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "StartSessionAsync()");
             try
             {
-                return Task.Run(() => SessionResponse.Accept);
+                return Task.Run(() => SessionResponse.Success);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in StartSessionAsync: " + e.ToString());
-                return Task.Run(() => SessionResponse.Reject);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in StartSessionAsync: " + e.ToString());
+                return Task.Run(() => SessionResponse.StartingSessionUnsuccessful);
             }
         }
 
         public Task<SessionResponse> FinishSessionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "FinishSessionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "FinishSessionAsync()");
             try
             {
-                return Task.Run(() => SessionResponse.Accept);
+                return Task.Run(() => SessionResponse.Success);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in StartSessionAsync: " + e.ToString());
-                return Task.Run(() => SessionResponse.Reject);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in StartSessionAsync: " + e.ToString());
+                return Task.Run(() => SessionResponse.StartingSessionUnsuccessful);
             }
         }
 
@@ -387,7 +387,7 @@ namespace MelveDex.Plugin.VivaCY
         private void PublishProgressUpdate(string message)
         {
             var logMessage = $"PublishProgressUpdate()";
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{logMessage}: Message={message}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{logMessage}: Message={message}");
             ProgressUpdate?.Invoke(message);
         }
 
@@ -399,7 +399,7 @@ namespace MelveDex.Plugin.VivaCY
         /// </summary>
         public async Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetXReportAsync()");
 
             try
             {
@@ -414,7 +414,7 @@ namespace MelveDex.Plugin.VivaCY
                 var confirmAmountResponse = await _eam.DAL.ReceiveValidMessageAsync();
                 // Raw terminal text is logged at Warning level, so it appears even when verbose
                 // logging is off.
-                _pluginLogger.Log(LoggingLevel.Warning, $"Raw response: {confirmAmountResponse}");
+                _pluginLogger.Log(LoggingLevel.WARNING, $"Raw response: {confirmAmountResponse}");
 
                 if (!ResponseHandler.ConfirmAmount(sessionId, decimal.Zero, confirmAmountResponse, _pluginLogger))
                 {
@@ -423,7 +423,7 @@ namespace MelveDex.Plugin.VivaCY
                 }
 
                 confirmAmountResponse = await _eam.DAL.ReceiveValidMessageAsync();
-                _pluginLogger.Log(LoggingLevel.Warning, $"Raw response: {confirmAmountResponse}");
+                _pluginLogger.Log(LoggingLevel.WARNING, $"Raw response: {confirmAmountResponse}");
 
 
                 PublishProgressUpdate("Processing response");
@@ -437,9 +437,9 @@ namespace MelveDex.Plugin.VivaCY
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in XReport" + e.ToString());
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in XReport" + e.ToString());
                 // The inner exception is not attached here, so only the log line keeps the cause.
-                throw new EFTException(EFTException.EFTErrorCode.General, "Could not complete X-report");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report");
             }
             finally
             {
@@ -452,7 +452,7 @@ namespace MelveDex.Plugin.VivaCY
         /// </summary>
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetZReportAsync()");
 
             try
             {
@@ -465,7 +465,7 @@ namespace MelveDex.Plugin.VivaCY
                 PublishProgressUpdate("Processing X report");
 
                 var confirmAmountResponse = await _eam.DAL.ReceiveValidMessageAsync();
-                _pluginLogger.Log(LoggingLevel.Warning, $"Raw response: {confirmAmountResponse}");
+                _pluginLogger.Log(LoggingLevel.WARNING, $"Raw response: {confirmAmountResponse}");
 
                 if (!ResponseHandler.ConfirmAmount(sessionId, decimal.Zero, confirmAmountResponse, _pluginLogger))
                 {
@@ -474,7 +474,7 @@ namespace MelveDex.Plugin.VivaCY
                 }
 
                 confirmAmountResponse = await _eam.DAL.ReceiveValidMessageAsync();
-                _pluginLogger.Log(LoggingLevel.Warning, $"Raw response: {confirmAmountResponse}");
+                _pluginLogger.Log(LoggingLevel.WARNING, $"Raw response: {confirmAmountResponse}");
 
 
                 PublishProgressUpdate("Processing response");
@@ -488,8 +488,8 @@ namespace MelveDex.Plugin.VivaCY
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in ZReport" + e.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.General, "Could not complete Z-report");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in ZReport" + e.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report");
             }
             finally
             {

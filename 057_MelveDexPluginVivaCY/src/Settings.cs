@@ -31,7 +31,7 @@ namespace MelveDex.Plugin.VivaCY
             // Read-only placeholder; DateTime.MinValue is the value stored.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.ReleaseDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = DateTime.MinValue,
                 Type = DataType.Date,
@@ -44,7 +44,7 @@ namespace MelveDex.Plugin.VivaCY
             // ----  Settings ----
 
             settingsService.AddSetting(new Setting(
-                key: SettingType.IpAddress,
+                key: SettingType.IPAddress,
                 description: "IP address of device",
                 value: "127.0.0.1",
                 type: DataType.String,
@@ -56,7 +56,7 @@ namespace MelveDex.Plugin.VivaCY
             // The terminal acts as the TCP server and this plugin connects to it as a client on
             // this port.
             settingsService.AddSetting(new Setting(
-                key: SettingType.Port,
+                key: SettingType.MainPort,
                 description: "Main port for communication",
                 value: 4000,
                 type: DataType.Int,
@@ -69,7 +69,7 @@ namespace MelveDex.Plugin.VivaCY
             // Read once, when DAL builds its TCP client, so a change takes effect only for a new
             // DAL.
             settingsService.AddSetting(new Setting(
-                key: SettingType.Timeout,
+                key: SettingType.TimeoutValue,
                 description: "Timeout in seconds",
                 value: 90,
                 type: DataType.Int,
@@ -81,7 +81,7 @@ namespace MelveDex.Plugin.VivaCY
             // Sent as the "R" field of every request, exactly as typed, so leading zeros such as
             // in "0001" are kept.
             settingsService.AddSetting(new Setting(
-                key: SettingType.EcrNo,
+                key: SettingType.POSId,
                 description: "The number of the ECR POS",
                 value: "0001",
                 type: DataType.String,
@@ -94,7 +94,7 @@ namespace MelveDex.Plugin.VivaCY
             // "H" field of every request.
             settingsService.AddSetting(new Setting()
             {
-                Key = SettingType.OperatorNo,
+                Key = SettingType.OperatorID,
                 Description = "Operator Number",
                 DefaultValue = 117963,
                 Type = DataType.Int,

@@ -32,11 +32,11 @@ namespace MelveDex.Plugin.RazorPay
             response.EnsureSuccessStatusCode();
 
             string responseContent = await response.Content.ReadAsStringAsync();
-            _pluginLogger.Log(LoggingLevel.Medium, "Response: " + responseContent);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Response: " + responseContent);
 
             // Every call waits SendTimeOut seconds after the response arrives, so each request
             // takes at least that long; a value of 0 skips the wait.
-            await Task.Delay(_settingsService.GetValueInt(SettingType.SendTimeOut) * 1000);
+            await Task.Delay(_settingsService.GetValueInt(SettingType.DelayValue) * 1000);
 
             return responseContent;
         }
@@ -47,10 +47,10 @@ namespace MelveDex.Plugin.RazorPay
             // to V1.
             if (requestType == "pay" || requestType == "status" || requestType == "cancel")
             {
-                return _settingsService.GetValueString(SettingType.ProdUrlV2) + requestType;
+                return _settingsService.GetValueString(SettingType.Endpoint) + requestType;
             }
 
-            return _settingsService.GetValueString(SettingType.ProdUrlV1) + requestType;
+            return _settingsService.GetValueString(SettingType.HttpEndpoint) + requestType;
         }
     }
 }

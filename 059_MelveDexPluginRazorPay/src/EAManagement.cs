@@ -40,44 +40,44 @@ namespace MelveDex.Plugin.RazorPay
         }
         public Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "InitAsync()");
-            _pluginLogger.Log(LoggingLevel.Info, "Plugin: MelveDex.Plugin.RazorPay");
+            _pluginLogger.Log(LoggingLevel.INFO, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "Plugin: MelveDex.Plugin.RazorPay");
 
             try
             {
                 // Init does no network check; it reports Connected unconditionally.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.High, "Error in init: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in init: " + e);
                 return Task.CompletedTask;
             }
         }
 
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
 
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
                 // Disconnected is raised again so the host sees that state even if the first raise
                 // threw.
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                _pluginLogger.Log(LoggingLevel.High, "Error in terminate: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in terminate: " + e);
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetEFT()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetEFT()");
             // Each call builds a new EFT, with its own receipt parser and event wiring, over the
             // shared Dal, settings and recovery vault.
             return new EFT(_dal, _settingsService, _recoveryVaultService, _pluginLogger);
@@ -85,38 +85,38 @@ namespace MelveDex.Plugin.RazorPay
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
 
             try
             {
                 // Status is always reported as Connected without contacting the service, so the
                 // Error branch is reached only if an event handler throws.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
-                return Task.Run(() => ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Warning, "GetConnectionStatusAsync() failed: " + e);
-                OnConnectionStatusChanged(ConnectionStatus.Error);
-                return Task.Run(() => ConnectionStatus.Error);
+                _pluginLogger.Log(LoggingLevel.WARNING, "GetConnectionStatusAsync() failed: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetSettings()");
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "SetLogService()");
+            _pluginLogger.Log(LoggingLevel.INFO, "SetLogService()");
             _pluginLogger.SetLogService(logService);
         }
 
@@ -128,7 +128,7 @@ namespace MelveDex.Plugin.RazorPay
         {
             if (status != _connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.Medium, "Connection status changed to: " + status.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Connection status changed to: " + status.ToString());
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

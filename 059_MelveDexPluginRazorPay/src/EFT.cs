@@ -67,7 +67,7 @@ namespace MelveDex.Plugin.RazorPay
         /// </summary>
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
             
             try
             {
@@ -86,14 +86,14 @@ namespace MelveDex.Plugin.RazorPay
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.High, "Purchase exception: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not complete the purchase", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Purchase exception: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
 
             try
             {
@@ -112,14 +112,14 @@ namespace MelveDex.Plugin.RazorPay
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.High, "Refund exception: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not complete the refund", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Refund exception: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
         }
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
 
             try
             {
@@ -138,8 +138,8 @@ namespace MelveDex.Plugin.RazorPay
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.High, "Void exception: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not void the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Void exception: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
             }
         }
 
@@ -149,7 +149,7 @@ namespace MelveDex.Plugin.RazorPay
         /// </summary>
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
 
             try
             {
@@ -167,8 +167,8 @@ namespace MelveDex.Plugin.RazorPay
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.High, "Get last transaction exception: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not get last transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Get last transaction exception: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
         }
 
@@ -178,7 +178,7 @@ namespace MelveDex.Plugin.RazorPay
         /// </summary>
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -196,8 +196,8 @@ namespace MelveDex.Plugin.RazorPay
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.High, "Get last raw transaction exception: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not get last raw transaction data", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Get last raw transaction exception: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
         }
         #endregion
@@ -209,7 +209,7 @@ namespace MelveDex.Plugin.RazorPay
         /// </summary>
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "ZReport Exception: ");
+            _pluginLogger.Log(LoggingLevel.INFO, "ZReport Exception: ");
 
             try
             {
@@ -225,8 +225,8 @@ namespace MelveDex.Plugin.RazorPay
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.High, "ZReport Exception: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not complete Z-report", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "ZReport Exception: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", ex);
             }
         }
         #endregion
@@ -237,7 +237,7 @@ namespace MelveDex.Plugin.RazorPay
         /// </summary>
         public async Task CancelAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Info, "CancelAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "CancelAsync()");
 
             try
             {
@@ -248,7 +248,7 @@ namespace MelveDex.Plugin.RazorPay
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.High, "Cancel exception: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Cancel exception: " + ex);
                 // Cancel does not return EftException
             }
         }
@@ -259,7 +259,7 @@ namespace MelveDex.Plugin.RazorPay
         /// </summary>
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "PublishProgressUpdate(): Message=" + message);
+            _pluginLogger.Log(LoggingLevel.INFO, "PublishProgressUpdate(): Message=" + message);
             ProgressUpdate?.Invoke(message);
         }
     }

@@ -52,7 +52,7 @@ internal class EFTService
         string razorStatusRequest = requestHandler.CreateStatusRequest(razorResponse.P2pRequestId);
         // The timeout setting is in seconds; the default of 180 gives a token that trips after
         // 180000 ms.
-        _cancellationTokenSource = new CancellationTokenSource(_settingsService.GetValueInt(SettingType.Timeout) * 1000);
+        _cancellationTokenSource = new CancellationTokenSource(_settingsService.GetValueInt(SettingType.TimeoutValue) * 1000);
         CancellationToken cancellationToken = _cancellationTokenSource.Token;
 
         // Poll status until timeout is reached or cancel command is received

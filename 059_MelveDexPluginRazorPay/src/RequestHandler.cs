@@ -25,16 +25,16 @@ namespace MelveDex.Plugin.RazorPay
                 {
                     Amount = purchaseRequest.AmountBreakdown.TotalAmount,
                     ExternalRefNumber = purchaseRequest.TransactionId,
-                    AppKey = _settingsService.GetValueString(SettingType.AppKey),
-                    Username = _settingsService.GetValueString(SettingType.Username),
-                    Mode = _settingsService.GetValueString(SettingType.Mode),
+                    AppKey = _settingsService.GetValueString(SettingType.ApiKey),
+                    Username = _settingsService.GetValueString(SettingType.UserName),
+                    Mode = _settingsService.GetValueString(SettingType.PaymentMode),
                     PushTo = new PushTo
                     {
-                        DeviceId = _settingsService.GetValueString(SettingType.DeviceId) + "|ezetap_android"
+                        DeviceId = _settingsService.GetValueString(SettingType.TerminalID) + "|ezetap_android"
                     }
                 });
 
-            _pluginLogger.Log(LoggingLevel.Low, "StartPayRequest: " + MaskSecrets(razorPayRequest));
+            _pluginLogger.Log(LoggingLevel.TRACE, "StartPayRequest: " + MaskSecrets(razorPayRequest));
 
             return razorPayRequest;
         }
@@ -45,12 +45,12 @@ namespace MelveDex.Plugin.RazorPay
                 new RazorRefundRequest
                 {
                     Amount = refundRequest.AmountBreakdown.TotalAmount,
-                    AppKey = _settingsService.GetValueString(SettingType.AppKey),
-                    Username = _settingsService.GetValueString(SettingType.Username),
+                    AppKey = _settingsService.GetValueString(SettingType.ApiKey),
+                    Username = _settingsService.GetValueString(SettingType.UserName),
                     OriginalTransactionId = refundRequest.OriginalIds.EFTTransactionId
                 });
 
-            _pluginLogger.Log(LoggingLevel.Low, "RefundRequest: " + MaskSecrets(razorPayRequest));
+            _pluginLogger.Log(LoggingLevel.TRACE, "RefundRequest: " + MaskSecrets(razorPayRequest));
 
             return razorPayRequest;
         }
@@ -60,12 +60,12 @@ namespace MelveDex.Plugin.RazorPay
             string razorPayRequest = JsonConvert.SerializeObject(
                 new RazorVoidRequest
                 {
-                    AppKey = _settingsService.GetValueString(SettingType.AppKey),
-                    Username = _settingsService.GetValueString(SettingType.Username),
+                    AppKey = _settingsService.GetValueString(SettingType.ApiKey),
+                    Username = _settingsService.GetValueString(SettingType.UserName),
                     TxnId = voidRequest.OriginalIds.EFTTransactionId
                 });
 
-            _pluginLogger.Log(LoggingLevel.Low, "VoidRequest: " + MaskSecrets(razorPayRequest));
+            _pluginLogger.Log(LoggingLevel.TRACE, "VoidRequest: " + MaskSecrets(razorPayRequest));
 
             return razorPayRequest;
         }
@@ -75,12 +75,12 @@ namespace MelveDex.Plugin.RazorPay
             string razorPayRequest = JsonConvert.SerializeObject(
                 new RazorStatusRequest
                 {
-                    AppKey = _settingsService.GetValueString(SettingType.AppKey),
-                    Username = _settingsService.GetValueString(SettingType.Username),
+                    AppKey = _settingsService.GetValueString(SettingType.ApiKey),
+                    Username = _settingsService.GetValueString(SettingType.UserName),
                     OrigP2pRequestId = currentTransactionId
                 });
 
-            _pluginLogger.Log(LoggingLevel.Low, "StatusRequest: " + MaskSecrets(razorPayRequest));
+            _pluginLogger.Log(LoggingLevel.TRACE, "StatusRequest: " + MaskSecrets(razorPayRequest));
 
             return razorPayRequest;
         }
@@ -90,16 +90,16 @@ namespace MelveDex.Plugin.RazorPay
             string razorPayRequest = JsonConvert.SerializeObject(
                 new RazorCancelRequest
                 {
-                    AppKey = _settingsService.GetValueString(SettingType.AppKey),
-                    Username = _settingsService.GetValueString(SettingType.Username),
+                    AppKey = _settingsService.GetValueString(SettingType.ApiKey),
+                    Username = _settingsService.GetValueString(SettingType.UserName),
                     OrigP2pRequestId = currentTransactionId,
                     PushTo =  new PushTo
                     {
-                        DeviceId = _settingsService.GetValueString(SettingType.DeviceId) + "|ezetap_android"
+                        DeviceId = _settingsService.GetValueString(SettingType.TerminalID) + "|ezetap_android"
                     }
                 });
 
-            _pluginLogger.Log(LoggingLevel.Low, "CancelRequest: " + MaskSecrets(razorPayRequest));
+            _pluginLogger.Log(LoggingLevel.TRACE, "CancelRequest: " + MaskSecrets(razorPayRequest));
 
             return razorPayRequest;
         }
@@ -109,12 +109,12 @@ namespace MelveDex.Plugin.RazorPay
             string razorPayRequest = JsonConvert.SerializeObject(
                 new RazorGetLastTransRequest
                 {
-                    AppKey = _settingsService.GetValueString(SettingType.AppKey),
-                    Username = _settingsService.GetValueString(SettingType.Username),
+                    AppKey = _settingsService.GetValueString(SettingType.ApiKey),
+                    Username = _settingsService.GetValueString(SettingType.UserName),
                     ExternalRefNumber = transactionId
                 });
 
-            _pluginLogger.Log(LoggingLevel.Low, "GetLastTrans: " + MaskSecrets(razorPayRequest));
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetLastTrans: " + MaskSecrets(razorPayRequest));
 
             return razorPayRequest;
         }
@@ -124,8 +124,8 @@ namespace MelveDex.Plugin.RazorPay
             string razorPayRequest = JsonConvert.SerializeObject(
                 new RazorGetReceiptRequest
                 {
-                    AppKey = _settingsService.GetValueString(SettingType.AppKey),
-                    Username = _settingsService.GetValueString(SettingType.Username),
+                    AppKey = _settingsService.GetValueString(SettingType.ApiKey),
+                    Username = _settingsService.GetValueString(SettingType.UserName),
                     Data = new ReceiptData
                     {
                         Type = "norneno_receipt_api",
@@ -137,7 +137,7 @@ namespace MelveDex.Plugin.RazorPay
                     }
                 });
 
-            _pluginLogger.Log(LoggingLevel.Low, "GetReceipt: " + MaskSecrets(razorPayRequest));
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetReceipt: " + MaskSecrets(razorPayRequest));
 
             return razorPayRequest;
         }
@@ -147,21 +147,21 @@ namespace MelveDex.Plugin.RazorPay
             string razorPayRequest = JsonConvert.SerializeObject(
                 new RazorReportRequest
                 {
-                    AppKey = _settingsService.GetValueString(SettingType.AppKey),
-                    Username = _settingsService.GetValueString(SettingType.Username),
+                    AppKey = _settingsService.GetValueString(SettingType.ApiKey),
+                    Username = _settingsService.GetValueString(SettingType.UserName),
                     Data = new ReportData
                     {
                         Type = "norneno_shiftSummary",
                         Payload = new ReportPayload
                         {
-                            Username = _settingsService.GetValueString(SettingType.Username),
+                            Username = _settingsService.GetValueString(SettingType.UserName),
                             StartDate = DateTime.Now.ToString("yyyy-MM-dd"),
                             EndDate = DateTime.Now.ToString("yyyy-MM-dd")
                         }
                     }
                 });
 
-            _pluginLogger.Log(LoggingLevel.Low, "GetReportRequest: " + MaskSecrets(razorPayRequest));
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetReportRequest: " + MaskSecrets(razorPayRequest));
             return razorPayRequest;
         }
 
@@ -171,7 +171,7 @@ namespace MelveDex.Plugin.RazorPay
         /// </summary>
         private string MaskSecrets(string request)
         {
-            string appKey = _settingsService.GetValueString(SettingType.AppKey);
+            string appKey = _settingsService.GetValueString(SettingType.ApiKey);
             return string.IsNullOrEmpty(appKey) || request == null ? request : request.Replace(appKey, "***");
         }
 

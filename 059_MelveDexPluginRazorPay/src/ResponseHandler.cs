@@ -42,7 +42,7 @@ internal class ResponseHandler : IResponseHandler
 
         // The response is read before this line without a null check, so the conditional access on
         // Status below gives no protection against a null response.
-        transactionResponse.ResultCode = response.Success ? ResultCode.Success : ResultCode.Failed;
+        transactionResponse.ResultCode = response.Success ? ResultCode.Success : ResultCode.Error;
         transactionResponse.AuthorizationStatus = GetAuthStatus(response?.Status);
         transactionResponse.TenderType = GetTenderType(response.PaymentCardType, response.PaymentMode);
 
@@ -70,8 +70,8 @@ internal class ResponseHandler : IResponseHandler
 
         // The mandatory-print check reads the response built so far, so the status, amounts and
         // tender must be set before the receipts are parsed.
-        transactionResponse.CustomerReceipt = _receiptParsingService.ParseReceipt(customerReceiptResponse, ReceiptType.Customer, ReceiptService.CheckIfMandatoryToPrintCustomerReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptWidth));
-        transactionResponse.MerchantReceipt = _receiptParsingService.ParseReceipt(merchantReceiptResponse, ReceiptType.Merchant, ReceiptService.CheckIfMandatoryToPrintMerchantReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptWidth));
+        transactionResponse.CustomerReceipt = _receiptParsingService.ParseReceipt(customerReceiptResponse, ReceiptType.Customer, ReceiptService.CheckIfMandatoryToPrintCustomerReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptLineWidth));
+        transactionResponse.MerchantReceipt = _receiptParsingService.ParseReceipt(merchantReceiptResponse, ReceiptType.Merchant, ReceiptService.CheckIfMandatoryToPrintMerchantReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptLineWidth));
 
         return transactionResponse;
     }
@@ -80,7 +80,7 @@ internal class ResponseHandler : IResponseHandler
     {
         var transactionResponse = new TransactionResponse(refundRequest);
 
-        transactionResponse.ResultCode = response.Success ? ResultCode.Success : ResultCode.Failed;
+        transactionResponse.ResultCode = response.Success ? ResultCode.Success : ResultCode.Error;
         transactionResponse.AuthorizationStatus = GetAuthStatus(response.Status);
 
         transactionResponse.AmountBreakdown.CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(response.CurrencyCode);
@@ -99,8 +99,8 @@ internal class ResponseHandler : IResponseHandler
 
         transactionResponse.EftMessage = response.Status;
 
-        transactionResponse.CustomerReceipt = _receiptParsingService.ParseReceipt(customerReceiptResponse, ReceiptType.Customer, ReceiptService.CheckIfMandatoryToPrintCustomerReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptWidth));
-        transactionResponse.MerchantReceipt = _receiptParsingService.ParseReceipt(merchantReceiptResponse, ReceiptType.Merchant, ReceiptService.CheckIfMandatoryToPrintMerchantReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptWidth));
+        transactionResponse.CustomerReceipt = _receiptParsingService.ParseReceipt(customerReceiptResponse, ReceiptType.Customer, ReceiptService.CheckIfMandatoryToPrintCustomerReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptLineWidth));
+        transactionResponse.MerchantReceipt = _receiptParsingService.ParseReceipt(merchantReceiptResponse, ReceiptType.Merchant, ReceiptService.CheckIfMandatoryToPrintMerchantReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptLineWidth));
 
         return transactionResponse;
     }
@@ -109,7 +109,7 @@ internal class ResponseHandler : IResponseHandler
     {
         var transactionResponse = new TransactionResponse(voidRequest);
 
-        transactionResponse.ResultCode = response.Success ? ResultCode.Success : ResultCode.Failed;
+        transactionResponse.ResultCode = response.Success ? ResultCode.Success : ResultCode.Error;
         transactionResponse.AuthorizationStatus = GetAuthStatus(response.Status);
 
         transactionResponse.AmountBreakdown.CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(response.CurrencyCode);
@@ -126,8 +126,8 @@ internal class ResponseHandler : IResponseHandler
 
         transactionResponse.EftMessage = response.Status;
 
-        transactionResponse.CustomerReceipt = _receiptParsingService.ParseReceipt(customerReceiptResponse, ReceiptType.Customer, ReceiptService.CheckIfMandatoryToPrintCustomerReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptWidth));
-        transactionResponse.MerchantReceipt = _receiptParsingService.ParseReceipt(merchantReceiptResponse, ReceiptType.Merchant, ReceiptService.CheckIfMandatoryToPrintMerchantReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptWidth));
+        transactionResponse.CustomerReceipt = _receiptParsingService.ParseReceipt(customerReceiptResponse, ReceiptType.Customer, ReceiptService.CheckIfMandatoryToPrintCustomerReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptLineWidth));
+        transactionResponse.MerchantReceipt = _receiptParsingService.ParseReceipt(merchantReceiptResponse, ReceiptType.Merchant, ReceiptService.CheckIfMandatoryToPrintMerchantReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptLineWidth));
 
         return transactionResponse;
     }
@@ -138,7 +138,7 @@ internal class ResponseHandler : IResponseHandler
         // type string kept in the recovery vault.
         var transactionResponse = new TransactionResponse();
 
-        transactionResponse.ResultCode = response.Success ? ResultCode.Success : ResultCode.Failed;
+        transactionResponse.ResultCode = response.Success ? ResultCode.Success : ResultCode.Error;
         transactionResponse.AuthorizationStatus = GetAuthStatus(response.Status);
         transactionResponse.TransactionType = GetTransactionType(recoveryTransactionData.TransactionType);
 
@@ -154,8 +154,8 @@ internal class ResponseHandler : IResponseHandler
         transactionResponse.CardDetails.CardNumber = response.FormattedPan;
         transactionResponse.CardDetails.CardIssuer = GetCardIssuer(response.PaymentCardBrand, response.PaymentMode);
 
-        transactionResponse.CustomerReceipt = _receiptParsingService.ParseReceipt(customerReceiptResponse, ReceiptType.Customer, ReceiptService.CheckIfMandatoryToPrintCustomerReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptWidth));
-        transactionResponse.MerchantReceipt = _receiptParsingService.ParseReceipt(merchantReceiptResponse, ReceiptType.Merchant, ReceiptService.CheckIfMandatoryToPrintMerchantReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptWidth));
+        transactionResponse.CustomerReceipt = _receiptParsingService.ParseReceipt(customerReceiptResponse, ReceiptType.Customer, ReceiptService.CheckIfMandatoryToPrintCustomerReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptLineWidth));
+        transactionResponse.MerchantReceipt = _receiptParsingService.ParseReceipt(merchantReceiptResponse, ReceiptType.Merchant, ReceiptService.CheckIfMandatoryToPrintMerchantReceipt(transactionResponse), _settingsService.GetValueInt(SettingType.ReceiptLineWidth));
 
         return transactionResponse;
     }
@@ -166,7 +166,7 @@ internal class ResponseHandler : IResponseHandler
         // carried back.
         return new ReportResponse
         {
-            Receipt = _receiptParsingService.ParseReportReceipt(response, ReceiptType.Report, _settingsService.GetValueInt(SettingType.ReceiptWidth))
+            Receipt = _receiptParsingService.ParseReportReceipt(response, ReceiptType.ZReport, _settingsService.GetValueInt(SettingType.ReceiptLineWidth))
         };
     }
 
@@ -200,7 +200,7 @@ internal class ResponseHandler : IResponseHandler
             case "DEBIT":
                 return TenderType.Debit;
             default:
-                return TenderType.NotSpecified;
+                return TenderType.Unknown;
         }
     }
 
@@ -230,7 +230,7 @@ internal class ResponseHandler : IResponseHandler
             case "VOID":
                 return TransactionType.Void;
             default:
-                return TransactionType.NotSpecified;
+                return TransactionType.Unknown;
         }
     }
 }

@@ -11,7 +11,7 @@ internal static class Settings
     {
         settingsService.AddSetting(new Setting
         {
-            Key = SettingType.PluginDescription,
+            Key = SettingType.Description,
             Description = "Plugin Description",
             Value = "Razorpay is a cloud based plugin that uses a webservice API to communicate with the terminal",
             Type = DataType.String,
@@ -23,7 +23,7 @@ internal static class Settings
 
         settingsService.AddSetting(new Setting
         {
-            Key = SettingType.PluginReleaseDate,
+            Key = SettingType.Released,
             Description = "Release date",
             Value = DateTime.MinValue,
             Type = DataType.Date,
@@ -33,21 +33,21 @@ internal static class Settings
             IsReadOnly = true
         });
 
-        settingsService.AddSetting(new Setting(SettingType.TID, "Terminal ID", "Insert Terminal ID here", DataType.String, SettingsService.ValidateString));
-        settingsService.AddSetting(new Setting(SettingType.Username, "UserName", "Insert Username here", DataType.String, SettingsService.ValidateString));
+        settingsService.AddSetting(new Setting(SettingType.TerminalID, "Terminal ID", "Insert Terminal ID here", DataType.String, SettingsService.ValidateString));
+        settingsService.AddSetting(new Setting(SettingType.UserName, "UserName", "Insert Username here", DataType.String, SettingsService.ValidateString));
 
         // Pay, status and cancel use the version 3.0 push-to-pay base path; the other calls use
         // the separate version 2.0 base below.
-        settingsService.AddSetting(new Setting(SettingType.RazorApiEndpointBase, "API Endpoint (Pay, Status, Cancel)", "https://demo.ezetap.com/api/3.0/p2padapter/", DataType.String, SettingsService.ValidatePath));
-        settingsService.AddSetting(new Setting(SettingType.RazorApiEndpointAlt, "API Endpoint (Refund, Void, GetLastTrans, GetReceipt)", "https://demo.ezetap.com/api/2.0/", DataType.String, SettingsService.ValidatePath));
+        settingsService.AddSetting(new Setting(SettingType.Endpoint, "API Endpoint (Pay, Status, Cancel)", "https://demo.ezetap.com/api/3.0/p2padapter/", DataType.String, SettingsService.ValidatePath));
+        settingsService.AddSetting(new Setting(SettingType.HttpEndpoint, "API Endpoint (Refund, Void, GetLastTrans, GetReceipt)", "https://demo.ezetap.com/api/2.0/", DataType.String, SettingsService.ValidatePath));
         // The extra flags mark the API key as sensitive, unlike the other settings.
-        settingsService.AddSetting(new Setting(SettingType.APIKey, "API Key", "Insert API Key here", DataType.String, SettingsService.ValidateString, false, true, false));
+        settingsService.AddSetting(new Setting(SettingType.ApiKey, "API Key", "Insert API Key here", DataType.String, SettingsService.ValidateString, false, true, false));
 
         settingsService.AddSetting(new Setting(SettingType.PaymentMode, "Payment Mode (CASH, CARD, UPI, BHARATQR, ALL)", "ALL", DataType.String, SettingsService.ValidateString));
         // Polling cancels once this many seconds have passed; the default is 180.
-        settingsService.AddSetting(new Setting(SettingType.Timeout, "Timeout value in seconds until transaction is cancelled", 180, DataType.Int, SettingsService.ValidateTimeout));
-        settingsService.AddSetting(new Setting(SettingType.TimeBetweenStatusCalls, "Delay value in seconds between polling status", 1, DataType.Int, SettingsService.ValidateTimeout));
-        settingsService.AddSetting(new Setting(SettingType.ReceiptWidth, "Width of receipts", 40, DataType.Int, SettingsService.ValidateInt));
+        settingsService.AddSetting(new Setting(SettingType.TimeoutValue, "Timeout value in seconds until transaction is cancelled", 180, DataType.Int, SettingsService.ValidateTimeout));
+        settingsService.AddSetting(new Setting(SettingType.DelayValue, "Delay value in seconds between polling status", 1, DataType.Int, SettingsService.ValidateTimeout));
+        settingsService.AddSetting(new Setting(SettingType.ReceiptLineWidth, "Width of receipts", 40, DataType.Int, SettingsService.ValidateInt));
 
         return settingsService;
     }

@@ -27,7 +27,7 @@ namespace MelveDex.Plugin.MELVITO
         {
             // The setting is in seconds and Task.Delay takes milliseconds, so 30 becomes 30000. A
             // zero setting makes every call in ExecuteAsync time out at once.
-            Timeout = dalSettingsService.GetValueInt(SettingType.ConnectionTimeout) * 1000;
+            Timeout = dalSettingsService.GetValueInt(SettingType.TimeoutValue) * 1000;
             PluginLogger = pluginLogger;
             SettingsService = dalSettingsService;
             BaseURL = SettingsService.GetValueString(SettingType.HostAddress);
@@ -48,8 +48,8 @@ namespace MelveDex.Plugin.MELVITO
             var completedTask = await Task.WhenAny(httpTask, timeoutTask);
             if (completedTask == timeoutTask)
             {
-                PluginLogger.Log(LoggingLevel.Error, "Timeout on MelveDex side");
-                throw new EAException(EAException.EAErrorCode.TimeoutError, "Connection timed out");
+                PluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
 
             // The task has already finished by this point. Awaiting it returns its result or
@@ -69,20 +69,20 @@ namespace MelveDex.Plugin.MELVITO
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                PluginLogger.Log(LoggingLevel.Info, "Response from StartTransaction: " + response.Content);
+                PluginLogger.Log(LoggingLevel.INFO, "Response from StartTransaction: " + response.Content);
                 var newResponse = JsonConvert.DeserializeObject<TransactionDetails>(response.Content);
                 return newResponse;
             }
 
-            PluginLogger.Log(LoggingLevel.Error, "Could not StartTransaction, response: " + response.Content);
+            PluginLogger.Log(LoggingLevel.ERROR, "Could not StartTransaction, response: " + response.Content);
 
             // A non-OK reply is still expected to carry a TransactionDetails body. That body is
             // what supplies the success flag and the host code and text used in the error.
             var errorResponse = JsonConvert.DeserializeObject<TransactionDetails>(response.Content);
             if (errorResponse == null)
             {
-                PluginLogger.Log(LoggingLevel.Error, "Response: " + response.StatusCode.ToString() + ": " + response.Content);
-                throw new EAException(EAException.EAErrorCode.SystemError, response.StatusCode.ToString() + ": Unable to parse error response, see log for more information");
+                PluginLogger.Log(LoggingLevel.ERROR, "Response: " + response.StatusCode.ToString() + ": " + response.Content);
+                throw new EAException(EAException.EAErrorCode.Unknown, response.StatusCode.ToString() + ": Unable to parse error response, see log for more information");
             }
 
             // HandleError returns the exception rather than throwing it, so the throw happens
@@ -98,8 +98,8 @@ namespace MelveDex.Plugin.MELVITO
         {
             // Dereferences error.Response, so a parsed body with no Response object will raise a
             // null reference here.
-            PluginLogger.Log(LoggingLevel.Error, "success: " + error.Response.success.ToString() + "\n host_response_code: " + error.Response.host_response_code + "\n host_response_text: " + error.Response.host_response_text);
-            return new EFTException(EFTException.EFTErrorCode.SystemError, "success: " + error.Response.success.ToString() + "\n host_response_code: " + error.Response.host_response_code + "\n host_response_text: " + error.Response.host_response_text);
+            PluginLogger.Log(LoggingLevel.ERROR, "success: " + error.Response.success.ToString() + "\n host_response_code: " + error.Response.host_response_code + "\n host_response_text: " + error.Response.host_response_text);
+            return new EFTException(EFTException.EFTErrorCode.Unknown, "success: " + error.Response.success.ToString() + "\n host_response_code: " + error.Response.host_response_code + "\n host_response_text: " + error.Response.host_response_text);
         }
 
         /// <summary>
@@ -109,30 +109,30 @@ namespace MelveDex.Plugin.MELVITO
         {
             // These are the four settings the requests depend on. The first three go into every
             // request header and the host address is the URL base.
-            string posName = SettingsService.GetValueString(SettingType.PosName);
-            string posVersion = SettingsService.GetValueString(SettingType.PosVersion);
+            string posName = SettingsService.GetValueString(SettingType.Company);
+            string posVersion = SettingsService.GetValueString(SettingType.Version);
             string contentType = SettingsService.GetValueString(SettingType.ContentType);
             string endPoint = SettingsService.GetValueString(SettingType.HostAddress);
 
             if (string.IsNullOrEmpty(posName))
             {
-                PluginLogger.Log(LoggingLevel.Error, "POS Name is empty");
-                throw new EAException(EAException.EAErrorCode.SettingsInvalid, "POS Name is empty, please check your settings");
+                PluginLogger.Log(LoggingLevel.ERROR, "POS Name is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "POS Name is empty, please check your settings");
             }
             if (string.IsNullOrEmpty(posVersion))
             {
-                PluginLogger.Log(LoggingLevel.Error, "POS Version is empty");
-                throw new EAException(EAException.EAErrorCode.SettingsInvalid, "POS Version is empty, please check your settings");
+                PluginLogger.Log(LoggingLevel.ERROR, "POS Version is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "POS Version is empty, please check your settings");
             }
             if (string.IsNullOrEmpty(contentType))
             {
-                PluginLogger.Log(LoggingLevel.Error, "Content Type is empty");
-                throw new EAException(EAException.EAErrorCode.SettingsInvalid, "Content Type is empty, please check your settings");
+                PluginLogger.Log(LoggingLevel.ERROR, "Content Type is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Content Type is empty, please check your settings");
             }
             if (string.IsNullOrEmpty(endPoint))
             {
-                PluginLogger.Log(LoggingLevel.Error, "End Point is empty");
-                throw new EAException(EAException.EAErrorCode.SettingsInvalid, "End Point is empty, please check your settings");
+                PluginLogger.Log(LoggingLevel.ERROR, "End Point is empty");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "End Point is empty, please check your settings");
             }
         }
     }

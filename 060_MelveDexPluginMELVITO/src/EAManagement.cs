@@ -67,18 +67,18 @@ namespace MelveDex.Plugin.MELVITO
         /// </summary>
         public Task InitAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "InitAsync()");
-            PluginLogger.Log(LoggingLevel.Debug, "Plugin: MelveDex.Plugin.MELVITO");
+            PluginLogger.Log(LoggingLevel.DEBUG, "InitAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "Plugin: MelveDex.Plugin.MELVITO");
 
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
 
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Critical, "Something failed in Init: " + e.ToString());
+                PluginLogger.Log(LoggingLevel.FATAL, "Something failed in Init: " + e.ToString());
                 return Task.CompletedTask;
             }
         }
@@ -88,17 +88,17 @@ namespace MelveDex.Plugin.MELVITO
         /// </summary>
         public Task TerminateAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "TerminateAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "TerminateAsync()");
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Initialized);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
 
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                OnConnectionStatusChanged(ConnectionStatus.Initialized);
-                PluginLogger.Log(LoggingLevel.Critical, "Something failed in Terminate: " + e.ToString());
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                PluginLogger.Log(LoggingLevel.FATAL, "Something failed in Terminate: " + e.ToString());
                 return Task.CompletedTask;
             }
         }
@@ -109,7 +109,7 @@ namespace MelveDex.Plugin.MELVITO
         /// <returns></returns>
         public IEFT GetEFT()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetEFT()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetEFT()");
             // Passes the field, not the property, so it is null unless PluginLogger was read
             // earlier. The Log call just above does read it.
             return new EFT(this, _pluginLogger);
@@ -120,22 +120,22 @@ namespace MelveDex.Plugin.MELVITO
         /// </summary>
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetConnectionStatusAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetConnectionStatusAsync()");
             try
             {
                 // Always reports Connected without contacting the terminal. Ping is what actually
                 // checks the terminal.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
 
-                return Task.Run(() => ConnectionStatus.Connected);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Critical, "GetConnectionStatusAsync() failed: " + e.ToString());
+                PluginLogger.Log(LoggingLevel.FATAL, "GetConnectionStatusAsync() failed: " + e.ToString());
 
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
 
-                return Task.Run(() => ConnectionStatus.Disconnected);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
@@ -145,7 +145,7 @@ namespace MelveDex.Plugin.MELVITO
         /// <returns></returns>
         public async Task<System.Collections.Generic.List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetPluginFeaturesAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetPluginFeaturesAsync()");
 
             return await InterfaceService.GetTypesAsync(this);
         }
@@ -156,7 +156,7 @@ namespace MelveDex.Plugin.MELVITO
         /// <returns></returns>
         public async Task<System.Collections.Generic.Dictionary<EAMProperties, string>> GetPropertiesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetPropertiesAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetPropertiesAsync()");
 
             // Decide what properties you want returned to the host application
             return await Task.Run(() =>
@@ -171,7 +171,7 @@ namespace MelveDex.Plugin.MELVITO
         /// </summary>
         public ISettingsService GetSettingsService()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetSettings()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetSettings()");
             return SettingsService;
         }
 
@@ -181,7 +181,7 @@ namespace MelveDex.Plugin.MELVITO
         /// <param name="logService"></param>
         public void SetLogService(ILogService logService)
         {
-            PluginLogger.Log(LoggingLevel.Debug, "SetLogService()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "SetLogService()");
             PluginLogger.SetLogService(logService);
         }
 
@@ -191,7 +191,7 @@ namespace MelveDex.Plugin.MELVITO
             // raises nothing.
             if (status != _connectionStatus)
             {
-                PluginLogger.Log(LoggingLevel.Warning, "Connection status changed to: " + status.ToString());
+                PluginLogger.Log(LoggingLevel.WARNING, "Connection status changed to: " + status.ToString());
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }
@@ -202,7 +202,7 @@ namespace MelveDex.Plugin.MELVITO
         /// </summary>
         internal async Task Ping()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "Ping()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "Ping()");
 
             try
             {
@@ -219,18 +219,18 @@ namespace MelveDex.Plugin.MELVITO
                 // Connection Error
                 if (pingResult == null)
                 {
-                    throw new Domain.EFT.EFTException(Domain.EFT.EFTException.EFTErrorCode.SystemError, "Could not get Ping result");
+                    throw new Domain.EFT.EFTException(Domain.EFT.EFTException.EFTErrorCode.Unknown, "Could not get Ping result");
                 }
                 
                 // Terminal is not paired to LSPAgent
                 if (pingResult == "0")
                 {
-                    throw new EAException(EAException.EAErrorCode.NotPaired, "Terminal pairing is required");
+                    throw new EAException(EAException.EAErrorCode.DevicePairingNeeded, "Terminal pairing is required");
                 }
                 // Terminal is busy due to payment flow or background flow
                 else if (pingResult == "2")
                 {
-                    throw new EAException(EAException.EAErrorCode.InProgress, "Terminal is busy");
+                    throw new EAException(EAException.EAErrorCode.DeviceIsBusy, "Terminal is busy");
                 }
             }
             catch (EngineException)
@@ -241,8 +241,8 @@ namespace MelveDex.Plugin.MELVITO
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Critical, "Error in Ping: " + e.ToString());
-                throw new Domain.EFT.EFTException(Domain.EFT.EFTException.EFTErrorCode.SystemError, "Could not get Ping result", e);
+                PluginLogger.Log(LoggingLevel.FATAL, "Error in Ping: " + e.ToString());
+                throw new Domain.EFT.EFTException(Domain.EFT.EFTException.EFTErrorCode.Unknown, "Could not get Ping result", e);
             }
         }
     }

@@ -63,8 +63,8 @@ namespace MelveDex.Plugin.MELVITO
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Method, nameof(PurchaseAsync) + "()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "PurchaseRequest: " + purchaseRequest);
+            _pluginLogger.Log(LoggingLevel.DEBUG, nameof(PurchaseAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PurchaseRequest: " + purchaseRequest);
 
             Responses.TransactionDetails transactionDetails;
 
@@ -122,15 +122,15 @@ namespace MelveDex.Plugin.MELVITO
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in purchase: " + exception);
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotCompleteTransaction, "Could not complete the purchase", exception);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + exception);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", exception);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Method, nameof(RefundAsync) + "()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "RefundRequest: " + refundRequest);
+            _pluginLogger.Log(LoggingLevel.DEBUG, nameof(RefundAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "RefundRequest: " + refundRequest);
 
             Responses.TransactionDetails transactionDetails;
 
@@ -162,14 +162,14 @@ namespace MelveDex.Plugin.MELVITO
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in purchase: " + exception);
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotCompleteTransaction, "Could not complete the purchase", exception);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + exception);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", exception);
             }
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Method, nameof(GetLastTransactionAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, nameof(GetLastTransactionAsync) + "()");
 
             Responses.TransactionDetails transactionDetails;
 
@@ -177,19 +177,19 @@ namespace MelveDex.Plugin.MELVITO
             {
                 // The stored id comes from the key value store and defaults to an empty string
                 // when absent. An empty value stops the lookup before any network call.
-                var transactionId = _eam.KeyValueStoreService.GetString(SettingType.Get_LastTransactionId.ToString(), "");
-                var transactionService = _eam.KeyValueStoreService.GetString(SettingType.Get_LastTransactionId.ToString(), "");
+                var transactionId = _eam.KeyValueStoreService.GetString(SettingType.SaleId.ToString(), "");
+                var transactionService = _eam.KeyValueStoreService.GetString(SettingType.SaleId.ToString(), "");
                 
                 if (string.IsNullOrEmpty(transactionId))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Unable to read Transaction Id: " + transactionId);
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidData, "Unable to get transaction Id");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unable to read Transaction Id: " + transactionId);
+                    throw new EFTException(EFTException.EFTErrorCode.DataMissing, "Unable to get transaction Id");
                 }
 
                 if (string.IsNullOrEmpty(transactionService))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Unable to read Transaction service name: " + transactionService);
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidData, "Unable to get service name");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unable to read Transaction service name: " + transactionService);
+                    throw new EFTException(EFTException.EFTErrorCode.DataMissing, "Unable to get service name");
                 }
 
                 // The id checks come before the settings check and the ping, so a missing id fails
@@ -222,8 +222,8 @@ namespace MelveDex.Plugin.MELVITO
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastTransaction: " + exception);
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotCompleteTransaction, "Could not get last transaction", exception);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransaction: " + exception);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", exception);
             }
         }
 
@@ -233,24 +233,24 @@ namespace MelveDex.Plugin.MELVITO
         /// </summary>
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Method, nameof(GetLastRawTransactionDataAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, nameof(GetLastRawTransactionDataAsync) + "()");
             Responses.TransactionDetails transactionDetails;
 
             try
             {
-                var transactionId = _eam.KeyValueStoreService.GetString(SettingType.Get_LastTransactionId.ToString(), "");
-                var transactionService = _eam.KeyValueStoreService.GetString(SettingType.Get_LastTransactionId.ToString(), "");
+                var transactionId = _eam.KeyValueStoreService.GetString(SettingType.SaleId.ToString(), "");
+                var transactionService = _eam.KeyValueStoreService.GetString(SettingType.SaleId.ToString(), "");
 
                 if (string.IsNullOrEmpty(transactionId))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Unable to read Transaction Id: " + transactionId);
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidData, "Unable to get transaction Id");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unable to read Transaction Id: " + transactionId);
+                    throw new EFTException(EFTException.EFTErrorCode.DataMissing, "Unable to get transaction Id");
                 }
 
                 if (string.IsNullOrEmpty(transactionService))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Unable to read Transaction service name: " + transactionService);
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidData, "Unable to get service name");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unable to read Transaction service name: " + transactionService);
+                    throw new EFTException(EFTException.EFTErrorCode.DataMissing, "Unable to get service name");
                 }
 
                 _eam.Dal.CheckSettings();
@@ -276,8 +276,8 @@ namespace MelveDex.Plugin.MELVITO
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastRawTransactionData: " + exception);
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotCompleteTransaction, "Could not get last raw transaction data", exception);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionData: " + exception);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", exception);
             }
         }
 
@@ -287,7 +287,7 @@ namespace MelveDex.Plugin.MELVITO
         /// </summary>
         public async Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Method, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetXReportAsync()");
 
             Responses.TransactionDetails transactionDetails;
 
@@ -315,14 +315,14 @@ namespace MelveDex.Plugin.MELVITO
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in XReport: " + exception);
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotCompleteTransaction, "Could not complete X-report", exception);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in XReport: " + exception);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report", exception);
             }
         }
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Method, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetZReportAsync()");
 
             Responses.TransactionDetails transactionDetails;
 
@@ -348,8 +348,8 @@ namespace MelveDex.Plugin.MELVITO
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in ZReport: " + exception);
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotCompleteTransaction, "Could not complete Z-report", exception);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in ZReport: " + exception);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", exception);
             }
         }
 
@@ -359,22 +359,22 @@ namespace MelveDex.Plugin.MELVITO
         /// </summary>
         public async Task<TransactionResponse> GetTransactionAsync(TransactionIdentification originalIds)
         {
-            _pluginLogger.Log(LoggingLevel.Method, nameof(GetTransactionAsync) + "()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "OriginalIds: " + originalIds);
+            _pluginLogger.Log(LoggingLevel.DEBUG, nameof(GetTransactionAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "OriginalIds: " + originalIds);
             Responses.TransactionDetails transactionDetails;
 
             try
             {
                 if (string.IsNullOrEmpty(originalIds.TransactionId))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Unable to read Transaction Id: " + originalIds.TransactionId);
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidData, "Unable to get transaction Id");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unable to read Transaction Id: " + originalIds.TransactionId);
+                    throw new EFTException(EFTException.EFTErrorCode.DataMissing, "Unable to get transaction Id");
                 }
 
                 if (string.IsNullOrEmpty(originalIds.AdditionalId))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Unable to read Transaction service name: " + originalIds.AdditionalId);
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidData, "Unable to get service name");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unable to read Transaction service name: " + originalIds.AdditionalId);
+                    throw new EFTException(EFTException.EFTErrorCode.DataMissing, "Unable to get service name");
                 }
 
                 
@@ -404,29 +404,29 @@ namespace MelveDex.Plugin.MELVITO
             {
                 // Only the exception message is logged here, not the stack trace, unlike the other
                 // handlers.
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetTransactionAsync: " + exception.Message);
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotCompleteTransaction, "Could not get the transaction", exception);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetTransactionAsync: " + exception.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", exception);
             }
         }
 
         public async Task<string> GetRawTransactionAsync(TransactionIdentification originalIds)
         {
-            _pluginLogger.Log(LoggingLevel.Method, nameof(GetRawTransactionAsync) + "()");
-            _pluginLogger.Log(LoggingLevel.Verbose, "OriginalIds: " + originalIds);
+            _pluginLogger.Log(LoggingLevel.DEBUG, nameof(GetRawTransactionAsync) + "()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "OriginalIds: " + originalIds);
             Responses.TransactionDetails transactionDetails;
 
             try
             {
                 if (string.IsNullOrEmpty(originalIds.TransactionId))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Unable to read Transaction Id: " + originalIds.TransactionId);
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidData, "Unable to get transaction Id");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unable to read Transaction Id: " + originalIds.TransactionId);
+                    throw new EFTException(EFTException.EFTErrorCode.DataMissing, "Unable to get transaction Id");
                 }
 
                 if (string.IsNullOrEmpty(originalIds.AdditionalId))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Unable to read Transaction service name: " + originalIds.AdditionalId);
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidData, "Unable to get service name");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unable to read Transaction service name: " + originalIds.AdditionalId);
+                    throw new EFTException(EFTException.EFTErrorCode.DataMissing, "Unable to get service name");
                 }
 
                 _eam.Dal.CheckSettings();
@@ -453,8 +453,8 @@ namespace MelveDex.Plugin.MELVITO
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetRawTransactionException: " + exception.Message);
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotCompleteTransaction, "Could not get the raw transaction data", exception);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetRawTransactionException: " + exception.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the raw transaction data", exception);
             }
         }
 
@@ -464,7 +464,7 @@ namespace MelveDex.Plugin.MELVITO
         /// </summary>
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Method, $"{nameof(PublishProgressUpdate)}(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(PublishProgressUpdate)}(): Message={message}");
             ProgressUpdate?.Invoke(message);
         }
     }

@@ -36,10 +36,10 @@ namespace MelveDex.Plugin.MELVITO
         public static RestRequest CreatePurchaseRequest(PurchaseRequest lsRequest, ISettingsService settingsService, KeyValueStoreService keyValueStoreService)
         {
             // set posRef in key value store, to be used by GetLastTransaction
-            keyValueStoreService.AddOrUpdateString(SettingType.ExternalData1.ToString(), lsRequest.TransactionId);
+            keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), lsRequest.TransactionId);
             // GetLastTransaction reads this key back as the URL segment, so it must hold one of
             // the MX51ServiceName values.
-            keyValueStoreService.AddOrUpdateString(SettingType.ExternalData2.ToString(), MX51ServiceName.Purchase);
+            keyValueStoreService.AddOrUpdateString(SettingType.TransactionType.ToString(), MX51ServiceName.Purchase);
 
             var requestUrl = new RequestUrl(settingsService, MX51ServiceName.Purchase);
             var request = new RestRequest(requestUrl.FinalURL, Method.POST);
@@ -76,10 +76,10 @@ namespace MelveDex.Plugin.MELVITO
         public static RestRequest CreateRefundRequest(RefundRequest lsRequest, ISettingsService settingsService, KeyValueStoreService keyValueStoreService)
         {
             // set posRef in key value store, to be used by GetLastTransaction
-            keyValueStoreService.AddOrUpdateString(SettingType.ExternalData1.ToString(), lsRequest.TransactionId);
+            keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), lsRequest.TransactionId);
             // The refund is recorded as the last service so that GetLastTransaction queries the
             // refund endpoint.
-            keyValueStoreService.AddOrUpdateString(SettingType.ExternalData2.ToString(), MX51ServiceName.Refund);
+            keyValueStoreService.AddOrUpdateString(SettingType.TransactionType.ToString(), MX51ServiceName.Refund);
 
             var requestUrl = new RequestUrl(settingsService, MX51ServiceName.Refund);
             var request = new RestRequest(requestUrl.FinalURL, Method.POST);
@@ -109,8 +109,8 @@ namespace MelveDex.Plugin.MELVITO
         {
             // Same bookkeeping as for a purchase, so a MOTO transaction can be looked up later
             // under its own service name.
-            keyValueStoreService.AddOrUpdateString(SettingType.ExternalData1.ToString(), lsRequest.TransactionId);
-            keyValueStoreService.AddOrUpdateString(SettingType.ExternalData2.ToString(), MX51ServiceName.Moto);
+            keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), lsRequest.TransactionId);
+            keyValueStoreService.AddOrUpdateString(SettingType.TransactionType.ToString(), MX51ServiceName.Moto);
 
             var requestUrl = new RequestUrl(settingsService, MX51ServiceName.Moto);
             var request = new RestRequest(requestUrl.FinalURL, Method.POST);
@@ -175,14 +175,14 @@ namespace MelveDex.Plugin.MELVITO
         public static RestRequest CreateGetLastTransactionRequest(ISettingsService settingsService, KeyValueStoreService keyValueStoreService)
         {
             // To retrieve last service called
-            string service = keyValueStoreService.GetString(SettingType.ExternalData2.ToString(), "");
+            string service = keyValueStoreService.GetString(SettingType.TransactionType.ToString(), "");
 
             // If nothing was stored, the service is empty and the URL ends in "/".
             var requestUrl = new RequestUrl(settingsService, service);
             var request = new RestRequest(requestUrl.FinalURL);
 
             // To retrieve last PosRefID called
-            var posRef = keyValueStoreService.GetString(SettingType.ExternalData1.ToString(), "");
+            var posRef = keyValueStoreService.GetString(SettingType.SaleId.ToString(), "");
 
             var request1 = SetRequestHeader(request, settingsService);
             // The request uses the default GET method, so RestSharp sends these parameters as a
@@ -222,8 +222,8 @@ namespace MelveDex.Plugin.MELVITO
         /// <returns></returns>
         internal static RestRequest SetRequestHeader(RestRequest request, ISettingsService settingsService)
         {
-            request.AddHeader("POS-Name", settingsService.GetValueString(SettingType.PosName));
-            request.AddHeader("POS-Version", settingsService.GetValueString(SettingType.PosVersion));
+            request.AddHeader("POS-Name", settingsService.GetValueString(SettingType.Company));
+            request.AddHeader("POS-Version", settingsService.GetValueString(SettingType.Version));
             request.AddHeader("Content-Type", settingsService.GetValueString(SettingType.ContentType));
             return request;
         }

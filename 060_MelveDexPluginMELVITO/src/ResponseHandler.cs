@@ -111,7 +111,7 @@ namespace MelveDex.Plugin.MELVITO
             transactionResponse.TenderType = GetTenderType(transactionDetails.Response.account_type ?? string.Empty);
             transactionResponse.VerificationMethod = GetVerificationMethod(transactionDetails.Response.card_entry ?? string.Empty);
             //To determine if a payment or refund was made during GetLastTransaction
-            transactionResponse.Ids.AdditionalId = keyValueStoreService.GetString(SettingType.ExternalData2.ToString(), "");
+            transactionResponse.Ids.AdditionalId = keyValueStoreService.GetString(SettingType.TransactionType.ToString(), "");
             if (!string.IsNullOrEmpty(transactionDetails.Response.merchant_receipt))
             {
                 transactionResponse.MerchantReceipt = CreateReceipt(transactionDetails.Response.merchant_receipt, settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Merchant);
@@ -148,7 +148,7 @@ namespace MelveDex.Plugin.MELVITO
             {
                 // Both failure and an empty receipt land here. If error_detail is null,
                 // CreateReceipt throws on Split.
-                report.Receipt = CreateReceipt(transactionDetails.Response.error_detail, settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Void);
+                report.Receipt = CreateReceipt(transactionDetails.Response.error_detail, settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Additional);
             }
 
             return report;
@@ -178,10 +178,10 @@ namespace MelveDex.Plugin.MELVITO
         {
             switch (type)
             {
-                case "PURCHASE": return TransactionType.Payment;
-                case "MOTO": return TransactionType.Payment;
+                case "PURCHASE": return TransactionType.Purchase;
+                case "MOTO": return TransactionType.Purchase;
                 case "REFUND": return TransactionType.Refund;
-                default: return TransactionType.Other;
+                default: return TransactionType.Unknown;
             }
         }
 
@@ -206,11 +206,11 @@ namespace MelveDex.Plugin.MELVITO
             switch (authStatus)
             {
                 case "511": return AuthorizationStatus.Cancelled;
-                case "000": return AuthorizationStatus.Authorised;
-                case "001": return AuthorizationStatus.Authorised;
-                case "406": return AuthorizationStatus.Unauthorised;
-                case "202": return AuthorizationStatus.Unauthorised;
-                default: return AuthorizationStatus.Unknown;
+                case "000": return AuthorizationStatus.Approved;
+                case "001": return AuthorizationStatus.Approved;
+                case "406": return AuthorizationStatus.Declined;
+                case "202": return AuthorizationStatus.Declined;
+                default: return AuthorizationStatus.None;
             }
         }
 
@@ -224,12 +224,12 @@ namespace MelveDex.Plugin.MELVITO
         {
             switch (method)
             {
-                case "MANUAL_MAIL": return EFTVerificationMethod.Moto;
-                case "MANUAL_PHONE": return EFTVerificationMethod.Phone;
-                case "MANUAL": return EFTVerificationMethod.Moto;
-                case "MAG_STRIPE": return EFTVerificationMethod.MagStripeRead;
-                case "EMV_INSERT": return EFTVerificationMethod.PIN;
-                case "EMV_CTLS": return EFTVerificationMethod.Contactless;
+                case "MANUAL_MAIL": return EFTVerificationMethod.CNP;
+                case "MANUAL_PHONE": return EFTVerificationMethod.VoiceAuthentication;
+                case "MANUAL": return EFTVerificationMethod.CNP;
+                case "MAG_STRIPE": return EFTVerificationMethod.MagneticStripe;
+                case "EMV_INSERT": return EFTVerificationMethod.OnlinePIN;
+                case "EMV_CTLS": return EFTVerificationMethod.CTL;
                 default: return EFTVerificationMethod.Unknown;
             }
         }

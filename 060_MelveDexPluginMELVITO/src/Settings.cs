@@ -18,7 +18,7 @@ namespace MelveDex.Plugin.MELVITO
             // changed.
             settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.Info_Plugin_Description,
+                Key = Domain.ExternalAccessoryManagement.SettingType.Description,
                 Description = "Plugin Description",
                 Value = "Connect to Spice Services",
                 Type = Domain.ExternalAccessoryManagement.DataType.String,
@@ -32,10 +32,10 @@ namespace MelveDex.Plugin.MELVITO
             // passes.
             settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.Info_Plugin_ReleaseDate,
+                Key = Domain.ExternalAccessoryManagement.SettingType.Released,
                 Description = "Release date",
                 Value = DateTime.MinValue,
-                Type = Domain.ExternalAccessoryManagement.DataType.DateTime,
+                Type = Domain.ExternalAccessoryManagement.DataType.Date,
                 VerifyValue = SettingsService.ValidateDate,
                 Required = true,
                 SensitiveData = false,
@@ -46,7 +46,7 @@ namespace MelveDex.Plugin.MELVITO
             // default is kept.
             settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.Merchant_Name,
+                Key = Domain.ExternalAccessoryManagement.SettingType.Company,
                 Description = "Business or Company Name",
                 Value = "MelriVik",
                 Type = Domain.ExternalAccessoryManagement.DataType.String,
@@ -59,7 +59,7 @@ namespace MelveDex.Plugin.MELVITO
             // Sent as the request content type. It is locked, since the service exchanges JSON.
             settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.Content_Type,
+                Key = Domain.ExternalAccessoryManagement.SettingType.ContentType,
                 Description = "The content type of request header",
                 Value = "application/json",
                 Type = Domain.ExternalAccessoryManagement.DataType.String,
@@ -73,7 +73,7 @@ namespace MelveDex.Plugin.MELVITO
             // replacement value.
             settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.Config_MX51Endpoint,
+                Key = Domain.ExternalAccessoryManagement.SettingType.HostAddress,
                 Description = "API Endpoint",
                 Value = "http://localhost:8282/v1",
                 Type = Domain.ExternalAccessoryManagement.DataType.String,
@@ -87,7 +87,7 @@ namespace MelveDex.Plugin.MELVITO
             // SensitiveData and IsReadOnly, in the same order as the other entries. The default
             // timeout is 90 seconds.
             settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(
-                Domain.ExternalAccessoryManagement.SettingType.Config_TimeoutInSeconds,
+                Domain.ExternalAccessoryManagement.SettingType.TimeoutValue,
                 "Timeout in seconds",
                 90,
                 Domain.ExternalAccessoryManagement.DataType.Int,
@@ -99,7 +99,7 @@ namespace MelveDex.Plugin.MELVITO
             // Forty characters per receipt line, checked by ValidateReceiptLineWidth.
             settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting
             {
-                Key = Domain.ExternalAccessoryManagement.SettingType.Info_ReceiptLineWidth,
+                Key = Domain.ExternalAccessoryManagement.SettingType.ReceiptLineWidth,
                 Description = "Receipt line width",
                 Value = 40,
                 Type = Domain.ExternalAccessoryManagement.DataType.Int,

@@ -37,7 +37,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <param name="settingsService">Initializes the vim for connection of terminal and pos</param>
         public async Task Initialize(ISettingsService settingsService)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "DAL.Initialize");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.Initialize");
 
             // The VIM is created only once per DAL. Later calls reuse it, so any change to the
             // settings needs a new DAL to take effect.
@@ -46,10 +46,10 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
                 // The folder is named after the listening port, so each port gets its own VIM log
                 // folder. For example, port 9600 logs under a folder called 9600 inside the
                 // download location.
-                var vimLogFolderPath = Path.Combine(settingsService.GetValueString(SettingType.DOWNLOAD_FILES_LOCATION), settingsService.GetValueInt(SettingType.EFT_DEVICE_PORT).ToString());
+                var vimLogFolderPath = Path.Combine(settingsService.GetValueString(SettingType.FilePath), settingsService.GetValueInt(SettingType.MainPort).ToString());
                 var logPath = Path.Combine(vimLogFolderPath, "vimLog");
 
-                _pluginLogger.Log(LoggingLevel.Information, "Creating log directory for vimLog " + logPath);
+                _pluginLogger.Log(LoggingLevel.INFO, "Creating log directory for vimLog " + logPath);
 
                 try
                 {
@@ -57,20 +57,20 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
                 }
                 catch (UnauthorizedAccessException)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Failed to create folder, Unauthorized access");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Failed to create folder, Unauthorized access");
                 }
 
                 // Creating the VIM runs on a worker thread so that the caller's thread is not
                 // blocked while it is built.
                 await Task.Run(() =>
                 {
-                    _pluginLogger.Log(LoggingLevel.Information, "Create new vim");
+                    _pluginLogger.Log(LoggingLevel.INFO, "Create new vim");
                     vim = VimFactory.CreateVim(new VimConfig.Builder()
                         .LogLocation(logPath)
                         .LogLevel(VimLogLevel.DEBUG)
                         .ConnectionBrokenDetection(true)
-                        .MaxNumberOfConnectedTerminals(settingsService.GetValueInt(SettingType.EFT_DEVICE_SYNC_PORT_RANGE))
-                        .TerminalListeningPort(settingsService.GetValueInt(SettingType.EFT_DEVICE_PORT)).Build());
+                        .MaxNumberOfConnectedTerminals(settingsService.GetValueInt(SettingType.MaxNumberOfConnectedTerminals))
+                        .TerminalListeningPort(settingsService.GetValueInt(SettingType.MainPort)).Build());
                 });
             }
         }
@@ -80,7 +80,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <param name="connectionStatusChanged">Event Listener for Connection Status</param>
         public async Task InitializeVim(ISettingsService settingsService, ConnectionStatusChanged connectionStatusChanged)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "DAL.InitializeVim");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.InitializeVim");
             if (vim is null)
             {
                 await Initialize(settingsService);
@@ -88,7 +88,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
 
             SetListeners(connectionStatusChanged);
 
-            _pluginLogger.Log(LoggingLevel.Information, "Initializing vim");
+            _pluginLogger.Log(LoggingLevel.INFO, "Initializing vim");
             try
             {
                 await Task.Run(() =>
@@ -98,7 +98,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
             }
             catch (Exception)
             {
-                _pluginLogger.Log(LoggingLevel.Information, "Already initialised");
+                _pluginLogger.Log(LoggingLevel.INFO, "Already initialised");
                 return;
             }
 
@@ -108,11 +108,11 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
             vimListener.TCS = new TaskCompletionSource<bool>();
             // The setting is in seconds. For example, a value of 30 waits 30000 ms before giving
             // up and cleaning up the VIM.
-            var timeoutTask = Task.Delay(settingsService.GetValueInt(SettingType.EFT_CONNECTION_TIMEOUT) * 1000);
+            var timeoutTask = Task.Delay(settingsService.GetValueInt(SettingType.TimeoutValue) * 1000);
 
             if (await Task.WhenAny(vimListener.TCS.Task, timeoutTask) == timeoutTask)
             {
-                _pluginLogger.Log(LoggingLevel.Information, "Connection to the terminal timed out");
+                _pluginLogger.Log(LoggingLevel.INFO, "Connection to the terminal timed out");
                 await Cleanup();
             }
         }
@@ -120,7 +120,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <summary>Cleanups this instance.</summary>
         public async Task Cleanup()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "VIM.Cleanup");
+            _pluginLogger.Log(LoggingLevel.TRACE, "VIM.Cleanup");
 
             try
             {
@@ -150,23 +150,23 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <param name="connectionStatusChanged">The connection status changed.</param>
         public async Task<bool> Login(ISettingsService settingsService, ConnectionStatusChanged connectionStatusChanged)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, $"VIM Login; ecrId='{settingsService.GetValueString(SettingType.EFT_POS_ID)}'");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"VIM Login; ecrId='{settingsService.GetValueString(SettingType.POSId)}'");
 
             await InitializeVim(settingsService, connectionStatusChanged);
             // The API object exists only after a terminal has connected, so a null here means no
             // terminal reached the till within the timeout.
             if (vimListener?.VimApi is null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Terminal is unable to connect to ECR, check settings on terminal. VimApi is null");
-                throw new EAException(EAException.EAErrorCode.RequestCouldNotBePerformed, "Could not perform device log in");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Terminal is unable to connect to ECR, check settings on terminal. VimApi is null");
+                throw new EAException(EAException.EAErrorCode.Unknown, "Could not perform device log in");
             }
 
             var loginParameters = new VParameters.LoginParameters.Builder()
-                .SoftwareVersion(settingsService.GetValueString(SettingType.EFT_SOFTWARE_VERSION))
-                .SoftwareName(settingsService.GetValueString(SettingType.EFT_SOFTWARE_NAME))
-                .SoftwareManufacturer(settingsService.GetValueString(SettingType.EFT_SOFTWARE_MANUFACTURER))
-                .EcrId(settingsService.GetValueString(SettingType.EFT_POS_ID))
-                .EcrSerial(settingsService.GetValueString(SettingType.EFT_ECR_SERIAL))
+                .SoftwareVersion(settingsService.GetValueString(SettingType.SoftwareVersion))
+                .SoftwareName(settingsService.GetValueString(SettingType.SoftwareName))
+                .SoftwareManufacturer(settingsService.GetValueString(SettingType.SoftwareManufacturer))
+                .EcrId(settingsService.GetValueString(SettingType.POSId))
+                .EcrSerial(settingsService.GetValueString(SettingType.SerialNumber))
                 .AddEcrCapability(EcrCapabilitiesType.CARD_AUTHORIZATION)
                 .AddEcrCapability(EcrCapabilitiesType.CARD_REFUND)
                 .AddEcrCapability(EcrCapabilitiesType.RECONCILIATION)
@@ -191,11 +191,11 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <param name="ecrId">Unique machine id</param>
         public async Task<bool> Logout(string ecrId)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, $"VIM Logout; ecrId='{ecrId}'");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"VIM Logout; ecrId='{ecrId}'");
 
             if (vimListener?.VimApi is null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Terminal is unable to connect to ECR, check settings on terminal. VimApi is null");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Terminal is unable to connect to ECR, check settings on terminal. VimApi is null");
                 return false;
             }
 
@@ -219,18 +219,18 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <exception cref="MelveDex.Domain.ExternalAccessoryManagement.EAException">VimApi is null. Vim is possibly busy with other requests.</exception>
         public async Task<TransactionResponse> PurchaseAsync(IVIMRequest request, ISettingsService settingsService, KeyValueStoreService keyValueStoreService, EFTProgressUpdate ProgressUpdate)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "DAL.PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.PurchaseAsync()");
 
             if (vimListener?.VimApi is null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Purchase: VimApi is null");
-                throw new EAException(EAException.EAErrorCode.RequestCouldNotBePerformed, "Could not complete the purchase");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Purchase: VimApi is null");
+                throw new EAException(EAException.EAErrorCode.Unknown, "Could not complete the purchase");
             }
 
             // The till's transaction id is paired with the current local time to form the id sent
             // to the terminal.
             var eftTransactionId = new VCommon.TransactionId(request.TransactionId, DateTime.Now);
-            _pluginLogger.Log(LoggingLevel.Information, $"TransactionId: Id={eftTransactionId.Id}, Timestamp={eftTransactionId.Timestamp}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"TransactionId: Id={eftTransactionId.Id}, Timestamp={eftTransactionId.Timestamp}");
 
             var txParams = new VParameters.TransactionParameters.PurchaseBuilder()
                 .EcrId(request.ECRId)
@@ -255,7 +255,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
 
             // The service id of this transaction is saved under the unit serial number key.
             // GetLastTransactionAsync reads it back to look up the status after an interruption.
-            keyValueStoreService.AddOrUpdateString(SettingType.UNIT_SERIAL_NO.ToString(), transactionResultListener.ServiceId);
+            keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), transactionResultListener.ServiceId);
 
             // Stored so that VerifySignatureAsync can send the signature confirmation to the
             // terminal through the same input receiver that this purchase opened.
@@ -274,13 +274,13 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
                 response.AmountBreakdown.CashbackAmount = request.CashbackAmount;
             }
 
-            if (response.ResultCode == ResultCode.AUTHORISED)
+            if (response.ResultCode == ResultCode.Success)
             {
                 response.VerificationInfo.Add(new Verification()
                 {
-                    DataType = DataType.Text,
+                    DataType = DataType.String,
                     DisplayText = response?.EftMessage,
-                    VerificationType = VerificationType.SK
+                    VerificationType = VerificationType.Signature
                 });
             }
 
@@ -289,7 +289,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
             // reports no amount or an amount of zero or less.
             originalAmountBreakdown = response.AmountBreakdown;
 
-            if (settingsService.GetValueBool(SettingType.CUSTOM_MESSAGES_ENABLE))
+            if (settingsService.GetValueBool(SettingType.AutoApproveSignature))
             {
                 // With custom messages turned on, the signature is confirmed here straight away,
                 // so the caller gets the response that comes after the confirmation rather than
@@ -307,16 +307,16 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <exception cref="MelveDex.Domain.ExternalAccessoryManagement.EAException">VimApi is null. Vim is possibly busy with other requests.</exception>
         public async Task<TransactionResponse> RefundAsync(IVIMRequest request, KeyValueStoreService keyValueStoreService, EFTProgressUpdate ProgressUpdate)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "DAL.RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.RefundAsync()");
 
             if (vimListener?.VimApi is null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Refund: VimApi is null");
-                throw new EAException(EAException.EAErrorCode.RequestCouldNotBePerformed, "Could not complete the refund");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Refund: VimApi is null");
+                throw new EAException(EAException.EAErrorCode.Unknown, "Could not complete the refund");
             }
 
             var eftTransactionId = new VCommon.TransactionId(request.TransactionId, DateTime.Now);
-            _pluginLogger.Log(LoggingLevel.Information, $"TransactionId: Id={eftTransactionId.Id}, Timestamp={eftTransactionId.Timestamp}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"TransactionId: Id={eftTransactionId.Id}, Timestamp={eftTransactionId.Timestamp}");
 
             var txParams = new VParameters.TransactionParameters.RefundBuilder()
                 .EcrId(request.ECRId)
@@ -335,7 +335,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
 
             // Saved under the same key as a purchase, so GetLastTransactionAsync looks up
             // whichever of the two ran last.
-            keyValueStoreService.AddOrUpdateString(SettingType.UNIT_SERIAL_NO.ToString(), transactionResultListener.ServiceId);
+            keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), transactionResultListener.ServiceId);
             var response = transactionResultListener.transactionResponse;
             response.Ids.TransactionId = request.TransactionId;
             response.AmountBreakdown.CurrencyCode = request.CurrencyType;
@@ -355,12 +355,12 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <exception cref="MelveDex.Domain.ExternalAccessoryManagement.EAException">VimApi is null. Vim is possibly busy with other requests.</exception>
         public async Task<TransactionResponse> ReversalAsync(IVIMRequest request, EFTProgressUpdate ProgressUpdate)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "DAL.ReversalAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.ReversalAsync()");
 
             if (vimListener?.VimApi is null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Void: VimApi is null");
-                throw new EAException(EAException.EAErrorCode.RequestCouldNotBePerformed, "Could not void the transaction");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Void: VimApi is null");
+                throw new EAException(EAException.EAErrorCode.Unknown, "Could not void the transaction");
             }
 
             // The original additional id holds JSON with the terminal's transaction id, its
@@ -404,23 +404,23 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <exception cref="MelveDex.Domain.ExternalAccessoryManagement.EAException">VimApi is null. Vim is possibly busy with other requests.</exception>
         public async Task<TransactionResponse> GetLastTransactionAsync(string ecrId, KeyValueStoreService keyvalueStoreSevice)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "DAL.GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.GetLastTransactionAsync()");
 
             if (vimListener?.VimApi is null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "GetLastTransactionAsync: VimApi is null");
-                throw new EAException(EAException.EAErrorCode.RequestCouldNotBePerformed, "Could not get last transaction");
+                _pluginLogger.Log(LoggingLevel.ERROR, "GetLastTransactionAsync: VimApi is null");
+                throw new EAException(EAException.EAErrorCode.Unknown, "Could not get last transaction");
             }
 
             // A stored service id means a transaction went through this plugin, so the terminal is
             // asked for its status. With no stored id, the method falls back to the last printed
             // receipts, and the response then carries only those two receipts.
-            if (!string.IsNullOrEmpty(keyvalueStoreSevice.GetString(SettingType.UNIT_SERIAL_NO.ToString())))
+            if (!string.IsNullOrEmpty(keyvalueStoreSevice.GetString(SettingType.SaleId.ToString())))
             {
                 var txStatusParams = new VParameters.TransactionStatusParameters.Builder()
                 .EcrId(ecrId)
                 .TransactionStatusType(TransactionStatusType.NOT_COMPLETED)
-                .ReferenceServiceId(keyvalueStoreSevice.GetString(SettingType.UNIT_SERIAL_NO.ToString()))
+                .ReferenceServiceId(keyvalueStoreSevice.GetString(SettingType.SaleId.ToString()))
                 .Build();
 
                 vimListener.VimApi.TransactionStatus(txStatusParams, transactionStatusResultListener);
@@ -456,15 +456,15 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <exception cref="MelveDex.Domain.ExternalAccessoryManagement.EAException">VimApi is null. Vim is possibly busy with other requests.</exception>
         public async Task<TransactionResponse> VerifySignatureAsync(bool signatureConfirmation)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "DAL.VerifySignatureAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.VerifySignatureAsync()");
 
             if (vimListener?.VimApi is null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "VerifySignatureAsync: VimApi is null");
-                throw new EAException(EAException.EAErrorCode.RequestCouldNotBePerformed, "Could not verify the signature");
+                _pluginLogger.Log(LoggingLevel.ERROR, "VerifySignatureAsync: VimApi is null");
+                throw new EAException(EAException.EAErrorCode.Unknown, "Could not verify the signature");
             }
 
-            _pluginLogger.Log(LoggingLevel.Debug, $"Confirmation received: {signatureConfirmation}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"Confirmation received: {signatureConfirmation}");
 
             if (transactionResultListener.ConfirmationNeeded)
             {
@@ -480,7 +480,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
             // When no confirmation was needed, this is still the response from the last
             // transaction, taken unchanged apart from the fields set below.
             var response = transactionResultListener.transactionResponse;
-            response.VerificationMethod = EFTVerificationMethod.SIGNATURE;
+            response.VerificationMethod = EFTVerificationMethod.Signature;
             response.AmountBreakdown.CurrencyCode = originalAmountBreakdown.CurrencyCode;
 
             if (response?.AmountBreakdown is null || response.AmountBreakdown.TotalAmount <= 0.0m)
@@ -498,12 +498,12 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         public async Task<List<Receipt>> PrintLastReceiptAsync(string ecrId)
         {
 
-            _pluginLogger.Log(LoggingLevel.Trace, "DAL.PrintLastReceiptAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.PrintLastReceiptAsync()");
 
             if (vimListener?.VimApi is null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "PrintLastReceiptAsync: VimApi is null");
-                throw new EAException(EAException.EAErrorCode.RequestCouldNotBePerformed, "Could not print the last receipt");
+                _pluginLogger.Log(LoggingLevel.ERROR, "PrintLastReceiptAsync: VimApi is null");
+                throw new EAException(EAException.EAErrorCode.Unknown, "Could not print the last receipt");
             }
 
             var adminParameters = new VParameters.AdminParameters.Builder()
@@ -520,8 +520,8 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
             {
                 return adminResultListener.GetReceiptList();
             }
-            _pluginLogger.Log(LoggingLevel.Error, "PrintLastReceiptAsync error: No results received");
-            throw new EFTException(EFTException.EFTErrorCode.RequestCouldNotBePerformed, "No results received. Please try again");
+            _pluginLogger.Log(LoggingLevel.ERROR, "PrintLastReceiptAsync error: No results received");
+            throw new EFTException(EFTException.EFTErrorCode.EmptyBatch, "No results received. Please try again");
         }
 
         /// <summary>Gets the x report asynchronous.</summary>
@@ -530,12 +530,12 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <exception cref="MelveDex.Domain.EFT.EFTException">No results received. Please try again.</exception>
         public async Task<ReportResponse> GetXReportAsync(string ecrId)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "DAL.GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.GetXReportAsync()");
 
             if (vimListener?.VimApi is null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "GetXReportAsync: VimApi is null");
-                throw new EAException(EAException.EAErrorCode.RequestCouldNotBePerformed, "Could not complete X-report");
+                _pluginLogger.Log(LoggingLevel.ERROR, "GetXReportAsync: VimApi is null");
+                throw new EAException(EAException.EAErrorCode.Unknown, "Could not complete X-report");
             }
 
             var adminParameters = new VParameters.AdminParameters.Builder()
@@ -555,8 +555,8 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
                 result.ReceiptType = ReceiptType.XReport;
                 return new ReportResponse() { Receipt = result, };
             }
-            _pluginLogger.Log(LoggingLevel.Error, "GetXReportAsync error: No results received");
-            throw new EFTException(EFTException.EFTErrorCode.RequestCouldNotBePerformed, "No results received. Please try again");
+            _pluginLogger.Log(LoggingLevel.ERROR, "GetXReportAsync error: No results received");
+            throw new EFTException(EFTException.EFTErrorCode.EmptyBatch, "No results received. Please try again");
         }
 
         /// <summary>Gets the z report asynchronous.</summary>
@@ -565,12 +565,12 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <exception cref="MelveDex.Domain.EFT.EFTException">No results received. Please try again.</exception>
         public async Task<ReportResponse> GetZReportAsync(string ecrId)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "DAL.GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.GetZReportAsync()");
 
             if (vimListener?.VimApi is null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "GetZReportAsync: VimApi is null");
-                throw new EAException(EAException.EAErrorCode.RequestCouldNotBePerformed, "Could not complete Z-report");
+                _pluginLogger.Log(LoggingLevel.ERROR, "GetZReportAsync: VimApi is null");
+                throw new EAException(EAException.EAErrorCode.Unknown, "Could not complete Z-report");
             }
 
             var adminParameters = new VParameters.AdminParameters.Builder()
@@ -586,8 +586,8 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
                 result.ReceiptType = ReceiptType.ZReport;
                 return new ReportResponse() { Receipt = result, };
             }
-            _pluginLogger.Log(LoggingLevel.Error, "GetZReportAsync error: No results received");
-            throw new EFTException(EFTException.EFTErrorCode.RequestCouldNotBePerformed, "No results received. Please try again");
+            _pluginLogger.Log(LoggingLevel.ERROR, "GetZReportAsync error: No results received");
+            throw new EFTException(EFTException.EFTErrorCode.EmptyBatch, "No results received. Please try again");
         }
 
         /// <summary>Starts the reconciliation.</summary>
@@ -595,12 +595,12 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <exception cref="MelveDex.Domain.ExternalAccessoryManagement.EAException">VimApi is null. Vim is possibly busy with other requests.</exception>
         public async Task StartReconciliation(string ecrId)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "DAL.GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.GetZReportAsync()");
 
             if (vimListener?.VimApi is null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "StartReconciliation: VimApi is null");
-                throw new EAException(EAException.EAErrorCode.RequestCouldNotBePerformed, "Could not complete Z-report");
+                _pluginLogger.Log(LoggingLevel.ERROR, "StartReconciliation: VimApi is null");
+                throw new EAException(EAException.EAErrorCode.Unknown, "Could not complete Z-report");
             }
 
             var reconciliationParameters = new VParameters.ReconciliationParameters.Builder()
@@ -613,8 +613,8 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
 
             if (!await reconciliationResultListener.TCS.Task)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "StartReconciliation error: Reconciliation Failed");
-                throw new EFTException(EFTException.EFTErrorCode.RequestCouldNotBePerformed, "Could not complete Z-report");
+                _pluginLogger.Log(LoggingLevel.ERROR, "StartReconciliation error: Reconciliation Failed");
+                throw new EFTException(EFTException.EFTErrorCode.EmptyBatch, "Could not complete Z-report");
             }
         }
 
@@ -622,7 +622,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// <param name="ecrId">The ecr identifier.</param>
         public async Task AbortAsync(string ecrId)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "DAL.AbortAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.AbortAsync()");
 
             var abortParameters = new VParameters.AbortParameters.Builder()
                .EcrId(ecrId)
@@ -678,12 +678,12 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
                 adminResultListener = new AdminResultListener(_pluginLogger);
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, "Set terminal connect listener");
+            _pluginLogger.Log(LoggingLevel.INFO, "Set terminal connect listener");
             // This is called on every InitializeVim, so the same listener is registered again each
             // time the till connects.
             vim.SetTerminalConnectListener(vimListener);
 
-            _pluginLogger.Log(LoggingLevel.Information, "Add vim listener");
+            _pluginLogger.Log(LoggingLevel.INFO, "Add vim listener");
             vim.AddVimListener(vimListener);
         }
 

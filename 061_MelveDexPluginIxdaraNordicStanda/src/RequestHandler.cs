@@ -15,9 +15,9 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// Read from settings on every access rather than cached, so a changed setting applies to
         /// the next request built.
         /// </summary>
-        string password => _settingsService.GetValueString(ExternalAccessoryManagement.SettingType.VipaPassword).ToString();
+        string password => _settingsService.GetValueString(ExternalAccessoryManagement.SettingType.Password).ToString();
         readonly PluginLogger _pluginLogger;
-        string merchantID => _settingsService.GetValueString(ExternalAccessoryManagement.SettingType.MerchantId).ToString();
+        string merchantID => _settingsService.GetValueString(ExternalAccessoryManagement.SettingType.MerchantID).ToString();
 
         public RequestHandler(ISettingsService ss, PluginLogger pluginLogger) {
             _settingsService = ss;
@@ -31,7 +31,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
             // of zero.
             vimRequest.CashbackAmount = request.AmountBreakdown.CashbackAmount;
 
-            _pluginLogger.Log(LoggingLevel.Debug, "VIMRequest: " + request.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VIMRequest: " + request.ToString());
 
             return vimRequest;
         }
@@ -40,7 +40,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         {
             var vimRequest = CreateBaseRequest(request);
 
-            _pluginLogger.Log(LoggingLevel.Debug, "VIMRequest: " + request.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VIMRequest: " + request.ToString());
 
             return vimRequest;
         }
@@ -55,7 +55,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
             vimRequest.OriginalEFTTransactionId = request.OriginalIds?.EFTTransactionId;
             vimRequest.OriginalAdditionalId = request.OriginalIds?.AdditionalId;
 
-            _pluginLogger.Log(LoggingLevel.Debug, request.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, request.ToString());
 
             return vimRequest;
         }
@@ -84,27 +84,27 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
         /// </summary>
         private void VerifyRequestData(BaseRequest request)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "EFT.VerifyRequestData");
+            _pluginLogger.Log(LoggingLevel.TRACE, "EFT.VerifyRequestData");
             if (request.AmountBreakdown == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Needs to have a value");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.ErrorInvalidArg, ParamName.AmountBreakdown, "Needs to have a value");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Needs to have a value");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.AmountBreakdown, "Needs to have a value");
             }
 
             // Only zero is rejected here; a negative total passes this check and is caught by
             // VerifyAmount below.
             if (request.AmountBreakdown.TotalAmount == 0.0M)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Amount can't be equal to 0");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.ErrorInvalidArg, ParamName.TotalAmount, "Amount can't be equal to 0");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Amount can't be equal to 0");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, "Amount can't be equal to 0");
             }
             
             // Any positive surcharge is refused; zero or negative surcharge passes and is not sent
             // to the terminal.
             if (request.AmountBreakdown.SurchargeAmount > 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Ixdara Nordic does not support surcharge");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.ErrorInvalidArg, ParamName.SurchargeAmount, "Surcharge is unsupported in Ixdara Nordic");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Ixdara Nordic does not support surcharge");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.SurchargeAmount, "Surcharge is unsupported in Ixdara Nordic");
             }
 
             VerifyAmount(request.AmountBreakdown.TotalAmount, ParamName.TotalAmount);
@@ -127,13 +127,13 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
             }
             if (amount < 0)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Amount can't be less than zero");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.ErrorInvalidArg, paramName, "Amount can't be less than zero.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Amount can't be less than zero");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, paramName, "Amount can't be less than zero.");
             }
             if (amount >= int.MaxValue)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Amount is can't be larger than " + int.MaxValue);
-                throw new EFTArgumentException(EFTException.EFTErrorCode.ErrorInvalidArg, paramName, "Amount is can't be larger than " + int.MaxValue);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Amount is can't be larger than " + int.MaxValue);
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, paramName, "Amount is can't be larger than " + int.MaxValue);
             }
         }
     }

@@ -40,7 +40,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
         public void ConnectSocketPort()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"{this}.ConnectSocketPort() - Initiate TCP Client - Initiate Stream Reader");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"{this}.ConnectSocketPort() - Initiate TCP Client - Initiate Stream Reader");
             // Connects synchronously in the constructor of TcpClient; a refused or unreachable
             // port throws here.
             tcpClient = new TCPClient(LocalIPAddress, LocalMessagePort);
@@ -51,7 +51,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
         {
             if (tcpClient != null)
             {
-                _pluginLogger.Log(LoggingLevel.Verbose, $"{this}.CloseSocketPort() - Close Stream Reader");
+                _pluginLogger.Log(LoggingLevel.TRACE, $"{this}.CloseSocketPort() - Close Stream Reader");
                 nStream.Close();
                 tcpClient.Close();
                 nStream.Dispose();
@@ -78,7 +78,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
                 // If the stream cannot write, nothing is sent and no error is raised.
                 if (stream.CanWrite)
                 {
-                    _pluginLogger.Log(LoggingLevel.Information, ToString() + $".SendMessageString() - Sending: [{requestMessageWithPrefix}]");
+                    _pluginLogger.Log(LoggingLevel.INFO, ToString() + $".SendMessageString() - Sending: [{requestMessageWithPrefix}]");
                     await Task.Run(() =>
                     {
                         stream.Write(sendBytes, 0, sendBytes.Length);
@@ -87,10 +87,10 @@ namespace MelveDex.Plugin.Worldpay.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, ToString() + $".SendMessageString(). Could not send message on port { LocalMessagePort}, message =[{ e.Message}]");
+                _pluginLogger.Log(LoggingLevel.ERROR, ToString() + $".SendMessageString(). Could not send message on port { LocalMessagePort}, message =[{ e.Message}]");
                 // Every send failure, including a null client before connecting, surfaces as a
                 // communication error.
-                throw new EAException(EAException.EAErrorCode.CommunicationError, $"Could not communicate with the terminal", e);
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, $"Could not communicate with the terminal", e);
             }
         }
 
@@ -103,7 +103,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
             Task.Run(() => {
                 try
                 {
-                    _pluginLogger.Log(LoggingLevel.Verbose, $"{this}.StartBulkListeningOnPort()");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"{this}.StartBulkListeningOnPort()");
                     // The flag is set inside the task, so two calls in quick succession can both
                     // pass the check above before either sets it.
                     ThreadActive = true;
@@ -130,19 +130,19 @@ namespace MelveDex.Plugin.Worldpay.Standard
                             }
                             if (msgLine.Length > 0)
                             {
-                                _pluginLogger.Log(LoggingLevel.Debug, ToString() + $".Received: [{msgLine}]");
+                                _pluginLogger.Log(LoggingLevel.DEBUG, ToString() + $".Received: [{msgLine}]");
                                 portEvent(LocalMessagePort, msgLine);
                             }
                         }
                     }
-                    _pluginLogger.Log(LoggingLevel.Information, ToString() + ".Stopped listening on port");
+                    _pluginLogger.Log(LoggingLevel.INFO, ToString() + ".Stopped listening on port");
                 }
                 catch (Exception e)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, ToString() + $".StartBulkListeningOnPort().ERROR: {LocalIPAddress}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, ToString() + $".StartBulkListeningOnPort().ERROR: {LocalIPAddress}");
                     // Thrown inside a fire-and-forget task, so this exception is not observed by
                     // any caller; the reader simply stops.
-                    throw new EAException(EAException.EAErrorCode.CommunicationError, $"Could not communicate with the terminal", e);
+                    throw new EAException(EAException.EAErrorCode.CommunicationFailure, $"Could not communicate with the terminal", e);
                 }
                 finally
                 {
@@ -163,7 +163,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
             Task.Run(() => {
                 try
                 {
-                    _pluginLogger.Log(LoggingLevel.Verbose, $"{this}.StartByteListeningOnPort()");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"{this}.StartByteListeningOnPort()");
                     ThreadActive = true;
 
                     while (tcpClient.Connected)
@@ -189,16 +189,16 @@ namespace MelveDex.Plugin.Worldpay.Standard
                         if (msgLine.Length > 0)
                         {
                             var value = msgLine.ToString();
-                            _pluginLogger.Log(LoggingLevel.Information, ToString() + $".Received: [{value}]");
+                            _pluginLogger.Log(LoggingLevel.INFO, ToString() + $".Received: [{value}]");
                             portEvent(LocalMessagePort, value);
                         }
                     }
-                    _pluginLogger.Log(LoggingLevel.Information, ToString() + ".Stopped listening on port");
+                    _pluginLogger.Log(LoggingLevel.INFO, ToString() + ".Stopped listening on port");
                 }
                 catch (Exception e)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, ToString() + $".StartByteListeningOnPort.ERROR: {e}");
-                    throw new EAException(EAException.EAErrorCode.CommunicationError, $"Could not communicate with the terminal", e);
+                    _pluginLogger.Log(LoggingLevel.ERROR, ToString() + $".StartByteListeningOnPort.ERROR: {e}");
+                    throw new EAException(EAException.EAErrorCode.CommunicationFailure, $"Could not communicate with the terminal", e);
                 }
                 finally
                 {
@@ -246,15 +246,15 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
         public async Task OpenConnection(EAManagement eam)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "DAL.OpenConnection");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.OpenConnection");
 
             await Task.Run(() =>
             {
                 // All three ports share one handler, which tells them apart by the port number
                 // compared against the settings.
-                _mainPort = new CommPorts("127.0.0.1", _ss.GetValueInt(SettingType.PluginWorldpayPortMain), OnPortEventReceived, _pluginLogger.GetLogHandle(), eam);
-                _msgPort = new CommPorts("127.0.0.1", _ss.GetValueInt(SettingType.PluginWorldpayPortMsg), OnPortEventReceived, _pluginLogger.GetLogHandle(), eam);
-                _receiptPort = new CommPorts("127.0.0.1", _ss.GetValueInt(SettingType.PluginWorldpayPortReceipt), OnPortEventReceived, _pluginLogger.GetLogHandle(), eam);
+                _mainPort = new CommPorts("127.0.0.1", _ss.GetValueInt(SettingType.MainPort), OnPortEventReceived, _pluginLogger.GetLogHandle(), eam);
+                _msgPort = new CommPorts("127.0.0.1", _ss.GetValueInt(SettingType.MessagePort), OnPortEventReceived, _pluginLogger.GetLogHandle(), eam);
+                _receiptPort = new CommPorts("127.0.0.1", _ss.GetValueInt(SettingType.SecondaryPort), OnPortEventReceived, _pluginLogger.GetLogHandle(), eam);
             });
             await Task.Run(() =>
             {
@@ -266,7 +266,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
         public async Task CloseConnection()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "DAL.CloseConnection");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.CloseConnection");
             await Task.Run(() =>
             {
                 if (_mainPort != null)
@@ -305,7 +305,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
         private async Task StartListeners()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "DAL.StartListeners");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.StartListeners");
             await Task.Run(() =>
             {
                 _mainPort.StartBulkListeningOnPort();
@@ -318,7 +318,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
         public async Task<TransactionResponse> HandleMessageAsync(string message, TransactionResponse transactionResponse = null, bool sendOnMessagePort = false)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "DAL.HandleMessageAsync");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.HandleMessageAsync");
 
             ExceptionInProcess = null;
             ResponseConstructor = new WorldpayResponse.ResponseConstructor(_pluginLogger);
@@ -338,7 +338,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
             if (ProcessEnded)
             {
-                _pluginLogger.Log(LoggingLevel.Information, "Process has ended, wait for receipts for 2 sec");
+                _pluginLogger.Log(LoggingLevel.INFO, "Process has ended, wait for receipts for 2 sec");
                 // Receipts can arrive after the ending result; the fixed pause gives the receipt
                 // listener time to register them before the response is returned.
                 await Task.Delay(2000);
@@ -349,7 +349,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
         public async Task<TransactionResponse> HandleLastTransactionAsync(List<string> messageList)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "DAL.HandleLastTransactionAsync");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.HandleLastTransactionAsync");
 
             ResponseConstructor = new WorldpayResponse.ResponseConstructor(_pluginLogger);
             await InitResponses();
@@ -367,7 +367,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
         public async Task<ReportResponse> HandleReportMessageAsync(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "DAL.HandleReportMessageAsync");
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.HandleReportMessageAsync");
 
             ResponseConstructor = new WorldpayResponse.ResponseConstructor(_pluginLogger);
             await InitResponses();
@@ -397,7 +397,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
             // The deadline is taken after sending; a zero or negative timeout setting makes the
             // wait end after the first check.
-            var waitTimeStarted = DateTime.Now.AddSeconds(_ss.GetValueInt(SettingType.PluginWorldpayCommTimeout));
+            var waitTimeStarted = DateTime.Now.AddSeconds(_ss.GetValueInt(SettingType.TimeoutValue));
 
             await Task.Run(() =>
             {
@@ -407,7 +407,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
                 {
                     if (waitTimeStarted < DateTime.Now)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, $"Timeout waiting for response");
+                        _pluginLogger.Log(LoggingLevel.ERROR, $"Timeout waiting for response");
                         break;
                     }
                 }
@@ -422,21 +422,21 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
                         if (waitTimeStarted < DateTime.Now)
                         {
-                            _pluginLogger.Log(LoggingLevel.Error, $"Timeout waiting for response");
+                            _pluginLogger.Log(LoggingLevel.ERROR, $"Timeout waiting for response");
                             return;
                         }
                     }
                 }
             });
 
-            _pluginLogger.Log(LoggingLevel.Information, $"Process ended = {ProcessEnded}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Process ended = {ProcessEnded}");
         }
 
         private void OnPortEventReceived(int port, string message)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "DAL.OnPortEventReceived: Port:" + port);
+            _pluginLogger.Log(LoggingLevel.TRACE, "DAL.OnPortEventReceived: Port:" + port);
 
-            if (port.Equals(_ss.GetValueInt(SettingType.PluginWorldpayPortMsg)))
+            if (port.Equals(_ss.GetValueInt(SettingType.MessagePort)))
             {
                 ProgressUpdateEvent?.Invoke(message);
 
@@ -444,24 +444,24 @@ namespace MelveDex.Plugin.Worldpay.Standard
                 // the caller afterwards.
                 if (message.IndexOf("info:InvalidReq") >= 0)
                 {
-                    ExceptionInProcess = new EFTException(EFTErrorCode.COMM_ERROR, message);
+                    ExceptionInProcess = new EFTException(EFTErrorCode.HostConnection, message);
                     ProcessEnded = true;
                 }
 
                 if (message.IndexOf("chipCardInserted99") >= 0)
                 {
                     CardInserted = true;
-                    _pluginLogger.Log(LoggingLevel.Information, "Card inserted");
+                    _pluginLogger.Log(LoggingLevel.INFO, "Card inserted");
                 }
 
                 if (CardInserted && message.IndexOf("info:CardRemoved") >= 0)
                 {
                     CardRemoved = true;
-                    _pluginLogger.Log(LoggingLevel.Information, "Card removed");
+                    _pluginLogger.Log(LoggingLevel.INFO, "Card removed");
                 }
             }
 
-            if (port.Equals(_ss.GetValueInt(SettingType.PluginWorldpayPortReceipt)))
+            if (port.Equals(_ss.GetValueInt(SettingType.SecondaryPort)))
             {
                 // A single block that contains both copies is split by the response constructor;
                 // otherwise the copy type is taken from whichever label it contains.
@@ -488,23 +488,23 @@ namespace MelveDex.Plugin.Worldpay.Standard
             {
                 if (message.IndexOf("3=45\n") >= 0)
                 {
-                    ConnectionStatusChanged?.Invoke(ConnectionStatus.Connected);
+                    ConnectionStatusChanged?.Invoke(ConnectionStatus.Active);
                 }
                 else if (message.IndexOf("3=44\n") >= 0)
                 {
-                    ConnectionStatusChanged?.Invoke(ConnectionStatus.NotPresent);
+                    ConnectionStatusChanged?.Invoke(ConnectionStatus.Inactive);
                 }
                 else
                 {
-                    ConnectionStatusChanged?.Invoke(ConnectionStatus.Error);
+                    ConnectionStatusChanged?.Invoke(ConnectionStatus.Undefined);
                 }
 
                 ProcessEnded = true;
-                _pluginLogger.Log(LoggingLevel.Information, $"Ping: Process ended = {ProcessEnded}");
+                _pluginLogger.Log(LoggingLevel.INFO, $"Ping: Process ended = {ProcessEnded}");
                 return;
             }
 
-            if (port.Equals(_ss.GetValueInt(SettingType.PluginWorldpayPortMain)))
+            if (port.Equals(_ss.GetValueInt(SettingType.MainPort)))
             {
                 ResponseConstructor.ProcessResponse(message);
 
@@ -523,7 +523,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
                 else if (message.IndexOf("2=12") >= 0 || message.IndexOf("2=13") >= 0)
                     ProcessEnded = true;
 
-                _pluginLogger.Log(LoggingLevel.Information, $"Result returned = {ResultReturned}");
+                _pluginLogger.Log(LoggingLevel.INFO, $"Result returned = {ResultReturned}");
             }
 
             // These checks run for messages from any non-receipt port. The three prompts set

@@ -13,26 +13,26 @@ namespace MelveDex.Plugin.Worldpay.Standard
     {
         public static void VerifyRequestData(BaseRequest request, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT.VerifyRequestData");
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT.VerifyRequestData");
 
             if (request.AmountBreakdown == null)
             {
-                pluginLogger.Log(LoggingLevel.Error, $"AmountBreakdown needs to have a value");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.MISSING_VALUE, ParamName.Amount, "Needs to have a value");
+                pluginLogger.Log(LoggingLevel.ERROR, $"AmountBreakdown needs to have a value");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, ParamName.AmountBreakdown, "Needs to have a value");
             }
 
             // Zero and negative totals are rejected here because VerifyAmount below lets zero
             // pass, so it would not catch a zero total.
             if (request.AmountBreakdown.TotalAmount == 0M)
             {
-                pluginLogger.Log(LoggingLevel.Error, $"Amount can't be equal to 0");
-                throw new EFTArgumentException(EFTErrorCode.INVALID_VALUE, ParamName.TotalAmount, "Amount can't be equal to 0");
+                pluginLogger.Log(LoggingLevel.ERROR, $"Amount can't be equal to 0");
+                throw new EFTArgumentException(EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, "Amount can't be equal to 0");
             }
 
             if (request.AmountBreakdown.TotalAmount < 0M)
             {
-                pluginLogger.Log(LoggingLevel.Error, $"TotalAmount cannot be lower than zero");
-                throw new EFTArgumentException(EFTErrorCode.INVALID_VALUE, ParamName.TotalAmount, "TotalAmount cannot be lower than zero");
+                pluginLogger.Log(LoggingLevel.ERROR, $"TotalAmount cannot be lower than zero");
+                throw new EFTArgumentException(EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, "TotalAmount cannot be lower than zero");
             }
 
             VerifyAmount(request.AmountBreakdown.TotalAmount, ParamName.TotalAmount, pluginLogger);
@@ -43,52 +43,52 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
         public static void VerifyRequestData(VoidRequest request, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT.VerifyRequestData");
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT.VerifyRequestData");
 
             // Void needs the original terminal id and card number; a missing expiry date is only
             // logged and does not stop the request.
             if (request.OriginalIds == null || string.IsNullOrEmpty(request.OriginalIds?.EFTTransactionId))
             {
-                pluginLogger.Log(LoggingLevel.Error, $"Original EFTTransactionId is missing from request");
-                throw new EFTArgumentException(EFTErrorCode.MISSING_VALUE, ParamName.TransactionIds, "EFTTransactionId can not be empty");
+                pluginLogger.Log(LoggingLevel.ERROR, $"Original EFTTransactionId is missing from request");
+                throw new EFTArgumentException(EFTErrorCode.DataMissing, ParamName.OriginalIds, "EFTTransactionId can not be empty");
             }
 
             if (request.CardDetails == null || string.IsNullOrEmpty(request.CardDetails?.CardNumber))
             {
-                pluginLogger.Log(LoggingLevel.Error, $"CardNumber is missing from request");
-                throw new EFTArgumentException(EFTErrorCode.MISSING_VALUE, ParamName.CardNumber, "CardNumber can not be empty");
+                pluginLogger.Log(LoggingLevel.ERROR, $"CardNumber is missing from request");
+                throw new EFTArgumentException(EFTErrorCode.DataMissing, ParamName.Other, "CardNumber can not be empty");
             }
 
             if (request.CardDetails == null || string.IsNullOrEmpty(request.CardDetails?.CardExpiryDate))
             {
-                pluginLogger.Log(LoggingLevel.Error, $"CardExpiryDate is missing from request: date will be set to 01/01 as default");
+                pluginLogger.Log(LoggingLevel.ERROR, $"CardExpiryDate is missing from request: date will be set to 01/01 as default");
             }
         }
 
         public static void VerifyRequestData(FinalizePreAuthRequest request, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT.VerifyRequestData");
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT.VerifyRequestData");
             // Finalising a pre-authorisation needs both original ids and the card number; as with
             // a void, a missing expiry only logs.
             if (request.OriginalIds == null || string.IsNullOrEmpty(request.OriginalIds?.TransactionId))
             {
-                pluginLogger.Log(LoggingLevel.Error, $"Original TransactionId is missing from request");
-                throw new EFTArgumentException(EFTErrorCode.MISSING_VALUE, ParamName.TransactionIds, "Original TransactionId can not be empty");
+                pluginLogger.Log(LoggingLevel.ERROR, $"Original TransactionId is missing from request");
+                throw new EFTArgumentException(EFTErrorCode.DataMissing, ParamName.OriginalIds, "Original TransactionId can not be empty");
             }
             if (request.OriginalIds == null || string.IsNullOrEmpty(request.OriginalIds?.EFTTransactionId))
             {
-                pluginLogger.Log(LoggingLevel.Error, $"Original EFTTransactionId is missing from request");
-                throw new EFTArgumentException(EFTErrorCode.MISSING_VALUE, ParamName.TransactionIds, "Original EFTTransactionId can not be empty");
+                pluginLogger.Log(LoggingLevel.ERROR, $"Original EFTTransactionId is missing from request");
+                throw new EFTArgumentException(EFTErrorCode.DataMissing, ParamName.OriginalIds, "Original EFTTransactionId can not be empty");
             }
             if (request.CardDetails == null || string.IsNullOrEmpty(request.CardDetails?.CardNumber))
             {
-                pluginLogger.Log(LoggingLevel.Error, $"CardNumber is missing from request");
-                throw new EFTArgumentException(EFTErrorCode.MISSING_VALUE, ParamName.CardNumber, "CardNumber can not be empty");
+                pluginLogger.Log(LoggingLevel.ERROR, $"CardNumber is missing from request");
+                throw new EFTArgumentException(EFTErrorCode.DataMissing, ParamName.Other, "CardNumber can not be empty");
             }
 
             if (request.CardDetails == null || string.IsNullOrEmpty(request.CardDetails?.CardExpiryDate))
             {
-                pluginLogger.Log(LoggingLevel.Error, $"CardExpiryDate is missing from request: date will be set to 01/01 as default");
+                pluginLogger.Log(LoggingLevel.ERROR, $"CardExpiryDate is missing from request: date will be set to 01/01 as default");
             }
         }
 
@@ -145,14 +145,14 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
             if (amount < 0)
             {
-                pluginLogger.Log(LoggingLevel.Error, $"Amount can't be less than zero");
-                throw new EFTArgumentException(EFTErrorCode.INVALID_VALUE, paramName, "Amount can't be less than zero.");
+                pluginLogger.Log(LoggingLevel.ERROR, $"Amount can't be less than zero");
+                throw new EFTArgumentException(EFTErrorCode.RequestArgumentError, paramName, "Amount can't be less than zero.");
             }
 
             if (amount >= 21474836)
             {
-                pluginLogger.Log(LoggingLevel.Error, $"Amount can't be larger than {21474836}");
-                throw new EFTArgumentException(EFTErrorCode.INVALID_VALUE, paramName, $"Amount can't be larger than {21474836}");
+                pluginLogger.Log(LoggingLevel.ERROR, $"Amount can't be larger than {21474836}");
+                throw new EFTArgumentException(EFTErrorCode.RequestArgumentError, paramName, $"Amount can't be larger than {21474836}");
             }
         }
     }

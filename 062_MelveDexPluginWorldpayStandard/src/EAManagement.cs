@@ -33,7 +33,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
         /// <summary>
         /// Starts as Disconnected, so a first report of Disconnected raises no event.
         /// </summary>
-        internal ConnectionStatus connectionStatus = ConnectionStatus.Disconnected;
+        internal ConnectionStatus connectionStatus = ConnectionStatus.Inactive;
 
         public EAManagement(String id)
         {
@@ -58,13 +58,13 @@ namespace MelveDex.Plugin.Worldpay.Standard
         {
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, "InitAsync()");
-                _pluginLogger.Log(LoggingLevel.Debug, "Plugin: Worldpay");
+                _pluginLogger.Log(LoggingLevel.DEBUG, "InitAsync()");
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Plugin: Worldpay");
                 await Task.Run(() => { });
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Failed to initialize plugin: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Failed to initialize plugin: " + e);
             }
         }
 
@@ -72,15 +72,15 @@ namespace MelveDex.Plugin.Worldpay.Standard
         {
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, "TerminateAsync()");
+                _pluginLogger.Log(LoggingLevel.DEBUG, "TerminateAsync()");
                 // Listeners see Unknown before the connection is closed. Any status the DAL
                 // reports while closing then counts as a new change.
-                UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Unknown);
+                UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.UnInitialised);
                 await Task.Run(() => { return dal.CloseConnection(); });
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Failed to terminate plugin: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Failed to terminate plugin: " + e);
             }
         }
 
@@ -94,7 +94,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
         /// </summary>
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetSettings()");
             return settingsService;
         }
 
@@ -103,7 +103,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
         /// </summary>
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetPluginFeaturesAsync()");
 
             /// Get interface types of this plugin, e.g. what is supported
             List<InterfaceTypes> types = await InterfaceService.GetTypesAsync(this);
@@ -112,7 +112,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
         public async Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetConnectionStatusAsync()");
 
             try
             {
@@ -128,7 +128,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
                 await dal.HandleMessageAsync(pingDevice.ToString(), null, doesExpectExtraResponse: false);
                 await dal.CloseConnection();
 
-                _pluginLogger.Log(LoggingLevel.Info, "Connection status: " + connectionStatus.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, "Connection status: " + connectionStatus.ToString());
                 // The returned value is only what the DAL reported through its status event during
                 // the ping; this method never sets it directly on success.
                 return connectionStatus;
@@ -137,17 +137,17 @@ namespace MelveDex.Plugin.Worldpay.Standard
             {
                 // Any failure marks the terminal as disconnected and notifies listeners before the
                 // exception leaves this method.
-                UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Disconnected);
-                _pluginLogger.Log(LoggingLevel.Error, "Exception in GetConnectionStatusAsync (" + ex.Message + ")");
+                UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Exception in GetConnectionStatusAsync (" + ex.Message + ")");
                 // Engine exceptions are rethrown unchanged, while every other exception is wrapped
                 // as an EFTException with CouldNotGetConnectionStatus.
                 throw;
             }
             catch (Exception ex)
             {
-                UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Disconnected);
-                _pluginLogger.Log(LoggingLevel.Error, "Exception in GetConnectionStatusAsync (" + ex.Message + ")");
-                throw new EFTException(EFTException.EFTErrorCode.CouldNotGetConnectionStatus, "Could not get connection status", ex);
+                UpdateConnectionStatusAndNotifyIfChanged(ConnectionStatus.Inactive);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Exception in GetConnectionStatusAsync (" + ex.Message + ")");
+                throw new EFTException(EFTException.EFTErrorCode.HostConnection, "Could not get connection status", ex);
             }
         }
 
@@ -157,7 +157,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
             // stay silent.
             if (!connectionStatus.Equals(status))
             {
-                _pluginLogger.Log(LoggingLevel.Info, "Connection status updated to: " + status.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, "Connection status updated to: " + status.ToString());
                 connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

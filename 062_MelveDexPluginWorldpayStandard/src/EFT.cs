@@ -83,7 +83,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
         public async Task<SessionResponse> StartSessionAsync(string transactionId)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"StartSessionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"StartSessionAsync()");
 
             try
             {
@@ -93,20 +93,20 @@ namespace MelveDex.Plugin.Worldpay.Standard
                 _eam.dal.ProgressUpdateEvent += PublishProgressUpdate;
 
                 await _eam.dal.OpenConnection(_eam);
-                return SessionResponse.Successful;
+                return SessionResponse.Success;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Exception in StartSession: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Exception in StartSession: " + ex);
                 // Errors are logged and turned into Failed instead of thrown, so callers must
                 // check the returned value; an exception never leaves this method.
-                return SessionResponse.Failed;
+                return SessionResponse.StartingSessionUnsuccessful;
             }
         }
 
         public async Task<SessionResponse> FinishSessionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"FinishSessionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"FinishSessionAsync()");
 
             try
             {
@@ -115,21 +115,21 @@ namespace MelveDex.Plugin.Worldpay.Standard
                 _eam.dal.ProgressUpdateEvent -= PublishProgressUpdate;
 
                 await _eam.dal.CloseConnection();
-                return SessionResponse.Successful;
+                return SessionResponse.Success;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Exception in FinishSession: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Exception in FinishSession: " + ex);
                 // A failure while closing is reported as Closed rather than Failed, so the caller
                 // treats the session as over even when CloseConnection threw.
-                return SessionResponse.Closed;
+                return SessionResponse.FinishSessionUnsuccessful;
             }
         }
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"PurchaseAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"{purchaseRequest}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{purchaseRequest}");
 
             try
             {
@@ -162,9 +162,9 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
                 // When SkipVoiceAuthorisation is set, a VerificationHandling result is returned to
                 // the caller unchanged, leaving it to call VerifyAsync itself.
-                if (!_eam.GetSettingsService().GetValueBool(SettingType.SkipVoiceAuthorisation))
+                if (!_eam.GetSettingsService().GetValueBool(SettingType.EnableVoiceAuthentication))
                 {
-                    if (response.ResultCode == ResultCode.VerificationHandling)
+                    if (response.ResultCode == ResultCode.VoiceAuthenticationNeeded)
                     {
                         // The voice-authorisation reply replaces the purchase response, so the
                         // purchase outcome comes from the second exchange. An empty authorisation
@@ -182,20 +182,20 @@ namespace MelveDex.Plugin.Worldpay.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in purchase ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in purchase ({ex.Message})");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in purchase ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not complete the purchase", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in purchase ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"RefundAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"{refundRequest}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{refundRequest}");
 
             try
             {
@@ -225,20 +225,20 @@ namespace MelveDex.Plugin.Worldpay.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in refund ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in refund ({ex.Message})");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in refund ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not complete the refund", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in refund ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
         }
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"VoidAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"{voidRequest}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{voidRequest}");
 
             try
             {
@@ -249,7 +249,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
                 // Unlike purchase and refund, no seeded response is passed here, so the response
                 // holds only what the terminal returned.
                 var response = await _eam.dal.HandleMessageAsync(worldPayRequest.ToString());
-                _pluginLogger.Log(LoggingLevel.Debug, $"Response: [{response}]");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Response: [{response}]");
 
                 // The whole amount breakdown is taken from the void request, not just the
                 // currency, so the reported amounts are those the till asked to void.
@@ -261,20 +261,20 @@ namespace MelveDex.Plugin.Worldpay.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in void ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in void ({ex.Message})");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in void ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not void the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in void ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
             }
         }
 
         public async Task<TransactionResponse> PreAuthAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"PreAuth()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"{purchaseRequest}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"PreAuth()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{purchaseRequest}");
 
             try
             {
@@ -292,20 +292,20 @@ namespace MelveDex.Plugin.Worldpay.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in PreAuth ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in PreAuth ({ex.Message})");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in PreAuth ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not complete the pre-auth", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in PreAuth ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the pre-auth", ex);
             }
         }
 
         public async Task<TransactionResponse> FinalizePreAuthAsync(FinalizePreAuthRequest finalizePreAuthRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"FinalizePreAuthAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"{finalizePreAuthRequest}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"FinalizePreAuthAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{finalizePreAuthRequest}");
 
             try
             {
@@ -322,26 +322,26 @@ namespace MelveDex.Plugin.Worldpay.Standard
                 // otherwise valid.
                 DataValidation.VerifyOriginalIdData(finalizePreAuthRequest, response);
 
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.InitialCompletion, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.FinalizePreAuth, this, _pluginLogger.GetLogHandle());
 
                 return response;
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in FinalizePreAuth ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in FinalizePreAuth ({ex.Message})");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in FinalizePreAuth ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not finalize the pre-auth", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in FinalizePreAuth ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not finalize the pre-auth", ex);
             }
         }
 
         public async Task<TransactionResponse> CancelPreAuthAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"CancelPreAuthAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"{voidRequest}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"CancelPreAuthAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{voidRequest}");
 
             try
             {
@@ -359,28 +359,28 @@ namespace MelveDex.Plugin.Worldpay.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in CancelPreAuthAsync ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in CancelPreAuthAsync ({ex.Message})");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in CancelPreAuthAsync ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not cancel the pre-auth", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in CancelPreAuthAsync ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not cancel the pre-auth", ex);
             }
         }
 
         public Task<TransactionResponse> UpdatePreAuthAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"UpdatePreAuthAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"UpdatePreAuthAsync()");
             // Always throws RequestNotSupported, and the exception is not wrapped, because no try
             // block is present.
-            throw new EFTException(EFTException.EFTErrorCode.RequestNotSupported, "UpdatePreAuthAsync is not supported by WorldPay");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "UpdatePreAuthAsync is not supported by WorldPay");
         }
                 
         public async Task<TransactionResponse> VerifySignatureAsync(bool signatureConfirmation)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"VerifySignatureAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"Signature Confirmed: {signatureConfirmation}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"VerifySignatureAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"Signature Confirmed: {signatureConfirmation}");
 
             try
             {
@@ -399,20 +399,20 @@ namespace MelveDex.Plugin.Worldpay.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in VerifySignatureAsync ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in VerifySignatureAsync ({ex.Message})");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in VerifySignatureAsync ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not verify the signature", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in VerifySignatureAsync ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not verify the signature", ex);
             }
         }
 
         public async Task<TransactionResponse> ConfirmVoiceAuthenticationAsync(String authorisationNumber)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"ConfirmVoiceAuthenticationAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"VoiceAutentication code: {authorisationNumber}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"ConfirmVoiceAuthenticationAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"VoiceAutentication code: {authorisationNumber}");
 
             try
             {
@@ -426,21 +426,21 @@ namespace MelveDex.Plugin.Worldpay.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in ConfirmVoiceAuthenticationAsync ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in ConfirmVoiceAuthenticationAsync ({ex.Message})");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in ConfirmVoiceAuthenticationAsync ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in ConfirmVoiceAuthenticationAsync ({ex.Message})");
                 // This message says signature even though the failure is in voice authorisation.
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not verify the signature", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not verify the signature", ex);
             }
         }
 
         public async Task<TransactionResponse> ConfirmAmountAsync(AmountBreakdown amountBreakdown)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"ConfirmAmountAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"CashbackAmount: {amountBreakdown.CashbackAmount}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"ConfirmAmountAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"CashbackAmount: {amountBreakdown.CashbackAmount}");
 
             try
             {
@@ -454,13 +454,13 @@ namespace MelveDex.Plugin.Worldpay.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in ConfirmAmountAsync ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in ConfirmAmountAsync ({ex.Message})");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in ConfirmAmountAsync ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not confirm the amount", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in ConfirmAmountAsync ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not confirm the amount", ex);
             }
         }
 
@@ -471,7 +471,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
         /// </summary>
         public async Task<TransactionResponse> VerifyAsync(List<Verification> verifications, TransactionIdentification ids)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"VerifyAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"VerifyAsync()");
 
             TransactionResponse response = null;
 
@@ -485,11 +485,11 @@ namespace MelveDex.Plugin.Worldpay.Standard
                     {
                         response = await VerifySignatureAsync(VerificationService.ParseBoolean(verification.Value));
                     }
-                    else if (verification.VerificationType == VerificationType.VoiceAuthorisation)
+                    else if (verification.VerificationType == VerificationType.VoiceAuthentication)
                     {
                         response = await ConfirmVoiceAuthenticationAsync(verification.Value.ToString());
                     }
-                    else if (verification.VerificationType == VerificationType.AmountBreakdownChanged)
+                    else if (verification.VerificationType == VerificationType.CashbackAmount)
                     {
                         // The cast throws InvalidCastException if Value is not an AmountBreakdown.
                         // It is reported as UnableToProcessTransaction without the inner
@@ -498,7 +498,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
                     }
                     else
                     {
-                        throw new EFTException(EFTException.EFTErrorCode.RequestNotSupported, $"VerificationType: {verification.VerificationType} is not supported by Worldpay");
+                        throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"VerificationType: {verification.VerificationType} is not supported by Worldpay");
                     }
                 }
 
@@ -506,21 +506,21 @@ namespace MelveDex.Plugin.Worldpay.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Verification Error: {ex.Message}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Verification Error: {ex.Message}");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Verification Error: {ex.Message}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Verification Error: {ex.Message}");
                 // The original exception is not passed on here, unlike the other methods, so only
                 // the logged message keeps its detail.
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not complete the verification");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the verification");
             }
         }
 
         public async Task<TransactionResponse> GetTransactionAsync(TransactionIdentification transactionIdentification)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"GetTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"GetTransactionAsync()");
 
             try
             {
@@ -544,24 +544,24 @@ namespace MelveDex.Plugin.Worldpay.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in get transaction ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in get transaction ({ex.Message})");
                 throw;
             }
             catch (ArgumentException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"ArgumentException in get transaction ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToParseRequest, "Could not parse the request", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"ArgumentException in get transaction ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Could not parse the request", ex);
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in get transaction ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not get the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in get transaction ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", ex);
             }
         }
 
         public async Task<string> GetRawTransactionAsync(TransactionIdentification transactionIdentification)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"GetRawTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"GetRawTransactionAsync()");
 
             try
             {
@@ -569,31 +569,31 @@ namespace MelveDex.Plugin.Worldpay.Standard
                 // EngineException only if it derives from it. Otherwise the catches below wrap it
                 // a second time.
                 TransactionResponse response = await GetTransactionAsync(transactionIdentification);
-                _pluginLogger.Log(LoggingLevel.Debug, $"Response: [{response}]");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Response: [{response}]");
                 // The raw form is the response's ToString, not the terminal's original message
                 // text.
                 return response.ToString();
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in get raw transaction ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in get raw transaction ({ex.Message})");
                 throw;
             }
             catch (ArgumentException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"ArgumentException in get raw transaction ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToParseRequest, "Could not parse the request", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"ArgumentException in get raw transaction ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Could not parse the request", ex);
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in get raw transaction ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not get last raw transaction data", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in get raw transaction ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"GetLastTransactionAsync()");
 
             try
             {
@@ -611,52 +611,52 @@ namespace MelveDex.Plugin.Worldpay.Standard
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in GetLastTransactionAsync ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in GetLastTransactionAsync ({ex.Message})");
                 throw;
             }
             catch (ArgumentException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"ArgumentException in GetLastTransactionAsync({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToParseRequest, "Could not parse the request", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"ArgumentException in GetLastTransactionAsync({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Could not parse the request", ex);
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in GetLastTransactionAsync ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not get last transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in GetLastTransactionAsync ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
         }
         
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"GetLastRawTransactionDataAsync()");
 
             try
             {
                 TransactionResponse response = await GetLastTransactionAsync();
-                _pluginLogger.Log(LoggingLevel.Debug, $"Response: [{response}]");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Response: [{response}]");
 
                 return response.ToString();
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in get last raw transaction ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in get last raw transaction ({ex.Message})");
                 throw;
             }
             catch (ArgumentException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"ArgumentException in get last raw transaction ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToParseRequest, "Could not parse the request", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"ArgumentException in get last raw transaction ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Could not parse the request", ex);
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in get last raw transaction ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not get last raw transaction data", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in get last raw transaction ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
         }
 
         public async Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"GetXReportAsync()");
 
             try
             {
@@ -666,25 +666,25 @@ namespace MelveDex.Plugin.Worldpay.Standard
                 // transaction validation used elsewhere is not applied.
                 var response = await _eam.dal.HandleReportMessageAsync(request.ToString());
 
-                _pluginLogger.Log(LoggingLevel.Info, $"X-Report response:{response}");
+                _pluginLogger.Log(LoggingLevel.INFO, $"X-Report response:{response}");
 
                 return response;
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in XReportAsync ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in XReportAsync ({ex.Message})");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in XReportAsync ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not complete X-report", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in XReportAsync ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report", ex);
             }
         }
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"GetZReportAsync()");
 
             try
             {
@@ -693,24 +693,24 @@ namespace MelveDex.Plugin.Worldpay.Standard
                 WorldpayBaseRequest request = requestConstructor.CreateGetZReportRequest();
 
                 var response = await _eam.dal.HandleReportMessageAsync(request.ToString());
-                _pluginLogger.Log(LoggingLevel.Info, $"Z-Report response:{response}");
+                _pluginLogger.Log(LoggingLevel.INFO, $"Z-Report response:{response}");
                 return response;
             }
             catch (EngineException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in ZReportAsync ({ex.Message})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in ZReportAsync ({ex.Message})");
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in ZReportAsync ({ex.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not complete Z-report", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in ZReportAsync ({ex.Message})");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", ex);
             }
         }
 
         public async Task CancelAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"CancelAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"CancelAsync()");
 
             try
             {
@@ -724,7 +724,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
             }
             catch (Exception ex)
             {
-                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessTransaction, "Could not cancel the transaction", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not cancel the transaction", ex);
             }
         }
 
@@ -736,13 +736,13 @@ namespace MelveDex.Plugin.Worldpay.Standard
         {
             var connectionStatus = await _eam.GetConnectionStatusAsync();
 
-            if (connectionStatus.Equals(ConnectionStatus.Connected))
+            if (connectionStatus.Equals(ConnectionStatus.Active))
             {
                 return;
             }
             else
             {
-                throw new EAException(EAException.EAErrorCode.ConnectionBusy, "Device is Busy or not connected");
+                throw new EAException(EAException.EAErrorCode.DeviceIsBusy, "Device is Busy or not connected");
             }
         }
 
@@ -752,7 +752,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
         /// </summary>
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, $"Message: {message}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"Message: {message}");
             // A null message would throw here, inside the dal event handler.
             string commandString = message.Replace("info:", string.Empty);
             commandString = commandString.Replace("99=0", string.Empty);

@@ -15,11 +15,11 @@ namespace MelveDex.Plugin.Worldpay.Standard
         {
             //setup default values
             settingsService.AddSetting(new Setting(
-                SettingType.Name,
+                SettingType.Description,
                 "Plugin Description",
                 "Worldpay uses a local setup that uses IP address and port to communicate to the payment terminal with an integrated payment client that is setup on " +
                 "the C drive in a folder under the name YESEFT.",
-                DataType.Constant,
+                DataType.String,
                 value => false,
                 true,
                 false,
@@ -28,7 +28,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
             // The release date is fixed at build time and registered as read-only alongside the
             // description.
             settingsService.AddSetting(new Setting(
-                SettingType.ReleaseDate,
+                SettingType.Released,
                 "Release date",
                 new DateTime(2019, 10, 16),
                 DataType.Date,
@@ -40,30 +40,30 @@ namespace MelveDex.Plugin.Worldpay.Standard
             // The three ports are separate defaults (10000, 8000, 20000); each is checked by
             // ValidatePort and stays editable.
             settingsService.AddSetting(new Setting(
-                SettingType.EngageEFTPort,
+                SettingType.MainPort,
                 "Main port for communication",
                 10000,
-                DataType.Numeric,
+                DataType.Int,
                 SettingsService.ValidatePort,
                 true,
                 false,
                 false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.TokenRegistryPort,
+                SettingType.MessagePort,
                 "IntraMessage port for communication",
                 8000,
-                DataType.Numeric,
+                DataType.Int,
                 SettingsService.ValidatePort,
                 true,
                 false,
                 false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.ReceiptPort,
+                SettingType.SecondaryPort,
                 "Receipt port for communication",
                 20000,
-                DataType.Numeric,
+                DataType.Int,
                 SettingsService.ValidatePort,
                 true,
                 false,
@@ -72,10 +72,10 @@ namespace MelveDex.Plugin.Worldpay.Standard
             // Timeout is only checked as an integer, so zero or negative values are not rejected
             // here.
             settingsService.AddSetting(new Setting(
-                SettingType.TimeoutInSeconds,
+                SettingType.TimeoutValue,
                 "Timeout in seconds",
                 60,
-                DataType.Numeric,
+                DataType.Int,
                 SettingsService.ValidateInt,
                 true,
                 false,
@@ -85,10 +85,10 @@ namespace MelveDex.Plugin.Worldpay.Standard
             // applied to this flag.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ManageVoiceAuth,
+                Key = SettingType.EnableVoiceAuthentication,
                 Description = "Enable voice authentications. If set to false, all voice authentications will be automatically declined.",
                 DefaultValue = true,
-                Type = DataType.Boolean,
+                Type = DataType.Bool,
                 VerifyValue = value => true,
                 Required = true,
                 SensitiveData = false,

@@ -57,7 +57,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
         {
             PluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
             // Always reports ONLINE without contacting the terminal.
-            return Task.Run(() => ConnectionStatus.ONLINE);
+            return Task.Run(() => ConnectionStatus.Active);
         }
 
         public MelveDex.Domain.EFT.IEFT GetEFT()
@@ -111,7 +111,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
                 catch(Exception e)
                 {
                     this.PluginLogger.Log(LoggingLevel.ERROR, "Could not get PED information"+e.Message);
-                    throw new EAException(EAException.EAErrorCode.GET_PROPERTIES_FAILED, "Could not get terminal properties", e);
+                    throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not get terminal properties", e);
                 }
                 try
                 {
@@ -119,16 +119,16 @@ namespace MelveDex.Plugin.SytaRen.Standard
                     // index 7 is read. A shorter or null reply fails here and is reported as a
                     // parsing error.
                     string[] infoString = info.Split(';');
-                    properties.Add(EAMProperties.SERIAL_NUMBER, infoString[2]);
-                    properties.Add(EAMProperties.MODEL, infoString[3]);
+                    properties.Add(EAMProperties.SerialNumber, infoString[2]);
+                    properties.Add(EAMProperties.DeviceModel, infoString[3]);
                     // The raw status code is turned into readable text before it is stored.
-                    properties.Add(EAMProperties.DDK_STATUS, GetPedStatus(infoString[4]));
-                    properties.Add(EAMProperties.OPERATING_SYSTEM, infoString[7]);
+                    properties.Add(EAMProperties.Status, GetPedStatus(infoString[4]));
+                    properties.Add(EAMProperties.Version, infoString[7]);
                 }
                 catch(Exception e)
                 {
                     this.PluginLogger.Log(LoggingLevel.ERROR, "Could not parse data from get ped info"+e.Message);
-                    throw new EAException(EAException.EAErrorCode.GET_PARSING_ERROR, "Could not parse the response from the terminal", e);
+                    throw new EAException(EAException.EAErrorCode.CouldNotParseData, "Could not parse the response from the terminal", e);
                 }
                 
                 return properties;

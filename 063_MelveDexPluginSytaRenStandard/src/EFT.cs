@@ -55,36 +55,36 @@ namespace MelveDex.Plugin.SytaRen.Standard
                 {
                     // The connection type is read on every call, so a settings change applies to
                     // the next request without building a new instance.
-                    if (eaManagement.GetSettingsService().GetValueConnectionType(ExternalAccessoryManagement.SettingType.CONNECTION_TYPE) ==
-                        ExternalAccessoryManagement.ConnectionType.PINHAND)
+                    if (eaManagement.GetSettingsService().GetValueConnectionType(ExternalAccessoryManagement.SettingType.Connection) ==
+                        ExternalAccessoryManagement.ConnectionType.USB)
                     {
                         eaManagement.payAPI.RePrintReceipt(ref lastTrans);
                     }
                     else
                     {
                         var settingsService = eaManagement.GetSettingsService();
-                        string IP = settingsService.GetValueString(ExternalAccessoryManagement.SettingType.IP);
-                        string PORT = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.PORT).ToString();
-                        _pluginLogger.Log(LoggingLevel.Debug, "Sending on TCP");
-                        _pluginLogger.Log(LoggingLevel.Debug, "IP: " + IP);
-                        _pluginLogger.Log(LoggingLevel.Debug, "Port: " + PORT);
+                        string IP = settingsService.GetValueString(ExternalAccessoryManagement.SettingType.IPAddress);
+                        string PORT = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.MainPort).ToString();
+                        _pluginLogger.Log(LoggingLevel.DEBUG, "Sending on TCP");
+                        _pluginLogger.Log(LoggingLevel.DEBUG, "IP: " + IP);
+                        _pluginLogger.Log(LoggingLevel.DEBUG, "Port: " + PORT);
                         eaManagement.payAPI.RePrintReceiptTCP(ref IP, ref PORT, ref lastTrans);
                     }
 
-                    _pluginLogger.Log(LoggingLevel.Debug, "Response: " + lastTrans);
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "Response: " + lastTrans);
 
                     return lastTrans;
                 }
                 catch (MelveDex.Domain.EngineException ex)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, ex.Message);
+                    _pluginLogger.Log(LoggingLevel.ERROR, ex.Message);
                     throw;
 
                 }
                 catch (Exception ex)
                 {
-                    _pluginLogger.Log(LoggingLevel.Debug, "Response: " + lastTrans);
-                    throw new EFTException(EFTException.EFTErrorCode.OtherErrorCode, "Could not get last raw transaction data", ex);
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "Response: " + lastTrans);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
                 }
 
             }
@@ -96,7 +96,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
         /// </summary>
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetLastTransactionAsync()");
             try
             {
                 PublishProgressUpdate("Sending request");
@@ -108,36 +108,36 @@ namespace MelveDex.Plugin.SytaRen.Standard
 
                     try
                     {
-                        if (eaManagement.GetSettingsService().GetValueConnectionType(ExternalAccessoryManagement.SettingType.CONNECTION_TYPE) ==
-                            ExternalAccessoryManagement.ConnectionType.PINHAND)
+                        if (eaManagement.GetSettingsService().GetValueConnectionType(ExternalAccessoryManagement.SettingType.Connection) ==
+                            ExternalAccessoryManagement.ConnectionType.USB)
                         {
                             eaManagement.payAPI.RePrintReceipt(ref lastTrans);
                         }
                         else
                         {
                             var settingsService = eaManagement.GetSettingsService();
-                            string IP = settingsService.GetValueString(ExternalAccessoryManagement.SettingType.IP);
-                            string PORT = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.PORT).ToString();
+                            string IP = settingsService.GetValueString(ExternalAccessoryManagement.SettingType.IPAddress);
+                            string PORT = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.MainPort).ToString();
                             eaManagement.payAPI.RePrintReceiptTCP(ref IP, ref PORT, ref lastTrans);
                         }
 
-                        _pluginLogger.Log(LoggingLevel.Debug, "Response: " + lastTrans);
+                        _pluginLogger.Log(LoggingLevel.DEBUG, "Response: " + lastTrans);
                         // A failure while parsing or validating ends up in the inner catch below
                         // and is wrapped as "Could not get last transaction".
-                        response = ProcessResponse.GetTransactionResponse(lastTrans, TransactionType.GetLastTransaction, null, this._pluginLogger);
-                        TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.GetLastTransaction, this, _pluginLogger.GetLogHandle());
+                        response = ProcessResponse.GetTransactionResponse(lastTrans, TransactionType.Unknown, null, this._pluginLogger);
+                        TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Unknown, this, _pluginLogger.GetLogHandle());
                         return response;
                     }
                     catch (MelveDex.Domain.EngineException ex)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, ex.Message);
+                        _pluginLogger.Log(LoggingLevel.ERROR, ex.Message);
                         throw;
 
                     }
                     catch (Exception ex)
                     {
-                        _pluginLogger.Log(LoggingLevel.Debug, "Response: " + lastTrans);
-                        throw new EFTException(EFTException.EFTErrorCode.OtherErrorCode, "Could not get last transaction", ex);
+                        _pluginLogger.Log(LoggingLevel.DEBUG, "Response: " + lastTrans);
+                        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
                     }
 
                 }
@@ -145,13 +145,13 @@ namespace MelveDex.Plugin.SytaRen.Standard
             }
             catch (EFTException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, ex.Message);
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Getting last transaction was unsuccessful" + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.OtherErrorCode, "Could not get last transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Getting last transaction was unsuccessful" + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
 
             }
         }
@@ -161,11 +161,11 @@ namespace MelveDex.Plugin.SytaRen.Standard
         /// </summary>
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PurchaseAsync()");
             try
             {
                 PublishProgressUpdate("Processing purchase request");
-                _pluginLogger.Log(LoggingLevel.Debug, "Request: " + purchaseRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Request: " + purchaseRequest.ToString());
 
                 // Made from the request before the task runs and replaced by the parsed reply
                 // inside it, so what is returned is the parsed response.
@@ -191,20 +191,20 @@ namespace MelveDex.Plugin.SytaRen.Standard
 
                     try
                     {
-                        if (eaManagement.GetSettingsService().GetValueConnectionType(ExternalAccessoryManagement.SettingType.CONNECTION_TYPE) ==
-                            ExternalAccessoryManagement.ConnectionType.PINHAND)
+                        if (eaManagement.GetSettingsService().GetValueConnectionType(ExternalAccessoryManagement.SettingType.Connection) ==
+                            ExternalAccessoryManagement.ConnectionType.USB)
                         {
                             eaManagement.payAPI.PagamentoPlus(0, amount, 0, ref TransactionId, ref SResponse);
                         }
                         else
                         {
                             var settingsService = eaManagement.GetSettingsService();
-                            string IP = settingsService.GetValueString(ExternalAccessoryManagement.SettingType.IP);
-                            string PORT = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.PORT).ToString();
-                            int SocketTimeout = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.SocketTimeout);
-                            _pluginLogger.Log(LoggingLevel.Debug, "Sending on TCP");
-                            _pluginLogger.Log(LoggingLevel.Debug, "IP: " + IP);
-                            _pluginLogger.Log(LoggingLevel.Debug, "Port: " + PORT);
+                            string IP = settingsService.GetValueString(ExternalAccessoryManagement.SettingType.IPAddress);
+                            string PORT = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.MainPort).ToString();
+                            int SocketTimeout = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.TimeoutValue);
+                            _pluginLogger.Log(LoggingLevel.DEBUG, "Sending on TCP");
+                            _pluginLogger.Log(LoggingLevel.DEBUG, "IP: " + IP);
+                            _pluginLogger.Log(LoggingLevel.DEBUG, "Port: " + PORT);
                             PublishProgressUpdate("Sending request");
                             eaManagement.payAPI.PaymentPlusTCP(amount, ref IP, ref PORT, ref STATUS_IP, ref STATUS_PORT,
                                  SocketTimeout, 0, ref TransactionId, ref SResponse);
@@ -212,11 +212,11 @@ namespace MelveDex.Plugin.SytaRen.Standard
                     }
                     catch (Exception ex)
                     {
-                        _pluginLogger.Log(LoggingLevel.Debug, "Response: " + SResponse);
-                        throw new EFTException(EFTException.EFTErrorCode.OtherErrorCode, "Could not complete the purchase", ex);
+                        _pluginLogger.Log(LoggingLevel.DEBUG, "Response: " + SResponse);
+                        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
                     }
 
-                    _pluginLogger.Log(LoggingLevel.Debug, "Response: " + SResponse);
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "Response: " + SResponse);
 
 
                     PublishProgressUpdate("Processing purchase response");
@@ -230,13 +230,13 @@ namespace MelveDex.Plugin.SytaRen.Standard
             }
             catch (EFTException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, ex.Message);
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Purchase was unsuccessful" + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.OtherErrorCode, "Could not complete the purchase", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Purchase was unsuccessful" + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
 
             }
             finally
@@ -250,11 +250,11 @@ namespace MelveDex.Plugin.SytaRen.Standard
         /// </summary>
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "RefundAsync()");
             try
             {
                 PublishProgressUpdate("Processing refund request");
-                _pluginLogger.Log(LoggingLevel.Debug, "Request: " + refundRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Request: " + refundRequest.ToString());
                 tcpClient.ConnectStatusMessageServer();
 
                 return await Task.Run(() =>
@@ -274,8 +274,8 @@ namespace MelveDex.Plugin.SytaRen.Standard
 
                     try
                     {
-                        if (eaManagement.GetSettingsService().GetValueConnectionType(ExternalAccessoryManagement.SettingType.CONNECTION_TYPE) ==
-                            ExternalAccessoryManagement.ConnectionType.PINHAND)
+                        if (eaManagement.GetSettingsService().GetValueConnectionType(ExternalAccessoryManagement.SettingType.Connection) ==
+                            ExternalAccessoryManagement.ConnectionType.USB)
                         {
                             PublishProgressUpdate("Sending request");
                             eaManagement.payAPI.Refund(0, amount, ref TransactionId, ref SResponse);
@@ -283,22 +283,22 @@ namespace MelveDex.Plugin.SytaRen.Standard
                         else
                         {
                             var settingsService = eaManagement.GetSettingsService();
-                            string IP = settingsService.GetValueString(ExternalAccessoryManagement.SettingType.IP);
-                            string PORT = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.PORT).ToString();
-                            int SocketTimeout = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.SocketTimeout);
-                            _pluginLogger.Log(LoggingLevel.Debug, "Sending on TCP");
-                            _pluginLogger.Log(LoggingLevel.Debug, "IP: " + IP);
-                            _pluginLogger.Log(LoggingLevel.Debug, "Port: " + PORT);
+                            string IP = settingsService.GetValueString(ExternalAccessoryManagement.SettingType.IPAddress);
+                            string PORT = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.MainPort).ToString();
+                            int SocketTimeout = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.TimeoutValue);
+                            _pluginLogger.Log(LoggingLevel.DEBUG, "Sending on TCP");
+                            _pluginLogger.Log(LoggingLevel.DEBUG, "IP: " + IP);
+                            _pluginLogger.Log(LoggingLevel.DEBUG, "Port: " + PORT);
                             eaManagement.payAPI.RefundTCP(amount, ref IP, ref PORT, ref STATUS_IP, ref STATUS_PORT, SocketTimeout, 0, ref TransactionId, ref SResponse);
                         }
                     }
                     catch (Exception ex)
                     {
-                        _pluginLogger.Log(LoggingLevel.Debug, "Response: " + SResponse);
-                        throw new EFTException(EFTException.EFTErrorCode.OtherErrorCode, "Could not complete the refund", ex);
+                        _pluginLogger.Log(LoggingLevel.DEBUG, "Response: " + SResponse);
+                        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
                     }
 
-                    _pluginLogger.Log(LoggingLevel.Debug, "Response: " + SResponse);
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "Response: " + SResponse);
 
                     PublishProgressUpdate("Processing refund response");
                     var response = ProcessResponse.GetTransactionResponse(SResponse, TransactionType.Refund, refundRequest, this._pluginLogger);
@@ -311,13 +311,13 @@ namespace MelveDex.Plugin.SytaRen.Standard
             }
             catch (EFTException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, ex.Message);
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.OtherErrorCode, "Could not complete the refund", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
 
             }
             finally
@@ -331,11 +331,11 @@ namespace MelveDex.Plugin.SytaRen.Standard
         /// </summary>
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "VoidAsync()");
             try
             {
                 PublishProgressUpdate("Processing request");
-                _pluginLogger.Log(LoggingLevel.Debug, "Request: " + voidRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Request: " + voidRequest.ToString());
                 tcpClient.ConnectStatusMessageServer();
 
                 return await Task.Run(() =>
@@ -353,8 +353,8 @@ namespace MelveDex.Plugin.SytaRen.Standard
 
                     try
                     {
-                        if (eaManagement.GetSettingsService().GetValueConnectionType(ExternalAccessoryManagement.SettingType.CONNECTION_TYPE) ==
-                            ExternalAccessoryManagement.ConnectionType.PINHAND)
+                        if (eaManagement.GetSettingsService().GetValueConnectionType(ExternalAccessoryManagement.SettingType.Connection) ==
+                            ExternalAccessoryManagement.ConnectionType.USB)
                         {
                             // On a direct link the amount goes in the third argument, while Refund
                             // and PagamentoPlus take it in the second.
@@ -363,23 +363,23 @@ namespace MelveDex.Plugin.SytaRen.Standard
                         else
                         {
                             var settingsService = eaManagement.GetSettingsService();
-                            string IP = settingsService.GetValueString(ExternalAccessoryManagement.SettingType.IP);
-                            string PORT = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.PORT).ToString();
-                            int SocketTimeout = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.SocketTimeout);
-                            _pluginLogger.Log(LoggingLevel.Debug, "Sending on TCP");
-                            _pluginLogger.Log(LoggingLevel.Debug, "IP: " + IP);
-                            _pluginLogger.Log(LoggingLevel.Debug, "Port: " + PORT);
+                            string IP = settingsService.GetValueString(ExternalAccessoryManagement.SettingType.IPAddress);
+                            string PORT = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.MainPort).ToString();
+                            int SocketTimeout = settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.TimeoutValue);
+                            _pluginLogger.Log(LoggingLevel.DEBUG, "Sending on TCP");
+                            _pluginLogger.Log(LoggingLevel.DEBUG, "IP: " + IP);
+                            _pluginLogger.Log(LoggingLevel.DEBUG, "Port: " + PORT);
                             PublishProgressUpdate("Sending request");
                             eaManagement.payAPI.ReversalPlusTCP(amount, ref IP, ref PORT, ref STATUS_IP, ref STATUS_PORT, SocketTimeout, 0, ref TransactionId, ref SResponse);
                         }
                     }
                     catch (Exception ex)
                     {
-                        _pluginLogger.Log(LoggingLevel.Debug, "Response: " + SResponse);
-                        throw new EFTException(EFTException.EFTErrorCode.OtherErrorCode, "Could not void the transaction", ex);
+                        _pluginLogger.Log(LoggingLevel.DEBUG, "Response: " + SResponse);
+                        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
                     }
 
-                    _pluginLogger.Log(LoggingLevel.Debug, "Response: " + SResponse);
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "Response: " + SResponse);
 
                     PublishProgressUpdate("Processing response");
                     var response = ProcessResponse.GetTransactionResponse(SResponse, TransactionType.Void, voidRequest, this._pluginLogger);
@@ -390,13 +390,13 @@ namespace MelveDex.Plugin.SytaRen.Standard
             }
             catch (EFTException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, ex.Message);
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Void was unsuccessful" + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.OtherErrorCode, "Could not void the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Void was unsuccessful" + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
 
             }
             finally
@@ -412,7 +412,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
         /// </summary>
         public Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "XReportAsync");
+            _pluginLogger.Log(LoggingLevel.TRACE, "XReportAsync");
 
             return Task.Run(() =>
             {
@@ -435,7 +435,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
         /// </summary>
         public Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "ZReportAsync");
+            _pluginLogger.Log(LoggingLevel.TRACE, "ZReportAsync");
 
             return Task.Run(() =>
             {
@@ -459,13 +459,13 @@ namespace MelveDex.Plugin.SytaRen.Standard
         /// </summary>
         private Receipt ConvertToReceipt(string r, ReceiptType type, bool mandatory)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, $"ConvertToReceipt({r},{type.ToString()})");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"ConvertToReceipt({r},{type.ToString()})");
             Receipt receipt = new Receipt(type, mandatory);
             receipt.Lines = new List<ReceiptLine>();
 
             string[] parts = r.Split(';');
             string[] parts1 = parts[6].Split('\n');
-            _pluginLogger.Log(LoggingLevel.Info, "X or Z report: " + parts[6]);
+            _pluginLogger.Log(LoggingLevel.INFO, "X or Z report: " + parts[6]);
 
             foreach (string x in parts1)
             {
@@ -485,16 +485,16 @@ namespace MelveDex.Plugin.SytaRen.Standard
         /// </summary>
         private void VerifyRequestData(BaseRequest request)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "EFT.VerifyRequestData");
+            _pluginLogger.Log(LoggingLevel.TRACE, "EFT.VerifyRequestData");
             if (request.AmountBreakdown == null)
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidRequstArgument, ParamName.AmountBreakdown, "AmountBreakdown needs to have a value");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.AmountBreakdown, "AmountBreakdown needs to have a value");
             }
             // Only the total must be non-zero. Cashback and tip may be zero, and VerifyAmount lets
             // zero through.
             if (request.AmountBreakdown.TotalAmount == 0)
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidRequstArgument, ParamName.TotalAmount, "TotalAmount can't be equal to 0");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, "TotalAmount can't be equal to 0");
             }
 
             VerifyAmount(request.AmountBreakdown.TotalAmount, ParamName.TotalAmount);
@@ -509,7 +509,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
         /// </summary>
         private void VerifyAmount(decimal amount, ParamName paramName)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "VerifyAmount()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "VerifyAmount()");
 
             if (amount == 0)
             {
@@ -517,12 +517,12 @@ namespace MelveDex.Plugin.SytaRen.Standard
             }
             if (amount < 0)
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidRequstArgument, paramName, "Amount can't be less than zero.");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, paramName, "Amount can't be less than zero.");
             }
             if (amount >= 21474836)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Amount can't be larger than " + 21474836.ToString());
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidRequstArgument, paramName, "Amount can't be larger than " +
+                _pluginLogger.Log(LoggingLevel.ERROR, "Amount can't be larger than " + 21474836.ToString());
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, paramName, "Amount can't be larger than " +
                     21474836.ToString());
             }
         }
@@ -533,7 +533,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
         /// <param name="message"></param>
         public void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "PublishProgressUpdate: " + message);
+            _pluginLogger.Log(LoggingLevel.TRACE, "PublishProgressUpdate: " + message);
             ProgressUpdate?.Invoke(message);
         }
         #endregion

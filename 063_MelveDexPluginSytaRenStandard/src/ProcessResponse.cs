@@ -32,7 +32,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
 				TransactionResponse transactionResponse = baseRequest == null ? new TransactionResponse() : new TransactionResponse(baseRequest);
 				transactionResponse.AmountBreakdown = new AmountBreakdown();
 
-				if (type == TransactionType.LastTransaction)
+				if (type == TransactionType.Unknown)
 				{
 					// Response is used to ask the card terminal the result of the last transaction.
 					sytaRenObject = LastTransactionResponseToSytaRenObject(splitList);
@@ -41,11 +41,11 @@ namespace MelveDex.Plugin.SytaRen.Standard
 				{
 					sytaRenObject = RefundResponseToSytaRenObject(splitList);
 				}
-				else if (type == TransactionType.Reverse)
+				else if (type == TransactionType.Void)
 				{
 					sytaRenObject = VoidResponseToSytaRenObject(splitList);
 				}
-				else if (type == TransactionType.Payment)
+				else if (type == TransactionType.Purchase)
 				{
 					sytaRenObject = PaymentResponseToSytaRenObject(splitList);
 				}
@@ -54,14 +54,14 @@ namespace MelveDex.Plugin.SytaRen.Standard
 				{
 					// Only logs here. The amount stays 0 and parsing goes on, so a malformed
 					// amount gives a zero total instead of an exception.
-					pluginLogger.Log(LoggingLevel.Error, "Amount received from SytaRen is malformed, Amount: " + sytaRenObject.Amount);
+					pluginLogger.Log(LoggingLevel.ERROR, "Amount received from SytaRen is malformed, Amount: " + sytaRenObject.Amount);
 				}
 
 				// Payment, refund and void amounts arrive in minor units, so 1220 becomes 12.20
 				// here. The last-transaction amount is used as sent, without the division.
 				transactionResponse.AmountBreakdown.TotalAmount = amount;
 				//Divide by 100 to remove the 2 digits that the sytaren devices send to emulate decimals (eksample 1220 here = 12.20)
-				if (type != TransactionType.LastTransaction)
+				if (type != TransactionType.Unknown)
 					transactionResponse.AmountBreakdown.TotalAmount /= 100;
 
 				// Falls back to scanning the receipt text when the currency field is empty or
@@ -108,7 +108,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
 			}
 			catch (Exception e)
 			{
-				throw new EFTException(EFTException.EFTErrorCode.UnexpectedResponse, "Could not parse the response from the terminal", e);
+				throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
 			}
 		}
 
@@ -161,7 +161,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
 				}
 				catch
 				{
-					pluginLogger.Log(LoggingLevel.Warning, "could not parse receipt to get currency code");
+					pluginLogger.Log(LoggingLevel.WARNING, "could not parse receipt to get currency code");
 					return CurrencyCode.None;
 				}
 			}
@@ -198,12 +198,12 @@ namespace MelveDex.Plugin.SytaRen.Standard
 				return Domain.EFT.AuthorizationStatus.Cancelled;
 
 			if (info.Contains("SUCCESSFUL"))
-				return Domain.EFT.AuthorizationStatus.Authorized;
+				return Domain.EFT.AuthorizationStatus.Approved;
 
 			if (info.Contains("DECLINED"))
-				return Domain.EFT.AuthorizationStatus.Refused;
+				return Domain.EFT.AuthorizationStatus.Declined;
 
-			pluginLogger.Log(LoggingLevel.Warning, "Authorization status not recognized");
+			pluginLogger.Log(LoggingLevel.WARNING, "Authorization status not recognized");
 			return Domain.EFT.AuthorizationStatus.None;
 		}
 
@@ -214,39 +214,39 @@ namespace MelveDex.Plugin.SytaRen.Standard
 			if (string.Equals(method, "ICC"))
 			{
 				if (string.Equals(mod, "Online"))
-					return EFTVerificationMethod.ICC_CP_Online;
+					return EFTVerificationMethod.OnlinePIN;
 
-				return EFTVerificationMethod.ICC_CP_Offline;
+				return EFTVerificationMethod.OfflinePIN;
 			}
 
 			if (string.Equals(method, "MAG"))
 			{
 				if (string.Equals(mod, "Online"))
-					return EFTVerificationMethod.MAG_CP_Online;
+					return EFTVerificationMethod.MagneticStripe;
 
-				return EFTVerificationMethod.MAG_CP_Offline;
+				return EFTVerificationMethod.MagneticStripeAndSignature;
 			}
 
-			return EFTVerificationMethod.Manual;
+			return EFTVerificationMethod.CNP;
 		}
 
 		private static Domain.EFT.TransactionType GetTransactionType(string type)
 		{
 			if (string.Equals(type, "REVERSAL"))
-				return Domain.EFT.TransactionType.Reverse;
+				return Domain.EFT.TransactionType.Void;
 
 			if (string.Equals(type, "REFUND"))
 				return Domain.EFT.TransactionType.Refund;
 
 			if (string.Equals(type, "PURCHASE"))
-				return Domain.EFT.TransactionType.Payment;
+				return Domain.EFT.TransactionType.Purchase;
 
 			// Checked after the exact matches, so text such as "REVERSAL COMPLETED" also maps to
 			// Reverse. A null type throws here, which the caller wraps as UnexpectedResponse.
 			if (type.Contains("REVERSAL")) //Because sytaren sends the following as status after void: REVERSAL COMPLETED
-				return Domain.EFT.TransactionType.Reverse;
+				return Domain.EFT.TransactionType.Void;
 
-			return Domain.EFT.TransactionType.None;
+			return Domain.EFT.TransactionType.Unknown;
 		}
 
 		private static ResultCode GetResultCode(string authCode)
@@ -256,7 +256,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
 			if (string.Equals(authCode, "OK"))
 				return ResultCode.Success;
 
-			return ResultCode.Failure;
+			return ResultCode.Error;
 		}
 
 		// Mapping card types to EFT.TenderType 
@@ -266,16 +266,16 @@ namespace MelveDex.Plugin.SytaRen.Standard
 			// with None.
 			if (string.IsNullOrEmpty(code))
 			{
-				return TenderType.None;
+				return TenderType.Unknown;
 			}
 			else if (string.Equals(code, "00"))
 			{
 				// "00" means credit. Any other non-empty code is treated as debit.
-				return TenderType.CreditCard;
+				return TenderType.Credit;
 			}
 			else
 			{
-				return TenderType.DebitCard;
+				return TenderType.Debit;
 			}
 		}
 

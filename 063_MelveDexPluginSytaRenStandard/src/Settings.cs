@@ -19,17 +19,17 @@ namespace MelveDex.Plugin.SytaRen.Standard
 
 		internal ISettingsService CreateSettings(ISettingsService settingsService)
 		{
-			settingsService.AddSetting(new Setting(SettingType.PluginDescription, "Plugin Description", "SytaRen stationary can connect through TCP connection or with USB. Both connections require the PC it is setup on to install drivers.", DataType.String, value => false, true, false, true));
-			settingsService.AddSetting(new Setting(SettingType.ReleaseDate, "Release date", new DateTime(2019, 1, 22), DataType.DateTime, SettingsService.ValidateDate, true, false, true));
+			settingsService.AddSetting(new Setting(SettingType.Description, "Plugin Description", "SytaRen stationary can connect through TCP connection or with USB. Both connections require the PC it is setup on to install drivers.", DataType.String, value => false, true, false, true));
+			settingsService.AddSetting(new Setting(SettingType.Released, "Release date", new DateTime(2019, 1, 22), DataType.Date, SettingsService.ValidateDate, true, false, true));
 
 			// The validator throws instead of returning false, so an invalid type surfaces as an
 			// EAException.
-			settingsService.AddSetting(new Setting(SettingType.ConnectionType, "Connection type", ConnectionType.TCP, DataType.Int, new Func<object, bool>(ValidateConnectionType), true, false, false));
-			settingsService.AddSetting(new Setting(SettingType.IpAddress, "IP Address", "127.0.0.1", DataType.String, SettingsService.ValidateIP, true, false, false));
-			settingsService.AddSetting(new Setting(SettingType.Port, "Port", 40001, DataType.Number, SettingsService.ValidatePort, true, false, false));
+			settingsService.AddSetting(new Setting(SettingType.Connection, "Connection type", ConnectionType.TCP, DataType.Int, new Func<object, bool>(ValidateConnectionType), true, false, false));
+			settingsService.AddSetting(new Setting(SettingType.IPAddress, "IP Address", "127.0.0.1", DataType.String, SettingsService.ValidateIP, true, false, false));
+			settingsService.AddSetting(new Setting(SettingType.MainPort, "Port", 40001, DataType.Int, SettingsService.ValidatePort, true, false, false));
 			// The timeout is in seconds. The default of 90 covers the time a customer spends at
 			// the terminal.
-			settingsService.AddSetting(new Setting(SettingType.SocketTimeout, "Socket timeout in seconds", 90, DataType.Number, SettingsService.ValidateTimeout, false, false, false));
+			settingsService.AddSetting(new Setting(SettingType.TimeoutValue, "Socket timeout in seconds", 90, DataType.Int, SettingsService.ValidateTimeout, false, false, false));
 
 			return settingsService;
 		}
@@ -40,14 +40,14 @@ namespace MelveDex.Plugin.SytaRen.Standard
 			// below is what rejects values other than TCP and USB.
 			if (!Enum.TryParse(type.ToString(), out ConnectionType eft))
 			{
-				_pluginLogger.Log(LoggingLevel.Error, "Could not parse type to ConnectionType, type: " + type.ToString());
-				throw new EAException(EAException.EAErrorCode.UnsupportedConnectionType, "Could not parse ConnectionType");
+				_pluginLogger.Log(LoggingLevel.ERROR, "Could not parse type to ConnectionType, type: " + type.ToString());
+				throw new EAException(EAException.EAErrorCode.ConfigurationError, "Could not parse ConnectionType");
 			}
 
 			if (eft != ConnectionType.TCP && eft != ConnectionType.USB)
 			{
-				_pluginLogger.Log(LoggingLevel.Error, "SytaRen standard only supports USB or TCP connection, type: " + type.ToString());
-				throw new EAException(EAException.EAErrorCode.UnsupportedConnectionType, "SytaRen standard only supports USB or TCP connection. Received: " + type.ToString());
+				_pluginLogger.Log(LoggingLevel.ERROR, "SytaRen standard only supports USB or TCP connection, type: " + type.ToString());
+				throw new EAException(EAException.EAErrorCode.ConfigurationError, "SytaRen standard only supports USB or TCP connection. Received: " + type.ToString());
 			}
 
 			return true;

@@ -27,7 +27,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
 		// It is important to have this task fire and forget 
 		public void ConnectStatusMessageServer()
 		{
-			_pluginLogger.Log(LoggingLevel.Debug, "ConnectStatusMessageServiceAsync()");
+			_pluginLogger.Log(LoggingLevel.DEBUG, "ConnectStatusMessageServiceAsync()");
 
 			// We use a task that we will never wait for
 			// This means that we do not await this task later in the code
@@ -78,7 +78,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
 
 									// Translate data bytes to a Latin-1 string.
 									data = Encoding.GetEncoding("ISO8859-1").GetString(bytes, 0, i);
-									_pluginLogger.Log(LoggingLevel.Info, "Received: " + data);
+									_pluginLogger.Log(LoggingLevel.INFO, "Received: " + data);
 
 									// Process the data sent by the client.
 									// Clean it to avoid the null and \r\n characters
@@ -100,19 +100,19 @@ namespace MelveDex.Plugin.SytaRen.Standard
 					{
 						// StopTcpServer makes the blocked accept throw, which ends the loop here
 						// and is logged at Info level.
-						_pluginLogger.Log(LoggingLevel.Info, string.Format("Status message: {0}", exception.Message));
+						_pluginLogger.Log(LoggingLevel.INFO, string.Format("Status message: {0}", exception.Message));
 					}
 				});
 			}
 			catch (Exception e)
 			{
-				_pluginLogger.Log(LoggingLevel.Info, e.Message);
+				_pluginLogger.Log(LoggingLevel.INFO, e.Message);
 			}
 		}
 
 		public void StopTcpServer()
 		{
-			_pluginLogger.Log(LoggingLevel.Debug, "StopTcpServer()");
+			_pluginLogger.Log(LoggingLevel.DEBUG, "StopTcpServer()");
 			// Setting the field to null allows a later ConnectStatusMessageServer call to create a
 			// new listener.
 			if (server != null)

@@ -46,7 +46,7 @@ namespace MelveDex.Plugin.NetworkInternational
 
         internal bool scanPED
         {
-            get { return this.settingsService.GetValueBool(SettingType.EnableSecondaryScanner); }
+            get { return this.settingsService.GetValueBool(SettingType.ScanPED); }
         }
 
         /// <inheritdoc />
@@ -75,8 +75,8 @@ namespace MelveDex.Plugin.NetworkInternational
         /// <inheritdoc />
         public async Task InitAsync()
         {
-            this.PluginLogger.Log(LoggingLevel.Debug, nameof(this.InitAsync) + "()");
-            this.PluginLogger.Log(LoggingLevel.Debug, "Plugin: Network International");
+            this.PluginLogger.Log(LoggingLevel.DEBUG, nameof(this.InitAsync) + "()");
+            this.PluginLogger.Log(LoggingLevel.DEBUG, "Plugin: Network International");
 
             // Only EngineException is swallowed here, so an EAException from ConnectAsync still
             // reaches the caller.
@@ -103,31 +103,31 @@ namespace MelveDex.Plugin.NetworkInternational
             try
             {
                 await this.DAL.ConnectAsync(
-                    this.settingsService.GetValueString(SettingType.NGPASIpAddress),
-                    this.settingsService.GetValueInt(SettingType.NGPASPortNumber)
+                    this.settingsService.GetValueString(SettingType.IPAddress),
+                    this.settingsService.GetValueInt(SettingType.MainPort)
                 ).ConfigureAwait(false);
 
-                this.OnConnectionStatusChanged(ConnectionStatus.Connected);
+                this.OnConnectionStatusChanged(ConnectionStatus.Active);
             }
             catch (EngineException e)
             {
-                this.PluginLogger.Log(LoggingLevel.Error,
-                    $"{EAException.EAErrorCode.ConnectionError}: {e.Message} - Check connection to NGPAS");
+                this.PluginLogger.Log(LoggingLevel.ERROR,
+                    $"{EAException.EAErrorCode.FailedToConnect}: {e.Message} - Check connection to NGPAS");
                 throw;
             }
             catch (Exception e)
             {
-                this.OnConnectionStatusChanged(ConnectionStatus.NotConnected);
-                this.PluginLogger.Log(LoggingLevel.Error,
-                    $"{EAException.EAErrorCode.ConnectionError}: {e.Message} - Check connection to NGPAS");
-                throw new EAException(EAException.EAErrorCode.ConnectionError, "Could not establish connection with the terminal", e);
+                this.OnConnectionStatusChanged(ConnectionStatus.Inactive);
+                this.PluginLogger.Log(LoggingLevel.ERROR,
+                    $"{EAException.EAErrorCode.FailedToConnect}: {e.Message} - Check connection to NGPAS");
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal", e);
             }
         }
 
         /// <inheritdoc />
         public async Task UpdateAsync(Configuration config)
         {
-            this.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(this.UpdateAsync)}()");
+            this.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(this.UpdateAsync)}()");
 
             try
             {
@@ -137,16 +137,16 @@ namespace MelveDex.Plugin.NetworkInternational
 
                 var response = await this.DAL.SendAndReceive(request).ConfigureAwait(false);
 
-                this.PluginLogger.Log(LoggingLevel.Info, response);
+                this.PluginLogger.Log(LoggingLevel.INFO, response);
             }
             catch (EngineException e)
             {
-                this.PluginLogger.Log(LoggingLevel.Error, "Error in UpdateAsync: " + e);
+                this.PluginLogger.Log(LoggingLevel.ERROR, "Error in UpdateAsync: " + e);
             }
             catch (Exception e)
             {
-                this.PluginLogger.Log(LoggingLevel.Error, "Error in UpdateAsync: " + e);
-                throw new EAException(EAException.EAErrorCode.ConfigError, "Something whent wrong when updating the terminal", e);
+                this.PluginLogger.Log(LoggingLevel.ERROR, "Error in UpdateAsync: " + e);
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Something whent wrong when updating the terminal", e);
             }
             finally
             {
@@ -161,15 +161,15 @@ namespace MelveDex.Plugin.NetworkInternational
         {
             // Closes first, then reports NotConnected, so subscribers are notified only after the
             // link is already down.
-            this.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(this.TerminateAsync)}()");
+            this.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(this.TerminateAsync)}()");
             await this.DAL.CloseAsync().ConfigureAwait(false);
-            this.OnConnectionStatusChanged(ConnectionStatus.NotConnected);
+            this.OnConnectionStatusChanged(ConnectionStatus.Inactive);
         }
 
         /// <inheritdoc />
         public IEFT GetEFT()
         {
-            this.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(this.GetEFT)}()");
+            this.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(this.GetEFT)}()");
             // Each call returns a new EFT bound to this instance, sharing its DAL and settings.
             return new EFT(this);
         }
@@ -177,7 +177,7 @@ namespace MelveDex.Plugin.NetworkInternational
         /// <inheritdoc />
         public async Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            this.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(this.GetConnectionStatusAsync)}()");
+            this.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(this.GetConnectionStatusAsync)}()");
             try
             {
                 await this.ConnectAsync().ConfigureAwait(false);
@@ -191,15 +191,15 @@ namespace MelveDex.Plugin.NetworkInternational
                 // toward Connected.
                 _ = ResponseHandler.ProcessStatusResponse(response, this.PluginLogger);
 
-                this.OnConnectionStatusChanged(ConnectionStatus.Connected);
+                this.OnConnectionStatusChanged(ConnectionStatus.Active);
             }
             catch (EngineException)
             {
-                this.OnConnectionStatusChanged(ConnectionStatus.NotConnected);
+                this.OnConnectionStatusChanged(ConnectionStatus.Inactive);
             }
             catch (Exception)
             {
-                this.OnConnectionStatusChanged(ConnectionStatus.NotConnected);
+                this.OnConnectionStatusChanged(ConnectionStatus.Inactive);
             }
             finally
             {
@@ -215,21 +215,21 @@ namespace MelveDex.Plugin.NetworkInternational
         /// <inheritdoc />
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            this.PluginLogger.Log(LoggingLevel.Debug, $"{nameof(this.GetPluginFeaturesAsync)}()");
+            this.PluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(this.GetPluginFeaturesAsync)}()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         /// <inheritdoc />
         public ISettingsService GetSettingsService()
         {
-            this.PluginLogger.Log(LoggingLevel.Debug, "GetSettings()");
+            this.PluginLogger.Log(LoggingLevel.DEBUG, "GetSettings()");
             return this.settingsService;
         }
 
         /// <inheritdoc />
         public void SetLogService(ILogService logService)
         {
-            this.PluginLogger.Log(LoggingLevel.Debug, nameof(this.SetLogService) + "()");
+            this.PluginLogger.Log(LoggingLevel.DEBUG, nameof(this.SetLogService) + "()");
             this.PluginLogger.SetLogService(logService);
         }
 
@@ -238,7 +238,7 @@ namespace MelveDex.Plugin.NetworkInternational
         {
             if (status != this.connectionStatus)
             {
-                this.PluginLogger.Log(LoggingLevel.Trace, $"Connection status changed to: {status}");
+                this.PluginLogger.Log(LoggingLevel.TRACE, $"Connection status changed to: {status}");
                 this.connectionStatus = status;
                 this.ConnectionStatusChanged?.Invoke(status);
             }

@@ -64,7 +64,7 @@ namespace MelveDex.Plugin.NetworkInternational
         /// This is read from settings on every access, so a change to the line width takes effect
         /// on the next receipt without recreating the plugin.
         /// </summary>
-        private int ReceiptLineWidth => eam.GetSettingsService().GetValueInt(ExternalAccessoryManagement.SettingType.TransactionReceiptPrintingLineWidth);
+        private int ReceiptLineWidth => eam.GetSettingsService().GetValueInt(ExternalAccessoryManagement.SettingType.ReceiptLineWidth);
         /// <summary>
         /// Holds the last display text passed to PublishProgressUpdate. Repeated identical texts
         /// from successive status polls are suppressed against it.
@@ -86,13 +86,13 @@ namespace MelveDex.Plugin.NetworkInternational
         /// <returns>The transaction response.</returns>
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
 
             // This is awaited before the try block. If the status check throws, the catch blocks
             // and the close in finally never run for this call.
             await eam.GetConnectionStatusAsync();
             cancelRequest = false;
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseRequest: " + purchaseRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseRequest: " + purchaseRequest.ToString());
 
             try
             {
@@ -106,7 +106,7 @@ namespace MelveDex.Plugin.NetworkInternational
                 // result is returned, so the normal status polling below is skipped. No request is
                 // passed, so any later refund or void branches in PollPEDStatus receive an empty
                 // value.
-                if (purchaseRequest.TenderType == TenderType.QRCode && !string.IsNullOrEmpty(purchaseRequest.QRCode))
+                if (purchaseRequest.TenderType == TenderType.QR && !string.IsNullOrEmpty(purchaseRequest.QRCode))
                 {
                     return await UpdateTransaction("alipaybarcode", purchaseRequest.QRCode);
                 }
@@ -138,18 +138,18 @@ namespace MelveDex.Plugin.NetworkInternational
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in purchase: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + ex.Message);
 
                 // Any non-engine failure is wrapped as an unknown EFT error, and the cause is kept
                 // as the inner exception.
-                throw new EFTException(EFTErrorCode.EFTUnknownError, "Could not complete the purchase", ex);
+                throw new EFTException(EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
             finally
             {
                 // Errors from closing the connection are only logged. A close failure must not
                 // replace the exception, or the result, already produced by the try block.
                 try { await eam.DAL.CloseAsync(); }
-                catch { _pluginLogger.Log(LoggingLevel.Error, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
+                catch { _pluginLogger.Log(LoggingLevel.ERROR, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
             }
         }
 
@@ -161,14 +161,14 @@ namespace MelveDex.Plugin.NetworkInternational
         /// <returns>The transaction response.</returns>
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "RefundAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "RefundRequest: " + refundRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "RefundRequest: " + refundRequest.ToString());
             cancelRequest = false;
 
             // The total is checked before any connection is made, so a refund with no amount fails
             // without touching the terminal. RefundRequest and its AmountBreakdown are
             // dereferenced here without a null check.
-            AmountService.ValidateIsMissing(ParamName.AmountBreakdownTotalAmount, refundRequest.AmountBreakdown.TotalAmount);
+            AmountService.ValidateIsMissing(ParamName.TotalAmount, refundRequest.AmountBreakdown.TotalAmount);
 
             await eam.GetConnectionStatusAsync();
             cancelRequest = false;
@@ -203,14 +203,14 @@ namespace MelveDex.Plugin.NetworkInternational
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in refund: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + ex.Message);
 
-                throw new EFTException(EFTErrorCode.EFTUnknownError, "Could not complete the refund", ex);
+                throw new EFTException(EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
             finally
             {
                 try { await eam.DAL.CloseAsync(); }
-                catch { _pluginLogger.Log(LoggingLevel.Error, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
+                catch { _pluginLogger.Log(LoggingLevel.ERROR, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
             }
         }
 
@@ -221,12 +221,12 @@ namespace MelveDex.Plugin.NetworkInternational
         /// <returns>The transaction response.</returns>
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
 
             await eam.GetConnectionStatusAsync();
 
             cancelRequest = false;
-            _pluginLogger.Log(LoggingLevel.Debug, "VoidRequest: " + voidRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VoidRequest: " + voidRequest.ToString());
 
             try
             {
@@ -261,14 +261,14 @@ namespace MelveDex.Plugin.NetworkInternational
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in void: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + ex.Message);
 
-                throw new EFTException(EFTErrorCode.EFTUnknownError, "Could not void the transaction", ex);
+                throw new EFTException(EFTErrorCode.Unknown, "Could not void the transaction", ex);
             }
             finally
             {
                 try { await eam.DAL.CloseAsync(); }
-                catch { _pluginLogger.Log(LoggingLevel.Error, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
+                catch { _pluginLogger.Log(LoggingLevel.ERROR, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
             }
         }
 
@@ -281,7 +281,7 @@ namespace MelveDex.Plugin.NetworkInternational
         /// <returns>The report response.</returns>
         public async Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetXReportAsync()");
 
             await eam.GetConnectionStatusAsync();
 
@@ -295,27 +295,27 @@ namespace MelveDex.Plugin.NetworkInternational
 
                 await eam.ConnectAsync();
                 var rawResponse = await eam.DAL.SendAndReceive(rawRequest);
-                _pluginLogger.Log(LoggingLevel.Debug, rawResponse);
+                _pluginLogger.Log(LoggingLevel.DEBUG, rawResponse);
 
                 // The report text is wrapped at the configured receipt line width.
-                return ResponseHandler.ProcessReportResponse(rawResponse, eam.GetSettingsService().GetValueInt(ExternalAccessoryManagement.SettingType.TransactionReceiptPrintingLineWidth), _pluginLogger);
+                return ResponseHandler.ProcessReportResponse(rawResponse, eam.GetSettingsService().GetValueInt(ExternalAccessoryManagement.SettingType.ReceiptLineWidth), _pluginLogger);
             }
             catch (EngineException exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in XReport: " + exception.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in XReport: " + exception.Message);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in XReport: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in XReport: " + ex.Message);
 
-                throw new EFTException(EFTErrorCode.EFTUnknownError, "Could not complete X-report", ex);
+                throw new EFTException(EFTErrorCode.Unknown, "Could not complete X-report", ex);
             }
             finally
             {
                 try { await eam.DAL.CloseAsync(); }
-                catch { _pluginLogger.Log(LoggingLevel.Error, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
+                catch { _pluginLogger.Log(LoggingLevel.ERROR, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
             }
         }
 
@@ -327,7 +327,7 @@ namespace MelveDex.Plugin.NetworkInternational
         /// <returns>The transaction response.</returns>
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetZReportAsync()");
 
             await eam.GetConnectionStatusAsync();
 
@@ -339,26 +339,26 @@ namespace MelveDex.Plugin.NetworkInternational
 
                 await eam.ConnectAsync();
                 var rawResponse = await eam.DAL.SendAndReceive(rawRequest);
-                _pluginLogger.Log(LoggingLevel.Debug, rawResponse);
+                _pluginLogger.Log(LoggingLevel.DEBUG, rawResponse);
 
-                return ResponseHandler.ProcessReportResponse(rawResponse, eam.GetSettingsService().GetValueInt(ExternalAccessoryManagement.SettingType.TransactionReceiptPrintingLineWidth), _pluginLogger);
+                return ResponseHandler.ProcessReportResponse(rawResponse, eam.GetSettingsService().GetValueInt(ExternalAccessoryManagement.SettingType.ReceiptLineWidth), _pluginLogger);
             }
             catch (EngineException exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in ZReport: " + exception.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in ZReport: " + exception.Message);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in ZReport: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in ZReport: " + ex.Message);
 
-                throw new EFTException(EFTErrorCode.EFTUnknownError, "Could not complete Z-report", ex);
+                throw new EFTException(EFTErrorCode.Unknown, "Could not complete Z-report", ex);
             }
             finally
             {
                 try { await eam.DAL.CloseAsync(); }
-                catch { _pluginLogger.Log(LoggingLevel.Error, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
+                catch { _pluginLogger.Log(LoggingLevel.ERROR, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
             }
         }
 
@@ -368,7 +368,7 @@ namespace MelveDex.Plugin.NetworkInternational
         /// <returns>The transaction response.</returns>
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
 
             await eam.GetConnectionStatusAsync();
 
@@ -384,7 +384,7 @@ namespace MelveDex.Plugin.NetworkInternational
 
                 await eam.ConnectAsync();
                 var rawResponse = await eam.DAL.SendAndReceive(rawRequest);
-                var lastTransaction = ResponseHandler.ProcessTransactionResponse(rawResponse, eam.GetSettingsService().GetValueInt(ExternalAccessoryManagement.SettingType.TransactionReceiptPrintingLineWidth), _pluginLogger);
+                var lastTransaction = ResponseHandler.ProcessTransactionResponse(rawResponse, eam.GetSettingsService().GetValueInt(ExternalAccessoryManagement.SettingType.ReceiptLineWidth), _pluginLogger);
 
                 // The transaction type used for validation comes from the response itself, because
                 // the stored id may belong to any kind of transaction.
@@ -393,20 +393,20 @@ namespace MelveDex.Plugin.NetworkInternational
             }
             catch (EngineException exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastTransactionAsync: " + exception.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransactionAsync: " + exception.Message);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastTransactionAsync: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransactionAsync: " + ex.Message);
 
-                throw new EFTException(EFTErrorCode.EFTUnknownError, "Could not get last transaction", ex);
+                throw new EFTException(EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
             finally
             {
                 try { await eam.DAL.CloseAsync(); }
-                catch { _pluginLogger.Log(LoggingLevel.Error, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
+                catch { _pluginLogger.Log(LoggingLevel.ERROR, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
             }
         }
 
@@ -416,7 +416,7 @@ namespace MelveDex.Plugin.NetworkInternational
         /// <returns>The transaction raw response.</returns>
         public async Task<String> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
 
             await eam.GetConnectionStatusAsync();
 
@@ -430,32 +430,32 @@ namespace MelveDex.Plugin.NetworkInternational
 
                 await eam.ConnectAsync();
                 var rawResponse = await eam.DAL.SendAndReceive(rawRequest);
-                _pluginLogger.Log(LoggingLevel.Information, "Raw response: " + rawResponse);
+                _pluginLogger.Log(LoggingLevel.INFO, "Raw response: " + rawResponse);
 
                 return rawResponse;
             }
             catch (EngineException exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastRawTransactionDataAsync: " + exception.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionDataAsync: " + exception.Message);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastRawTransactionDataAsync: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionDataAsync: " + ex.Message);
 
-                throw new EFTException(EFTErrorCode.EFTUnknownError, "Could not get last raw transaction data", ex);
+                throw new EFTException(EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
             finally
             {
                 try { await eam.DAL.CloseAsync(); }
-                catch { _pluginLogger.Log(LoggingLevel.Error, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
+                catch { _pluginLogger.Log(LoggingLevel.ERROR, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
             }
         }
 
         public async Task<TransactionResponse> GetTransactionAsync(TransactionIdentification transactionIdentification)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetTransactionAsync()");
 
             await eam.GetConnectionStatusAsync();
 
@@ -476,26 +476,26 @@ namespace MelveDex.Plugin.NetworkInternational
             }
             catch (EngineException exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetTransactionAsync: " + exception.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetTransactionAsync: " + exception.Message);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetTransactionAsync: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetTransactionAsync: " + ex.Message);
 
-                throw new EFTException(EFTErrorCode.EFTUnknownError, "Could not get the transaction", ex);
+                throw new EFTException(EFTErrorCode.Unknown, "Could not get the transaction", ex);
             }
             finally
             {
                 try { await eam.DAL.CloseAsync(); }
-                catch { _pluginLogger.Log(LoggingLevel.Error, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
+                catch { _pluginLogger.Log(LoggingLevel.ERROR, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
             }
         }
 
         public async Task<String> GetRawTransactionAsync(TransactionIdentification transactionIdentification)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetRawTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetRawTransactionAsync()");
 
             await eam.GetConnectionStatusAsync();
 
@@ -507,26 +507,26 @@ namespace MelveDex.Plugin.NetworkInternational
 
                 await eam.ConnectAsync();
                 var rawResponse = await eam.DAL.SendAndReceive(rawRequest);
-                _pluginLogger.Log(LoggingLevel.Information, "Raw response: " + rawResponse);
+                _pluginLogger.Log(LoggingLevel.INFO, "Raw response: " + rawResponse);
 
                 return rawResponse;
             }
             catch (EngineException exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetRawTransactionAsync: " + exception.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetRawTransactionAsync: " + exception.Message);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetRawTransactionAsync: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetRawTransactionAsync: " + ex.Message);
 
-                throw new EFTException(EFTErrorCode.EFTUnknownError, "Could not get last raw transaction data", ex);
+                throw new EFTException(EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
             finally
             {
                 try { await eam.DAL.CloseAsync(); }
-                catch { _pluginLogger.Log(LoggingLevel.Error, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
+                catch { _pluginLogger.Log(LoggingLevel.ERROR, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
             }
         }
 
@@ -541,7 +541,7 @@ namespace MelveDex.Plugin.NetworkInternational
             // A null message throws here.
             if (!message.Equals(lastProgressUpdate))
             {
-                _pluginLogger.Log(LoggingLevel.Information, string.Format("{0}: Message={1}", "PublishProgressUpdate()", message));
+                _pluginLogger.Log(LoggingLevel.INFO, string.Format("{0}: Message={1}", "PublishProgressUpdate()", message));
                 ProgressUpdate?.Invoke(message);
             }
 
@@ -553,7 +553,7 @@ namespace MelveDex.Plugin.NetworkInternational
         /// </summary>
         private async Task<TransactionResponse> UpdateTransaction(string parameter, string parameterValue, BaseRequest baseRequest = null)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Updating transaction with parameter: " + parameter + " and with the value: " + parameterValue);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Updating transaction with parameter: " + parameter + " and with the value: " + parameterValue);
 
             var updateTransactionResponse = await eam.DAL.SendAndReceive(RequestHandler.CreateUpdateTransactionRequest(parameter, parameterValue));
             var updateTransactionStatus = ResponseHandler.ProcessStatusResponse(updateTransactionResponse, _pluginLogger);
@@ -578,7 +578,7 @@ namespace MelveDex.Plugin.NetworkInternational
         /// <returns>The updated transaction response.</returns>
         public async Task<TransactionResponse> VerifySignatureAsync(bool signatureConfirmation)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "VerifySignatureAsync() confirm: " + signatureConfirmation);
+            _pluginLogger.Log(LoggingLevel.INFO, "VerifySignatureAsync() confirm: " + signatureConfirmation);
 
             await eam.GetConnectionStatusAsync();
 
@@ -595,20 +595,20 @@ namespace MelveDex.Plugin.NetworkInternational
             }
             catch (EngineException exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in VerifySignatureAsync: " + exception.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in VerifySignatureAsync: " + exception.Message);
 
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in VerifySignatureAsync: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in VerifySignatureAsync: " + ex.Message);
 
-                throw new EFTException(EFTErrorCode.EFTUnknownError, "Could not verify the signature", ex);
+                throw new EFTException(EFTErrorCode.Unknown, "Could not verify the signature", ex);
             }
             finally
             {
                 try { await eam.DAL.CloseAsync(); }
-                catch { _pluginLogger.Log(LoggingLevel.Error, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
+                catch { _pluginLogger.Log(LoggingLevel.ERROR, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
             }
         }
 
@@ -619,7 +619,7 @@ namespace MelveDex.Plugin.NetworkInternational
         /// <returns>The updated transaction response.</returns>
         public async Task<TransactionResponse> VerifyCardDataAsync(string cardData)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "VerifyCardDataAsync() with parameter: " + cardData);
+            _pluginLogger.Log(LoggingLevel.INFO, "VerifyCardDataAsync() with parameter: " + cardData);
 
             try
             {
@@ -635,18 +635,18 @@ namespace MelveDex.Plugin.NetworkInternational
             }
             catch (EngineException exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in VerifyCardDataAsync: " + exception.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in VerifyCardDataAsync: " + exception.Message);
                 throw;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in VerifyCardDataAsync: " + ex.Message);
-                throw new EFTException(EFTErrorCode.EFTUnknownError, "Could not verify the card data", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in VerifyCardDataAsync: " + ex.Message);
+                throw new EFTException(EFTErrorCode.Unknown, "Could not verify the card data", ex);
             }
             finally
             {
                 try { await eam.DAL.CloseAsync(); }
-                catch { _pluginLogger.Log(LoggingLevel.Error, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
+                catch { _pluginLogger.Log(LoggingLevel.ERROR, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
             }
         }
 
@@ -659,7 +659,7 @@ namespace MelveDex.Plugin.NetworkInternational
         /// <returns>The transaction response.</returns>
         public async Task<TransactionResponse> VerifyAsync(List<Verification> verifications, TransactionIdentification ids)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "VerifyAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VerifyAsync()");
 
             // The connection is closed again below, before the verifications run. Each
             // verification method opens and closes its own connection.
@@ -674,8 +674,8 @@ namespace MelveDex.Plugin.NetworkInternational
             // call fails before any answer is sent.
             if (!status.InProgress)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "No ongoing transaction");
-                throw new EFTException(EFTErrorCode.EFTTransactionDataNotFound, "Transaction not found");
+                _pluginLogger.Log(LoggingLevel.ERROR, "No ongoing transaction");
+                throw new EFTException(EFTErrorCode.TransactionNotFound, "Transaction not found");
             }
 
             // The result of the last verification in the list is returned. An empty list returns
@@ -686,11 +686,11 @@ namespace MelveDex.Plugin.NetworkInternational
             {
                 foreach (var verification in verifications)
                 {
-                    if (verification.VerificationType == VerificationType.SignatureVerification)
+                    if (verification.VerificationType == VerificationType.Signature)
                     {
                         transactionResponse = await VerifySignatureAsync(VerificationService.ParseBoolean(verification.Value));
                     }
-                    else if (verification.VerificationType == VerificationType.CardDataVerification)
+                    else if (verification.VerificationType == VerificationType.CardData)
                     {
                         transactionResponse = await VerifyCardDataAsync(verification.Value.ToString());
                     }
@@ -698,7 +698,7 @@ namespace MelveDex.Plugin.NetworkInternational
                     {
                         // An unsupported verification type ends the loop. Any verifications
                         // earlier in the list have already been sent to the terminal.
-                        throw new EFTException(EFTErrorCode.EFTCancelled, $"VerificationType: {verification.VerificationType} is not supported by Network International");
+                        throw new EFTException(EFTErrorCode.NotSupported, $"VerificationType: {verification.VerificationType} is not supported by Network International");
                     }
                 }
 
@@ -706,11 +706,11 @@ namespace MelveDex.Plugin.NetworkInternational
             }
             catch (EngineException exception)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Verification Error: " + exception.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Verification Error: " + exception.Message);
 
                 // Only argument errors about the verifications themselves become an error response
                 // for the given ids. All other engine errors propagate.
-                if (exception is EFTArgumentException argException && argException.ParamName == ParamName.Verifications)
+                if (exception is EFTArgumentException argException && argException.ParamName == ParamName.VerificationValue)
                 {
                     return ResponseHandler.CreateErrorResponse(ids, argException.Message);
                 }
@@ -719,17 +719,17 @@ namespace MelveDex.Plugin.NetworkInternational
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Verification Error: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Verification Error: " + ex.Message);
 
                 // Unlike the other wrappers, the original exception is not attached as the inner
                 // exception here.
-                throw new EFTException(EFTErrorCode.EFTUnknownError, "Could not complete the verification");
+                throw new EFTException(EFTErrorCode.Unknown, "Could not complete the verification");
             }
         }
 
         public async Task CancelAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "CancelAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "CancelAsync()");
 
             // If no connection is open, no polling loop is running in this instance, so a separate
             // session asks the terminal directly and cancels only if a transaction is in progress.
@@ -754,14 +754,14 @@ namespace MelveDex.Plugin.NetworkInternational
                 }
                 catch (Exception ex)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Error in CancelAsync: " + ex.Message);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Error in CancelAsync: " + ex.Message);
 
-                    throw new EFTException(EFTErrorCode.EFTUnknownError, "Could not cancel the transaction");
+                    throw new EFTException(EFTErrorCode.Unknown, "Could not cancel the transaction");
                 }
                 finally
                 {
                     try { await eam.DAL.CloseAsync(); }
-                    catch { _pluginLogger.Log(LoggingLevel.Error, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
+                    catch { _pluginLogger.Log(LoggingLevel.ERROR, "Unable to close the connection, ignoring error so we dont return wrong exception"); }
                 }
             }
             else
@@ -795,7 +795,7 @@ namespace MelveDex.Plugin.NetworkInternational
             while (!ResponseHandler.IsLastMessage(rawResponse, out isLastMessage))
             {
                 string refundTransactionID = string.Empty;
-                TenderType refundTenderType = TenderType.EFT;
+                TenderType refundTenderType = TenderType.Credit;
 
                 if (cancelRequest)
                 {
@@ -850,7 +850,7 @@ namespace MelveDex.Plugin.NetworkInternational
                     var alipayAdditionalId = (request as RefundRequest)?.OriginalIds?.AdditionalId;
                     return await UpdateTransaction("alipayid", alipayAdditionalId, request);
                 }
-                else if (rawResponse.Parameter == "amount" && refundTenderType == TenderType.QRCode)
+                else if (rawResponse.Parameter == "amount" && refundTenderType == TenderType.QR)
                 {
                     // A null request or amount breakdown sends a null value.
                     return await UpdateTransaction("amount", request?.AmountBreakdown?.TotalAmount.ToString());

@@ -17,21 +17,21 @@ namespace MelveDex.Plugin.NetworkInternational
             
             if (request.AmountBreakdown == null)
             {
-                pluginLogger.Log(LoggingLevel.Important, "AmountBreakdown needs to have a value");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidValue, ParamName.Amount,
+                pluginLogger.Log(LoggingLevel.WARNING, "AmountBreakdown needs to have a value");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.AmountBreakdown,
                     "AmountBreakdown needs to have a value");
             }
             AmountService.ValidateIsMissing(ParamName.TotalAmount, request.AmountBreakdown.TotalAmount);
 
             if (request.AmountBreakdown.TipAmount > 0)
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.NotSupportedByTerminal, ParamName.TipAmount,
+                throw new EFTArgumentException(EFTException.EFTErrorCode.NotSupported, ParamName.TipAmount,
                     "Gratuity is not supported by Network International");
             }
 
             if (request.AmountBreakdown.CashbackAmount > 0)
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.NotSupportedByTerminal, ParamName.CashbackAmount,
+                throw new EFTArgumentException(EFTException.EFTErrorCode.NotSupported, ParamName.CashbackAmount,
                     "Cashback is not supported by Network International");
             }
 
@@ -39,14 +39,14 @@ namespace MelveDex.Plugin.NetworkInternational
 
             // Only an AliPay sale with scanPED set asks the terminal to scan the QR code itself;
             // other AliPay sales go out without a barcode.
-            if (request.TenderType == TenderType.AliPay && scanPED)
+            if (request.TenderType == TenderType.QR && scanPED)
             {
                 Body.StartQRTransaction body = new Body.StartQRTransaction();
                 body.amount = ParseAmount(request.AmountBreakdown.TotalAmount, pluginLogger);
                 body.sourceid = request.TransactionId;
                 // Inside this branch the tender type is always AliPay, so the type is always
                 // "eposAlipaySale".
-                body.type = (request.TenderType == TenderType.AliPay) ? "eposAlipaySale" : "eposSale";
+                body.type = (request.TenderType == TenderType.QR) ? "eposAlipaySale" : "eposSale";
                 body.barcode = "SCAN_PED";
 
                 req.StartTransaction.Body = JsonConvert.SerializeObject(body);
@@ -56,7 +56,7 @@ namespace MelveDex.Plugin.NetworkInternational
                 Body.StartTransaction body = new Body.StartTransaction();
                 body.amount = ParseAmount(request.AmountBreakdown.TotalAmount, pluginLogger);
                 body.sourceid = request.TransactionId;
-                body.type = (request.TenderType == TenderType.AliPay) ? "eposAlipaySale" : "eposSale";
+                body.type = (request.TenderType == TenderType.QR) ? "eposAlipaySale" : "eposSale";
 
                 req.StartTransaction.Body = JsonConvert.SerializeObject(body);
             }
@@ -84,7 +84,7 @@ namespace MelveDex.Plugin.NetworkInternational
         {
             Requests req = new Requests();
 
-            if (request.TenderType == TenderType.AliPay)
+            if (request.TenderType == TenderType.QR)
             {
                 var body = new Body.StartQRRefund();
                 body.amount = ParseAmount(request.AmountBreakdown.TotalAmount, pluginLogger);
@@ -118,21 +118,21 @@ namespace MelveDex.Plugin.NetworkInternational
         {
             if (request.AmountBreakdown == null)
             {
-                pluginLogger.Log(LoggingLevel.Important, "AmountBreakdown needs to have a value");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidValue, ParamName.Amount,
+                pluginLogger.Log(LoggingLevel.WARNING, "AmountBreakdown needs to have a value");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.AmountBreakdown,
                     "AmountBreakdown needs to have a value");
             }
             AmountService.ValidateIsMissing(ParamName.TotalAmount, request.AmountBreakdown.TotalAmount);
 
             if (string.IsNullOrEmpty(request.OriginalIds?.TransactionId))
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidValue, ParamName.OriginalPaymentId,
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.OriginalTransactionId,
                     "Missing original transaction id");
             }
 
             var body = new Body.StartVoid();
             body.sourceid = request.TransactionId;
-            body.type = (request.TenderType == TenderType.AliPay) ? "eposAlipayVoid" : "eposVoid";
+            body.type = (request.TenderType == TenderType.QR) ? "eposAlipayVoid" : "eposVoid";
             body.voidOriginalId = request.OriginalIds?.TransactionId;
 
             Requests req = new Requests();
@@ -192,8 +192,8 @@ namespace MelveDex.Plugin.NetworkInternational
 
             if (parsedAmount > int.MaxValue)
             {
-                pluginLogger.Log(LoggingLevel.Important, "Parsing amount " + amount + " failed");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidValue, ParamName.TotalAmount, "Amount exceeds the max value");
+                pluginLogger.Log(LoggingLevel.WARNING, "Parsing amount " + amount + " failed");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, "Amount exceeds the max value");
             }
 
             return ((int)parsedAmount).ToString();

@@ -85,7 +85,7 @@ namespace MelveDex.Plugin.NetworkInternational
 
             Body.Error body = JsonConvert.DeserializeObject<Body.Error>(r.Body);
             string msg = body.message + " status code: " + body.status;
-            pluginLogger.Log(LoggingLevel.Important, msg);
+            pluginLogger.Log(LoggingLevel.WARNING, msg);
 
             if (body.status == 200 && body.message.Equals("Cannot cancel transaction"))
             {
@@ -100,36 +100,36 @@ namespace MelveDex.Plugin.NetworkInternational
             switch (body.status)
             {
                 case 203:
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidValue,
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError,
                         "Could not parse the request");
                 case 204:
                     // Status 204 is split by message text, matched case-insensitively, into
                     // already voided, PAN mismatch, or a parse failure.
                     if (msg.ToLower().Contains("already been voided"))
                     {
-                        throw new EFTException(EFTException.EFTErrorCode.InvalidValue,
+                        throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError,
                             "Transaction has already been voided");
                     }
                     if (msg.ToLower().Contains("pan does not match"))
                     {
-                        throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidValue,
-                            ParamName.CardNumber, "The entered PAN does not match card value");
+                        throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError,
+                            ParamName.VerificationValue, "The entered PAN does not match card value");
                     }
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidValue,
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError,
                             "Could not parse the request");
                 case 207:
-                    throw new EFTException(EFTException.EFTErrorCode.DeviceBusy,
+                    throw new EFTException(EFTException.EFTErrorCode.SessionAlreadyStarted,
                         "Transaction not found");
                 case 300:
-                    throw new EAException(EAException.EAErrorCode.EanotAvailable,
+                    throw new EAException(EAException.EAErrorCode.CommunicationFailure,
                         "Could not communicate with the terminal: PED not connected");
                 case 110:
-                    throw new EAException(EAException.EAErrorCode.DeviceBusy,
+                    throw new EAException(EAException.EAErrorCode.DeviceIsBusy,
                         "Terminal is busy");
                 case 205:
-                    throw new EFTException(EFTException.EFTErrorCode.PedNotReady, msg);
+                    throw new EFTException(EFTException.EFTErrorCode.FailureToStartSession, msg);
                 default:
-                    throw new EFTException(EFTException.EFTErrorCode.ApplicationNotActive, msg);
+                    throw new EFTException(EFTException.EFTErrorCode.NoSession, msg);
             }
         }
 
@@ -151,7 +151,7 @@ namespace MelveDex.Plugin.NetworkInternational
             }
             catch (Exception e)
             {
-                throw new EFTException(EFTException.EFTErrorCode.UnknownResult, "Could not parse the response from the terminal", e);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
             }
         }
 
@@ -162,7 +162,7 @@ namespace MelveDex.Plugin.NetworkInternational
             // reported as a timeout.
             if (!niTrans.Complete && !niTrans.InProgress)
             {
-                throw new EFTException(EFTException.EFTErrorCode.OperationTimedOut, "Transaction timed out while waiting");
+                throw new EFTException(EFTException.EFTErrorCode.Timeout, "Transaction timed out while waiting");
             }
 
             TransactionResponse t = baseRequest == null? new TransactionResponse() : new TransactionResponse(baseRequest);
@@ -174,7 +174,7 @@ namespace MelveDex.Plugin.NetworkInternational
                 AdditionalId = niTrans?.UniqueOrderId ?? string.Empty,
             };
             
-            t.AuthorizationStatus = canceled ? AuthorizationStatus.Void : GetAuthStatus(niTrans);
+            t.AuthorizationStatus = canceled ? AuthorizationStatus.Cancelled : GetAuthStatus(niTrans);
             t.ResultCode = GetResultCode(niTrans);
             t.AmountBreakdown = new AmountBreakdown
             {
@@ -191,20 +191,20 @@ namespace MelveDex.Plugin.NetworkInternational
                 CardNumber = niTrans.PanMasked,
                 CardIssuer = niTrans.CardType
             };
-            t.CustomerReceipt = new Receipt(ReceiptType.CustomerReceipt);
-            t.MerchantReceipt = new Receipt(ReceiptType.MerchantReceipt);
+            t.CustomerReceipt = new Receipt(ReceiptType.Customer);
+            t.MerchantReceipt = new Receipt(ReceiptType.Merchant);
             t.TenderType = GetTenderType(niTrans.Type);
 
             // Voids and magstripe prompts show the terminal's display text; every other outcome
             // shows the result code description.
-            t.EftMessage = (t.AuthorizationStatus == AuthorizationStatus.Void || t.AuthorizationStatus == AuthorizationStatus.ReadMagstripe) ? niTrans.DisplayText : niTrans.ResultCodeDescription;
+            t.EftMessage = (t.AuthorizationStatus == AuthorizationStatus.Cancelled || t.AuthorizationStatus == AuthorizationStatus.WaitingForInput) ? niTrans.DisplayText : niTrans.ResultCodeDescription;
          
 
             // Without receipt lines from the terminal the empty receipts created above are kept,
             // so both receipts are never null.
             if (niTrans.CustReceipt != null)
             {
-                t.CustomerReceipt = MapToReceiptLines(niTrans.CustReceipt, ReceiptType.CustomerReceipt, receiptWidth, pluginLogger);
+                t.CustomerReceipt = MapToReceiptLines(niTrans.CustReceipt, ReceiptType.Customer, receiptWidth, pluginLogger);
                 // Mandatory is evaluated after the receipt is attached, so the check sees the full
                 // response.
                 t.CustomerReceipt.Mandatory =
@@ -212,28 +212,28 @@ namespace MelveDex.Plugin.NetworkInternational
             }
             if (niTrans.MerchReceipt != null)
             {
-                t.MerchantReceipt = MapToReceiptLines(niTrans.MerchReceipt, ReceiptType.MerchantReceipt, receiptWidth, pluginLogger);
+                t.MerchantReceipt = MapToReceiptLines(niTrans.MerchReceipt, ReceiptType.Merchant, receiptWidth, pluginLogger);
                 t.MerchantReceipt.Mandatory =
                     ReceiptService.CheckIfMandatoryToPrintMerchantReceipt(t);
             }
 
-            if (t.ResultCode == ResultCode.SignatureAuthentication)
+            if (t.ResultCode == ResultCode.SignatureVerificationNeeded)
             {
                 t.VerificationInfo.Add(new Verification
                 {
-                    DataType = DataType.SignatureVerification,
+                    DataType = DataType.Bool,
                     DisplayText = "Please verify signature",
-                    VerificationType = VerificationType.PersonSignature,
+                    VerificationType = VerificationType.Signature,
                 });
             }
 
-            if (t.ResultCode == ResultCode.MagstripeConfirm)
+            if (t.ResultCode == ResultCode.VerifyCardData)
             {
                 t.VerificationInfo.Add(new Verification
                 {
-                    DataType = DataType.PlainTextVerification,
+                    DataType = DataType.String,
                     DisplayText = t.EftMessage
-                    , VerificationType = VerificationType.PlainText,
+                    , VerificationType = VerificationType.CardData,
                 });
             }
 
@@ -261,9 +261,9 @@ namespace MelveDex.Plugin.NetworkInternational
                 type == "eposAlipayRefund" ||
                 type == "eposAlipayVoid")
             {
-                return TenderType.AliPay;
+                return TenderType.QR;
             }
-            return TenderType.NotSet;
+            return TenderType.Unknown;
         }        
 
         private static Receipt MapToReceiptLines(List<NIReceiptLine> niLines, ReceiptType type, int receiptWidth, PluginLogger pluginLogger)
@@ -283,7 +283,7 @@ namespace MelveDex.Plugin.NetworkInternational
                     // The style is a space-separated list: an optional leading "bold-text", then
                     // the size, e.g. "bold-text large-text" gives bold, large.
                     var large = formats[0] == "bold-text" ? true : false;
-                    l.TextWeight = large ? TextWeight.BoldWeight : TextWeight.NormalWeight;
+                    l.TextWeight = large ? TextWeight.BOLD : TextWeight.NORMAL;
                     l.TextSize = large ? GetTextSize(formats[1]) : GetTextSize(formats[0]);
                 }
 
@@ -302,7 +302,7 @@ namespace MelveDex.Plugin.NetworkInternational
                 rec += l.Line + "\n";
             }
 
-            pluginLogger.Log(LoggingLevel.Verbose, "Receipt:\n" + rec);
+            pluginLogger.Log(LoggingLevel.TRACE, "Receipt:\n" + rec);
 
             return receipt;
         }
@@ -312,18 +312,18 @@ namespace MelveDex.Plugin.NetworkInternational
             switch (style)
             {
                 case "x-small-text":
-                    return TextSize.XSmallSize;
+                    return TextSize.SMALL;
                 case "small-text":
                     // Small and x-small map to the same size, and an unknown style also falls back
                     // to x-small.
-                    return TextSize.XSmallSize;
+                    return TextSize.SMALL;
                 case "medium-text":
-                    return TextSize.MediumSize;
+                    return TextSize.MEDIUM;
                 case "large-text":
-                    return TextSize.LargeSize;
+                    return TextSize.LARGE;
             }
 
-            return TextSize.XSmallSize;
+            return TextSize.SMALL;
         }
 
         private static AuthorizationStatus GetAuthStatus(NITransactionResponse trans)
@@ -332,12 +332,12 @@ namespace MelveDex.Plugin.NetworkInternational
             // paused waiting for input.
             if (trans.Parameter != null)
             {
-                return AuthorizationStatus.ReadMagstripe;
+                return AuthorizationStatus.WaitingForInput;
             }
             switch (trans.ResultCode)
             {
                 case "00":
-                    return AuthorizationStatus.Successful;
+                    return AuthorizationStatus.Approved;
                 case "25":
                 case "96":
                 case "51":
@@ -345,7 +345,7 @@ namespace MelveDex.Plugin.NetworkInternational
                 case "99":
                     return AuthorizationStatus.Declined;
                 case "95":
-                    return AuthorizationStatus.Void;
+                    return AuthorizationStatus.Cancelled;
                 // AliPay replies may carry no matching result code, so the Success flag decides;
                 // other unknown codes stay Unknown.
                 default:
@@ -355,13 +355,13 @@ namespace MelveDex.Plugin.NetworkInternational
                         {
                             if (trans.Success)
                             {
-                                return AuthorizationStatus.Successful;
+                                return AuthorizationStatus.Approved;
                             }
 
                             return AuthorizationStatus.Declined;
                         }
 
-                        return AuthorizationStatus.Unknown;
+                        return AuthorizationStatus.None;
                     }
             }
         }
@@ -375,14 +375,14 @@ namespace MelveDex.Plugin.NetworkInternational
             {
                 if (trans.Parameter == "signature")
                 {
-                    return ResultCode.SignatureAuthentication;
+                    return ResultCode.SignatureVerificationNeeded;
                 }
 
                 if (trans.Parameter == "magstripeconfirm")
                 {
-                    return ResultCode.MagstripeConfirm;
+                    return ResultCode.VerifyCardData;
                 }
-                return ResultCode.AuthenticationRequired;
+                return ResultCode.FurtherInformationNeeded;
             }
          
             return ResultCode.Success;
@@ -393,23 +393,23 @@ namespace MelveDex.Plugin.NetworkInternational
             // QR wallet transactions are reported as scanned whatever CVM the terminal sends.
             if (trans.Type == "eposAlipaySale" || trans.Type == "eposAlipayRefund" || trans.Type == "eposAlipayVoid")
             {
-                return EFTVerificationMethod.QRScanned;
+                return EFTVerificationMethod.Mobile;
             }
             switch (trans.CVM)
             {
                 case "PIN":
                     if (trans.Offline)
                     {
-                        return EFTVerificationMethod.OfflinePin;
+                        return EFTVerificationMethod.OfflinePIN;
                     }
 
-                    return EFTVerificationMethod.OnlinePin;
+                    return EFTVerificationMethod.OnlinePIN;
                 case "SIGN":
                     return EFTVerificationMethod.Signature;
                 case "NONE":
-                    return EFTVerificationMethod.NoVerification;
+                    return EFTVerificationMethod.None;
                 default:
-                    return EFTVerificationMethod.NotSet;
+                    return EFTVerificationMethod.Unknown;
             }
         }
 
@@ -426,7 +426,7 @@ namespace MelveDex.Plugin.NetworkInternational
                 case "eposVoid":
                 case "eposAlipayVoid":
                 case "eposRefundVoid":
-                    return TransactionType.Cancel;
+                    return TransactionType.Void;
                 default:
                     return TransactionType.Unknown;
             }
@@ -440,7 +440,7 @@ namespace MelveDex.Plugin.NetworkInternational
         {
             TransactionResponse resp = new TransactionResponse();
             resp.Ids = ids;
-            resp.ResultCode = ResultCode.Failure;
+            resp.ResultCode = ResultCode.Error;
             resp.EftMessage = eftMessage;
 
           

@@ -26,8 +26,8 @@ namespace MelveDex.Plugin.FreedomPay
         /// Read from settings on every call, so a changed address or port applies to the next
         /// request without rebuilding this object.
         /// </summary>
-        private int _port => _settingsService.GetValueInt(SettingType.Port);
-        private string _ip => _settingsService.GetValueString(SettingType.Url);
+        private int _port => _settingsService.GetValueInt(SettingType.MainPort);
+        private string _ip => _settingsService.GetValueString(SettingType.IPAddress);
 
         public DAL(ISettingsService settingsService, PluginLogger pluginLogger)
         {
@@ -41,7 +41,7 @@ namespace MelveDex.Plugin.FreedomPay
         {
             // Timeout in seconds, applied to all requests sent through this method, not only
             // sales.
-            var requestTimeout = _settingsService.GetValueInt(SettingType.SaleTimeout);
+            var requestTimeout = _settingsService.GetValueInt(SettingType.TimeoutValue);
             var requestUrl = GetUrl();
             var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, requestUrl)
             {
@@ -55,10 +55,10 @@ namespace MelveDex.Plugin.FreedomPay
                 var stopwatch = Stopwatch.StartNew();
                 try
                 {
-                    _pluginLogger.Log(LoggingLevel.Verbose, $"Sending request to {requestUrl} with timeout of {requestTimeout} seconds.");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"Sending request to {requestUrl} with timeout of {requestTimeout} seconds.");
                     var response = await _client.SendAsync(httpRequestMessage, cts.Token);
                     stopwatch.Stop();
-                    _pluginLogger.Log(LoggingLevel.Verbose, $"Response received from {requestUrl} in {stopwatch.ElapsedMilliseconds} ms. Status Code: {response.StatusCode}");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"Response received from {requestUrl} in {stopwatch.ElapsedMilliseconds} ms. Status Code: {response.StatusCode}");
                     // Non-success status codes are logged but not thrown; the caller receives
                     // whatever body the device returned.
                     return await response.Content.ReadAsStringAsync();
@@ -66,13 +66,13 @@ namespace MelveDex.Plugin.FreedomPay
                 catch (TaskCanceledException ex) when (ex.CancellationToken.IsCancellationRequested)
                 {
                     stopwatch.Stop();
-                    _pluginLogger.Log(LoggingLevel.Error, $"Request to {requestUrl} timed out after {stopwatch.ElapsedMilliseconds} ms.");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Request to {requestUrl} timed out after {stopwatch.ElapsedMilliseconds} ms.");
                     throw new TimeoutException($"The request to {requestUrl} timed out after {stopwatch.ElapsedMilliseconds} ms.", ex);
                 }
                 catch (Exception ex)
                 {
                     stopwatch.Stop();
-                    _pluginLogger.Log(LoggingLevel.Error, $"An error occurred while requesting {requestUrl}: {ex.Message}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"An error occurred while requesting {requestUrl}: {ex.Message}");
                     throw;
                 }
             }
@@ -86,7 +86,7 @@ namespace MelveDex.Plugin.FreedomPay
             // unchanged.
             if (xmlDoc.Descendants("RequestType").FirstOrDefault() != null)
                 xmlDoc.Descendants("RequestType").FirstOrDefault().Value = Constants.CANCEL;
-            _pluginLogger.Log(LoggingLevel.Info, $"PosRequest: {xmlDoc}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"PosRequest: {xmlDoc}");
 
             var url = GetUrl();
             var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, url)

@@ -42,75 +42,75 @@ namespace MelveDex.Plugin.FreedomPay
 
         public async Task InitAsync()
         {
-            PluginLogger.Log(LoggingLevel.Trace, nameof(InitAsync) + "()");
+            PluginLogger.Log(LoggingLevel.TRACE, nameof(InitAsync) + "()");
 
-            PluginLogger.Log(LoggingLevel.Trace, "Plugin: MelveDex.Plugin.FreedomPay");
+            PluginLogger.Log(LoggingLevel.TRACE, "Plugin: MelveDex.Plugin.FreedomPay");
             try
             {
                 // Connected is reported without contacting the terminal.
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Error, "Something failed in Init: " + e);
+                PluginLogger.Log(LoggingLevel.ERROR, "Something failed in Init: " + e);
             }
         }
 
         public Task TerminateAsync()
         {
-            PluginLogger.Log(LoggingLevel.Trace, nameof(TerminateAsync) + "()");
+            PluginLogger.Log(LoggingLevel.TRACE, nameof(TerminateAsync) + "()");
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception e)
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                PluginLogger.Log(LoggingLevel.Error, "Something failed in Terminate: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                PluginLogger.Log(LoggingLevel.ERROR, "Something failed in Terminate: " + e);
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            PluginLogger.Log(LoggingLevel.Trace, nameof(GetEFT) + "()");
+            PluginLogger.Log(LoggingLevel.TRACE, nameof(GetEFT) + "()");
             return new EFT(this, _id);
         }
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            PluginLogger.Log(LoggingLevel.Trace, nameof(GetConnectionStatusAsync) + "()");
+            PluginLogger.Log(LoggingLevel.TRACE, nameof(GetConnectionStatusAsync) + "()");
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 // This always reports Connected, and it raises the change event only on the first
                 // transition.
-                return Task.Run(() => ConnectionStatus.Connected);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Error, $"{nameof(GetConnectionStatusAsync)}() failed: {e}");
-                OnConnectionStatusChanged(ConnectionStatus.Initializing);
-                return Task.Run(() => ConnectionStatus.Initializing);
+                PluginLogger.Log(LoggingLevel.ERROR, $"{nameof(GetConnectionStatusAsync)}() failed: {e}");
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Trace, nameof(GetPluginFeaturesAsync) + "()");
+            PluginLogger.Log(LoggingLevel.TRACE, nameof(GetPluginFeaturesAsync) + "()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            PluginLogger.Log(LoggingLevel.Trace, "GetSettings()");
+            PluginLogger.Log(LoggingLevel.TRACE, "GetSettings()");
             return SettingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            PluginLogger.Log(LoggingLevel.Trace, nameof(SetLogService) + "()");
+            PluginLogger.Log(LoggingLevel.TRACE, nameof(SetLogService) + "()");
             PluginLogger.SetLogService(logService);
         }
 
@@ -119,7 +119,7 @@ namespace MelveDex.Plugin.FreedomPay
             // Duplicate statuses are ignored, so subscribers see only real transitions. The field
             // starts at the enum default.
             if (status == _connectionStatus) return;
-            PluginLogger.Log(LoggingLevel.Info, "Connection status changed to: " + status);
+            PluginLogger.Log(LoggingLevel.INFO, "Connection status changed to: " + status);
             _connectionStatus = status;
             ConnectionStatusChanged?.Invoke(status);
         }

@@ -83,7 +83,7 @@ namespace MelveDex.Plugin.FreedomPay
     public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
     {
       PublishProgressUpdate("Processing purchase request");
-      _pluginLogger.Log(LoggingLevel.Debug, "PurchaseRequest: " +  purchaseRequest);
+      _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseRequest: " +  purchaseRequest);
 
       try
       {
@@ -106,13 +106,13 @@ namespace MelveDex.Plugin.FreedomPay
           TransactionType = TransactionType.Purchase.ToString()
         });
 
-        _pluginLogger.Log(LoggingLevel.Debug, $"PosRequest: {requestObject}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"PosRequest: {requestObject}");
         string response;
         try
         {
           // Execute Transaction
           response = await _eam.DAL.PostAsync(requestObject);
-          _pluginLogger.Log(LoggingLevel.Debug, $"PosResponse: {response}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"PosResponse: {response}");
         }
         catch (Exception e)
         {
@@ -128,11 +128,11 @@ namespace MelveDex.Plugin.FreedomPay
             // here, so GetLastTransactionAsync still returns the previous one.
             var transactionResponse = new TransactionResponse(purchaseRequest)
             {
-              AuthorizationStatus = AuthorizationStatus.Unknown,
+              AuthorizationStatus = AuthorizationStatus.Cancelled,
               EftMessage = "Timeout occurred - Transaction was cancelled"
             };
 
-            _pluginLogger.Log(LoggingLevel.Debug, $"PurchaseResponse{transactionResponse}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"PurchaseResponse{transactionResponse}");
             return transactionResponse;
 
           }
@@ -141,7 +141,7 @@ namespace MelveDex.Plugin.FreedomPay
 
         PublishProgressUpdate("Processing purchase response");
         var result = ResponseHandler.ProcessTransactionResponse(response, purchaseRequest, _eam.SettingsService);
-        _pluginLogger.Log(LoggingLevel.Debug, $"PurchaseResponse{result}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"PurchaseResponse{result}");
 
         // The response is stored before it is validated. If validation throws, the stored response
         // is still what GetLastTransactionAsync and signature verification will read.
@@ -155,15 +155,15 @@ namespace MelveDex.Plugin.FreedomPay
       }
       catch (Exception e)
       {
-        _pluginLogger.Log(LoggingLevel.Fatal, $"Error in purchase: {e}");
-        throw new EFTException(EFTException.EFTErrorCode.None, "Could not complete the purchase", e);
+        _pluginLogger.Log(LoggingLevel.FATAL, $"Error in purchase: {e}");
+        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
       }
     }
 
     public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
     {
       PublishProgressUpdate("Processing refund request");
-      _pluginLogger.Log(LoggingLevel.Debug, "RefundRequest: " + refundRequest);
+      _pluginLogger.Log(LoggingLevel.DEBUG, "RefundRequest: " + refundRequest);
       try
       {
         // Validate request like payment method provided
@@ -181,13 +181,13 @@ namespace MelveDex.Plugin.FreedomPay
         // purchase, it does not clear the earlier stored request first.
         _storeService.SaveLastRequest(refundRequest, FreedomPayRequestTypes.Refund.ToString());
 
-        _pluginLogger.Log(LoggingLevel.Debug, $"PosRequest: {requestObject}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"PosRequest: {requestObject}");
         string response;
         try
         {
           // Execute Transaction
           response = await _eam.DAL.PostAsync(requestObject);
-          _pluginLogger.Log(LoggingLevel.Debug, $"PosResponse: {response}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"PosResponse: {response}");
 
         }
         catch (Exception e) when (e is TimeoutException)
@@ -195,11 +195,11 @@ namespace MelveDex.Plugin.FreedomPay
           await _eam.DAL.CancelTransaction(requestObject);
           var transactionResponse = new TransactionResponse(refundRequest)
           {
-            AuthorizationStatus = AuthorizationStatus.Unknown,
+            AuthorizationStatus = AuthorizationStatus.Cancelled,
             EftMessage = "Timeout occurred - Transaction was cancelled"
           };
 
-          _pluginLogger.Log(LoggingLevel.Debug, $"RefundResponse{transactionResponse}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"RefundResponse{transactionResponse}");
           return transactionResponse;
 
 
@@ -207,7 +207,7 @@ namespace MelveDex.Plugin.FreedomPay
 
         PublishProgressUpdate("Processing refund response");
         var result = ResponseHandler.CreateRefundResponse(response, refundRequest, _eam.SettingsService);
-        _pluginLogger.Log(LoggingLevel.Debug, $"RefundResponse{result}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"RefundResponse{result}");
 
         _storeService.SaveLastTransactionResponse(result);
         TransactionResponseValidationService.ValidateTransactionResponse(result, TransactionType.Refund, this, _pluginLogger.GetLogHandle());
@@ -219,15 +219,15 @@ namespace MelveDex.Plugin.FreedomPay
       }
       catch (Exception e)
       {
-        _pluginLogger.Log(LoggingLevel.Fatal, $"Error in refund: {e}");
-        throw new EFTException(EFTException.EFTErrorCode.None, "Could not complete the refund", e);
+        _pluginLogger.Log(LoggingLevel.FATAL, $"Error in refund: {e}");
+        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
       }
     }
 
     public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
     {
       PublishProgressUpdate("Processing void request");
-      _pluginLogger.Log(LoggingLevel.Debug, "VoidRequest: " + voidRequest);
+      _pluginLogger.Log(LoggingLevel.DEBUG, "VoidRequest: " + voidRequest);
       try
       {
         // Validate request like payment method provided
@@ -243,13 +243,13 @@ namespace MelveDex.Plugin.FreedomPay
           TransactionType = TransactionType.Void.ToString()
         });
 
-        _pluginLogger.Log(LoggingLevel.Debug, $"PosRequest: {requestObject}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"PosRequest: {requestObject}");
         string response;
         try
         {
           // Execute Transaction
           response = await _eam.DAL.PostAsync(requestObject);
-          _pluginLogger.Log(LoggingLevel.Debug, $"PosResponse: {response}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"PosResponse: {response}");
         }
         catch (Exception e)
         {
@@ -260,11 +260,11 @@ namespace MelveDex.Plugin.FreedomPay
             await _eam.DAL.CancelTransaction(requestObject);
             var transactionResponse = new TransactionResponse(voidRequest)
             {
-              AuthorizationStatus = AuthorizationStatus.Unknown,
+              AuthorizationStatus = AuthorizationStatus.Cancelled,
               EftMessage = "Timeout occurred - Transaction was cancelled"
             };
 
-            _pluginLogger.Log(LoggingLevel.Debug, $"VoidResponse{transactionResponse}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"VoidResponse{transactionResponse}");
             return transactionResponse;
 
           }
@@ -273,7 +273,7 @@ namespace MelveDex.Plugin.FreedomPay
 
         PublishProgressUpdate("Processing void response");
         var result = ResponseHandler.CreateVoidResponse(response, voidRequest, _eam.SettingsService);
-        _pluginLogger.Log(LoggingLevel.Debug, $"VoidResponse{result}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"VoidResponse{result}");
 
         _storeService.SaveLastTransactionResponse(result);
         TransactionResponseValidationService.ValidateTransactionResponse(result, TransactionType.Void, this, _pluginLogger.GetLogHandle());
@@ -285,8 +285,8 @@ namespace MelveDex.Plugin.FreedomPay
       }
       catch (Exception e)
       {
-        _pluginLogger.Log(LoggingLevel.Fatal, $"Error in void: {e}");
-        throw new EFTException(EFTException.EFTErrorCode.None, "Could not void the transaction", e);
+        _pluginLogger.Log(LoggingLevel.FATAL, $"Error in void: {e}");
+        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
       }
     }
 
@@ -300,7 +300,7 @@ namespace MelveDex.Plugin.FreedomPay
       try
       {
         var transactionResponse = _storeService.GetLastTransactionResponse();
-        _pluginLogger.Log(LoggingLevel.Debug, $"GetLastTransactionResponse{transactionResponse}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"GetLastTransactionResponse{transactionResponse}");
         return transactionResponse;
       }
       catch (EngineException)
@@ -309,14 +309,14 @@ namespace MelveDex.Plugin.FreedomPay
       }
       catch (Exception e)
       {
-        _pluginLogger.Log(LoggingLevel.Fatal, $"Error in GetLastTransaction: {e}");
-        throw new EFTException(EFTException.EFTErrorCode.None, "Could not get last transaction", e);
+        _pluginLogger.Log(LoggingLevel.FATAL, $"Error in GetLastTransaction: {e}");
+        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
       }
     }
 
     public Task<string> GetLastRawTransactionDataAsync()
     {
-      _pluginLogger.Log(LoggingLevel.Verbose, "GetLastRawTransactionDataAsync()");
+      _pluginLogger.Log(LoggingLevel.TRACE, "GetLastRawTransactionDataAsync()");
       try
       {
         // This always returns a fixed placeholder string, so the catch blocks below do not run for
@@ -329,8 +329,8 @@ namespace MelveDex.Plugin.FreedomPay
       }
       catch (Exception e)
       {
-        _pluginLogger.Log(LoggingLevel.Fatal, $"Error in GetLastRawTransactionData: {e}");
-        throw new EFTException(EFTException.EFTErrorCode.None, "Could not get last raw transaction data", e);
+        _pluginLogger.Log(LoggingLevel.FATAL, $"Error in GetLastRawTransactionData: {e}");
+        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
       }
     }
 
@@ -346,10 +346,10 @@ namespace MelveDex.Plugin.FreedomPay
       {
         foreach (var v in verifications)
         {
-          _pluginLogger.Log(LoggingLevel.Debug, $"{v}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"{v}");
 
           // VoiceAuth has to be handled first
-          if (v.VerificationType == VerificationType.VoiceAuth)
+          if (v.VerificationType == VerificationType.VoiceAuthentication)
           {
             PublishProgressUpdate("Processing voice authentication request");
 
@@ -382,10 +382,10 @@ namespace MelveDex.Plugin.FreedomPay
       }
       catch (Exception e)
       {
-        _pluginLogger.Log(LoggingLevel.Fatal, $"Verification Error: {e}");
+        _pluginLogger.Log(LoggingLevel.FATAL, $"Verification Error: {e}");
         // Unlike the other methods, this does not pass the inner exception to the EFTException.
         // The detail survives only in the fatal log entry above.
-        throw new EFTException(EFTException.EFTErrorCode.None, "Could not complete the verification");
+        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the verification");
       }
     }
 
@@ -397,9 +397,9 @@ namespace MelveDex.Plugin.FreedomPay
     private TransactionResponse ApproveLastTransaction()
     {
       var response = _storeService.GetLastTransactionResponse();
-      response.CustomerReceipt = new Receipt(ReceiptType.CustomerReceipt);
-      response.MerchantReceipt = new Receipt(ReceiptType.MerchantReceipt);
-      response.AuthorizationStatus = AuthorizationStatus.Successful;
+      response.CustomerReceipt = new Receipt(ReceiptType.Customer);
+      response.MerchantReceipt = new Receipt(ReceiptType.Merchant);
+      response.AuthorizationStatus = AuthorizationStatus.Approved;
       response.ResultCode = ResultCode.Success;
       return response;
     }
@@ -410,14 +410,14 @@ namespace MelveDex.Plugin.FreedomPay
     /// </summary>
     private async Task<TransactionResponse> DeclineSignatureAndVoidTransactionAsync()
     {
-      _pluginLogger.Log(LoggingLevel.Verbose, "DeclineSignatureAndVoidTransactionAsync()");
-      _pluginLogger.Log(LoggingLevel.Debug, "Signature verification declined. Voiding last transaction");
+      _pluginLogger.Log(LoggingLevel.TRACE, "DeclineSignatureAndVoidTransactionAsync()");
+      _pluginLogger.Log(LoggingLevel.DEBUG, "Signature verification declined. Voiding last transaction");
       var lastResponse = _storeService.GetLastTransactionResponse();
       var voidRequest = RequestHandler.CreateVoidLastPurchaseRequest(lastResponse);
 
       var response = await VoidAsync(voidRequest);
-      lastResponse.CustomerReceipt = new Receipt(ReceiptType.CustomerReceipt);
-      lastResponse.MerchantReceipt = new Receipt(ReceiptType.MerchantReceipt);
+      lastResponse.CustomerReceipt = new Receipt(ReceiptType.Customer);
+      lastResponse.MerchantReceipt = new Receipt(ReceiptType.Merchant);
       // ResultCode is Success in both branches. The outcome of the signature check is carried by
       // AuthorizationStatus.
       lastResponse.ResultCode = ResultCode.Success;
@@ -425,7 +425,7 @@ namespace MelveDex.Plugin.FreedomPay
 
       // A successful void means the sale is reversed, so it is reported as Declined. If the void
       // fails or times out, the charge may still stand, so the sale stays Successful.
-      if (response.AuthorizationStatus == AuthorizationStatus.Successful)
+      if (response.AuthorizationStatus == AuthorizationStatus.Approved)
       {
 
         lastResponse.AuthorizationStatus = AuthorizationStatus.Declined;
@@ -433,7 +433,7 @@ namespace MelveDex.Plugin.FreedomPay
 
       }
 
-      lastResponse.AuthorizationStatus = AuthorizationStatus.Successful;
+      lastResponse.AuthorizationStatus = AuthorizationStatus.Approved;
       return lastResponse;
 
     }
@@ -448,14 +448,14 @@ namespace MelveDex.Plugin.FreedomPay
       var lastPurchaseRequest = _storeService.LastFreedomPayRequest;
       var request = RequestHandler.CreateVoiceAuthRequest(verification, id, lastPurchaseRequest, _eam.SettingsService);
 
-      _pluginLogger.Log(LoggingLevel.Debug, $"PosRequest: {request}");
+      _pluginLogger.Log(LoggingLevel.DEBUG, $"PosRequest: {request}");
       // Execute Transaction
       var response = await _eam.DAL.PostAsync(request);
-      _pluginLogger.Log(LoggingLevel.Debug, $"PosResponse: {response}");
+      _pluginLogger.Log(LoggingLevel.DEBUG, $"PosResponse: {response}");
 
       // Process response
       var result = ResponseHandler.CreateVoiceAuthResponse(response, lastPurchaseRequest, _eam.SettingsService);
-      _pluginLogger.Log(LoggingLevel.Debug, $"VoiceAuthResponse: {result}");
+      _pluginLogger.Log(LoggingLevel.DEBUG, $"VoiceAuthResponse: {result}");
 
       _storeService.SaveLastTransactionResponse(result);
       // The result is always validated as a Purchase, whatever kind of request was saved last.
@@ -466,7 +466,7 @@ namespace MelveDex.Plugin.FreedomPay
     public async Task<TransactionResponse> PreAuthAsync(PurchaseRequest authRequest)
     {
       PublishProgressUpdate("Processing pre-authorization request");
-      _pluginLogger.Log(LoggingLevel.Info, "PreAuthRequest: " + authRequest);
+      _pluginLogger.Log(LoggingLevel.INFO, "PreAuthRequest: " + authRequest);
 
       try
       {
@@ -481,17 +481,17 @@ namespace MelveDex.Plugin.FreedomPay
         var requestObject = RequestHandler.CreateAuthRequest(authRequest, _eam.SettingsService, _lineItems);
         _storeService.SaveTransactionType(new StoreData()
         {
-          TransactionType = TransactionType.PreAuthorize.ToString()
+          TransactionType = TransactionType.PreAuth.ToString()
         });
 
-        _pluginLogger.Log(LoggingLevel.Debug, $"PosRequest: {requestObject}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"PosRequest: {requestObject}");
         
         string response;
         try
         {
           // Execute Transaction
           response = await _eam.DAL.PostAsync(requestObject);
-          _pluginLogger.Log(LoggingLevel.Debug, $"PosResponse: {response}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"PosResponse: {response}");
 
         }
         catch (Exception e) when (e is TimeoutException)
@@ -499,23 +499,23 @@ namespace MelveDex.Plugin.FreedomPay
           await _eam.DAL.CancelTransaction(requestObject);
           var transactionResponse = new TransactionResponse(authRequest)
           {
-            AuthorizationStatus = AuthorizationStatus.Unknown,
+            AuthorizationStatus = AuthorizationStatus.Cancelled,
             EftMessage = "Timeout occurred - Transaction was cancelled"
           };
 
-          _pluginLogger.Log(LoggingLevel.Debug, $"PreAuthResponse{transactionResponse}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"PreAuthResponse{transactionResponse}");
           return transactionResponse;
         }
 
         PublishProgressUpdate("Processing pre-authorization response");
         var result = ResponseHandler.CreateAuthResponse(response, authRequest, _eam.SettingsService);
-        _pluginLogger.Log(LoggingLevel.Debug, $"PreAuthResponse: {result}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"PreAuthResponse: {result}");
 
         _storeService.SaveLastTransactionResponse(result);
         // Pre-auth saves its request only after a response arrives, unlike purchase and refund.
         // After a timeout, the stored request is still the one from the previous transaction.
         _storeService.SaveLastRequest(authRequest, FreedomPayRequestTypes.Auth.ToString());
-        TransactionResponseValidationService.ValidateTransactionResponse(result, TransactionType.PreAuthorize, this, _pluginLogger.GetLogHandle());
+        TransactionResponseValidationService.ValidateTransactionResponse(result, TransactionType.PreAuth, this, _pluginLogger.GetLogHandle());
         return result;
       }
       catch (EngineException)
@@ -524,8 +524,8 @@ namespace MelveDex.Plugin.FreedomPay
       }
       catch (Exception e)
       {
-        _pluginLogger.Log(LoggingLevel.Fatal, $"Error in PreAuth: {e}");
-        throw new EFTException(EFTException.EFTErrorCode.None, "Could not complete the pre-auth", e);
+        _pluginLogger.Log(LoggingLevel.FATAL, $"Error in PreAuth: {e}");
+        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the pre-auth", e);
       }
     }
 
@@ -536,7 +536,7 @@ namespace MelveDex.Plugin.FreedomPay
     public async Task<TransactionResponse> FinalizePreAuthAsync(FinalizePreAuthRequest finalizePreAuthRequest)
     {
       PublishProgressUpdate("Processing finalize pre-authorization request");
-      _pluginLogger.Log(LoggingLevel.Info, "FinalizePreRequest: " + finalizePreAuthRequest);
+      _pluginLogger.Log(LoggingLevel.INFO, "FinalizePreRequest: " + finalizePreAuthRequest);
       try
       {
         // Empty Request check
@@ -549,13 +549,13 @@ namespace MelveDex.Plugin.FreedomPay
           TransactionType = TransactionType.FinalizePreAuth.ToString()
         });
 
-        _pluginLogger.Log(LoggingLevel.Debug, $"PosRequest: {requestObject}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"PosRequest: {requestObject}");
         string response;
         try
         {
           // Execute Transaction
           response = await _eam.DAL.PostAsync(requestObject);
-          _pluginLogger.Log(LoggingLevel.Debug, $"PosResponse: {response}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"PosResponse: {response}");
 
         }
         catch (Exception e) when (e is TimeoutException)
@@ -563,17 +563,17 @@ namespace MelveDex.Plugin.FreedomPay
           await _eam.DAL.CancelTransaction(requestObject);
           var transactionResponse = new TransactionResponse(finalizePreAuthRequest)
           {
-            AuthorizationStatus = AuthorizationStatus.Unknown,
+            AuthorizationStatus = AuthorizationStatus.Cancelled,
             EftMessage = "Timeout occurred - Transaction was cancelled"
           };
 
-          _pluginLogger.Log(LoggingLevel.Debug, $"FinalizePreAuthResponse{transactionResponse}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"FinalizePreAuthResponse{transactionResponse}");
           return transactionResponse;
         }
 
         PublishProgressUpdate("Processing finalize pre-authorization response");
         var result = ResponseHandler.FinalizeAuthResponse(response, finalizePreAuthRequest, _eam.SettingsService);
-        _pluginLogger.Log(LoggingLevel.Debug, $"FinalizePreAuthResponse: {result}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"FinalizePreAuthResponse: {result}");
 
         _storeService.SaveLastTransactionResponse(result);
         TransactionResponseValidationService.ValidateTransactionResponse(result, TransactionType.FinalizePreAuth, this, _pluginLogger.GetLogHandle());
@@ -585,15 +585,15 @@ namespace MelveDex.Plugin.FreedomPay
       }
       catch (Exception e)
       {
-        _pluginLogger.Log(LoggingLevel.Fatal, $"Error in FinalizePreAuth: {e}");
-        throw new EFTException(EFTException.EFTErrorCode.None, "Could not finalize the pre-auth", e);
+        _pluginLogger.Log(LoggingLevel.FATAL, $"Error in FinalizePreAuth: {e}");
+        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not finalize the pre-auth", e);
       }
     }
 
     public async Task<TransactionResponse> UpdatePreAuthAsync(PurchaseRequest purchaseRequest)
     {
       PublishProgressUpdate("Processing update pre-authorization request");
-      _pluginLogger.Log(LoggingLevel.Info, "UpdatePreAuthRequest: " + purchaseRequest);
+      _pluginLogger.Log(LoggingLevel.INFO, "UpdatePreAuthRequest: " + purchaseRequest);
       try
       {
         // Validate request like payment method provided
@@ -609,13 +609,13 @@ namespace MelveDex.Plugin.FreedomPay
           TransactionType = TransactionType.UpdatePreAuth.ToString()
         });
 
-        _pluginLogger.Log(LoggingLevel.Debug, $"PosRequest: {requestObject}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"PosRequest: {requestObject}");
         string response;
         try
         {
           // Execute Transaction
           response = await _eam.DAL.PostAsync(requestObject);
-          _pluginLogger.Log(LoggingLevel.Debug, $"PosResponse: {response}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"PosResponse: {response}");
 
         }
         catch (Exception e) when (e is TimeoutException)
@@ -623,17 +623,17 @@ namespace MelveDex.Plugin.FreedomPay
           await _eam.DAL.CancelTransaction(requestObject);
           var transactionResponse = new TransactionResponse(purchaseRequest)
           {
-            AuthorizationStatus = AuthorizationStatus.Unknown,
+            AuthorizationStatus = AuthorizationStatus.Cancelled,
             EftMessage = "Timeout occurred - Transaction was cancelled"
           };
 
-          _pluginLogger.Log(LoggingLevel.Debug, $"UpdatePreAuthResponse{transactionResponse}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"UpdatePreAuthResponse{transactionResponse}");
           return transactionResponse;
         }
 
         PublishProgressUpdate("Processing update pre-authorization response");
         var result = ResponseHandler.CreateUpdatePreAuthResponse(response, purchaseRequest, _eam.SettingsService);
-        _pluginLogger.Log(LoggingLevel.Debug, $"UpdatePreAuthResponse: {result}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"UpdatePreAuthResponse: {result}");
 
         _storeService.SaveLastTransactionResponse(result);
         TransactionResponseValidationService.ValidateTransactionResponse(result, TransactionType.UpdatePreAuth, this, _pluginLogger.GetLogHandle());
@@ -645,15 +645,15 @@ namespace MelveDex.Plugin.FreedomPay
       }
       catch (Exception e)
       {
-        _pluginLogger.Log(LoggingLevel.Fatal, $"Error in UpdatePreAuthAsync: {e}");
-        throw new EFTException(EFTException.EFTErrorCode.None, "Could not update the pre-auth", e);
+        _pluginLogger.Log(LoggingLevel.FATAL, $"Error in UpdatePreAuthAsync: {e}");
+        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not update the pre-auth", e);
       }
     }
 
     public async Task<TransactionResponse> CancelPreAuthAsync(VoidRequest voidRequest)
     {
       PublishProgressUpdate("Processing cancel pre-authorization request");
-      _pluginLogger.Log(LoggingLevel.Info, "CancelPreAuthRequest: " + voidRequest);
+      _pluginLogger.Log(LoggingLevel.INFO, "CancelPreAuthRequest: " + voidRequest);
       try
       {
         // Validate request like payment method provided
@@ -669,13 +669,13 @@ namespace MelveDex.Plugin.FreedomPay
           TransactionType = TransactionType.CancelPreAuth.ToString()
         });
 
-        _pluginLogger.Log(LoggingLevel.Debug, $"PosRequest: {requestObject}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"PosRequest: {requestObject}");
         string response;
         try
         {
           // Execute Transaction
           response = await _eam.DAL.PostAsync(requestObject);
-          _pluginLogger.Log(LoggingLevel.Debug, $"PosResponse: {response}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"PosResponse: {response}");
 
         }
         catch (Exception e) when (e is TimeoutException)
@@ -685,17 +685,17 @@ namespace MelveDex.Plugin.FreedomPay
           response = await _eam.DAL.CancelTransaction(requestObject);
           var transactionResponse = new TransactionResponse(voidRequest)
           {
-            AuthorizationStatus = AuthorizationStatus.Unknown,
+            AuthorizationStatus = AuthorizationStatus.Cancelled,
             EftMessage = "Timeout occurred - Transaction was cancelled"
           };
 
-          _pluginLogger.Log(LoggingLevel.Debug, $"CancelPreAuthResponse{transactionResponse}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"CancelPreAuthResponse{transactionResponse}");
           return transactionResponse;
         }
 
         PublishProgressUpdate("Processing cancel pre-authorization response");
         var result = ResponseHandler.CreateCancelPreAuthResponse(response, voidRequest, _eam.SettingsService);
-        _pluginLogger.Log(LoggingLevel.Debug, $"CancelPreAuthResponse: {result}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"CancelPreAuthResponse: {result}");
 
         _storeService.SaveLastTransactionResponse(result);
         TransactionResponseValidationService.ValidateTransactionResponse(result, TransactionType.CancelPreAuth, this, _pluginLogger.GetLogHandle());
@@ -707,8 +707,8 @@ namespace MelveDex.Plugin.FreedomPay
       }
       catch (Exception e)
       {
-        _pluginLogger.Log(LoggingLevel.Fatal, $"Error in CancelPreAuthAsync: {e}");
-        throw new EFTException(EFTException.EFTErrorCode.None, "Could not cancel the pre-auth", e);
+        _pluginLogger.Log(LoggingLevel.FATAL, $"Error in CancelPreAuthAsync: {e}");
+        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not cancel the pre-auth", e);
       }
     }
 
@@ -723,7 +723,7 @@ namespace MelveDex.Plugin.FreedomPay
     public async Task<TransactionResponse> CreateTokenAsync(TokenRequest tokenRequest)
     {
       PublishProgressUpdate("Processing create token request");
-      _pluginLogger.Log(LoggingLevel.Info, "CreateTokenRequest: " + tokenRequest);
+      _pluginLogger.Log(LoggingLevel.INFO, "CreateTokenRequest: " + tokenRequest);
       try
       {
         // POS Null check can't be a pure function it changes the original reference, but can't return a copy as not overwrite the reference
@@ -735,13 +735,13 @@ namespace MelveDex.Plugin.FreedomPay
           TransactionType = TransactionType.CreateToken.ToString()
         });
 
-        _pluginLogger.Log(LoggingLevel.Debug, $"PosRequest: {requestObject}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"PosRequest: {requestObject}");
         string response;
         try
         {
           // Execute Transaction
           response = await _eam.DAL.PostAsync(requestObject);
-          _pluginLogger.Log(LoggingLevel.Debug, $"PosResponse: {response}");
+          _pluginLogger.Log(LoggingLevel.DEBUG, $"PosResponse: {response}");
         }
         catch (Exception e)
         {
@@ -752,11 +752,11 @@ namespace MelveDex.Plugin.FreedomPay
             await _eam.DAL.CancelTransaction(requestObject);
             var transactionResponse = new TransactionResponse(tokenRequest)
             {
-              AuthorizationStatus = AuthorizationStatus.Unknown,
+              AuthorizationStatus = AuthorizationStatus.Cancelled,
               EftMessage = "Timeout occurred - Transaction was cancelled"
             };
 
-            _pluginLogger.Log(LoggingLevel.Debug, $"CreateTokenResponse{transactionResponse}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"CreateTokenResponse{transactionResponse}");
             return transactionResponse;
 
           }
@@ -765,7 +765,7 @@ namespace MelveDex.Plugin.FreedomPay
 
         PublishProgressUpdate("Processing create token response");
         var result = ResponseHandler.CreateTokenResponse(response, tokenRequest, _eam.SettingsService);
-        _pluginLogger.Log(LoggingLevel.Debug, $"CreateTokenResponse: {result}");
+        _pluginLogger.Log(LoggingLevel.DEBUG, $"CreateTokenResponse: {result}");
 
         _storeService.SaveLastTransactionResponse(result);
         TransactionResponseValidationService.ValidateTransactionResponse(result, TransactionType.CreateToken, this, _pluginLogger.GetLogHandle());
@@ -777,20 +777,20 @@ namespace MelveDex.Plugin.FreedomPay
       }
       catch (Exception e)
       {
-        _pluginLogger.Log(LoggingLevel.Fatal, $"Error in CreateTokenAsync: {e}");
-        throw new EFTException(EFTException.EFTErrorCode.None, "Could not create Token", e);
+        _pluginLogger.Log(LoggingLevel.FATAL, $"Error in CreateTokenAsync: {e}");
+        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not create Token", e);
       }
     }
 
     private void PublishProgressUpdate(String message)
     {
-      _pluginLogger.Log(LoggingLevel.Verbose, $"PublishProgressUpdate(): Message={message}");
+      _pluginLogger.Log(LoggingLevel.TRACE, $"PublishProgressUpdate(): Message={message}");
       // The null-conditional call makes progress reporting a no-op when no handler is subscribed.
       ProgressUpdate?.Invoke(message);
     }
     public IGiftCardService GetGiftCardService()
     {
-      _pluginLogger.Log(LoggingLevel.Verbose, "GetGiftCardService");
+      _pluginLogger.Log(LoggingLevel.TRACE, "GetGiftCardService");
       // A new gift card service is created on every call and shares the EAManagement instance with
       // this class.
       return new COM.GiftCardService(_eam);

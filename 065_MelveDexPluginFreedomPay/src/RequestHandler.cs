@@ -222,14 +222,14 @@ namespace MelveDex.Plugin.FreedomPay
             fpRequest.Element("POSRequest").Add(new XElement("ChargeAmount", freedomPayRequest.Amount.ToString(CultureInfo.InvariantCulture)));
             fpRequest.Element("POSRequest").Add(new XElement("ClientEnvironment", settingsService.GetValueString(SettingType.Version)));
             fpRequest.Element("POSRequest").Add(new XElement("SellingSystemName", "LS Central"));
-            fpRequest.Element("POSRequest").Add(new XElement("SellingSystemVersion", settingsService.GetValueString(SettingType.LSCVersion)));
+            fpRequest.Element("POSRequest").Add(new XElement("SellingSystemVersion", settingsService.GetValueString(SettingType.SoftwareVersion)));
             fpRequest.Element("POSRequest").Add(new XElement("SellingSystemMiddlewareName", "MelveDex"));
             fpRequest.Element("POSRequest").Add(new XElement("SellingSystemMiddlewareVersion", settingsService.GetValueString(SettingType.Version)));
-            fpRequest.Element("POSRequest").Add(new XElement("TerminalId", settingsService.GetValueString(SettingType.TerminalIdOverride)));
-            fpRequest.Element("POSRequest").Add(new XElement("StoreId", settingsService.GetValueString(SettingType.StoreIdOverride)));
+            fpRequest.Element("POSRequest").Add(new XElement("TerminalId", settingsService.GetValueString(SettingType.TerminalID)));
+            fpRequest.Element("POSRequest").Add(new XElement("StoreId", settingsService.GetValueString(SettingType.MerchantID)));
             fpRequest.Element("POSRequest").Add(new XElement("LaneId", settingsService.GetValueInt(SettingType.LaneId)));
             fpRequest.Element("POSRequest").Add(new XElement("MerchantReferenceCode", CreateMerchantReferenceCode()));
-            fpRequest.Element("POSRequest").Add(new XElement("WorkstationId", settingsService.GetValueString(SettingType.WorkstationIdOverride)));
+            fpRequest.Element("POSRequest").Add(new XElement("WorkstationId", settingsService.GetValueString(SettingType.POSId)));
             fpRequest.Element("POSRequest").Add(new XElement("RequestType", freedomPayRequest.RequestType));
             // The verbal authorisation code is the verification value that was obtained by phone,
             // not from the card.
@@ -273,15 +273,15 @@ namespace MelveDex.Plugin.FreedomPay
             fpRequest.Element("POSRequest").Add(new XElement("ChargeAmount", 0));
             fpRequest.Element("POSRequest").Add(new XElement("ClientEnvironment", "MelveDex " + settingsService.GetValueString(SettingType.Version)));
             fpRequest.Element("POSRequest").Add(new XElement("SellingSystemName", "LS Central"));
-            fpRequest.Element("POSRequest").Add(new XElement("SellingSystemVersion", settingsService.GetValueString(SettingType.LSCVersion)));
+            fpRequest.Element("POSRequest").Add(new XElement("SellingSystemVersion", settingsService.GetValueString(SettingType.SoftwareVersion)));
             fpRequest.Element("POSRequest").Add(new XElement("SellingSystemMiddlewareName", "MelveDex"));
             fpRequest.Element("POSRequest").Add(new XElement("SellingSystemMiddlewareVersion", settingsService.GetValueString(SettingType.Version)));
-            fpRequest.Element("POSRequest").Add(new XElement("TerminalId", settingsService.GetValueString(SettingType.TerminalIdOverride)));
-            fpRequest.Element("POSRequest").Add(new XElement("StoreId", settingsService.GetValueString(SettingType.StoreIdOverride)));
+            fpRequest.Element("POSRequest").Add(new XElement("TerminalId", settingsService.GetValueString(SettingType.TerminalID)));
+            fpRequest.Element("POSRequest").Add(new XElement("StoreId", settingsService.GetValueString(SettingType.MerchantID)));
             fpRequest.Element("POSRequest").Add(new XElement("LaneId", settingsService.GetValueInt(SettingType.LaneId)));
             fpRequest.Element("POSRequest").Add(new XElement("InvoiceNumber", tokenRequest.TransactionId));
             fpRequest.Element("POSRequest").Add(new XElement("MerchantReferenceCode", CreateMerchantReferenceCode()));
-            fpRequest.Element("POSRequest").Add(new XElement("WorkstationId", settingsService.GetValueString(SettingType.WorkstationIdOverride)));
+            fpRequest.Element("POSRequest").Add(new XElement("WorkstationId", settingsService.GetValueString(SettingType.POSId)));
             fpRequest.Element("POSRequest").Add(new XElement("RequestType", "Auth"));
             fpRequest.Element("POSRequest").Add(new XElement("TokenType", settingsService.GetValueInt(SettingType.TokenType)));
             return fpRequest.ToString();
@@ -356,20 +356,20 @@ namespace MelveDex.Plugin.FreedomPay
             // point a '.' whatever the POS locale is.
             fpRequest.Element("POSRequest").Add(new XElement("ChargeAmount", RoundAmount(request.AmountBreakdown.TotalAmount).ToString(CultureInfo.InvariantCulture)));
             fpRequest.Element("POSRequest").Add(new XElement("ClientEnvironment", "MelveDex " + settingsService.GetValueString(SettingType.Version)));
-            fpRequest.Element("POSRequest").Add(new XElement("TerminalId", settingsService.GetValueString(SettingType.TerminalIdOverride)));
-            fpRequest.Element("POSRequest").Add(new XElement("StoreId", settingsService.GetValueString(SettingType.StoreIdOverride)));
+            fpRequest.Element("POSRequest").Add(new XElement("TerminalId", settingsService.GetValueString(SettingType.TerminalID)));
+            fpRequest.Element("POSRequest").Add(new XElement("StoreId", settingsService.GetValueString(SettingType.MerchantID)));
             fpRequest.Element("POSRequest").Add(new XElement("LaneId", settingsService.GetValueInt(SettingType.LaneId)));
             fpRequest.Element("POSRequest").Add(new XElement("MerchantReferenceCode", request.MerchantOrderId));
-            fpRequest.Element("POSRequest").Add(new XElement("WorkstationId", settingsService.GetValueString(SettingType.WorkstationIdOverride)));
+            fpRequest.Element("POSRequest").Add(new XElement("WorkstationId", settingsService.GetValueString(SettingType.POSId)));
 			fpRequest.Element("POSRequest").Add(new XElement("SellingSystemName", "LS Central"));
-            fpRequest.Element("POSRequest").Add(new XElement("SellingSystemVersion", settingsService.GetValueString(SettingType.LSCVersion)));
+            fpRequest.Element("POSRequest").Add(new XElement("SellingSystemVersion", settingsService.GetValueString(SettingType.SoftwareVersion)));
             fpRequest.Element("POSRequest").Add(new XElement("SellingSystemMiddlewareName", "MelveDex"));
             fpRequest.Element("POSRequest").Add(new XElement("SellingSystemMiddlewareVersion", settingsService.GetValueString(SettingType.Version)));
-            if (request.TenderType == TenderType.ManualCard)
+            if (request.TenderType == TenderType.MOTO)
             {
                 fpRequest.Element("POSRequest").Add(new XElement("CommerceIndicator", "moto"));
             }
-            if (settingsService.GetValueBool(SettingType.EnableAllowPartial))
+            if (settingsService.GetValueBool(SettingType.AllowPartial))
             {
                 fpRequest.Element("POSRequest").Add(new XElement("AllowPartial", "Y"));
             }
@@ -386,7 +386,7 @@ namespace MelveDex.Plugin.FreedomPay
             // A token-initiated request sends the stored token as CardNumber with CardType
             // "token". TokenType is added even when the token value is empty, so that a new token
             // can be requested alongside the payment.
-            if (request.TokenData.Initiator != Initiator.Empty)
+            if (request.TokenData.Initiator != Initiator.Unknown)
             {
                 if (!string.IsNullOrEmpty(request.TokenData.Value))
                 {
@@ -471,7 +471,7 @@ namespace MelveDex.Plugin.FreedomPay
                             fpRequest.Element("POSRequest").Add(new XElement("CommerceIndicator", purchaseRequest.TokenData.InitiatorReason.ToString().ToLower()));
                         }
                         break;
-                    case MelveDex.Domain.EFT.Token.Enums.InitiatorReason.InstallmentPayment:
+                    case MelveDex.Domain.EFT.Token.Enums.InitiatorReason.Installments:
                         fpRequest.Element("POSRequest").Add(new XElement("Recurring", "true"));
                         fpRequest.Element("POSRequest").Add(new XElement("CommerceIndicator", GetCommerceIndicator(purchaseRequest.TenderType)));
                         // An installment payment needs Installments to be set, otherwise this line
@@ -479,7 +479,7 @@ namespace MelveDex.Plugin.FreedomPay
                         fpRequest.Element("POSRequest").Add(new XElement("InstallmentCount", purchaseRequest.Installments.NumberOfInstallments.ToString()));
                         fpRequest.Element("POSRequest").Add(new XElement("InstallmentNumber", purchaseRequest.Installments.CurrentInstallmentIndex.ToString()));
                         break;
-                    case MelveDex.Domain.EFT.Token.Enums.InitiatorReason.CardOnFile:
+                    case MelveDex.Domain.EFT.Token.Enums.InitiatorReason.Unscheduled:
                         // Elements is called on the document, which has only the POSRequest root
                         // as a child, so a CardType element nested under it is not matched here.
                         if (fpRequest.Elements("CardType").Any())
@@ -493,11 +493,11 @@ namespace MelveDex.Plugin.FreedomPay
 
                 switch (purchaseRequest.TokenData.TokenType)
                 {
-                    case TokenType.Unscheduled:
+                    case TokenType.Incremental:
                         break;
-                    case TokenType.Installment:
+                    case TokenType.Resubmission:
                         break;
-                    case TokenType.Recurring:
+                    case TokenType.ReAuthorization:
                         fpRequest.Element("POSRequest")?.Add(new XElement("CommerceIndicator", purchaseRequest.TokenData.TokenType.ToString().ToLower()));
                         break;
                     // Delayed charges and no-show charges are sent as their own request types. The
@@ -523,7 +523,7 @@ namespace MelveDex.Plugin.FreedomPay
         /// </summary>
         private static string GetCommerceIndicator(TenderType tenderType)
         {
-            if (tenderType == TenderType.ManualCard)
+            if (tenderType == TenderType.MOTO)
             {
                 return "moto";
             }
@@ -532,7 +532,7 @@ namespace MelveDex.Plugin.FreedomPay
 
         private static bool IsTokenRequest(PurchaseRequest request)
         {
-            if (request.TokenData.Initiator != Initiator.Empty)
+            if (request.TokenData.Initiator != Initiator.Unknown)
             {
                 return true;
             }

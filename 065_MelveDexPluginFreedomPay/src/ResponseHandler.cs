@@ -29,7 +29,7 @@ namespace MelveDex.Plugin.FreedomPay
             TransactionType transactionType = TransactionType.Purchase;
             return MapToTransaction(posResponse, purchaseRequest, transactionType,
                 settingsService.GetValueInt(SettingType
-                    .ReceiptPrinterCharsPerLine));
+                    .ReceiptLineWidth));
         }
 
         public static TransactionResponse CreateRefundResponse(string response, RefundRequest refundRequest,
@@ -40,7 +40,7 @@ namespace MelveDex.Plugin.FreedomPay
             TransactionType transactionType = TransactionType.Refund;
             return MapToTransaction(posResponse, refundRequest, transactionType,
                 settingsService.GetValueInt(SettingType
-                    .ReceiptPrinterCharsPerLine));
+                    .ReceiptLineWidth));
         }
 
         public static TransactionResponse CreateVoidResponse(string response, VoidRequest voidRequest,
@@ -51,7 +51,7 @@ namespace MelveDex.Plugin.FreedomPay
             TransactionType transactionType = TransactionType.Void;
             return MapToTransaction(posResponse, voidRequest, transactionType,
                 settingsService.GetValueInt(SettingType
-                    .ReceiptPrinterCharsPerLine));
+                    .ReceiptLineWidth));
         }
 
         public static TransactionResponse CreateAuthResponse(string response, PurchaseRequest authRequest,
@@ -62,7 +62,7 @@ namespace MelveDex.Plugin.FreedomPay
             TransactionType transactionType = TransactionType.PreAuth;
             return MapToTransaction(posResponse, authRequest, transactionType,
                 settingsService.GetValueInt(SettingType
-                    .ReceiptPrinterCharsPerLine));
+                    .ReceiptLineWidth));
         }
 
         public static TransactionResponse CreateUpdatePreAuthResponse(string response,
@@ -74,7 +74,7 @@ namespace MelveDex.Plugin.FreedomPay
             TransactionType transactionType = TransactionType.PreAuth;
             return MapToTransaction(posResponse, authRequest, transactionType,
                 settingsService.GetValueInt(SettingType
-                    .ReceiptPrinterCharsPerLine));
+                    .ReceiptLineWidth));
         }
 
         public static TransactionResponse FinalizeAuthResponse(string response,
@@ -82,10 +82,10 @@ namespace MelveDex.Plugin.FreedomPay
         {
             var posResponse = XmlDeserializer(response);
 
-            TransactionType transactionType = TransactionType.Auth;
+            TransactionType transactionType = TransactionType.FinalizePreAuth;
             return MapToTransaction(posResponse, finalizeAuthRequest, transactionType,
                 settingsService.GetValueInt(SettingType
-                    .ReceiptPrinterCharsPerLine));
+                    .ReceiptLineWidth));
         }
 
         /// <summary>
@@ -109,10 +109,10 @@ namespace MelveDex.Plugin.FreedomPay
         {
             var posResponse = XmlDeserializer(response);
 
-            TransactionType transactionType = TransactionType.VoidPreAuth;
+            TransactionType transactionType = TransactionType.CancelPreAuth;
             return MapToTransaction(posResponse, voidRequest, transactionType,
                 settingsService.GetValueInt(SettingType
-                    .ReceiptPrinterCharsPerLine));
+                    .ReceiptLineWidth));
         }
 
         public static TransactionResponse CreateVoiceAuthResponse(string response,
@@ -128,7 +128,7 @@ namespace MelveDex.Plugin.FreedomPay
             // from its defaults, not from the original request.
             return MapToTransaction(posResponse, new BaseRequest(), transactionType,
                 settingsService.GetValueInt(SettingType
-                    .ReceiptPrinterCharsPerLine));
+                    .ReceiptLineWidth));
         }
 
         public static TransactionResponse CreateTokenResponse(string responseObject, TokenRequest tokenRequest,
@@ -136,12 +136,12 @@ namespace MelveDex.Plugin.FreedomPay
         {
             var posResponse = XmlDeserializer(responseObject);
 
-            TransactionType transactionType = TransactionType.Token;
+            TransactionType transactionType = TransactionType.CreateToken;
             // The token request is wrapped so that MapToTransaction can read its TokenData and
             // AmountBreakdown.
             var request = new BaseRequest(tokenRequest);
             return MapToTransaction(posResponse, request, transactionType,
-                settingsService.GetValueInt(SettingType.ReceiptPrinterCharsPerLine));
+                settingsService.GetValueInt(SettingType.ReceiptLineWidth));
         }
 
         /// <summary>
@@ -253,15 +253,15 @@ namespace MelveDex.Plugin.FreedomPay
             // is present, because the early return above skips it otherwise.
             if (posResponse.SignatureRequired && posResponse.Decision == "A")
             {
-                transactionResponse.ResultCode = ResultCode.Incomplete;
-                transactionResponse.AuthorizationStatus = AuthorizationStatus.VerifySignature;
+                transactionResponse.ResultCode = ResultCode.FurtherInformationNeeded;
+                transactionResponse.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
                 // This replaces any voice-authorization prompt built from the error code, leaving
                 // the signature check as the only verification.
                 transactionResponse.VerificationInfo = new List<Verification>();
                 transactionResponse.VerificationInfo?.Add(new Verification
                 {
-                    VerificationType = VerificationType.Select,
-                    DataType = DataType.Response,
+                    VerificationType = VerificationType.Signature,
+                    DataType = DataType.Bool,
                     DisplayText = "Please verify the signature."
                 });
             }
@@ -295,7 +295,7 @@ namespace MelveDex.Plugin.FreedomPay
                 Cardholder = posResponse.NameOnCard,
                 CustomerReceipt = CreateReceipt(posResponse.ReceiptText, settingsService.GetValueInt(
                     SettingType
-                        .ReceiptPrinterCharsPerLine)),
+                        .ReceiptLineWidth)),
                 TransactionType = GiftCardTransactionType.Activate
             };
         }
@@ -322,8 +322,8 @@ namespace MelveDex.Plugin.FreedomPay
                 Cardholder = posResponse.NameOnCard,
                 CustomerReceipt = CreateReceipt(posResponse.ReceiptText, settingsService.GetValueInt(
                     SettingType
-                        .ReceiptPrinterCharsPerLine)),
-                TransactionType = GiftCardTransactionType.AddValue
+                        .ReceiptLineWidth)),
+                TransactionType = GiftCardTransactionType.Deposit
             };
         }
 
@@ -349,8 +349,8 @@ namespace MelveDex.Plugin.FreedomPay
                 Cardholder = posResponse.NameOnCard,
                 CustomerReceipt = CreateReceipt(posResponse.ReceiptText, settingsService.GetValueInt(
                     SettingType
-                        .ReceiptPrinterCharsPerLine)),
-                TransactionType = GiftCardTransactionType.CheckBalance
+                        .ReceiptLineWidth)),
+                TransactionType = GiftCardTransactionType.Inquiry
             };
         }
 
@@ -376,7 +376,7 @@ namespace MelveDex.Plugin.FreedomPay
                 Cardholder = posResponse.NameOnCard,
                 CustomerReceipt = CreateReceipt(posResponse.ReceiptText, settingsService.GetValueInt(
                     SettingType
-                        .ReceiptPrinterCharsPerLine)),
+                        .ReceiptLineWidth)),
                 TransactionType = GiftCardTransactionType.Deactivate
             };
         }
@@ -392,7 +392,7 @@ namespace MelveDex.Plugin.FreedomPay
                 {
                     DataType = DataType.String,
                     DisplayText = "Voice Authorization needed. Please enter Verbal Authorization Code",
-                    VerificationType = VerificationType.VerbalAuthorizationCode
+                    VerificationType = VerificationType.VoiceAuthentication
                 });
             }
 
@@ -403,20 +403,20 @@ namespace MelveDex.Plugin.FreedomPay
         {
             if (cardType == null)
             {
-                return TenderType.NotSpecified;
+                return TenderType.Unknown;
             }
 
             // ToLower uses the current culture, so card-type matching depends on the host locale.
             switch (cardType.ToLower())
             {
                 case "credit":
-                    return TenderType.CreditCard;
+                    return TenderType.Credit;
                 case "debit":
-                    return TenderType.DebitCard;
+                    return TenderType.Debit;
                 case "token":
                     return TenderType.Token;
                 default:
-                    return TenderType.NotSpecified;
+                    return TenderType.Unknown;
             }
         }
 
@@ -425,7 +425,7 @@ namespace MelveDex.Plugin.FreedomPay
             // The voice-auth error codes take precedence over the decision letter.
             if (errorCode == 201 || errorCode == 3139)
             {
-                return AuthorizationStatus.VerifySignature;
+                return AuthorizationStatus.WaitingForInput;
             }
 
             switch (decision)
@@ -433,18 +433,18 @@ namespace MelveDex.Plugin.FreedomPay
                 case "A":
                     return AuthorizationStatus.Approved;
                 case "B":
-                    return AuthorizationStatus.PartiallyComplete;
+                    return AuthorizationStatus.Pending;
                 case "C":
                     return AuthorizationStatus.Declined;
                 case "D":
-                    return AuthorizationStatus.Retry;
+                    return AuthorizationStatus.None;
                 case "E":
-                    return AuthorizationStatus.Retry;
+                    return AuthorizationStatus.None;
                 case "R":
-                    return AuthorizationStatus.Retry;
+                    return AuthorizationStatus.None;
                 // Unknown or null decisions map to PartiallyComplete, not Declined.
                 default:
-                    return AuthorizationStatus.PartiallyComplete;
+                    return AuthorizationStatus.Pending;
             }
         }
 
@@ -455,18 +455,18 @@ namespace MelveDex.Plugin.FreedomPay
             switch (posResponse.EntryMode)
             {
                 case "keyed":
-                    return EFTVerificationMethod.Keyed;
+                    return EFTVerificationMethod.CNP;
                 case "fswipe":
                 case "swiped":
                     return posResponse.SignatureRequired
-                        ? EFTVerificationMethod.SwipedSigned
-                        : EFTVerificationMethod.SwipedNotSigned;
+                        ? EFTVerificationMethod.MagneticStripeAndSignature
+                        : EFTVerificationMethod.MagneticStripe;
                 case "icc":
-                    return EFTVerificationMethod.ICCContactCustomer;
+                    return EFTVerificationMethod.OnlinePIN;
                 case "ricc":
-                    return EFTVerificationMethod.ICCContactlessCustomer;
+                    return EFTVerificationMethod.CTL;
                 case "scanned":
-                    return EFTVerificationMethod.Scanned;
+                    return EFTVerificationMethod.Mobile;
                 default:
                     return EFTVerificationMethod.Unknown;
             }
@@ -491,10 +491,10 @@ namespace MelveDex.Plugin.FreedomPay
         {
             if (posResponse.ErrorCode == 100)
             {
-                return GiftCardResultCode.Success;
+                return GiftCardResultCode.Approved;
             }
 
-            return GiftCardResultCode.UnableToProcess;
+            return GiftCardResultCode.Declined;
         }
 
         /// <summary>
@@ -510,29 +510,29 @@ namespace MelveDex.Plugin.FreedomPay
                 case 3021: //GiftCard success
                     return ResultCode.Success;
                 case 101: // RetryRequired
-                    return ResultCode.Incomplete;
+                    return ResultCode.FurtherInformationNeeded;
                 case 201: // VoiceAuthCode
-                    return ResultCode.Incomplete;
+                    return ResultCode.FurtherInformationNeeded;
                 case 3139: //error code for voice Auth Required
-                    return ResultCode.Incomplete;
+                    return ResultCode.FurtherInformationNeeded;
                 case 102: // Fail
-                    return ResultCode.Fail;
+                    return ResultCode.Error;
                 case 251: // Fail
-                    return ResultCode.Fail;
+                    return ResultCode.Error;
                 case 3022: //GiftCard error
-                    return ResultCode.Fail;
+                    return ResultCode.Error;
                 case 150: // DeviceOrDriverAppNotFound
                 case 151: // DeviceOrDriverAppNoAccess
                 case 152: // DriverAppNoAccess
                 case 155: // DeviceOrDriverAppBusy
                 case 157:
-                    throw new EAException(EAException.EAErrorCode.TransactionProcessing,
+                    throw new EAException(EAException.EAErrorCode.CommunicationFailure,
                         "Could not communicate with the terminal Detected client disconnection");
                 case 3000:
-                    throw new EAException(EAException.EAErrorCode.TransactionTimeout,
+                    throw new EAException(EAException.EAErrorCode.ConnectionTimeout,
                         "Connection to the terminal timed out Timeout Reversal");
                 default:
-                    return ResultCode.Fail;
+                    return ResultCode.Error;
             }
         }
 

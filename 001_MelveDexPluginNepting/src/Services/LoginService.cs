@@ -48,7 +48,7 @@ namespace MelveDex.Plugin.Nepting.Services
                     responseHandler.ProcessLoginResponse(response, _storeService);
                     return;
                 }
-                _pluginLogger.Log(LoggingLevel.Error,"Could not create Token Nepting Global Response is: " + response.GlobalStatus);
+                _pluginLogger.Log(LoggingLevel.ERROR,"Could not create Token Nepting Global Response is: " + response.GlobalStatus);
                 // Thrown inside Task.Run, but surfaces to the caller through the awaited task.
                 throw new EFTException(default(EFTException.EFTErrorCode), "Could not create Token");
 

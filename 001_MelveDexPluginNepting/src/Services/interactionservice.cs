@@ -56,10 +56,10 @@ namespace MelveDex.Plugin.Nepting.Services
                     if (cardAnswer == "TIMEOUT" || cardAnswer == "ERROR") 
                     {
                         cardAnswer = "";
-                        _pluginLogger.Log(LoggingLevel.Information, "Nepting Timeout or Internal Error!");
+                        _pluginLogger.Log(LoggingLevel.INFO, "Nepting Timeout or Internal Error!");
                     }
                     Answer answer = responseHandler.ProcessUserAnswer(cardAnswer);
-                    _pluginLogger.Log(LoggingLevel.Information, "Received UI Answer Is: " + JsonConvert.SerializeObject(answer));
+                    _pluginLogger.Log(LoggingLevel.INFO, "Received UI Answer Is: " + JsonConvert.SerializeObject(answer));
                     InteractionRequest acknowledgeRequest = requestHandler.CreateAcknowledgeRequest(answer, _storeService);
                     response = await _dal.SendAndReceiveInteractionAsync(acknowledgeRequest, _storeService);
                 }
@@ -74,7 +74,7 @@ namespace MelveDex.Plugin.Nepting.Services
         public async Task<PrintAnswer> HandlePrintAcknowledgment(IRequestHandler requestHandler, IResponseHandler responseHandler, ISettingsService settingService, NeptingResponse neptingResponse)
         {
             PrintAnswer result = new PrintAnswer();
-            if (!string.IsNullOrEmpty(neptingResponse.HolderTicket) && settingService.GetValueBool(SettingType.OptionalQuestionBeforePrintCustomerReceipt))
+            if (!string.IsNullOrEmpty(neptingResponse.HolderTicket) && settingService.GetValueBool(SettingType.AskPrintCustomerReceipt))
             {
                 PublishProgressUpdate("Check Printing");
                 string holderQuestion = requestHandler.CreatePrintQuestion("Do you want to print customer receipt?");
@@ -83,7 +83,7 @@ namespace MelveDex.Plugin.Nepting.Services
                 // customer result is carried into the merchant step.
                 result = responseHandler.ProcessPrintAnswer(holderAnswer, "CUSTOMER", result);
             }
-            if (!string.IsNullOrEmpty(neptingResponse.MerchantReceipt) && settingService.GetValueBool(SettingType.OptionalQuestionBeforePrintMerchantReceipt))
+            if (!string.IsNullOrEmpty(neptingResponse.MerchantReceipt) && settingService.GetValueBool(SettingType.AskPrintMerchantReceipt))
             {
                 PublishProgressUpdate("Check Printing");
                 string merchantQuestion = requestHandler.CreatePrintQuestion("Do you want to print merchant receipt?");

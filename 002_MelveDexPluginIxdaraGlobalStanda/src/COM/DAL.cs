@@ -36,17 +36,17 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <summary>
         /// When output on the terminal is configued to use the receipt format
         /// </summary>
-        public bool ReceiptFormat => _ss.GetValueBool(SettingType.UseMerchantReceipt);
+        public bool ReceiptFormat => _ss.GetValueBool(SettingType.AddHTMLSpaceInReceipt);
 
         /// <summary>
         /// The IP address in a standard IPV4 format
         /// </summary>
-        public string IPAddress => _ss.GetValueString(SettingType.IpAddress);
+        public string IPAddress => _ss.GetValueString(SettingType.IPAddress);
 
         /// <summary>
         /// User Id on the terminal
         /// </summary>
-        public string UserId => _ss.GetValueString(SettingType.UserId);
+        public string UserId => _ss.GetValueString(SettingType.UserName);
 
         /// <summary>
         /// Login password on the terminal
@@ -56,27 +56,27 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <summary>
         /// The shift number for the payment terminal
         /// </summary>
-        public string ShiftNumber => _ss.GetValueString(SettingType.ShiftNumber);
+        public string ShiftNumber => _ss.GetValueString(SettingType.OperatorID);
 
         /// <summary>
         /// Time in seconds represented in miliseconds
         /// </summary>
-        private int timeout => _ss.GetValueInt(SettingType.TimeoutSeconds) * 1000;
+        private int timeout => _ss.GetValueInt(SettingType.TimeoutValue) * 1000;
 
         /// <summary>
         /// SDK Version
         /// </summary>
-        private string psdkVersion => _ss.GetValueString(SettingType.PsdkVersion);
+        private string psdkVersion => _ss.GetValueString(SettingType.SoftwareVersion);
 
         /// <summary>
         /// Enable SDK logs
         /// </summary>
-        private bool EnablePsdkLogs => _ss.GetValueBool(SettingType.EnablePsdkLogs);
+        private bool EnablePsdkLogs => _ss.GetValueBool(SettingType.EnablePspLogs);
 
         /// <summary>
         /// Path to where the data logic should be saved to
         /// </summary>
-        private string Path => _ss.GetValueString(SettingType.PsdkLogPath);
+        private string Path => _ss.GetValueString(SettingType.FilePath);
 
         /// <summary>
         /// Can we communicate loyalty information to the terminal
@@ -86,7 +86,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <summary>
         /// Six or nine digit bin number to identify where costumers payment information should be sent; if blank the default host is used.
         /// </summary>
-        public string Bin => _ss.GetValueString(SettingType.Bin);
+        public string Bin => _ss.GetValueString(SettingType.Specifications);
 
         /// <summary>
         /// Constructor
@@ -115,10 +115,10 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <returns>1 if unsuccessful 0 if successful</returns>
         public async Task<int> InitializeAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "InitializeFromValues");
+            _pluginLogger.Log(LoggingLevel.INFO, "InitializeFromValues");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.TCS = new TaskCompletionSource<int>();
-            _pluginLogger.Log(LoggingLevel.Verbose, $"IP Address: {IPAddress}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"IP Address: {IPAddress}");
 
 
             Dictionary<string, string> kvdic = new Dictionary<string, string>
@@ -161,7 +161,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
                 }
                 catch (Exception e)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, $"Failed to configure log file: {e}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Failed to configure log file: {e}");
                 }
             }
 
@@ -177,7 +177,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <returns>1 if unsuccessful 0 if successful</returns>
         public async Task<int> TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "TearDown");
+            _pluginLogger.Log(LoggingLevel.INFO, "TearDown");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.TCS = new TaskCompletionSource<int>();
             _paymentSdk.TearDown();
@@ -190,7 +190,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <returns>1 if unsuccessful 0 if successful</returns>
         public async Task<int> LogoutAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "LogoutAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "LogoutAsync");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.TCS = new TaskCompletionSource<int>();
             _paymentSdk.TransactionManager.Logout();
@@ -203,7 +203,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <returns>1 if unsuccessful 0 if successful</returns>
         public async Task<int> LoginAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "LoginAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "LoginAsync");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.TCS = new TaskCompletionSource<int>();
             LoginCredentials credentials = LoginCredentials.Create();
@@ -221,7 +221,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <returns>1 if unsuccessful 0 if successful</returns>
         public async Task<int> StartSessionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "StartSessionAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "StartSessionAsync");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.TCS = new TaskCompletionSource<int>();
             // An empty Transaction is passed because the session start only needs a transaction
@@ -236,7 +236,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <returns>1 if unsuccessful 0 if successful</returns>
         public async Task<int> EndSessionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "EndSessionAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "EndSessionAsync");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.TCS = new TaskCompletionSource<int>();
             _paymentSdk.TransactionManager.EndSession();
@@ -250,7 +250,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <returns></returns>
         public async Task<VGEvents> StartPaymentAsync(Payment payment)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "StartPaymentAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "StartPaymentAsync");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.TransactionResultTCS = new TaskCompletionSource<VGEvents>();
             _paymentSdk.TransactionManager.StartPayment(payment);
@@ -264,7 +264,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <returns></returns>
         public async Task<VGEvents> StartRefundAsync(Payment payment)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "StartRefundAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "StartRefundAsync");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.TransactionResultTCS = new TaskCompletionSource<VGEvents>();
             _paymentSdk.TransactionManager.ProcessRefund(payment);
@@ -279,7 +279,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <returns></returns>
         public async Task<VGEvents> StartVoidAsync(Payment payment)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "StartVoidAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "StartVoidAsync");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.TransactionResultTCS = new TaskCompletionSource<VGEvents>();
             _paymentSdk.TransactionManager.ProcessVoid(payment);
@@ -292,7 +292,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <returns>Non-null response in case of response data</returns>
         public async Task<TransactionQueryEvent> StartGetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "StartGetLastTransactionAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "StartGetLastTransactionAsync");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.QueryResultTCS = new TaskCompletionSource<TransactionQueryEvent>();
             TransactionQuery query = TransactionQuery.Create();
@@ -308,7 +308,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// </summary>
         public async Task<ReconciliationEvent> StartGetReportAsync(string type)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "StartGetReportAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "StartGetReportAsync");
             // Only "X" and "Z" trigger a request; any other type sends nothing and waits for the
             // report result until the timeout. Reading ActiveTotals is what triggers the X report,
             // so the read is kept even though the value is discarded.
@@ -328,20 +328,20 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// </summary>
         public void StartCancel()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "StartCancelAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "StartCancelAsync");
             // The check comes before Abort so that a missing connection is reported as
             // DeviceNotConnected and not as a null reference error.
             if (_paymentSdk.TransactionManager is null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Transaction manager is null");
-                throw new EAException(EAException.EAErrorCode.DeviceNotConnected,"Transaction manager is null");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Transaction manager is null");
+                throw new EAException(EAException.EAErrorCode.TerminalNotFound,"Transaction manager is null");
             }
             _paymentSdk.TransactionManager.Abort();          
         }
 
         public async Task<CommerceEvent> StartReprintAsync(Payment payment, ReceiptType type)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "StartReprintAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "StartReprintAsync");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.TransactionResultTCS = new TaskCompletionSource<VGEvents>();
             RequestHandler.CreateReprintRequest();
@@ -355,7 +355,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <param name="document">The receipt lines to be printed</param>
         public void StartPrint(List<ReceiptLine> document, ReceiptType type)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "StartPrintAsync");            
+            _pluginLogger.Log(LoggingLevel.INFO, "StartPrintAsync");            
             // The receipt lines are sent to the terminal as raw XML. This call does not wait for a
             // terminal answer.
             string receipt = RequestHandler.CreatePrintRequest(document);
@@ -368,7 +368,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <returns>Non-null response in case of response data</returns>
         public async Task<CardInformationReceivedEvent> GetCardInformationAsync(AmountBreakdown amount)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetCardInformationAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetCardInformationAsync");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.CardInformationTCS = new TaskCompletionSource<CardInformationReceivedEvent>();
 
@@ -407,7 +407,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
             // Dispatches on the state as it is read now; the recovery paths below run
             // sequentially, and any timeout exception from one step stops the sequence.
             TransactionManagerState tms = _paymentSdk.TransactionManager.State;
-            _pluginLogger.Log(LoggingLevel.Verbose, $"State of terminal: {tms.ToString()}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"State of terminal: {tms.ToString()}");
             switch (tms)
             {
                 case TransactionManagerState.Unitialized:
@@ -466,8 +466,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
                 case TransactionManagerState.WaitingForDevice:
                 case TransactionManagerState.WaitingForReconciliation:
                 case TransactionManagerState.WaitingForTransactionStatus:
-                    _pluginLogger.Log(LoggingLevel.Error, $"Invalid state on terminal: {tms.ToString()}");
-                    throw new EAException(EAException.EAErrorCode.UnableToProcess, $"Invalid state on terminal: {tms.ToString()}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Invalid state on terminal: {tms.ToString()}");
+                    throw new EAException(EAException.EAErrorCode.Unknown, $"Invalid state on terminal: {tms.ToString()}");
             }
             // Reads the state again, because the calls above may have moved it on from the value
             // read at the start.
@@ -489,7 +489,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <returns>CommerceEvent</returns>
         public async Task<CommerceEvent> StartPresentCustomerContent(string text, int displayTime)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "StartPresentCustomerContentAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "StartPresentCustomerContentAsync");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.CommerceEventTCS = new TaskCompletionSource<CommerceEvent>();
             // The display output is created here so that the same content can be passed to Abort2
@@ -519,9 +519,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
             // cannot complete it.
             if (await Task.WhenAny(commerceTask, timeoutTask) == timeoutTask)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "ExecuteCommerceAsync() - Timeout on MelveDex side");
+                _pluginLogger.Log(LoggingLevel.ERROR, "ExecuteCommerceAsync() - Timeout on MelveDex side");
                 Listener.CommerceEventTCS.TrySetCanceled();
-                throw new EAException(EAException.EAErrorCode.CommunicationTimedOut, "Connection timed out");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
 
             // Cancels the pending delay once the answer has arrived, so the timer does not keep
@@ -545,9 +545,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
             if (await Task.WhenAny(mainTask, timeoutTask) == timeoutTask)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "ExecuteMainAsync() - Timeout on MelveDex side");
+                _pluginLogger.Log(LoggingLevel.ERROR, "ExecuteMainAsync() - Timeout on MelveDex side");
                 Listener.TransactionResultTCS.TrySetCanceled();
-                throw new EAException(EAException.EAErrorCode.CommunicationTimedOut, "Connection timed out");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
 
             cancellationToken.Cancel();
@@ -567,9 +567,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
             if (await Task.WhenAny(mainTask, timeoutTask) == timeoutTask)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "ExecuteSecondAsync() - Timeout on MelveDex side");
+                _pluginLogger.Log(LoggingLevel.ERROR, "ExecuteSecondAsync() - Timeout on MelveDex side");
                 Listener.TCS.TrySetCanceled();
-                throw new EAException(EAException.EAErrorCode.CommunicationTimedOut, "Connection timed out");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
 
             cancellationToken.Cancel();
@@ -589,9 +589,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
             if (await Task.WhenAny(mainTask, timeoutTask) == timeoutTask)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "ExecuteQueryAsync() - Timeout on MelveDex side");
+                _pluginLogger.Log(LoggingLevel.ERROR, "ExecuteQueryAsync() - Timeout on MelveDex side");
                 Listener.QueryResultTCS.TrySetCanceled();
-                throw new EAException(EAException.EAErrorCode.CommunicationTimedOut, "Connection timed out");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
 
             cancellationToken.Cancel();
@@ -613,9 +613,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
             // reprint to return.
             if (await Task.WhenAny(mainTask, timeoutTask) == timeoutTask)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "ExecutePrintAsync() - Timeout on MelveDex side");
+                _pluginLogger.Log(LoggingLevel.ERROR, "ExecutePrintAsync() - Timeout on MelveDex side");
                 Listener.PrintResultTCS.TrySetCanceled();
-                throw new EAException(EAException.EAErrorCode.CommunicationTimedOut, "Connection timed out");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
 
             cancellationToken.Cancel();
@@ -635,9 +635,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
             if (await Task.WhenAny(mainTask, timeoutTask) == timeoutTask)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "ExecuteReportAsync() - Timeout on MelveDex side");
+                _pluginLogger.Log(LoggingLevel.ERROR, "ExecuteReportAsync() - Timeout on MelveDex side");
                 Listener.ReportResultTCS.TrySetCanceled();
-                throw new EAException(EAException.EAErrorCode.CommunicationTimedOut, "Connection timed out");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
 
             cancellationToken.Cancel();
@@ -657,9 +657,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
             if (await Task.WhenAny(mainTask, timeoutTask) == timeoutTask)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "ExecuteGetCardInformationAsync() - Timeout on MelveDex side");
+                _pluginLogger.Log(LoggingLevel.ERROR, "ExecuteGetCardInformationAsync() - Timeout on MelveDex side");
                 Listener.CardInformationTCS.TrySetCanceled();
-                throw new EAException(EAException.EAErrorCode.CommunicationTimedOut, "Connection timed out");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
 
             cancellationToken.Cancel();
@@ -673,13 +673,13 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
             // once a device is known.
             PsdkDeviceInformation PsdkDeviceInformation = _paymentSdk.DeviceInformation.Value;
 
-            _pluginLogger.Log(LoggingLevel.Information, $"PSDK Version: {psdkVersion}");
-            _pluginLogger.Log(LoggingLevel.Information, $"Device Serial number: {PsdkDeviceInformation.SerialNumber}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"PSDK Version: {psdkVersion}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Device Serial number: {PsdkDeviceInformation.SerialNumber}");
         }
 
         public async Task<VGEvents> VerifySignatureAsync(bool signatureConfirmation)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "VerifySignatureAsync");
+            _pluginLogger.Log(LoggingLevel.INFO, "VerifySignatureAsync");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.TransactionResultTCS = new TaskCompletionSource<VGEvents>();
             

@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
         public override void HandleAmountAdjustedEvent(AmountAdjustedEvent e)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleAmountAdjustedEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleAmountAdjustedEvent");
             // The adjusted amount is always accepted by sending the generated reply straight back.
             var response = AmountAdjustedEventResponse.AsCommerceResponse(e.GenerateAmountAdjustedEventResponse());
             _paymentSdk.TransactionManager.SendEventResponse(response);
@@ -76,18 +76,18 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
         public override void HandleBasketAdjustedEvent(BasketAdjustedEvent @event)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleBasketAdjustedEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleBasketAdjustedEvent");
         }
 
         public override void HandleBasketEvent(BasketEvent @event)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleBasketEvent");
-            _pluginLogger.Log(LoggingLevel.Debug, @event.Message);
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleBasketEvent");
+            _pluginLogger.Log(LoggingLevel.DEBUG, @event.Message);
         }
 
         public override void HandleCardInformationReceivedEvent(CardInformationReceivedEvent sdkEvent)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleCardInformationReceivedEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleCardInformationReceivedEvent");
             ProgressUpdateEvent?.Invoke(sdkEvent.Message);
             CardInformationTCS.TrySetResult(sdkEvent);
         }
@@ -98,8 +98,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <param name="sdkEvent"></param>
         public override void HandleCommerceEvent(CommerceEvent sdkEvent)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleCommerceEvent");
-            _pluginLogger.Log(LoggingLevel.Debug, $"Action: {sdkEvent.Type} Message: {sdkEvent.Message}");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleCommerceEvent");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"Action: {sdkEvent.Type} Message: {sdkEvent.Message}");
             ProgressUpdateEvent?.Invoke(sdkEvent.Message);
 
             // The result is set before the reprint check so a waiting caller is released even when
@@ -110,41 +110,41 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
             // callback.
             if (sdkEvent.Type == TransactionEvent.RECEIPT_REPRINTED && sdkEvent.Status == -22)
             {
-                throw new EFTException(EFTException.EFTErrorCode.ReprintFailed,
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest,
                     "Unable to reprint, gateway did not find the transaction");
             }
         }
 
         public override void HandleDeviceManagementEvent(DeviceManagementEvent @event)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleDeviceManagementEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleDeviceManagementEvent");
         }
 
         public override void HandleDeviceVitalsInformationEvent(DeviceVitalsInformationEvent sdkEvent)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleDeviceVitalsInformationEvent");
-            _pluginLogger.Log(LoggingLevel.Debug, $"Vitals: {sdkEvent.Message}");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleDeviceVitalsInformationEvent");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"Vitals: {sdkEvent.Message}");
         }
 
         public override void HandleHostAuthorizationEvent(HostAuthorizationEvent @event)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleHostAuthorizationEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleHostAuthorizationEvent");
         }
 
         public override void HandleHostFinalizeTransactionEvent(HostFinalizeTransactionEvent @event)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleHostFinalizeTransactionEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleHostFinalizeTransactionEvent");
         }
 
         public override void HandleLoyaltyReceivedEvent(LoyaltyReceivedEvent @event)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleLoyaltyReceivedEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleLoyaltyReceivedEvent");
         }
 
         public override void HandleNotificationEvent(NotificationEvent e)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleNotificationEvent");
-            _pluginLogger.Log(LoggingLevel.Info, e.NotificationType.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleNotificationEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, e.NotificationType.ToString());
 
             // Notifications without text are not forwarded, so progress subscribers never receive
             // null from here.
@@ -161,7 +161,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         /// <param name="sdkEvent"></param>
         public override void HandlePaymentCompletedEvent(PaymentCompletedEvent sdkEvent)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandlePaymentCompletedEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandlePaymentCompletedEvent");
             // Other payment completed types are ignored, so the transaction result waits for a
             // completed or ended event.
             if (sdkEvent.Type == TransactionEvent.TRANSACTION_PAYMENT_COMPLETED || sdkEvent.Type == TransactionEvent.TRANSACTION_ENDED)
@@ -176,7 +176,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
         public override void HandlePrintEvent(PrintEvent e)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandlePrintEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandlePrintEvent");
             // The print is acknowledged as successful with status 0 before the waiter is released,
             // so the terminal can continue printing.
             if (PrintResultTCS != null)
@@ -192,37 +192,37 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
         public override void HandleReceiptDeliveryMethodEvent(ReceiptDeliveryMethodEvent @event)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleReceiptDeliveryMethodEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleReceiptDeliveryMethodEvent");
         }
 
         public override void HandleReconciliationEvent(ReconciliationEvent e)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleReconciliationEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleReconciliationEvent");
 
             ReportResultTCS.TrySetResult(e);
         }
 
         public override void HandleReconciliationsListEvent(ReconciliationsListEvent @event)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleReconciliationsListEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleReconciliationsListEvent");
         }
 
         public override void HandleScannerDataEvent(ScannerDataEvent @event)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleScannerDataEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleScannerDataEvent");
         }
 
         public override void HandleScannerStateEvent(ScannerStateEvent @event)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleScannerStateEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleScannerStateEvent");
         }
 
         public override void HandleStatus(Status status)
         {
             try
             {
-                _pluginLogger.Log(LoggingLevel.Info, "HandleStatus");
-                _pluginLogger.Log(LoggingLevel.Debug, $"{status.StatusCode}: {status.Message}");
+                _pluginLogger.Log(LoggingLevel.INFO, "HandleStatus");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"{status.StatusCode}: {status.Message}");
                 if (status.StatusCode == 0)
                 {
                     // Both branches set the same value, so callers see the raw status code and
@@ -238,21 +238,21 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
             {
                 // SetResult throws if the source already completed; the failure is logged here and
                 // is not passed on to the SDK.
-                _pluginLogger.Log(LoggingLevel.Critical, $"Error in HandleStatus:{exc.ToString()}");
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Error in HandleStatus:{exc.ToString()}");
             }
 
         }
 
         public override void HandleStoredValueCardEvent(StoredValueCardEvent @event)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleStoredValueCardEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleStoredValueCardEvent");
         }
 
         public override void HandleTransactionEvent(TransactionEvent sdkEvent)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleTransactionEvent");
-            _pluginLogger.Log(LoggingLevel.Debug, sdkEvent.Message);
-            _pluginLogger.Log(LoggingLevel.Debug, $"{sdkEvent.Type} Status={sdkEvent.Status}");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleTransactionEvent");
+            _pluginLogger.Log(LoggingLevel.DEBUG, sdkEvent.Message);
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{sdkEvent.Type} Status={sdkEvent.Status}");
             // Login, logout and session start use SetResult, which throws if the source already
             // completed; only session end uses TrySetResult and tolerates a repeat.
             if (sdkEvent.Type == TransactionEvent.LOGIN_COMPLETED)
@@ -314,13 +314,13 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
         public override void HandleTransactionQueryEvent(TransactionQueryEvent sdkEvent)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleTransactionQueryEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleTransactionQueryEvent");
             QueryResultTCS.TrySetResult(sdkEvent);
         }
 
         public override void HandleUserInputEvent(UserInputEvent sdkEvent)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleUserInputEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleUserInputEvent");
             VGEvents vGevent = new VGEvents();
             vGevent.UserInputEvent = sdkEvent;
             _userInputEvent = sdkEvent;
@@ -332,7 +332,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
         public override void HandlePinEvent(PinEvent @event)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandlePinEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandlePinEvent");
         }
 
         /// <summary>
@@ -366,7 +366,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
         public override void HandleTerminalConfigRequestEvent(ConfigurationRequestEvent @event)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "HandleTerminalConfigRequestEvent");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandleTerminalConfigRequestEvent");
         }
 
     }

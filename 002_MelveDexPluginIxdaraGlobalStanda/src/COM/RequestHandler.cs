@@ -120,9 +120,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
             // so an update without it is rejected.
             if (string.IsNullOrEmpty(request.OriginalIds?.AdditionalId))
             {
-                pluginLogger.Log(LoggingLevel.Critical, "Additional id missing");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidArgument,
-                    ParamName.OriginalTransactionIds, "Could not update pre authorization");
+                pluginLogger.Log(LoggingLevel.FATAL, "Additional id missing");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError,
+                    ParamName.OriginalIds, "Could not update pre authorization");
             }
 
             var payment = new Payment
@@ -145,9 +145,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
             if (string.IsNullOrEmpty(request.OriginalIds?.AdditionalId))
             {
-                pluginLogger.Log(LoggingLevel.Critical, "Additional id missing");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidArgument,
-                    ParamName.OriginalTransactionIds, "Could not finalize pre authorization");
+                pluginLogger.Log(LoggingLevel.FATAL, "Additional id missing");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError,
+                    ParamName.OriginalIds, "Could not finalize pre authorization");
             }
 
             var payment = new Payment
@@ -175,12 +175,12 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
                 switch (line.TextSize)
                 {
-                    case TextSize.Normal:
+                    case TextSize.SMALL:
                         str = str + "<pre style=\"font-size:16px; \">" + line.Line + "</pre>";
                         break;
 
-                    case TextSize.Tall:
-                    case TextSize.DoubleHigh:
+                    case TextSize.LARGE:
+                    case TextSize.BIG:
                         str = str + "<pre style=\"font-size:24px; \">" + line.Line + "</pre>";
                         break;
 
@@ -197,7 +197,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
                 }
 
                 // Bold wraps the final piece, so a blank bold line becomes "<b><br></b>".
-                if (line.TextWeight == TextWeight.Bold)
+                if (line.TextWeight == TextWeight.BOLD)
                 {
                     str = "<b>" + str + "</b>";
                 }

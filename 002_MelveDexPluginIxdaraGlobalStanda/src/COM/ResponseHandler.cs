@@ -23,7 +23,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 			// the response starts empty.
 			var transactionResponse = lsRequest == null ? new TransactionResponse() : new TransactionResponse(lsRequest);
 
-			pluginLogger.Log(LoggingLevel.Info, "GetRawTransactionAsync()");
+			pluginLogger.Log(LoggingLevel.INFO, "GetRawTransactionAsync()");
 
 			transactionResponse.Ids.TransactionId = response.LocalPaymentId;
 			transactionResponse.Ids.EFTTransactionId = response.PaymentId;
@@ -98,7 +98,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 			switch (accountType)
 			{
 				case FenleZo.AccountType.EBT_FOOD_STAMP:
-					return TenderType.EBTFood;
+					return TenderType.EBT;
 				case FenleZo.AccountType.EBT_CASH:
 				case FenleZo.AccountType.EBT_FOOD_STAMP_CASH:
 					return TenderType.Debit;
@@ -130,11 +130,11 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 		{
 			var transactionResponse = new TransactionResponse(lsRequest);
 
-			transactionResponse.AuthorizationStatus = AuthorizationStatus.SignatureRequired;
+			transactionResponse.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
 			transactionResponse.VerificationInfo = new List<Verification>() { new Verification()
 			{
-				DataType = DataType.SignatureVerificationRequired,
-				VerificationType = VerificationType.VerbalText,
+				DataType = DataType.Bool,
+				VerificationType = VerificationType.Signature,
 				DisplayText = "Signature required",
 			}};
 
@@ -164,14 +164,14 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 				// A lost connection is reported as Approved with a Cancelled authorization, and no
 				// IDs or amounts are set.
 				case StatusCode.DeviceConnectionLost:
-					transactionResponse.ResultCode = ResultCode.Approved;
+					transactionResponse.ResultCode = ResultCode.Success;
 					transactionResponse.AuthorizationStatus = AuthorizationStatus.Cancelled;
 					transactionResponse.TransactionType = GetTransType(response.TransactionType);
 					return transactionResponse;
 				// NotAllowed sets only the result code and transaction type; the authorization
 				// status stays at its default.
 				case StatusCode.NotAllowed:
-					transactionResponse.ResultCode = ResultCode.Approved;
+					transactionResponse.ResultCode = ResultCode.Success;
 					transactionResponse.TransactionType = GetTransType(response.TransactionType);
 					return transactionResponse;
 
@@ -179,8 +179,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 				// terminal's payment ID so the attempt can still be matched.
 				case StatusCode.Cancelled:
 					// User cancelled
-					transactionResponse.ResultCode = ResultCode.Cancelled;
-					transactionResponse.AuthorizationStatus = AuthorizationStatus.UserCancelled;
+					transactionResponse.ResultCode = ResultCode.Error;
+					transactionResponse.AuthorizationStatus = AuthorizationStatus.UserRejected;
 					transactionResponse.Ids.EFTTransactionId = response.PaymentId;
 					transactionResponse.VerificationMethod = GetVerificationMethod(response.AuthorizationMethod);
 					transactionResponse.TransactionType = GetTransType(response.TransactionType);
@@ -189,8 +189,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 					return transactionResponse;
 				case StatusCode.Aborted:
 					// Device cancelled
-					transactionResponse.ResultCode = ResultCode.Cancelled;
-					transactionResponse.AuthorizationStatus = AuthorizationStatus.DeviceCancelled;
+					transactionResponse.ResultCode = ResultCode.Error;
+					transactionResponse.AuthorizationStatus = AuthorizationStatus.TerminalOffline;
 					transactionResponse.Ids.EFTTransactionId = response.PaymentId;
 					transactionResponse.VerificationMethod = GetVerificationMethod(response.AuthorizationMethod);
 					transactionResponse.TransactionType = GetTransType(response.TransactionType);
@@ -201,8 +201,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 				// Reported as a failure with an Error status. The currency is kept but the payment
 				// ID is not.
 				case StatusCode.ContactAcquirer: //SAF
-					transactionResponse.ResultCode = ResultCode.Failure;
-					transactionResponse.AuthorizationStatus = AuthorizationStatus.Error;
+					transactionResponse.ResultCode = ResultCode.FurtherInformationNeeded;
+					transactionResponse.AuthorizationStatus = AuthorizationStatus.Pending;
 					transactionResponse.TransactionType = GetTransType(response.TransactionType);
 					transactionResponse.AmountBreakdown.CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(response.Currency ?? string.Empty);
 					return transactionResponse;
@@ -211,8 +211,8 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 				// here as Approved with a Decline authorization.
 				default:
 					// Miscellaneous errors
-					transactionResponse.ResultCode = ResultCode.Approved;
-					transactionResponse.AuthorizationStatus = AuthorizationStatus.Decline;
+					transactionResponse.ResultCode = ResultCode.Success;
+					transactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
 					transactionResponse.TransactionType = GetTransType(response.TransactionType);
 					return transactionResponse;
 			}
@@ -229,7 +229,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 				case "DECLINED":
 				case "REFUND_DECLINED":
 				case "VOID_DECLINED":
-					return AuthorizationStatus.Decline;
+					return AuthorizationStatus.Declined;
 				case "AUTHORIZED":
 				case "REFUNDED":
 				case "VOIDED":
@@ -237,12 +237,12 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 				case "AUTHORIZED_EXTERNALLY":
 					return AuthorizationStatus.Approved;
 				case "USER_CANCELLED":
-					return AuthorizationStatus.UserCancelled;
+					return AuthorizationStatus.UserRejected;
 				case "DEVICE_CANCELLED":
 				case "CANCELED_EXTERNALLY":
-					return AuthorizationStatus.DeviceCancelled;
+					return AuthorizationStatus.TerminalOffline;
 				default:
-					return AuthorizationStatus.Unknown;
+					return AuthorizationStatus.None;
 			}
 		}
 
@@ -265,7 +265,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 				case FenleZo.TransactionType.EBT_CASH_BENEFIT_CARD:
 				case FenleZo.TransactionType.LOYALTY_CARD:
 				case FenleZo.TransactionType.GIFT_CARD:
-					return TransactionType.Sale;
+					return TransactionType.Purchase;
 				case FenleZo.TransactionType.VOID:
 					return TransactionType.Void;
 				case FenleZo.TransactionType.PAYMENT_REFUND:
@@ -275,7 +275,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 				case FenleZo.TransactionType.ID_VERIFY:
 					return TransactionType.Verification;
 				case FenleZo.TransactionType.TOKENIZE:
-					return TransactionType.Tokenize;
+					return TransactionType.CreateToken;
 				default:
 					return TransactionType.Unknown;
 			}
@@ -290,13 +290,13 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 			switch (authMethod)
 			{
 				case FenleZo.AuthorizationMethod.PIN:
-					return EFTVerificationMethod.PinWithFallbackSignature;
+					return EFTVerificationMethod.OnlinePIN;
 				case FenleZo.AuthorizationMethod.SIGNATURE:
 					return EFTVerificationMethod.Signature;
 				case FenleZo.AuthorizationMethod.NONE:
-					return EFTVerificationMethod.NoCardHolderVerificationRequired;
+					return EFTVerificationMethod.None;
 				default:
-					return EFTVerificationMethod.NotApplicable;
+					return EFTVerificationMethod.Unknown;
 			}
 		}
 
@@ -378,7 +378,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 			}
 
 			// The whole receipt text, including the card number as printed, goes to the debug log.
-			pluginLogger.Log(LoggingLevel.Debug, receipt.AsPlainText);
+			pluginLogger.Log(LoggingLevel.DEBUG, receipt.AsPlainText);
 
 			return lsReceipt;
 		}
@@ -465,7 +465,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 			{
 				lsReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("AID: ", tags["9F06"], width) });
 			}
-			pluginLogger.Log(LoggingLevel.Debug, lsReceipt.GetReceiptText());
+			pluginLogger.Log(LoggingLevel.DEBUG, lsReceipt.GetReceiptText());
 			return lsReceipt;
 		}
 	}

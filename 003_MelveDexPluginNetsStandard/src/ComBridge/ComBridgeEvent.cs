@@ -50,7 +50,7 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
         {
             // Logs before invoking, so the message is recorded even if no handler is attached or a
             // handler throws.
-            _pluginLogger.Log(LoggingLevel.Info, string.Format("Event from the ComBridge library activated: message={0}", message));
+            _pluginLogger.Log(LoggingLevel.INFO, string.Format("Event from the ComBridge library activated: message={0}", message));
 
             ComBridgeEvents?.Invoke(message);
         }
@@ -61,7 +61,7 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
         /// </summary>
         public void OnComBridgeConnectEventActivated(ConnectionStatus connectionStatus)
         {
-            _pluginLogger.Log(LoggingLevel.Info, string.Format("Event from the ComBridge library activated: connectionStatus={0}", connectionStatus));
+            _pluginLogger.Log(LoggingLevel.INFO, string.Format("Event from the ComBridge library activated: connectionStatus={0}", connectionStatus));
 
             ComBridgeConnectEvents?.Invoke(connectionStatus);
         }

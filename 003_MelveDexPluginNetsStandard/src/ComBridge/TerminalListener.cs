@@ -60,7 +60,7 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
         #region Communication events, calls from ComBridge
         private void Api_hashValue(int schemeID, int saltVersion, int algorithmID, Object hash)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_hashValue: schemeId={0}, saltVersion={1}, alorithmId={2}, hash={3}", schemeID, saltVersion, algorithmID, hash.ToString()));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_hashValue: schemeId={0}, saltVersion={1}, alorithmId={2}, hash={3}", schemeID, saltVersion, algorithmID, hash.ToString()));
             // Hash arrives as an untyped object; a non-byte-array value becomes null and
             // ByteArrayToHexString then throws.
             TransactionResponse.Token = ByteArrayToHexString(hash as byte[]);
@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
        
         private void Api_ClockSyncDone(int success, string newDate)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_ClockSyncDone: success={0}; newDate={1}", success, newDate));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_ClockSyncDone: success={0}; newDate={1}", success, newDate));
 
             string message = "Synchronisation";
             if (success == 1)
@@ -81,18 +81,18 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
 
         private void Api_VerifySignatureRequest()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "Api_VerifySignatureRequest");
+            _pluginLogger.Log(LoggingLevel.TRACE, "Api_VerifySignatureRequest");
             this.VerifySignature = true;
         }
 
         private void Api_SystemOpenDone(int success)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_SystemOpenDone: success={0};", success));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_SystemOpenDone: success={0};", success));
         }
 
         private void Api_SystemCloseDone(int success)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_SystemCloseDone: success={0};", success));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_SystemCloseDone: success={0};", success));
         }
 
         public void ReversalInformation(string maskedCardNumber, string eftTransactionId, decimal amount)
@@ -161,7 +161,7 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
                     }
                     catch(Exception e)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, "parsing error: " + e.Message);
+                        _pluginLogger.Log(LoggingLevel.ERROR, "parsing error: " + e.Message);
                     }
                 }
                 this.reversalCardInformation.TryGetValue("transactionId", out tmpString);
@@ -178,35 +178,35 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
 
         private void Api_TransactionAmountInfo(string transactionID, int amountType, int amount, string currency)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_TransactionAmountInfo: transactionID={0}; amountType={1}; amount={2}; currency={3}", transactionID, amountType, amount, currency));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_TransactionAmountInfo: transactionID={0}; amountType={1}; amount={2}; currency={3}", transactionID, amountType, amount, currency));
         }
 
         private void Api_StateChange(string text, int errorCode)
         {
             // ErrorTextForErrorCode is evaluated inside the log call, so this logging line also
             // drives all state changes for the code.
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_StateChange: text={0}; errCode={1}; code={2}", text, errorCode, this.ErrorTextForErrorCode(errorCode, text)));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_StateChange: text={0}; errCode={1}; code={2}", text, errorCode, this.ErrorTextForErrorCode(errorCode, text)));
             this.OnCombridgeEventActivated(text);
         }
 
         private void Api_ReconciliationReportDone(int success)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_ReconciliationReportDone: success={0}", success));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_ReconciliationReportDone: success={0}", success));
         }
 
         private void Api_LocalVerificationDone(int errCode)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_LocalVerificationDone: errCode={0}", errCode));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_LocalVerificationDone: errCode={0}", errCode));
         }
 
         private void Api_LocalPinDone(int success)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_LocalPinDone: success={0}", success));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_LocalPinDone: success={0}", success));
         }
 
         private void Api_CheckReversal(int amount, string currency, string cardName, string pan, int refStan, string refTransactionID)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_CheckReversal: amount={0}; currency={1}; cardName={2}; pan={3}; refStan={4}; refTransactionID={5}", amount, currency, cardName, pan, refStan, refTransactionID));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_CheckReversal: amount={0}; currency={1}; cardName={2}; pan={3}; refStan={4}; refTransactionID={5}", amount, currency, cardName, pan, refStan, refTransactionID));
             this.OnCombridgeEventActivated("Check Reversal");
             // Card and id fields are only copied into the response when the stored reversal
             // details match; on mismatch the error flags are set instead.
@@ -221,40 +221,40 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
 
         private void Api_CardData(int cardType, string option1, string option2, string option3)
         {
-            this._pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_CardData: cardType={0}; option1={1}; option2={2}; option3={3};", cardType, option1, option2, option3));
+            this._pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_CardData: cardType={0}; option1={1}; option2={2}; option3={3};", cardType, option1, option2, option3));
 
             // Card type 0 is recorded as magnetic stripe; every other type is treated as
             // contactless.
             if (cardType == 0)
             {
-                TransactionResponse.VerificationMethod = EFTVerificationMethod.Magnetic_Stripe;
+                TransactionResponse.VerificationMethod = EFTVerificationMethod.MagneticStripe;
             }
             else
             {
-                TransactionResponse.VerificationMethod = EFTVerificationMethod.Contactless;
+                TransactionResponse.VerificationMethod = EFTVerificationMethod.CTL;
             }
             this.CardDataReceived = true;
         }
 
         private void Api_AuthorizationDone(Object tokenData, int tokenLength)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_AuthorizationDone: tokenData={0}; tokenLength={1}", tokenData, tokenLength));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_AuthorizationDone: tokenData={0}; tokenLength={1}", tokenData, tokenLength));
         }
 
         private void Api_MakeChoice(String header, int selectType, Object choices, int choiceCount)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_MakeChoice: header={0}; selectType={1}; choices={2}; choiceCount={3}", header, selectType, choices, choiceCount));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_MakeChoice: header={0}; selectType={1}; choices={2}; choiceCount={3}", header, selectType, choices, choiceCount));
             this.OnCombridgeEventActivated("Make Choice");
         }
 
         private void Api_PreviousTransactionStatusDone(int result, string psamID, int stan, int amount, string currency, string localTransactionTime)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_PreviousTransactionStatusDone: result={0}; psamID={1}; stan={2}; amount={3}; currency={4}; localTransactionTime={5}", result, psamID, stan, amount, currency, localTransactionTime));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_PreviousTransactionStatusDone: result={0}; psamID={1}; stan={2}; amount={3}; currency={4}; localTransactionTime={5}", result, psamID, stan, amount, currency, localTransactionTime));
         }
 
         private void Api_ErrorOccured(int errorCode, string errorText)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_ErrorOccurred: errorCode={0}; errorText={1}", errorCode, errorText));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_ErrorOccurred: errorCode={0}; errorText={1}", errorCode, errorText));
             this.OnCombridgeEventActivated(string.Format("Terminal error: errorCode={0}; errorText={1}", errorCode, errorText));
             this.ErrorMessageFromProcess = errorText;
             this.ErrorInProcess = true;
@@ -266,14 +266,14 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
         /// </summary>
         private void Api_ReadyForCommit()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "Api_ReadyForCommit");
+            _pluginLogger.Log(LoggingLevel.TRACE, "Api_ReadyForCommit");
             this.ReadyForCommit = true;
             this.signal.Release();
         }
 
         private void Api_JournalData(string batchNumber, string reconciliationDate, int reconciliationIndicator, int amount, string currency, int cardReconciliationCounterID, string cardReconciliationCounterName, int hasFinancielImpact, int stan, string psamID, string pan, string responseCode, string transactionID, int transactionType)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_JournalData: batchNumber={0}; reconciliationDate={1}; reconciliationIndicator={2}; amount={3}; currency={4}; cardReconciliationCounterId={5}; cardReconciliationCounterName={6}; hasFinancielImpact={7}; stan={8}; psamId={9}; pan={10}; responseCode={11}; transactionId={12}; transactionType={13}", batchNumber, reconciliationDate, reconciliationIndicator, amount, currency, cardReconciliationCounterID, cardReconciliationCounterName, hasFinancielImpact, stan, psamID, pan, responseCode, transactionID, transactionType));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_JournalData: batchNumber={0}; reconciliationDate={1}; reconciliationIndicator={2}; amount={3}; currency={4}; cardReconciliationCounterId={5}; cardReconciliationCounterName={6}; hasFinancielImpact={7}; stan={8}; psamId={9}; pan={10}; responseCode={11}; transactionId={12}; transactionType={13}", batchNumber, reconciliationDate, reconciliationIndicator, amount, currency, cardReconciliationCounterID, cardReconciliationCounterName, hasFinancielImpact, stan, psamID, pan, responseCode, transactionID, transactionType));
             // Replaces the previous entry, so only the most recent journal record is kept.
             this.LastJournalData = new JournalData()
             {
@@ -296,7 +296,7 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
 
         private void Api_PrintData(string receipt, int type, int status)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_PrintData: receipt={0}; type={1}; status={2}", receipt, type, status));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_PrintData: receipt={0}; type={1}; status={2}", receipt, type, status));
             if (receipt.Trim().Length > 0)
             {
                 // Types 2 and 5 fill the customer receipt, 3 and 4 the merchant receipt; other
@@ -315,7 +315,7 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
 
         private void Api_CheckStopListRequest(string pan, int VoiceApprovalRequested)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_CheckStopListRequest: pan={0}; voiceApprovalRequested={1}", pan, VoiceApprovalRequested));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_CheckStopListRequest: pan={0}; voiceApprovalRequested={1}", pan, VoiceApprovalRequested));
             this.CheckStopList = true;
             this.CheckVoiceApproval = new VoiceApproval() { MaskedCardData = pan, VoiceApprovalRequested = VoiceApprovalRequested };
             this.signal.Release();
@@ -323,20 +323,20 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
 
         private void Api_CheckCardInsertedCorrectly()
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, "Api_CheckCardInsertedCorrectly");
+            _pluginLogger.Log(LoggingLevel.TRACE, "Api_CheckCardInsertedCorrectly");
             this.CardInsertedCorrectly = true;
             this.signal.Release();
         }
 
         private void Api_TransactionDone(int result)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_transactionDone: result={0}", result));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_transactionDone: result={0}", result));
             this.signal.Release();
         }
 
         private void Api_TransactionData(string transactionID, int stan, string securityDeviceID, string pan, string cardName, string transactionDate, string batchNumber)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_TransactionData: transactionID={0}; stan={1}; securityDeviceID={2}; pan={3}; cardname={4}; transactionDate={5}; batchNumber={6}", transactionID, stan, securityDeviceID, pan, cardName, transactionDate, batchNumber));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_TransactionData: transactionID={0}; stan={1}; securityDeviceID={2}; pan={3}; cardname={4}; transactionDate={5}; batchNumber={6}", transactionID, stan, securityDeviceID, pan, cardName, transactionDate, batchNumber));
             if (!string.IsNullOrEmpty(transactionDate))
             {
                 // The terminal time "yyyyMMddHHmmss" is read as local time in cetZone and
@@ -353,7 +353,7 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
             this.TransactionResponse.Ids.BatchNumber = batchNumber;
             this.TransactionResponse.CardDetails.CardIssuer = cardName;
 
-            _pluginLogger.Log(LoggingLevel.Verbose, "TransactionResponse(STATUS):" + this.TransactionResponse.ToString());
+            _pluginLogger.Log(LoggingLevel.TRACE, "TransactionResponse(STATUS):" + this.TransactionResponse.ToString());
             this.signal.Release();
         }
 
@@ -362,7 +362,7 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
             // Blank display updates are neither logged nor forwarded.
             if (displayContent.Trim().Length > 0)
             {
-                _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_TerminalDisplayContent: x={0}; y={1}; displayContent={2}", x, y, displayContent));
+                _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_TerminalDisplayContent: x={0}; y={1}; displayContent={2}", x, y, displayContent));
                 this.OnCombridgeEventActivated(displayContent);
             }
         }
@@ -371,28 +371,28 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
 
         private void SystemOpenDoneEventHandler(int success)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("SystemOpenDoneEventHandler: success={0}", success));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("SystemOpenDoneEventHandler: success={0}", success));
             this.OnCombridgeEventActivated("System open");
             this.signal.Release();
         }
 
         private void Api_OpenTerminalDone(int success)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_OpenTerminalDone: success{0}", success));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_OpenTerminalDone: success{0}", success));
             this.OnCombridgeEventActivated("Terminal Open");
             this.signal.Release();
         }
 
         private void Api_FlushDone(int success)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_FlushDone: success{0}", success));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_FlushDone: success{0}", success));
             this.OnCombridgeEventActivated("Flush done, ready to close terminal");
             this.signal.Release();
         }
 
         private void Api_CloseTerminalDone(int success)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, string.Format("Api_CloseTerminalDone: success{0}", success));
+            _pluginLogger.Log(LoggingLevel.TRACE, string.Format("Api_CloseTerminalDone: success{0}", success));
             this.OnCombridgeEventActivated("Terminal Closed");
             this.signal.Release();
         }
@@ -411,7 +411,7 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error when fireing event for ComBridge: message=" + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error when fireing event for ComBridge: message=" + e.Message);
             }
         }
         #region Convert code
@@ -431,13 +431,13 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
                         FlushDone = true;
                     }
                     ProcessDone = true;
-                    ComBridgeConnectEvent?.Invoke(ConnectionStatus.Connected);
+                    ComBridgeConnectEvent?.Invoke(ConnectionStatus.Active);
                     return "CODE_READY";
                 case 1:
                     //"CODE_SELECT_PROGRAM:Select Program"
-                    if (TransactionResponse.VerificationMethod != EFTVerificationMethod.Magnetic_Stripe)
+                    if (TransactionResponse.VerificationMethod != EFTVerificationMethod.MagneticStripe)
                     {
-                        TransactionResponse.VerificationMethod = EFTVerificationMethod.Contactless;
+                        TransactionResponse.VerificationMethod = EFTVerificationMethod.CTL;
                     }
                     return "CODE_SELECT_PROGRAM";
                 case 2:
@@ -448,9 +448,9 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
                 case 5:
                     //"CODE_PIN_AND_PAY: Pin and Pay"
                     EnterPIN = true;
-                    if (TransactionResponse.VerificationMethod != EFTVerificationMethod.Magnetic_Stripe)
+                    if (TransactionResponse.VerificationMethod != EFTVerificationMethod.MagneticStripe)
                     {
-                        TransactionResponse.VerificationMethod = EFTVerificationMethod.Contactless;
+                        TransactionResponse.VerificationMethod = EFTVerificationMethod.CTL;
                     }
                     return "CODE_PIN_AND_PAY";
                 case 6:
@@ -465,13 +465,13 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
                     return "CODE_WAITING_FOR_ONLINE_AUTHORASATION";
                 case 259:
                     //"CODE_TRANSFER_ACCEPTED: Transfer accepted"
-                    TransactionResponse.ResultCode = ResultCode.Successful;
+                    TransactionResponse.ResultCode = ResultCode.Success;
                     TransactionResponse.AuthorizationStatus = AuthorizationStatus.Approved;
                     TransactionResponse.EftMessage = string.Format("({0}) {1}", errCode, text);
                     return "CODE_TRANSFER_ACCEPTED";
                 case 263:
                     //"CODE_DECLINED: Decline"
-                    TransactionResponse.ResultCode = ResultCode.Successful;
+                    TransactionResponse.ResultCode = ResultCode.Success;
                     TransactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
                     TransactionResponse.EftMessage = string.Format("({0}) {1}", errCode, text);
                     return "CODE_DECLINED";
@@ -481,7 +481,7 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
                     return "CODE_INSERT_AMOUNT";
                 case 271:
                     //"CODE_TECHNICHAL_FAILURE: Technical failure"
-                    TransactionResponse.ResultCode = ResultCode.Successful;
+                    TransactionResponse.ResultCode = ResultCode.Success;
                     TransactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
                     TransactionResponse.EftMessage = string.Format("({0}) {1}", errCode, text);
                     return "CODE_TECHNICHAL_FAILURE";
@@ -492,20 +492,20 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
                     return "CODE_TAKE_CARD";
                 case 275:
                     //"CODE_TRY_AGAIN: Try again"
-                    TransactionResponse.ResultCode = ResultCode.Successful;
+                    TransactionResponse.ResultCode = ResultCode.Success;
                     TransactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
                     TransactionResponse.EftMessage = string.Format("({0}) {1}", errCode, text);
                     return "CODE_TRY_AGAIN";
                 case 368:
                     //"CODE_EXCEEDS_FLOOR_LIMIT: Exceeds floor limit"
-                    TransactionResponse.ResultCode = ResultCode.Successful;
+                    TransactionResponse.ResultCode = ResultCode.Success;
                     TransactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
                     return "CODE_EXCEEDS_FLOOR_LIMIT";
                 case 487:
                     //"CODE_PURCHASE_CANCELED: Purchase canceled"
                     //"CODE_VOIDED: Voided"
                     string responseString = string.Empty;
-                    TransactionResponse.ResultCode = ResultCode.Successful;
+                    TransactionResponse.ResultCode = ResultCode.Success;
                     // Stored reversal details turn code 487 into a completed void; without them it
                     // is a cancelled purchase, before or after authorization depending on whether
                     // the POS cancelled.
@@ -513,11 +513,11 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
                     {
                         if (CancelledByPOS)
                         {
-                            TransactionResponse.AuthorizationStatus = AuthorizationStatus.CancelledByUserBeforeAuthorization;
+                            TransactionResponse.AuthorizationStatus = AuthorizationStatus.Cancelled;
                         }
                         else
                         {
-                            TransactionResponse.AuthorizationStatus = AuthorizationStatus.CancelledByUserAfterAuthorization;
+                            TransactionResponse.AuthorizationStatus = AuthorizationStatus.UserRejected;
                         }
                         TransactionResponse.EftMessage = string.Format("({0}) {1}", errCode, text);
                         responseString = "CODE_PURCHASE_CANCELED";
@@ -561,7 +561,7 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
                     else
                     {
                         ProcessDone = true;
-                        TransactionResponse.ResultCode = ResultCode.Successful;
+                        TransactionResponse.ResultCode = ResultCode.Success;
                         TransactionResponse.EftMessage = string.Format("({0}) {1}", errCode, text);
                         this.TransactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
                         return "CODE_VOIDED_TRANSACTION";
@@ -570,11 +570,11 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
                     //"CODE_TERMINAL_LOCKED: Terminal locked"
                     TerminalOpenAndReady = false;
                     TerminalLocked = true;
-                    ComBridgeConnectEvent?.Invoke(ConnectionStatus.Disconnected);
+                    ComBridgeConnectEvent?.Invoke(ConnectionStatus.Inactive);
                     return "CODE_TERMINAL_LOCKED";
                 case 513:
                     //"CODE_CLEAR_DATA_STORAGE: Clear data storage"
-                    TransactionResponse.ResultCode = ResultCode.Successful;
+                    TransactionResponse.ResultCode = ResultCode.Success;
                     TransactionResponse.EftMessage = string.Format("({0}) {1}", errCode, text);
                     
                     return "CODE_CLEAR_DATA_STORAGE";
@@ -584,11 +584,11 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
                     if(!this.TerminalOpenAndReady)
                     {
                         this.CouldNotOpenTerminal = true;
-                        ComBridgeConnectEvent?.Invoke(ConnectionStatus.Disconnected);
+                        ComBridgeConnectEvent?.Invoke(ConnectionStatus.Inactive);
                     }
                     else
                     {
-                        ComBridgeConnectEvent?.Invoke(ConnectionStatus.Connected);
+                        ComBridgeConnectEvent?.Invoke(ConnectionStatus.Active);
                     }
                     
                     return "CODE_TERMINAL_LEVEL_000";
@@ -598,8 +598,8 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
                 // Missing host data leaves the outcome unknown and is reported as a failure.
                 case 1618:
                     //"CODE_NO_HOST_DATA_RECEIVED: No host data received"
-                    TransactionResponse.ResultCode = ResultCode.Failure;
-                    TransactionResponse.AuthorizationStatus = AuthorizationStatus.Unknown;
+                    TransactionResponse.ResultCode = ResultCode.Error;
+                    TransactionResponse.AuthorizationStatus = AuthorizationStatus.None;
                     TransactionResponse.EftMessage = string.Format("({0}) {1}", errCode, text);
                     return "CODE_NO_HOST_DATA_RECEIVED";
                 case 1536:
@@ -607,9 +607,9 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
                     //"CODE_ERROR_READING_CARD: Error reading contactless card"
                     //"CODE_ERROR_READING_CARD: Error reading mag card"
                     ProcessDone = true;
-                    TransactionResponse.ResultCode = ResultCode.Failure;
+                    TransactionResponse.ResultCode = ResultCode.Error;
                     TransactionResponse.EftMessage = string.Format("({0}) {1}", errCode, text);
-                    TransactionResponse.AuthorizationStatus = AuthorizationStatus.CancelledByUserBeforeAuthorization;
+                    TransactionResponse.AuthorizationStatus = AuthorizationStatus.Cancelled;
                     return "CODE_ERROR_READING_CARD";
                 // Unlisted codes change no state and return the number as text.
                 default:

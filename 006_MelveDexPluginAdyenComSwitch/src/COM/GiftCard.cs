@@ -51,8 +51,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             {
                 try
                 {
-                    _pluginLogger.Log(LoggingLevel.Information, "GiftCardActivate()");
-                    _pluginLogger.Log(LoggingLevel.Information, giftCardRequest.ToString());
+                    _pluginLogger.Log(LoggingLevel.INFO, "GiftCardActivate()");
+                    _pluginLogger.Log(LoggingLevel.INFO, giftCardRequest.ToString());
 
                     // Generate request
                     SaleToPOIRequest saleToPOIRequest = requestConstructor.ActivateGiftCardRequest(giftCardRequest);
@@ -64,7 +64,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                     GiftCardResponse rpCardResponse = responseConstructor.ConstructGiftCardResponse(saleToPOIResponseMessage, GiftCardTransactionType.Activate);
 
                     // Logging
-                    _pluginLogger.Log(LoggingLevel.Information, rpCardResponse.ToString());
+                    _pluginLogger.Log(LoggingLevel.INFO, rpCardResponse.ToString());
 
                     // Return the response to the POS System.
                     return rpCardResponse;
@@ -79,11 +79,11 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 {
                     // Only the message is logged here. The full exception is kept as the inner
                     // exception of the EFTException thrown next.
-                    _pluginLogger.Log(LoggingLevel.Error, "Unknown exception in Activate: " + ex.Message);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unknown exception in Activate: " + ex.Message);
                     // Every exception other than EngineException reaches the POS as an
                     // EFTException with code UNSPECIFIED, with the original attached as the inner
                     // exception.
-                    throw new EFTException(EFTException.EFTErrorCode.UNSPECIFIED, "Could not activate gift card", ex);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not activate gift card", ex);
                 }
             });
         }
@@ -101,8 +101,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             {
                 try
                 {
-                    _pluginLogger.Log(LoggingLevel.Information, "GiftCardAddValue()");
-                    _pluginLogger.Log(LoggingLevel.Information, giftCardRequest.ToString());
+                    _pluginLogger.Log(LoggingLevel.INFO, "GiftCardAddValue()");
+                    _pluginLogger.Log(LoggingLevel.INFO, giftCardRequest.ToString());
 
                     // Generate request
                     SaleToPOIRequest saleToPOIRequest = requestConstructor.AddValueGiftCardRequest(giftCardRequest);
@@ -111,10 +111,10 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                     Adyen.Model.Nexo.SaleToPOIResponse saleToPOIResponseMessage = await eam.dal.ProcessTransactionAsync(saleToPOIRequest);
 
                     // Construct response
-                    GiftCardResponse rpCardResponse = responseConstructor.ConstructGiftCardResponse(saleToPOIResponseMessage, GiftCardTransactionType.AddValue);
+                    GiftCardResponse rpCardResponse = responseConstructor.ConstructGiftCardResponse(saleToPOIResponseMessage, GiftCardTransactionType.Deposit);
 
                     // Logging
-                    _pluginLogger.Log(LoggingLevel.Information, rpCardResponse.ToString());
+                    _pluginLogger.Log(LoggingLevel.INFO, rpCardResponse.ToString());
 
                     // Return the response to the POS System.
                     return rpCardResponse;
@@ -127,8 +127,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 }
                 catch (Exception ex)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Unknown exception in AddValue: " + ex.Message);
-                    throw new EFTException(EFTException.EFTErrorCode.UNSPECIFIED, "Could not add value to gift card", ex);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unknown exception in AddValue: " + ex.Message);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not add value to gift card", ex);
                 }
             });
         }
@@ -146,8 +146,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             {
                 try
                 {
-                    _pluginLogger.Log(LoggingLevel.Information, "GiftCardBalanceInquiry()");
-                    _pluginLogger.Log(LoggingLevel.Information, giftCardRequest.ToString());
+                    _pluginLogger.Log(LoggingLevel.INFO, "GiftCardBalanceInquiry()");
+                    _pluginLogger.Log(LoggingLevel.INFO, giftCardRequest.ToString());
 
                     // Generate request
                     SaleToPOIRequest saleToPOIRequest = requestConstructor.GiftCardBalanceRequest(giftCardRequest);
@@ -156,10 +156,10 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                     Adyen.Model.Nexo.SaleToPOIResponse saleToPOIResponseMessage = await eam.dal.ProcessTransactionAsync(saleToPOIRequest);
 
                     // Construct response
-                    GiftCardResponse rpCardResponse = responseConstructor.ConstructGiftCardResponse(saleToPOIResponseMessage, GiftCardTransactionType.Balance);
+                    GiftCardResponse rpCardResponse = responseConstructor.ConstructGiftCardResponse(saleToPOIResponseMessage, GiftCardTransactionType.Inquiry);
 
                     // Logging
-                    _pluginLogger.Log(LoggingLevel.Information, rpCardResponse.ToString());
+                    _pluginLogger.Log(LoggingLevel.INFO, rpCardResponse.ToString());
 
                     // Return the response to the POS System.
                     return rpCardResponse;
@@ -172,8 +172,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 }
                 catch (Exception ex)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Unknown exception in BalanceInquiry: " + ex.Message);
-                    throw new EFTException(EFTException.EFTErrorCode.UNSPECIFIED, "Could not perform a balance inquiry", ex);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unknown exception in BalanceInquiry: " + ex.Message);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not perform a balance inquiry", ex);
                 }
             });
         }
@@ -191,8 +191,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             {
                 try
                 {
-                    _pluginLogger.Log(LoggingLevel.Information, "GiftCardCloseCard()");
-                    _pluginLogger.Log(LoggingLevel.Information, giftCardRequest.ToString());
+                    _pluginLogger.Log(LoggingLevel.INFO, "GiftCardCloseCard()");
+                    _pluginLogger.Log(LoggingLevel.INFO, giftCardRequest.ToString());
 
                     // Generate request
                     SaleToPOIRequest saleToPOIRequest = requestConstructor.CloseGiftCardRequest(giftCardRequest);
@@ -201,10 +201,10 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                     Adyen.Model.Nexo.SaleToPOIResponse saleToPOIResponseMessage = await eam.dal.ProcessTransactionAsync(saleToPOIRequest);
 
                     // Construct response
-                    GiftCardResponse rpCardResponse = responseConstructor.ConstructGiftCardResponse(saleToPOIResponseMessage, GiftCardTransactionType.Close);
+                    GiftCardResponse rpCardResponse = responseConstructor.ConstructGiftCardResponse(saleToPOIResponseMessage, GiftCardTransactionType.CloseCard);
 
                     // Logging
-                    _pluginLogger.Log(LoggingLevel.Information, rpCardResponse.ToString());
+                    _pluginLogger.Log(LoggingLevel.INFO, rpCardResponse.ToString());
 
                     // Return the response to the POS System.
                     return rpCardResponse;
@@ -217,8 +217,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 }
                 catch (Exception ex)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Unknown exception in CloseCard: " + ex.Message);
-                    throw new EFTException(EFTException.EFTErrorCode.UNSPECIFIED, "Could not close gift card", ex);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unknown exception in CloseCard: " + ex.Message);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not close gift card", ex);
                 }
             });
         }
@@ -236,8 +236,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             {
                 try
                 {
-                    _pluginLogger.Log(LoggingLevel.Information, "GiftCardDeactivate()");
-                    _pluginLogger.Log(LoggingLevel.Information, giftCardRequest.ToString());
+                    _pluginLogger.Log(LoggingLevel.INFO, "GiftCardDeactivate()");
+                    _pluginLogger.Log(LoggingLevel.INFO, giftCardRequest.ToString());
 
                     // Generate request
                     SaleToPOIRequest saleToPOIRequest = requestConstructor.DeactivateGiftCardRequest(giftCardRequest);
@@ -249,7 +249,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                     GiftCardResponse rpCardResponse = responseConstructor.ConstructGiftCardResponse(saleToPOIResponseMessage, GiftCardTransactionType.Deactivate);
 
                     // Logging
-                    _pluginLogger.Log(LoggingLevel.Information, rpCardResponse.ToString());
+                    _pluginLogger.Log(LoggingLevel.INFO, rpCardResponse.ToString());
 
                     // Return the response to the POS System.
                     return rpCardResponse;
@@ -262,8 +262,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 }
                 catch (Exception ex)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Unknown exception in Deactivate: " + ex.Message);
-                    throw new EFTException(EFTException.EFTErrorCode.UNSPECIFIED, "Could not deactivate gift card", ex);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unknown exception in Deactivate: " + ex.Message);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not deactivate gift card", ex);
                 }
             });
         }
@@ -277,9 +277,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         {
             // Unlike the supported operations, this throws synchronously from the call itself
             // instead of returning a faulted task.
-            _pluginLogger.Log(LoggingLevel.Error, "GiftCardInit() - Not supported.");
+            _pluginLogger.Log(LoggingLevel.ERROR, "GiftCardInit() - Not supported.");
             // Callers must handle NOT_SUPPORTED here. No request is ever sent to the terminal.
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, "InitializeAsync() is not supported by Adyen.");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "InitializeAsync() is not supported by Adyen.");
         }
 
         #region Obsolete
@@ -298,7 +298,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         public Task<GiftCardResponse> ActivateAsync(decimal Amount)
         {
             // The amount is ignored. Nothing is activated.
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, "Obsolete as of 07/20. Please use ActivateAsync(GiftCardRequest).");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Obsolete as of 07/20. Please use ActivateAsync(GiftCardRequest).");
         }
 
         [Obsolete("This function is obsolete as of 07/20. Please use AddValueAsync(GiftCardRequest giftCardRequest).")]
@@ -310,7 +310,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         public Task<GiftCardResponse> AddValueAsync(decimal Amount)
         {
             // The amount is ignored. No value is added.
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, "Obsolete as of 07/20. Please use AddValueAsync(GiftCardRequest).");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Obsolete as of 07/20. Please use AddValueAsync(GiftCardRequest).");
         }
 
         [Obsolete("This function is obsolete as of 07/20. Please use BalanceInquiryAsync(GiftCardRequest giftCardRequest).")]
@@ -320,7 +320,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         /// <returns>GiftCardResponse object.</returns>
         public Task<GiftCardResponse> BalanceInquiryAsync()
         {
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, "Obsolete as of 07/20. Please use BalanceInquiryAsync(GiftCardRequest).");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Obsolete as of 07/20. Please use BalanceInquiryAsync(GiftCardRequest).");
         }
 
         [Obsolete("This function is obsolete as of 07/20. Please use CloseCardAsync(GiftCardRequest giftCardRequest).")]
@@ -330,7 +330,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         /// <returns>GiftCardResponse object.</returns>
         public Task<GiftCardResponse> CloseCardAsync()
         {
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, "Obsolete as of 07/20. Please use CloseCardAsync(GiftCardRequest).");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Obsolete as of 07/20. Please use CloseCardAsync(GiftCardRequest).");
         }
 
         [Obsolete("This function is obsolete as of 07/20. Please use DeactivateAsync(GiftCardRequest giftCardRequest).")]
@@ -340,7 +340,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         /// <returns>GiftCardResponse object.</returns>
         public Task<GiftCardResponse> DeactivateAsync()
         {
-            throw new EFTException(EFTException.EFTErrorCode.NOT_SUPPORTED, "Obsolete as of 07/20. Please use DeactivateAsync(GiftCardRequest).");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Obsolete as of 07/20. Please use DeactivateAsync(GiftCardRequest).");
         }
 
         #endregion

@@ -17,7 +17,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             ReportResponse response = GenerateReportResponse(reconciliationResponse.TransactionTotals, receiptWidth);
             // This runs on a response that may have come from the empty-totals branch, so it
             // relies on a new ReportResponse having a non-null Receipt.
-            response.Receipt.ReceiptType = ReceiptType.EndOfDayReport;
+            response.Receipt.ReceiptType = ReceiptType.ZReport;
 
             return response;
         }

@@ -22,7 +22,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         private bool SwipeGiftCard => settingsService.GetValueBool(SettingType.SwipeGiftCard);
 
         private string SaleId => settingsService.GetValueString(SettingType.SaleId);
-        private string TerminalId => settingsService.GetValueString(SettingType.TerminalId);
+        private string TerminalId => settingsService.GetValueString(SettingType.TerminalID);
 
         public RequestConstructor(ISettingsService ss , PluginLogger pluginLogger)
         {
@@ -37,7 +37,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         /// Each read also fetches the manufacturer name and version from settings again.
         /// </summary>
         private SaleToAcquirerData acquirerData => new SaleToAcquirerData
-        {ApplicationInfo = new ApplicationInfo{ExternalPlatform = new ExternalPlatform{Integrator = "MelveDex", Name = settingsService.GetValueString(SettingType.ManufacturerName), Version=settingsService.GetValueString(SettingType.POSMakerVersion)}}};
+        {ApplicationInfo = new ApplicationInfo{ExternalPlatform = new ExternalPlatform{Integrator = "MelveDex", Name = settingsService.GetValueString(SettingType.ApplicationManufacturer), Version=settingsService.GetValueString(SettingType.Version)}}};
 
         /// <summary>
         /// A swiped gift card is read from the magnetic stripe. Otherwise the number is keyed in,
@@ -66,7 +66,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 },
                 Reference = purchaseRequest.TransactionId,
                 MerchantOrderReference = purchaseRequest.MerchantOrderId,
-                MerchantAccount = settingsService.GetValueString(SettingType.MerchantId),
+                MerchantAccount = settingsService.GetValueString(SettingType.MerchantID),
                 ShopperReference = purchaseRequest.Token,
                 SelectedRecurringDetailReference = "LATEST",
                 Recurring = new Adyen.Model.Recurring.Recurring()
@@ -123,7 +123,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 };
                 // Cashback is sent only when the sale has a positive cashback amount and the
                 // cashback/gratuity setting is enabled. Otherwise it is dropped without notice.
-                if ((requestData.AmountBreakdown.CashbackAmount > decimal.Zero) && (settingsService.GetValueBool(SettingType.CashBackGratuityFunction) == true))
+                if ((requestData.AmountBreakdown.CashbackAmount > decimal.Zero) && (settingsService.GetValueBool(SettingType.EnableCashback) == true))
                 {
                     ((PaymentRequest)request.MessagePayload).PaymentTransaction.AmountsReq.CashBackAmount = requestData.AmountBreakdown.CashbackAmount;
                 }
@@ -134,14 +134,14 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
 
                 // This check runs after the AskGratuity one, so for a mail/telephone tender "MOTO"
                 // overwrites "AskGratuity" in TenderOption.
-                if (requestData.TenderType.Equals(TenderType.MailTelephone)) {
+                if (requestData.TenderType.Equals(TenderType.MOTO)) {
                     ((PaymentRequest)request.MessagePayload).SaleData.SaleToAcquirerData.TenderOption = "MOTO";
                 }
                 return request;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.CriticalError,e.Message);
+                _pluginLogger.Log(LoggingLevel.FATAL,e.Message);
                 throw;
             }
         }
@@ -198,7 +198,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             // OriginalReference is the PSP part of the EFT ID.
             var request = new Adyen.Model.Modification.CancelRequest
             {
-                MerchantAccount = settingsService.GetValueString(SettingType.MerchantId),
+                MerchantAccount = settingsService.GetValueString(SettingType.MerchantID),
                 OriginalReference = GetPSPReference(requestData.OriginalIds.EFTTransactionId),
                 Reference = requestData.OriginalIds.TransactionId
             };
@@ -349,7 +349,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                             }
                         };
                     }
-                    if (requestData.TenderType.Equals(TenderType.MailTelephone))
+                    if (requestData.TenderType.Equals(TenderType.MOTO))
                     {
                         ((PaymentRequest)request.MessagePayload).SaleData.SaleToAcquirerData.TenderOption = "MOTO";
                     }
@@ -360,7 +360,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.CriticalError, e.Message);
+                _pluginLogger.Log(LoggingLevel.FATAL, e.Message);
                 throw;
             }
         }
@@ -422,7 +422,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             catch (Exception e)
             {
 
-                _pluginLogger.Log(LoggingLevel.CriticalError, e.Message);
+                _pluginLogger.Log(LoggingLevel.FATAL, e.Message);
                 throw;
             }
         }
@@ -451,7 +451,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.CriticalError, e.Message);
+                _pluginLogger.Log(LoggingLevel.FATAL, e.Message);
                 throw;
             }
         }
@@ -488,7 +488,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.CriticalError, e.Message);
+                _pluginLogger.Log(LoggingLevel.FATAL, e.Message);
                 throw;
             }
         }
@@ -520,14 +520,14 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
 
             // When padding is enabled, every space becomes "&nbsp;". This way runs of spaces used
             // for column alignment are kept by the terminal rather than collapsed.
-            var shouldSpace = settingsService.GetValueBool(SettingType.MerchantReceiptPadding);
+            var shouldSpace = settingsService.GetValueBool(SettingType.AddHTMLSpaceInReceipt);
             for (var i = 0; i < receipt.Count; i++)
             {
                 var line = receipt[i];
 
                 // 0 is the enum's default style, used for any line that is not bold.
                 CharacterStyleType printWeight = 0;
-                if (line.TextWeight.Equals(TextWeight.Bold))
+                if (line.TextWeight.Equals(TextWeight.BOLD))
                 {
                     printWeight = CharacterStyleType.Bold;
                 }
@@ -539,11 +539,11 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 {
                     // XSmall prints at half height. Large and XLarge print at both double height
                     // and double width. Every other size uses single height and single width.
-                    case TextSize.XSmall:
+                    case TextSize.SMALL:
                         printHeight = CharacterHeightType.HalfHeight;
                         break;
-                    case TextSize.Large:
-                    case TextSize.XLarge:
+                    case TextSize.LARGE:
+                    case TextSize.BIG:
                         printHeight = CharacterHeightType.DoubleHeight;
                         printWidth = CharacterWidthType.DoubleWidth;
                         break;
@@ -616,9 +616,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 DateTime = DateTime.Now,
                 SaleSoftware = new SaleSoftware
                 {
-                    ManufacturerID = settingsService.GetValueString(SettingType.ManufacturerName),
+                    ManufacturerID = settingsService.GetValueString(SettingType.ApplicationManufacturer),
                     ApplicationName = "MelveDex",
-                    SoftwareVersion = settingsService.GetValueString(SettingType.POSMakerVersion),
+                    SoftwareVersion = settingsService.GetValueString(SettingType.Version),
                     CertificationCode = ""
                 },
                 OperatorLanguage = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName,
@@ -883,7 +883,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             }
 
             // The raw input string is logged at verbose level alongside the result.
-            _pluginLogger.Log(LoggingLevel.Verbose, $"Mapping '{additionalId}' To {dict}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"Mapping '{additionalId}' To {dict}");
 
             return dict;
         }

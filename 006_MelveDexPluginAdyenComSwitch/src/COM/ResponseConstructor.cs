@@ -25,12 +25,12 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         /// Read from settings on every access, so a width change takes effect on the next receipt
         /// line without rebuilding this object.
         /// </summary>
-        private int receiptWidth { get { return settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.RECEIPT_WIDTH); } }
+        private int receiptWidth { get { return settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.ReceiptLineWidth); } }
         /// <summary>
         /// Also read on every access. It only chooses which verification method to report for gift
         /// cards and never affects how the reply is parsed.
         /// </summary>
-        private bool swipeGiftCard { get { return settingsService.GetValueBool(Domain.ExternalAccessoryManagement.SettingType.SWIPE_GIFT_CARD); } }
+        private bool swipeGiftCard { get { return settingsService.GetValueBool(Domain.ExternalAccessoryManagement.SettingType.SwipeGiftCard); } }
         public ResponseConstructor(ISettingsService ss, PluginLogger pluginLogger)
         {
             settingsService = ss;
@@ -59,7 +59,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                         return ProcessTransactionResponse(paymentResponse, type, baseRequest);
                     default:
                         _pluginLogger.Log(LoggingLevel.FATAL, "Received unexpected response from the device, got: " + adyenResponse.MessagePayload.GetType()?.ToString() + " Expected: ReversalResponse, EventNotification or PaymentResponse");
-                        throw new EFTException(EFTException.EFTErrorCode.CORRUPTED_RESPONSE, "Could not parse the response from the terminal");
+                        throw new EFTException(EFTException.EFTErrorCode.CorruptedDataReceived, "Could not parse the response from the terminal");
                 }
             }
             catch (Exception e)
@@ -80,21 +80,21 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
 
             // Only ResultCodeEnum.Error counts as a failed exchange. Refused or cancelled payments
             // still get SUCCESS here, and their outcome is carried by AuthorizationStatus.
-            posTransactionResponse.ResultCode = adyenResponse.ResultCode == ResultCodeEnum.Error ? ResultCode.FAILED : ResultCode.SUCCESS;
+            posTransactionResponse.ResultCode = adyenResponse.ResultCode == ResultCodeEnum.Error ? ResultCode.Error : ResultCode.Success;
             posTransactionResponse.AuthorizationStatus = GetAuthStatus(adyenResponse.ResultCode);
-            posTransactionResponse.VerificationMethod = EFTVerificationMethod.NONE;
+            posTransactionResponse.VerificationMethod = EFTVerificationMethod.None;
             posTransactionResponse.Ids.EFTTransactionId = adyenResponse.PspReference;
             posTransactionResponse.Ids.AdditionalId = adyenResponse.AuthCode;
-            posTransactionResponse.TenderType = TenderType.TOKEN;
+            posTransactionResponse.TenderType = TenderType.Token;
             // This assignment overwrites the NONE set a few lines above, so token payments always
             // report TOKEN.
-            posTransactionResponse.VerificationMethod = EFTVerificationMethod.TOKEN;
+            posTransactionResponse.VerificationMethod = EFTVerificationMethod.CNP;
 
             // A refusal reason is preferred when the reply has one. Otherwise the result code name
             // is shown, e.g. "Authorised".
             posTransactionResponse.EftMessage = !string.IsNullOrEmpty(adyenResponse.RefusalReason) ? adyenResponse.RefusalReason : adyenResponse.ResultCode.ToString();
 
-            posTransactionResponse.TransactionType = TransactionType.PURCHASE;
+            posTransactionResponse.TransactionType = TransactionType.Purchase;
 
             return posTransactionResponse;
         }
@@ -117,16 +117,16 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                         if (transactionStatusResponse.RepeatedMessageResponse.MessageHeader.MessageCategory == MessageCategoryType.Reversal)
                         {
                             // We have to manualy call the method since the value MessagePayload is only available in Runtime.
-                            return ProcessReversalResponse(transactionStatusResponse.RepeatedMessageResponse.RepeatedResponseMessageBody.MessagePayload, TransactionType.VOID);
+                            return ProcessReversalResponse(transactionStatusResponse.RepeatedMessageResponse.RepeatedResponseMessageBody.MessagePayload, TransactionType.Void);
                         }
                         // Any category other than Reversal is treated as a payment and reported as
                         // PURCHASE.
-                        return ProcessTransactionResponse(transactionStatusResponse.RepeatedMessageResponse.RepeatedResponseMessageBody.MessagePayload, TransactionType.PURCHASE);
+                        return ProcessTransactionResponse(transactionStatusResponse.RepeatedMessageResponse.RepeatedResponseMessageBody.MessagePayload, TransactionType.Purchase);
                     case EventNotification eventResponse:
-                        throw ProcessEventNotificationResponse(eventResponse, TransactionType.DEFAULT);
+                        throw ProcessEventNotificationResponse(eventResponse, TransactionType.Unknown);
                     default:
                         _pluginLogger.Log(LoggingLevel.FATAL, "Received unexpected response from the device, got: " + adyenResponse.MessagePayload.GetType()?.ToString() + " Expected: TransactionStatusResponse");
-                        throw new EFTException(EFTException.EFTErrorCode.CORRUPTED_RESPONSE, "Could not parse the response from the terminal");
+                        throw new EFTException(EFTException.EFTErrorCode.CorruptedDataReceived, "Could not parse the response from the terminal");
                 }
             }
             catch (Exception e)
@@ -149,7 +149,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             if (!(adyenResponse.MessagePayload is CardAcquisitionResponse cardResponse))
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Received unexpected response from the device, got: " + adyenResponse.MessagePayload.GetType()?.ToString() + " Expected: CardAcquisitionResponse");
-                throw new EFTException(EFTException.EFTErrorCode.CORRUPTED_RESPONSE, "Could not parse the response from the terminal");
+                throw new EFTException(EFTException.EFTErrorCode.CorruptedDataReceived, "Could not parse the response from the terminal");
             }
 
             var posTransactionResponse = new TransactionResponse();
@@ -191,7 +191,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             // but only for fields that are still unset.
             ProcessAdditionalResponse(response, ref posTransactionResponse);
 
-            posTransactionResponse.TransactionType = TransactionType.CARD_ACQUISITION;
+            posTransactionResponse.TransactionType = TransactionType.CreateToken;
             return posTransactionResponse;
         }
 
@@ -212,8 +212,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                             GiftCardMessage = balanceResponse.Response.ErrorCondition?.ToString(),
                             ProcessResult = GetGiftCardResultCode(balanceResponse.Response.Result, balanceResponse.Response.ErrorCondition),
                             ResultCode = GetResultCode(balanceResponse.Response.Result, balanceResponse.Response.ErrorCondition),
-                            TenderType = TenderType.GIFTCARD,
-                            VerificationMethod = swipeGiftCard ? GiftCardVerificationMethod.SWIPED : GiftCardVerificationMethod.MANUALENTRY,
+                            TenderType = TenderType.GiftCard,
+                            VerificationMethod = swipeGiftCard ? GiftCardVerificationMethod.Swiped : GiftCardVerificationMethod.Keyed,
                             AvailableAmount = balanceResponse.PaymentAccountStatus?.CurrentBalance ?? 0.0m,
                             CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(balanceResponse.PaymentAccountStatus?.Currency ?? ""),
                             TransactionType = transactionType
@@ -229,9 +229,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                             ProcessResult = GetGiftCardResultCode(paymentResponse.Response.Result, paymentResponse.Response.ErrorCondition),
                             ResultCode = GetResultCode(paymentResponse.Response.Result, paymentResponse.Response.ErrorCondition),
                             GiftCardTransactionId = paymentResponse.SaleData?.SaleTransactionID?.TransactionID ?? "",
-                            TenderType = TenderType.GIFTCARD,
+                            TenderType = TenderType.GiftCard,
                             MaskedCardNumber = paymentResponse.PaymentResult?.PaymentInstrumentData?.StoredValueAccountID?.StoredValueID ?? "",
-                            VerificationMethod = swipeGiftCard ? GiftCardVerificationMethod.SWIPED : GiftCardVerificationMethod.MANUALENTRY,
+                            VerificationMethod = swipeGiftCard ? GiftCardVerificationMethod.Swiped : GiftCardVerificationMethod.Keyed,
                             ApprovedAmount = amount,
                             CustomerReceipt = CreateCustomerReceipt(paymentResponse.PaymentReceipt, false),
                             ProcessId = paymentResponse.PaymentResult?.PaymentAcquirerData?.AcquirerTransactionID?.TransactionID ?? "",
@@ -259,14 +259,14 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                             GiftCardMessage = storedValueResponse.Response.ErrorCondition?.ToString(),
                             ProcessResult = GetGiftCardResultCode(storedValueResponse.Response.Result, storedValueResponse.Response.ErrorCondition),
                             ResultCode = GetResultCode(storedValueResponse.Response.Result, storedValueResponse.Response.ErrorCondition),
-                            TenderType = TenderType.GIFTCARD,
-                            VerificationMethod = swipeGiftCard ? GiftCardVerificationMethod.SWIPED : GiftCardVerificationMethod.MANUALENTRY,
+                            TenderType = TenderType.GiftCard,
+                            VerificationMethod = swipeGiftCard ? GiftCardVerificationMethod.Swiped : GiftCardVerificationMethod.Keyed,
                             TransactionType = transactionType
                         };
 
                         // Only ADD_VALUE replies fill in amounts, ids and receipts. Other
                         // stored-value types return just the status fields.
-                        if (transactionType == GiftCardTransactionType.ADD_VALUE)
+                        if (transactionType == GiftCardTransactionType.Deposit)
                         {
                             // Only the first stored-value result is read.
                             var itemAmount = storedValueResponse.StoredValueResult?[0].ItemAmount ?? 0;
@@ -282,7 +282,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
 
                     default:
                         _pluginLogger.Log(LoggingLevel.ERROR, "Received unexpected response from the device, got: " + adyenResponse.MessagePayload.GetType()?.ToString() + " Expected: BalanceInquiryResponse or PaymentResponse");
-                        throw new EFTException(EFTException.EFTErrorCode.CORRUPTED_RESPONSE, "Could not parse the response from the terminal");
+                        throw new EFTException(EFTException.EFTErrorCode.CorruptedDataReceived, "Could not parse the response from the terminal");
                 }
                 return posGiftCardResponse;
             }
@@ -300,7 +300,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         public TransactionResponse ConstructModificationResponse(Adyen.Model.Modification.ModificationResult modificationResult, TransactionType type, BaseRequest originalRequest)
         {
             _pluginLogger.Log(LoggingLevel.INFO, "ResponseConstructor.ConstructModificationResponse()");
-            if (type.Equals(TransactionType.CAPTURE) || type.Equals(TransactionType.RESOLVE_MODIFICATION_ERROR) || type.Equals(TransactionType.ADJUST))
+            if (type.Equals(TransactionType.FinalizePreAuth) || type.Equals(TransactionType.CancelPreAuth) || type.Equals(TransactionType.UpdatePreAuth))
             {
                 return ProcessModificationResult(modificationResult, originalRequest, type);
             }
@@ -330,7 +330,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             }
 
             _pluginLogger.Log(LoggingLevel.ERROR, "Received unexpected response from the device, got: " + saleToPoiResponse.MessagePayload.GetType()?.ToString() + " Expected: ReconciliationResponse");
-            throw new EFTException(EFTException.EFTErrorCode.CORRUPTED_RESPONSE, "Could not parse the response from the terminal");
+            throw new EFTException(EFTException.EFTErrorCode.CorruptedDataReceived, "Could not parse the response from the terminal");
         }
 
         public bool IsLoginRequired(SaleToPOIResponse saleToPoiResponse)
@@ -368,7 +368,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             if (success) { return; }
 
             _pluginLogger.Log(LoggingLevel.ERROR, "Log-in failed. Reason: " + GetAdditionalResponseString(saleToPoiResponse));
-            throw new EFTException(EFTException.EFTErrorCode.LOGIN_FAILED, "Log-in failed.");
+            throw new EFTException(EFTException.EFTErrorCode.HostConnection, "Log-in failed.");
         }
 
         // Methods for processing response
@@ -422,7 +422,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 {
                     // DEFAULT means the caller did not know the type, so it is taken from the
                     // payment type the terminal reported.
-                    posTransactionResponse.TransactionType = type == TransactionType.DEFAULT ? GetTransactionType(paymentResult.PaymentType) : type;
+                    posTransactionResponse.TransactionType = type == TransactionType.Unknown ? GetTransactionType(paymentResult.PaymentType) : type;
                     posTransactionResponse.TenderType = GetTenderType(paymentResult.PaymentInstrumentData);
 
                     if (paymentResult.PaymentInstrumentData?.CardData != null)
@@ -456,8 +456,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                     bool onlineFlag = paymentResult.OnlineFlag ?? true;
 
                     posTransactionResponse.VerificationMethod = GetVerificationMethod(paymentResult.PaymentInstrumentData, onlineFlag, isSigned);
-                    posTransactionResponse.ResultCode = ResultCode.SUCCESS;
-                    posTransactionResponse.AuthorizationStatus = AuthorizationStatus.APPROVED;
+                    posTransactionResponse.ResultCode = ResultCode.Success;
+                    posTransactionResponse.AuthorizationStatus = AuthorizationStatus.Approved;
                     // Whether each receipt must be printed is decided from the result filled in
                     // above. Status and tender type must therefore be set before this line.
                     posTransactionResponse.CustomerReceipt = CreateCustomerReceipt(paymentResponse.PaymentReceipt, ReceiptService.CheckIfMandatoryToPrintCustomerReceipt(posTransactionResponse));
@@ -475,7 +475,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 _pluginLogger.Log(LoggingLevel.ERROR, "Unable to construct TransactionResponse from Adyen PaymentResponse" + e.Message);
                 // Any failure while mapping fields is reported as CORRUPTED_RESPONSE, with the
                 // original exception kept as the inner exception.
-                throw new EFTException(EFTException.EFTErrorCode.CORRUPTED_RESPONSE, "Could not parse the response from the terminal", e);
+                throw new EFTException(EFTException.EFTErrorCode.CorruptedDataReceived, "Could not parse the response from the terminal", e);
             }
 
             return posTransactionResponse;
@@ -498,7 +498,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 },
                 TransactionType = type,
                 ResultCode = GetResultCode(response.Result, response.ErrorCondition),
-                AuthorizationStatus = AuthorizationStatus.APPROVED
+                AuthorizationStatus = AuthorizationStatus.Approved
             } : new TransactionResponse();
 
             // This replaces the APPROVED set in the initializer with the status derived from the
@@ -520,7 +520,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             _pluginLogger.Log(LoggingLevel.INFO, "ResponseConstructor.ProcessModificationResult()");
             if (modificationResult == null)
             {
-                throw new EFTException(EFTException.EFTErrorCode.CORRUPTED_RESPONSE, "Could not parse the response from the terminal");
+                throw new EFTException(EFTException.EFTErrorCode.CorruptedDataReceived, "Could not parse the response from the terminal");
             }
             var posTransactionResponse = new TransactionResponse
             {
@@ -555,15 +555,15 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                     prefix = "Capture accepted: ";
                 }
 
-                posTransactionResponse.ResultCode = ResultCode.SUCCESS;
+                posTransactionResponse.ResultCode = ResultCode.Success;
                 posTransactionResponse.EftMessage = prefix + modificationResult.PspReference;
-                posTransactionResponse.AuthorizationStatus = AuthorizationStatus.APPROVED;
+                posTransactionResponse.AuthorizationStatus = AuthorizationStatus.Approved;
             }
             else
             {
-                posTransactionResponse.ResultCode = ResultCode.FAILED;
+                posTransactionResponse.ResultCode = ResultCode.Error;
                 posTransactionResponse.EftMessage = modificationResult.ErrorCode;
-                posTransactionResponse.AuthorizationStatus = AuthorizationStatus.FAILED;
+                posTransactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
             }
             return posTransactionResponse;
         }
@@ -587,7 +587,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                     EFTTransactionId = poiData.POITransactionID.TransactionID
                 },
                 TransactionType = GetTransactionType(paymentResult.PaymentType),
-                AuthorizationStatus = AuthorizationStatus.CANCELED,
+                AuthorizationStatus = AuthorizationStatus.Cancelled,
                 ResultCode = GetResultCode(response.Result, response.ErrorCondition),
                 EftMessage = HandleResponseErrorCondition(response)
             };
@@ -610,7 +610,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
 
             if (authStatus == null)
             {
-                return AuthorizationStatus.APPROVED;
+                return AuthorizationStatus.Approved;
             }
 
             if (authStatus.HasValue)
@@ -621,20 +621,20 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                     case ErrorConditionType.Busy:
                     case ErrorConditionType.Cancel:
                     case ErrorConditionType.NotFound:
-                        return AuthorizationStatus.CANCELED;
+                        return AuthorizationStatus.Cancelled;
                     case ErrorConditionType.UnavailableDevice:
                     case ErrorConditionType.UnavailableService:
                     case ErrorConditionType.UnreachableHost:
-                        return AuthorizationStatus.ERROR;
+                        return AuthorizationStatus.TerminalOffline;
                     case ErrorConditionType.NotAllowed:
                     case ErrorConditionType.InvalidCard:
                     case ErrorConditionType.WrongPIN:
-                        return AuthorizationStatus.FAILED;
+                        return AuthorizationStatus.Declined;
                     default:
-                        return AuthorizationStatus.FAILED;
+                        return AuthorizationStatus.Declined;
                 }
             }
-            return AuthorizationStatus.APPROVED;
+            return AuthorizationStatus.Approved;
         }
 
         private AuthorizationStatus GetAuthStatus(ResultCodeEnum? resultCode)
@@ -645,31 +645,31 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 {
                     case ResultCodeEnum.Authorised:
                     case ResultCodeEnum.Received:
-                        return AuthorizationStatus.APPROVED;
+                        return AuthorizationStatus.Approved;
                     case ResultCodeEnum.Cancelled:
-                        return AuthorizationStatus.CANCELED;
+                        return AuthorizationStatus.Cancelled;
                     case ResultCodeEnum.Refused:
-                        return AuthorizationStatus.FAILED;
+                        return AuthorizationStatus.Declined;
                     case ResultCodeEnum.Pending:
-                        return AuthorizationStatus.PENDING;
+                        return AuthorizationStatus.Pending;
                 }
             }
 
             // ResultCodeEnum.Error and any value not listed above also end here.
-            return AuthorizationStatus.TIMEOUT; // Uses as unknown when no season found.
+            return AuthorizationStatus.None; // Uses as unknown when no season found.
         }
         private TransactionType GetTransactionType(PaymentType type)
         {
             if (type == PaymentType.Refund)
             {
-                return TransactionType.REFUND;
+                return TransactionType.Refund;
             }
             if (type == PaymentType.Normal)
             {
-                return TransactionType.PURCHASE;
+                return TransactionType.Purchase;
             }
 
-            return TransactionType.DEFAULT;
+            return TransactionType.Unknown;
         }
         /// <summary>
         /// Cancel, Aborted and Refusal are reported as a SUCCESS result code. For those cases the
@@ -679,33 +679,33 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         {
             if (code == ResultType.Success)
             {
-                return ResultCode.SUCCESS;
+                return ResultCode.Success;
             }
             else if (errorCode.HasValue && (errorCode == ErrorConditionType.Cancel || errorCode == ErrorConditionType.Aborted || errorCode == ErrorConditionType.Refusal))
             {
-                return ResultCode.SUCCESS;
+                return ResultCode.Success;
             }
-            return ResultCode.FAILED;
+            return ResultCode.Error;
         }
 
         private GiftCardResultCode GetGiftCardResultCode(ResultType code, ErrorConditionType? errorCode)
         {
             if (code == ResultType.Success)
             {
-                return GiftCardResultCode.SUCCESS;
+                return GiftCardResultCode.Approved;
             }
             else if (errorCode.HasValue && errorCode == ErrorConditionType.Refusal)
             {
-                return GiftCardResultCode.INVALID_CARD;
+                return GiftCardResultCode.Declined;
             }
-            return GiftCardResultCode.ERROR;
+            return GiftCardResultCode.Unknown;
         }
 
         private TenderType GetTenderType(PaymentInstrumentData paymentData)
         {
             if (paymentData == null)
             {
-                return TenderType.UNDEFINED;
+                return TenderType.Unknown;
             }
 
             // A gift or prepaid card is recognised only when card data and a stored-value account
@@ -714,11 +714,11 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             {
                 if (paymentData.StoredValueAccountID.StoredValueAccountType.Equals(StoredValueAccountType.GiftCard))
                 {
-                    return TenderType.GIFTCARD;
+                    return TenderType.GiftCard;
                 }
                 else if (paymentData.StoredValueAccountID.StoredValueAccountType.Equals(StoredValueAccountType.Other))
                 {
-                    return TenderType.PREPAIDCARD;
+                    return TenderType.Loyalty;
                 }
             }
 
@@ -726,12 +726,12 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             {
                 case PaymentInstrumentType.Card:
                 case PaymentInstrumentType.Mobile:
-                    return TenderType.CARD;
+                    return TenderType.Credit;
                 case PaymentInstrumentType.Check:
                 case PaymentInstrumentType.Cash:
-                    return TenderType.ECOMM;
+                    return TenderType.Cash;
                 default:
-                    return TenderType.UNDEFINED;
+                    return TenderType.Unknown;
             }
         }
 
@@ -739,10 +739,10 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         {
             if (paymentData == null)
             {
-                return EFTVerificationMethod.UNKNOWN;
+                return EFTVerificationMethod.Unknown;
             }
 
-            var verificationMethod = EFTVerificationMethod.UNKNOWN;
+            var verificationMethod = EFTVerificationMethod.Unknown;
 
             if (paymentData.CardData != null)
             {
@@ -754,27 +754,27 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                     {
                         case EntryModeType.Tapped:
                         case EntryModeType.Contactless:
-                            verificationMethod = EFTVerificationMethod.CONTACTLESS; // Contactless takes precedence to being keyed in or swiped.
+                            verificationMethod = EFTVerificationMethod.CTL; // Contactless takes precedence to being keyed in or swiped.
                             continue;
                         case EntryModeType.MagStripe:
-                            verificationMethod = signature ? EFTVerificationMethod.SIGNATURE_MAN : EFTVerificationMethod.PIN_MAN;
+                            verificationMethod = signature ? EFTVerificationMethod.MagneticStripeAndSignature : EFTVerificationMethod.MagneticStripe;
                             continue;
                         case EntryModeType.Keyed:
                         case EntryModeType.Manual:
-                            verificationMethod = EFTVerificationMethod.TOKEN;
+                            verificationMethod = EFTVerificationMethod.CNP;
                             continue;
                         case EntryModeType.Mobile:
-                            return EFTVerificationMethod.VOICE;
+                            return EFTVerificationMethod.Mobile;
                         case EntryModeType.Scanned:
-                            return EFTVerificationMethod.NONE;
+                            return EFTVerificationMethod.None;
                         default:
                             if (online)
                             {
-                                verificationMethod = signature ? EFTVerificationMethod.SIGNATURE_ONL : EFTVerificationMethod.PIN_ONL;
+                                verificationMethod = signature ? EFTVerificationMethod.OnlinePINAndSignature : EFTVerificationMethod.OnlinePIN;
                             }
                             else
                             {
-                                verificationMethod = signature ? EFTVerificationMethod.SIGNATURE_OFF : EFTVerificationMethod.PIN_OFF;
+                                verificationMethod = signature ? EFTVerificationMethod.OfflinePINAndSignature : EFTVerificationMethod.OfflinePIN;
                             }
                             break;
                     }
@@ -787,7 +787,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         {
             if (methodArray == null || methodArray.Length == 0)
             {
-                return EFTVerificationMethod.UNKNOWN;
+                return EFTVerificationMethod.Unknown;
             }
 
             var entity = methodArray[0];
@@ -795,18 +795,18 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             // Only the first entry is checked, ignoring case. Unknown values give UNKNOWN.
             if (entity.ToUpper().Equals("OFFLINEPIN"))
             {
-                return EFTVerificationMethod.PIN_OFF;
+                return EFTVerificationMethod.OfflinePIN;
             }
             else if (entity.ToUpper().Equals("SIGNATURECAPTURE"))
             {
-                return EFTVerificationMethod.SIGNATURE;
+                return EFTVerificationMethod.Signature;
             }
             else if (entity.ToUpper().Equals("CLESS_CHIP"))
             {
-                return EFTVerificationMethod.TOKEN;
+                return EFTVerificationMethod.CNP;
             }
 
-            return EFTVerificationMethod.UNKNOWN;
+            return EFTVerificationMethod.Unknown;
         }
 
         private void ProcessAdditionalResponse(Response response, ref TransactionResponse transactionResponse)
@@ -859,7 +859,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                         {
                             // The entry mode is only used when no verification method has been set
                             // yet.
-                            if (transactionResponse.VerificationMethod.Equals(EFTVerificationMethod.NONE))
+                            if (transactionResponse.VerificationMethod.Equals(EFTVerificationMethod.None))
                             {
                                 var methodArray = new string[] { items[++i] };
                                 transactionResponse.VerificationMethod = GetVerificationMethod(methodArray);
@@ -926,7 +926,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             if (response?.Result != ResultType.Success)
             {
                 HandleResponseErrorCondition(response);
-                throw new EFTException(EFTException.EFTErrorCode.LOGIN_FAILED, "Unable to process the request");
+                throw new EFTException(EFTException.EFTErrorCode.HostConnection, "Unable to process the request");
             }
         }
 
@@ -936,9 +936,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             // URL-decodes the details.
             var message = "Error processing " + type.ToString() + "\nEvent=" + eventResponse.EventToNotify + "\n" + eventResponse.EventDetails.Replace('+', ' ');
 
-            _pluginLogger.Log(LoggingLevel.VERBOSE, HttpUtility.UrlDecode(eventResponse.EventDetails));
+            _pluginLogger.Log(LoggingLevel.TRACE, HttpUtility.UrlDecode(eventResponse.EventDetails));
 
-            return new EAException(EAException.EAErrorCode.FAILED_CONNECTION, message);
+            return new EAException(EAException.EAErrorCode.CommunicationFailure, message);
         }
 
         private void EnsureTransactionStatusResponseSuccess(TransactionStatusResponse transactionStatusResponse)
@@ -951,7 +951,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             var message = "Failed to retrieve transaction. Reason: " + GetAdditionalResponseString(transactionStatusResponse.Response?.AdditionalResponse);
             _pluginLogger.Log(LoggingLevel.ERROR, message);
 
-            throw new EFTException(EFTException.EFTErrorCode.LOGIN_FAILED, message);
+            throw new EFTException(EFTException.EFTErrorCode.HostConnection, message);
         }
 
         private void HandleError(Exception e, SaleToPOIResponse adyenResponse)
@@ -982,11 +982,11 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             if (serializedResponse.Contains("CommunicationFailure"))
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Could not connect to device\nAdyen message:" + serializedResponse + "\nException message: " + e?.ToString());
-                throw new EAException(EAException.EAErrorCode.FAILED_CONNECTION, "Could not communicate with the terminal");
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
             }
 
             _pluginLogger.Log(LoggingLevel.ERROR, "Could not parse payment response: \nAdyen message:" + serializedResponse + "\nException message: " + e?.ToString());
-            throw new EFTException(EFTException.EFTErrorCode.INVALID_RESPONSE, "Could not parse the response from the terminal");
+            throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal");
         }
 
         /// <summary>
@@ -1027,7 +1027,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             try
             {
                 returnString = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(additionalResponse));
-                _pluginLogger.Log(LoggingLevel.VERBOSE, returnString);
+                _pluginLogger.Log(LoggingLevel.TRACE, returnString);
             }
             catch
             {
@@ -1037,7 +1037,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             if (!decoded)
             {
                 returnString = HttpUtility.UrlDecode(additionalResponse);
-                _pluginLogger.Log(LoggingLevel.VERBOSE, returnString);
+                _pluginLogger.Log(LoggingLevel.TRACE, returnString);
             }
             else
             {
@@ -1083,17 +1083,17 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
 
         private Receipt CreateCustomerReceipt(PaymentReceipt[] adyenReceipt, bool mandatory)
         {
-            _pluginLogger.Log(LoggingLevel.VERBOSE, "CustomerReceipt:\n");
+            _pluginLogger.Log(LoggingLevel.TRACE, "CustomerReceipt:\n");
             // The customer receipt is the second entry in the terminal's receipt array, so fewer
             // than two entries give no customer receipt.
-            return (adyenReceipt != null && adyenReceipt.Length > 1) ? CreateDefaultReceipt(adyenReceipt[1], new Receipt(ReceiptType.CUSTOMER, mandatory)) : (Receipt)null;
+            return (adyenReceipt != null && adyenReceipt.Length > 1) ? CreateDefaultReceipt(adyenReceipt[1], new Receipt(ReceiptType.Customer, mandatory)) : (Receipt)null;
         }
 
         private Receipt CreateMerchantReceipt(PaymentReceipt[] adyenReceipt, bool mandatory)
         {
-            _pluginLogger.Log(LoggingLevel.VERBOSE, "MerchantReceipt:\n");
+            _pluginLogger.Log(LoggingLevel.TRACE, "MerchantReceipt:\n");
             // The merchant receipt is the first entry in the array.
-            return (adyenReceipt != null && adyenReceipt.Length > 0) ? CreateDefaultReceipt(adyenReceipt[0], new Receipt(ReceiptType.MERCHANT, mandatory)) : (Receipt)null;
+            return (adyenReceipt != null && adyenReceipt.Length > 0) ? CreateDefaultReceipt(adyenReceipt[0], new Receipt(ReceiptType.Merchant, mandatory)) : (Receipt)null;
         }
 
         private Receipt CreateDefaultReceipt(PaymentReceipt adyenReceipt, Receipt receipt)
@@ -1108,7 +1108,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                     var weight = TextWeight.NORMAL;
                     if (output.CharacterStyle == CharacterStyleType.Bold)
                     {
-                        weight = TextWeight.HEAVY;
+                        weight = TextWeight.BOLD;
                     }
 
                     // Each output line holds name, key and value pairs. The name is kept in temp

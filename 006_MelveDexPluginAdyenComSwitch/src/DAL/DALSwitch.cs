@@ -36,7 +36,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.DAL
         }
 
         public virtual void OnLogReceived(string message) {
-            _pluginLogger.Log(LoggingLevel.Verbose, message);
+            _pluginLogger.Log(LoggingLevel.TRACE, message);
         }
 
         public async Task<bool> DiagnosticsAsync(string terminalId)
@@ -81,7 +81,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.DAL
                 {
                     // EventDetails is URL-encoded, so it is decoded to keep the log readable. The
                     // method then returns false.
-                    _pluginLogger.Log(LoggingLevel.Error, string.Format("Diagnosis not successful, EventToNotify={0}; EventDetails={1}", eventNotification.EventToNotify, HttpUtility.UrlDecode(eventNotification.EventDetails)));
+                    _pluginLogger.Log(LoggingLevel.ERROR, string.Format("Diagnosis not successful, EventToNotify={0}; EventDetails={1}", eventNotification.EventToNotify, HttpUtility.UrlDecode(eventNotification.EventDetails)));
                 }
                 return isSucessfull;
             }
@@ -91,8 +91,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.DAL
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Exception thrown when sending Diagnostics request, message=" + e?.ToString());
-                throw new EAException(EAException.EAErrorCode.UnknownError, "Error while sending Diagnostics request", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Exception thrown when sending Diagnostics request, message=" + e?.ToString());
+                throw new EAException(EAException.EAErrorCode.Unknown, "Error while sending Diagnostics request", e);
             }
         }
 
@@ -103,31 +103,31 @@ namespace MelveDex.Plugin.AdyenCom.Switch.DAL
         /// </summary>
         public Exception ProcessException(Exception incomingException)
         {
-            _pluginLogger.Log(LoggingLevel.Error, incomingException.Message);
+            _pluginLogger.Log(LoggingLevel.ERROR, incomingException.Message);
             if (incomingException is WebException)
             {
                 if (incomingException.Message.Contains("The operation has timed out"))
                 {
-                    return new EAException(EAException.EAErrorCode.ConnectionTimedOut, "Connection to the terminal timed out", incomingException);
+                    return new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out", incomingException);
                 }
                 else if (incomingException.Message.Contains("Unable to connect to the remote server"))
                 {
-                    return new EAException(EAException.EAErrorCode.ConnectionTimedOut, "Connection to the terminal timed out", incomingException);
+                    return new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out", incomingException);
                 }
             }
             else if (incomingException is HttpClientException)
             {
                 if ((incomingException as HttpClientException).InnerException != null)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Inner exception:");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Inner exception:");
                     if (incomingException.InnerException != null)
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, incomingException.InnerException.ToString());
+                        _pluginLogger.Log(LoggingLevel.ERROR, incomingException.InnerException.ToString());
                     }
                 }
-                return new EAException(EAException.EAErrorCode.ProcessingFailure, "Could not communicate with the terminal", incomingException);
+                return new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal", incomingException);
             }
-            return new EAException(EAException.EAErrorCode.ProcessingFailure, "Could not communicate with the terminal", incomingException);
+            return new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal", incomingException);
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.DAL
                 MessageType = MessageType.Request,
                 MessageCategory = MessageCategoryType.Diagnosis,
                 ServiceID = Helpers.GetRandomDigits(8),
-                SaleID = _settingsService.GetValueString(SettingType.Adyen_SaleID),
+                SaleID = _settingsService.GetValueString(SettingType.SaleId),
                 POIID = terminalId
             };
 

@@ -41,7 +41,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
         public TransactionResponse ConstructTransactionResponse(SaleToPOIResponse adyenResponse,
             TransactionType type, BaseRequest baseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ResponseConstructor.ConstructTransactionResponse()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ResponseConstructor.ConstructTransactionResponse()");
             try
             {
                 var payload = adyenResponse.MessagePayload;
@@ -53,10 +53,10 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                     case EventNotification: throw ProcessEventNotificationResponse(payload as EventNotification, type);
                     case PaymentResponse: return ProcessTransactionResponse(payload as PaymentResponse, type, baseRequest);
                     default:
-                        _pluginLogger.Log(LoggingLevel.Error, "Received unexpected response from the device, got: " +
+                        _pluginLogger.Log(LoggingLevel.ERROR, "Received unexpected response from the device, got: " +
                                                               adyenResponse.MessagePayload.GetType() +
                                                               " Expected: ReversalResponse, EventNotification or PaymentResponse");
-                        throw new EFTException(EFTException.EFTErrorCode.ResponseParsingError, "Could not parse the response from the terminal");
+                        throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal");
                 }
             }
             catch (Exception e)
@@ -84,7 +84,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             // A refund that timed out is reported as Success with status Unknown. The request
             // reached the terminal, but its outcome is not known.
             transactionResponse.ResultCode = ResultCode.Success;
-            transactionResponse.AuthorizationStatus = AuthorizationStatus.Unknown;
+            transactionResponse.AuthorizationStatus = AuthorizationStatus.None;
             transactionResponse.EftMessage =
                 "The " + type + " request has been sent to the terminal but no response was received within the time limit.";
 
@@ -107,13 +107,13 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             if (notificationRequestItem.Success)
             {
                 transactionResponse.ResultCode = ResultCode.Success;
-                transactionResponse.AuthorizationStatus = AuthorizationStatus.Authorized;
+                transactionResponse.AuthorizationStatus = AuthorizationStatus.Approved;
             }
             else
             {
                 // ResultCode is left as the initial response set it. Only the authorization status
                 // is lowered to Unknown.
-                transactionResponse.AuthorizationStatus = AuthorizationStatus.Unknown;
+                transactionResponse.AuthorizationStatus = AuthorizationStatus.None;
             }
 
             return transactionResponse;
@@ -122,7 +122,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
 
         public TransactionResponse ConstructStatusResponse(SaleToPOIResponse adyenResponse)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ResponseConstructor.ConstructStatusResponse()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ResponseConstructor.ConstructStatusResponse()");
             try
             {
                 if (adyenResponse.MessagePayload is TransactionStatusResponse transactionStatusResponse)
@@ -139,7 +139,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                         : ProcessTransactionResponse(transactionStatusResponse.RepeatedMessageResponse
                                     .RepeatedResponseMessageBody
                                     .MessagePayload,
-                            TransactionType.Payment);
+                            TransactionType.Purchase);
                 }
 
                 if (adyenResponse.MessagePayload is EventNotification eventResponse)
@@ -147,10 +147,10 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                     throw ProcessEventNotificationResponse(eventResponse, TransactionType.Unknown);
                 }
 
-                _pluginLogger.Log(LoggingLevel.Error, "Received unexpected response from the device, got: " +
+                _pluginLogger.Log(LoggingLevel.ERROR, "Received unexpected response from the device, got: " +
                                                       adyenResponse.MessagePayload.GetType() +
                                                       " Expected: TransactionStatusResponse");
-                throw new EFTException(EFTException.EFTErrorCode.ResponseParsingError,
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse,
                     "Could not parse the response from the terminal");
             }
             catch (Exception e)
@@ -167,14 +167,14 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             if (transactionStatusResponse.Response?.Result == ResultType.Success) return;
             var additionalResponse = _baseResponseService.GetAdditionalResponseString(transactionStatusResponse.Response?.AdditionalResponse);
             var failureMessage = $"Failed to retrieve transaction. Reason: {additionalResponse}";
-            _pluginLogger.Log(LoggingLevel.Warning, failureMessage);
-            throw new EFTException(EFTException.EFTErrorCode.OperationFailure, failureMessage);
+            _pluginLogger.Log(LoggingLevel.WARNING, failureMessage);
+            throw new EFTException(EFTException.EFTErrorCode.Unknown, failureMessage);
         }
 
         private TransactionResponse ProcessReversalResponse(ReversalResponse reversalResponse, TransactionType type,
             BaseRequest baseRequest = null)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ResponseConstructor.ProcessReversalResponse()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ResponseConstructor.ProcessReversalResponse()");
             var poiData = reversalResponse.POIData;
             var response = reversalResponse.Response;
             // Without a base request, an empty response is built and the POI ids and result code
@@ -190,7 +190,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                     },
                     TransactionType = type,
                     ResultCode = _enumParsingService.GetResultCode(response.Result, response.ErrorCondition),
-                    AuthorizationStatus = AuthorizationStatus.Authorized
+                    AuthorizationStatus = AuthorizationStatus.Approved
                 }
                 : new TransactionResponse();
 
@@ -213,7 +213,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
 
         public void ProcessAdditionalResponse(Response response, ref TransactionResponse transactionResponse)
         {
-            _pluginLogger.Log(LoggingLevel.Debug,
+            _pluginLogger.Log(LoggingLevel.DEBUG,
                 "ResponseConstructor.ProcessAdditionalResponse(), AdditionalResponse: " +
                 response?.AdditionalResponse);
             if (string.IsNullOrEmpty(response?.AdditionalResponse)) return;
@@ -221,7 +221,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             // The raw string is split here before it is decoded, while the JSON path below goes
             // through GetAdditionalResponseString. Both forms are read from the same input.
             var responseArray = response.AdditionalResponse.Split('=', '&');
-            _pluginLogger.Log(LoggingLevel.Info, "Decoding Additional Response");
+            _pluginLogger.Log(LoggingLevel.INFO, "Decoding Additional Response");
 
             var additionalResponseString = _baseResponseService.GetAdditionalResponseString(response.AdditionalResponse);
             transactionResponse.AdditionalData = AddInstalmentDataToResponse(additionalResponseString);
@@ -285,7 +285,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                     case "posEntryMode":
                         // The entry mode is used only while the verification method is still
                         // Undefined, so a method set earlier is kept.
-                        if (transactionResponse.VerificationMethod.Equals(EFTVerificationMethod.Undefined))
+                        if (transactionResponse.VerificationMethod.Equals(EFTVerificationMethod.Unknown))
                         {
                             var responses = new[] {responseArray[++i]};
                             transactionResponse.VerificationMethod = _enumParsingService.GetVerificationMethod(responses);
@@ -302,15 +302,15 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                                type + "\nEvent=" + eventResponse.EventToNotify +
                                "\n" + eventResponse.EventDetails.Replace('+', ' ');
 
-            _pluginLogger.Log(LoggingLevel.Info, HttpUtility.UrlDecode(eventResponse.EventDetails));
-            return new EAException(EAException.EAErrorCode.RejectedFromDevice, eventMessage);
+            _pluginLogger.Log(LoggingLevel.INFO, HttpUtility.UrlDecode(eventResponse.EventDetails));
+            return new EAException(EAException.EAErrorCode.Unknown, eventMessage);
         }
 
         public TransactionResponse ProcessTransactionResponse(PaymentResponse paymentResponse,
             TransactionType type,
             BaseRequest baseRequest = null)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ResponseConstructor.ProcessTransactionResponse()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ResponseConstructor.ProcessTransactionResponse()");
             var paymentResult = paymentResponse.PaymentResult;
             var saleData = paymentResponse.SaleData;
             var poiData = paymentResponse.POIData;
@@ -348,9 +348,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
 
                 if (paymentResult == null)
                 {
-                    _pluginLogger.Log(LoggingLevel.Notice,
+                    _pluginLogger.Log(LoggingLevel.FATAL,
                         $"Payment result is missing. ErrorCondition: {response.ErrorCondition}");
-                    _pluginLogger.Log(LoggingLevel.Notice, _baseResponseService.HandleResponseErrorCondition(response));
+                    _pluginLogger.Log(LoggingLevel.FATAL, _baseResponseService.HandleResponseErrorCondition(response));
                     // A missing PaymentResult is treated as an error. The branch below would
                     // otherwise dereference paymentResult.
                     errorOccurred = true;
@@ -419,7 +419,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                         _enumParsingService.GetVerificationMethod(paymentResult.PaymentInstrumentData, onlineResult, hasSignature);
 
                     transactionResponse.ResultCode = ResultCode.Success;
-                    transactionResponse.AuthorizationStatus = AuthorizationStatus.Authorized;
+                    transactionResponse.AuthorizationStatus = AuthorizationStatus.Approved;
 
                     transactionResponse.TokenData = GetTokenDataFromAdditionalResponse(paymentResponse.Response);
 
@@ -438,10 +438,10 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Warning,
+                _pluginLogger.Log(LoggingLevel.WARNING,
                     "Unable to construct TransactionResponse from Adyen PaymentResponse" + e.Message);
                 throw new EFTException(EFTException
-                        .EFTErrorCode.ResponseParsingError,
+                        .EFTErrorCode.UnableToProcessResponse,
                     "Could not parse the response from the terminal", e);
             }
 
@@ -569,7 +569,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
 
         public TransactionResponse ProcessCanceledTransactionResponse(PaymentResponse paymentResponse)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ResponseConstructor.ProcessCanceledTransactionResponse()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ResponseConstructor.ProcessCanceledTransactionResponse()");
             var paymentResult = paymentResponse.PaymentResult;
             var saleData = paymentResponse.SaleData;
             var poiData = paymentResponse.POIData;
@@ -584,7 +584,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                     EFTTransactionId = poiData?.POITransactionID?.TransactionID
                 },
                 TransactionType = _enumParsingService.GetTransactionType(paymentResult.PaymentType),
-                AuthorizationStatus = AuthorizationStatus.Abandoned,
+                AuthorizationStatus = AuthorizationStatus.Cancelled,
                 ResultCode = _enumParsingService.GetResultCode(response.Result, response.ErrorCondition),
                 EftMessage = _baseResponseService.HandleResponseErrorCondition(response)
             };
@@ -617,7 +617,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
 
         internal Dictionary<string, string> GetAdditionalDataFromResponse(Response adyenResponse)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ResponseConstructor.GetAdditionalDataFromResponse()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ResponseConstructor.GetAdditionalDataFromResponse()");
             var additionalResponse = adyenResponse.AdditionalResponse;
 
             if (string.IsNullOrEmpty(additionalResponse))

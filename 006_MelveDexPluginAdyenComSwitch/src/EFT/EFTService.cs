@@ -52,7 +52,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
 
         public async System.Threading.Tasks.Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
             
             PublishProgressUpdate("Sending purchase request");
 
@@ -72,7 +72,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
             
             PublishProgressUpdate("Sending refund request");
     
@@ -81,9 +81,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             
             if (_eftRequestService.IsReferencedRefundRequest(refundRequest))
             {
-                if (_settingsService.GetValueBool(SettingType.EftIgnoreReferencedRefundReceiptPrintConfig))
+                if (_settingsService.GetValueBool(SettingType.AllowReferencedRefund))
                 {
-                    _pluginLogger.Log(LoggingLevel.Warning, "Processing referenced refund without webhooks. This is NOT recommended.");
+                    _pluginLogger.Log(LoggingLevel.WARNING, "Processing referenced refund without webhooks. This is NOT recommended.");
                 }
                 else
                 {
@@ -107,7 +107,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             var initialResponse = await _dal.ProcessTransactionAsync(adyenRequest);
 
             if(!_eftResponseService.IsReferencedRefundRequestSuccessful(initialResponse) ||
-               (!_settingsService.GetValueBool(SettingType.EftWaitForVoidWebhook) && transactionType == TransactionType.Void))
+               (!_settingsService.GetValueBool(SettingType.WebhooksEnabled) && transactionType == TransactionType.Void))
             {
                 _taskService.SetTransactionTaskResult(null);
                 return _eftResponseService.ConstructTransactionResponse(initialResponse, transactionType, baseRequest);
@@ -125,7 +125,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
 
         public async System.Threading.Tasks.Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
             
             PublishProgressUpdate("Sending void request");
             
@@ -166,7 +166,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
 
         public async Task CancelAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "CancelAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "CancelAsync()");
             
             PublishProgressUpdate("Sending cancel request");
             

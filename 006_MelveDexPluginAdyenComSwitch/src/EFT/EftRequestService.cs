@@ -34,7 +34,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
         /// </summary>
         public SaleToPOIRequest ConstructPaymentRequest(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, purchaseRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.TRACE, purchaseRequest.ToString());
             try
             {
                 // Generate default SaleToPOIRequest
@@ -78,7 +78,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                     // when a token id is present.
                     msgPayLoad.SaleData.SaleToAcquirerData.ShopperReference = purchaseRequest.TokenData.Id;
                 }
-                if (purchaseRequest.TenderType.Equals(TenderType.MailOrderTelephoneOrder))
+                if (purchaseRequest.TenderType.Equals(TenderType.MOTO))
                 {
                     msgPayLoad.SaleData.SaleToAcquirerData.TenderOption = "MOTO";
                     
@@ -96,7 +96,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
 
                 // Manage Cashback amount
                 if (purchaseRequest.AmountBreakdown.CashbackAmount > 0
-                    && _settingsService.GetValueBool(SettingType.CashbackAmount))
+                    && _settingsService.GetValueBool(SettingType.EnableCashback))
                 {
                     // Cashback is sent only when the amount is positive and the CashbackAmount
                     // setting is on; otherwise the request silently omits it and the total stays
@@ -133,7 +133,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                         }
                     };
                 }
-                else if (purchaseRequest.TenderType == TenderType.ExternalEPayment)
+                else if (purchaseRequest.TenderType == TenderType.Installments)
                 {          
                     // Installments must be non-null for external e-payment tenders, or reading
                     // NumberOfInstallments throws.
@@ -164,7 +164,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             {
                 // Only the message is logged; the rethrow keeps the original exception and stack
                 // trace for the caller.
-                _pluginLogger.Log(LoggingLevel.Error,e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR,e.Message);
                 throw;
             }
         }
@@ -175,7 +175,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
         /// </summary>
         public SaleToPOIRequest ConstructRefundRequest(RefundRequest requestData)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, requestData.ToString());
+            _pluginLogger.Log(LoggingLevel.TRACE, requestData.ToString());
             try
             {
                 // Generate default SaleToPOIRequest
@@ -271,7 +271,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                 // is set the payload built above is a ReversalRequest, so a MOTO refund with an
                 // original terminal transaction id throws InvalidCastException here, which is
                 // logged and rethrown.
-                if (requestData.TenderType.Equals(TenderType.MailOrderTelephoneOrder))
+                if (requestData.TenderType.Equals(TenderType.MOTO))
                 {
                     ((PaymentRequest)saleToPoiRequest.MessagePayload).SaleData.SaleToAcquirerData.TenderOption =
                         "MOTO";
@@ -280,7 +280,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, e.Message);
                 throw;
             }
         }
@@ -301,7 +301,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
         /// </summary>
         public SaleToPOIRequest ConstructVoidRequest(VoidRequest requestData)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, requestData.ToString());
+            _pluginLogger.Log(LoggingLevel.TRACE, requestData.ToString());
             try
             {
                 // Generate default SaleToPOIRequest
@@ -346,7 +346,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, e.Message);
                 throw;
             }
         }
@@ -369,7 +369,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                     AbortReason = "MerchantAbort",
                     MessageReference = new MessageReference
                     {
-                        SaleID = _settingsService.GetValueString(SettingType.TouchscreenDeviceId),
+                        SaleID = _settingsService.GetValueString(SettingType.SaleId),
                         ServiceID = lastServiceId,
                         MessageCategory = MessageCategoryType.Payment
                     }
@@ -378,7 +378,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, e.Message);
                 throw;
             }
         }
@@ -406,7 +406,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, e.Message);
                 throw;
             }
             
@@ -419,12 +419,12 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
         /// </summary>
         public void ThrowExceptionIfWebhooksNotEnabled(string transactionType)
         {
-            var isWebhooksEnabled =  _settingsService.GetValueBool(SettingType.StoreAndForwardEnableWebhook);
+            var isWebhooksEnabled =  _settingsService.GetValueBool(SettingType.WebhooksEnabled);
             
             if (!isWebhooksEnabled)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"{transactionType} not supported with the current setup. Webhook setup required.");
-                throw new EFTException(EFTException.EFTErrorCode.FeatureDisabled, $"{transactionType} not supported with the current setup.");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"{transactionType} not supported with the current setup. Webhook setup required.");
+                throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"{transactionType} not supported with the current setup.");
             }
         }
     }

@@ -46,7 +46,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         {
             // The card scanner setting selects one entry mode only: magnetic stripe when enabled,
             // keyed entry when disabled.
-            if (!_settingsService.GetValueBool(SettingType.EFTPOS_ADYEN_CARD_SCANNER))
+            if (!_settingsService.GetValueBool(SettingType.SwipeGiftCard))
             {
                 return new[] { EntryModeType.Keyed };
             }
@@ -66,11 +66,11 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                     ExternalPlatform = new ExternalPlatform
                     {
                         Integrator = INTEGRATOR_NAME,
-                        Name = _settingsService.GetValueString(SettingType.EFTPOS_ADYEN_MODULE_NAME),
-                        Version = _settingsService.GetValueString(SettingType.EFTPOS_ADYEN_MODULE_VERSION)
+                        Name = _settingsService.GetValueString(SettingType.ApplicationManufacturer),
+                        Version = _settingsService.GetValueString(SettingType.Version)
                     }
                 },
-                TenderOption = _settingsService.GetValueBool(SettingType.EFTPOS_ADYEN_TENDER_RECIEPT_HANDLER) ? "ReceiptHandler" : null
+                TenderOption = _settingsService.GetValueBool(SettingType.DisablePrinting) ? "ReceiptHandler" : null
             };
         }
 
@@ -92,7 +92,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
             }
 
             // Interpolating the dictionary writes its type name, not its entries.
-            _pluginLogger.Log(LoggingLevel.Information, $"Mapping '{additionalId}' To {additionalDataDictionary}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Mapping '{additionalId}' To {additionalDataDictionary}");
             return additionalDataDictionary;
         }
 
@@ -125,8 +125,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                     MessageType = MessageType.Request,
                     MessageCategory = MessageCategoryType.StoredValue,
                     ServiceID = GetRandom8Digits(),
-                    SaleID = _settingsService.GetValueString(SettingType.EFTPOS_ADYEN_SALEID),
-                    POIID = _settingsService.GetValueString(SettingType.EFTPOS_ADYEN_POIID) ?? string.Empty
+                    SaleID = _settingsService.GetValueString(SettingType.SaleId),
+                    POIID = _settingsService.GetValueString(SettingType.TerminalID) ?? string.Empty
                 }
             };
             return request;
@@ -186,14 +186,14 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
             try
             {
                 responseString = Encoding.UTF8.GetString(Convert.FromBase64String(additionalResponse));
-                _pluginLogger.Log(LoggingLevel.Information, responseString);
+                _pluginLogger.Log(LoggingLevel.INFO, responseString);
             }
             catch
             {
                 // Input that is not valid Base64 is treated as URL-encoded text, so it is returned
                 // straight after decoding and never goes through the JSON parsing below.
                 responseString = HttpUtility.UrlDecode(additionalResponse);
-                _pluginLogger.Log(LoggingLevel.Information, responseString);
+                _pluginLogger.Log(LoggingLevel.INFO, responseString);
                 return responseString;
             }
             try
@@ -223,7 +223,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
             catch
             {
             }
-            _pluginLogger.Log(LoggingLevel.Information, "Additional response decoded: " + responseString);
+            _pluginLogger.Log(LoggingLevel.INFO, "Additional response decoded: " + responseString);
 
             return responseString;
         }

@@ -21,7 +21,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
 
             // Decodes and logs the additional response even when no error condition is set, so the
             // raw terminal detail is always in the debug log.
-            _pluginLogger.Log(LoggingLevel.Debug, $"ResponseConstructor.HandleResponseErrorCondition() - ErrorCondition: {response.ErrorCondition} - Adyen message: {GetAdditionalResponseString(response.AdditionalResponse)}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"ResponseConstructor.HandleResponseErrorCondition() - ErrorCondition: {response.ErrorCondition} - Adyen message: {GetAdditionalResponseString(response.AdditionalResponse)}");
 
             if (errorConditionType != null)
             {
@@ -113,7 +113,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
             {
                 byte[] encodedDataAsBytes = Convert.FromBase64String(additionalResponse);
                 msg = Encoding.UTF8.GetString(encodedDataAsBytes);
-                _pluginLogger.Log(LoggingLevel.Information, msg);
+                _pluginLogger.Log(LoggingLevel.INFO, msg);
             }
             catch
             {
@@ -121,7 +121,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                 // example "refusalReason=Not%20enough%20balance". It is returned decoded, without
                 // the JSON and reason handling below.
                 msg = System.Web.HttpUtility.UrlDecode(additionalResponse);
-                _pluginLogger.Log(LoggingLevel.Information, msg);
+                _pluginLogger.Log(LoggingLevel.INFO, msg);
                 return msg;
             }
 

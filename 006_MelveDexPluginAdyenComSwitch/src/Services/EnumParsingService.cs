@@ -24,11 +24,11 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         /// <returns></returns>
         public AuthorizationStatus GetAuthStatus(ErrorConditionType? authStatus)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, $"EnumParsingService.GetAuthStatus() - authStatus={authStatus}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"EnumParsingService.GetAuthStatus() - authStatus={authStatus}");
 
             // A missing error condition counts as authorized, so a null here means the terminal
             // reported no failure.
-            if (!authStatus.HasValue) return AuthorizationStatus.Authorized;
+            if (!authStatus.HasValue) return AuthorizationStatus.Approved;
 
             // Codes are grouped by kind of failure: local aborts and cancels give Failed,
             // unreachable device, service or host give NotAuthorized, and card or permission
@@ -39,11 +39,11 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                 case ErrorConditionType.Busy:
                 case ErrorConditionType.Cancel:
                 case ErrorConditionType.NotFound:
-                    return AuthorizationStatus.Failed;
+                    return AuthorizationStatus.Cancelled;
                 case ErrorConditionType.UnavailableDevice:
                 case ErrorConditionType.UnavailableService:
                 case ErrorConditionType.UnreachableHost:
-                    return AuthorizationStatus.NotAuthorized;
+                    return AuthorizationStatus.TerminalOffline;
                 case ErrorConditionType.NotAllowed:
                 case ErrorConditionType.InvalidCard:
                 case ErrorConditionType.WrongPIN:
@@ -87,7 +87,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
             // NoVerification rather than throwing.
             if (methodArray == null || methodArray.Length == 0)
             {
-                return EFTVerificationMethod.NoVerification;
+                return EFTVerificationMethod.Unknown;
             }
 
             // Only the first entry is read and it is compared without regard to case, so
@@ -100,9 +100,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                 case "SIGNATURECAPTURE":
                     return EFTVerificationMethod.Signature;
                 case "CLESS_CHIP":
-                    return EFTVerificationMethod.NFC;
+                    return EFTVerificationMethod.CNP;
                 default:
-                    return EFTVerificationMethod.NoVerification;
+                    return EFTVerificationMethod.Unknown;
             }
         }
 
@@ -117,12 +117,12 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         {
             if (paymentData == null)
             {
-                return EFTVerificationMethod.NoVerification;
+                return EFTVerificationMethod.Unknown;
             }
 
             // The loop overwrites this on each entry mode, so the last mode listed wins unless
             // Mobile or Scanned returns early.
-            var result = EFTVerificationMethod.NoVerification;
+            var result = EFTVerificationMethod.Unknown;
 
             // Without card data there are no entry modes to read, so NoVerification is returned.
             if (paymentData.CardData == null) return result;
@@ -133,32 +133,32 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                 {
                     case EntryModeType.Tapped:
                     case EntryModeType.Contactless:
-                        result = EFTVerificationMethod.ICC;
+                        result = EFTVerificationMethod.CTL;
                         break;
                     case EntryModeType.MagStripe:
-                        result = signature ? EFTVerificationMethod.KeyExternalPINAndSig : EFTVerificationMethod.KeyExternalPIN;
+                        result = signature ? EFTVerificationMethod.MagneticStripeAndSignature : EFTVerificationMethod.MagneticStripe;
                         break;
                     case EntryModeType.Keyed:
                     case EntryModeType.Manual:
-                        result = EFTVerificationMethod.NFC;
+                        result = EFTVerificationMethod.CNP;
                         break;
                     // Mobile and Scanned return at once, so any entry modes listed after them are
                     // ignored.
                     case EntryModeType.Mobile:
-                        return EFTVerificationMethod.QrCode;
+                        return EFTVerificationMethod.Mobile;
                     case EntryModeType.Scanned:
-                        return EFTVerificationMethod.Keyed;
+                        return EFTVerificationMethod.None;
                     default:
                         // For any unlisted entry mode, the result depends on the two flags: online
                         // gives the Online variant, otherwise Offline, and signature picks
                         // Signature over PIN.
                         if (online)
                         {
-                            result = signature ? EFTVerificationMethod.OnlineSignature : EFTVerificationMethod.OnlinePIN;
+                            result = signature ? EFTVerificationMethod.OnlinePINAndSignature : EFTVerificationMethod.OnlinePIN;
                         }
                         else
                         {
-                            result = signature ? EFTVerificationMethod.OfflineSignature : EFTVerificationMethod.OfflinePIN;
+                            result = signature ? EFTVerificationMethod.OfflinePINAndSignature : EFTVerificationMethod.OfflinePIN;
                         }
                         break;
                 }
@@ -186,12 +186,12 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                     // A Cancel, Aborted or Refusal condition means the terminal completed the
                     // exchange with a defined outcome, so the call itself reports Success and the
                     // decline is carried by the authorization status instead.
-                    if (!errorCode.HasValue) return ResultCode.Fail;
+                    if (!errorCode.HasValue) return ResultCode.Error;
                     else if (errorCode == ErrorConditionType.Cancel || errorCode == ErrorConditionType.Aborted || errorCode == ErrorConditionType.Refusal)
                     {
                         return ResultCode.Success;
                     }
-                    return ResultCode.Fail;
+                    return ResultCode.Error;
             }
         }
 
@@ -220,7 +220,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                 // type falls through to the instrument-type switch.
                 if (paymentData.StoredValueAccountID.StoredValueAccountType.Equals(StoredValueAccountType.Other))
                 {
-                    return TenderType.LoyaltyCard;
+                    return TenderType.Loyalty;
                 }
             }
 
@@ -228,11 +228,11 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
             {
                 case PaymentInstrumentType.Card:
                 case PaymentInstrumentType.Mobile:
-                    return TenderType.Card;
+                    return TenderType.Credit;
                 // Check and Cash are both reported as Wallet.
                 case PaymentInstrumentType.Check:
                 case PaymentInstrumentType.Cash:
-                    return TenderType.Wallet;
+                    return TenderType.Cash;
                 default:
                     return TenderType.Unknown;
             }

@@ -43,13 +43,13 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
             // connection.
             if (adyenResponseAsString.Contains("CommunicationFailure"))
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Could not connect to device\nAdyen message:{adyenResponseAsString}\nException message: {e}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Could not connect to device\nAdyen message:{adyenResponseAsString}\nException message: {e}");
 
                 throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
             }
 
-            _pluginLogger.Log(LoggingLevel.Error, $"Could not parse payment response: \nAdyen message:{adyenResponseAsString}\nException message: {e}");
-            throw new EFTException(EFTException.EFTErrorCode.ParseError, "Could not parse the response from the terminal");
+            _pluginLogger.Log(LoggingLevel.ERROR, $"Could not parse payment response: \nAdyen message:{adyenResponseAsString}\nException message: {e}");
+            throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal");
         }
     }
 }

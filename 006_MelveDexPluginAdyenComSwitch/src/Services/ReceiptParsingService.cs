@@ -32,7 +32,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         /// <returns></returns>
         public Receipt CreateCustomerReceipt(PaymentReceipt[] adyenReceipt, bool mandatory)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "CustomerReceipt:\n");
+            _pluginLogger.Log(LoggingLevel.INFO, "CustomerReceipt:\n");
 
             // The customer copy is the second entry, so an array of fewer than two receipts yields
             // no customer receipt.
@@ -49,7 +49,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         /// <returns></returns>
         public Receipt CreateMerchantReceipt(PaymentReceipt[] adyenReceipt, bool mandatory)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "MerchantReceipt:\n");
+            _pluginLogger.Log(LoggingLevel.INFO, "MerchantReceipt:\n");
             // The merchant copy is the first entry; a null or empty array yields null.
             if (adyenReceipt == null || adyenReceipt.Length == 0) return null;
             return CreateDefaultReceipt(adyenReceipt[0], new Receipt(ReceiptType.Merchant, mandatory));
@@ -69,17 +69,17 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
             // Each "name" pair sets the label used by the "key" and "value" pairs that follow it,
             // even ones in later output entries.
             var previousName = string.Empty;
-            var lengthPerLine = _settingsService.GetValueInt(SettingType.ReceiptLineLength);
+            var lengthPerLine = _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
 
             try
             {
                 foreach (var output in adyenReceipt.OutputContent.OutputText)
                 {
-                    var textweight = TextWeight.Regular;
+                    var textweight = TextWeight.NORMAL;
 
                     if (output.CharacterStyle == CharacterStyleType.Bold)
                     {
-                        textweight = TextWeight.Bold;
+                        textweight = TextWeight.BOLD;
                     }
 
                     // Each text is a query-string style list such as
@@ -148,11 +148,11 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                         }
                     }
                 }
-                _pluginLogger.Log(LoggingLevel.Information, receipt.GetReceiptText());
+                _pluginLogger.Log(LoggingLevel.INFO, receipt.GetReceiptText());
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Unable to parse receipt, continuing with transaction. Exception: {e}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Unable to parse receipt, continuing with transaction. Exception: {e}");
             }
 
             return receipt;

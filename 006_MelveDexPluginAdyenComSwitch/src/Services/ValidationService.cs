@@ -159,14 +159,14 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         {
             if (originalIds == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "OriginalIds missing for the request");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.MissingArgument, ParamName.OriginalIds, "OriginalIds missing for the request");
+                _pluginLogger.Log(LoggingLevel.ERROR, "OriginalIds missing for the request");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, ParamName.OriginalIds, "OriginalIds missing for the request");
             }
 
             if (string.IsNullOrEmpty(originalIds.EFTTransactionId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "OriginalIds.EFTTransactionId missing for the request");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.MissingArgument, ParamName.EFTTransactionId, "OriginalIds.EFTTransactionId missing for the request");
+                _pluginLogger.Log(LoggingLevel.ERROR, "OriginalIds.EFTTransactionId missing for the request");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, ParamName.EFTTransactionId, "OriginalIds.EFTTransactionId missing for the request");
             }
         }
 
@@ -176,10 +176,10 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         /// <param name="operationName"></param>
         public void ThrowErrorIfWebhookNotEnabled(string operationName)
         {
-            if (!_settingsService.GetValueBool(SettingType.EnableWebhookFunctionality))
+            if (!_settingsService.GetValueBool(SettingType.WebhooksEnabled))
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"{operationName} not supported with the current setup. Webhook setup required.");
-                throw new EFTException(EFTException.EFTErrorCode.NotImplemented, $"{operationName} not supported with the current setup.");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"{operationName} not supported with the current setup. Webhook setup required.");
+                throw new EFTException(EFTException.EFTErrorCode.NotSupported, $"{operationName} not supported with the current setup.");
             }
         }
 
@@ -191,8 +191,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         {
             if (amountBreakdown == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "AmountBreakdown needs to have a value");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.MissingArgument, ParamName.AmountBreakdown, "AmountBreakdown needs to have a value");
+                _pluginLogger.Log(LoggingLevel.ERROR, "AmountBreakdown needs to have a value");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, ParamName.AmountBreakdown, "AmountBreakdown needs to have a value");
             }
 
             // The total is checked for presence and against the unsigned 32-bit range, and the
@@ -201,7 +201,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
             AmountService.ValidateAmountExceedingUIntValue(ParamName.TotalAmount, amountBreakdown.TotalAmount);
             AmountService.ValidateAmountNotIncluded(ParamName.SurchargeAmount, amountBreakdown.SurchargeAmount);
             ValidateCurrencyCode(amountBreakdown.CurrencyCode);
-            _pluginLogger.Log(LoggingLevel.Information, "Validation of AmountBreakdown done successfully");
+            _pluginLogger.Log(LoggingLevel.INFO, "Validation of AmountBreakdown done successfully");
         }
 
         /// <summary>
@@ -213,8 +213,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
             // Only NotSet is rejected; Unknown passes this check.
             if (currencyCode.Equals(CurrencyCode.NotSet))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Currency code is missing");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.MissingArgument , ParamName.CurrencyCode, "Currency code is missing");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Currency code is missing");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing , ParamName.CurrencyCode, "Currency code is missing");
             }
         }
 
@@ -226,8 +226,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         {
             if (string.IsNullOrEmpty(transactionId))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "TransactionId missing for the request");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.MissingArgument, ParamName.TransactionId, "TransactionId missing for the request");
+                _pluginLogger.Log(LoggingLevel.ERROR, "TransactionId missing for the request");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, ParamName.TransactionId, "TransactionId missing for the request");
             }
         }
     }

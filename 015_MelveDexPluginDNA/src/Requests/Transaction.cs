@@ -12,8 +12,8 @@ namespace MelveDex.Plugin.DNA.Requests
 
 		public Transaction(Domain.ISettingsService settingsService)
 		{
-			_ip = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.DNAIP);
-			_tid = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.POSGlobalId);
+			_ip = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.IPAddress);
+			_tid = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.SerialNumber);
 			_disablePrinting = settingsService.GetValueBool(Domain.ExternalAccessoryManagement.SettingType.DisablePrinting).ToString();
 		}
 

@@ -33,7 +33,7 @@ namespace MelveDex.Plugin.Blikk.Services
             try
             {
                 var uPoSRPurchaseRequest = requestHandler.CreatePurchaseRequest(purchaseRequest);
-                _pluginLogger.Log(LoggingLevel.Trace, uPoSRPurchaseRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, uPoSRPurchaseRequest.ToString());
 
                 var postRequestResponse = await _dal.PostPaymentRequest(uPoSRPurchaseRequest);
                 var paymentId = responseHandler.ProcessInitiatePaymentResponse(postRequestResponse);
@@ -55,8 +55,8 @@ namespace MelveDex.Plugin.Blikk.Services
             {
                 // Any non-engine error is logged and wrapped as TransactionFailed, with the
                 // original exception kept as the inner one.
-                _pluginLogger.Log(LoggingLevel.Error, "Error in purchase: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.TransactionFailed,
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not complete the purchase", e);
             }
         }
@@ -96,8 +96,8 @@ namespace MelveDex.Plugin.Blikk.Services
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in cancel: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.TransactionFailed,
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in cancel: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not cancel the transaction", e);
             }
         }

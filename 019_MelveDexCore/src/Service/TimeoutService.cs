@@ -17,8 +17,8 @@ namespace MelveDex.Core.Service
             if (await Task.WhenAny(task, timeoutTask) == timeoutTask)
             {
                 // logger may be null here, and the timeout is still thrown.
-                logger?.Log(Domain.LoggingLevel.Error, "Timeout on MelveDex side");
-                throw new EAException(EAException.EAErrorCode.TimeoutError, "Transaction timed out while waiting");
+                logger?.Log(Domain.LoggingLevel.ERROR, "Timeout on MelveDex side");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Transaction timed out while waiting");
             }
             else
             {

@@ -29,7 +29,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
             ImpProDLL.Imp_GetInterfaceID(arrayOfInterfaces[0], interfaceId, (uint)interfaceId.Length);
             // The interface must be configured before any bank or transaction call, because those
             // all pass CurrentInterface.
-            CreateInterface(settingsService.GetValueString(SettingType.NET_IP), id);
+            CreateInterface(settingsService.GetValueString(SettingType.IPAddress), id);
         }
 
         public uint GetBankList(ref ST_BANK_LIST banks)
@@ -61,9 +61,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
         {
             ST_INTERFACE_XML_DATA interface_ = new ST_INTERFACE_XML_DATA
             {
-                szPortName = "\\\\.\\" + settingsService.GetValueString(SettingType.COM_PORT),
+                szPortName = "\\\\.\\" + settingsService.GetValueString(SettingType.MessagePort),
                 szIP = ip,
-                Port = settingsService.GetValueInt(SettingType.NET_PORT),
+                Port = settingsService.GetValueInt(SettingType.MainPort),
                 RetryCounter = 3,
                 IpRetryCount = 3,
                 AckTimeOut = 3000,
@@ -71,7 +71,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
                 InterCharacterTimeOut = 100,
                 BaudRate = 115200,
                 ByteSize = 8,
-                IsTcpConnection = (byte)(settingsService.GetValueBool(SettingType.NET_SERIAL) ? 0 : 1),
+                IsTcpConnection = (byte)(settingsService.GetValueBool(SettingType.Connection) ? 0 : 1),
             };
             // The settings are sent as JSON even though the method name says XML.
             string XmlData = JsonConvert.SerializeObject(interface_);

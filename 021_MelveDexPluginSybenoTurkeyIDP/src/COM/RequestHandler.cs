@@ -25,8 +25,8 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
             // anything above would wrap on the cast below.
             if (request.AmountBreakdown.TotalAmount * 100 > uint.MaxValue)
             {
-                pluginLogger.Log(Domain.LoggingLevel.Exception, "Total amount exceeds maximum value: " + (request.AmountBreakdown.TotalAmount*100));
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidParamValue, ParamName.EFTAmount, "Total amount exceeds maximum value");
+                pluginLogger.Log(Domain.LoggingLevel.ERROR, "Total amount exceeds maximum value: " + (request.AmountBreakdown.TotalAmount*100));
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, "Total amount exceeds maximum value");
             }
 
             // Decimal-to-uint cast truncates, so 12.345 becomes 1234 rather than 1235.
@@ -35,16 +35,16 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
             stTrans.szTransUniqueID = request.TransactionId;
             // Character counts per font size are read from settings and cast to byte, so a setting
             // above 255 wraps.
-            stTrans.stPrintInfo.HugeFontCharCount = (byte)settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.CutOff_Huge);
-            stTrans.stPrintInfo.MediumFontCharCount = (byte)settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.CutOff_Medium);
-            stTrans.stPrintInfo.SmallFontCharCount = (byte)settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.CutOff_Small);
-            stTrans.szCompanyHash = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.CompanyHash);
-            stTrans.szEcrSicilNo = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.Register_ID);
-            stTrans.szEcrSerialNumber = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.Serial_Number);
-            stTrans.szEcrModel = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.EcrModel);
-            stTrans.szEcrBrand = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.EcrBrand);
-            stTrans.szEcrVersion = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.EcrVersion);
-            stTrans.szCompanyName = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.CompanyName);
+            stTrans.stPrintInfo.HugeFontCharCount = (byte)settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.PredefinedAmount3);
+            stTrans.stPrintInfo.MediumFontCharCount = (byte)settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.PredefinedAmount2);
+            stTrans.stPrintInfo.SmallFontCharCount = (byte)settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.PredefinedAmount1);
+            stTrans.szCompanyHash = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.KeyIdentifier);
+            stTrans.szEcrSicilNo = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.POSId);
+            stTrans.szEcrSerialNumber = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.SerialNumber);
+            stTrans.szEcrModel = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.HardwareModel);
+            stTrans.szEcrBrand = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.HardwareBrand);
+            stTrans.szEcrVersion = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.Version);
+            stTrans.szCompanyName = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.Company);
 
 
             return stTrans;
@@ -126,7 +126,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
         /// <returns></returns>
         public static ST_TRANS CreatePurchaseRequest(PurchaseRequest request, MelveDex.Domain.ISettingsService settingsService, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(Domain.LoggingLevel.Info, "Creating purchase request");
+            pluginLogger.Log(Domain.LoggingLevel.INFO, "Creating purchase request");
             var baseRequest = CreateBaseRequest(request, settingsService, pluginLogger);
             baseRequest.TransType = 0x01;
             baseRequest.TransOptionFlags = 0x0C4A;
@@ -143,7 +143,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
         /// <returns></returns>
         public static ST_TRANS CreateRefundRequest(RefundRequest request, MelveDex.Domain.ISettingsService settingsService, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(Domain.LoggingLevel.Info, "Creating refund request");
+            pluginLogger.Log(Domain.LoggingLevel.INFO, "Creating refund request");
             var baseRequest = CreateBaseRequest(request, settingsService, pluginLogger);
             baseRequest.TransType = 0x05;
 
@@ -178,7 +178,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
         /// <returns></returns>
         public static ST_TRANS CreateVoidRequest(VoidRequest request, MelveDex.Domain.ISettingsService settingsService, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(Domain.LoggingLevel.Info, "Creating void request");
+            pluginLogger.Log(Domain.LoggingLevel.INFO, "Creating void request");
             var baseRequest = CreateBaseRequest(request, settingsService, pluginLogger);
             baseRequest.TransType = 0x06;
             baseRequest.TransOptionFlags = 0x0C83; // OPT_VOID_AFTER_TIP | OPT_BKM_QUERY_COMPLETE | OPT_LOYALTY_PD_OK | OPT_DO_EOD
@@ -204,7 +204,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
         /// <returns></returns>
         public static ST_TRANS CreateZReportRequest(ushort bankId, string tuid, MelveDex.Domain.ISettingsService settingsService, PluginLogger pluginLogger, string additionalCopyBatchNo = "")
         {
-            pluginLogger.Log(Domain.LoggingLevel.Info, "Creating Z report request for bank: " + bankId);
+            pluginLogger.Log(Domain.LoggingLevel.INFO, "Creating Z report request for bank: " + bankId);
             // Only the transaction id is set on the base request, so the amount is zero.
             var baseRequest = CreateBaseRequest(new BaseRequest(){TransactionId = tuid}, settingsService, pluginLogger);
             baseRequest.TransOptionFlags = 0x403; //0x0403            
@@ -236,7 +236,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
         /// <returns></returns>
         public static ST_TRANS CreateGetTransactionRequest(TransactionIdentification ids, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(Domain.LoggingLevel.Info, "Creating GetTransaction request");
+            pluginLogger.Log(Domain.LoggingLevel.INFO, "Creating GetTransaction request");
             // Built without the base request, so no amount, currency, print widths or register
             // details are sent, only the unique id.
             var baseRequest = new ST_TRANS();

@@ -27,7 +27,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
 
             if (isRetryResponse)
             {
-                pluginLogger.Log(Domain.LoggingLevel.Info, "Creating EOD retry response");
+                pluginLogger.Log(Domain.LoggingLevel.INFO, "Creating EOD retry response");
                 var retryResponse = new TransactionResponse()
                 {
                     Ids =
@@ -35,15 +35,15 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
                         TransactionId = stTrans.szTransUniqueID,
                         BatchNumber = stTrans.szBatch
                     },
-                    ResultCode = ResultCode.OK,
-                    AuthorizationStatus = AuthorizationStatus.InvalidTransaction
+                    ResultCode = ResultCode.Success,
+                    AuthorizationStatus = AuthorizationStatus.Pending
                 };
 
                 return retryResponse;
             }
 
 
-            pluginLogger.Log(Domain.LoggingLevel.Info, "Processing TransactionResponse");
+            pluginLogger.Log(Domain.LoggingLevel.INFO, "Processing TransactionResponse");
             var response = new TransactionResponse()
             {
                 Ids =
@@ -92,7 +92,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
 
         private static Receipt GetReceipt(ST_TRANS trans, ReceiptType type, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(Domain.LoggingLevel.Info, $"Processing {type} receipt");
+            pluginLogger.Log(Domain.LoggingLevel.INFO, $"Processing {type} receipt");
             var receipt = new Receipt(type);
             // Slip lines are tagged by ticket: 0x01 customer, 0x02 merchant; other tags are
             // dropped.
@@ -118,7 +118,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
 
         private static Receipt GetReportReceipt(ST_TRANS trans, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(Domain.LoggingLevel.Info, "Processing report slip for bank: " + trans.ForceBankBkmID);
+            pluginLogger.Log(Domain.LoggingLevel.INFO, "Processing report slip for bank: " + trans.ForceBankBkmID);
 
             var receipt = new Receipt();
 
@@ -178,37 +178,37 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
             {
                 if ((stLine.LineProperty & 0x01) > 0) // If line is bold
                 {
-                    line.TextWeight = TextWeight.Bold;
+                    line.TextWeight = TextWeight.BOLD;
 
                     // Bold and plain lines map LineFormat differently: 0x02 is Small when bold but
                     // Medium when plain, and the fallback is Medium when bold but Small when
                     // plain.
                     if (stLine.LineFormat == 0x01)
                     {
-                        line.TextSize = TextSize.Normal;
+                        line.TextSize = TextSize.MEDIUM;
                     }
                     else if (stLine.LineFormat == 0x02)
                     {
-                        line.TextSize = TextSize.Small;
+                        line.TextSize = TextSize.SMALL;
                     }
                     else
                     {
-                        line.TextSize = TextSize.Medium;
+                        line.TextSize = TextSize.LARGE;
                     }
                 }
                 else // If line is not bold
                 {
                     if (stLine.LineFormat == 0x01)
                     {
-                        line.TextSize = TextSize.Normal;
+                        line.TextSize = TextSize.MEDIUM;
                     }
                     else if (stLine.LineFormat == 0x02)
                     {
-                        line.TextSize = TextSize.Medium;
+                        line.TextSize = TextSize.LARGE;
                     }
                     else
                     {
-                        line.TextSize = TextSize.Small;
+                        line.TextSize = TextSize.SMALL;
                     }
                 }
 
@@ -230,7 +230,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
             response.MerchantReceipt.Lines.Add(new ReceiptLine() { Line = new string('-', receiptWidth) });
             response.MerchantReceipt.Lines.Add(new ReceiptLine());
 
-            pluginLogger.Log(Domain.LoggingLevel.Verbose, response.MerchantReceipt.GetReceiptText());
+            pluginLogger.Log(Domain.LoggingLevel.TRACE, response.MerchantReceipt.GetReceiptText());
 
             return response;
         }
@@ -294,16 +294,16 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
             if (retcode != 0x00000000)
             {
                 string errText = GetErrorText(retcode);
-                pluginLogger.Log(Domain.LoggingLevel.Exception, errText);
+                pluginLogger.Log(Domain.LoggingLevel.ERROR, errText);
 
                 if (retcode == 0x0000F010)
                 {
-                    throw new EAException(EAException.EAErrorCode.DeviceBusy, "Terminal is busy");
+                    throw new EAException(EAException.EAErrorCode.DeviceIsBusy, "Terminal is busy");
                 }
 
                 if (retcode == 0x00005001)
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.CouldNotReadCard, "Could not read card");
+                    throw new EFTException(EFTException.EFTErrorCode.CardError, "Could not read card");
                 }
 
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, errText);
@@ -376,11 +376,11 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
             // Only a result of exactly 1 is treated as approved.
             if (stTrans.TransactionResult == 1)
             {
-                return AuthorizationStatus.Success;
+                return AuthorizationStatus.Approved;
             }
             else
             {
-                return AuthorizationStatus.Failed;
+                return AuthorizationStatus.Declined;
             }
         }
 
@@ -389,15 +389,15 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
             switch (stTrans.CardInputType)
             {
                 case 0x01:
-                    return EFTVerificationMethod.EMVChip;
+                    return EFTVerificationMethod.OnlinePIN;
                 case 0x02:
-                    return EFTVerificationMethod.NonEMVChip;
+                    return EFTVerificationMethod.MagneticStripe;
                 case 0x03:
-                    return EFTVerificationMethod.Manual;
+                    return EFTVerificationMethod.CNP;
                 case 0x04:
-                    return EFTVerificationMethod.NoCvm;
+                    return EFTVerificationMethod.None;
                 default:
-                    return EFTVerificationMethod.UnspecifiedUIShown;
+                    return EFTVerificationMethod.Unknown;
             }
         }
 
@@ -477,17 +477,17 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
         /// </summary>
         internal static void ParseResponse(uint retCode, ref ST_TRANS stTrans, ref uint TimeOut, EFTProgressUpdate progressUpdate, bool IsFromEOD, out TransactionResponse response, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(Domain.LoggingLevel.Info, $"Parsing execution loop response");
+            pluginLogger.Log(Domain.LoggingLevel.INFO, $"Parsing execution loop response");
             response = null;
             switch (retCode)
             {
                 case (uint)ImpExecuteRetCode.TRAN_STATUS_BANK_SELECTION_NEEDED:
-                    pluginLogger.Log(Domain.LoggingLevel.Verbose, "TRAN_STATUS_BANK_SELECTION_NEEDED");
+                    pluginLogger.Log(Domain.LoggingLevel.TRACE, "TRAN_STATUS_BANK_SELECTION_NEEDED");
                     TimeOut = 90000;
                     break;
 
                 case (uint)ImpExecuteRetCode.TRAN_STATUS_INFO_REQUEST:
-                    pluginLogger.Log(Domain.LoggingLevel.Verbose, "TRAN_STATUS_INFO_REQUEST");
+                    pluginLogger.Log(Domain.LoggingLevel.TRACE, "TRAN_STATUS_INFO_REQUEST");
 
                     // Card input type 0x08 doubles the wait to 180000 ms; other info requests wait
                     // 90000 ms.
@@ -555,41 +555,41 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
                     break;
 
                 case (uint)ImpExecuteRetCode.TRAN_STATUS_SLIP_INFO_RECEIVED:
-                    pluginLogger.Log(Domain.LoggingLevel.Verbose, "TRAN_STATUS_SLIP_INFO_RECEIVED");
+                    pluginLogger.Log(Domain.LoggingLevel.TRACE, "TRAN_STATUS_SLIP_INFO_RECEIVED");
                     TimeOut = 90000;
                     break;
 
                 case (uint)ImpExecuteRetCode.TRAN_STATUS_STEP_INFO_RECEIVED:
-                    pluginLogger.Log(Domain.LoggingLevel.Verbose, "TRAN_STATUS_STEP_INFO_RECEIVED");
+                    pluginLogger.Log(Domain.LoggingLevel.TRACE, "TRAN_STATUS_STEP_INFO_RECEIVED");
                     TimeOut = 90000;
-                    pluginLogger.Log(Domain.LoggingLevel.Verbose, GetProgressUpdate(stTrans));
+                    pluginLogger.Log(Domain.LoggingLevel.TRACE, GetProgressUpdate(stTrans));
                     progressUpdate?.Invoke(GetProgressUpdate(stTrans));
                     break;
 
                 case (uint)ImpExecuteRetCode.TRAN_STATUS_TRANS_APPROVAL_REQUEST:
-                    pluginLogger.Log(Domain.LoggingLevel.Verbose, "TRAN_STATUS_TRANS_APPROVAL_REQUEST");
+                    pluginLogger.Log(Domain.LoggingLevel.TRACE, "TRAN_STATUS_TRANS_APPROVAL_REQUEST");
                     TimeOut = 90000;
                     // Accepts the terminal's approval request on the POS side.
                     stTrans.IsEcrAccepted = 0x8000;
                     break;
 
                 case (uint)ImpExecuteRetCode.TRAN_STATUS_WAITING_NEXT_MESSAGE:
-                    pluginLogger.Log(Domain.LoggingLevel.Verbose, "TRAN_STATUS_WAITING_NEXT_MESSAGE");
+                    pluginLogger.Log(Domain.LoggingLevel.TRACE, "TRAN_STATUS_WAITING_NEXT_MESSAGE");
                     break;
 
                 // A zero return code is handled the same as TRAN_STATUS_FINISH.
                 case 0:
                 case (uint)ImpExecuteRetCode.TRAN_STATUS_FINISH:
-                    pluginLogger.Log(Domain.LoggingLevel.Verbose, "TRAN_STATUS_FINISH | TRAN_RESULT_OK");
+                    pluginLogger.Log(Domain.LoggingLevel.TRACE, "TRAN_STATUS_FINISH | TRAN_RESULT_OK");
                     response = ProcessTransactionResponse(stTrans, pluginLogger, IsFromEOD);
                     break;
 
                 case (uint)ImpRespCode.ERR_MSP_USER_CANCEL:
-                    pluginLogger.Log(Domain.LoggingLevel.Verbose, "USER CANCEL");
+                    pluginLogger.Log(Domain.LoggingLevel.TRACE, "USER CANCEL");
                     TransactionResponse canc = new TransactionResponse();
                     canc.AuthorizationStatus = AuthorizationStatus.Cancelled;
                     canc.Ids.TransactionId = stTrans.szTransUniqueID;
-                    canc.ResultCode = ResultCode.Aborted;
+                    canc.ResultCode = ResultCode.Error;
                     canc.EftMessage = GetErrorText(retCode);
                     canc.AmountBreakdown.TotalAmount = (decimal)stTrans.Amount / 100;
                     response = canc;
@@ -610,7 +610,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
         /// <returns></returns>
         public static ReportResponse GetReportResponse(List<Receipt> reports, ReceiptType type, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(Domain.LoggingLevel.Info, "Processing report response");
+            pluginLogger.Log(Domain.LoggingLevel.INFO, "Processing report response");
             var response = new ReportResponse();
             response.Receipt.ReceiptType = type;
 

@@ -52,7 +52,7 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
         /// <returns>response in POCO format</returns>
         public async Task<GiftCardResponse> ActivateAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GiftCardActivate()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GiftCardActivate()");
 
             try
             {
@@ -74,11 +74,11 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
                 var response = await requestHandler.ActivateAsync(giftCardRequest);
                 PublishProgressUpdate("Processing gift card activation");
 
-                _pluginLogger.Log(LoggingLevel.Debug, $"Response: {response.Content}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Response: {response.Content}");
                 var result = responseHandler.GiftCardResponse(response, giftCardRequest, GiftCardTransactionType.Activate);
 
                 // Connected is reported only after the reply has been translated without throwing.
-                _eam.OnConnectionStatusChanged(ConnectionStatus.Connected);
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Active);
                 return result;
 
             }
@@ -93,8 +93,8 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
             {
                 // Any other exception is wrapped as an ApplicationError with the original kept as
                 // the inner exception, so callers only need to handle EFTException for these.
-                _pluginLogger.Log(LoggingLevel.Exception, $"Error in Activate GiftCard: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.ApplicationError, "Could not activate gift card", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in Activate GiftCard: {ex.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not activate gift card", ex);
             }
         }
 
@@ -116,7 +116,7 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
         /// <returns>response in POCO format</returns>
         public async Task<GiftCardResponse> AddValueAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GiftCardAddValue()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GiftCardAddValue()");
 
             try
             {
@@ -134,10 +134,10 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
 
                 // This interpolates the response object itself, not its Content, so what is logged
                 // depends on that type's ToString.
-                _pluginLogger.Log(LoggingLevel.Debug, $"Response: {response}");
-                var result = responseHandler.GiftCardResponse(response, giftCardRequest, GiftCardTransactionType.AddValue);
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Response: {response}");
+                var result = responseHandler.GiftCardResponse(response, giftCardRequest, GiftCardTransactionType.Deposit);
 
-                _eam.OnConnectionStatusChanged(ConnectionStatus.Connected);
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Active);
                 return result;
             }
             catch (EngineException exception)
@@ -147,8 +147,8 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, $"Error in AddValue to GiftCard: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.ApplicationError, "Could not add value to gift card", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in AddValue to GiftCard: {ex.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not add value to gift card", ex);
             }
         }
 
@@ -164,7 +164,7 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
         /// <returns>response in POCO format</returns>
         public async Task<GiftCardResponse> BalanceInquiryAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GiftCardBalanceInquiry()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GiftCardBalanceInquiry()");
 
             try
             {
@@ -180,10 +180,10 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
                 var response = await requestHandler.BalanceInquiryAsync(giftCardRequest);
                 PublishProgressUpdate("Processing gift card balance");
 
-                _pluginLogger.Log(LoggingLevel.Debug, $"Response: {response}");
-                var result = responseHandler.GiftCardResponse(response, giftCardRequest, GiftCardTransactionType.BalanceInquiry);
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Response: {response}");
+                var result = responseHandler.GiftCardResponse(response, giftCardRequest, GiftCardTransactionType.Inquiry);
 
-                _eam.OnConnectionStatusChanged(ConnectionStatus.Connected);
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Active);
                 return result;
 
             }
@@ -194,8 +194,8 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, $"Error in Balance inquiry of GiftCard: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.ApplicationError, "Could not get balance of gift card", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in Balance inquiry of GiftCard: {ex.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get balance of gift card", ex);
             }
         }
 
@@ -229,7 +229,7 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
         /// <returns>response in POCO format</returns>
         public async Task<GiftCardResponse> DeactivateAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GiftCardDeactivate()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GiftCardDeactivate()");
 
             try
             {
@@ -245,10 +245,10 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
                 var response = await requestHandler.DeactivateAsync(giftCardRequest);
                 PublishProgressUpdate("Processing gift card deactivation");
 
-                _pluginLogger.Log(LoggingLevel.Debug, $"Response: {response}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"Response: {response}");
                 var result = responseHandler.GiftCardResponse(response, giftCardRequest, GiftCardTransactionType.Deactivate);
 
-                _eam.OnConnectionStatusChanged(ConnectionStatus.Connected);
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Active);
                 return result;
 
             }
@@ -259,8 +259,8 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, $"Error in Deactivate GiftCard: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.ApplicationError, "Could not deactivate gift card", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in Deactivate GiftCard: {ex.Message}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not deactivate gift card", ex);
             }
         }
 
@@ -288,7 +288,7 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
         /// </summary>
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Information, $"{nameof(PublishProgressUpdate)}(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"{nameof(PublishProgressUpdate)}(): Message={message}");
             ProgressUpdate?.Invoke(message);
         }
 
@@ -302,10 +302,10 @@ namespace MelveDex.Plugin.Telsarel.Standard.COM
                 // leave the connection state as it was.
                 switch (eaEx.ErrorCode)
                 {
-                    case EAException.EAErrorCode.ZigbeeDeviceConnectionFailed:
-                    case EAException.EAErrorCode.DeviceNotFound:
-                    case EAException.EAErrorCode.BluetoothFailure:
-                        _eam.OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                    case EAException.EAErrorCode.ConnectionInterupted:
+                    case EAException.EAErrorCode.TerminalNotFound:
+                    case EAException.EAErrorCode.Unknown:
+                        _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                         break;
                     default:
                         break;

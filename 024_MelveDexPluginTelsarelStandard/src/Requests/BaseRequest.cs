@@ -16,8 +16,8 @@ namespace MelveDex.Plugin.Telsarel.Standard.Requests
         
         public BaseRequest(ISettingsService ss)
         {
-            int port = ss.GetValueInt(SettingType.Port);
-            string ip = ss.GetValueString(SettingType.IpAddress);
+            int port = ss.GetValueInt(SettingType.MainPort);
+            string ip = ss.GetValueString(SettingType.IPAddress);
             // Built in the constructor, so ip or port changes only apply to requests created
             // later.
             EndPoint = $"https://{ip}:{port}/api/rest/v1";

@@ -92,9 +92,9 @@ namespace MelraRen.Core
                         {
                                 // The failure is logged into the same folder that could not be
                                 // zipped.
-                                Log(DateTime.Now, LoggingLevel.Error, "Unable to get or zip log file, Ex: " + ex.Message);
+                                Log(DateTime.Now, LoggingLevel.ERROR, "Unable to get or zip log file, Ex: " + ex.Message);
 
-                                var e = new ServiceException(ServiceException.ServiceErrorCode.LogFileError, "Unable to get logs or zip them", ex);
+                                var e = new ServiceException(ServiceException.ServiceErrorCode.Unknown, "Unable to get logs or zip them", ex);
                                 throw ExceptionHandler.HandleBasicException(e);
                         }
                         finally
@@ -116,7 +116,7 @@ namespace MelraRen.Core
                         }
                         catch (Exception ex)
                         {
-                                Log(DateTime.Now, LoggingLevel.Error, "Unable to remove log file, Ex: " + ex.Message);
+                                Log(DateTime.Now, LoggingLevel.ERROR, "Unable to remove log file, Ex: " + ex.Message);
                         }
                 }
 

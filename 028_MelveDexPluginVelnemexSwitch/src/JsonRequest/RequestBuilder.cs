@@ -20,13 +20,13 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonRequest
         static public string MelveDexUniqueID {
             get
             {
-                return settingsService.GetValueString(SettingType.CashRegisterNo);
+                return settingsService.GetValueString(SettingType.POSId);
             }
         }
 
         public static string CreateGetLastTransactionRequest(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT." + nameof(CreateGetLastTransactionRequest));
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT." + nameof(CreateGetLastTransactionRequest));
             return JsonConvert.SerializeObject(new BaseRequest
             {
                 version = Constants.Version,
@@ -36,7 +36,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonRequest
 
         public static string CreateTransactionRequest(MelveDex.Domain.EFT.BaseRequest baseRequest, string transactionType, string merchantId , PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT." + nameof(CreateTransactionRequest));
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT." + nameof(CreateTransactionRequest));
 
             TransactionRequest request = new TransactionRequest
             {
@@ -62,7 +62,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonRequest
             }
             catch (Exception ex)
             {
-                pluginLogger.Log(LoggingLevel.Error, string.Format("Error when fetching MerchantId: Exception={0}, Message={1}", ex.GetType().ToString(), ex));
+                pluginLogger.Log(LoggingLevel.ERROR, string.Format("Error when fetching MerchantId: Exception={0}, Message={1}", ex.GetType().ToString(), ex));
             }
 
             AmountBreakdown amountBreakdown = baseRequest.AmountBreakdown;
@@ -93,7 +93,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonRequest
 
         public static string CreateVoidRequest(VoidRequest voidData, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT." + nameof(CreateVoidRequest));
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT." + nameof(CreateVoidRequest));
 
             // No posref or reference from voidData is sent, so the request only asks for a
             // reversal.
@@ -111,7 +111,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonRequest
 
         public static string CreateTokenSubscriptionRequest(AmountBreakdown amount, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT." + nameof(CreateTokenSubscriptionRequest));
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT." + nameof(CreateTokenSubscriptionRequest));
 
             return JsonConvert.SerializeObject(new TransactionRequest
             {
@@ -129,7 +129,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonRequest
 
         public static string CreateUpdateRequest(PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT." + nameof(CreateUpdateRequest));
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT." + nameof(CreateUpdateRequest));
 
             return JsonConvert.SerializeObject(new BaseRequest
             {
@@ -140,7 +140,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonRequest
 
         public static string CreateVoiceAuthorizationRequest(string authorizationCode, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT." + nameof(CreateVoiceAuthorizationRequest));
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT." + nameof(CreateVoiceAuthorizationRequest));
 
             return JsonConvert.SerializeObject(new TransactionRequest
             {
@@ -155,7 +155,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonRequest
 
         public static string CreateSignatureVerificationRequest(bool accepted, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT." + nameof(CreateSignatureVerificationRequest));
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT." + nameof(CreateSignatureVerificationRequest));
 
             return JsonConvert.SerializeObject(new BaseRequest
             {
@@ -175,7 +175,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonRequest
 
         public static string CreateGiftCardRequest(decimal amount, string transactionType, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT.CreateActivateGiftCardRequest");
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT.CreateActivateGiftCardRequest");
 
             return JsonConvert.SerializeObject(new TransactionRequest
             {
@@ -196,7 +196,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonRequest
         /// </summary>
         public static string CreateGiftCardRequest(string transactionType, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT.CreateActivateGiftCardRequest");
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT.CreateActivateGiftCardRequest");
 
             return JsonConvert.SerializeObject(new TransactionRequest
             {
@@ -214,7 +214,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonRequest
             // The length is checked before parsing, so "0000000000001" (13 characters) is rejected
             // even though its value is small.
             if (transactionId.Length > 12)
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidParameter, ParamName.transactionId, "Unique id cannot be longer than 12 digits");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TransactionId, "Unique id cannot be longer than 12 digits");
 
             long id;
             // Parsing drops leading zeros and padding restores them, for example "42" becomes
@@ -222,7 +222,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonRequest
             if (long.TryParse(transactionId, out id))
                 return id.ToString().PadLeft(12, '0');
             else
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidParameter, ParamName.transactionId, "Unique reference is not a valid number");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TransactionId, "Unique reference is not a valid number");
         }
 
 

@@ -21,7 +21,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
         static public int ReceiptLineWidth {
             get
             {
-                return settingsService.GetValueInt(SettingType.LineWidth);
+                return settingsService.GetValueInt(SettingType.ReceiptLineWidth);
             }
         }
 
@@ -29,7 +29,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
         {
             get
             {
-                return settingsService.GetValueString(SettingType.PaymentReceiptUserField);          
+                return settingsService.GetValueString(SettingType.UserFieldOnReceipt);          
             }
         }
 
@@ -40,7 +40,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
         /// </summary>
         public static TransactionResponse ProcessPaymentResponse(string rawResponse, string transactionId, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT." + nameof(ProcessPaymentResponse));
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT." + nameof(ProcessPaymentResponse));
 
             JsonTransactionResponse jsonResponse = null;
 
@@ -50,8 +50,8 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
             }
             catch(JsonReaderException ex)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Could not convert the answer from the device to json");
-                throw new EFTException(EFTException.EFTErrorCode.InvalidParameterValue, "Could not parse the response from the terminal", ex);
+                pluginLogger.Log(LoggingLevel.ERROR, "Could not convert the answer from the device to json");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", ex);
             }
 
             TransactionResponse response = new TransactionResponse();
@@ -61,7 +61,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
 
         public static TransactionResponse ProcessRefundResponse(string rawResponse, string transactionId, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT." + nameof(ProcessRefundResponse));
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT." + nameof(ProcessRefundResponse));
 
             JsonTransactionResponse jsonResponse = null;
 
@@ -71,8 +71,8 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
             }
             catch (JsonReaderException ex)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Could not convert the answer from the device to json");
-                throw new EFTException(EFTException.EFTErrorCode.InvalidParameterValue, "Could not parse the response from the terminal", ex);
+                pluginLogger.Log(LoggingLevel.ERROR, "Could not convert the answer from the device to json");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", ex);
             }
 
             TransactionResponse response = new TransactionResponse();
@@ -88,7 +88,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
 
         public static TransactionResponse ProcessVoidResponse(string rawResponse, string transactionId, CurrencyCode terminalCurrency, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT." + nameof(ProcessVoidResponse));
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT." + nameof(ProcessVoidResponse));
 
             JsonTransactionResponse jsonResponse = null;
 
@@ -98,8 +98,8 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
             }
             catch (JsonReaderException ex)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Could not convert the answer from the device to json");
-                throw new EFTException(EFTException.EFTErrorCode.InvalidParameterValue, "Could not parse the response from the terminal", ex);
+                pluginLogger.Log(LoggingLevel.ERROR, "Could not convert the answer from the device to json");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", ex);
             }
 
             TransactionResponse response = new TransactionResponse();
@@ -127,7 +127,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
 
         public static TransactionResponse ProcessSubscriptionRespone(string rawResponse, string transactionId, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT." + nameof(ProcessPaymentResponse));
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT." + nameof(ProcessPaymentResponse));
 
             JsonTransactionResponse jsonResponse = null;
 
@@ -137,8 +137,8 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
             }
             catch (JsonReaderException ex)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Could not convert the answer from the device to json");
-                throw new EFTException(EFTException.EFTErrorCode.InvalidParameterValue, "Could not parse the response from the terminal", ex);
+                pluginLogger.Log(LoggingLevel.ERROR, "Could not convert the answer from the device to json");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", ex);
             }
 
             TransactionResponse response = new TransactionResponse();
@@ -174,7 +174,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
                 response.data.TryGetValue("currency_code",  out value);
                 // The currency code is passed to the service even when missing (null). What
                 // happens then depends on CurrencyCodeService.
-                result.Add(EAMProperties.CurrencyCode, CurrencyCodeService.Instance.GetCurrencyCode(value).ToString());
+                result.Add(EAMProperties.Currency, CurrencyCodeService.Instance.GetCurrencyCode(value).ToString());
 
                 //Create New Output Format: MerchantId - optional
                 response.data.TryGetValue("merchant_id", out value);
@@ -182,7 +182,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
 
                 //Create New Output Format: Model - optional
                 response.data.TryGetValue("model", out value);
-                result.Add(EAMProperties.Model, value);
+                result.Add(EAMProperties.DeviceModel, value);
 
                 //Create New Output Format: SerialNumber - optional
                 response.data.TryGetValue("serial", out value);
@@ -190,7 +190,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
 
                 //Create New Output Format: SoftwareVersionNumber - optional
                 response.data.TryGetValue("software_version_name", out value);
-                result.Add(EAMProperties.SoftwareVersionNumber, value);
+                result.Add(EAMProperties.Version, value);
 
                 //Create New Output Format: TerminalId - optional
                 response.data.TryGetValue("terminal_id", out value);
@@ -200,14 +200,14 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
             }
             catch (JsonReaderException ex)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Could not convert the answer from the device to json");
-                throw new EFTException(EFTException.EFTErrorCode.InvalidParameterValue, "Could not parse the response from the terminal", ex);
+                pluginLogger.Log(LoggingLevel.ERROR, "Could not convert the answer from the device to json");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", ex);
             }
         }
 
         public static GiftCardResponse ProcessGiftCardResponse(string rawResponse, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT." + nameof(ProcessGiftCardResponse));
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT." + nameof(ProcessGiftCardResponse));
             GiftCardResponse response = new GiftCardResponse();
 
             JsonTransactionResponse jsonResponse = null; 
@@ -218,8 +218,8 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
             }
             catch (JsonReaderException ex)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Could not convert the answer from the device to json");
-                throw new EFTException(EFTException.EFTErrorCode.InvalidParameterValue, "Could not parse the response from the terminal", ex);
+                pluginLogger.Log(LoggingLevel.ERROR, "Could not convert the answer from the device to json");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", ex);
             }
 
             JsonResponseToGiftCardResponse(ref response, jsonResponse, pluginLogger);
@@ -234,7 +234,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
         private static void JsonResponseToTransactionResponse(ref TransactionResponse response, JsonTransactionResponse jsonResponse, 
             string transactionId, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Verbose, "EFT." + nameof(JsonResponseToTransactionResponse));
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT." + nameof(JsonResponseToTransactionResponse));
 
             string eventText = string.Empty;
             var receiptBuilder = new ReceiptBuilder(pluginLogger)
@@ -267,8 +267,8 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
 
                     // Any status code outside the mapped set is treated as a failed call. A known
                     // decline or cancel still counts as Success at the protocol level.
-                    if (response.AuthorizationStatus == AuthorizationStatus.Unknown)                    
-                        response.ResultCode = ResultCode.Failure;                    
+                    if (response.AuthorizationStatus == AuthorizationStatus.None)                    
+                        response.ResultCode = ResultCode.Error;                    
                     else                    
                         response.ResultCode = ResultCode.Success;                    
 
@@ -286,14 +286,14 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
             if (jsonResponse?.message_type == "intermediate_response")
             {
                 response.TransactionType = GetTransactionType(GetDictionaryValue(jsonResponse.data, "transaction_type"));
-                response.AuthorizationStatus = AuthorizationStatus.NeedToVerifySignature;
-                response.ResultCode = ResultCode.ReceiptProcessedNeedsVerification;
+                response.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+                response.ResultCode = ResultCode.SignatureVerificationNeeded;
                 response.EftMessage = "Signature Verification Needed";
                 response.VerificationInfo = new List<Verification>() 
                 { 
                     new Verification() 
                     { 
-                        DataType = DataType.Selection, 
+                        DataType = DataType.Bool, 
                         DisplayText = "Signature needed", 
                         VerificationType = VerificationType.Signature  
                     }
@@ -305,16 +305,16 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
 
             else if (jsonResponse?.message_type == "get_auth_code")
             {
-                response.AuthorizationStatus = AuthorizationStatus.NeedToVerifySignature;
-                response.ResultCode = ResultCode.Verifying;
+                response.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+                response.ResultCode = ResultCode.VoiceAuthenticationNeeded;
                 response.EftMessage = "Voice Authentication Needed";
                 response.VerificationInfo = new List<Verification>()
                 {
                     new Verification()
                     {
-                        DataType = DataType.PhoneNumber,
+                        DataType = DataType.String,
                         DisplayText = "Voice authentication needed for card",
-                        VerificationType = VerificationType.Phone
+                        VerificationType = VerificationType.VoiceAuthentication
                     }
                 };
                 // The phone number is appended only when present, for example "Voice
@@ -338,7 +338,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
                 eventText = "Unknown error";
             }
 
-            response.AuthorizationStatus = AuthorizationStatus.Unknown;
+            response.AuthorizationStatus = AuthorizationStatus.None;
             response.EftMessage = eventText;
         }
 
@@ -355,7 +355,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
             // Only statuses outside the 0/3/5/6/7/8 set map to Declined and Failure. Known
             // failures such as "5" still report ResultCode.Success with ProcessResult Failed.
             if (response.ProcessResult == GiftCardResultCode.Declined)            
-                response.ResultCode = ResultCode.Failure;            
+                response.ResultCode = ResultCode.Error;            
             else            
                 response.ResultCode = ResultCode.Success;
 
@@ -391,7 +391,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
             }
             catch(Exception e)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Error creating customer receipt: e=" + e);
+                pluginLogger.Log(LoggingLevel.ERROR, "Error creating customer receipt: e=" + e);
             }
             
         }
@@ -452,7 +452,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
                 case "0":
                     return AuthorizationStatus.Approved;
                 case "3":
-                    return AuthorizationStatus.RetriesExceeded;
+                    return AuthorizationStatus.UserRejected;
                 case "5":
                     return AuthorizationStatus.Declined;
                 case "6":
@@ -462,7 +462,7 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
                 case "8":
                     return AuthorizationStatus.Cancelled;
                 default:
-                    return AuthorizationStatus.Unknown;
+                    return AuthorizationStatus.None;
             }
         }
 
@@ -477,15 +477,15 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
                 case "0":
                     return GiftCardResultCode.Approved;
                 case "3":
-                    return GiftCardResultCode.Failed;
+                    return GiftCardResultCode.Unknown;
                 case "5":
-                    return GiftCardResultCode.Failed;
+                    return GiftCardResultCode.Unknown;
                 case "6":
-                    return GiftCardResultCode.Failed;
+                    return GiftCardResultCode.Unknown;
                 case "7":
-                    return GiftCardResultCode.Failed;
+                    return GiftCardResultCode.Unknown;
                 case "8":
-                    return GiftCardResultCode.Failed;
+                    return GiftCardResultCode.Unknown;
                 default:
                     return GiftCardResultCode.Declined;
             }
@@ -498,17 +498,17 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
                 case "signature":
                     return EFTVerificationMethod.Signature;
                 case "pin_online":
-                    return EFTVerificationMethod.PINCodeOnline;
+                    return EFTVerificationMethod.OnlinePIN;
                 case "pin_offline":
-                    return EFTVerificationMethod.PINCodeOffline;
+                    return EFTVerificationMethod.OfflinePIN;
                 case "pin_offline_and_signature":
-                    return EFTVerificationMethod.PINCodeOfflineAndSignature;
+                    return EFTVerificationMethod.OfflinePINAndSignature;
                 case "pin_online_and_signature":
-                    return EFTVerificationMethod.PINCodeOnlineAndSignature;
+                    return EFTVerificationMethod.OnlinePINAndSignature;
                 case "no_cvm":
                     return EFTVerificationMethod.None;
                 default:
-                    return EFTVerificationMethod.Other;
+                    return EFTVerificationMethod.Unknown;
             }
         }
 
@@ -521,19 +521,19 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
             switch (method)
             {
                 case "signature":
-                    return GiftCardVerificationMethod.Normal;
+                    return GiftCardVerificationMethod.Swiped;
                 case "pin_online":
-                    return GiftCardVerificationMethod.Normal;
+                    return GiftCardVerificationMethod.Swiped;
                 case "pin_offline":
-                    return GiftCardVerificationMethod.Normal;
+                    return GiftCardVerificationMethod.Swiped;
                 case "pin_offline_and_signature":
-                    return GiftCardVerificationMethod.Normal;
+                    return GiftCardVerificationMethod.Swiped;
                 case "pin_online_and_signature":
-                    return GiftCardVerificationMethod.Normal;
+                    return GiftCardVerificationMethod.Swiped;
                 case "no_cvm":
-                    return GiftCardVerificationMethod.NoVerification;
+                    return GiftCardVerificationMethod.Unknown;
                 default:
-                    return GiftCardVerificationMethod.NoVerification;
+                    return GiftCardVerificationMethod.Unknown;
             }
         }
 
@@ -562,9 +562,9 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
             switch (transactionType)
             {
                 case DataValues.Purchase:
-                    return TransactionType.Sale;
+                    return TransactionType.Purchase;
                 case DataValues.Reversal:
-                    return TransactionType.VoidSale;
+                    return TransactionType.Void;
                 case DataValues.Refund:
                     return TransactionType.Refund;
                 // A deposit is reported as a Refund in the generic transaction view.
@@ -580,15 +580,15 @@ namespace MelveDex.Plugin.Velnemex.Switch.JsonResponse
             switch (transactionType)
             {
                 case DataValues.Balance:
-                    return GiftCardTransactionType.Balance;
+                    return GiftCardTransactionType.Inquiry;
                 case DataValues.Deposit:
                     return GiftCardTransactionType.Deposit;
                 case DataValues.Activate:
                     return GiftCardTransactionType.Activate;
                 case DataValues.Deactivate:
-                    return GiftCardTransactionType.Void;
+                    return GiftCardTransactionType.Deactivate;
                 default:
-                    return GiftCardTransactionType.None;
+                    return GiftCardTransactionType.Unknown;
             }
         }
 

@@ -18,54 +18,54 @@ namespace MelveDex.Plugin.AdyenCom.Cloud
         internal static ISettingsService CreateSettings(ISettingsService settingsService)
         {
             settingsService.AddSetting(new Setting(
-                SettingType.PluginSpecificHeader,
+                SettingType.Description,
                 "Plugin Description",
                 "Adyen Cloud connects with the Adyen server, you can find connection information on the Adyen portal.",
-                DataType.Text,
+                DataType.String,
                 value => { return false; }, //not editable
                 true, false, true));
 
             settingsService.AddSetting(new Setting(
-                SettingType.ReleaseDate,
+                SettingType.Released,
                 "Release date",
                 new DateTime(2018, 11, 19),
-                DataType.DateTime,
+                DataType.Date,
                 value => SettingsService.ValidateDate(value),
                 true, false, true));
 
             settingsService.AddSetting(new Setting(
-                SettingType.AdyenModificationEndpoint,
+                SettingType.HttpEndpoint,
                 "Modification endpoint",
                 "https://pal-test.adyen.com",
-                DataType.Text,
+                DataType.String,
                 value => SettingsService.ValidatePath(value),
                 true, false, false));
             
             // The validator always returns true, so any value, including an empty one, passes
             // here. Completeness is checked only in SettingValidationService.ValidateSettings.
             settingsService.AddSetting(new Setting(
-                SettingType.AdyenEndpointPrefix,
+                SettingType.URLPrefix,
                 "Live endpoint URL prefix (Only used when environment is LIVE)",
                 "1234567890-MelriVik",
-                DataType.Text,
+                DataType.String,
                 value => { return true;},
                 true, false, false));
 
             settingsService.AddSetting(new Setting(
-                SettingType.AdyenTerminalRequestEndpoint,
+                SettingType.Endpoint,
                 "Terminal API endpoint",
                 "https://terminal-api-test.adyen.com/sync",
-                DataType.Text,
+                DataType.String,
                 value => SettingsService.ValidatePath(value),
                 false, false, false));
 
             // The default text is not empty, so ValidateAPIKey accepts it. Only an explicitly
             // cleared value is rejected.
             settingsService.AddSetting(new Setting(
-                SettingType.AdyenXAPIKey,
+                SettingType.ApiKey,
                 "API Key for cloud connection",
                 "Insert API Key here",
-                DataType.Text,
+                DataType.String,
                 ValidateAPIKey,
                 false, true, false));
 
@@ -78,7 +78,7 @@ namespace MelveDex.Plugin.AdyenCom.Cloud
             // EAException.
             if (value.ToString().Length == 0)
             {
-                throw new EAException(EAException.EAErrorCode.InvalidSetting, "API Key must be set.");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "API Key must be set.");
             }
 
             return true;

@@ -29,12 +29,12 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
                     ProcessResponse(ref transactionResponse, deviceResponse, "", pluginLogger);
                     // Assigned after ProcessResponse on purpose, because ProcessResponse
                     // overwrites TransactionType; moving this line above the call would lose it.
-                    transactionResponse.TransactionType = TransactionType.Sale;
+                    transactionResponse.TransactionType = TransactionType.Purchase;
                     break;
 
                 case "CREDIT":
                     ProcessResponse(ref transactionResponse, deviceResponse, "", pluginLogger);
-                    transactionResponse.TransactionType = TransactionType.Credit;
+                    transactionResponse.TransactionType = TransactionType.Refund;
                     break;
 
                 case "VOID":
@@ -44,12 +44,12 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
 
                 case "AUTH":
                     ProcessResponse(ref transactionResponse, deviceResponse, "", pluginLogger);
-                    transactionResponse.TransactionType = TransactionType.Auth;
+                    transactionResponse.TransactionType = TransactionType.PreAuth;
                     break;
 
                 case "COMPLETE":
                     ProcessResponse(ref transactionResponse, deviceResponse, "", pluginLogger);
-                    transactionResponse.TransactionType = TransactionType.Complete;
+                    transactionResponse.TransactionType = TransactionType.FinalizePreAuth;
                     break;
 
                 default:
@@ -67,7 +67,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
         {
             try
             {
-                pluginLogger.Log(LoggingLevel.Trace, "ProcessResponse: XML length=" + (responseXml != null ? responseXml.ToString().Length.ToString() : null));
+                pluginLogger.Log(LoggingLevel.TRACE, "ProcessResponse: XML length=" + (responseXml != null ? responseXml.ToString().Length.ToString() : null));
                 var resultCode = responseXml?.Element("RESPONSE")?.Element("RESULT_CODE")?.Value;
                 var responseData = responseXml?.Element("RESPONSE")?.Element("RESPONSE_TEXT")?.Value;
 
@@ -211,14 +211,14 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
                         responseXml?.Element("RESPONSE")?.Element("RESPONSE_TEXT")?.Value??
                         "MelveDexIxdaRaPoint PairDevice POINT response was NULL or malformed";
                     response.Ids.TransactionId = clientId;
-                    response.AuthorizationStatus = AuthorizationStatus.Error;
-                    response.ResultCode = ResultCode.Unsuccessful;
+                    response.AuthorizationStatus = AuthorizationStatus.None;
+                    response.ResultCode = ResultCode.Error;
                     response.EftMessage = eftMessage;
                 }
             }
             catch (Exception ex)
             {
-                throw new EFTException(EFTException.EFTErrorCode.TerminalResponseWasInvalidJson,
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse,
                     "Could not parse the response from the terminal", ex);
             }
         }
@@ -279,21 +279,21 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
             switch (resultCode)
             {
                 case "59002":
-                    pluginLogger.Log(LoggingLevel.Info, "Terminal is busy, its OK to try again");
+                    pluginLogger.Log(LoggingLevel.INFO, "Terminal is busy, its OK to try again");
                     // Busy is raised as an EAException rather than an EFTException, so callers can
                     // tell a retryable busy terminal from EFT failures.
-                    throw new EAException(EAException.EAErrorCode.DeviceBusy,
+                    throw new EAException(EAException.EAErrorCode.DeviceIsBusy,
                         "Terminal is busy, its OK to try again");
                 case "59004":
-                    pluginLogger.Log(LoggingLevel.Error, "No active session");
-                    throw new EFTException(EFTException.EFTErrorCode.NoActiveSession, "No active session");
+                    pluginLogger.Log(LoggingLevel.ERROR, "No active session");
+                    throw new EFTException(EFTException.EFTErrorCode.NoSession, "No active session");
                 case "59005":
                 case "59006":
-                    pluginLogger.Log(LoggingLevel.Error, "Command not supported");
-                    throw new EFTException(EFTException.EFTErrorCode.CommandNotSupported, "Command not supported");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Command not supported");
+                    throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Command not supported");
                 case "59026":
-                    pluginLogger.Log(LoggingLevel.Error, "Response timeout with  [api.vfipayna.com] (59026)");
-                    throw new EFTException(EFTException.EFTErrorCode.TerminalToGatewayTimeout,
+                    pluginLogger.Log(LoggingLevel.ERROR, "Response timeout with  [api.vfipayna.com] (59026)");
+                    throw new EFTException(EFTException.EFTErrorCode.HostConnection,
                         "Terminal timed out when communicating with the gateway, please do a recovery of last transaction");
             }
         }
@@ -301,21 +301,21 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
         public static CardReadDetails ProcessCardDataResponse(XDocument responseXml, PluginLogger pluginLogger)
         {
             var keyValuePairs = new Dictionary<string, string>();
-            pluginLogger.Log(LoggingLevel.Debug, string.Format("ProcessCardDataResponse: XML length={0}", responseXml?.ToString().Length));
+            pluginLogger.Log(LoggingLevel.DEBUG, string.Format("ProcessCardDataResponse: XML length={0}", responseXml?.ToString().Length));
             var result = responseXml?.Element("RESPONSE")?.Element("RESULT")?.Value;
             var responseText = responseXml?.Element("RESPONSE")?.Element("RESPONSE_TEXT")?.Value;
             // The result must be exactly "OK". Anything else, including a missing element, returns
             // Unsuccessful with entry method KEYED and no card data.
             if (result == null || !result.Equals("OK"))
             {
-                pluginLogger.Log(LoggingLevel.Error, "Error when reading the card details, response=" + responseText);
-                return new CardReadDetails {ResultCode = ResultCode.Unsuccessful, EntryMethod = EntryMethod.KEYED};
+                pluginLogger.Log(LoggingLevel.ERROR, "Error when reading the card details, response=" + responseText);
+                return new CardReadDetails {ResultCode = ResultCode.Error, EntryMethod = EntryMethod.Unknown};
             }
 
             var cardDetails = new CardReadDetails();
             if (responseXml != null)
             {
-                cardDetails.ResultCode = ResultCode.Successful;
+                cardDetails.ResultCode = ResultCode.Success;
                 cardDetails.CardNumber = responseXml?.Element("RESPONSE")?.Element("ACCT_NUM")?.Value;
                 cardDetails.CardExpiryDate = responseXml?.Element("RESPONSE")?.Element("CARD_EXP_MONTH")?.Value +
                                              responseXml?.Element("RESPONSE")?.Element("CARD_EXP_YEAR")?.Value;
@@ -342,7 +342,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
         public static ReportResponse ProcessReportResponse(XDocument responseXml, ReceiptType receiptType,
             PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.Debug, string.Format("ProcessReportResponse: XML length={0}", responseXml?.ToString().Length));
+            pluginLogger.Log(LoggingLevel.DEBUG, string.Format("ProcessReportResponse: XML length={0}", responseXml?.ToString().Length));
             var response = new ReportResponse();
             var result = responseXml?.Element("RESPONSE")?.Element("RESULT")?.Value;
             // Only RESULT "ERROR" is checked against the known codes. An error code not listed
@@ -504,27 +504,27 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
             switch (resultCode)
             {
                 case "-1":
-                    return AuthorizationStatus.LocalTransaction;
+                    return AuthorizationStatus.Approved;
                 case "4":
-                    return AuthorizationStatus.LocalTransaction;
+                    return AuthorizationStatus.Approved;
                 case "5":
-                    return AuthorizationStatus.LocalTransaction;
+                    return AuthorizationStatus.Approved;
                 case "6":
                     return AuthorizationStatus.Declined;
                 case "7":
-                    return AuthorizationStatus.LocalTransaction;
+                    return AuthorizationStatus.Approved;
                 case "10":
-                    return AuthorizationStatus.LocalTransaction;
+                    return AuthorizationStatus.Approved;
                 case "56783":
                     return AuthorizationStatus.Declined;
                 case "59001":
-                    return AuthorizationStatus.Duplicate;
+                    return AuthorizationStatus.Cancelled;
                 case "59049":
-                    return AuthorizationStatus.ActivationRequired;
+                    return AuthorizationStatus.TerminalOffline;
                 case "999998":
                     return AuthorizationStatus.Declined;
                 default:
-                    return AuthorizationStatus.Error;
+                    return AuthorizationStatus.None;
             }
         }
 
@@ -536,59 +536,59 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
             switch (resultCode)
             {
                 case "-2":
-                    return ResultCode.Unsuccessful;
+                    return ResultCode.Error;
                 case "-1":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "0":
-                    return ResultCode.Unsuccessful;
+                    return ResultCode.Error;
                 case "1":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "2":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "4":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "5":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "6":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "7":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "10":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "17":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "21":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "22":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "23":
-                    return ResultCode.Unsuccessful;
+                    return ResultCode.Error;
                 case "24":
-                    return ResultCode.Unsuccessful;
+                    return ResultCode.Error;
                 case "25":
-                    return ResultCode.Unsuccessful;
+                    return ResultCode.Error;
                 case "93":
-                    return ResultCode.Unsuccessful;
+                    return ResultCode.Error;
                 case "97":
-                    return ResultCode.Unsuccessful;
+                    return ResultCode.Error;
                 case "1010":
-                    return ResultCode.Unsuccessful;
+                    return ResultCode.Error;
                 case "2098":
-                    return ResultCode.Unsuccessful;
+                    return ResultCode.Error;
                 case "2099":
-                    return ResultCode.Unsuccessful;
+                    return ResultCode.Error;
                 case "2029999":
-                    return ResultCode.Unsuccessful;
+                    return ResultCode.Error;
                 case "59001":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "59049":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "59050":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 case "61001":
-                    return ResultCode.Successful;
+                    return ResultCode.Success;
                 default:
-                    return ResultCode.Unsuccessful;
+                    return ResultCode.Error;
             }
         }
 
@@ -628,9 +628,9 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
             switch (transactionType)
             {
                 case "SALE":
-                    return TransactionType.Sale;
+                    return TransactionType.Purchase;
                 case "REFUND":
-                    return TransactionType.Credit;
+                    return TransactionType.Refund;
                 case "VOID":
                     return TransactionType.Void;
                 default:
@@ -654,13 +654,13 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
                     // For chip reads, the absence of a signature is taken as PIN, so EMV_CVM is
                     // not consulted here.
                     if (isOffline && isSignature)
-                        return EFTVerificationMethod.OfflineChipSignature;
+                        return EFTVerificationMethod.OfflinePINAndSignature;
                     else if (isOffline)
-                        return EFTVerificationMethod.OfflineChipPIN;
+                        return EFTVerificationMethod.OfflinePIN;
                     else if (isSignature)
-                        return EFTVerificationMethod.OnlineChipSignature;
+                        return EFTVerificationMethod.OnlinePINAndSignature;
                     else
-                        return EFTVerificationMethod.OnlineChipPIN;
+                        return EFTVerificationMethod.OnlinePIN;
 
                 case "Contactless":
                 case "Chip Read - Contactless":
@@ -668,11 +668,11 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
                     // For contactless, only the EMV_CVM PIN flag matters, and a signature never
                     // changes the outcome.
                     if (isPIN && isOffline)
-                        return EFTVerificationMethod.OfflineChipPIN;
+                        return EFTVerificationMethod.OfflinePIN;
                     else if (isPIN)
-                        return EFTVerificationMethod.OnlineChipPIN;
+                        return EFTVerificationMethod.OnlinePIN;
                     else
-                        return EFTVerificationMethod.Contactless;
+                        return EFTVerificationMethod.CTL;
 
                 case "Swiped":
                 case "FSwipe":
@@ -681,14 +681,14 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
                     // For a swipe without a signature, SwipedPIN is returned regardless of
                     // EMV_CVM.
                     if (isSignature)
-                        return EFTVerificationMethod.SwipedSignature;
+                        return EFTVerificationMethod.MagneticStripeAndSignature;
                     else
-                        return EFTVerificationMethod.SwipedPIN;
+                        return EFTVerificationMethod.MagneticStripe;
 
                 case "Manual":
                 case "Keyed":
                 case "Token":
-                    return EFTVerificationMethod.Keyed;
+                    return EFTVerificationMethod.CNP;
 
                 default:
                     return EFTVerificationMethod.Unknown;
@@ -703,14 +703,14 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
             {
                 case "SWIPE":
                 case "Mag Stripe - Swipe":
-                    return EntryMethod.SWIPE;
+                    return EntryMethod.Swipe;
                 case "INSERT":
                 case "Chip Read - Contact":
-                    return EntryMethod.INSERT;
+                    return EntryMethod.Insert;
                 case "TAP":
-                    return EntryMethod.TAP;
+                    return EntryMethod.Tap;
                 default:
-                    return EntryMethod.KEYED;
+                    return EntryMethod.Unknown;
             }
         }
     }

@@ -15,10 +15,10 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO.Requests
 
         internal Transaction(ISettingsService settingsService)
         {
-            _ip = settingsService.GetValueString(SettingType.GALVIVOIpAddress);
-            _tid = settingsService.GetValueString(SettingType.GALVIVOTerminalID);
+            _ip = settingsService.GetValueString(SettingType.IPAddress);
+            _tid = settingsService.GetValueString(SettingType.SerialNumber);
             // bool.ToString yields "True" or "False", not lowercase JSON literals.
-            _disablePrinting = settingsService.GetValueBool(SettingType.GALVIVODisablePrinting).ToString();
+            _disablePrinting = settingsService.GetValueBool(SettingType.DisablePrinting).ToString();
         }
 
         internal string Client => "http://" + _ip + ":33350";

@@ -32,7 +32,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard.Communication
         internal Domain.EFT.TransactionType GetTransactionType()
         {
             // If nothing is stored, the fallback text is Sale, so a first read yields Sale.
-            if (Enum.TryParse(_keyValueStoreService.GetString(SettingType.TransactionType.ToString(), Domain.EFT.TransactionType.Sale.ToString()), out Domain.EFT.TransactionType transactionType))
+            if (Enum.TryParse(_keyValueStoreService.GetString(SettingType.TransactionType.ToString(), Domain.EFT.TransactionType.Purchase.ToString()), out Domain.EFT.TransactionType transactionType))
             {
                 return transactionType;
             }

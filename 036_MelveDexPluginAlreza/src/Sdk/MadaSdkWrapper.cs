@@ -246,7 +246,7 @@ namespace MelveDex.Plugin.Alreza.Sdk
         {
             if (!File.Exists(DesktopDllFilePath))
             {
-                logger.Log(LoggingLevel.Critical,
+                logger.Log(LoggingLevel.FATAL,
                     $"The assembly required to communicate with the terminal is missing. Please install the Mada API assembly under {DesktopDllDirectory}");
                 return false;
             }
@@ -280,7 +280,7 @@ namespace MelveDex.Plugin.Alreza.Sdk
             // A reversal carries no amount, only "0;" and the ECR number.
             string requestString = "0;" + ecrNumber + "!";
 
-            return RunTransaction(requestString, (int)TransactionType.Reversal);
+            return RunTransaction(requestString, (int)TransactionType.Void);
         }
 
         public (int response, TransactionResult transactionResult) Reconciliation()
@@ -330,7 +330,7 @@ namespace MelveDex.Plugin.Alreza.Sdk
                         bOutRespBuffRcn, bRespTerTot, bRespHostTot, bRespStan, bRespTrnDateTime, bRespTeriD, bRespMerchId);
             }
 
-            _logger.Log(LoggingLevel.Verbose, $@"Received response from reconciliation API. See below for details.
+            _logger.Log(LoggingLevel.TRACE, $@"Received response from reconciliation API. See below for details.
                                                         [Response Code = {Encoding.UTF8.GetString(bOutRespBuffRcn).TrimEnd('\0')},
                                                         Host totals = {Encoding.UTF8.GetString(bRespHostTot).TrimEnd('\0')},
                                                         Terminal Totals = {Encoding.UTF8.GetString(bRespTerTot).TrimEnd('\0')},
@@ -389,7 +389,7 @@ namespace MelveDex.Plugin.Alreza.Sdk
                     rsp.OutputResponse, outRespRptLenBuff);
             }
 
-            _logger.Log(LoggingLevel.Verbose, $"Received response from repeat API. See below for details.\r\n{rsp}");
+            _logger.Log(LoggingLevel.TRACE, $"Received response from repeat API. See below for details.\r\n{rsp}");
 
             var result = rsp.ConvertToTransactionResult();
 
@@ -444,9 +444,9 @@ namespace MelveDex.Plugin.Alreza.Sdk
                 default:
                     var error = $"Connection type {_connectionType} is not supported";
 
-                    _logger.Log(LoggingLevel.Critical, error);
+                    _logger.Log(LoggingLevel.FATAL, error);
 
-                    throw new EFTException(EFTException.EFTErrorCode.ConnectionError, error);
+                    throw new EFTException(EFTException.EFTErrorCode.HostConnection, error);
             }
         }
 
@@ -481,7 +481,7 @@ namespace MelveDex.Plugin.Alreza.Sdk
                     rsp.Version, rsp.OutputResponse, rsp.OutputResponseLength);
             }
 
-            _logger.Log(LoggingLevel.Verbose, $"Received response from transaction request API. See below for details.\r\n{rsp}");
+            _logger.Log(LoggingLevel.TRACE, $"Received response from transaction request API. See below for details.\r\n{rsp}");
 
             // The result is built from the output buffers whatever the return code was. Callers
             // must check the returned response value.
@@ -498,7 +498,7 @@ namespace MelveDex.Plugin.Alreza.Sdk
 
         private void SetLogFilePath()
         {
-            var path= _settingsService.GetValueString(SettingType.MadaLogsFilePath);
+            var path= _settingsService.GetValueString(SettingType.FilePath);
             
             if (string.IsNullOrEmpty(path))
             {
@@ -516,7 +516,7 @@ namespace MelveDex.Plugin.Alreza.Sdk
             // code is only logged and never checked.
             int response = api_SetLogFilePath(Encoding.ASCII.GetBytes(path));
             
-           _logger.Log(LoggingLevel.Verbose, $"SetLogFilePath() - Attempted to set DLL log path to {path}. API returned code {response}");
+           _logger.Log(LoggingLevel.TRACE, $"SetLogFilePath() - Attempted to set DLL log path to {path}. API returned code {response}");
 
         }
         
@@ -525,20 +525,20 @@ namespace MelveDex.Plugin.Alreza.Sdk
             // Inverted on purpose: DisablePrinting set to true sends 0 to the terminal.
             _disablePrinting = _settingsService.GetValueBool(SettingType.DisablePrinting) ? 0 : 1;
 
-            var connectionTypeString = _settingsService.GetValueString(SettingType.TerminalConnectionType);
+            var connectionTypeString = _settingsService.GetValueString(SettingType.Connection);
 
             if (string.Equals(connectionTypeString, "TCP", StringComparison.OrdinalIgnoreCase))
             {
-                var ipAddress = _settingsService.GetValueString(SettingType.IP);
-                var portString = _settingsService.GetValueString(SettingType.Port);
+                var ipAddress = _settingsService.GetValueString(SettingType.IPAddress);
+                var portString = _settingsService.GetValueString(SettingType.MainPort);
 
                 if (!int.TryParse(portString, out var port))
                 {
                     var error = "Port setting is not in the correct format. " + portString + " is not a valid port number";
 
-                    _logger.Log(LoggingLevel.Critical, error);
+                    _logger.Log(LoggingLevel.FATAL, error);
 
-                    throw new EFTException(EFTException.EFTErrorCode.SettingsError, error);
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, error);
                 }
 
                 _connectionType = ConnectionType.TCP;
@@ -547,7 +547,7 @@ namespace MelveDex.Plugin.Alreza.Sdk
             }
             else if (string.Equals(connectionTypeString, "USB", StringComparison.OrdinalIgnoreCase))
             {
-                var comPort = _settingsService.GetValueString(SettingType.Port);
+                var comPort = _settingsService.GetValueString(SettingType.MainPort);
                 Regex digitsOnly = new Regex(@"[^\d]");
                 // Every non-digit is stripped, so "COM3" becomes 3. A value with no digits, or an
                 // empty one, makes int.Parse throw a FormatException instead of an EFTException.
@@ -563,9 +563,9 @@ namespace MelveDex.Plugin.Alreza.Sdk
                 var error = connectionTypeString + " is not valid for this plugin. " +
                               "Only TCP and USB are supported";
 
-                _logger.Log(LoggingLevel.Critical, error);
+                _logger.Log(LoggingLevel.FATAL, error);
 
-                throw new EFTException(EFTException.EFTErrorCode.SettingsError, error);
+                throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, error);
             }
         }
 
@@ -575,10 +575,10 @@ namespace MelveDex.Plugin.Alreza.Sdk
         /// </summary>
         public void Dispose()
         {
-            _logger.Log(LoggingLevel.Verbose, "Disposing Mada SDK wrapper.");
+            _logger.Log(LoggingLevel.TRACE, "Disposing Mada SDK wrapper.");
 
             // Nullify all fields below
-            _connectionType = ConnectionType.NoConnection;
+            _connectionType = ConnectionType.Unknown;
             _ipAddress = null;
             _port = 0;
             _disablePrinting = 0;

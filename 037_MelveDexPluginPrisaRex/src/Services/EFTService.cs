@@ -48,7 +48,7 @@ namespace MelveDex.Plugin.PrisaRex.Services
                 var storeData = new StoreData
                 {
                     MerchantOrderNo = merchantOrderNumber,
-                    TransactionType = TransactionType.Payment
+                    TransactionType = TransactionType.Purchase
                 };
 
                 // This save comes before the request is built and posted so that a crash during
@@ -78,14 +78,14 @@ namespace MelveDex.Plugin.PrisaRex.Services
                 storeData.TransNo = transactionNumber;
                 storeService.SaveTransaction(storeData);
 
-                var queryOrderRequestBody = await requestHandler.CreateQueryOrderRequest(transactionNumber, merchantOrderNumber, TransactionType.Payment);
+                var queryOrderRequestBody = await requestHandler.CreateQueryOrderRequest(transactionNumber, merchantOrderNumber, TransactionType.Purchase);
                 // Polls until the provider reports a result for this trans number; the type must
                 // match the one used to build the query body.
-                var queryOrderPostResponse = await _dal.PollTransactionResult(transactionNumber, TransactionType.Payment, queryOrderRequestBody);
+                var queryOrderPostResponse = await _dal.PollTransactionResult(transactionNumber, TransactionType.Purchase, queryOrderRequestBody);
 
                 PublishProgressUpdate("Processing purchase response");
 
-                var transactionResponse = responseHandler.ProcessPollResults(queryOrderPostResponse, TransactionType.Payment, purchaseRequest);
+                var transactionResponse = responseHandler.ProcessPollResults(queryOrderPostResponse, TransactionType.Purchase, purchaseRequest);
                 return transactionResponse;
             }
             catch (EngineException)
@@ -94,9 +94,9 @@ namespace MelveDex.Plugin.PrisaRex.Services
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in purchase: {e}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in purchase: {e}");
 
-                throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not complete the purchase", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
@@ -150,9 +150,9 @@ namespace MelveDex.Plugin.PrisaRex.Services
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in refund: {e}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in refund: {e}");
 
-                throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not complete the refund", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
 
@@ -166,7 +166,7 @@ namespace MelveDex.Plugin.PrisaRex.Services
             {
                 PublishProgressUpdate("Processing void request");
 
-                if (voidRequest.TenderType == TenderType.QROnline)
+                if (voidRequest.TenderType == TenderType.QR)
                 {
                     // This copies every field the refund request needs from the void request; any
                     // field added to RefundRequest later must also be copied here, or QR voids
@@ -232,9 +232,9 @@ namespace MelveDex.Plugin.PrisaRex.Services
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in void: {e}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in void: {e}");
 
-                throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not void the transaction", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
@@ -252,7 +252,7 @@ namespace MelveDex.Plugin.PrisaRex.Services
                 // query is still sent with the other.
                 if (string.IsNullOrEmpty(lastTransaction.MerchantOrderNo) && string.IsNullOrEmpty(lastTransaction.TransNo))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "No last TransactionID found");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "No last TransactionID found");
 
                     throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Transaction not found");
                 }
@@ -275,9 +275,9 @@ namespace MelveDex.Plugin.PrisaRex.Services
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in GetLastTransaction: {e}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in GetLastTransaction: {e}");
 
-                throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not get last transaction", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
@@ -302,9 +302,9 @@ namespace MelveDex.Plugin.PrisaRex.Services
                 // the first catch, so the second catch does not log it twice.
                 if (responseHandler.ProcessXReportRequestStatus(reportPostResponse))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, $"ZReport Error: {reportPostResponse}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"ZReport Error: {reportPostResponse}");
 
-                    throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not complete Z-report");
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report");
                 }
 
                 PublishProgressUpdate("Data received");
@@ -318,9 +318,9 @@ namespace MelveDex.Plugin.PrisaRex.Services
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "ZReport Error: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "ZReport Error: " + e);
 
-                throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not complete Z-report", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", e);
             }
         }
 
@@ -338,9 +338,9 @@ namespace MelveDex.Plugin.PrisaRex.Services
 
                 if (responseHandler.ProcessXReportRequestStatus(reportPostResponse))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, $"XReport Error: {reportPostResponse}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"XReport Error: {reportPostResponse}");
 
-                    throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not complete X-report");
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report");
                 }
 
                 PublishProgressUpdate("Data received");
@@ -354,9 +354,9 @@ namespace MelveDex.Plugin.PrisaRex.Services
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "XReport Error: " + e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "XReport Error: " + e);
 
-                throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not complete X-report", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report", e);
             }
         }
 
@@ -367,7 +367,7 @@ namespace MelveDex.Plugin.PrisaRex.Services
         /// </summary>
         public async Task<TransactionResponse> GetTransaction(TransactionIdentification originalIds, IRequestHandler requestHandler, IResponseHandler responseHandler)
         {
-            var orderedTransTypes = new[] { TransactionType.Payment, TransactionType.Refund, TransactionType.Void };
+            var orderedTransTypes = new[] { TransactionType.Purchase, TransactionType.Refund, TransactionType.Void };
             foreach (var transType in orderedTransTypes)
             {
                 var requestBody = await requestHandler.CreateQueryOrderRequest(originalIds.EFTTransactionId, originalIds.TransactionId, transType);
@@ -382,7 +382,7 @@ namespace MelveDex.Plugin.PrisaRex.Services
                 }
             }
 
-            _pluginLogger.Log(LoggingLevel.Error, "No transaction found");
+            _pluginLogger.Log(LoggingLevel.ERROR, "No transaction found");
 
             throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Could not get the transaction");
         }

@@ -127,7 +127,7 @@ namespace MelveDex.Plugin.PrisaRex.Services
             string concatenatedString = string.Join("&", parameterValueList);
             // The setting must hold a Base64 PKCS#8 RSA private key with CRT parameters; any other
             // key type fails at the cast below.
-            byte[] privateKeyBytes = Convert.FromBase64String(_settingsService.GetValueString(SettingType.PrisaRexPrivateKey));
+            byte[] privateKeyBytes = Convert.FromBase64String(_settingsService.GetValueString(SettingType.Secret));
 
             // Load private key
             RsaPrivateCrtKeyParameters privateKey = (RsaPrivateCrtKeyParameters)PrivateKeyFactory.CreateKey(privateKeyBytes);

@@ -22,7 +22,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             // the first stored interface handle instead of creating a new one.
             if (!System.IO.File.Exists("C:\\MelveDex\\Sybeno\\GMP.XML"))
             {
-                this._pluginLogger.Log(Domain.LoggingLevel.Information, "GMP.XML file does not exist, will be created");
+                this._pluginLogger.Log(Domain.LoggingLevel.INFO, "GMP.XML file does not exist, will be created");
                 this.CreateInterface(id);
                 // Creating the requested interface on a fresh GMP.XML leaves a COM1 entry behind
                 // when id is another port, so that entry is removed to keep a single interface.
@@ -31,15 +31,15 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             }
             else
             {
-                this._pluginLogger.Log(Domain.LoggingLevel.Information, "GMP.XML exists, getting interface");
+                this._pluginLogger.Log(Domain.LoggingLevel.INFO, "GMP.XML exists, getting interface");
                 uint[] pnInterfaceHandleListBuffer = new uint[5];
                 // At most five handles are read; only the first is used, and if none is stored the
                 // buffer's default zero becomes the current interface.
                 uint num = GMPSmartDLL.FP3_GetInterfaceHandleList(pnInterfaceHandleListBuffer, (uint)pnInterfaceHandleListBuffer.Length);
-                this._pluginLogger.Log(Domain.LoggingLevel.Information, "InterfaceCount: " + num.ToString());
+                this._pluginLogger.Log(Domain.LoggingLevel.INFO, "InterfaceCount: " + num.ToString());
                 this.CurrentInterface = pnInterfaceHandleListBuffer[0];
             }
-            this._pluginLogger.Log(Domain.LoggingLevel.Information, "InterfaceHandle: " + this.CurrentInterface.ToString());
+            this._pluginLogger.Log(Domain.LoggingLevel.INFO, "InterfaceHandle: " + this.CurrentInterface.ToString());
             this.uniqueID = new byte[24];
         }
 
@@ -80,9 +80,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             this.Ticket = new ST_TICKET();
             try
             {
-                this._pluginLogger.Log(Domain.LoggingLevel.Information, "Starting transaction request sent to terminal");
+                this._pluginLogger.Log(Domain.LoggingLevel.INFO, "Starting transaction request sent to terminal");
                 ResponseHandler.CheckForError(GMPSmartDLL.FP3_Start(this.CurrentInterface, ref TranHandle, 0, this.uniqueID, 24, null, 0, this.UserData, UserData.Length, 10000), this._pluginLogger);
-                this._pluginLogger.Log(Domain.LoggingLevel.Information, "Setting option flags request sent to terminal");
+                this._pluginLogger.Log(Domain.LoggingLevel.INFO, "Setting option flags request sent to terminal");
                 ResponseHandler.CheckForError(GMPSmartDLL.FP3_OptionFlags(this.CurrentInterface, TranHandle, ref flags, 7UL, 0UL, 10000), this._pluginLogger);
             }
             catch (Domain.EFT.EFTException)
@@ -104,19 +104,19 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
 
         public void SetOnlineInvoice(ST_ONLINE_INVIOCE_INFO info)
         {
-            this._pluginLogger.Log(Domain.LoggingLevel.Information, "Setting online invoice info");
+            this._pluginLogger.Log(Domain.LoggingLevel.INFO, "Setting online invoice info");
             ResponseHandler.CheckForError(Json_GMPSmartDLL.FP3_SetOnlineInvoice(this.CurrentInterface, this.TranHandle, ref info, ref this.Ticket, 10000), this._pluginLogger);
         }
 
         public void SetTicketHeader(TTicketType type)
         {
-            this._pluginLogger.Log(Domain.LoggingLevel.Information, "Setting ticket header " + type.ToString() + " request sent to terminal");
+            this._pluginLogger.Log(Domain.LoggingLevel.INFO, "Setting ticket header " + type.ToString() + " request sent to terminal");
             ResponseHandler.CheckForError(GMPSmartDLL.FP3_TicketHeader(this.CurrentInterface, this.TranHandle, type, 10000), this._pluginLogger);
         }
 
         public void FinishTransaction()
         {
-            this._pluginLogger.Log(Domain.LoggingLevel.Information, "Finishing transaction");
+            this._pluginLogger.Log(Domain.LoggingLevel.INFO, "Finishing transaction");
             try
             {
                 // Nothing is printed when the ticket holds neither items nor payments, but the
@@ -124,7 +124,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
                 // released without a fiscal receipt.
                 if (this.TranHandle == 0 || (this.Ticket.numberOfItemsInThis <= 0 && this.Ticket.totalNumberOfPayments <= 0))
                     return;
-                this._pluginLogger.Log(Domain.LoggingLevel.Information, "Print MF request sent to terminal");
+                this._pluginLogger.Log(Domain.LoggingLevel.INFO, "Print MF request sent to terminal");
                 ResponseHandler.CheckForError(GMPSmartDLL.FP3_PrintMF(this.CurrentInterface, this.TranHandle, 10000), this._pluginLogger);
             }
             catch (Domain.EFT.EFTException ex)
@@ -132,7 +132,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
                 // A logo that did not print fully is tolerated so the receipt still counts as
                 // finished; any other terminal error is rethrown, after the finally block has
                 // closed the transaction.
-                if (ex.ErrorCode != Domain.EFT.EFTException.EFTErrorCode.LogoObjectNotPrintedFully)
+                if (ex.ErrorCode != Domain.EFT.EFTException.EFTErrorCode.UnableToProcessRequest)
                     throw ex;
             }
             finally
@@ -145,7 +145,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
 
         public void Close()
         {
-            this._pluginLogger.Log(Domain.LoggingLevel.Information, "Close request sent to terminal");
+            this._pluginLogger.Log(Domain.LoggingLevel.INFO, "Close request sent to terminal");
             // Close is a no-op when no transaction is open; this guard lets FinishTransaction and
             // other callers call it again without a second FP3_Close on a cleared handle.
             if (this.TranHandle == 0 || this.Ticket == null)
@@ -176,7 +176,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             if (tenderType == TenderType.Cash)
             {
                 ResponseHandler.CheckForError(Json_GMPSmartDLL.FP3_ReversePayment(this.CurrentInterface, this.TranHandle, ref req, 1, ref this.Ticket, 100000), this._pluginLogger);
-                return ResponseHandler.ProcessPayment(this.Ticket.stPayment[0], transactionId, TransactionType.Cash_Refund, tenderType);
+                return ResponseHandler.ProcessPayment(this.Ticket.stPayment[0], transactionId, TransactionType.CreditNote, tenderType);
             }
             ResponseHandler.CheckForError(Json_GMPSmartDLL.FP3_FunctionBankingRefundExt(this.CurrentInterface, ref req, ref stPaymentResponse, 100000), this._pluginLogger);
             return ResponseHandler.ProcessPayment(stPaymentResponse, transactionId, TransactionType.Refund, tenderType);
@@ -206,8 +206,8 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             }
             if (num1 < 0)
             {
-                this._pluginLogger.Log(Domain.LoggingLevel.Error, "Payment with EFTTransaction = " + req.stanNo.ToString() + " not found");
-                throw new Domain.EFT.EFTArgumentException(Domain.EFT.EFTException.EFTErrorCode.InvalidValueIdentifier, Domain.EFT.ParamName.OfferTag, "Payment with EFTTransaction = " + req.stanNo.ToString() + " not found");
+                this._pluginLogger.Log(Domain.LoggingLevel.ERROR, "Payment with EFTTransaction = " + req.stanNo.ToString() + " not found");
+                throw new Domain.EFT.EFTArgumentException(Domain.EFT.EFTException.EFTErrorCode.TransactionNotFound, Domain.EFT.ParamName.OriginalEFTTransactionId, "Payment with EFTTransaction = " + req.stanNo.ToString() + " not found");
             }
             // The payment index found above is what the terminal voids, so it must be the index in
             // the refreshed ticket, not one from an earlier copy.
@@ -217,7 +217,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
 
         public TransactionResponse GetPayment(BaseRequest request, TransactionType transType, string terminalId)
         {
-            this._pluginLogger.Log(Domain.LoggingLevel.Information, "Get Payment request sent to terminal");
+            this._pluginLogger.Log(Domain.LoggingLevel.INFO, "Get Payment request sent to terminal");
             ST_PAYMENT_REQUEST req = RequestHandler.GetPayment(request, transType, terminalId);
             switch (transType)
             {
@@ -225,7 +225,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
                     PurchaseRequest purchaseRequest = request as PurchaseRequest;
                     // Food tenders are sent with payment subtype 2, every other purchase tender
                     // with 0.
-                    req.subtypeOfPayment = purchaseRequest.TenderType == TenderType.Food ? 2U : 0U;
+                    req.subtypeOfPayment = purchaseRequest.TenderType == TenderType.Voucher ? 2U : 0U;
                     return this.Purchase(req, request.TransactionId, purchaseRequest.TenderType);
                 case TransactionType.Refund:
                     TenderType tenderType = (request as RefundRequest).TenderType;
@@ -243,7 +243,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
         public TransactionResponse GetTransaction(string transactionId)
         {
             ResponseHandler.CheckForError(Json_GMPSmartDLL.FP3_GetTicket(this.CurrentInterface, this.TranHandle, ref this.Ticket, 10000), this._pluginLogger);
-            return ResponseHandler.ProcessTicket(this.Ticket, transactionId, TenderType.None, this._pluginLogger);
+            return ResponseHandler.ProcessTicket(this.Ticket, transactionId, TenderType.Unknown, this._pluginLogger);
         }
 
         public void Reprint(string ekuNo = "", string fNo = "", string zNo = "", string password = "")
@@ -274,9 +274,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
 
         public void PrintTotals()
         {
-            this._pluginLogger.Log(Domain.LoggingLevel.Information, "Print totals and payments request sent to terminal");
+            this._pluginLogger.Log(Domain.LoggingLevel.INFO, "Print totals and payments request sent to terminal");
             ResponseHandler.CheckForError(GMPSmartDLL.FP3_PrintTotalsAndPayments(this.CurrentInterface, this.TranHandle, 10000), this._pluginLogger);
-            this._pluginLogger.Log(Domain.LoggingLevel.Information, "Print before MF request sent to terminal");
+            this._pluginLogger.Log(Domain.LoggingLevel.INFO, "Print before MF request sent to terminal");
             ResponseHandler.CheckForError(GMPSmartDLL.FP3_PrintBeforeMF(this.CurrentInterface, this.TranHandle, 10000), this._pluginLogger);
         }
 
@@ -307,12 +307,12 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
 
         public Domain.EFT.Receipt ZReport(string password)
         {
-            return this.Report(password, Domain.EFT.ReceiptType.FiscalReceipt);
+            return this.Report(password, Domain.EFT.ReceiptType.ZReport);
         }
 
         public Domain.EFT.Receipt XReport(string password)
         {
-            return this.Report(password, Domain.EFT.ReceiptType.NonFiscalReceipt);
+            return this.Report(password, Domain.EFT.ReceiptType.XReport);
         }
 
         private Domain.EFT.Receipt Report(string password, Domain.EFT.ReceiptType type)
@@ -321,7 +321,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             stFunctionParameters.Password.supervisor = password;
             // Z reports are sent as function 2 and X reports as function 3; both may wait up to
             // two minutes.
-            int functionId = type == Domain.EFT.ReceiptType.FiscalReceipt ? 2 : 3;
+            int functionId = type == Domain.EFT.ReceiptType.ZReport ? 2 : 3;
             ResponseHandler.CheckForError(Json_GMPSmartDLL.FP3_FunctionReports(this.CurrentInterface, functionId, ref stFunctionParameters, 120000), this._pluginLogger);
             return new Domain.EFT.Receipt(type);
         }
@@ -346,7 +346,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
                 if (!ResponseHandler.IsError(num))
                     return;
                 string errorText = ResponseHandler.GetErrorText(num);
-                throw new Domain.ExternalAccessoryManagement.EAException(Domain.ExternalAccessoryManagement.EAException.EAErrorCode.RequestRetry, errorText.Trim());
+                throw new Domain.ExternalAccessoryManagement.EAException(Domain.ExternalAccessoryManagement.EAException.EAErrorCode.DeviceIsBusy, errorText.Trim());
             }));
         }
 
@@ -365,7 +365,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
 
         public void SendItems(byte[] buffer, ushort bufferLen)
         {
-            this._pluginLogger.Log(Domain.LoggingLevel.Information, "MultipleCommand (ItemSale) request sent to terminal");
+            this._pluginLogger.Log(Domain.LoggingLevel.INFO, "MultipleCommand (ItemSale) request sent to terminal");
             ST_MULTIPLE_RETURN_CODE[] returnCodes = new ST_MULTIPLE_RETURN_CODE[1024];
             // TotalExecuted goes in as 512 while returnCodes has 1024 slots, and on return it
             // holds how many commands ran; only that many return codes are checked.
@@ -382,7 +382,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
 
         public void PrepareItem(ST_ITEM item, ref byte[] buffer, ref int bufferLen)
         {
-            this._pluginLogger.Log(Domain.LoggingLevel.Information, "prepare_ItemSale request sent to terminal");
+            this._pluginLogger.Log(Domain.LoggingLevel.INFO, "prepare_ItemSale request sent to terminal");
             byte[] numArray = new byte[1024];
             int num = Json_GMPSmartDLL.prepare_ItemSale(numArray, numArray.Length, ref item);
             // The prepared command is appended at bufferLen, and bufferLen grows by its size, so
@@ -401,7 +401,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
 
         public void ApplyOffer(Offer offer, int itemIndex)
         {
-            this._pluginLogger.Log(Domain.LoggingLevel.Information, "FP3_Minus request sent to terminal for item index: " + itemIndex.ToString());
+            this._pluginLogger.Log(Domain.LoggingLevel.INFO, "FP3_Minus request sent to terminal for item index: " + itemIndex.ToString());
             // The offer amount is converted to minor units: 12.345 becomes 1234, since the cast to
             // int drops the fraction past two decimals.
             int num = (int)((offer.OfferAmount) * new decimal(100));

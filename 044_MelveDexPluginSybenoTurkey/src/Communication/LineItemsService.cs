@@ -71,11 +71,11 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
                     DAL.SendItems(items, Convert.ToUInt16(size));
                 }
 
-                return Task.Run(() => LineItemResult.Handled);
+                return Task.Run(() => LineItemResult.Success);
             }
             catch(EFTException)
             {
-                return Task.Run(() => LineItemResult.UnAvailable);
+                return Task.Run(() => LineItemResult.Error);
             }
         }
 
@@ -103,11 +103,11 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             try
             {
                 DAL.VoidAllItems();
-                return Task.Run(() => LineItemResult.Handled);
+                return Task.Run(() => LineItemResult.Success);
             }
             catch (EFTException)
             {
-                return Task.Run(() => LineItemResult.UnAvailable);
+                return Task.Run(() => LineItemResult.Error);
             }
         }
 

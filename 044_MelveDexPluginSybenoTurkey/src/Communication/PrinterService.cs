@@ -59,7 +59,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
                 string[] receiptIds = data.ReceiptId.Split('-');
                 if (receiptIds.Length != 3)
                 {
-                    throw new EAException(EAException.EAErrorCode.HandledExceptionOccurred, "AdditionalId: Incorrect format");
+                    throw new EAException(EAException.EAErrorCode.CouldNotParseData, "AdditionalId: Incorrect format");
                 }
 
                 string password = eam.GetSettingsService().GetValueString(SettingType.Password);

@@ -15,7 +15,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
         {
             if (request.AmountBreakdown == null)
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidRequest, ParamName.AmountBreakdown, string.Format("{0} missing", ParamName.AmountBreakdown));
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.AmountBreakdown, string.Format("{0} missing", ParamName.AmountBreakdown));
             }
 
             // Only the total is allowed. It must be present and fit in a uint. Tip, cashback and
@@ -77,7 +77,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             }
             catch (Exception inner)
             {
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidRequest, ParamName.OriginalAdditionalId, "Could not parse the request: Invalid OriginalAdditionalId", inner);
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.OriginalAdditionalId, "Could not parse the request: Invalid OriginalAdditionalId", inner);
             }
         }
 
@@ -91,7 +91,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             }
             catch (Exception inner)
             {
-                throw new EAException(EAException.EAErrorCode.HandledExceptionOccurred, "Could not parse the request", inner);
+                throw new EAException(EAException.EAErrorCode.CouldNotParseData, "Could not parse the request", inner);
             }
 
             // Deserializing a null or "null" value gives a null list, and request.Count then
@@ -196,7 +196,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
                     // The payment type values are flags defined by the terminal. Cash and check
                     // share one code.
                     TenderType tenderType = (request as PurchaseRequest).TenderType;
-                    if (tenderType == TenderType.CreditCard)
+                    if (tenderType == TenderType.Credit)
                     {
                         return 1;
                     }
@@ -212,11 +212,11 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
                     {
                         return 4;
                     }
-                    throw new EFTException(EFTException.EFTErrorCode.UnsupportedTransactionType, string.Format("TenderType '{0}' not supported by Sybeno Turkey", tenderType.ToString()));
+                    throw new EFTException(EFTException.EFTErrorCode.NotSupported, string.Format("TenderType '{0}' not supported by Sybeno Turkey", tenderType.ToString()));
 
                 case TransactionType.Refund:
                     RefundRequest refundRequest = request as RefundRequest;
-                    if (refundRequest.TenderType == TenderType.CreditCard)
+                    if (refundRequest.TenderType == TenderType.Credit)
                     {
                         return 1048576;
                     }

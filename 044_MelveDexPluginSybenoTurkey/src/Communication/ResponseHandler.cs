@@ -35,24 +35,24 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
 
                 if (retcode == (UInt32)EReturnCode.GMP_EXT_TRAN_RCD_ILLEGAL_TRANSACTION_STATE || retcode == (UInt32)EReturnCode.GMP_EXT_TRAN_RCD_NO_ACTIVE_TRANSACTION)
                 {
-                    pluginLogger.Log(LoggingLevel.Error, "Invalid operation");
-                    throw new EFTException(EFTException.EFTErrorCode.EFTDriverError, errorText);
+                    pluginLogger.Log(LoggingLevel.ERROR, "Invalid operation");
+                    throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, errorText);
                 }
                 else if (retcode == (UInt32)EReturnCode.GMP_EXT_TRAN_RCD_INVALID_TRANSACTION_HANDLE)
                 {
-                    pluginLogger.Log(LoggingLevel.Error, "Invalid transaction handle");
-                    throw new EFTException(EFTException.EFTErrorCode.NoActiveSession, "No active session");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Invalid transaction handle");
+                    throw new EFTException(EFTException.EFTErrorCode.NoSession, "No active session");
                 }
                 else if (retcode == (UInt32)EReturnCode.GMP_EXT_TRAN_RCD_USB_TERMINAL_PAIRING_NEEDED || retcode == (UInt32)EReturnCode.GMP_EXT_TRAN_RCD_PAIRING_NEEDED)
                 {
-                    pluginLogger.Log(LoggingLevel.Error, "Pairing required");
-                    throw new EAException(EAException.EAErrorCode.ManualPairingRequired, "Terminal pairing is required");
+                    pluginLogger.Log(LoggingLevel.ERROR, "Pairing required");
+                    throw new EAException(EAException.EAErrorCode.DevicePairingNeeded, "Terminal pairing is required");
                 }
                 else
                 {
                     // Any other code keeps the device's own text as the exception message.
-                    pluginLogger.Log(LoggingLevel.Error, errorText);
-                    throw new EFTException(EFTException.EFTErrorCode.ProviderUnknownError, errorText);
+                    pluginLogger.Log(LoggingLevel.ERROR, errorText);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, errorText);
                 }
             }
         }
@@ -74,14 +74,14 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             // payment.
             if (ticket.totalNumberOfPayments <= 0)
             {
-                pluginLogger.Log(LoggingLevel.Warning, "No payments in transaction");
-                throw new EFTException(EFTException.EFTErrorCode.PaymentFailed, "No payment found in transaction");
+                pluginLogger.Log(LoggingLevel.WARNING, "No payments in transaction");
+                throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "No payment found in transaction");
             }
 
             // Only the last payment on the ticket is reported, so earlier split payments do not
             // appear in the response.
             Int32 lastPaymentIndex = ticket.totalNumberOfPayments - 1;
-            TransactionResponse transactionResponse = ProcessPayment(ticket.stPayment[lastPaymentIndex], transactionId, TransactionType.Sale, tenderType);
+            TransactionResponse transactionResponse = ProcessPayment(ticket.stPayment[lastPaymentIndex], transactionId, TransactionType.Purchase, tenderType);
             transactionResponse.Ids.TransactionDateTime = GetDateTime(ticket.szTicketDate, ticket.szTicketTime);
             // EJ, F and Z numbers are joined by hyphens. For example, 3, 12 and 45 give "3-12-45".
             String recoverydata = ticket.EJNo.ToString() + "-" + ticket.FNo.ToString() + "-" + ticket.ZNo.ToString();
@@ -131,13 +131,13 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
                 {
                     CardNumber = payment.stBankPayment.stCard.pan
                 },
-                AuthorizationStatus = AuthorizationStatus.Complete,
+                AuthorizationStatus = AuthorizationStatus.Approved,
                 ResultCode = ResultCode.Success,
                 TenderType = tenderType == TenderType.Unknown ? GetTenderType((EPaymentTypes)payment.typeOfPayment) : tenderType,
                 VerificationMethod = GetVerificationMethod(payment.stBankPayment.stCard.inputType),
                 CustomerReceipt = new Receipt(ReceiptType.Customer),
                 MerchantReceipt = new Receipt(ReceiptType.Merchant),
-                TransactionType = (EBankPaymentFlags.PAYMENT_FLAGS_WAITING_PAYMENT == (EBankPaymentFlags)payment.flags) ? TransactionType.Authorization : transType,
+                TransactionType = (EBankPaymentFlags.PAYMENT_FLAGS_WAITING_PAYMENT == (EBankPaymentFlags)payment.flags) ? TransactionType.PreAuth : transType,
             };
         }
 
@@ -246,9 +246,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
         {
             switch (type)
             {
-                case 1: return EFTVerificationMethod.Magnetic;
-                case 2: return EFTVerificationMethod.ICC;
-                case 4: return EFTVerificationMethod.Manual;
+                case 1: return EFTVerificationMethod.MagneticStripe;
+                case 2: return EFTVerificationMethod.OnlinePIN;
+                case 4: return EFTVerificationMethod.CNP;
                 default: return EFTVerificationMethod.Unknown;
             }
         }

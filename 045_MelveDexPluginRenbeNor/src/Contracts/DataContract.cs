@@ -53,8 +53,8 @@ namespace MelveDex.Plugin.RenbeNor.Contracts
                 // previous setting unchanged.
                 switch (value)
                 {
-                    case VerificationType.CreditCard:
-                    case VerificationType.EWallet:
+                    case VerificationType.CardData:
+                    case VerificationType.Signature:
                         _verificationType = value;
                         break;
                     default:

@@ -104,7 +104,7 @@ namespace MelveDex.Plugin.RenbeNor.ResponseHandler
             // of sending an empty input.
             if (verification == null)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, $"Verification type {deviceResponse.VerificationType} does not exist in the list of verifications.");
+                _pluginLogger.Log(LoggingLevel.FATAL, $"Verification type {deviceResponse.VerificationType} does not exist in the list of verifications.");
                 throw new NotSupportedException($"Verification type {deviceResponse.VerificationType} was not provided");
             }
 
@@ -126,19 +126,19 @@ namespace MelveDex.Plugin.RenbeNor.ResponseHandler
             if (!string.Equals(response.OverallResult, "success", StringComparison.InvariantCultureIgnoreCase))
             {
                 var errorMessage = "Running End of Day Report Failed: " + response.OverallResult;
-                _pluginLogger.Log(LoggingLevel.Critical, errorMessage);
-                throw new EFTException(EFTException.EFTErrorCode.ZReport, errorMessage);
+                _pluginLogger.Log(LoggingLevel.FATAL, errorMessage);
+                throw new EFTException(EFTException.EFTErrorCode.EmptyBatch, errorMessage);
             }
 
             // The print width in characters is used both to align label and value and to size the
             // separator; for example a width of 40 gives a row of 40 '=' between totals.
-            var receiptLineSplitter = _settingsService.GetValueInt(SettingType.TransaxPosOsPrintWidth);
-            var receipt = new Receipt(ReceiptType.Overview);
+            var receiptLineSplitter = _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
+            var receipt = new Receipt(ReceiptType.ZReport);
             receipt.Lines.Add(new ReceiptLine
             {
                 Line = AlignLine("Workstaion ID:", response.PosId, receiptLineSplitter),
-                TextSize = TextSize.Normal,
-                TextWeight = TextWeight.Bold,
+                TextSize = TextSize.MEDIUM,
+                TextWeight = TextWeight.BOLD,
             });
             for (var i = 0; i < response.Reconciliation.TotalAmount.Length; i++)
                 // I have to use an indexed loop because I need to know where I am in the array,
@@ -171,7 +171,7 @@ namespace MelveDex.Plugin.RenbeNor.ResponseHandler
                 var valueAsDecimalParseResult = decimal.TryParse(line.Value, out var valueAsDecimal);
                 if (!valueAsDecimalParseResult)
                 {
-                    _pluginLogger.Log(LoggingLevel.Trace, $"Unable to parse amount {line.Value} while generating end of day report receipt");
+                    _pluginLogger.Log(LoggingLevel.TRACE, $"Unable to parse amount {line.Value} while generating end of day report receipt");
                 }
 
                 receipt.Lines.Add(new ReceiptLine
@@ -181,7 +181,7 @@ namespace MelveDex.Plugin.RenbeNor.ResponseHandler
                 });
             }
 
-            _pluginLogger.Log(LoggingLevel.Trace, $"Z Report Receipt: {receipt.PrettyPrint()}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"Z Report Receipt: {receipt.PrettyPrint()}");
             return new ReportResponse
             {
                 Receipt = receipt
@@ -198,10 +198,10 @@ namespace MelveDex.Plugin.RenbeNor.ResponseHandler
         {
             switch (verificationType)
             {
-                case VerificationType.YesNo:
+                case VerificationType.Signature:
                     // The terminal expects "Y" or "N" for a yes/no prompt.
                     return ParseBoolean(verification.Value) ? "Y" : "N";
-                case VerificationType.PartialManual:
+                case VerificationType.CardData:
                     return verification.Value.ToString();
                 default:
                     // Any other prompt type is answered with an empty string.
@@ -228,8 +228,8 @@ namespace MelveDex.Plugin.RenbeNor.ResponseHandler
                 // A "GetChar" command is treated as a request for part of a manually entered card;
                 // every other input command is treated as yes/no.
                 var verificationType = e.MessageReceived.Input?.Command == "GetChar"
-                    ? VerificationType.PartialManual
-                    : VerificationType.YesNo;
+                    ? VerificationType.CardData
+                    : VerificationType.Signature;
                 // The reply is prepared now with an empty input string and is only sent later, by
                 // VerifyAsync, once the cashier has answered.
                 e.MessageResponse = new DeviceResponse
@@ -350,7 +350,7 @@ namespace MelveDex.Plugin.RenbeNor.ResponseHandler
                     },
                     TransactionType = GetTransactionType(response),
                     EftMessage = response.OverallResult,
-                    ResultCode = ResultCode.TransactionFailure,
+                    ResultCode = ResultCode.Error,
                     MerchantReceipt = new Receipt(ReceiptType.Merchant, false),
                     CustomerReceipt = new Receipt(ReceiptType.Customer, false),
                 };
@@ -412,19 +412,19 @@ namespace MelveDex.Plugin.RenbeNor.ResponseHandler
             // passed back so CreateVerificationResponse can match the answer.
             switch (transactionResponse.ResultCode)
             {
-                case ResultCode.VerificationRequiredYesNoInput:
+                case ResultCode.SignatureVerificationNeeded:
                     transactionResponse.VerificationInfo =
                         new List<Verification>
                         {
                             new Verification
                             {
-                                DataType = DataType.YesNo,
+                                DataType = DataType.Bool,
                                 DisplayText = response.VerificationText,
                                 VerificationType = response.VerificationType
                             }
                         };
                     break;
-                case ResultCode.VerificationRequiredPartialManualCard:
+                case ResultCode.VerifyCardData:
                     transactionResponse.VerificationInfo =
                         new List<Verification>
                         {
@@ -503,13 +503,13 @@ namespace MelveDex.Plugin.RenbeNor.ResponseHandler
                     case "005":
                     case "006":
                     case "007":
-                        return AuthorizationStatus.Authorized;
+                        return AuthorizationStatus.Approved;
                     case "Cancelled": 
                         return AuthorizationStatus.Cancelled;
                     default:
                         return verificationRequired
-                        ? AuthorizationStatus.VerificationRequired
-                        : AuthorizationStatus.Unauthorized;
+                        ? AuthorizationStatus.WaitingForInput
+                        : AuthorizationStatus.Declined;
             }
         }
 
@@ -519,12 +519,12 @@ namespace MelveDex.Plugin.RenbeNor.ResponseHandler
             // reported as failed while a prompt is open.
             if (isVerificationRequired)
             {
-                return verificationType == VerificationType.PartialManual
-                    ? ResultCode.VerificationRequiredPartialManualCard
-                    : ResultCode.VerificationRequiredYesNoInput;
+                return verificationType == VerificationType.CardData
+                    ? ResultCode.VerifyCardData
+                    : ResultCode.SignatureVerificationNeeded;
             }
 
-            return overallResult == "Success" ? ResultCode.Success : ResultCode.TransactionFailure;
+            return overallResult == "Success" ? ResultCode.Success : ResultCode.Error;
         }
 
         private EFTVerificationMethod GetVerificationMethod(string method)
@@ -534,18 +534,18 @@ namespace MelveDex.Plugin.RenbeNor.ResponseHandler
             {
                 case "PLAINTEXT_PIN_ICC":
                 case "ENCYPHER_PIN_ICC":
-                    return EFTVerificationMethod.PIN;
+                    return EFTVerificationMethod.OfflinePIN;
                 case "ENCYPHER_PIN_ONLINE":
-                    return EFTVerificationMethod.Online;
+                    return EFTVerificationMethod.OnlinePIN;
                 case "PLAINTEXT_PIN_ICC_AND_SIG":
                 case "ENCYPHER_PIN_ICC_AND_SIG":
-                    return EFTVerificationMethod.PINAndSig;
+                    return EFTVerificationMethod.OfflinePINAndSignature;
                 case "SIGNATURE":
                     return EFTVerificationMethod.Signature;
                 case "NO_CVM_REQUIRED":
                     return EFTVerificationMethod.None;
                 default:
-                    return EFTVerificationMethod.Other;
+                    return EFTVerificationMethod.Unknown;
             }
         }
 

@@ -70,16 +70,16 @@ internal class CommunicationService
     
     private LsTcpListener GetTcpListener()
     {
-        var ipAddressString = _settingsService.GetValueString(SettingType.SecondaryIp);
+        var ipAddressString = _settingsService.GetValueString(SettingType.AdditionalIpAddress);
         if (!IPAddress.TryParse(ipAddressString, out var ipAddress))
         {
             var error = $"Secondary IP address is not in the correct format. {ipAddressString} is not supported";
-            _pluginLogger.Log(LoggingLevel.Error, error);
+            _pluginLogger.Log(LoggingLevel.ERROR, error);
             throw new ArgumentException(error);
         }
 
         var port = _settingsService.GetValueInt(SettingType.SecondaryPort);
-        var timeout = _settingsService.GetValueInt(SettingType.Timeout);
+        var timeout = _settingsService.GetValueInt(SettingType.TimeoutValue);
         return new LsTcpListener(ipAddress, port, timeout, _pluginLogger);
     }
 }

@@ -183,7 +183,7 @@ namespace MelveDex.Plugin.RenbeNor.Services
                 // null.
                 var verificationResponse = responseHandler.CreateVerificationResponse(EventArgs.MessageResponse,verifications);
                 if (!_communicationService.IsConnected)
-                    throw new EAException(EAException.EAErrorCode.PinpadComm, "Could not communicate with the terminal");
+                    throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
                 _communicationService.SendToServer(verificationResponse);
                 var reply =
                     await _dal.ReceiveAsync<CardServiceRequest>(); // awaits only one message - the response from the PED
@@ -229,7 +229,7 @@ namespace MelveDex.Plugin.RenbeNor.Services
         /// <param name="e">The args.</param>
         private void HandlePedMessages(object sender, TcpMessageHandlerEventArgs e)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, $"Received Request: {e.MessageReceived.ToXml()} from PED.");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"Received Request: {e.MessageReceived.ToXml()} from PED.");
             // Stored before the handler runs so the handler's changes made through ref
             // (NeedCashierInput, MessageResponse) land in this field, which the finally blocks and
             // VerifyAsync read.

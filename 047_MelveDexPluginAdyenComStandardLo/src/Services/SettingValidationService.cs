@@ -21,32 +21,32 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local.Services
         /// </summary>
         public void ValidateSettings(ISettingsService settingsService)
         {
-            var identifier = settingsService.GetValueString(SettingType.KeyIdentifierForLocalConnection);
-            var password = settingsService.GetValueString(SettingType.KeyPassphraseForLocalConnection);
-            var localConnectionUrl = settingsService.GetValueString(SettingType.LocalConnectionUrl);            
+            var identifier = settingsService.GetValueString(SettingType.KeyIdentifier);
+            var password = settingsService.GetValueString(SettingType.Password);
+            var localConnectionUrl = settingsService.GetValueString(SettingType.IPAddress);            
             var environment = settingsService.GetValueString(SettingType.Environment);
 
             if (string.IsNullOrEmpty(identifier))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Identifier is missing, cannot establish connection");
-                throw new EAException(EAException.EAErrorCode.InvalidSettingInformation, "Identifier is missing, cannot establish connection");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Identifier is missing, cannot establish connection");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Identifier is missing, cannot establish connection");
             }
 
             if (string.IsNullOrEmpty(password))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Password is missing, cannot establish connection");
-                throw new EAException(EAException.EAErrorCode.InvalidSettingInformation, "Password is missing, cannot establish connection");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Password is missing, cannot establish connection");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Password is missing, cannot establish connection");
             }
 
             if (string.IsNullOrEmpty(localConnectionUrl))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "IP Address is missing, cannot establish connection");
-                throw new EAException(EAException.EAErrorCode.InvalidSettingInformation, "IP Address is missing, cannot establish connection");
+                _pluginLogger.Log(LoggingLevel.ERROR, "IP Address is missing, cannot establish connection");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "IP Address is missing, cannot establish connection");
             }
 
             if (string.IsNullOrEmpty(environment))
             {
-                throw new EAException(EAException.EAErrorCode.InvalidSettingInformation, "Environment is missing in settings");
+                throw new EAException(EAException.EAErrorCode.MissingInformation, "Environment is missing in settings");
             }
         }
 
@@ -62,7 +62,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local.Services
             var environment = settingsService.GetValueString(SettingType.Environment);
             // Must be built the same way as in DAL.InitializeConnection, or this comparison will
             // always report a change.
-            var localConnectionUrl = "https://" + settingsService.GetValueString(SettingType.LocalConnectionUrl) + ":8443/nexo/";
+            var localConnectionUrl = "https://" + settingsService.GetValueString(SettingType.IPAddress) + ":8443/nexo/";
 
             // The setting is compared as a substring of the lower-cased config environment, so a
             // setting with capitals or other text never matches and reports a change.

@@ -33,9 +33,9 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
         {
             get
             {
-                if (authClientProperty.BaseAddress != new Uri(settingsService.GetValueString(SettingType.AuthApiCallUrl)))
+                if (authClientProperty.BaseAddress != new Uri(settingsService.GetValueString(SettingType.HttpEndpoint)))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Authentication endpoint change deteceted, pairing is required to apply changes.");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Authentication endpoint change deteceted, pairing is required to apply changes.");
                 }
                 return authClientProperty;
             }
@@ -53,9 +53,9 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
         {
             get
             {
-                if (apiClientProperty.BaseAddress != new Uri(settingsService.GetValueString(SettingType.TransactionApiCallUrl)))
+                if (apiClientProperty.BaseAddress != new Uri(settingsService.GetValueString(SettingType.Endpoint)))
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Transaction endpoint change deteceted, pairing is required to apply changes.");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Transaction endpoint change deteceted, pairing is required to apply changes.");
                 }
                 return apiClientProperty;
             }
@@ -81,12 +81,12 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
             {
                 authClient = new HttpClient
                 {
-                    BaseAddress = new Uri(eaManagement.settingsService.GetValueString(SettingType.AuthApiCallUrl))
+                    BaseAddress = new Uri(eaManagement.settingsService.GetValueString(SettingType.HttpEndpoint))
                 };
 
                 apiClient = new HttpClient
                 {
-                    BaseAddress = new Uri(eaManagement.settingsService.GetValueString(SettingType.TransactionApiCallUrl))
+                    BaseAddress = new Uri(eaManagement.settingsService.GetValueString(SettingType.Endpoint))
                 };
 
                 settingsService = (SettingsService)eaManagement.GetSettingsService();
@@ -94,15 +94,15 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
             }
             else
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Unknown EA management");
-                throw new EAException(EAException.EAErrorCode.NotInitialized, "Unknown EA management");
+                _pluginLogger.Log(LoggingLevel.FATAL, "Unknown EA management");
+                throw new EAException(EAException.EAErrorCode.UnknownEAManagementType, "Unknown EA management");
             }
         }
 
         public async Task<string> ProcessPairRequestAsync(string request)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "ProcessPairRequestAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"POST request: \r\n {MaskSensitiveData(request)}");
+            _pluginLogger.Log(LoggingLevel.INFO, "ProcessPairRequestAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"POST request: \r\n {MaskSensitiveData(request)}");
             try
             {
                 // This adds another Accept entry to the shared client's default headers on every
@@ -112,7 +112,7 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
                 // Resolving against a base Uri replaces the last path segment unless the base ends
                 // with a slash.
-                var requestUri = new Uri(new Uri(settingsService.GetValueString(SettingType.AuthApiCallUrl)), "pairing/cloudpos");
+                var requestUri = new Uri(new Uri(settingsService.GetValueString(SettingType.HttpEndpoint)), "pairing/cloudpos");
                 var response = await authClient.PostAsync(requestUri, content);
 
                 string responseBody;
@@ -125,11 +125,11 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
                 {
                     // If response were null, reading ReasonPhrase here throws, and the generic
                     // catch reports it as Unknown.
-                    _pluginLogger.Log(LoggingLevel.Critical, $"Pair error ReasonPhrase: {response.ReasonPhrase}");
-                    throw new EAException(EAException.EAErrorCode.PairingFailed, $"Could not pair with the terminal: {response.ReasonPhrase}");
+                    _pluginLogger.Log(LoggingLevel.FATAL, $"Pair error ReasonPhrase: {response.ReasonPhrase}");
+                    throw new EAException(EAException.EAErrorCode.PairingError, $"Could not pair with the terminal: {response.ReasonPhrase}");
                 }
 
-                _pluginLogger.Log(LoggingLevel.Debug, $"POST response: \r\n {MaskSensitiveData(responseBody)}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"POST response: \r\n {MaskSensitiveData(responseBody)}");
                 return responseBody;
             }
             catch (EngineException)
@@ -138,26 +138,26 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
             }
             catch (HttpRequestException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Debug, $"ProcessPairRequestAsync exception: {ex}");
-                throw new EAException(EAException.EAErrorCode.PairingFailed, "Could not pair with the terminal", ex);
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"ProcessPairRequestAsync exception: {ex}");
+                throw new EAException(EAException.EAErrorCode.PairingError, "Could not pair with the terminal", ex);
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Debug, $"ProcessPairRequestAsync exception: {ex}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"ProcessPairRequestAsync exception: {ex}");
                 throw new EAException(EAException.EAErrorCode.Unknown, "Could not pair with the terminal", ex);
             }
         }
 
         public async Task<string> ProcessTokenRequestAsync(string request)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "ProcessTokenRequestAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"POST request: \r\n {MaskSensitiveData(request)}");
+            _pluginLogger.Log(LoggingLevel.INFO, "ProcessTokenRequestAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"POST request: \r\n {MaskSensitiveData(request)}");
             try
             {
                 authClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
-                var requestUri = new Uri(new Uri(settingsService.GetValueString(SettingType.AuthApiCallUrl)), "tokens/cloudpos");
+                var requestUri = new Uri(new Uri(settingsService.GetValueString(SettingType.HttpEndpoint)), "tokens/cloudpos");
                 var response = await authClient.PostAsync(requestUri, content);
 
                 string responseBody;
@@ -168,11 +168,11 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
                 }
                 else
                 {
-                    _pluginLogger.Log(LoggingLevel.Critical, $"ProcessTokenRequestAsync error ReasonPhrase: {response.ReasonPhrase}");
-                    throw new EFTException(EFTException.EFTErrorCode.AuthorisationFailure, $"Could not get token: {response.ReasonPhrase}");
+                    _pluginLogger.Log(LoggingLevel.FATAL, $"ProcessTokenRequestAsync error ReasonPhrase: {response.ReasonPhrase}");
+                    throw new EFTException(EFTException.EFTErrorCode.HostConnection, $"Could not get token: {response.ReasonPhrase}");
                 }
 
-                _pluginLogger.Log(LoggingLevel.Debug, $"POST response: \r\n {MaskSensitiveData(responseBody)}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"POST response: \r\n {MaskSensitiveData(responseBody)}");
                 return responseBody;
             }
             catch (EngineException)
@@ -181,20 +181,20 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
             }
             catch (HttpRequestException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Debug, $"ProcessTokenRequestAsync exception: {ex}");
-                throw new EAException(EAException.EAErrorCode.Generic, "Could not get token", ex);
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"ProcessTokenRequestAsync exception: {ex}");
+                throw new EAException(EAException.EAErrorCode.CouldNotConnectWithHostThroughTerminal, "Could not get token", ex);
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Debug, $"ProcessTokenRequestAsync exception: {ex}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"ProcessTokenRequestAsync exception: {ex}");
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get token", ex);
             }
         }
 
         public async Task<string> ProcessTransactionRequestAsync(string request, string sessionId, string token)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "ProcessTransactionRequestAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"POST request: \r\n {MaskSensitiveData(request)}");
+            _pluginLogger.Log(LoggingLevel.INFO, "ProcessTransactionRequestAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"POST request: \r\n {MaskSensitiveData(request)}");
             try
             {
                 apiClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -205,7 +205,7 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
                 // The path is appended by string concatenation, so the configured URL must end
                 // with a slash.
-                var uri = settingsService.GetValueString(SettingType.TransactionApiCallUrl) + "sessions/" + sessionId + "/transaction";
+                var uri = settingsService.GetValueString(SettingType.Endpoint) + "sessions/" + sessionId + "/transaction";
                 var response = await apiClient.PostAsync(uri, content);
 
                 string responseBody = string.Empty;
@@ -216,7 +216,7 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
                 }
                 else if (EnterRecoveryMode((int)response.StatusCode))
                 {
-                    _pluginLogger.Log(LoggingLevel.Debug, $"Recovery mode started: \r\n {DateTime.Now.ToString()}");
+                    _pluginLogger.Log(LoggingLevel.DEBUG, $"Recovery mode started: \r\n {DateTime.Now.ToString()}");
                     // Recovery polls the status endpoint for up to 180 seconds; a non-empty status
                     // body ends the loop and becomes the transaction result.
                     var recoveryEndTime = DateTime.Now.AddSeconds(180);
@@ -247,7 +247,7 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
                     // status code and message become the error text.
                     if (string.IsNullOrEmpty(responseBody))
                     {
-                        _pluginLogger.Log(LoggingLevel.Critical, $"{httpStatusCode} {httpStatusMessage}");
+                        _pluginLogger.Log(LoggingLevel.FATAL, $"{httpStatusCode} {httpStatusMessage}");
                         throw new EFTException(EFTException.EFTErrorCode.Unknown, $"{httpStatusCode} {httpStatusMessage}");
                     }
                 }
@@ -255,9 +255,9 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
                 {
                     if (response.StatusCode == HttpStatusCode.Unauthorized)
                     {
-                        _pluginLogger.Log(LoggingLevel.Debug, "Unauthorized token");
+                        _pluginLogger.Log(LoggingLevel.DEBUG, "Unauthorized token");
                         // reset the token so that in next request will request a new one
-                        keyValueStore.AddOrUpdateString(SettingType.transactionToken.ToString(), string.Empty);
+                        keyValueStore.AddOrUpdateString(SettingType.ApiToken.ToString(), string.Empty);
 
                         // A 401 returns the literal "401" rather than throwing, so callers must
                         // compare against that string before treating the result as a response
@@ -265,11 +265,11 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
                         return "401";
                     }
 
-                    _pluginLogger.Log(LoggingLevel.Critical, $"Failed while processing transaction request: {((int)response.StatusCode).ToString() + response.StatusCode.ToString()}");
-                    throw new EFTException(EFTException.EFTErrorCode.RefundFailure, $"Failed while processing transaction request: {((int)response.StatusCode).ToString() + response.StatusCode.ToString()}");
+                    _pluginLogger.Log(LoggingLevel.FATAL, $"Failed while processing transaction request: {((int)response.StatusCode).ToString() + response.StatusCode.ToString()}");
+                    throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, $"Failed while processing transaction request: {((int)response.StatusCode).ToString() + response.StatusCode.ToString()}");
                 }
 
-                _pluginLogger.Log(LoggingLevel.Debug, $"POST response: \r\n {MaskSensitiveData(responseBody)}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"POST response: \r\n {MaskSensitiveData(responseBody)}");
                 return responseBody;
             }
             catch (EngineException)
@@ -278,20 +278,20 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
             }
             catch (HttpRequestException ex)
             {
-                _pluginLogger.Log(LoggingLevel.Debug, $"ProcessTokenRequestAsync exception: {ex}");
-                throw new EAException(EAException.EAErrorCode.Generic, "Failed while processing transaction request", ex);
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"ProcessTokenRequestAsync exception: {ex}");
+                throw new EAException(EAException.EAErrorCode.CouldNotConnectWithHostThroughTerminal, "Failed while processing transaction request", ex);
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Debug, $"ProcessTokenRequestAsync exception: {ex}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"ProcessTokenRequestAsync exception: {ex}");
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, "Failed while processing transaction request", ex);
             }
         }
 
         public async Task<string> ProcessTransactionStatusRequestAsync(string sessionId, string token, bool throwException)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "ProcessTransactionStatusRequestAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"GET request: \r\n{sessionId}");
+            _pluginLogger.Log(LoggingLevel.INFO, "ProcessTransactionStatusRequestAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"GET request: \r\n{sessionId}");
 
             try
             {
@@ -300,7 +300,7 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
 
                 // This content is built but never sent, since GET has no body.
                 var content = new StringContent("", Encoding.UTF8, "application/json");
-                var requestUri = new Uri(settingsService.GetValueString(SettingType.TransactionApiCallUrl) + "sessions/" + sessionId + "/transaction");
+                var requestUri = new Uri(settingsService.GetValueString(SettingType.Endpoint) + "sessions/" + sessionId + "/transaction");
                 var response = await apiClient.GetAsync(requestUri);
 
                 string responseBody;
@@ -319,11 +319,11 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
                 }
                 else
                 {
-                    _pluginLogger.Log(LoggingLevel.Critical, $"ProcessTransactionStatusRequestAsync exception: {(int)response.StatusCode} " + response.StatusCode.ToString());
+                    _pluginLogger.Log(LoggingLevel.FATAL, $"ProcessTransactionStatusRequestAsync exception: {(int)response.StatusCode} " + response.StatusCode.ToString());
                     throw new EFTException(EFTException.EFTErrorCode.Unknown, $"Failed while processing transaction status: {(int)response.StatusCode} " + response.StatusCode.ToString());
                 }
 
-                _pluginLogger.Log(LoggingLevel.Debug, $"GET response: \r\n {MaskSensitiveData(responseBody)}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"GET response: \r\n {MaskSensitiveData(responseBody)}");
                 return responseBody;
             }
             catch (EngineException)
@@ -332,22 +332,22 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, $"ProcessTransactionStatusRequestAsync exception: {ex}");
+                _pluginLogger.Log(LoggingLevel.FATAL, $"ProcessTransactionStatusRequestAsync exception: {ex}");
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, $"Failed while processing transaction status", ex);
             }
         }
 
         public async Task<string> ProcessReprintRequestAsync(string request, string sessionId, string token)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "ProcessReprintRequestAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"POST request: \r\n {MaskSensitiveData(request)}");
+            _pluginLogger.Log(LoggingLevel.INFO, "ProcessReprintRequestAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"POST request: \r\n {MaskSensitiveData(request)}");
             try
             {
                 apiClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 apiClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
-                var uri = settingsService.GetValueString(SettingType.TransactionApiCallUrl) + "sessions/" + sessionId + "/reprintreceipt";
+                var uri = settingsService.GetValueString(SettingType.Endpoint) + "sessions/" + sessionId + "/reprintreceipt";
                 var response = await apiClient.PostAsync(uri, content);
 
                 string responseBody;
@@ -358,11 +358,11 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
                 }
                 else
                 {
-                    _pluginLogger.Log(LoggingLevel.Critical, $"Failed when processing reprint request: " + response.ReasonPhrase);
-                    throw new EAException(EAException.EAErrorCode.ConnectFailed, $"Failed when processing reprint request: " + response.ReasonPhrase);
+                    _pluginLogger.Log(LoggingLevel.FATAL, $"Failed when processing reprint request: " + response.ReasonPhrase);
+                    throw new EAException(EAException.EAErrorCode.PrintingError, $"Failed when processing reprint request: " + response.ReasonPhrase);
                 }
 
-                _pluginLogger.Log(LoggingLevel.Debug, $"POST response: \r\n {MaskSensitiveData(responseBody)}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"POST response: \r\n {MaskSensitiveData(responseBody)}");
                 return responseBody;
             }
             catch (EngineException)
@@ -371,22 +371,22 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, $"ProcessReprintRequestAsync exception: {ex}");
+                _pluginLogger.Log(LoggingLevel.FATAL, $"ProcessReprintRequestAsync exception: {ex}");
                 throw new EAException(EAException.EAErrorCode.Unknown, $"Failed when processing reprint request", ex);
             }
         }
 
         public async Task<string> ProcessSettlementRequestAsync(string request, string sessionId, string token)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "ProcessSettlementRequestAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, $"POST request: \r\n {MaskSensitiveData(request)}");
+            _pluginLogger.Log(LoggingLevel.INFO, "ProcessSettlementRequestAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"POST request: \r\n {MaskSensitiveData(request)}");
             try
             {
                 apiClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 apiClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
-                var uri = settingsService.GetValueString(SettingType.TransactionApiCallUrl) + "sessions/" + sessionId + "/settlement";
+                var uri = settingsService.GetValueString(SettingType.Endpoint) + "sessions/" + sessionId + "/settlement";
                 var response = await apiClient.PostAsync(uri, content);
 
                 string responseBody;
@@ -397,11 +397,11 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
                 }
                 else
                 {
-                    _pluginLogger.Log(LoggingLevel.Critical, $"Failed when processing settlement request: " + ((int)response.StatusCode).ToString() + " " + response.StatusCode);
-                    throw new EFTException(EFTException.EFTErrorCode.AuthorisationFailure, "Failed when processing settlement request: " + ((int)response.StatusCode).ToString() + " " + response.StatusCode);
+                    _pluginLogger.Log(LoggingLevel.FATAL, $"Failed when processing settlement request: " + ((int)response.StatusCode).ToString() + " " + response.StatusCode);
+                    throw new EFTException(EFTException.EFTErrorCode.HostConnection, "Failed when processing settlement request: " + ((int)response.StatusCode).ToString() + " " + response.StatusCode);
                 }
 
-                _pluginLogger.Log(LoggingLevel.Debug, $"POST response: \r\n {MaskSensitiveData(responseBody)}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"POST response: \r\n {MaskSensitiveData(responseBody)}");
                 return responseBody;
             }
             catch (EngineException)
@@ -410,7 +410,7 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "ProcessSettlementRequestAsync exception: " + ex?.ToString());
+                _pluginLogger.Log(LoggingLevel.FATAL, "ProcessSettlementRequestAsync exception: " + ex?.ToString());
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, $"Failed when processing settlement request", ex);
             }
         }

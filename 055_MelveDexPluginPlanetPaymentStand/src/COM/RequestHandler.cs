@@ -38,19 +38,19 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
         /// </summary>
         public static string CreatePurchaseRequest(PurchaseRequest purchaseRequest, ISettingsService settingsService, KeyValueStoreService keyValueStoreService)
         {
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionId.ToString(), purchaseRequest.TransactionId);
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionType.ToString(), "Sale-Terminal");
+            keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), purchaseRequest.TransactionId);
+            keyValueStoreService.AddOrUpdateString(SettingType.TransactionType.ToString(), "Sale-Terminal");
 
             PlanetPaymentRequest request = new PlanetPaymentRequest
             {
                 MainType = "EftSettlementEmv",
                 EftSettlementType = "Sale-Terminal",
-                RequesterLocationId = settingsService.GetValueString(SettingType.LocationId),
+                RequesterLocationId = settingsService.GetValueString(SettingType.MerchantID),
                 RequesterTransRefNum = purchaseRequest.TransactionId,
                 SequenceNumber = purchaseRequest.TransactionId,
                 Amount = purchaseRequest.AmountBreakdown.TotalAmount.ToString(),
                 EmvScenarioId = "DT",
-                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalId),
+                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalID),
                 TimeStamp = DateTime.Now.ToString("yyyyMMddHHmmss")
             };
 
@@ -61,19 +61,19 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
 
         public static string CreateRefundRequest(RefundRequest refundRequest, ISettingsService settingsService, KeyValueStoreService keyValueStoreService)
         {
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionId.ToString(), refundRequest.TransactionId);
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionType.ToString(), "Refund-Terminal");
+            keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), refundRequest.TransactionId);
+            keyValueStoreService.AddOrUpdateString(SettingType.TransactionType.ToString(), "Refund-Terminal");
             
             PlanetPaymentRequest request = new PlanetPaymentRequest
             {
                 MainType = "EftSettlementEmv",
                 EftSettlementType = "Refund-Terminal",
-                RequesterLocationId = settingsService.GetValueString(SettingType.LocationId),
+                RequesterLocationId = settingsService.GetValueString(SettingType.MerchantID),
                 RequesterTransRefNum = refundRequest.TransactionId,
                 SequenceNumber = refundRequest.TransactionId,
                 Amount = refundRequest.AmountBreakdown.TotalAmount.ToString(),
                 EmvScenarioId = "DT",
-                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalId),
+                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalID),
                 TimeStamp = DateTime.Now.ToString("yyyyMMddHHmmss")
             };
 
@@ -95,18 +95,18 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
         {
             // A void records the original EFT id as the last transaction, not the void's own
             // TransactionId, which goes out as SequenceNumber.
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionId.ToString(), voidRequest.OriginalIds.EFTTransactionId);
+            keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), voidRequest.OriginalIds.EFTTransactionId);
 
             PlanetPaymentRequest request = new PlanetPaymentRequest
             {
                 MainType = "EftSettlementEmv",
-                RequesterLocationId = settingsService.GetValueString(SettingType.LocationId),
+                RequesterLocationId = settingsService.GetValueString(SettingType.MerchantID),
                 RequesterTransRefNum = voidRequest.OriginalIds.EFTTransactionId,
                 SequenceNumber = voidRequest.TransactionId,
                 Amount = voidRequest.AmountBreakdown.TotalAmount.ToString(),
                 EmvScenarioId = "DT",
                 EftSettlementType = "Sale-Reversal",
-                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalId),
+                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalID),
                 TimeStamp = DateTime.Now.ToString("yyyyMMddHHmmss")
             };
 
@@ -116,17 +116,17 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
             // unchanged.
             if (voidRequest.OriginalIds.AdditionalId == "Sale-Terminal")
             {
-                keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionType.ToString(), "Sale-Reversal");
+                keyValueStoreService.AddOrUpdateString(SettingType.TransactionType.ToString(), "Sale-Reversal");
                 request.EftSettlementType = "Sale-Reversal";
             }
             else if (voidRequest.OriginalIds.AdditionalId == "Refund-Terminal")
             {
-                keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionType.ToString(), "Refund-Reversal");
+                keyValueStoreService.AddOrUpdateString(SettingType.TransactionType.ToString(), "Refund-Reversal");
                 request.EftSettlementType = "Refund-Reversal";
             }
             else if (voidRequest.OriginalIds.AdditionalId == "Completion-Terminal")
             {
-                keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionType.ToString(), "Completion-Reversal");
+                keyValueStoreService.AddOrUpdateString(SettingType.TransactionType.ToString(), "Completion-Reversal");
                 request.EftSettlementType = "Completion-Reversal";
             }
 
@@ -135,17 +135,17 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
 
         public static string CreatePreAuthRequest(PurchaseRequest preAuthRequest, ISettingsService settingsService, KeyValueStoreService keyValueStoreService)
         {
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionId.ToString(), (preAuthRequest.TransactionId));
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionType.ToString(), "PreAuth-Terminal");
+            keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), (preAuthRequest.TransactionId));
+            keyValueStoreService.AddOrUpdateString(SettingType.TransactionType.ToString(), "PreAuth-Terminal");
 
             PlanetPaymentRequest request = new PlanetPaymentRequest
             {
                 MainType = "EftAuthorizationEmv",
                 EftAuthorizationType = "PreAuth-Terminal",
-                RequesterLocationId = settingsService.GetValueString(SettingType.LocationId),
+                RequesterLocationId = settingsService.GetValueString(SettingType.MerchantID),
                 RequesterTransRefNum = preAuthRequest.TransactionId,
                 SequenceNumber = preAuthRequest.TransactionId,
-                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalId),
+                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalID),
                 Amount = preAuthRequest.AmountBreakdown.TotalAmount.ToString(),
                 EmvScenarioId = "DT",
                 TimeStamp = DateTime.Now.ToString("yyyyMMddHHmmss")
@@ -162,19 +162,19 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
         /// </summary>
         public static string CreateUpdatePreAuthRequest(PurchaseRequest updatePreAuthRequest, ISettingsService settingsService, KeyValueStoreService keyValueStoreService)
         {
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionId.ToString(), updatePreAuthRequest.TransactionId);
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionType.ToString(), "TopUp");
+            keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), updatePreAuthRequest.TransactionId);
+            keyValueStoreService.AddOrUpdateString(SettingType.TransactionType.ToString(), "TopUp");
 
             PlanetPaymentRequest request = new PlanetPaymentRequest
             {
                 MainType = "EftAuthorizationEmv",
                 EftAuthorizationType = "TopUp",
-                RequesterLocationId = settingsService.GetValueString(SettingType.LocationId),
+                RequesterLocationId = settingsService.GetValueString(SettingType.MerchantID),
                 RequesterTransRefNum = updatePreAuthRequest.OriginalIds.EFTTransactionId,
                 SequenceNumber = updatePreAuthRequest.TransactionId,
                 Amount = updatePreAuthRequest.AmountBreakdown.TotalAmount.ToString(),
                 EmvScenarioId = "DT",
-                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalId),
+                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalID),
                 TimeStamp = DateTime.Now.ToString("yyyyMMddHHmmss"),
                 MITType = "T"
             };
@@ -194,14 +194,14 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
         /// </summary>
         public static string CreateFinalizePreAuthRequest(FinalizePreAuthRequest finalizePreAuthRequest, ISettingsService settingsService, KeyValueStoreService keyValueStoreService)
         {
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionId.ToString(), finalizePreAuthRequest.OriginalIds.TransactionId);
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionType.ToString(), "Completion-Terminal");
+            keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), finalizePreAuthRequest.OriginalIds.TransactionId);
+            keyValueStoreService.AddOrUpdateString(SettingType.TransactionType.ToString(), "Completion-Terminal");
 
             PlanetPaymentRequest request = new PlanetPaymentRequest
             {
                 MainType = "EftSettlementEmv",
                 EftSettlementType = "Completion-Terminal",
-                RequesterLocationId = settingsService.GetValueString(SettingType.LocationId),
+                RequesterLocationId = settingsService.GetValueString(SettingType.MerchantID),
                 RequesterTransRefNum = finalizePreAuthRequest.OriginalIds.EFTTransactionId,
                 SequenceNumber = finalizePreAuthRequest.TransactionId,
                 Amount = finalizePreAuthRequest.AmountBreakdown.TotalAmount.ToString(),
@@ -209,7 +209,7 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
                 BankAuthCode = finalizePreAuthRequest.OriginalIds.AuthCode,
                 EmvScenarioId = "DT",
                 AuthCodeInputMethod = "A",
-                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalId),
+                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalID),
                 TimeStamp = DateTime.Now.ToString("yyyyMMddHHmmss")
             };
 
@@ -233,13 +233,13 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
         /// </summary>
         public static string CreateCancelPreAuthRequest(VoidRequest voidRequest, ISettingsService settingsService, KeyValueStoreService keyValueStoreService)
         {
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionId.ToString(), voidRequest.OriginalIds.EFTTransactionId);
+            keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), voidRequest.OriginalIds.EFTTransactionId);
 
             PlanetPaymentRequest request = new PlanetPaymentRequest
             {
                 MainType = "EftAuthorizationEmv",
                 SequenceNumber = voidRequest.TransactionId,
-                RequesterLocationId = settingsService.GetValueString(SettingType.LocationId),
+                RequesterLocationId = settingsService.GetValueString(SettingType.MerchantID),
                 RequesterTransRefNum = voidRequest.OriginalIds.EFTTransactionId,
                 Amount = voidRequest.AmountBreakdown.TotalAmount.ToString(),
                 EftAuthorizationType = "PreAuth-Reversal",
@@ -258,10 +258,10 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
             PlanetPaymentRequest request = new PlanetPaymentRequest
             {
                 MainType = "EftData",
-                SequenceNumber = keyValueStoreService.GetString(SettingType.LastTransactionId.ToString(), ""),
-                RequesterLocationId = settingsService.GetValueString(SettingType.LocationId),
-                RequesterTransRefNum = keyValueStoreService.GetString(SettingType.LastTransactionId.ToString(), ""),
-                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalId),
+                SequenceNumber = keyValueStoreService.GetString(SettingType.SaleId.ToString(), ""),
+                RequesterLocationId = settingsService.GetValueString(SettingType.MerchantID),
+                RequesterTransRefNum = keyValueStoreService.GetString(SettingType.SaleId.ToString(), ""),
+                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalID),
                 TimeStamp = DateTime.Now.ToString("yyyyMMddHHmmss")
             };
 
@@ -276,7 +276,7 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
             var request = new PlanetPaymentRequest
             {
                 MainType = "ShiftCloseOpen",
-                RequesterLocationId = settingsService.GetValueString(SettingType.LocationId),
+                RequesterLocationId = settingsService.GetValueString(SettingType.MerchantID),
                 TimeStamp = DateTime.Now.ToString("yyyyMMddHHmmss")
             };
 
@@ -292,9 +292,9 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
             var request = new PlanetPaymentRequest
             {
                 MainType = "Cancel",
-                RequesterLocationId = settingsService.GetValueString(SettingType.LocationId),
-                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalId),
-                SequenceNumberToCancel = keyValueStoreService.GetString(SettingType.LastTransactionId.ToString(), "")
+                RequesterLocationId = settingsService.GetValueString(SettingType.MerchantID),
+                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalID),
+                SequenceNumberToCancel = keyValueStoreService.GetString(SettingType.SaleId.ToString(), "")
             };
 
             return SerializeToString(request);
@@ -307,20 +307,20 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
         /// </summary>
         public static string CreateTokenRequest(TokenRequest tokenRequest, ISettingsService settingsService, KeyValueStoreService keyValueStoreService)
         {
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionId.ToString(), (tokenRequest.TransactionId));
-            keyValueStoreService.AddOrUpdateString(SettingType.LastTransactionType.ToString(), "PreAuth-Terminal");
+            keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), (tokenRequest.TransactionId));
+            keyValueStoreService.AddOrUpdateString(SettingType.TransactionType.ToString(), "PreAuth-Terminal");
 
             PlanetPaymentRequest request = new PlanetPaymentRequest
             {
                 MainType = "EftAuthorizationEmv",
                 SequenceNumber = tokenRequest.TransactionId,
                 RequesterTransRefNum = tokenRequest.TransactionId,
-                RequesterLocationId = settingsService.GetValueString(SettingType.LocationId),
-                Amount = settingsService.GetValueInt(SettingType.PreAuthCreateTokenAmount).ToString(),
+                RequesterLocationId = settingsService.GetValueString(SettingType.MerchantID),
+                Amount = settingsService.GetValueInt(SettingType.TokenPreAuthAmount).ToString(),
                 EftAuthorizationType = "PreAuth-Terminal",
                 EmvScenarioId = "DT",
-                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalId),
-                TransInitiator = tokenRequest.TokenData.Initiator == Initiator.Customer ? "C" : "M",
+                EmvTerminalId = settingsService.GetValueString(SettingType.TerminalID),
+                TransInitiator = tokenRequest.TokenData.Initiator == Initiator.Cardholder ? "C" : "M",
                 COFIndicator = "P",
                 TimeStamp = DateTime.Now.ToString("yyyyMMddHHmmss")
             };
@@ -363,13 +363,13 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
             request.Token = purchaseRequest.TokenData.Value;
         }
 
-        if (purchaseRequest.TokenData.Initiator != Initiator.None)
+        if (purchaseRequest.TokenData.Initiator != Initiator.Unknown)
         {
             // Initiator None leaves TransInitiator unset. Any value other than Merchant is sent as
             // C.
             request.TransInitiator = purchaseRequest.TokenData.Initiator == Initiator.Merchant ? "M" : "C";
         }
-        if (purchaseRequest.TokenData.InitiatorReason != InitiatorReason.None)
+        if (purchaseRequest.TokenData.InitiatorReason != InitiatorReason.Unknown)
         {
             request.COFIndicator = GetCOFIndicator(purchaseRequest.TokenData.InitiatorReason);
         }
@@ -385,12 +385,12 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
         }
 
         // A Google tender gets M only with a stored token, while TapToPay gets M always.
-        if (purchaseRequest.TenderType == TenderType.Google && purchaseRequest.TokenData.TokenType == TokenType.Stored)
+        if (purchaseRequest.TenderType == TenderType.GooglePay && purchaseRequest.TokenData.TokenType == TokenType.DelayedCharges)
         {
             request.POSEnvironment = "M";
         }
 
-        if (purchaseRequest.TenderType == TenderType.TapToPay)
+        if (purchaseRequest.TenderType == TenderType.ApplePay)
         {
             request.POSEnvironment = "M";
         }
@@ -407,11 +407,11 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
     {
         switch (tokenType)
         {
-            case TokenType.Stored:
-            case TokenType.Recurring:
-            case TokenType.Installments:
+            case TokenType.DelayedCharges:
+            case TokenType.ReAuthorization:
+            case TokenType.Resubmission:
             case TokenType.Incremental:
-            case TokenType.UnscheduledTransactions:
+            case TokenType.NoShow:
                 return true;
         }
 
@@ -422,10 +422,10 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
     {
         switch (initiatorReason)
         {
-            case InitiatorReason.FirstPayment: return "C";
+            case InitiatorReason.Unscheduled: return "C";
             case InitiatorReason.Recurring: return "R";
-            case InitiatorReason.Installment: return "I";
-            case InitiatorReason.SubsequentPayment: return "P";
+            case InitiatorReason.Installments: return "I";
+            case InitiatorReason.IndustryPractice: return "P";
             // Unknown reasons fall back to P, the same code as SubsequentPayment.
             default: return "P";
 
@@ -435,10 +435,10 @@ namespace MelveDex.Plugin.PlanetPayment.Standard.COM
     {
         switch (tokenType)
         {
-            case TokenType.UnscheduledTransactions: return "N";
-            case TokenType.Stored: return "L";
-            case TokenType.Installments: return "S";
-            case TokenType.Recurring: return "R";
+            case TokenType.NoShow: return "N";
+            case TokenType.DelayedCharges: return "L";
+            case TokenType.Resubmission: return "S";
+            case TokenType.ReAuthorization: return "R";
             case TokenType.Incremental: return "T";
             // Unreachable for the types that IsIndustryPractice accepts, since each of those has
             // its own case above.

@@ -22,7 +22,7 @@ namespace MelveDex.Plugin.VivaCY.COM
         {
             get
             {
-                return _settingsService.GetValueInt(SettingType.Timeout);
+                return _settingsService.GetValueInt(SettingType.TimeoutValue);
             }
         }
 
@@ -30,7 +30,7 @@ namespace MelveDex.Plugin.VivaCY.COM
         {
             get
             {
-                return _settingsService.GetValueInt(SettingType.Port);
+                return _settingsService.GetValueInt(SettingType.MainPort);
             }
         }
 
@@ -38,7 +38,7 @@ namespace MelveDex.Plugin.VivaCY.COM
         {
             get
             {
-                return _settingsService.GetValueString(SettingType.IpAddress);
+                return _settingsService.GetValueString(SettingType.IPAddress);
             }
         }
 
@@ -115,7 +115,7 @@ namespace MelveDex.Plugin.VivaCY.COM
 
             byteLen.CopyTo(bRequestWithLen, 0);
             bRequest.CopyTo(bRequestWithLen, byteLen.Length);
-            _pluginLogger.Log(LoggingLevel.Debug, "Sending : " + request);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Sending : " + request);
             await _tcpClient.Send(bRequestWithLen); // Send request
 
         }

@@ -44,8 +44,8 @@ namespace MelveDex.Plugin.VivaCY.COM
             }
             // Uses local time, formatted for example as 20240131153000.
             values.Add("D" + DateTime.Now.ToString("yyyyMMddHHmmss"));
-            values.Add("R" + ss.GetValueString(SettingType.EcrNo));
-            values.Add("H" + ss.GetValueInt(SettingType.OperatorNo));
+            values.Add("R" + ss.GetValueString(SettingType.POSId));
+            values.Add("H" + ss.GetValueInt(SettingType.OperatorID));
             // Ids longer than 8 characters are replaced by "T0". A null TransactionId throws here.
             if (request.TransactionId.Length <= 8)
             {
@@ -82,8 +82,8 @@ namespace MelveDex.Plugin.VivaCY.COM
                 values.Add("F" + ConvertAmount(request.AmountBreakdown.TotalAmount, pluginLogger) + ":" + ((int)request.AmountBreakdown.CurrencyCode).ToString() + ":2");
             }
             values.Add("D" + DateTime.Now.ToString("yyyyMMddHHmmss"));
-            values.Add("R" + ss.GetValueString(SettingType.EcrNo));
-            values.Add("H" + ss.GetValueInt(SettingType.OperatorNo));
+            values.Add("R" + ss.GetValueString(SettingType.POSId));
+            values.Add("H" + ss.GetValueInt(SettingType.OperatorID));
             if (request.TransactionId.Length <= 8)
             {
                 values.Add("T" + request.TransactionId);
@@ -117,8 +117,8 @@ namespace MelveDex.Plugin.VivaCY.COM
                 values.Add("F" + ConvertAmount(request.AmountBreakdown.TotalAmount, pluginLogger) + ":" + ((int)request.AmountBreakdown.CurrencyCode).ToString() + ":2");
             }
             values.Add("D" + DateTime.Now.ToString("yyyyMMddHHmmss"));
-            values.Add("R" + ss.GetValueString(SettingType.EcrNo));
-            values.Add("H" + ss.GetValueInt(SettingType.OperatorNo));
+            values.Add("R" + ss.GetValueString(SettingType.POSId));
+            values.Add("H" + ss.GetValueInt(SettingType.OperatorID));
             if (request.TransactionId.Length <= 8)
             {
                 values.Add("T" + request.TransactionId);
@@ -148,8 +148,8 @@ namespace MelveDex.Plugin.VivaCY.COM
             }
           
             values.Add("D" + DateTime.Now.ToString("yyyyMMddHHmmss"));
-            values.Add("R" + ss.GetValueString(SettingType.EcrNo));
-            values.Add("H" + ss.GetValueInt(SettingType.OperatorNo));
+            values.Add("R" + ss.GetValueString(SettingType.POSId));
+            values.Add("H" + ss.GetValueInt(SettingType.OperatorID));
             values.Add("T0");
             values.Add("G0:0:0");
             values.Add("M0");
@@ -174,8 +174,8 @@ namespace MelveDex.Plugin.VivaCY.COM
             }
 
             values.Add("D" + DateTime.Now.ToString("yyyyMMddHHmmss"));
-            values.Add("R" + ss.GetValueString(SettingType.EcrNo));
-            values.Add("H" + ss.GetValueInt(SettingType.OperatorNo));
+            values.Add("R" + ss.GetValueString(SettingType.POSId));
+            values.Add("H" + ss.GetValueInt(SettingType.OperatorID));
             values.Add("T0");
             values.Add("G0:0:0");
             values.Add("M0");
@@ -199,8 +199,8 @@ namespace MelveDex.Plugin.VivaCY.COM
             }
 
             values.Add("D" + DateTime.Now.ToString("yyyyMMddHHmmss"));
-            values.Add("R" + ss.GetValueString(SettingType.EcrNo));
-            values.Add("H" + ss.GetValueInt(SettingType.OperatorNo));
+            values.Add("R" + ss.GetValueString(SettingType.POSId));
+            values.Add("H" + ss.GetValueInt(SettingType.OperatorID));
             values.Add("T0");
             values.Add("G0:0:0");
             values.Add("M0");
@@ -220,8 +220,8 @@ namespace MelveDex.Plugin.VivaCY.COM
             // throw OverflowException.
             if (value > Int32.MaxValue)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Parsing amount " + amount.ToString() + " failed");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidParameterValue, ParamName.Amount, "TotalAmount exceeds the max value");
+                pluginLogger.Log(LoggingLevel.ERROR, "Parsing amount " + amount.ToString() + " failed");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, "TotalAmount exceeds the max value");
             }
 
           return Decimal.ToInt32(value).ToString();
@@ -234,13 +234,13 @@ namespace MelveDex.Plugin.VivaCY.COM
         {
             if (amountBreakdown == null)
             {
-                pluginLogger.Log(LoggingLevel.Error, "AmountBreakdown can't be null");
-                throw new EFTArgumentException(EFTErrorCode.InvalidParameterValue, ParamName.Amount_Breakdown, "AmountBreakdown can't be null");
+                pluginLogger.Log(LoggingLevel.ERROR, "AmountBreakdown can't be null");
+                throw new EFTArgumentException(EFTErrorCode.RequestArgumentError, ParamName.AmountBreakdown, "AmountBreakdown can't be null");
             }
 
-            AmountService.ValidateIsMissing(ParamName.Amount, amountBreakdown.TotalAmount);
+            AmountService.ValidateIsMissing(ParamName.TotalAmount, amountBreakdown.TotalAmount);
 
-            AmountService.ValidateAmountExceedingUIntValue(ParamName.Amount, amountBreakdown.TotalAmount);
+            AmountService.ValidateAmountExceedingUIntValue(ParamName.TotalAmount, amountBreakdown.TotalAmount);
         }
     }
 }

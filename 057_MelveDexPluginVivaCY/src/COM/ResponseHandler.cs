@@ -42,9 +42,9 @@ namespace MelveDex.Plugin.VivaCY.COM
             // IndexOutOfRange.
             var result = new TransactionResponse(request)
             {
-                ResultCode = ResultCode.Ok,
-                TransactionType = TransactionType.Payment,
-                VerificationMethod = EFTVerificationMethod.Emv,
+                ResultCode = ResultCode.Success,
+                TransactionType = TransactionType.Purchase,
+                VerificationMethod = EFTVerificationMethod.Unknown,
                 AuthorizationStatus = GetAuthStatus(reponse_fields[2]),
             };
             result.Ids.TransactionId = request.TransactionId;
@@ -53,7 +53,7 @@ namespace MelveDex.Plugin.VivaCY.COM
             result.AmountBreakdown.CurrencyCode = request.AmountBreakdown.CurrencyCode;
             switch (result.AuthorizationStatus)
             {
-                case AuthorizationStatus.Accepted:
+                case AuthorizationStatus.Approved:
                     // Card data is split on ':' and must have at least 16 subfields, because index
                     // 15 is read. For example, fields[6] = "1250" at precision 2 gives a
                     // TotalAmount of 12.50.
@@ -69,12 +69,12 @@ namespace MelveDex.Plugin.VivaCY.COM
                     // so it is not recorded as a completed payment.
                     if (string.IsNullOrEmpty(result.Ids.EFTTransactionId))
                     {
-                        result.AuthorizationStatus = AuthorizationStatus.TimeOut;
+                        result.AuthorizationStatus = AuthorizationStatus.Declined;
                     }
                     break;
                 // DECLINED and INTERNALERR also map to TimeOut, so this branch covers them too.
                 // The requested amounts are echoed back because the reply carries none.
-                case AuthorizationStatus.TimeOut:
+                case AuthorizationStatus.Declined:
                     result.AmountBreakdown = request.AmountBreakdown;
                     result.Ids.TransactionDateTime = DateTime.Now.ToString("yyyyMMddHHmmss"); // response does not return date, set current
                     break;
@@ -99,9 +99,9 @@ namespace MelveDex.Plugin.VivaCY.COM
 
             var result = new TransactionResponse(request)
             {
-                ResultCode = ResultCode.Ok,
+                ResultCode = ResultCode.Success,
                 TransactionType = TransactionType.Refund,
-                VerificationMethod = EFTVerificationMethod.Emv,
+                VerificationMethod = EFTVerificationMethod.Unknown,
                 AuthorizationStatus = GetAuthStatus(reponse_fields[2])
             };
             result.Ids.TransactionId = request.TransactionId;
@@ -110,7 +110,7 @@ namespace MelveDex.Plugin.VivaCY.COM
             result.AmountBreakdown.CurrencyCode = request.AmountBreakdown.CurrencyCode;
             switch (result.AuthorizationStatus)
             {
-                case AuthorizationStatus.Accepted:
+                case AuthorizationStatus.Approved:
                     var fields = reponse_fields[3].Split(Separators.SubFieldSeparator);
                     result.CardDetails.CardIssuer = fields[0];
                     result.CardDetails.CardNumber = fields[1];
@@ -120,7 +120,7 @@ namespace MelveDex.Plugin.VivaCY.COM
                     result.AmountBreakdown.TotalAmount = ConvertAmount(fields[6], 2);
                     result.Ids.TransactionDateTime = fields[15];
                     break;
-                case AuthorizationStatus.TimeOut:
+                case AuthorizationStatus.Declined:
                     result.AmountBreakdown = request.AmountBreakdown;
                     result.Ids.TransactionDateTime = DateTime.Now.ToString("yyyyMMddHHmmss"); // response does not return date, set current
                     break;
@@ -145,9 +145,9 @@ namespace MelveDex.Plugin.VivaCY.COM
 
             var result = new TransactionResponse(request)
             {
-                ResultCode = ResultCode.Ok,
+                ResultCode = ResultCode.Success,
                 TransactionType = TransactionType.Refund,
-                VerificationMethod = EFTVerificationMethod.Emv,
+                VerificationMethod = EFTVerificationMethod.Unknown,
                 AuthorizationStatus = GetAuthStatus(reponse_fields[2]),
             };
             result.Ids.TransactionId = request.TransactionId;
@@ -156,7 +156,7 @@ namespace MelveDex.Plugin.VivaCY.COM
             result.AmountBreakdown.CurrencyCode = request.AmountBreakdown.CurrencyCode;
             switch (result.AuthorizationStatus)
             {
-                case AuthorizationStatus.Accepted:
+                case AuthorizationStatus.Approved:
                     var fields = reponse_fields[3].Split(Separators.SubFieldSeparator);
                     result.CardDetails.CardIssuer = fields[0];
                     result.CardDetails.CardNumber = fields[1];
@@ -166,7 +166,7 @@ namespace MelveDex.Plugin.VivaCY.COM
                     result.AmountBreakdown.TotalAmount = ConvertAmount(fields[6], 2);
                     result.Ids.TransactionDateTime = fields[15];
                     break;
-                case AuthorizationStatus.TimeOut:
+                case AuthorizationStatus.Declined:
                     result.AmountBreakdown = request.AmountBreakdown;
                     result.Ids.TransactionDateTime = DateTime.Now.ToString("yyyyMMddHHmmss"); // response does not return date, set current
                     break;
@@ -188,7 +188,7 @@ namespace MelveDex.Plugin.VivaCY.COM
                 CreateErrorAndThrow(response_fields, IsZReport, pluginLogger);
             }
 
-            result.Receipt.ReceiptType = IsZReport ? ReceiptType.EndOfDay : ReceiptType.Interim;
+            result.Receipt.ReceiptType = IsZReport ? ReceiptType.ZReport : ReceiptType.XReport;
 
             return result;
         }
@@ -258,9 +258,9 @@ namespace MelveDex.Plugin.VivaCY.COM
             var result = new TransactionResponse(request);
             result.Ids.TransactionId = request.TransactionId;
             result.Ids.MerchantOrderId = request.MerchantOrderId;
-            result.AuthorizationStatus = AuthorizationStatus.TimeOut;
+            result.AuthorizationStatus = AuthorizationStatus.Declined;
             result.ResultCode = ResultCode.Error;
-            result.VerificationMethod = EFTVerificationMethod.Emv;
+            result.VerificationMethod = EFTVerificationMethod.Unknown;
             result.AmountBreakdown = request.AmountBreakdown;
             result.TenderType = request.TenderType;
 
@@ -268,35 +268,35 @@ namespace MelveDex.Plugin.VivaCY.COM
             {
                 case "001":
                     result.EftMessage = "Protocol not supported";
-                    pluginLogger.Log(LoggingLevel.Debug, "Protocol not supported, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
+                    pluginLogger.Log(LoggingLevel.DEBUG, "Protocol not supported, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
                     break;
                 case "002":
                     result.EftMessage = "Transaction declined, duplicate request received.";
-                    pluginLogger.Log(LoggingLevel.Debug, "Same request has been previously made, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
+                    pluginLogger.Log(LoggingLevel.DEBUG, "Same request has been previously made, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
                     break;
                 case "003":
                     result.EftMessage = "Unexpected/unsupported request.";
-                    pluginLogger.Log(LoggingLevel.Debug, "Invalid Request (e.g. formatting or unexpected/unsupported request), error: " + string.Join(Separators.FieldSeparator.ToString(), response));
+                    pluginLogger.Log(LoggingLevel.DEBUG, "Invalid Request (e.g. formatting or unexpected/unsupported request), error: " + string.Join(Separators.FieldSeparator.ToString(), response));
                     break;
                 case "004":
                     result.EftMessage = "Currency " + request.AmountBreakdown.CurrencyCode.ToString() + " is not valid.";
-                    pluginLogger.Log(LoggingLevel.Debug, "Currency " + request.AmountBreakdown.CurrencyCode.ToString() + " is not valid, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
+                    pluginLogger.Log(LoggingLevel.DEBUG, "Currency " + request.AmountBreakdown.CurrencyCode.ToString() + " is not valid, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
                     break;
                 case "100":
                     result.EftMessage = "Transaction declined, EFT terminal error";
-                    pluginLogger.Log(LoggingLevel.Debug, "Terminal problem, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
+                    pluginLogger.Log(LoggingLevel.DEBUG, "Terminal problem, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
                     break;
                 case "999":
                     result.EftMessage = "EFT terminal is busy. Please try again. ";
-                    pluginLogger.Log(LoggingLevel.Debug, "Terminal is busy, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
+                    pluginLogger.Log(LoggingLevel.DEBUG, "Terminal is busy, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
                     break;
                 case "DTRANS NOT FOUND":
                     result.EftMessage = "Transaction not found";
-                    pluginLogger.Log(LoggingLevel.Debug, "Transaction not found, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
+                    pluginLogger.Log(LoggingLevel.DEBUG, "Transaction not found, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
                     break;
                 default:
                     result.EftMessage = "Unknown error sent from EFT terminal";
-                    pluginLogger.Log(LoggingLevel.Debug, "Unknown error sent from terminal: " + string.Join(Separators.FieldSeparator.ToString(), response));
+                    pluginLogger.Log(LoggingLevel.DEBUG, "Unknown error sent from terminal: " + string.Join(Separators.FieldSeparator.ToString(), response));
                     break;
             }
 
@@ -312,8 +312,8 @@ namespace MelveDex.Plugin.VivaCY.COM
         {
             if (string.IsNullOrEmpty(response))
             {
-                pluginLogger.Log(LoggingLevel.Debug, "Null sent from terminal");
-                throw new EFTException(EFTException.EFTErrorCode.NoResponse, "Terminal returned empty response");
+                pluginLogger.Log(LoggingLevel.DEBUG, "Null sent from terminal");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Terminal returned empty response");
             }
             response = response.Remove(0, 2); // remove SOH and <LEN>
             var reponse_fields = response.Split(Separators.FieldSeparator);
@@ -361,26 +361,26 @@ namespace MelveDex.Plugin.VivaCY.COM
             switch (eftTerminalErrorCode)
             {
                 case "001":
-                    pluginLogger.Log(LoggingLevel.Debug, "Protocol not supported, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidRequestData, "Request parameter invalid");
+                    pluginLogger.Log(LoggingLevel.DEBUG, "Protocol not supported, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "Request parameter invalid");
                 case "003":
-                    pluginLogger.Log(LoggingLevel.Debug, "Invalid Request (e.g. formatting or unexpected/unsupported request), error: " + string.Join(Separators.FieldSeparator.ToString(), response));
-                    throw new EFTException(EFTException.EFTErrorCode.ResponseInvalid, "Unexpected data received");
+                    pluginLogger.Log(LoggingLevel.DEBUG, "Invalid Request (e.g. formatting or unexpected/unsupported request), error: " + string.Join(Separators.FieldSeparator.ToString(), response));
+                    throw new EFTException(EFTException.EFTErrorCode.UnexpectedDataReceived, "Unexpected data received");
                 case "888":
-                    pluginLogger.Log(LoggingLevel.Debug, "Empty batch, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
+                    pluginLogger.Log(LoggingLevel.DEBUG, "Empty batch, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
                     if (IsZReport)
                     {
-                        throw new EFTException(EFTException.EFTErrorCode.EchoFailed, "Could not complete Z-report");
+                        throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Could not complete Z-report");
                     }
                     break;
                 case "999":
-                    pluginLogger.Log(LoggingLevel.Debug, "Terminal is busy, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
+                    pluginLogger.Log(LoggingLevel.DEBUG, "Terminal is busy, error: " + string.Join(Separators.FieldSeparator.ToString(), response));
                     throw new EFTException(EFTException.EFTErrorCode.Timeout, "Unable to process the request");
                 default:
-                    pluginLogger.Log(LoggingLevel.Debug, "Unknown error sent from terminal: " + string.Join(Separators.FieldSeparator.ToString(), response));
-                    throw new EFTException(EFTException.EFTErrorCode.Error, "Unknown error sent from terminal");
+                    pluginLogger.Log(LoggingLevel.DEBUG, "Unknown error sent from terminal: " + string.Join(Separators.FieldSeparator.ToString(), response));
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Unknown error sent from terminal");
             }
-            throw new EFTException(EFTException.EFTErrorCode.EchoFailed, "Could not complete X-report");
+            throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Could not complete X-report");
         }
 
         private static AuthorizationStatus GetAuthStatus(string result)
@@ -390,13 +390,13 @@ namespace MelveDex.Plugin.VivaCY.COM
             switch (result.Substring(1)) // sunmi result consists of: <RST> = X+NN
             {
                 case Constants.SUCCESS:
-                    return AuthorizationStatus.Accepted;
+                    return AuthorizationStatus.Approved;
                 case Constants.DECLINED:
-                    return AuthorizationStatus.TimeOut;
+                    return AuthorizationStatus.Declined;
                 case Constants.INTERNALERR:
-                    return AuthorizationStatus.TimeOut;
+                    return AuthorizationStatus.Declined;
                 default:
-                    return AuthorizationStatus.Unknown;
+                    return AuthorizationStatus.None;
             }
         }
 

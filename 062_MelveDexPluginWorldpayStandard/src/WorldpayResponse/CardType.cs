@@ -70,7 +70,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
                 cardTypeId == "010" ||
                 cardTypeId == "019")
             {
-                return TenderType.DebitCard;
+                return TenderType.Debit;
             }
 
             if (cardTypeId == "004" ||
@@ -79,10 +79,10 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
                 cardTypeId == "019" ||
                 cardTypeId == "020")
             {
-                return TenderType.CreditCard;
+                return TenderType.Credit;
             }
 
-            return TenderType.Other;
+            return TenderType.Unknown;
         }
     }
 }

@@ -12,30 +12,30 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
         {
             if (verificationMethod == "1")
             {
-                return EFTVerificationMethod.CredentialOnFile;
+                return EFTVerificationMethod.CNP;
             }
 
             if (verificationMethod == "2")
             {
-                return EFTVerificationMethod.CardPresentPin;
+                return EFTVerificationMethod.OnlinePIN;
             }
 
             if (verificationMethod == "8")
             {
-                return EFTVerificationMethod.Undefined;
+                return EFTVerificationMethod.Unknown;
             }
 
             if (verificationMethod == "9")
             {
-                return EFTVerificationMethod.CardPresentNOPin;
+                return EFTVerificationMethod.None;
             }
 
             if (verificationMethod == "10")
             {
-                return EFTVerificationMethod.CardPresentSig;
+                return EFTVerificationMethod.Signature;
             }
 
-            return EFTVerificationMethod.CardPresentNOPin;
+            return EFTVerificationMethod.None;
         }
     }
 }

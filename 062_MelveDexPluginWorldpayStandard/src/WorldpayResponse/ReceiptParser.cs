@@ -50,7 +50,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
         /// </summary>
         public Receipt CreateReceiptMerchantRecipt(string plainTextReceipt, bool mandatory)
         {
-            var type = ReceiptType.MerchantReceipt;
+            var type = ReceiptType.Merchant;
             Receipt receipt = new Receipt(type, mandatory);
             string[] lines = plainTextReceipt.Split(new string[] { "\r\n" }, StringSplitOptions.None);
             foreach (string line in lines)
@@ -78,7 +78,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
         /// </summary>
         public Receipt CreateReceiptCustomerRecipt(string plainTextReceipt, bool mandatory)
         {
-            var type = ReceiptType.CustomerReceipt;
+            var type = ReceiptType.Customer;
             Receipt receipt = new Receipt(type, mandatory);
             string[] lines = plainTextReceipt.Split(new string[] { "\r\n" }, StringSplitOptions.None);
 
@@ -122,7 +122,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
                     }
                     catch
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, $"could not parse receipt to get currency code");
+                        _pluginLogger.Log(LoggingLevel.ERROR, $"could not parse receipt to get currency code");
                         return CurrencyCode.Missing;
                     }
                 }
@@ -141,7 +141,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
             {
                 if (rl.Line.IndexOf("SALE") >= 0)
                 {
-                    return TransactionType.Sale;
+                    return TransactionType.Purchase;
                   
                 }
                 if (rl.Line.IndexOf("REFUND") >= 0)
@@ -149,7 +149,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
                     return TransactionType.Refund;
                 }
             }
-            return TransactionType.Missing;
+            return TransactionType.Unknown;
         }
     }
 }

@@ -35,10 +35,10 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
 
         public void RegisterReceipt(ReceiptType receiptType, string rawReceipt)
         {
-            if (receiptType.Equals(ReceiptType.CustomerReceipt))
+            if (receiptType.Equals(ReceiptType.Customer))
             {
                 TransactionResponse.CustomerReceipt =
-                    receiptParser.CreateReceipt(ReceiptType.CustomerReceipt, rawReceipt,
+                    receiptParser.CreateReceipt(ReceiptType.Customer, rawReceipt,
                         ReceiptService.CheckIfMandatoryToPrintCustomerReceipt(TransactionResponse));
                 if (currencyCode.Equals(CurrencyCode.Missing))
                 {
@@ -47,10 +47,10 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
                             .CustomerReceipt);
                 }
             }
-            else if (receiptType.Equals(ReceiptType.MerchantReceipt))
+            else if (receiptType.Equals(ReceiptType.Merchant))
             {
                 TransactionResponse.MerchantReceipt =
-                    receiptParser.CreateReceipt(ReceiptType.MerchantReceipt, rawReceipt,
+                    receiptParser.CreateReceipt(ReceiptType.Merchant, rawReceipt,
                         ReceiptService.CheckIfMandatoryToPrintMerchantReceipt(TransactionResponse));
                 if (currencyCode.Equals(CurrencyCode.Missing))
                 {
@@ -130,16 +130,16 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
         /// </summary>
         public void ProcessSignatureVerificationResponse()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ProcessSignatureVerificationResponse");
-            TransactionResponse.TransactionType = TransactionType.Sale;
-            TransactionResponse.AuthorizationStatus = AuthorizationStatus.Abort;
-            TransactionResponse.ResultCode = ResultCode.SignatureVerification;
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ProcessSignatureVerificationResponse");
+            TransactionResponse.TransactionType = TransactionType.Purchase;
+            TransactionResponse.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+            TransactionResponse.ResultCode = ResultCode.SignatureVerificationNeeded;
             TransactionResponse.EftMessage = "Signature Verification Needed";
 
             TransactionResponse.VerificationInfo.Add(
                 new Verification()
                 {
-                    DataType = DataType.ConfirmPromptYesNo,
+                    DataType = DataType.Bool,
                     DisplayText = TransactionResponse?.EftMessage,
                     VerificationType = VerificationType.Signature
                 });
@@ -152,16 +152,16 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
 
         public void ProcessVoiceAuthenticationResponse(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ProcessVoiceAuthenticationResponse");
-            TransactionResponse.TransactionType = TransactionType.Sale;
-            TransactionResponse.AuthorizationStatus = AuthorizationStatus.Abort;
-            TransactionResponse.ResultCode = ResultCode.VoiceRefferal;
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ProcessVoiceAuthenticationResponse");
+            TransactionResponse.TransactionType = TransactionType.Purchase;
+            TransactionResponse.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+            TransactionResponse.ResultCode = ResultCode.VoiceAuthenticationNeeded;
             // The terminal's message is appended after a newline so the operator sees both parts.
             TransactionResponse.EftMessage = $"Voice Authentication Needed\n{message}";
             TransactionResponse.VerificationInfo.Add(
                 new Verification()
                 {
-                    DataType = DataType.Number,
+                    DataType = DataType.String,
                     DisplayText = TransactionResponse?.EftMessage,
                     VerificationType = VerificationType.VoiceAuthentication
                 });
@@ -169,18 +169,18 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
 
         public void ProcessCashbackConfirmationResponse()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ProcessCashbackConfirmationResponse");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ProcessCashbackConfirmationResponse");
 
-            TransactionResponse.TransactionType = TransactionType.Sale;
-            TransactionResponse.AuthorizationStatus = AuthorizationStatus.Abort;
-            TransactionResponse.ResultCode = ResultCode.Cashback;
+            TransactionResponse.TransactionType = TransactionType.Purchase;
+            TransactionResponse.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+            TransactionResponse.ResultCode = ResultCode.CashBackConfirmationNeeded;
             TransactionResponse.EftMessage = "Cashback Confirmation Needed";
             TransactionResponse.VerificationInfo.Add(
                 new Verification()
                 {
-                    DataType = DataType.ConfirmPromptOkCancel,
+                    DataType = DataType.Decimal,
                     DisplayText = TransactionResponse?.EftMessage,
-                    VerificationType = VerificationType.CashBack
+                    VerificationType = VerificationType.CashbackAmount
                 });
         }
         
@@ -199,11 +199,11 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
             // Code "1" is token registration; "0" and "12" are both recorded as Sale.
             if (transType == "1") 
             { 
-            TransactionResponse.TransactionType = TransactionType.TokenRegistration;
+            TransactionResponse.TransactionType = TransactionType.CreateToken;
             }
             else   
             {
-                TransactionResponse.TransactionType = TransactionType.Sale;
+                TransactionResponse.TransactionType = TransactionType.Purchase;
             }
 
             SetResponseItems(GetDictionaryValue(response, Keys.AuthorizationStatus));
@@ -218,9 +218,9 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
             if (transType.Equals("12"))
             {
                 TransactionResponse.CardDetails.CardIssuer = GetDictionaryValue(response, Keys.CardDataElementApplicationLabel);
-                TransactionResponse.VerificationMethod = EFTVerificationMethod.CardNotPresent;
+                TransactionResponse.VerificationMethod = EFTVerificationMethod.CNP;
             }
-            else if (TransactionResponse.TransactionType.Equals(TransactionType.PreAuthorization))
+            else if (TransactionResponse.TransactionType.Equals(TransactionType.PreAuth))
             {
                 TransactionResponse.CardDetails.CardIssuer = GetDictionaryValue(response, Keys.CardDataElementApplicationLabel);
             }
@@ -253,7 +253,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
             if (GetDictionaryValue(response, Keys.TransactionType).Equals("13"))
             {
                 TransactionResponse.CardDetails.CardIssuer = GetDictionaryValue(response, Keys.CardDataElementApplicationLabel);
-                TransactionResponse.VerificationMethod = EFTVerificationMethod.CardNotPresent;
+                TransactionResponse.VerificationMethod = EFTVerificationMethod.CNP;
             }
             else
             {
@@ -281,7 +281,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
         {
             TransactionResponse.Ids.TransactionId = GetDictionaryValue(response, Keys.TransactionId);
             TransactionResponse.Ids.EFTTransactionId = GetDictionaryValue(response, Keys.EFTTransactionId);
-            TransactionResponse.TransactionType = TransactionType.PreAuthorization;
+            TransactionResponse.TransactionType = TransactionType.PreAuth;
 
             SetResponseItems(GetDictionaryValue(response, Keys.AuthorizationStatus));
             TransactionResponse.AmountBreakdown = CreateAmountBreakdown(response);
@@ -289,23 +289,23 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
             TransactionResponse.CardDetails.CardExpiryDate = GetDictionaryValue(response, Keys.CardExpiryDate);
             TransactionResponse.CardDetails.CardIssuer = GetDictionaryValue(response, Keys.CardDataElementApplicationLabel);
             // Finalised pre-auths are always recorded as PIN-keyed card present.
-            TransactionResponse.VerificationMethod = EFTVerificationMethod.CardPresentPinkeyed;
+            TransactionResponse.VerificationMethod = EFTVerificationMethod.PreAuthCompletion;
         }
 
         private void ProcessXReportResponse(Dictionary<string, string> response)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ProcessXReportResponse");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ProcessXReportResponse");
             string rawReport = GetDictionaryValue(response, "48");
-            Receipt customerreceipt = receiptParser.CreateReceipt(ReceiptType.XReportReceipt, rawReport, false);
+            Receipt customerreceipt = receiptParser.CreateReceipt(ReceiptType.XReport, rawReport, false);
            
             ReportResponse = new ReportResponse() { Receipt = customerreceipt };
         }
 
         private void ProcessZReportResponse(Dictionary<string, string> response)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ProcessZReportResponse");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ProcessZReportResponse");
             string rawReport = GetDictionaryValue(response, "48");
-            Receipt merchantReceipt = receiptParser.CreateReceipt(ReceiptType.ZReportReceipt, rawReport, false);
+            Receipt merchantReceipt = receiptParser.CreateReceipt(ReceiptType.ZReport, rawReport, false);
            
             ReportResponse = new ReportResponse()
             {
@@ -321,22 +321,22 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
         {
             if (AuthStatus == "1" || AuthStatus == "2" || AuthStatus == "3")
             {
-                TransactionResponse.AuthorizationStatus = AuthorizationStatus.Success;
+                TransactionResponse.AuthorizationStatus = AuthorizationStatus.Approved;
                 TransactionResponse.ResultCode = ResultCode.Success;
             }
             else if (AuthStatus == "20") 
             {
                 // Status 20 also overrides the transaction type set by the caller.
-                TransactionResponse.TransactionType = TransactionType.PreAuthorization;
-                TransactionResponse.AuthorizationStatus = AuthorizationStatus.Success;
+                TransactionResponse.TransactionType = TransactionType.PreAuth;
+                TransactionResponse.AuthorizationStatus = AuthorizationStatus.Approved;
                 TransactionResponse.ResultCode = ResultCode.Success;
             }
 
             else if (AuthStatus == "42" || AuthStatus == "44")
             {
                 TransactionResponse.EftMessage = "Device is not connected or busy";
-                TransactionResponse.AuthorizationStatus = AuthorizationStatus.Failure;
-                TransactionResponse.ResultCode = ResultCode.DeviceProcessingFailure;
+                TransactionResponse.AuthorizationStatus = AuthorizationStatus.TerminalOffline;
+                TransactionResponse.ResultCode = ResultCode.Error;
             }
             else if (AuthStatus == "9")
             {
@@ -345,7 +345,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
             }
             else
             {
-                TransactionResponse.AuthorizationStatus = AuthorizationStatus.Decline;
+                TransactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
             }
 
             // This overwrites the message set in the 42/44 branch, so the code-mapped text wins.
@@ -387,9 +387,9 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
             }
             catch (EngineException e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical,
+                _pluginLogger.Log(LoggingLevel.FATAL,
                     $"Exception in CreateAmountBreakdown ({e.Message})");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError,
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not parse the response from the terminal", e);
             }
         }
@@ -427,7 +427,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
                     }
                     catch
                     {
-                        _pluginLogger.Log(LoggingLevel.Error, $"Could not get pair from \"{line}\" to a dict");
+                        _pluginLogger.Log(LoggingLevel.ERROR, $"Could not get pair from \"{line}\" to a dict");
                     }
                 }
             }

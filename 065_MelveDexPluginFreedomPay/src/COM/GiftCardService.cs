@@ -57,7 +57,7 @@ namespace MelveDex.Plugin.FreedomPay.COM
             // request is null or invalid.
             PublishProgressUpdate($"Processing gift card activation");
 
-            _pluginLogger.Log(LoggingLevel.Debug, $"GiftCardActivate: {giftCardRequest}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"GiftCardActivate: {giftCardRequest}");
             try
             {
                 // The returned instance replaces the argument, and every later step uses the
@@ -65,13 +65,13 @@ namespace MelveDex.Plugin.FreedomPay.COM
                 giftCardRequest = RequestValidationService.ValidateAndNullCheck(giftCardRequest);
 
                 string requestObject = RequestHandler.CreateActivateGiftCardRequest(giftCardRequest, _eam.SettingsService);
-                _pluginLogger.Log(LoggingLevel.Info, "requestObject: " + requestObject);
+                _pluginLogger.Log(LoggingLevel.INFO, "requestObject: " + requestObject);
 
                 string responseObject = await _eam.DAL.PostAsync(requestObject);
-                _pluginLogger.Log(LoggingLevel.Info, "responseObject: " + responseObject);
+                _pluginLogger.Log(LoggingLevel.INFO, "responseObject: " + responseObject);
 
                 var giftCardResponse = ResponseHandler.CreateActivateGiftCardResponse(responseObject, giftCardRequest, _eam.SettingsService);
-                _pluginLogger.Log(LoggingLevel.Info, "giftCardResponse: " + giftCardResponse);
+                _pluginLogger.Log(LoggingLevel.INFO, "giftCardResponse: " + giftCardResponse);
 
                 return giftCardResponse;
             }
@@ -81,9 +81,9 @@ namespace MelveDex.Plugin.FreedomPay.COM
             }
             catch (Exception err)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in ActivateAsync: " + err);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in ActivateAsync: " + err);
 
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not activate gift card", err);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not activate gift card", err);
             }
         }
 
@@ -99,19 +99,19 @@ namespace MelveDex.Plugin.FreedomPay.COM
         {
             PublishProgressUpdate($"Processing gift card add value");
 
-            _pluginLogger.Log(LoggingLevel.Debug, $"GiftCardAddValue: {giftCardRequest}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"GiftCardAddValue: {giftCardRequest}");
             try
             {
                 giftCardRequest = RequestValidationService.ValidateAndNullCheck(giftCardRequest);
 
                 string requestObject = RequestHandler.CreateAddValueGiftCardRequest(giftCardRequest, _eam.SettingsService);
-                _pluginLogger.Log(LoggingLevel.Info, "requestObject: " + requestObject);
+                _pluginLogger.Log(LoggingLevel.INFO, "requestObject: " + requestObject);
 
                 string responseObject = await _eam.DAL.PostAsync(requestObject);
-                _pluginLogger.Log(LoggingLevel.Info, "responseObject: " + responseObject);
+                _pluginLogger.Log(LoggingLevel.INFO, "responseObject: " + responseObject);
 
                 var transactionResponse = ResponseHandler.CreateAddValueGiftCardResponse(responseObject, giftCardRequest, _eam.SettingsService);
-                _pluginLogger.Log(LoggingLevel.Info, "transactionResponse: " + transactionResponse);
+                _pluginLogger.Log(LoggingLevel.INFO, "transactionResponse: " + transactionResponse);
 
                 return transactionResponse;
             }
@@ -121,9 +121,9 @@ namespace MelveDex.Plugin.FreedomPay.COM
             }
             catch (Exception err)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in AddValueAsync: " + err);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in AddValueAsync: " + err);
 
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not add value to gift card", err);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not add value to gift card", err);
             }
         }
 
@@ -137,19 +137,19 @@ namespace MelveDex.Plugin.FreedomPay.COM
         {
             PublishProgressUpdate($"Processing gift card balance");
 
-            _pluginLogger.Log(LoggingLevel.Debug, $"GiftCardBalanceInquiry: {giftCardRequest}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"GiftCardBalanceInquiry: {giftCardRequest}");
             try
             {
                 giftCardRequest = RequestValidationService.ValidateAndNullCheck(giftCardRequest);
 
                 string requestObject = RequestHandler.CreateBalanceInquiryGiftCardRequest(giftCardRequest, _eam.SettingsService);
-                _pluginLogger.Log(LoggingLevel.Info, "requestObject: " + requestObject);
+                _pluginLogger.Log(LoggingLevel.INFO, "requestObject: " + requestObject);
 
                 string responseObject = await _eam.DAL.PostAsync(requestObject);
-                _pluginLogger.Log(LoggingLevel.Info, "responseObject: " + responseObject);
+                _pluginLogger.Log(LoggingLevel.INFO, "responseObject: " + responseObject);
 
                 var transactionResponse = ResponseHandler.CreateBalanceInquiryGiftCardResponse(responseObject, giftCardRequest, _eam.SettingsService);
-                _pluginLogger.Log(LoggingLevel.Info, "transactionResponse: " + transactionResponse);
+                _pluginLogger.Log(LoggingLevel.INFO, "transactionResponse: " + transactionResponse);
 
                 return transactionResponse;
             }
@@ -159,9 +159,9 @@ namespace MelveDex.Plugin.FreedomPay.COM
             }
             catch (Exception err)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in BalanceInquiry: " + err);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in BalanceInquiry: " + err);
 
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not get balance of gift card", err);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get balance of gift card", err);
             }
         }
 
@@ -180,20 +180,20 @@ namespace MelveDex.Plugin.FreedomPay.COM
         {
             PublishProgressUpdate($"Processing gift card deactivation");
 
-            _pluginLogger.Log(LoggingLevel.Debug, $"GiftCardDeactivate: {giftCardRequest}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"GiftCardDeactivate: {giftCardRequest}");
 
             try
             {
                 giftCardRequest = RequestValidationService.ValidateAndNullCheck(giftCardRequest);
 
                 string requestObject = RequestHandler.CreateDeactivateGiftCardRequest(giftCardRequest, _eam.SettingsService);
-                _pluginLogger.Log(LoggingLevel.Info, "requestObject: " + requestObject);
+                _pluginLogger.Log(LoggingLevel.INFO, "requestObject: " + requestObject);
 
                 string responseObject = await _eam.DAL.PostAsync(requestObject);
-                _pluginLogger.Log(LoggingLevel.Info, "responseObject: " + responseObject);
+                _pluginLogger.Log(LoggingLevel.INFO, "responseObject: " + responseObject);
 
                 var transactionResponse = ResponseHandler.CreateDeactivateGiftCardResponse(responseObject, giftCardRequest, _eam.SettingsService);
-                _pluginLogger.Log(LoggingLevel.Info, "transactionResponse: " + transactionResponse);
+                _pluginLogger.Log(LoggingLevel.INFO, "transactionResponse: " + transactionResponse);
 
                 return transactionResponse;
             }
@@ -203,9 +203,9 @@ namespace MelveDex.Plugin.FreedomPay.COM
             }
             catch (Exception err)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in Deactivate: " + err);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in Deactivate: " + err);
 
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not deactivate gift card", err);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not deactivate gift card", err);
             }
         }
 
@@ -222,14 +222,14 @@ namespace MelveDex.Plugin.FreedomPay.COM
         /// </summary>
         public Task<GiftCardResponse> CloseCardAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "GiftCardCloseCard() - Not supported.");
+            _pluginLogger.Log(LoggingLevel.ERROR, "GiftCardCloseCard() - Not supported.");
             throw new EFTException(EFTException.EFTErrorCode.NotSupported, "CloseCardAsync() is not supported by FreedomPay.");
 
         }
 
         public Task<GiftCardResponse> CloseCardAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Error, "GiftCardCloseCard() - Not supported.");
+            _pluginLogger.Log(LoggingLevel.ERROR, "GiftCardCloseCard() - Not supported.");
             throw new EFTException(EFTException.EFTErrorCode.NotSupported, "CloseCardAsync() is not supported by FreedomPay.");
         }
 
@@ -239,7 +239,7 @@ namespace MelveDex.Plugin.FreedomPay.COM
         /// </summary>
         public Task<GiftCardResponse> InitializeAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "GiftCardInit() - Not supported.");
+            _pluginLogger.Log(LoggingLevel.ERROR, "GiftCardInit() - Not supported.");
             throw new EFTException(EFTException.EFTErrorCode.NotSupported, "InitializeAsync() is not supported by FreedomPay.");
         }
         #endregion
@@ -248,7 +248,7 @@ namespace MelveDex.Plugin.FreedomPay.COM
 
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, $"PublishProgressUpdate(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"PublishProgressUpdate(): Message={message}");
 
             // The null-conditional invoke means progress is optional: with no subscribers the
             // message is only traced.

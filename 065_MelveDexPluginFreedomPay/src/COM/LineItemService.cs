@@ -37,7 +37,7 @@ namespace MelveDex.Plugin.FreedomPay.COM
         {
             XNamespace pcXml = (XNamespace)"http://freeway.freedompay.com/";
 
-            _pluginLogger.Log(LoggingLevel.Trace, "LineItemService.AddLineItems");
+            _pluginLogger.Log(LoggingLevel.TRACE, "LineItemService.AddLineItems");
 
             var lineItems = new XElement("Items");
             foreach (LineItem item in request.LineItems)

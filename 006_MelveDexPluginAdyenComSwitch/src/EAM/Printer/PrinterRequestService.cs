@@ -48,25 +48,25 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EAM.Printer
             };
             // Read once per request, so the setting applies uniformly to every line of the
             // receipt.
-            bool preserveSpaces = _settingsService.GetValueBool(SettingType.Adyen_PreserveSpaces);
+            bool preserveSpaces = _settingsService.GetValueBool(SettingType.AddHTMLSpaceInReceipt);
             for (int i = 0; i < receipt.Count; ++i)
             {
                 ReceiptLine line = receipt[i];
-                CharacterStyleType style = line.TextWeight.Equals(TextWeight.Bold) ? CharacterStyleType.Bold : CharacterStyleType.Normal;
+                CharacterStyleType style = line.TextWeight.Equals(TextWeight.BOLD) ? CharacterStyleType.Bold : CharacterStyleType.Normal;
                 CharacterHeightType characterHeight;
                 CharacterWidthType characterWidth = CharacterWidthType.SingleWidth;
 
                 switch (line.TextSize)
                 {
                     // Double and WidthDouble both print at double height and double width.
-                    case TextSize.Double:
-                    case TextSize.WidthDouble:
+                    case TextSize.LARGE:
+                    case TextSize.BIG:
                         characterHeight = CharacterHeightType.DoubleHeight;
                         characterWidth = CharacterWidthType.DoubleWidth;
                         break;
                     // HeightDouble maps to HalfHeight and keeps single width, so it does not print
                     // taller than normal.
-                    case TextSize.HeightDouble:
+                    case TextSize.SMALL:
                         characterHeight = CharacterHeightType.HalfHeight;
                         break;
                     default:

@@ -41,7 +41,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EAM.Printer
 
         public async Task<bool> PrintAsync(List<ReceiptLine> printBuffer)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "PrintReceipt()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PrintReceipt()");
             try
             {
                 SaleToPOIRequest printRequest = _requestService.ConstructPrintRequest(printBuffer);
@@ -50,7 +50,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EAM.Printer
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "PrintReceipt failed, e: " + e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "PrintReceipt failed, e: " + e.Message);
                 // Receipt failures are rethrown as they are, unlike barcode printing, which wraps
                 // non-engine exceptions in an EAException.
                 throw;
@@ -59,10 +59,10 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EAM.Printer
 
         public async Task<bool> PrintAsync(BarcodePrintingRequest barcodeRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "PrintBarcode()");
+            _pluginLogger.Log(LoggingLevel.INFO, "PrintBarcode()");
             // The null-conditional only guards the log line; a null request still throws below,
             // and that is reported as PrintUnsuccessful.
-            _pluginLogger.Log(LoggingLevel.Verbose, "BarcodeRequest: " + barcodeRequest?.ToString());
+            _pluginLogger.Log(LoggingLevel.TRACE, "BarcodeRequest: " + barcodeRequest?.ToString());
 
             try
             {
@@ -81,8 +81,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EAM.Printer
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "PrintBarcode failed, e: " + e.Message);
-                throw new EAException(EAException.EAErrorCode.PrintUnsuccessful, "Print unsuccessful", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "PrintBarcode failed, e: " + e.Message);
+                throw new EAException(EAException.EAErrorCode.PrintingError, "Print unsuccessful", e);
             }
         }
 
@@ -93,7 +93,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EAM.Printer
         /// </summary>
         private async Task<bool> HandlePrintResponse(SaleToPOIResponse response, SaleToPOIRequest request, bool firstTry = true)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "HandlePrintResponse()");
+            _pluginLogger.Log(LoggingLevel.INFO, "HandlePrintResponse()");
             // The cast assumes the terminal answered with a PrintResponse; any other payload
             // throws InvalidCastException.
             PrintResponse printResponse = (PrintResponse)response.MessagePayload;
@@ -113,12 +113,12 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EAM.Printer
             {
                 return false;
             }
-            throw new EAException(EAException.EAErrorCode.PrintUnsuccessful, "HandlePrintResponse Unsuccessful");
+            throw new EAException(EAException.EAErrorCode.PrintingError, "HandlePrintResponse Unsuccessful");
         }
         // hung terminal check from app side until span up to 20 seconds
         private async Task<bool> RetryPrintAsync(SaleToPOIRequest request)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "RetryPrintAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "RetryPrintAsync()");
 
             using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(20)))
             {
@@ -145,11 +145,11 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EAM.Printer
                 }
                 catch (TaskCanceledException e)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "RetryPrintAsync timed out after 20 seconds.");
-                    throw new EAException(EAException.EAErrorCode.PrintUnsuccessful, "RetryPrintAsync timed out after 20 seconds.", e);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "RetryPrintAsync timed out after 20 seconds.");
+                    throw new EAException(EAException.EAErrorCode.PrintingError, "RetryPrintAsync timed out after 20 seconds.", e);
                 }
             }
-            throw new EAException(EAException.EAErrorCode.PrintUnsuccessful, "RetryPrinting Unsuccessful");
+            throw new EAException(EAException.EAErrorCode.PrintingError, "RetryPrinting Unsuccessful");
         }
     }
 }

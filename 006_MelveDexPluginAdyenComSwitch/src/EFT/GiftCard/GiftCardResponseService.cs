@@ -25,7 +25,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
         /// Read on each use, so a settings change applies to the next response without rebuilding
         /// the service.
         /// </summary>
-        private bool SwipeGiftCard => _settingsService.GetValueBool(ExternalAccessoryManagement.SettingType.PE_SWIPE_GIFT_CARD);
+        private bool SwipeGiftCard => _settingsService.GetValueBool(ExternalAccessoryManagement.SettingType.SwipeGiftCard);
 
 
         public GiftCardResponseService(
@@ -49,7 +49,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
         /// </summary>
         public GiftCardResponse ConstructGiftCardResponse(SaleToPOIResponse adyenResponse, GiftCardTransactionType transactionType)
         {
-            _pluginLogger.Log(LoggingLevel.Info, $"ResponseConstructor.ConstructGiftCardResponse()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"ResponseConstructor.ConstructGiftCardResponse()");
 
             try
             {
@@ -66,7 +66,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
                             ProcessResult = GetGiftCardResultCode(balanceInquiry.Response.Result, balanceInquiry.Response.ErrorCondition),
                             ResultCode = _enumParsingService.GetResultCode(balanceInquiry.Response.Result, balanceInquiry.Response.ErrorCondition),
                             TenderType = TenderType.GiftCard,
-                            VerificationMethod = SwipeGiftCard ? GiftCardVerificationMethod.magneticStripeRead : GiftCardVerificationMethod.manuallyKeyedCardNumber,
+                            VerificationMethod = SwipeGiftCard ? GiftCardVerificationMethod.Swiped : GiftCardVerificationMethod.Keyed,
                             AvailableAmount = balanceInquiry.PaymentAccountStatus?.CurrentBalance ?? 0.0M,
                             CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(balanceInquiry.PaymentAccountStatus?.Currency ?? string.Empty),
                             TransactionType = transactionType
@@ -86,7 +86,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
                             GiftCardTransactionId = purchaseRefundResponse.SaleData?.SaleTransactionID?.TransactionID ?? string.Empty,
                             TenderType = TenderType.GiftCard,
                             MaskedCardNumber = purchaseRefundResponse.PaymentResult?.PaymentInstrumentData?.StoredValueAccountID?.StoredValueID ?? string.Empty,
-                            VerificationMethod = SwipeGiftCard ? GiftCardVerificationMethod.magneticStripeRead : GiftCardVerificationMethod.manuallyKeyedCardNumber,
+                            VerificationMethod = SwipeGiftCard ? GiftCardVerificationMethod.Swiped : GiftCardVerificationMethod.Keyed,
                             ApprovedAmount = approvedAmount,
                             CustomerReceipt = _receiptParsingService.CreateCustomerReceipt(purchaseRefundResponse.PaymentReceipt, false),
                             ProcessId = purchaseRefundResponse.PaymentResult?.PaymentAcquirerData?.AcquirerTransactionID?.TransactionID ?? string.Empty,
@@ -114,7 +114,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
                             ProcessResult = GetGiftCardResultCode(storedValueResponse.Response.Result, storedValueResponse.Response.ErrorCondition),
                             ResultCode = _enumParsingService.GetResultCode(storedValueResponse.Response.Result, storedValueResponse.Response.ErrorCondition),
                             TenderType = TenderType.GiftCard,
-                            VerificationMethod = SwipeGiftCard ? GiftCardVerificationMethod.magneticStripeRead : GiftCardVerificationMethod.manuallyKeyedCardNumber,
+                            VerificationMethod = SwipeGiftCard ? GiftCardVerificationMethod.Swiped : GiftCardVerificationMethod.Keyed,
                             TransactionType = transactionType,
                         };
 
@@ -146,9 +146,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
                     // lists only two expected types. This throw is caught below, so the caller
                     // receives null.
                     default:
-                        _pluginLogger.Log(LoggingLevel.Error, "Received unexpected response from the device, got: " + adyenResponse.MessagePayload.GetType()
+                        _pluginLogger.Log(LoggingLevel.ERROR, "Received unexpected response from the device, got: " + adyenResponse.MessagePayload.GetType()
                                                                                        + " Expected: BalanceInquiryResponse or PaymentResponse");
-                        throw new EFTException(EFTException.EFTErrorCode.General, "Could not parse the response from the terminal");
+                        throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not parse the response from the terminal");
                 }
             }
             catch (Exception ex)
@@ -166,15 +166,15 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
         {
             if (code == ResultType.Success)
             {
-                return GiftCardResultCode.Success; 
+                return GiftCardResultCode.Approved; 
             }
 
             if (errorCode == ErrorConditionType.Refusal)
             {
-                return GiftCardResultCode.InvalidCard;
+                return GiftCardResultCode.Declined;
             }
 
-            return GiftCardResultCode.Error;
+            return GiftCardResultCode.Unknown;
         }
     }
 }

@@ -47,10 +47,10 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
         {
             try
             {
-                _pluginLogger.Log(LoggingLevel.Information, "GiftCardActivate()");
+                _pluginLogger.Log(LoggingLevel.INFO, "GiftCardActivate()");
                 // The incoming request is logged before validation, so a call that fails on
                 // settings still leaves its input in the log.
-                _pluginLogger.Log(LoggingLevel.Information, giftCardRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, giftCardRequest.ToString());
                 // Settings are checked on every call rather than once at construction, so a
                 // setting changed at runtime is picked up before the next request is built.
                 _settingValidationService.ValidateSettings(_settingsService);
@@ -59,7 +59,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
                 SaleToPOIResponse giftCardResponse = await _dal.ProcessTransactionAsync(giftCardActivateRequest); //call dal, send request
                 GiftCardResponse response = _giftCardResponseService.ConstructGiftCardResponse(giftCardResponse, GiftCardTransactionType.Activate); //process response
 
-                _pluginLogger.Log(LoggingLevel.Information, response.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, response.ToString());
                 return response;
             }
             catch (EngineException)
@@ -70,8 +70,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
             {
                 // Only the message is logged here; the full exception travels as the inner
                 // exception of the one thrown below.
-                _pluginLogger.Log(LoggingLevel.Error, "Unknown exception in Activate: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not activate gift card", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Unknown exception in Activate: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not activate gift card", e);
             }
         }
 
@@ -79,15 +79,15 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
         {
             try
             {
-                _pluginLogger.Log(LoggingLevel.Information, "GiftCardAddValue()");
-                _pluginLogger.Log(LoggingLevel.Information, giftCardRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, "GiftCardAddValue()");
+                _pluginLogger.Log(LoggingLevel.INFO, giftCardRequest.ToString());
                 _settingValidationService.ValidateSettings(_settingsService);
 
                 SaleToPOIRequest giftCardAddValueRequest = _giftCardRequestService.AddValueGiftCardRequest(giftCardRequest); //create gift card request
                 SaleToPOIResponse giftCardResponse = await _dal.ProcessTransactionAsync(giftCardAddValueRequest); //call dal, send request
-                GiftCardResponse response = _giftCardResponseService.ConstructGiftCardResponse(giftCardResponse, GiftCardTransactionType.AddValue); //process response
+                GiftCardResponse response = _giftCardResponseService.ConstructGiftCardResponse(giftCardResponse, GiftCardTransactionType.Deposit); //process response
 
-                _pluginLogger.Log(LoggingLevel.Information, response.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, response.ToString());
                 return response;
             }
             catch (EngineException)
@@ -96,8 +96,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Unknown exception in AddValue: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not add value to gift card", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Unknown exception in AddValue: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not add value to gift card", e);
             }
         }
 
@@ -105,15 +105,15 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
         {
             try
             {
-                _pluginLogger.Log(LoggingLevel.Information, "GiftCardBalanceInquiry()");
-                _pluginLogger.Log(LoggingLevel.Information, giftCardRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, "GiftCardBalanceInquiry()");
+                _pluginLogger.Log(LoggingLevel.INFO, giftCardRequest.ToString());
                 _settingValidationService.ValidateSettings(_settingsService);
 
                 SaleToPOIRequest giftCardBalanceRequest = _giftCardRequestService.GiftCardBalanceRequest(giftCardRequest); //create gift card request
                 SaleToPOIResponse giftCardResponse = await _dal.ProcessTransactionAsync(giftCardBalanceRequest); //call dal, send request
-                GiftCardResponse response = _giftCardResponseService.ConstructGiftCardResponse(giftCardResponse, GiftCardTransactionType.BalanceInquiry); //process response
+                GiftCardResponse response = _giftCardResponseService.ConstructGiftCardResponse(giftCardResponse, GiftCardTransactionType.Inquiry); //process response
 
-                _pluginLogger.Log(LoggingLevel.Information, response.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, response.ToString());
                 return response;
             }
             catch (EngineException)
@@ -122,8 +122,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Unknown exception in BalanceInquiry: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not perform a balance inquiry", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Unknown exception in BalanceInquiry: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not perform a balance inquiry", e);
             }
         }
 
@@ -131,15 +131,15 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
         {
             try
             {
-                _pluginLogger.Log(LoggingLevel.Information, "GiftCardCloseCard()");
-                _pluginLogger.Log(LoggingLevel.Information, giftCardRequest.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, "GiftCardCloseCard()");
+                _pluginLogger.Log(LoggingLevel.INFO, giftCardRequest.ToString());
                 _settingValidationService.ValidateSettings(_settingsService);
 
                 SaleToPOIRequest giftCardCloseRequest = _giftCardRequestService.CloseGiftCardRequest(giftCardRequest); //create gift card request
                 SaleToPOIResponse giftCardResponse = await _dal.ProcessTransactionAsync(giftCardCloseRequest); //call dal, send request
-                GiftCardResponse response = _giftCardResponseService.ConstructGiftCardResponse(giftCardResponse, GiftCardTransactionType.Close); //process response
+                GiftCardResponse response = _giftCardResponseService.ConstructGiftCardResponse(giftCardResponse, GiftCardTransactionType.CloseCard); //process response
 
-                _pluginLogger.Log(LoggingLevel.Information, response.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, response.ToString());
                 return response;
             }
             catch (EngineException)
@@ -148,8 +148,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Unknown exception in CloseCard: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not close gift card", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Unknown exception in CloseCard: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not close gift card", e);
             }
         }
 
@@ -164,15 +164,15 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
             {
                 try
                 {
-                    _pluginLogger.Log(LoggingLevel.Information, "GiftCardDeactivate()");
-                    _pluginLogger.Log(LoggingLevel.Information, giftCardRequest.ToString());
+                    _pluginLogger.Log(LoggingLevel.INFO, "GiftCardDeactivate()");
+                    _pluginLogger.Log(LoggingLevel.INFO, giftCardRequest.ToString());
                     _settingValidationService.ValidateSettings(_settingsService);
 
                     SaleToPOIRequest giftCardActivateRequest = _giftCardRequestService.DeactivateGiftCardRequest(giftCardRequest); //create gift card request
                     SaleToPOIResponse giftCardResponse = await _dal.ProcessTransactionAsync(giftCardActivateRequest); //call dal, send request
                     GiftCardResponse response = _giftCardResponseService.ConstructGiftCardResponse(giftCardResponse, GiftCardTransactionType.Deactivate); //process response
 
-                    _pluginLogger.Log(LoggingLevel.Information, response.ToString());
+                    _pluginLogger.Log(LoggingLevel.INFO, response.ToString());
                     return response;
                 }
                 catch (EngineException)
@@ -181,8 +181,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
                 }
                 catch (Exception e)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Unknown exception in Deactivate: " + e.Message);
-                    throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Could not deactivate gift card", e);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Unknown exception in Deactivate: " + e.Message);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not deactivate gift card", e);
                 }
             });
         }
@@ -193,8 +193,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
         /// </summary>
         public Task<GiftCardResponse> InitializeAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Error, "GiftCardInit() - Not supported.");
-            throw new EFTException(EFTException.EFTErrorCode.ConnectionInitializationFailure, "InitializeAsync() is not supported by Adyen.");
+            _pluginLogger.Log(LoggingLevel.ERROR, "GiftCardInit() - Not supported.");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "InitializeAsync() is not supported by Adyen.");
         }
         #region Obsolete Gift Card Logic (07/20)
         /// <summary>
@@ -204,31 +204,31 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
         [Obsolete("Obsolete as of 07/20. Please use ActivateAsync(GiftCardRequest).")]
         public Task<GiftCardResponse> ActivateAsync(decimal amount)
         {
-            throw new EFTException(EFTException.EFTErrorCode.ConnectionInitializationFailure, "Obsolete as of 07/20. Please use ActivateAsync(GiftCardRequest).");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Obsolete as of 07/20. Please use ActivateAsync(GiftCardRequest).");
         }
 
         [Obsolete("Obsolete as of 07/20. Please use AddValueAsync(GiftCardRequest).")]
         public Task<GiftCardResponse> AddValueAsync(decimal amount)
         {
-            throw new EFTException(EFTException.EFTErrorCode.ConnectionInitializationFailure, "Obsolete as of 07/20. Please use AddValueAsync(GiftCardRequest).");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Obsolete as of 07/20. Please use AddValueAsync(GiftCardRequest).");
         }
 
         [Obsolete("Obsolete as of 07/20. Please use BalanceInquiryAsync(GiftCardRequest).")]
         public Task<GiftCardResponse> BalanceInquiryAsync()
         {
-            throw new EFTException(EFTException.EFTErrorCode.ConnectionInitializationFailure, "Obsolete as of 07/20. Please use BalanceInquiryAsync(GiftCardRequest).");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Obsolete as of 07/20. Please use BalanceInquiryAsync(GiftCardRequest).");
         }
 
         [Obsolete("Obsolete as of 07/20. Please use CloseCardAsync(GiftCardRequest).")]
         public Task<GiftCardResponse> CloseCardAsync()
         {
-            throw new EFTException(EFTException.EFTErrorCode.ConnectionInitializationFailure, "Obsolete as of 07/20. Please use CloseCardAsync(GiftCardRequest).");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Obsolete as of 07/20. Please use CloseCardAsync(GiftCardRequest).");
         }
 
         [Obsolete("Obsolete as of 07/20. Please use DeactivateAsync(GiftCardRequest).")]
         public Task<GiftCardResponse> DeactivateAsync()
         {
-            throw new EFTException(EFTException.EFTErrorCode.ConnectionInitializationFailure, "Obsolete as of 07/20. Please use DeactivateAsync(GiftCardRequest).");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Obsolete as of 07/20. Please use DeactivateAsync(GiftCardRequest).");
         }
         #endregion
     }

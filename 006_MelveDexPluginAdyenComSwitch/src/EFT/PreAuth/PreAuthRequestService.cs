@@ -73,7 +73,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
 
                 // cashback
                 if (requestData.AmountBreakdown.CashbackAmount > 0 &&
-                    _settingsService.GetValueBool(SettingType.ForcedEnable))
+                    _settingsService.GetValueBool(SettingType.EnableCashback))
                 {
                     ((PaymentRequest)saleToPoiRequest.MessagePayload).PaymentTransaction.AmountsReq.CashBackAmount = requestData.AmountBreakdown.CashbackAmount;
                 }
@@ -85,7 +85,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
                     ((PaymentRequest)saleToPoiRequest.MessagePayload).SaleData.SaleToAcquirerData.TenderOption = "AskGratuity";
                 }
 
-                if (requestData.TenderType.Equals(TenderType.MailOrPhone))
+                if (requestData.TenderType.Equals(TenderType.MOTO))
                 {
                     ((PaymentRequest)saleToPoiRequest.MessagePayload).SaleData.SaleToAcquirerData.TenderOption = "MOTO";
                 }
@@ -94,14 +94,14 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, e.Message);
                 throw;
             }
         }
 
         public (PaymentCaptureRequest, string pspReference) ConstructCaptureRequest(FinalizePreAuthRequest requestData)
         {
-            _pluginLogger.Log(LoggingLevel.Information, requestData.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, requestData.ToString());
             // This converts the amount to minor units through a uint cast, e.g. 12.345 becomes
             // 1234.5 and then 1234. Fractions are truncated, not rounded, and a negative total
             // falls outside uint's range. TryParse always succeeds on a uint string.
@@ -116,7 +116,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
             {
                 Reference = requestData.TransactionId,
                 Amount = captureAmount,
-                MerchantAccount = _settingsService.GetValueString(SettingType.MerchantAccount)
+                MerchantAccount = _settingsService.GetValueString(SettingType.MerchantID)
             };
 
             return (captureRequest, pspReference);
@@ -124,7 +124,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
 
         public (PaymentAmountUpdateRequest, string pspReference) ConstructUpdatePreAuthRequest(PurchaseRequest requestData)
         {
-            _pluginLogger.Log(LoggingLevel.Information, requestData.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, requestData.ToString());
             // The conversion to minor units is the same as for capture, e.g. 20.00 becomes 2000.
             // The amount sent is the new total of the authorisation, not a difference.
             long.TryParse(((uint)(requestData.AmountBreakdown.TotalAmount * 100)).ToString(), out long amountValue);
@@ -136,7 +136,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
             {
                 Reference = requestData.TransactionId,
                 Amount = amount,
-                MerchantAccount = _settingsService.GetValueString(SettingType.MerchantAccount),
+                MerchantAccount = _settingsService.GetValueString(SettingType.MerchantID),
                 IndustryUsage = PaymentAmountUpdateRequest.IndustryUsageEnum.DelayedCharge
             };
 
@@ -149,7 +149,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
         /// </summary>
         public (CancelOrRefundRequest, string pspReference) ConstructCancelPreAuthRequest(VoidRequest requestData)
         {
-            _pluginLogger.Log(LoggingLevel.Information, requestData.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, requestData.ToString());
 
             var pspReference = _baseRequestService.GetPspReference(requestData.OriginalIds.EFTTransactionId);
 
@@ -158,7 +158,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
                 Reference = requestData.TransactionId,
                 OriginalMerchantReference = requestData.OriginalIds.TransactionId,
                 OriginalReference = pspReference,
-                MerchantAccount = _settingsService.GetValueString(SettingType.MerchantAccount)
+                MerchantAccount = _settingsService.GetValueString(SettingType.MerchantID)
             };
 
             return (cancelRequest, pspReference);

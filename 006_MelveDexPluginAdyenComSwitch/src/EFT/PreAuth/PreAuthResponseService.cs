@@ -55,7 +55,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
             transactionResponse.Ids.TransactionDateTime = DateTime.Now.ToString();
 
             transactionResponse.AuthorizationStatus = webhookResult.Success ? 
-                AuthorizationStatus.Authorized : AuthorizationStatus.Failed;
+                AuthorizationStatus.Approved : AuthorizationStatus.Cancelled;
 
             transactionResponse.EftMessage = webhookResult.Reason;
 
@@ -95,8 +95,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
         {
             transactionResponse.Ids.TransactionDateTime = DateTime.Now.ToString();
             transactionResponse.TransactionType = transactionType;
-            transactionResponse.ResultCode = ResultCode.Failed;
-            transactionResponse.AuthorizationStatus = AuthorizationStatus.Failed;
+            transactionResponse.ResultCode = ResultCode.Error;
+            transactionResponse.AuthorizationStatus = AuthorizationStatus.Cancelled;
             transactionResponse.EftMessage = $"The {transactionType} request has been sent to the terminal but no response was received within the time limit.";
 
             return transactionResponse;

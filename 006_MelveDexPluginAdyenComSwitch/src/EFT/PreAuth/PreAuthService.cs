@@ -42,7 +42,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
         {
             // nameof(PreAuth) resolves to the namespace name, so this logs "PreAuth()" and not the
             // method name.
-            _pluginLogger.Log(LoggingLevel.Debug, $"{nameof(PreAuth)}()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(PreAuth)}()");
             // All operations require webhooks. This check throws before any request is sent.
             _validationService.ThrowErrorIfWebhookNotEnabled($"{nameof(PreAuth)}()");
 
@@ -56,18 +56,18 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
         
         public async Task<TransactionResponse> FinalizePreAuthAsync(FinalizePreAuthRequest finalizePreAuthRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, $"{nameof(FinalizePreAuthAsync)}()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(FinalizePreAuthAsync)}()");
             _validationService.ThrowErrorIfWebhookNotEnabled($"{nameof(FinalizePreAuthAsync)}()");
 
             var (captureRequest, pspReference) = _preAuthRequestService.ConstructCaptureRequest(finalizePreAuthRequest);
-            _pluginLogger.Log(LoggingLevel.Debug, captureRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, captureRequest.ToString());
 
             // The task is started before the API call so that a webhook arriving before the
             // initial response can still be matched to this transaction.
             _taskService.StartTransactionTask(finalizePreAuthRequest.TransactionId);
 
             var initialResponse = await _dal.ProcessFinalizePreAuthAsync(captureRequest, pspReference);
-            _pluginLogger.Log(LoggingLevel.Debug, initialResponse.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, initialResponse.ToString());
 
             // The wait returns null on timeout. The synchronous response only acknowledges
             // receipt, so the webhook holds the real outcome.
@@ -84,16 +84,16 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
 
         public async Task<TransactionResponse> UpdatePreAuthAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, $"{nameof(UpdatePreAuthAsync)}()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(UpdatePreAuthAsync)}()");
             _validationService.ThrowErrorIfWebhookNotEnabled($"{nameof(UpdatePreAuthAsync)}()");
 
             var (updateRequest, pspReference) = _preAuthRequestService.ConstructUpdatePreAuthRequest(purchaseRequest);
-            _pluginLogger.Log(LoggingLevel.Debug, updateRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, updateRequest.ToString());
 
             _taskService.StartTransactionTask(purchaseRequest.TransactionId);
 
             var initialResponse = await _dal.ProcessUpdatePreAuthAsync(updateRequest, pspReference);
-            _pluginLogger.Log(LoggingLevel.Debug, initialResponse.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, initialResponse.ToString());
 
             var receivedWebhook = await _taskService.WaitForTransactionTaskAsync(TransactionType.UpdatePreAuth, ProgressUpdate);
             if (receivedWebhook == null)
@@ -106,18 +106,18 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
 
         public async Task<TransactionResponse> CancelPreAuthAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, $"{nameof(CancelPreAuthAsync)}()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(CancelPreAuthAsync)}()");
             _validationService.ThrowErrorIfWebhookNotEnabled($"{nameof(CancelPreAuthAsync)}()");
 
             // The cancel call takes only the request, because the original reference already sits
             // inside it.
             var (cancelPreAuthRequest, _) = _preAuthRequestService.ConstructCancelPreAuthRequest(voidRequest);
-            _pluginLogger.Log(LoggingLevel.Debug, cancelPreAuthRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, cancelPreAuthRequest.ToString());
 
             _taskService.StartTransactionTask(voidRequest.TransactionId);
 
             var initialResponse = await _dal.ProcessCancelPreAuthAsync(cancelPreAuthRequest);
-            _pluginLogger.Log(LoggingLevel.Debug, initialResponse.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, initialResponse.ToString());
 
             var receivedWebhook = await _taskService.WaitForTransactionTaskAsync(TransactionType.CancelPreAuth, ProgressUpdate);
             if (receivedWebhook == null)

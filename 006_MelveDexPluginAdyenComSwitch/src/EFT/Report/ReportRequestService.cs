@@ -46,7 +46,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Report
             {
                 TotalFilter = new TotalFilter
                 {
-                    POIID = _settingsService.GetValueString(SettingType.Device_Serial_Number)
+                    POIID = _settingsService.GetValueString(SettingType.TerminalID)
                 }
             };
             return saleToPoiRequest;
@@ -61,9 +61,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Report
                 DateTime = DateTime.Now,
                 SaleSoftware = new SaleSoftware
                 {
-                    ManufacturerID = _settingsService.GetValueString(SettingType.Terminal_Provider),
+                    ManufacturerID = _settingsService.GetValueString(SettingType.ApplicationManufacturer),
                     ApplicationName = "MelveDex",
-                    SoftwareVersion = _settingsService.GetValueString(SettingType.Software_Version),
+                    SoftwareVersion = _settingsService.GetValueString(SettingType.Version),
                     CertificationCode = ""
                 },
                 OperatorLanguage = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName,

@@ -18,7 +18,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Report
         /// <summary>
         /// Read on each access, so a setting change applies to the next report.
         /// </summary>
-        private int ReceiptWidth => _settingsService.GetValueInt(SettingType.Receipt_Width_in_Characters);
+        private int ReceiptWidth => _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
 
         public ReportResponseService(ISettingsService settingsService, IPluginLogger pluginLogger, IBaseResponseService baseResponseService)
         {
@@ -44,8 +44,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Report
                 return ProcessReport(reconciliationResponse, ReceiptWidth);
             }
 
-            _pluginLogger.Log(LoggingLevel.Error, $"Received unexpected response from the device, got: {saleToPoiResponse.MessagePayload.GetType()} Expected: ReconciliationResponse");
-            throw new EFTException(EFTException.EFTErrorCode.InvalidResponse, "Could not parse the response from the terminal");
+            _pluginLogger.Log(LoggingLevel.ERROR, $"Received unexpected response from the device, got: {saleToPoiResponse.MessagePayload.GetType()} Expected: ReconciliationResponse");
+            throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal");
         }
 
         /// <summary>
@@ -83,8 +83,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Report
             }
 
             if (isResultSuccess) return;
-            _pluginLogger.Log(LoggingLevel.Error, "Log-in failed. Reason: " + _baseResponseService.GetAdditionalResponseString(saleToPoiResponse));
-            throw new EFTException(EFTException.EFTErrorCode.NopDenied, "Log-in failed.");
+            _pluginLogger.Log(LoggingLevel.ERROR, "Log-in failed. Reason: " + _baseResponseService.GetAdditionalResponseString(saleToPoiResponse));
+            throw new EFTException(EFTException.EFTErrorCode.HostConnection, "Log-in failed.");
         }
 
         private ReportResponse ProcessReport(ReconciliationResponse reconciliationResponse, int receiptWidth)
@@ -148,7 +148,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Report
             if (response is not { Result: ResultType.Success })
             {
                 _baseResponseService.HandleResponseErrorCondition(response);
-                throw new EFTException(EFTException.EFTErrorCode.NopDenied, "Unable to process the request");
+                throw new EFTException(EFTException.EFTErrorCode.HostConnection, "Unable to process the request");
             }
         }
     }

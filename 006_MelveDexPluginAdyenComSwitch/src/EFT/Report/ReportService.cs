@@ -32,7 +32,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Report
         /// </summary>
         public async Task<ReportResponse> XReportAsync(ReportRequest reportRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetXReportAsync()");
             PublishProgressUpdate("Sending X-Report request");
 
             var xReportRequest = _reportRequestService.ConstructXReportRequest();
@@ -56,14 +56,14 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Report
             var reportResponse = _reportResponseService.ProcessReportResponse(result);
             // The null-conditional operators let the X-Report log line handle a missing response
             // or receipt.
-            _pluginLogger.Log(LoggingLevel.Information, $"X-Report:\n{reportResponse?.Receipt?.GetReceiptText()}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"X-Report:\n{reportResponse?.Receipt?.GetReceiptText()}");
 
             return reportResponse;
         }
 
         public async Task<ReportResponse> ZReportAsync(ReportRequest reportRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetZReportAsync()");
             PublishProgressUpdate("Sending Z-Report request");
 
             var zReportRequest = _reportRequestService.ConstructZReportRequest();
@@ -83,7 +83,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Report
             var reportResponse = _reportResponseService.ProcessReportResponse(result);
             // Unlike the X-Report path, this line dereferences Receipt directly, so a null
             // response or receipt throws here after the report has already been taken.
-            _pluginLogger.Log(LoggingLevel.Information, $"Z-Report:\n{reportResponse.Receipt.GetReceiptText()}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Z-Report:\n{reportResponse.Receipt.GetReceiptText()}");
 
             return reportResponse;
         }
@@ -95,7 +95,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Report
         /// </summary>
         private async Task LoginAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, $"{nameof(LoginAsync)}()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"{nameof(LoginAsync)}()");
 
             try
             {
@@ -109,8 +109,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Report
             }
             catch (System.Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Unknown exception in Login: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.UnknownError, "Login failed.", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Unknown exception in Login: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Login failed.", e);
             }
         }
 

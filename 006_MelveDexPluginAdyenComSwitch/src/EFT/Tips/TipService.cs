@@ -27,7 +27,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Tips
         {
             paymentRequest.PaymentTransaction.AmountsReq.TipAmount = amountBreakdown.TipAmount;
             paymentRequest.PaymentTransaction.AmountsReq.RequestedAmount = amountBreakdown.TotalAmount - amountBreakdown.TipAmount;
-            _pluginLogger.Log(LoggingLevel.Info, "TipAmount added to request. AmountsReq.RequestedAmount: " + paymentRequest.PaymentTransaction.AmountsReq.RequestedAmount?.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "TipAmount added to request. AmountsReq.RequestedAmount: " + paymentRequest.PaymentTransaction.AmountsReq.RequestedAmount?.ToString());
             return paymentRequest;
         }
 
@@ -39,7 +39,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Tips
             paymentRequest.SaleData.SaleToAcquirerData.TenderOption = "AskGratuity";
             // Without the tax-exclusion setting the terminal tips on the full amount and no
             // operation data is sent.
-            if (!_settingsService.GetValueBool(SettingType.Tip_Exclude_Tax))
+            if (!_settingsService.GetValueBool(SettingType.TipOnSubtotalAmount))
             {
                 return paymentRequest;
             }

@@ -40,8 +40,8 @@ internal class TokenEFTService : ITokenEFTService
 
     public async Task<TransactionResponse> TokenPurchaseAsync(PurchaseRequest purchaseRequest)
     {
-        _pluginLogger.Log(LoggingLevel.Information, "TokenPurchaseAsync()");
-        _pluginLogger.Log(LoggingLevel.Verbose, purchaseRequest.ToString());
+        _pluginLogger.Log(LoggingLevel.INFO, "TokenPurchaseAsync()");
+        _pluginLogger.Log(LoggingLevel.TRACE, purchaseRequest.ToString());
 
         var paymentRequest = _tokenRequestService.ConstructTokenPaymentRequest(purchaseRequest);
     

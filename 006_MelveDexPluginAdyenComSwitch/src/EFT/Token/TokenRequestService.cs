@@ -28,9 +28,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Token
         public SaleToPOIRequest ConstructCardAcquisitionRequest(BaseRequest requestData)
         {
             if (requestData == null)
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidRequest, ParamName.RequestData, "Request data cannot be null");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.Other, "Request data cannot be null");
             if (requestData.AmountBreakdown == null)
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidRequest, ParamName.AmountBreakdown, "AmountBreakdown cannot be null");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.AmountBreakdown, "AmountBreakdown cannot be null");
             // The default request supplies the header; only the category and payload are set here,
             // so the header is otherwise shared with other message types.
             var saleToPoiRequest = _baseRequestService.DefaultRequest();
@@ -77,7 +77,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Token
                     Currency = purchaseRequest.AmountBreakdown.CurrencyCode.ToString(),
                     Value = (long)(purchaseRequest.AmountBreakdown.TotalAmount * 100)
                 },
-                MerchantAccount = _settingsService.GetValueString(MelveDex.Domain.ExternalAccessoryManagement.SettingType.Store_ID),
+                MerchantAccount = _settingsService.GetValueString(MelveDex.Domain.ExternalAccessoryManagement.SettingType.MerchantID),
                 RecurringProcessingModel = PaymentRequest.RecurringProcessingModelEnum.UnscheduledCardOnFile,
                 PaymentMethod = new CheckoutPaymentMethod(cardDetails),
                 ShopperInteraction = PaymentRequest.ShopperInteractionEnum.ContAuth,

@@ -24,7 +24,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Token
         public TransactionResponse ConstructTransactionResponse(Adyen.Model.Checkout.PaymentResponse adyenResponse, TransactionType type, BaseRequest baseRequest)
         {
             var transactionResponse = new TransactionResponse(baseRequest);
-            transactionResponse.TransactionType = TransactionType.Sale;
+            transactionResponse.TransactionType = TransactionType.Purchase;
 
             // parse ids from additional response 
             transactionResponse.Ids.AuthCode = adyenResponse.AdditionalData.TryGetValue("authCode", out string authCode) ? authCode : string.Empty;
@@ -41,13 +41,13 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Token
             switch (adyenResponse.ResultCode)
             {
                 case Adyen.Model.Checkout.PaymentResponse.ResultCodeEnum.Authorised:
-                    transactionResponse.AuthorizationStatus = AuthorizationStatus.Authorized;
+                    transactionResponse.AuthorizationStatus = AuthorizationStatus.Approved;
                     break;
                 case Adyen.Model.Checkout.PaymentResponse.ResultCodeEnum.Cancelled:
-                    transactionResponse.AuthorizationStatus = AuthorizationStatus.Denied;
+                    transactionResponse.AuthorizationStatus = AuthorizationStatus.Cancelled;
                     break;
                 default:
-                    transactionResponse.AuthorizationStatus = AuthorizationStatus.Error;
+                    transactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
                     break;
             }
 
@@ -62,7 +62,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Token
         /// </summary>
         private void ProcessAdditionalResponse(Response response, ref TransactionResponse transactionResponse)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ResponseConstructor.ProcessAdditionalResponse()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ResponseConstructor.ProcessAdditionalResponse()");
             if (string.IsNullOrEmpty(response.AdditionalResponse))
             {
                 return;

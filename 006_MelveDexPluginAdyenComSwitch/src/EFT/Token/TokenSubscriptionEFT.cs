@@ -56,8 +56,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Token
 
         public async Task<TransactionResponse> GetTokenForSubscriptionAsync(BaseRequest baseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetTokenForSubscriptionAsync()");
-            _pluginLogger.Log(LoggingLevel.Trace, baseRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetTokenForSubscriptionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, baseRequest.ToString());
             try
             {
                 progressUpdate?.Invoke("Validating data");
@@ -73,7 +73,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Token
                 // behaviour lives in the interface implementation.
                 TransactionResponse response = _tokenResponseService.ConstructCardAcquisitionResponse(saleToPoiResponse);
                 response = _validationService.ValidateResponseData(response, baseRequest);
-                _pluginLogger.Log(LoggingLevel.Info, response.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, response.ToString());
 
                 return response;
             }
@@ -83,12 +83,12 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Token
             }
             catch (ArgumentException ae)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "ArgumentException: " + ae?.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.Arguments, ae.ToString(), ae);
+                _pluginLogger.Log(LoggingLevel.ERROR, "ArgumentException: " + ae?.ToString());
+                throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, ae.ToString(), ae);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Exception in GetTokenForSubscriptionAsync ({e?.ToString()})");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Exception in GetTokenForSubscriptionAsync ({e?.ToString()})");
                 throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get token for subscription", e);
             }
         }

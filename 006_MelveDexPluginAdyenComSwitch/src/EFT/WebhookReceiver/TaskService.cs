@@ -57,13 +57,13 @@ internal class TaskService : ITaskService
         var message = $"Waiting for {transactionType} response. This typically takes about 60 seconds, but may take longer.";
         progressUpdate?.Invoke(message);
 
-        var timeoutInMilliseconds = _settingsService.GetValueInt(SettingType.EftPollingWebhookTimeoutSeconds) * 1000;
+        var timeoutInMilliseconds = _settingsService.GetValueInt(SettingType.TimeoutValue) * 1000;
         var webhookTask = GetTransactionTask();
         var timeoutTask = Task.Delay(timeoutInMilliseconds);
         
         if (await Task.WhenAny(webhookTask, timeoutTask) == timeoutTask)
         {
-            _pluginLogger.Log(LoggingLevel.Verbose, $"Waiting for {transactionType} webhook timed out.");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"Waiting for {transactionType} webhook timed out.");
             _TransactionTaskTcs?.TrySetCanceled();
             return null;
         }

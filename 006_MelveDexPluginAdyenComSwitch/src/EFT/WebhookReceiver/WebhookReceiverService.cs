@@ -62,8 +62,8 @@ internal class WebhookReceiverService : IWebhookReceiverService
             return;
         }
 
-        _pluginLogger.Log(LoggingLevel.Verbose, $"HandleSaleToPOIRequest(): {jsonRequestObject}");
-        _pluginLogger.Log(LoggingLevel.Verbose, "Publish progress update: " + displayMessage);
+        _pluginLogger.Log(LoggingLevel.TRACE, $"HandleSaleToPOIRequest(): {jsonRequestObject}");
+        _pluginLogger.Log(LoggingLevel.TRACE, "Publish progress update: " + displayMessage);
         ProgressUpdate.Invoke(displayMessage);
     }
 
@@ -84,7 +84,7 @@ internal class WebhookReceiverService : IWebhookReceiverService
             return;
         }
 
-        _pluginLogger.Log(LoggingLevel.Verbose, $"HandleNotificationRequest(): {jsonRequestObject}");
+        _pluginLogger.Log(LoggingLevel.TRACE, $"HandleNotificationRequest(): {jsonRequestObject}");
         _taskService.SetTransactionTaskResult(notificationItem);
     }
 }

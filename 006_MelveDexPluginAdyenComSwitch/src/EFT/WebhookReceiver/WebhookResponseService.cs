@@ -60,7 +60,7 @@ internal class WebhookResponseService : IWebhookResponseService
             return false;
         }
 
-        return saleToPOIRequest.MessageHeader.POIID == _settingsService.GetValueString(SettingType.EftTerminalId);
+        return saleToPOIRequest.MessageHeader.POIID == _settingsService.GetValueString(SettingType.TerminalID);
     }
 
     public SaleToPOIRequest JObjectToSaleToPOIRequest(JObject jsonRequest)
@@ -69,14 +69,14 @@ internal class WebhookResponseService : IWebhookResponseService
         {
             if(!IsSaleToPOIRequest(jsonRequest))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "JObjectToSaleToPOIRequest: Request is not SaleToPOIRequest");
-                throw new EFTException(EFTErrorCode.TransactionFailed, "Could not parse the request");
+                _pluginLogger.Log(LoggingLevel.ERROR, "JObjectToSaleToPOIRequest: Request is not SaleToPOIRequest");
+                throw new EFTException(EFTErrorCode.Unknown, "Could not parse the request");
             }
 
             if(jsonRequest["SaleToPOIRequest"]["DisplayRequest"] == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "JObjectToSaleToPOIRequest: Request payload is not DisplayRequest");
-                throw new EFTException(EFTErrorCode.TransactionFailed, "Could not parse the request");
+                _pluginLogger.Log(LoggingLevel.ERROR, "JObjectToSaleToPOIRequest: Request payload is not DisplayRequest");
+                throw new EFTException(EFTErrorCode.Unknown, "Could not parse the request");
             }
 
             //Manual mapping needed because Adyen Library is unable to parse jsonRequest
@@ -92,7 +92,7 @@ internal class WebhookResponseService : IWebhookResponseService
         }
         catch(Exception ex)
         {
-            _pluginLogger.Log(LoggingLevel.Error, $"Error converting JSON to SaleToPOIRequest: {ex}"); 
+            _pluginLogger.Log(LoggingLevel.ERROR, $"Error converting JSON to SaleToPOIRequest: {ex}"); 
             throw;
         }
     }
@@ -103,15 +103,15 @@ internal class WebhookResponseService : IWebhookResponseService
         {
             if(!IsNotificationRequest(jsonRequest))
             {
-                _pluginLogger.Log(LoggingLevel.Error, "JObjectToNotificationRequest: Request is not NotificationRequest");
-                throw new EFTException(EFTErrorCode.TransactionFailed, "Could not parse the request");
+                _pluginLogger.Log(LoggingLevel.ERROR, "JObjectToNotificationRequest: Request is not NotificationRequest");
+                throw new EFTException(EFTErrorCode.Unknown, "Could not parse the request");
             }
 
             return jsonRequest.ToObject<NotificationRequest>();
         }
         catch(Exception ex)
         {
-            _pluginLogger.Log(LoggingLevel.Error, $"Error converting JSON to NotificationRequest: {ex}");
+            _pluginLogger.Log(LoggingLevel.ERROR, $"Error converting JSON to NotificationRequest: {ex}");
             throw;
         }
     }
@@ -134,7 +134,7 @@ internal class WebhookResponseService : IWebhookResponseService
         }
         catch(Exception ex)
         {
-            _pluginLogger.Log(LoggingLevel.Error, $"Error parsing JSON request: {ex}");
+            _pluginLogger.Log(LoggingLevel.ERROR, $"Error parsing JSON request: {ex}");
             throw;
         }
     }

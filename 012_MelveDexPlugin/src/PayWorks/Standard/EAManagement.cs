@@ -43,8 +43,8 @@ namespace MelveDex.Plugin.PayWorks.Standard
 
         public async Task InitAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "InitAsync()");
-            PluginLogger.Log(LoggingLevel.Debug, $"Plugin: Payworks");
+            PluginLogger.Log(LoggingLevel.DEBUG, "InitAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, $"Plugin: Payworks");
             try
             {
                 await Task.Run(() =>
@@ -54,12 +54,12 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     errorInEvent = null;
                     // Starts each connection attempt from Offline. Subscribers get no event if the
                     // status is already Offline.
-                    OnConnectionStatusChanged(ConnectionStatus.Offline);
+                    OnConnectionStatusChanged(ConnectionStatus.Inactive);
 
-                    string accessToken = settingsService.GetValueString(SettingType.Payworks_AccessToken);
-                    string merchantToken = settingsService.GetValueString(SettingType.Payworks_MerchantIdentifier);
-                    Payworks.PayClient.Environment env = StringToEnvironemnet(settingsService.GetValueString(SettingType.Payworks_Environment));
-                    PosClient = new PosClient(settingsService.GetValueString(SettingType.Payworks_PayServerUrl), settingsService.GetValueInt(SettingType.Payworks_PayServerPort));
+                    string accessToken = settingsService.GetValueString(SettingType.Secret);
+                    string merchantToken = settingsService.GetValueString(SettingType.MerchantID);
+                    Payworks.PayClient.Environment env = StringToEnvironemnet(settingsService.GetValueString(SettingType.Environment));
+                    PosClient = new PosClient(settingsService.GetValueString(SettingType.IPAddress), settingsService.GetValueInt(SettingType.MainPort));
                     TaskCompletionSource<Payworks.PayClient.Devices.Device> deviceSource = new TaskCompletionSource<Payworks.PayClient.Devices.Device>();
                     PosClient.ConnectAndLogin(accessToken,
                         merchantToken,
@@ -68,13 +68,13 @@ namespace MelveDex.Plugin.PayWorks.Standard
                         {
                             if (error != null)
                             {
-                                OnConnectionStatusChanged(ConnectionStatus.Offline);
-                                PluginLogger.Log(LoggingLevel.Info, "Failed to connect, Check if the PayServer is On: " + error?.DeveloperMessage);
+                                OnConnectionStatusChanged(ConnectionStatus.Inactive);
+                                PluginLogger.Log(LoggingLevel.INFO, "Failed to connect, Check if the PayServer is On: " + error?.DeveloperMessage);
                                 errorInEvent = error.Message;
                                 deviceSource.SetResult(null);
                                 return;
                             }
-                            OnConnectionStatusChanged(ConnectionStatus.Online);
+                            OnConnectionStatusChanged(ConnectionStatus.Active);
                             // Uses the first device the server reports as the terminal for all
                             // later work.
                             deviceSource.SetResult(devices[0]);
@@ -88,41 +88,41 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     // visible here.
                     if (errorInEvent != null)
                     {
-                        PluginLogger.Log(LoggingLevel.Error, "Error in InitAsync: " + errorInEvent);
-                        OnConnectionStatusChanged(ConnectionStatus.Offline);
-                        throw new EAException(EAException.EAErrorCode.NoTerminalFound, "Could not establish connection with the terminal");
+                        PluginLogger.Log(LoggingLevel.ERROR, "Error in InitAsync: " + errorInEvent);
+                        OnConnectionStatusChanged(ConnectionStatus.Inactive);
+                        throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal");
                     }
                     else
                     {
-                        PluginLogger.Log(LoggingLevel.Info, "connected to server. Device: " + CurrentDevice.Name);
+                        PluginLogger.Log(LoggingLevel.INFO, "connected to server. Device: " + CurrentDevice.Name);
                     }
                 });
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Error, "Exception in InitAsync() e: " + e);
+                PluginLogger.Log(LoggingLevel.ERROR, "Exception in InitAsync() e: " + e);
             }
         }
 
         public Task TerminateAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "TerminateAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "TerminateAsync()");
             return Task.Run(() =>
             {
                 // Reports Offline and drops the device before the disconnect request, so the
                 // status is updated even if Disconnect does not complete.
-                OnConnectionStatusChanged(ConnectionStatus.Offline);
+                OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 CurrentDevice = null;
                 PosClient?.Disconnect((Error error) =>
                 {
-                    PluginLogger.Log(LoggingLevel.Info, "Failed to disconnect from PosClient: " + error?.Message);
+                    PluginLogger.Log(LoggingLevel.INFO, "Failed to disconnect from PosClient: " + error?.Message);
                 });
             });
         }
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetConnectionStatusAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetConnectionStatusAsync()");
             // Returns the last status recorded by OnConnectionStatusChanged without contacting the
             // server.
             return Task.Run(() => connectionStatus);
@@ -130,7 +130,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
 
         public IEFT GetEFT()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetEFT()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetEFT()");
             // A new EFT wraps this instance on every call, so it works against whatever PosClient
             // and CurrentDevice are current.
             return new EFT(this);
@@ -138,13 +138,13 @@ namespace MelveDex.Plugin.PayWorks.Standard
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetPluginFeaturesAsync()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetPluginFeaturesAsync()");
             return await Core.InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
-            PluginLogger.Log(LoggingLevel.Debug, "GetSettings()");
+            PluginLogger.Log(LoggingLevel.DEBUG, "GetSettings()");
             return settingsService;
         }
 
@@ -168,8 +168,8 @@ namespace MelveDex.Plugin.PayWorks.Standard
                 case "MOCK": return Payworks.PayClient.Environment.Mock;
                 default:
                     {
-                        PluginLogger.Log(LoggingLevel.Error, "Wrong Environment sent in settings");
-                        throw new EAException(EAException.EAErrorCode.WrongEnvironmentSent, "Environment " + env + " is not supported");
+                        PluginLogger.Log(LoggingLevel.ERROR, "Wrong Environment sent in settings");
+                        throw new EAException(EAException.EAErrorCode.ConfigurationError, "Environment " + env + " is not supported");
                     }
             }
         }
@@ -180,7 +180,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             // first comparison is against the enum's default value.
             if (status != connectionStatus)
             {
-                PluginLogger.Log(LoggingLevel.Warning, "Connection status changed to: " + status.ToString());
+                PluginLogger.Log(LoggingLevel.WARNING, "Connection status changed to: " + status.ToString());
                 connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

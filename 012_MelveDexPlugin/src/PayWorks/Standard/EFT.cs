@@ -70,7 +70,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.LOW, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PurchaseAsync()");
             try
             {
                 // The connection is checked before any request is built so a dead terminal fails
@@ -87,7 +87,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     // StartTCS has to run before StartTransaction; otherwise a completion callback
                     // could arrive before there is a pending result to complete.
                     transactionEvents.StartTCS();
-                    _pluginLogger.Log(LoggingLevel.HIGH, "Sending purchase request");
+                    _pluginLogger.Log(LoggingLevel.INFO, "Sending purchase request");
                     var pr = RequestConstructor.CreatePurchaseRequest(purchaseRequest);
                     var ask = new TransactionProcessParameters.Builder()
                         .Build();
@@ -100,9 +100,9 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     // An ERROR result code becomes an EFTException, so the transaction type and
                     // validation below only apply to non-error responses.
                     CheckIfError(response);
-                    response.TransactionType = TransactionType.PURCHASE;
+                    response.TransactionType = TransactionType.Purchase;
                     transactionProcess = null;
-                    TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.PURCHASE, this, _pluginLogger.GetLogHandle());
+                    TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Purchase, this, _pluginLogger.GetLogHandle());
                     return response;
                 });
             }
@@ -113,7 +113,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.GENERIC, "Could not complete the purchase", e);
+                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
                 throw edi;
             }
         }
@@ -121,7 +121,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
             TransactionResponse response;
-            _pluginLogger.Log(LoggingLevel.LOW, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "RefundAsync()");
             try
             {
                 // Unlike PurchaseAsync, the request is verified before the connection check, so
@@ -145,9 +145,9 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     
                     // The type is set before CheckIfError, so an error response still carries
                     // REFUND in the log and exception path.
-                    response.TransactionType = TransactionType.REFUND;
+                    response.TransactionType = TransactionType.Refund;
                     CheckIfError(response);
-                    TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.REFUND, this, _pluginLogger.GetLogHandle());
+                    TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Refund, this, _pluginLogger.GetLogHandle());
                     return response;
                 });
             }
@@ -158,14 +158,14 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.GENERIC, "Could not complete the refund", e);
+                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
                 throw edi;
             }
         }
         
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.LOW, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "VoidAsync()");
             try
             {
                 UpdateReceiptWidth();
@@ -176,20 +176,20 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     // by the web API.
                     if (String.IsNullOrEmpty(voidRequest.OriginalIds?.EFTTransactionId))
                     {
-                        _pluginLogger.Log(LoggingLevel.MEDIUM, "Getting last transaction");
+                        _pluginLogger.Log(LoggingLevel.DEBUG, "Getting last transaction");
                         var lastTransaction = await GetLastTransactionAsync();
-                        _pluginLogger.Log(LoggingLevel.MEDIUM, "Last transaction ID: " + lastTransaction.Ids.EFTTransactionId);
-                        _pluginLogger.Log(LoggingLevel.MEDIUM, "Voiding last transaction");
+                        _pluginLogger.Log(LoggingLevel.DEBUG, "Last transaction ID: " + lastTransaction.Ids.EFTTransactionId);
+                        _pluginLogger.Log(LoggingLevel.DEBUG, "Voiding last transaction");
                         var response = LinkedRefund(lastTransaction.Ids.EFTTransactionId);
-                        response.TransactionType = TransactionType.VOID;
-                        TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.VOID, this, _pluginLogger.GetLogHandle());
+                        response.TransactionType = TransactionType.Void;
+                        TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Void, this, _pluginLogger.GetLogHandle());
                         return response;
                     }
                     else
                     {
                         var response = LinkedRefund(voidRequest.OriginalIds?.EFTTransactionId);
-                        response.TransactionType = TransactionType.VOID;
-                        TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.VOID, this, _pluginLogger.GetLogHandle());
+                        response.TransactionType = TransactionType.Void;
+                        TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Void, this, _pluginLogger.GetLogHandle());
                         return response;
                     }
                 });
@@ -201,7 +201,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.GENERIC, "Could not void the transaction", e);
+                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
                 throw edi;
             }
         }
@@ -212,7 +212,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         /// </summary>
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.LOW, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetLastTransactionAsync()");
             try
             {
                 UpdateReceiptWidth();
@@ -222,11 +222,11 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     var client = new TCPClient(_eam.GetSettingsService(), _pluginLogger);
                     var jsonResponse = await client.Get(endPoint + "v2/transactions/"); 
                     var response = JsonConvert.DeserializeObject<Transactions.RootObject>(jsonResponse);
-                    _pluginLogger.Log(LoggingLevel.MEDIUM, "raw response: " + response);
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "raw response: " + response);
                     // The receipt endpoint is keyed by transaction identifier and currency, so
                     // both come from the same first list entry.
                     var receiptResponse = await client.Get(endPoint + "v2/transactions/" +  response.data[0].identifier + "/receipts/customer/" +  response.data[0].currency); 
-                    _pluginLogger.Log(LoggingLevel.MEDIUM,
+                    _pluginLogger.Log(LoggingLevel.DEBUG,
                         "Get all transactions response from webservice: " + jsonResponse);
                     // The list JSON is parsed again inside JsonToLastTransactionResponse, which
                     // first checks it for an error body.
@@ -242,7 +242,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransaction: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.GENERIC, "Could not get last transaction", e);
+                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
                 throw edi;
             }
         }
@@ -253,7 +253,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         /// </summary>
         public async Task<TransactionResponse> GetTransactionAsync(TransactionIdentification transactionIdentification)
         {
-            _pluginLogger.Log(LoggingLevel.LOW, "GetTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetTransactionAsync()");
             try
             {
                 UpdateReceiptWidth();
@@ -263,14 +263,14 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     var client = new TCPClient(_eam.GetSettingsService(), _pluginLogger);
                     var jsonResponse = await client.Get(endPoint + "v2/transactions/" + transactionIdentification.EFTTransactionId);
                     var response = JsonConvert.DeserializeObject<Transaction.RootObject>(jsonResponse);
-                    _pluginLogger.Log(LoggingLevel.MEDIUM, "raw response: " + response);
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "raw response: " + response);
                     // The API reports errors in the body with status "error", so the body is
                     // parsed again as an ErrorResponse to log the developer description.
                     if (response.status.Equals("error"))
                     {
                         var errorObject = JsonConvert.DeserializeObject<ErrorResponse.RootObject>(jsonResponse);
                         _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetTransaction: " + errorObject.error.errorDeveloperDescription);
-                        throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_NOT_FOUND, "Transaction not found");
+                        throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Transaction not found");
                     }
 
                     // The currency from the first response is needed for the receipt path, so the
@@ -281,9 +281,9 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     {
                         var errorObject = JsonConvert.DeserializeObject<ErrorResponse.RootObject>(receiptResponse);
                         _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetTransaction: " + errorObject.error.errorDeveloperDescription);
-                        throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_NOT_FOUND, "Transaction not found");
+                        throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Transaction not found");
                     }
-                    _pluginLogger.Log(LoggingLevel.MEDIUM,
+                    _pluginLogger.Log(LoggingLevel.DEBUG,
                         "Get transaction with id response from webservice: " + jsonResponse);
                     TransactionResponse transactionResponse = ConstructTransactionResponse(response, receiptObject);
                     TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, transactionResponse.TransactionType, this, _pluginLogger.GetLogHandle());
@@ -297,7 +297,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetTransaction: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.GENERIC, "Could not get the transaction", e);
+                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", e);
                 throw edi;
             }
         }
@@ -308,7 +308,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         /// </summary>
         public async Task<string> GetRawTransactionAsync(TransactionIdentification transactionIdentification)
         {
-            _pluginLogger.Log(LoggingLevel.LOW, "GetRawTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetRawTransactionAsync()");
             try
             {
                 UpdateReceiptWidth();
@@ -318,12 +318,12 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     var client = new TCPClient(_eam.GetSettingsService(), _pluginLogger);
                     var jsonResponse = await client.Get(endPoint + "v2/transactions/" + transactionIdentification.EFTTransactionId);
                     var response = JsonConvert.DeserializeObject<Transaction.RootObject>(jsonResponse);
-                    _pluginLogger.Log(LoggingLevel.MEDIUM, "raw response: " + response);
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "raw response: " + response);
                     if (response.status.Equals("error"))
                     {
                         var errorObject = JsonConvert.DeserializeObject<ErrorResponse.RootObject>(jsonResponse);
                         _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetRawTransaction: " + errorObject.error.errorDeveloperDescription);
-                        throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_NOT_FOUND, "Transaction not found");
+                        throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Transaction not found");
                     }
 
                     var receiptResponse = await client.Get(endPoint + "v2/transactions/" + transactionIdentification.EFTTransactionId + "/receipts/customer/" + response.data.currency);
@@ -332,9 +332,9 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     {
                         var errorObject = JsonConvert.DeserializeObject<ErrorResponse.RootObject>(receiptResponse);
                         _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetRawTransaction: " + errorObject.error.errorDeveloperDescription);
-                        throw new EFTException(EFTException.EFTErrorCode.TRANSACTION_NOT_FOUND, "Transaction not found");
+                        throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Transaction not found");
                     }
-                    _pluginLogger.Log(LoggingLevel.MEDIUM,
+                    _pluginLogger.Log(LoggingLevel.DEBUG,
                         "Get transaction with id response from webservice: " + jsonResponse);
                     return $"raw json [{jsonResponse}] raw receipt [{receiptResponse}]";
                 });
@@ -346,13 +346,13 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetRawTransaction: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.GENERIC, "Could not get the raw transaction data", e);
+                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the raw transaction data", e);
                 throw edi;
             }
         }
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.LOW, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetLastRawTransactionDataAsync()");
             try
             {
                 UpdateReceiptWidth();
@@ -366,7 +366,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionData: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.GENERIC, "Could not get last raw transaction data", e);
+                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
                 throw edi;
             }
         }
@@ -377,7 +377,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         /// </summary>
         public Task CancelAsync()
         {
-            _pluginLogger.Log(LoggingLevel.LOW, "CancelAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "CancelAsync()");
             return Task.Run((Action) (() =>
             {
                 if (transactionProcess != null && transactionEvents.Abortable)
@@ -397,7 +397,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         {
             try
             {
-                transactionEvents.ReceiptLineWidth = _eam.GetSettingsService().GetValueInt(SettingType.DEVICE_PRINTER_WIDTH);
+                transactionEvents.ReceiptLineWidth = _eam.GetSettingsService().GetValueInt(SettingType.ReceiptLineWidth);
             }
             catch
             {
@@ -408,9 +408,9 @@ namespace MelveDex.Plugin.PayWorks.Standard
         
         private void CheckIfError(TransactionResponse response)
         {
-            if (response.ResultCode == ResultCode.ERROR)
+            if (response.ResultCode == ResultCode.Error)
             {
-                throw new EFTException(EFTException.EFTErrorCode.GENERIC, response.EftMessage);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, response.EftMessage);
             }
         }
         
@@ -420,7 +420,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         /// </summary>
         private TransactionResponse LinkedRefund(string transactionReference)
         {
-            _pluginLogger.Log(LoggingLevel.LOW, "LinkedRefund()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "LinkedRefund()");
             transactionEvents.StartTCS();
             var pr = RequestConstructor.CreateRefundRequest(transactionReference);
             _eam.PosClient.GetTransactionModule().AmendTransaction(pr, transactionEvents.TransactionStatusUpdated,
@@ -437,7 +437,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         /// </summary>
         private TransactionResponse StandaloneRefund(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.LOW, "StandaloneRefund()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "StandaloneRefund()");
             transactionEvents.StartTCS();
             var pr = RequestConstructor.CreateRefundRequest(refundRequest.AmountBreakdown,refundRequest.TransactionId);
             var ask = new TransactionProcessParameters.Builder()
@@ -447,7 +447,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
                 transactionEvents.TransactionCompleted
             );
             var response = transactionEvents.GetResult();
-            response.TransactionType = TransactionType.REFUND;
+            response.TransactionType = TransactionType.Refund;
             transactionProcess = null;
             return response;
         }
@@ -461,7 +461,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         {
             try
             {
-                if (await _eam.GetConnectionStatusAsync() != ConnectionStatus.CONNECTED ||
+                if (await _eam.GetConnectionStatusAsync() != ConnectionStatus.Active ||
                     _eam.CurrentDevice == null)
                 {
                     // Terminate comes before Init so the reconnect starts from a clean state
@@ -470,8 +470,8 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     await _eam.InitAsync();
                     if (_eam.CurrentDevice == null)
                     {
-                        _eam.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
-                        throw new EAException(EAException.EAErrorCode.DEVICE_INITIALISATION_FAILED,
+                        _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
+                        throw new EAException(EAException.EAErrorCode.FailedToConnect,
                             "Could not establish connection with the terminal - check if Pay server is on");
                     }
                 }
@@ -480,14 +480,14 @@ namespace MelveDex.Plugin.PayWorks.Standard
             }
             catch (EngineException)
             {
-                _eam.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 throw;
             }
             catch (Exception e)
             {
-                _eam.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in CheckConnection: " + e.Message);
-                var edi = new EAException(EAException.EAErrorCode.DEVICE_INITIALISATION_FAILED,
+                var edi = new EAException(EAException.EAErrorCode.FailedToConnect,
                     "Could not establish connection with the terminal");
                 throw edi;
             }
@@ -495,9 +495,9 @@ namespace MelveDex.Plugin.PayWorks.Standard
             // reconnect or ping.
             if (_eam.CurrentDevice == null)
             {
-                _eam.OnConnectionStatusChanged(ConnectionStatus.DISCONNECTED);
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in CheckConnection: CurrentDevice is null");
-                var edi = new EAException(EAException.EAErrorCode.DEVICE_INITIALISATION_FAILED,
+                var edi = new EAException(EAException.EAErrorCode.FailedToConnect,
                     "Could not establish connection with the terminal");
                 throw edi;
             }
@@ -505,34 +505,34 @@ namespace MelveDex.Plugin.PayWorks.Standard
 
         private TransactionResponse ConstructTransactionResponse(Transaction.RootObject response, ReceiptResponse receiptObject)
         {
-            _pluginLogger.Log(LoggingLevel.LOW, "JsonToTransactionResponse()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "JsonToTransactionResponse()");
             try
             {
                 // This uses the printer width setting directly, without the 40-column fallback, so
                 // a missing setting ends up as a PARSING_ERROR.
-                return Transaction.ToTransactionResponse(response, receiptObject, _eam.GetSettingsService().GetValueInt(SettingType.DEVICE_PRINTER_WIDTH), _pluginLogger);
+                return Transaction.ToTransactionResponse(response, receiptObject, _eam.GetSettingsService().GetValueInt(SettingType.ReceiptLineWidth), _pluginLogger);
             }
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in ConstructTransactionResponse: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.PARSING_ERROR, "Could not parse the response from the terminal", e);
+                var edi = new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
                 throw edi;
             }
         }
         private TransactionResponse JsonToLastTransactionResponse(string json, string receipt)
         {
-            _pluginLogger.Log(LoggingLevel.LOW, "JsonToTransactionResponse()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "JsonToTransactionResponse()");
             CheckForError(json);
             try
             {
                 ReceiptResponse receiptObject = JsonConvert.DeserializeObject<ReceiptResponse>(receipt);
                 var response = JsonConvert.DeserializeObject<Transactions.RootObject>(json);
-                return Transactions.ToTransactionResponse(response, receiptObject, _eam.GetSettingsService().GetValueInt(SettingType.DEVICE_PRINTER_WIDTH), _pluginLogger);
+                return Transactions.ToTransactionResponse(response, receiptObject, _eam.GetSettingsService().GetValueInt(SettingType.ReceiptLineWidth), _pluginLogger);
             }
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in JsonToLastTransactionResponse: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.PARSING_ERROR, "Could not parse the response from the terminal", e);
+                var edi = new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
                 throw edi;
             }
         }
@@ -551,7 +551,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
                 if (errorResponse != null)
                 {
                     _pluginLogger.Log(LoggingLevel.ERROR, "Error in the response: " + errorResponse.error.errorCode + ": " + errorResponse.error.errorDeveloperDescription);
-                    throw new EFTException(EFTException.EFTErrorCode.EFT_RESPONSE_HANDLING_ERROR, "Unexpected result received: " + errorResponse.error.errorDeveloperDescription);
+                    throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, "Unexpected result received: " + errorResponse.error.errorDeveloperDescription);
                 }
             }
             catch (EngineException)
@@ -571,7 +571,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         /// </summary>
         private string GetAPIEndPoint()
         {
-            return _eam.GetSettingsService().GetValueString(SettingType.DEVICE_ENVIRONMENT).Equals("TEST")
+            return _eam.GetSettingsService().GetValueString(SettingType.Environment).Equals("TEST")
                 ? "https://test.payworks.io/"
                 : "https://api.payworks.io/";
         }

@@ -53,22 +53,22 @@ namespace MelveDex.Plugin.PayWorks.Standard
         /// </summary>
         public static void VerifyRequestData (BaseRequest request, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.EntryExit, "EFT.VerifyRequestData");
+            pluginLogger.Log(LoggingLevel.TRACE, "EFT.VerifyRequestData");
             if(request.AmountBreakdown == null)
             {
-                pluginLogger.Log(LoggingLevel.ErrorMessage, "AmountBreakdown needs to have a value");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidArgument, ParamName.amountBreakdown, "AmountBreakdown needs to have a value");
+                pluginLogger.Log(LoggingLevel.ERROR, "AmountBreakdown needs to have a value");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.AmountBreakdown, "AmountBreakdown needs to have a value");
             }
             // The zero check sits here because VerifyAmount treats zero as valid and returns
             // early.
             if (request.AmountBreakdown.TotalAmount == 0)
             {
-                pluginLogger.Log(LoggingLevel.ErrorMessage, "Amount can't be equal to 0");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidArgument, ParamName.totalAmount, "TotalAmount can't be equal to 0");
+                pluginLogger.Log(LoggingLevel.ERROR, "Amount can't be equal to 0");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, "TotalAmount can't be equal to 0");
             }
-            VerifyAmount(request.AmountBreakdown.TotalAmount, ParamName.totalAmount, pluginLogger);
-            VerifyAmount(request.AmountBreakdown.CashbackAmount, ParamName.cashbackAmount, pluginLogger);
-            VerifyAmount(request.AmountBreakdown.TipAmount, ParamName.tipAmount, pluginLogger);
+            VerifyAmount(request.AmountBreakdown.TotalAmount, ParamName.TotalAmount, pluginLogger);
+            VerifyAmount(request.AmountBreakdown.CashbackAmount, ParamName.CashbackAmount, pluginLogger);
+            VerifyAmount(request.AmountBreakdown.TipAmount, ParamName.TipAmount, pluginLogger);
         }
         private static void VerifyAmount(decimal amount, ParamName paramName, PluginLogger pluginLogger)
         {
@@ -79,14 +79,14 @@ namespace MelveDex.Plugin.PayWorks.Standard
 
             if (amount < decimal.Zero)
             {
-                pluginLogger.Log(LoggingLevel.ErrorMessage, "Amount can't be less than zero");
-                throw new EFTArgumentException(EFTException.EFTErrorCode.InvalidArgument, paramName, "Amount can't be less than zero.");
+                pluginLogger.Log(LoggingLevel.ERROR, "Amount can't be less than zero");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, paramName, "Amount can't be less than zero.");
             }
 
             // Only a warning: amounts at or above int.MaxValue are logged but still accepted.
             if (amount >= int.MaxValue)
             {
-                pluginLogger.Log(LoggingLevel.WarningMessage, "Amount is larger than " + int.MaxValue);
+                pluginLogger.Log(LoggingLevel.WARNING, "Amount is larger than " + int.MaxValue);
             }
         }
         /// <summary>

@@ -12,7 +12,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
     {
         public TransactionResponse CreateTransactionResponse (Transaction transaction, TransactionProcessDetails transactionProcessDetails, int receiptWidth, PluginLogger pluginLogger)
         {
-            pluginLogger.Log(LoggingLevel.EntryExit, "CreateTransactionResponse()");
+            pluginLogger.Log(LoggingLevel.TRACE, "CreateTransactionResponse()");
             // A null transaction is reported as an aborted success, with the first information
             // line as the message; this throws if Information is non-null but empty.
             if (transaction == null)
@@ -21,7 +21,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
                 {
                     AmountBreakdown = new AmountBreakdown(),
                     ResultCode = ResultCode.Success,
-                    AuthorizationStatus = AuthorizationStatus.ABORTED,
+                    AuthorizationStatus = AuthorizationStatus.Cancelled,
                     EftMessage = transactionProcessDetails.Information?[0]
                 };
             }
@@ -60,9 +60,9 @@ namespace MelveDex.Plugin.PayWorks.Standard
             TransactionResponse response = new TransactionResponse()
             {
                 AmountBreakdown = new AmountBreakdown(),
-                AuthorizationStatus = Domain.EFT.AuthorizationStatus.ERROR,
+                AuthorizationStatus = Domain.EFT.AuthorizationStatus.None,
                 EftMessage = error.Message,
-                ResultCode = Domain.EFT.ResultCode.Failure
+                ResultCode = Domain.EFT.ResultCode.Error
             };
             return response;
         }
@@ -74,23 +74,23 @@ namespace MelveDex.Plugin.PayWorks.Standard
         {
             if(mode == TransactionMode.Card)
             {
-                return EFTVerificationMethod.ONLINE;
+                return EFTVerificationMethod.OnlinePIN;
             }
-            return EFTVerificationMethod.UNKNOWN;
+            return EFTVerificationMethod.Unknown;
         }
 
         public static AuthorizationStatus GetAuthStatus (TransactionStatus status, PluginLogger pluginLogger)
         {
             switch(status)
             {
-                case TransactionStatus.Approved: return Domain.EFT.AuthorizationStatus.APPROVED;
-                case TransactionStatus.Declined: return Domain.EFT.AuthorizationStatus.DECLINED;
+                case TransactionStatus.Approved: return Domain.EFT.AuthorizationStatus.Approved;
+                case TransactionStatus.Declined: return Domain.EFT.AuthorizationStatus.Declined;
                 // A terminal-side error is reported as ABORTED, while unrecognised statuses become
                 // ERROR.
-                case TransactionStatus.Error: return Domain.EFT.AuthorizationStatus.ABORTED;
+                case TransactionStatus.Error: return Domain.EFT.AuthorizationStatus.Cancelled;
                 default:
-                    pluginLogger.Log(LoggingLevel.WarningMessage, "Unknown auth status: " + status);
-                    return Domain.EFT.AuthorizationStatus.ERROR;
+                    pluginLogger.Log(LoggingLevel.WARNING, "Unknown auth status: " + status);
+                    return Domain.EFT.AuthorizationStatus.None;
             }
         }
     }

@@ -36,24 +36,24 @@ namespace MelveDex.Plugin.PayWorks.Standard
             // Joins the information lines with spaces into a single progress message for
             // listeners.
             string response = string.Join(" ", transactionProcessDetails.Information);
-            _pluginLogger.Log(LoggingLevel.Debug, "status update: " + response);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "status update: " + response);
             OnTransacitonStatusUpdate(response);
             
         }
 
         public void AbortOperationCompleted(AbortStatus status, Error error)
         {
-            _pluginLogger.Log(LoggingLevel.EntryExit, "AbortOperationCompleted()");
-            _pluginLogger.Log(LoggingLevel.Debug, "Cancel status: " + status);
+            _pluginLogger.Log(LoggingLevel.TRACE, "AbortOperationCompleted()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Cancel status: " + status);
             if (error != null)
             {
-                _pluginLogger.Log(LoggingLevel.WarningMessage, "Error while canceling" + error.Message);
+                _pluginLogger.Log(LoggingLevel.WARNING, "Error while canceling" + error.Message);
             }
         }
 
         public void TransactionActionRequired(ActionType type)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "TransactionActionRequired: " + type);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "TransactionActionRequired: " + type);
         }
 
         /// <summary>
@@ -62,14 +62,14 @@ namespace MelveDex.Plugin.PayWorks.Standard
         /// </summary>
         public void TransactionCompleted(Transaction transaction, TransactionProcessDetails transactionProcessDetails, Error error)
         {
-            _pluginLogger.Log(LoggingLevel.EntryExit, "TransactionCompleted()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "TransactionCompleted()");
             try
             {
                 // Cleared first, because a completed transaction can no longer be aborted.
                 Abortable = false;
                 if (error != null)
                 {
-                    _pluginLogger.Log(LoggingLevel.ErrorMessage, "Error type: " + error.Type + "\nError Message: " + error.Message);
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Error type: " + error.Type + "\nError Message: " + error.Message);
                     var errorResponse = ResponseConstructor.CreateErrorResponse(transaction, error);
                     // SetResult throws if the result was already set, so a second completion
                     // without a new StartTCS lands in the catch and throws again there.
@@ -83,7 +83,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
                 }
             }catch(Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.ErrorMessage, e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, e.Message);
                 var responseError = new Error { Message = "Unable to create transaction response" };
                 var errorResponse = ResponseConstructor.CreateErrorResponse(transaction, responseError);
                 tcs.SetResult(errorResponse);

@@ -27,12 +27,12 @@ namespace MelraRen.Controllers.Adyen
         {
             try
             {
-                logService.Log(System.DateTime.Now, LoggingLevel.Debug, "Adyen webhook received");
+                logService.Log(System.DateTime.Now, LoggingLevel.DEBUG, "Adyen webhook received");
 
                 using (var reader = new System.IO.StreamReader(Request.Body))
                 {
                     var requestBody = await reader.ReadToEndAsync();
-                    logService.Log(System.DateTime.Now, LoggingLevel.Information, "Adyen webhook request: " + requestBody);
+                    logService.Log(System.DateTime.Now, LoggingLevel.INFO, "Adyen webhook request: " + requestBody);
 
                     if (string.IsNullOrWhiteSpace(requestBody))
                     {
@@ -55,7 +55,7 @@ namespace MelraRen.Controllers.Adyen
                             }
                             catch (Exception ex)
                             {
-                                logService.Log(System.DateTime.Now, LoggingLevel.Error, $"Error returning Adyen webhook response for plugin {plugin.ID}: {ex}");
+                                logService.Log(System.DateTime.Now, LoggingLevel.ERROR, $"Error returning Adyen webhook response for plugin {plugin.ID}: {ex}");
                             }
                         }));
                     }
@@ -66,7 +66,7 @@ namespace MelraRen.Controllers.Adyen
             }
             catch (Exception)
             {
-                logService.Log(System.DateTime.Now, LoggingLevel.Error, "Error processing Adyen webhook");
+                logService.Log(System.DateTime.Now, LoggingLevel.ERROR, "Error processing Adyen webhook");
                 return StatusCode(500, "Internal Server Error");
             }
         }

@@ -34,12 +34,12 @@ namespace MelraRen.Controllers.Rapyd
             try
             {
                 if (rapydBody?.Data == null) return;
-                logService.ServiceLog(LoggingLevel.Information, $"ID: {rapydBody.ID}");
-                logService.ServiceLog(LoggingLevel.Information, $"Rapyd Webhook Type: {rapydBody.Type}");
-                logService.ServiceLog(LoggingLevel.Information, $"Operation ID: {rapydBody.OperationId}");
-                logService.ServiceLog(LoggingLevel.Information, $"Status: {rapydBody.Status}");
-                logService.ServiceLog(LoggingLevel.Information, $"Created At: {rapydBody.CreatedAt}");
-                logService.ServiceLog(LoggingLevel.Information, $"Body: {rapydBody.Data.ToString()}");
+                logService.ServiceLog(LoggingLevel.INFO, $"ID: {rapydBody.ID}");
+                logService.ServiceLog(LoggingLevel.INFO, $"Rapyd Webhook Type: {rapydBody.Type}");
+                logService.ServiceLog(LoggingLevel.INFO, $"Operation ID: {rapydBody.OperationId}");
+                logService.ServiceLog(LoggingLevel.INFO, $"Status: {rapydBody.Status}");
+                logService.ServiceLog(LoggingLevel.INFO, $"Created At: {rapydBody.CreatedAt}");
+                logService.ServiceLog(LoggingLevel.INFO, $"Body: {rapydBody.Data.ToString()}");
 
 
                 if (rapydBody.Type == "PAYMENT_COMPLETED")
@@ -50,7 +50,7 @@ namespace MelraRen.Controllers.Rapyd
                 else if (rapydBody.Type == "CUSTOMER_UPDATED")
                 {
                     checkoutResponse = ResponseHandler.ProcessCustomerUpdated(rapydBody, checkoutResponse);
-                    if (checkoutResponse.Status != Status.ADDCARDVERIFICATION)
+                    if (checkoutResponse.Status != Status.Verification)
                     {
                         EngineServiceController.Instance.ReturnResponseFromWebhook(checkoutResponse,pluginId);
                     }
@@ -59,9 +59,9 @@ namespace MelraRen.Controllers.Rapyd
                 {
                     // For Webhook add card card cancelled
                     AddPaymentData addPayment = JsonConvert.DeserializeObject<AddPaymentData>(rapydBody.Data.ToString());
-                    logService.ServiceLog(LoggingLevel.Information, $"Response Body: {addPayment.ToString()}");
+                    logService.ServiceLog(LoggingLevel.INFO, $"Response Body: {addPayment.ToString()}");
                     checkoutResponse.Customer.PSPCustomerID = addPayment.Id;
-                    checkoutResponse.Status = Status.PAYMENTFAILED;
+                    checkoutResponse.Status = Status.Cancelled;
                     checkoutResponse.Message = rapydBody.Type;
                     EngineServiceController.Instance.ReturnResponseFromWebhook(checkoutResponse,pluginId);
                 }
@@ -69,7 +69,7 @@ namespace MelraRen.Controllers.Rapyd
                 {
                     // For Webhook payment failed
                     RapydBodyFailed rapydBodyFailed = JsonConvert.DeserializeObject<RapydBodyFailed>(rapydBody.Data.ToString());
-                    logService.ServiceLog(LoggingLevel.Information, $"Response Body: {rapydBodyFailed.ToString()}");
+                    logService.ServiceLog(LoggingLevel.INFO, $"Response Body: {rapydBodyFailed.ToString()}");
                     checkoutResponse.Customer.PSPCustomerID = rapydBodyFailed.CustomerToken;
                     checkoutResponse.Customer.Name = rapydBodyFailed?.PaymentMethodData?.Name;
                     PaymentMethodData paymentMethod = rapydBodyFailed.PaymentMethodData;
@@ -77,7 +77,7 @@ namespace MelraRen.Controllers.Rapyd
                     checkoutResponse.Card.CardExpiryDate = paymentMethod?.ExpirationMonth + "/" + paymentMethod?.ExpirationYear;
                     checkoutResponse.Card.CardIssuer = paymentMethod?.Type;
                     checkoutResponse.Card.CardToken = paymentMethod?.Id;
-                    checkoutResponse.Status = Status.PAYMENTINITIALIZED;  // To show that is redirecting from Rapyd
+                    checkoutResponse.Status = Status.Error;  // To show that is redirecting from Rapyd
                     checkoutResponse.Message = rapydBodyFailed.FailureMessage;
                     EngineServiceController.Instance.ReturnResponseFromWebhook(checkoutResponse,pluginId);
                 }
@@ -93,17 +93,17 @@ namespace MelraRen.Controllers.Rapyd
             }
             catch (Exception ex)
             {
-                logService.ServiceLog(LoggingLevel.Error, $"Exception in WebHook: {ex}");
+                logService.ServiceLog(LoggingLevel.ERROR, $"Exception in WebHook: {ex}");
                 // If the exception has sent the response to the POS then, no need to time out
                 if (!String.IsNullOrEmpty(checkoutResponse.Customer.PSPCustomerID))
                 {
-                    logService.ServiceLog(LoggingLevel.Information, $"Able to return response from WebHook");
-                    checkoutResponse.Status = Status.PAYMENTINITIALIZED;
+                    logService.ServiceLog(LoggingLevel.INFO, $"Able to return response from WebHook");
+                    checkoutResponse.Status = Status.Error;
                     EngineServiceController.Instance.ReturnResponseFromWebhook(checkoutResponse,pluginId);
                 }
                 else
                 {
-                    logService.ServiceLog(LoggingLevel.Information, $"Not able to return response from webhook, need to timeout");
+                    logService.ServiceLog(LoggingLevel.INFO, $"Not able to return response from webhook, need to timeout");
                 }
             }
 
@@ -117,7 +117,7 @@ namespace MelraRen.Controllers.Rapyd
         public static CheckoutResponse ProcessPaymentCompleted(RapydBodyBase rapydBody, CheckoutResponse response)
         {
             PaymentData paymentData = JsonConvert.DeserializeObject<PaymentData>(rapydBody.Data.ToString());
-            logService.ServiceLog(LoggingLevel.Information, $"Response Body: {paymentData.ToString()}");
+            logService.ServiceLog(LoggingLevel.INFO, $"Response Body: {paymentData.ToString()}");
             Customer customer = new Customer();
             customer.Name = paymentData.PaymentMethodData.Name;
             customer.PSPCustomerID = paymentData.CustomerToken;
@@ -130,7 +130,7 @@ namespace MelraRen.Controllers.Rapyd
                 CardIssuer = paymentData.PaymentMethodData.Type
             };
             response.Customer = customer;
-            response.Status = Status.PAYMENTCOMPLETED;
+            response.Status = Status.Success;
             response.Message = rapydBody.Type;
             response.Payment.Amount = paymentData.OriginalAmount;
             response.Payment.TransactionID = paymentData.Id;
@@ -140,7 +140,7 @@ namespace MelraRen.Controllers.Rapyd
         public static CheckoutResponse ProcessCustomerUpdated(RapydBodyBase rapydBody, CheckoutResponse response)
         {
             AddPaymentData rapydAddPaymentData = JsonConvert.DeserializeObject<AddPaymentData>(rapydBody.Data.ToString());
-            logService.ServiceLog(LoggingLevel.Information, $"Response Body: {rapydAddPaymentData.ToString()}");
+            logService.ServiceLog(LoggingLevel.INFO, $"Response Body: {rapydAddPaymentData.ToString()}");
             response.Customer.PSPCustomerID = rapydAddPaymentData.Id;
             response.Customer.Name = rapydAddPaymentData.Name;
             string defaultCard = rapydAddPaymentData.DefaultPaymentMethod;
@@ -157,7 +157,7 @@ namespace MelraRen.Controllers.Rapyd
                     // 3DS is only for specific payment methods
                     if (data.NextAction == "3d_verification")
                     {
-                        response.Status = Status.ADDCARDVERIFICATION;
+                        response.Status = Status.Verification;
                     }
                 }
                 else
@@ -169,7 +169,7 @@ namespace MelraRen.Controllers.Rapyd
                     // 3DS is only for specific payment methods
                     if (rapydAddPaymentData.PaymentMethods.Data[0]?.NextAction == "3d_verification")
                     {
-                        response.Status = Status.ADDCARDVERIFICATION;
+                        response.Status = Status.Verification;
                     }
                 }
             }
@@ -178,25 +178,25 @@ namespace MelraRen.Controllers.Rapyd
                 response.Card.CardToken = rapydAddPaymentData.DefaultPaymentMethod;
             }
             response.Message = rapydBody.Type;
-            if (response.Status!=Status.ADDCARDVERIFICATION)
-                response.Status = Status.PAYMENTCOMPLETED;
+            if (response.Status!=Status.Verification)
+                response.Status = Status.Success;
             return response;
         }
 
         public static CheckoutResponse ProcessPaymentSucceeded(RapydBodyBase rapydBody, CheckoutResponse response)
         {
             RapydPaymentSucceeded rapydPaymentSucceeded = JsonConvert.DeserializeObject<RapydPaymentSucceeded>(rapydBody.Data.ToString());
-            logService.ServiceLog(LoggingLevel.Information, $"Response Body: {rapydPaymentSucceeded.ToString()}");
+            logService.ServiceLog(LoggingLevel.INFO, $"Response Body: {rapydPaymentSucceeded.ToString()}");
             response.Customer.PSPCustomerID = rapydPaymentSucceeded.CustomerToken;
             response.Customer.Name = rapydPaymentSucceeded.PaymentMethodData.Name;
             response.Card.CardToken = rapydPaymentSucceeded.PaymentMethod;
             response.Message = rapydBody.Type;
-            response.Status = Status.PAYMENTCOMPLETED;
+            response.Status = Status.Success;
 
             if (rapydPaymentSucceeded.NextAction == "3d_verification")
             {
                 response.Message = rapydPaymentSucceeded.RedirectUrl;
-                response.Status = Status.ADDCARDVERIFICATION;
+                response.Status = Status.Verification;
             }
             return response;
         }

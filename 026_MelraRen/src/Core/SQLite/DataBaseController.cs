@@ -23,7 +23,7 @@ namespace MelraRen.Core.SQLite
 
         public void SetLogLevel(LoggingLevel level)
         {
-            logService.ServiceLog(LoggingLevel.Verbose, "DB.SetLogLevel()");
+            logService.ServiceLog(LoggingLevel.TRACE, "DB.SetLogLevel()");
 
             // The log level is kept as a single row with ID 1; writing it again replaces that row
             // instead of adding another.
@@ -41,12 +41,12 @@ namespace MelraRen.Core.SQLite
                     dbcontent.Add(levelDTO);
                     dbcontent.SaveChanges();
 
-                    logService.ServiceLog(LoggingLevel.Info, "Payment plugin successfully added to database LogLevel: " + level.ToString());
+                    logService.ServiceLog(LoggingLevel.INFO, "Payment plugin successfully added to database LogLevel: " + level.ToString());
                 }
             }
             catch (Exception ex)
             {
-                logService.ServiceLog(LoggingLevel.Error, "Database error: " + ex.Message);
+                logService.ServiceLog(LoggingLevel.ERROR, "Database error: " + ex.Message);
                 // Rethrows after logging so callers still see the failure; the logged message
                 // holds only the exception text.
                 throw;
@@ -55,7 +55,7 @@ namespace MelraRen.Core.SQLite
 
         public LoggingLevel GetLogLevel()
         {
-            logService.ServiceLog(LoggingLevel.Verbose, "DB.GetLogLevel()");
+            logService.ServiceLog(LoggingLevel.TRACE, "DB.GetLogLevel()");
 
             using (var dbcontent = new MelveDexContext())
             {
@@ -66,8 +66,8 @@ namespace MelraRen.Core.SQLite
                 {
                     // An empty table is seeded with Verbose, so the first read also writes to the
                     // database.
-                    SetLogLevel(LoggingLevel.Verbose);
-                    return LoggingLevel.Verbose;
+                    SetLogLevel(LoggingLevel.TRACE);
+                    return LoggingLevel.TRACE;
                 }
                 return (LoggingLevel)level.LoggingLevel;
             }
@@ -77,7 +77,7 @@ namespace MelraRen.Core.SQLite
         {
             var pluginInfo = new PluginInformationDTO { ID = id, PSPType = (int)type};
 
-            logService.ServiceLog(LoggingLevel.Verbose, "DB.AddPluginInfo()");
+            logService.ServiceLog(LoggingLevel.TRACE, "DB.AddPluginInfo()");
             try
             {
                 // Validation runs before the duplicate check so a missing ID is reported as such
@@ -91,19 +91,19 @@ namespace MelraRen.Core.SQLite
                     dbcontent.Add(pluginInfo);
                     dbcontent.SaveChanges();
 
-                    logService.ServiceLog(LoggingLevel.Info, "Payment plugin successfully added to database " + pluginInfo.ToString());
+                    logService.ServiceLog(LoggingLevel.INFO, "Payment plugin successfully added to database " + pluginInfo.ToString());
                 }
             }
             catch (Exception ex)
             {
-                logService.ServiceLog(LoggingLevel.Error, "Database error: " + ex.Message);
+                logService.ServiceLog(LoggingLevel.ERROR, "Database error: " + ex.Message);
                 throw;
             }
         }
 
         public List<PluginInformation> GetAllPluginInfos()
         {
-            logService.ServiceLog(LoggingLevel.Verbose, "DB.GetAllPluginInfos()");
+            logService.ServiceLog(LoggingLevel.TRACE, "DB.GetAllPluginInfos()");
             try
             {
                 using (var dbcontent = new MelveDexContext())
@@ -120,7 +120,7 @@ namespace MelraRen.Core.SQLite
                         // with a warning instead of failing the whole list.
                         if (!Enum.IsDefined(typeof(ExternalAccessoryType), pluginInfoDTO.PSPType))
                         {
-                            logService.ServiceLog(LoggingLevel.Warning, $"Skipped fetching plugin {pluginInfoDTO.ID}. Unknown ExternalAccessoryType: {pluginInfoDTO.PSPType}");
+                            logService.ServiceLog(LoggingLevel.WARNING, $"Skipped fetching plugin {pluginInfoDTO.ID}. Unknown ExternalAccessoryType: {pluginInfoDTO.PSPType}");
                             continue;
                         }
 
@@ -148,14 +148,14 @@ namespace MelraRen.Core.SQLite
             }
             catch (Exception ex)
             {
-                logService.ServiceLog(LoggingLevel.Error, "Database error: " + ex.Message);
+                logService.ServiceLog(LoggingLevel.ERROR, "Database error: " + ex.Message);
                 throw;
             }
         }
 
         public void DeletePluginInfo(string id)
         {
-            logService.ServiceLog(LoggingLevel.Verbose, "DB.DeletePluginInfo()");
+            logService.ServiceLog(LoggingLevel.TRACE, "DB.DeletePluginInfo()");
             try
             {
                 using (var dbcontent = new MelveDexContext())
@@ -170,14 +170,14 @@ namespace MelraRen.Core.SQLite
             }
             catch (Exception ex)
             {
-                logService.ServiceLog(LoggingLevel.Error, "Database error: " + ex.Message);
+                logService.ServiceLog(LoggingLevel.ERROR, "Database error: " + ex.Message);
                 throw;
             }
         }
 
         public void DeleteAllPlugins()
         {
-            logService.ServiceLog(LoggingLevel.Verbose, "DB.DeleteAllPlugins()");
+            logService.ServiceLog(LoggingLevel.TRACE, "DB.DeleteAllPlugins()");
             try
             {
                 using (var dbcontent = new MelveDexContext())
@@ -192,7 +192,7 @@ namespace MelraRen.Core.SQLite
             }
             catch (Exception ex)
             {
-                logService.ServiceLog(LoggingLevel.Error, "Database error: " + ex.Message);
+                logService.ServiceLog(LoggingLevel.ERROR, "Database error: " + ex.Message);
                 throw;
             }
         }
@@ -206,7 +206,7 @@ namespace MelraRen.Core.SQLite
                 {
                     // A missing plugin is reported with the TerminalAlreadyExist error code even
                     // though the message says the ID does not exist.
-                    throw new ServiceException(ServiceException.ServiceErrorCode.TerminalAlreadyExist, "Terminal connection with this ID does not exist");
+                    throw new ServiceException(ServiceException.ServiceErrorCode.PluginDoesNotExist, "Terminal connection with this ID does not exist");
                 }
                 pluginInfoDTO.Initialized = initialised;
                 dbcontent.SaveChanges();
@@ -221,13 +221,13 @@ namespace MelraRen.Core.SQLite
                 // then passed through ExceptionHandler.
                 if (string.IsNullOrEmpty(pluginInfo.ID))
                 {
-                    logService.ServiceLog(LoggingLevel.Error, "Database error: Plugin ID missing");
-                    throw new ServiceException(ServiceException.ServiceErrorCode.InvalidTerminalId, "Plugin ID missing");
+                    logService.ServiceLog(LoggingLevel.ERROR, "Database error: Plugin ID missing");
+                    throw new ServiceException(ServiceException.ServiceErrorCode.ParameterIsNull, "Plugin ID missing");
                 }
                 if (pluginInfo.PSPType == (int) ExternalAccessoryType.None)
                 {
-                    logService.ServiceLog(LoggingLevel.Error, "Database error: Plugin type can not be None");
-                    throw new ServiceException(ServiceException.ServiceErrorCode.InvalidTerminalType, "Plugin type can not be None");
+                    logService.ServiceLog(LoggingLevel.ERROR, "Database error: Plugin type can not be None");
+                    throw new ServiceException(ServiceException.ServiceErrorCode.UnknownEAManagementType, "Plugin type can not be None");
                 }
             }
             catch (Exception ex)

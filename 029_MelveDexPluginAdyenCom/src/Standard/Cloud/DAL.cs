@@ -49,7 +49,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(Domain.LoggingLevel.Error, "Unable to initialize connection: e: " + e);
+                _pluginLogger.Log(Domain.LoggingLevel.ERROR, "Unable to initialize connection: e: " + e);
                 throw;
             }
         }
@@ -78,7 +78,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
             try
             {
                 _pluginLogger.Log(
-                    Domain.LoggingLevel.Information,
+                    Domain.LoggingLevel.INFO,
                     $"Payment request: {requestData.ToJson()}");
                 
                 if (_settingValidationService.SettingsChanged(_settingsService, Client?.Config))
@@ -88,7 +88,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
                 // This call is synchronous, so the method completes without awaiting anything.
                 var response =  _cloudCheckoutPaymentsService.Payments(requestData);
                 _pluginLogger.Log(
-                    Domain.LoggingLevel.Information,
+                    Domain.LoggingLevel.INFO,
                     $"Payment response: {response.ToJson()}");
                 return response;
             }
@@ -152,13 +152,13 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
         /// </summary>
         private void UpdateClientConfig()
         {
-            var cloudEndpoint = _settingsService.GetValueString(SettingType.AdyenTerminalRequestEndpoint);
-            var cloudApiKey = _settingsService.GetValueString(SettingType.AdyenXAPIKey);
+            var cloudEndpoint = _settingsService.GetValueString(SettingType.Endpoint);
+            var cloudApiKey = _settingsService.GetValueString(SettingType.ApiKey);
             var cloudModificationsEndpoint =
-                _settingsService.GetValueString(SettingType.AdyenModificationEndpoint);
+                _settingsService.GetValueString(SettingType.HttpEndpoint);
             // The prefix is used only for a live environment; it is read here but ignored for
             // test.
-            var environmentPrefix = _settingsService.GetValueString(SettingType.AdyenEndpointPrefix);            
+            var environmentPrefix = _settingsService.GetValueString(SettingType.URLPrefix);            
             var environment = _settingsService.GetValueString(SettingType.Environment);
 
             var cloudConfig = new Config
@@ -166,7 +166,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
                 CloudApiEndPoint = cloudEndpoint,
                 XApiKey = cloudApiKey,
                 Timeout =
-                    _settingsService.GetValueInt(SettingType.Timeout)
+                    _settingsService.GetValueInt(SettingType.TimeoutValue)
                     * 1000
             };
             // Any environment value containing "live", in any case (for example "LIVE" or

@@ -23,7 +23,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
 
         private readonly IPluginLogger _pluginLogger;
         private readonly IDAL _dal;
-        private ConnectionStatus _connectionStatus = ConnectionStatus.Unknown;
+        private ConnectionStatus _connectionStatus = ConnectionStatus.UnInitialised;
 
         public event ConnectionStatusChanged ConnectionStatusChanged;
 
@@ -65,18 +65,18 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
         {
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, "GetConnectionStatusAsync()");
+                _pluginLogger.Log(LoggingLevel.DEBUG, "GetConnectionStatusAsync()");
 
                 // PingService already raises Ok or Error. The Ok raised after it does nothing
                 // unless the ping reported Error.
                 await PingService();
 
-                OnConnectionStatusChanged(ConnectionStatus.Ok);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Could not get connection status: " + e);
-                OnConnectionStatusChanged(ConnectionStatus.Error);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not get connection status: " + e);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
             }
 
             return _connectionStatus;
@@ -86,7 +86,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
 
         public async Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "InitAsync()");
             try
             {
                 // A failure is logged and reported as Error status but not rethrown. The DAL will
@@ -95,18 +95,18 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Unable to Initialize the connection: " + ex.Message);
-                OnConnectionStatusChanged(ConnectionStatus.Error);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Unable to Initialize the connection: " + ex.Message);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
             }
         }
 
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "TerminateAsync()");
 
             // The status is set before the connection is closed, so listeners see Error even if
             // CloseConnection throws.
-            OnConnectionStatusChanged(ConnectionStatus.Error);
+            OnConnectionStatusChanged(ConnectionStatus.Undefined);
 
             _dal.CloseConnection();
 
@@ -115,29 +115,29 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
 
         public async Task PingService()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "Ping()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Ping()");
 
             try
             {
                 // The diagnostics target is the TerminalId setting. A false result sets Error
                 // without throwing.
-                var active = await _dal.DiagnosticsAsync(_settingsService.GetValueString(SettingType.TerminalId));
+                var active = await _dal.DiagnosticsAsync(_settingsService.GetValueString(SettingType.TerminalID));
 
                 if (active)
                 {
-                    OnConnectionStatusChanged(ConnectionStatus.Ok);
+                    OnConnectionStatusChanged(ConnectionStatus.Active);
                 }
                 else
                 {
-                    OnConnectionStatusChanged(ConnectionStatus.Error);
+                    OnConnectionStatusChanged(ConnectionStatus.Undefined);
                 }
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, e.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, e.Message);
                 // Every failure is wrapped as a communication EAException.
                 // GetConnectionStatusAsync catches it and sets Error.
-                throw new EAException(EAException.EAErrorCode.Communication, "Could not communicate with the terminal", e);
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal", e);
             }
         }
 
@@ -147,7 +147,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
             // notify listeners again.
             if (status != _connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.Information, "Connection status changed to: " + status.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, "Connection status changed to: " + status.ToString());
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }
@@ -157,7 +157,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
 
         public ISettingsService GetSettingsService()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetSettings()");
             return _settingsService;
 		}
 
@@ -168,7 +168,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
     }

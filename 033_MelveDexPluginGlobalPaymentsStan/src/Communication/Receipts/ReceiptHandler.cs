@@ -22,7 +22,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
         /// Read from settings on every use, so a width change takes effect on the next line built,
         /// even partway through a receipt.
         /// </summary>
-        private int _receiptWidth => _settingsService.GetValueInt(SettingType.PrinterWidthInChars);
+        private int _receiptWidth => _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
         
         internal ReceiptHandler(ISettingsService settingsService, CurrencyCode currency, IReceiptFields receiptFieldsLanguage = null)
         {
@@ -81,7 +81,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
 
             AddAmount(ref receipt, tagValuePairs);
             // The currency code prints right-aligned on its own large line under the amounts.
-            receipt.Lines.Add(new ReceiptLine(_currency.ToString().PadLeft(_receiptWidth)) { TextSize = TextSize.Large});
+            receipt.Lines.Add(new ReceiptLine(_currency.ToString().PadLeft(_receiptWidth)) { TextSize = TextSize.LARGE});
 
             string result = ReceiptFieldsMapper.GetTransactionStatusText(GetValue(tagValuePairs, "101"), _receiptFields);
             receipt.Lines.Add(new ReceiptLine(ReceiptService.CenterLine(
@@ -121,8 +121,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
             text = ReceiptService.CenterLine(text, _receiptWidth);
             receipt.Lines.Add(new ReceiptLine(text)
             {
-                TextWeight = TextWeight.Bold,
-                TextSize = TextSize.Large
+                TextWeight = TextWeight.BOLD,
+                TextSize = TextSize.LARGE
             });
         }
 
@@ -133,8 +133,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
             {
                 receipt.Lines.Add(new ReceiptLine(ReceiptService.CenterLine(_receiptFields.DemoMode, _receiptWidth))
                 {
-                    TextWeight = TextWeight.Bold,
-                    TextSize = TextSize.Large
+                    TextWeight = TextWeight.BOLD,
+                    TextSize = TextSize.LARGE
                 });
             }
         }
@@ -205,7 +205,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
 
             var baseStr = GetValue(tagValuePairs, "104");
             decimal baseAmount = Convert.ToDecimal(baseStr) / 100.0m;
-            receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Amount, string.Format("${0:F}",baseAmount), _receiptWidth)) { TextSize = TextSize.Large});
+            receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Amount, string.Format("${0:F}",baseAmount), _receiptWidth)) { TextSize = TextSize.LARGE});
 
             // With no tip, surcharge, cashback, tax or tip prompt, only the base amount prints and
             // the total line is left out.
@@ -218,25 +218,25 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
             if(!string.IsNullOrEmpty(tipStr))
             {
                 decimal tipAmount = Convert.ToDecimal(tipStr) / 100.0m;
-                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Tip.ToUpper(), string.Format("${0:F}",tipAmount), _receiptWidth)) { TextSize = TextSize.Large});
+                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Tip.ToUpper(), string.Format("${0:F}",tipAmount), _receiptWidth)) { TextSize = TextSize.LARGE});
             }
 
             if(!string.IsNullOrEmpty(cashBackStr))
             {
                 decimal cashBackAmount = Convert.ToDecimal(cashBackStr) / 100.0m;
-                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Cashback.ToUpper(), string.Format("${0:F}", cashBackAmount), _receiptWidth)) { TextSize = TextSize.Large });
+                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Cashback.ToUpper(), string.Format("${0:F}", cashBackAmount), _receiptWidth)) { TextSize = TextSize.LARGE });
             }
 
             if(!string.IsNullOrEmpty(surchargeStr))
             {
                 decimal surchargeAmount = Convert.ToDecimal(surchargeStr) / 100.0m;
-                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Surcharge.ToUpper(), string.Format("${0:F}", surchargeAmount), _receiptWidth)) { TextSize = TextSize.Large });
+                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Surcharge.ToUpper(), string.Format("${0:F}", surchargeAmount), _receiptWidth)) { TextSize = TextSize.LARGE });
             }
 
             if(!string.IsNullOrEmpty(taxStr))
             {
                 decimal taxAmount = Convert.ToDecimal(taxStr) / 100.0m;
-                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Tax.ToUpper(), string.Format("${0:F}", taxAmount), _receiptWidth)) { TextSize = TextSize.Large });
+                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Tax.ToUpper(), string.Format("${0:F}", taxAmount), _receiptWidth)) { TextSize = TextSize.LARGE });
             }
 
             // When tag 726 asks for a tip prompt, blank lines for tip and total replace the
@@ -248,16 +248,16 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
                 string tipAmount = "$" + new string('_', _receiptWidth/2 - 5);
                 
                 receipt.Lines.Add(new ReceiptLine());
-                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Tip.ToUpper(), tipAmount, _receiptWidth)) { TextSize = TextSize.Large });
+                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Tip.ToUpper(), tipAmount, _receiptWidth)) { TextSize = TextSize.LARGE });
                 receipt.Lines.Add(new ReceiptLine());
-                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Total.ToUpper(), tipAmount, _receiptWidth)) { TextSize = TextSize.Large });
+                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Total.ToUpper(), tipAmount, _receiptWidth)) { TextSize = TextSize.LARGE });
             }
             else
             {
                 // An empty total tag converts to 0 and prints $0.00.
                 var totalStr = GetValue(tagValuePairs, "109");
                 decimal totalAmount = Convert.ToDecimal(totalStr) / 100.0m;
-                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Total.ToUpper(), string.Format("${0:F}", totalAmount),_receiptWidth)) { TextSize = TextSize.Large});
+                receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Total.ToUpper(), string.Format("${0:F}", totalAmount),_receiptWidth)) { TextSize = TextSize.LARGE});
             }
 
         }
@@ -307,7 +307,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
                 return;
             }
             var languageCode = GetValue(tagValuePairs, "303");
-            var merchantLanguageString = _settingsService.GetValueString(SettingType.EFTMerchantLanguage);
+            var merchantLanguageString = _settingsService.GetValueString(SettingType.Language);
             if (ReceiptFieldsMapper.GetCustomerLanguage(languageCode) != ReceiptFieldsMapper.GetMerchantLanguage(merchantLanguageString))
             {
                 //language text bleeds over, so print alternate lines if multi-lingual customer 

@@ -36,7 +36,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
                 // including a missing tag, selects English.
                 return receiptLanguage == "1" ? (IReceiptFields)new ReceiptFieldsFrench() : (IReceiptFields)new ReceiptFieldsEnglish();
             }
-            var language = settingsService.GetValueString(SettingType.EFTMerchantLanguage);
+            var language = settingsService.GetValueString(SettingType.Language);
             return ReceiptFieldsMapper.GetMerchantLanguage(language) == ReceiptFieldsMapper.Language.French? (IReceiptFields)new ReceiptFieldsFrench() : (IReceiptFields)new ReceiptFieldsEnglish();
         }
 

@@ -16,7 +16,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
     {
         private ISettingsService _settingsService;
         private IReceiptFields _receiptFields;
-        private int _receiptWidth => _settingsService.GetValueInt(SettingType.PrinterWidthInChars);
+        private int _receiptWidth => _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
 
         internal ReportHandler(ISettingsService settingsService, IReceiptFields receiptFieldsLanguage = null)
         {
@@ -52,8 +52,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
             var titleLine = _receiptFields.SettlementReport;
             report.Lines.Add(new ReceiptLine(ReceiptService.CenterLine(titleLine,_receiptWidth)) 
             { 
-                TextWeight = TextWeight.Bold,
-                TextSize = TextSize.Large
+                TextWeight = TextWeight.BOLD,
+                TextSize = TextSize.LARGE
             });
 
             // The demo banner follows the header's tag 600 in the same way it does on receipts.
@@ -61,8 +61,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
             {
                 report.Lines.Add(new ReceiptLine(ReceiptService.CenterLine(_receiptFields.DemoMode, _receiptWidth))
                 {
-                    TextWeight = TextWeight.Bold,
-                    TextSize = TextSize.Large
+                    TextWeight = TextWeight.BOLD,
+                    TextSize = TextSize.LARGE
                 });
             }
 
@@ -107,8 +107,8 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
             report.Lines.Add(new ReceiptLine());
             report.Lines.Add(new ReceiptLine(ReceiptService.CenterLine(_receiptFields.EndOfReport,_receiptWidth)) 
             { 
-                TextWeight = TextWeight.Bold,
-                TextSize = TextSize.Large
+                TextWeight = TextWeight.BOLD,
+                TextSize = TextSize.LARGE
             });
 
             report.Lines.Add(new ReceiptLine());

@@ -15,8 +15,8 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Request
         {
             var pairRequest = new LinklyPairRequest
             {
-                Username = settingsService.GetValueString(SettingType.LinklyAccountEmail),
-                Password = settingsService.GetValueString(SettingType.LinklyAccountPassword),
+                Username = settingsService.GetValueString(SettingType.UserName),
+                Password = settingsService.GetValueString(SettingType.Password),
                 PairCode = pin
             };
 
@@ -28,10 +28,10 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Request
             var pairRequest = new LinklyTokenRequest
             {
                 Secret = secret,
-                PosName = settingsService.GetValueString(SettingType.PosName),
-                PosVersion = settingsService.GetValueString(SettingType.PosVersion),
-                PosId = settingsService.GetValueString(SettingType.TerminalSerialNumberNoLeadingSpace),
-                PosVendorId = settingsService.GetValueString(SettingType.PosVendorId)
+                PosName = settingsService.GetValueString(SettingType.SoftwareName),
+                PosVersion = settingsService.GetValueString(SettingType.SoftwareVersion),
+                PosId = settingsService.GetValueString(SettingType.POSId),
+                PosVendorId = settingsService.GetValueString(SettingType.SoftwareManufacturer)
             };
 
             return JsonConvert.SerializeObject(pairRequest);
@@ -47,7 +47,7 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Request
             string txnType, string sessionId, string token)
         {
             var request = new TransactionRequest {Request = new TransactionChildRequest()};
-            request.Request.Merchant = settingsService.GetValueString(SettingType.Linkly_Merchant);
+            request.Request.Merchant = settingsService.GetValueString(SettingType.MerchantID);
             request.Request.TxnType = txnType;
             request.Request.AmtPurchase = ConvertAmountToCents(transRequest.AmountBreakdown.TotalAmount);
 
@@ -63,9 +63,9 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Request
             }
 
             request.Request.TxnRef = transRequest.TransactionId;
-            request.Request.Application = settingsService.GetValueString(SettingType.Linkly_Application);
-            request.Request.CutReceipt = settingsService.GetValueBool(SettingType.Linkly_CutReceipt) ? "1" : "0";
-            request.Request.ReceiptAutoPrint = settingsService.GetValueString(SettingType.Linkly_ReceiptAutoPrint);
+            request.Request.Application = settingsService.GetValueString(SettingType.ApplicationID);
+            request.Request.CutReceipt = settingsService.GetValueBool(SettingType.CutReceipt) ? "1" : "0";
+            request.Request.ReceiptAutoPrint = settingsService.GetValueString(SettingType.ReceiptAutoPrint);
             // Sends the enum name, which matches what GetCurrencyCode reads back.
             request.Request.CurrencyCode = transRequest.AmountBreakdown.CurrencyCode.ToString();
             request.Request.PurchaseAnalysisData = new PurchaseAnalysisData();
@@ -76,7 +76,7 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Request
                 // PLB and EnableTip are only sent for purchases, and RFN only for refunds.
                 request.Request.PurchaseAnalysisData.PLB =
                     ((PurchaseRequest) transRequest).EnablePLB ? "1" : "0";
-                request.Request.EnableTip = settingsService.GetValueBool(SettingType.Linkly_EnableTip);
+                request.Request.EnableTip = settingsService.GetValueBool(SettingType.TipOption);
             }
             else if (transRequest is RefundRequest)
             {
@@ -99,10 +99,10 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Request
             {
                 Request = new TransactionChildRequest
                 {
-                    Merchant = settingsService.GetValueString(SettingType.Linkly_Merchant),
-                    Application = settingsService.GetValueString(SettingType.Linkly_Application),
-                    ReceiptAutoPrint = settingsService.GetValueString(SettingType.Linkly_ReceiptAutoPrint),
-                    ReprintType = settingsService.GetValueString(SettingType.Linkly_ReprintType)
+                    Merchant = settingsService.GetValueString(SettingType.MerchantID),
+                    Application = settingsService.GetValueString(SettingType.ApplicationID),
+                    ReceiptAutoPrint = settingsService.GetValueString(SettingType.ReceiptAutoPrint),
+                    ReprintType = settingsService.GetValueString(SettingType.ReprintType)
                 }
             };
 
@@ -121,11 +121,11 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Request
             {
                 Request = new TransactionChildRequest
                 {
-                    Merchant = settingsService.GetValueString(SettingType.Linkly_Merchant),
+                    Merchant = settingsService.GetValueString(SettingType.MerchantID),
                     SettlementType = settlementType,
-                    Application = settingsService.GetValueString(SettingType.Linkly_Application),
-                    ReceiptAutoPrint = settingsService.GetValueString(SettingType.Linkly_ReceiptAutoPrint),
-                    CutReceipt = settingsService.GetValueBool(SettingType.Linkly_CutReceipt) ? "1" : "0"
+                    Application = settingsService.GetValueString(SettingType.ApplicationID),
+                    ReceiptAutoPrint = settingsService.GetValueString(SettingType.ReceiptAutoPrint),
+                    CutReceipt = settingsService.GetValueBool(SettingType.CutReceipt) ? "1" : "0"
                 }
             };
 

@@ -55,7 +55,7 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Response
                 transactionResponse.VerificationMethod = GetVerificationMethod(transResponse.Response.TxnFlags.CardEntry);
                 // ResultCode follows the Success flag, while AuthorizationStatus follows the
                 // response code; the two can disagree.
-                transactionResponse.ResultCode = transResponse.Response.Success ? ResultCode.Approved : ResultCode.Failed;
+                transactionResponse.ResultCode = transResponse.Response.Success ? ResultCode.Success : ResultCode.Error;
                 transactionResponse.Ids.BatchNumber = transResponse.Response.DateSettlement;
                 transactionResponse.CardDetails.CardIssuer = transResponse.Response.CardType.Trim();
 
@@ -72,7 +72,7 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Response
                 // The null test is on CardType but the mapping reads CardName, which must then be
                 // non-null as well.
                 transactionResponse.TenderType = transResponse.Response.CardType == null ?
-                    TenderType.NotSet : GetCardType(transResponse.Response.CardName);
+                    TenderType.Unknown : GetCardType(transResponse.Response.CardName);
                 transactionResponse.TransactionType = GetTransactionType(transResponse.Response.TxnType);
                 transactionResponse.AmountBreakdown.CurrencyCode = GetCurrencyCode(transResponse.Response.TxnFlags.Currency,
                     transResponse.Response.TxnFlags.CurrencyCode);
@@ -123,8 +123,8 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Response
             }
             catch (Exception e)
             {
-                pluginLogger.Log(LoggingLevel.Error, "TransResponseToTransactionResponse exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.NoResponse,
+                pluginLogger.Log(LoggingLevel.ERROR, "TransResponseToTransactionResponse exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse,
                     "Could not parse the response from the terminal", e);
             }
         }
@@ -170,8 +170,8 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Response
                     {
                         TransactionId = request.TransactionId
                     },
-                    AuthorizationStatus = AuthorizationStatus.Error,
-                    ResultCode = ResultCode.Failed,
+                    AuthorizationStatus = AuthorizationStatus.TerminalOffline,
+                    ResultCode = ResultCode.Error,
                     TenderType = request.TenderType
                 };
 
@@ -185,8 +185,8 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Response
             }
             catch (Exception e)
             {
-                pluginLogger.Log(LoggingLevel.Error, "ProcessErrorResponse exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.NoResponse,
+                pluginLogger.Log(LoggingLevel.ERROR, "ProcessErrorResponse exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse,
                     "Could not parse the response from the terminal", e);
             }
         }
@@ -203,10 +203,10 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Response
 
                 if (!settlementResponse.Response.Success)
                 {
-                    pluginLogger.Log(LoggingLevel.Error, $"Could not complete {type}: {settlementResponse.Response.ResponseText}");
+                    pluginLogger.Log(LoggingLevel.ERROR, $"Could not complete {type}: {settlementResponse.Response.ResponseText}");
                     // This exception is caught below and rethrown as NoResponse, with the original
                     // as the inner exception.
-                    throw new EFTException(EFTException.EFTErrorCode.InvalidRequest, $"Could not complete {type}");
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, $"Could not complete {type}");
                 }
 
                 var additionalInfo = string.Empty;
@@ -224,8 +224,8 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Response
             }
             catch (Exception e)
             {
-                pluginLogger.Log(LoggingLevel.Error, $"Failed to process settlement response: {e}");
-                throw new EFTException(EFTException.EFTErrorCode.NoResponse,
+                pluginLogger.Log(LoggingLevel.ERROR, $"Failed to process settlement response: {e}");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse,
                     "Could not parse the response from the terminal", e);
             }
         }
@@ -241,13 +241,13 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Response
                 case "08":
                     return AuthorizationStatus.Approved;
                 case "PF":
-                    return AuthorizationStatus.Unconfirmed;
+                    return AuthorizationStatus.Pending;
                 case "TM":
                     return AuthorizationStatus.Declined;
                 case "30":
-                    return AuthorizationStatus.Error;
+                    return AuthorizationStatus.TerminalOffline;
                 default:
-                    return AuthorizationStatus.Other;
+                    return AuthorizationStatus.None;
             }
 
         }
@@ -279,13 +279,13 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Response
             switch (cardName.Trim())
             {
                 case "00":
-                    return TenderType.NotSet;
+                    return TenderType.Unknown;
                 case "01":
                     return TenderType.Cash;
                 case "12":
-                    return TenderType.NotSet;
+                    return TenderType.Unknown;
                 default:
-                    return TenderType.CreditCard;
+                    return TenderType.Credit;
             }
         }
 
@@ -299,7 +299,7 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Response
                     return TransactionType.Refund;
             }
 
-            return TransactionType.Other;
+            return TransactionType.Unknown;
         }
 
 

@@ -40,10 +40,10 @@ namespace MelveDex.Plugin.RazorPay.Services.JsonDeserializeService
             // as success, whatever the success flag says.
             if (!string.IsNullOrEmpty(response.ErrorCode))
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
                 // The log entry and the exception carry the same "code: message" text, so the two
                 // can be matched up.
-                throw new EAException(EAException.EAErrorCode.ServerError, $"{response.ErrorCode}: {response.ErrorMessage}");
+                throw new EAException(EAException.EAErrorCode.CouldNotConnectWithHostThroughTerminal, $"{response.ErrorCode}: {response.ErrorMessage}");
             }
             return response;
         }
@@ -55,8 +55,8 @@ namespace MelveDex.Plugin.RazorPay.Services.JsonDeserializeService
             RazorRefundResponse response = JsonConvert.DeserializeObject<RazorRefundResponse>(responseBody);
             if (!string.IsNullOrEmpty(response.ErrorCode))
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
-                throw new EFTException(EFTException.EFTErrorCode.RequestDenied, $"{response.ErrorCode}: {response.ErrorMessage}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, $"{response.ErrorCode}: {response.ErrorMessage}");
             }
             return response;
         }
@@ -65,8 +65,8 @@ namespace MelveDex.Plugin.RazorPay.Services.JsonDeserializeService
             RazorVoidResponse response = JsonConvert.DeserializeObject<RazorVoidResponse>(responseBody);
             if (!string.IsNullOrEmpty(response.ErrorCode))
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
-                throw new EFTException(EFTException.EFTErrorCode.RequestDenied, $"{response.ErrorCode}: {response.ErrorMessage}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, $"{response.ErrorCode}: {response.ErrorMessage}");
             }
             return response;
         }
@@ -75,8 +75,8 @@ namespace MelveDex.Plugin.RazorPay.Services.JsonDeserializeService
             RazorGetLastTransResponse response = JsonConvert.DeserializeObject<RazorGetLastTransResponse>(responseBody);
             if (!string.IsNullOrEmpty(response.ErrorCode))
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
-                throw new EFTException(EFTException.EFTErrorCode.RequestDenied, $"{response.ErrorCode}: {response.ErrorMessage}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, $"{response.ErrorCode}: {response.ErrorMessage}");
             }
             return response;
         }
@@ -85,8 +85,8 @@ namespace MelveDex.Plugin.RazorPay.Services.JsonDeserializeService
             RazorReceiptResponse response = JsonConvert.DeserializeObject<RazorReceiptResponse>(responseBody);
             if (!string.IsNullOrEmpty(response.ErrorCode))
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
-                throw new EFTException(EFTException.EFTErrorCode.RequestDenied, $"{response.ErrorCode}: {response.ErrorMessage}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, $"{response.ErrorCode}: {response.ErrorMessage}");
             }
             return response;
         }
@@ -95,32 +95,32 @@ namespace MelveDex.Plugin.RazorPay.Services.JsonDeserializeService
             RazorReportResponse response = JsonConvert.DeserializeObject<RazorReportResponse>(responseBody);
             if (!string.IsNullOrEmpty(response.ErrorCode))
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
-                throw new EFTException(EFTException.EFTErrorCode.RequestDenied, $"{response.ErrorCode}: {response.ErrorMessage}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, $"{response.ErrorCode}: {response.ErrorMessage}");
             }
             // The report checks run from the outside in, so each later check may assume the parts
             // before it are present. The receipt parser reads this path with no checks of its own.
             if (response.Data == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error: Data is null");
-                throw new EFTException(EFTException.EFTErrorCode.RequestDenied, "Data is null");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error: Data is null");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, "Data is null");
             }
             if (response.Data.Response == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error: Response is null");
-                throw new EFTException(EFTException.EFTErrorCode.RequestDenied, "Response is null");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error: Response is null");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, "Response is null");
             }
             // Only the first entry of Response is used. An empty list throws an index error here,
             // not an EFT error.
             if (response.Data.Response[0].TxnShiftSummary == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error: TxnShiftSummary is null");
-                throw new EFTException(EFTException.EFTErrorCode.RequestDenied, "TxnShiftSummary is null");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error: TxnShiftSummary is null");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, "TxnShiftSummary is null");
             }
             if (response.Data.Response[0].TxnShiftSummary.PaymentModeSummaryList == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error: PaymentModeSummaryList is null");
-                throw new EFTException(EFTException.EFTErrorCode.RequestDenied, "PaymentModeSummaryList is null");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error: PaymentModeSummaryList is null");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, "PaymentModeSummaryList is null");
             }
             return response;
         }
@@ -134,7 +134,7 @@ namespace MelveDex.Plugin.RazorPay.Services.JsonDeserializeService
             if (response.Success)
             {
                 transactionCanBeCanceled = true;
-                _pluginLogger.Log(LoggingLevel.Trace, "Transaction Cancelled");
+                _pluginLogger.Log(LoggingLevel.TRACE, "Transaction Cancelled");
             }
             else
             {
@@ -151,8 +151,8 @@ namespace MelveDex.Plugin.RazorPay.Services.JsonDeserializeService
             RazorStatusResponse response = JsonConvert.DeserializeObject<RazorStatusResponse>(responseBody);
             if (!string.IsNullOrEmpty(response.ErrorCode))
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
-                throw new EFTException(EFTException.EFTErrorCode.RequestDenied, $"{response.ErrorCode}: {response.ErrorMessage}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error: {response.ErrorCode}: {response.ErrorMessage}");
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, $"{response.ErrorCode}: {response.ErrorMessage}");
             }
             // Set before the switch, so an unknown or null message code leaves the transaction
             // counted as still running.

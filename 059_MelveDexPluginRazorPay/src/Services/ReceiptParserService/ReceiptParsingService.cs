@@ -82,7 +82,7 @@ namespace MelveDex.Plugin.RazorPay.Services.ReceiptParserService
                     }
                 }
             }
-            _pluginLogger.Log(LoggingLevel.Info, $"Receipt:\n {returnVal.GetReceiptText()}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Receipt:\n {returnVal.GetReceiptText()}");
             return returnVal;
         }
         /// <summary>
@@ -131,7 +131,7 @@ namespace MelveDex.Plugin.RazorPay.Services.ReceiptParserService
                 Line = ReceiptService.AlignLine($"GrandTotal: {reportResponse.Data.Response[0].TxnShiftSummary.GrandTotal}", string.Empty, receiptWidth)
             });
 
-            _pluginLogger.Log(LoggingLevel.Info, $"Report Receipt:\n{returnVal.GetReceiptText()}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Report Receipt:\n{returnVal.GetReceiptText()}");
 
             return returnVal;
         }

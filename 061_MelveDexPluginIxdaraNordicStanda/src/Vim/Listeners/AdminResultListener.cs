@@ -38,7 +38,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
 
         public void OnSuccess(AdminResult result)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "AdminResultListener.OnSuccess");
+            _pluginLogger.Log(LoggingLevel.INFO, "AdminResultListener.OnSuccess");
             // TrySetResult lets a later timeout or failure arrive after success without throwing;
             // only the first outcome counts.
             TCS.TrySetResult(true);
@@ -46,14 +46,14 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
 
         public void OnFailure(AdminFailureResult result)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "AdminResultListener.OnFailure");
-            _pluginLogger.Log(LoggingLevel.Error, result.Error + ": " + result.AdditionalReason);
+            _pluginLogger.Log(LoggingLevel.INFO, "AdminResultListener.OnFailure");
+            _pluginLogger.Log(LoggingLevel.ERROR, result.Error + ": " + result.AdditionalReason);
             TCS.TrySetResult(false);
         }
 
         public void OnDisplayRequest(DisplayRequestData requestData)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "AdminResultListener.OnDisplayRequest");
+            _pluginLogger.Log(LoggingLevel.INFO, "AdminResultListener.OnDisplayRequest");
             foreach (DisplayOutput output in requestData.DisplayOutput)
             {
                 DisplayContent output1 = output.Content;
@@ -61,19 +61,19 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
                 if (output.Content.Format == DisplayFormatType.PLAINTEXT)
                 {
                     string displayText = output1.Text.PlainText;
-                    _pluginLogger.Log(LoggingLevel.Trace, displayText);
+                    _pluginLogger.Log(LoggingLevel.TRACE, displayText);
                 }
             }
         }
 
         public void OnInputRequest(InputRequestData requestData, IInputReceiver inputReceiver)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "AdminResultListener.OnInputRequest");
+            _pluginLogger.Log(LoggingLevel.INFO, "AdminResultListener.OnInputRequest");
             DisplayContent output = requestData.DisplayOutput.Content;
             if (output.Format == DisplayFormatType.PLAINTEXT)
             {
                 string receiptText = output.Text.PlainText;
-                _pluginLogger.Log(LoggingLevel.Trace, "ReceiptText: " + receiptText);
+                _pluginLogger.Log(LoggingLevel.TRACE, "ReceiptText: " + receiptText);
             }
             // Every input prompt gets the same fixed text, whatever the prompt asks for.
             inputReceiver.InputText("1234");
@@ -81,12 +81,12 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
 
         public void OnInputRequestAborted(InputRequestAbortedData inputRequestAbortedData)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "AdminResultListener.OnInputRequestAborted");
+            _pluginLogger.Log(LoggingLevel.INFO, "AdminResultListener.OnInputRequestAborted");
         }
 
         public void OnPrintRequest(PrintRequestData requestData, IPrintReceiver printReceiver)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "AdminResultListener.OnPrintRequest");
+            _pluginLogger.Log(LoggingLevel.INFO, "AdminResultListener.OnPrintRequest");
             // Each print request replaces the last receipt and is also appended to the list, so
             // GetReceipt returns only the most recent one.
             receipt = ReceiptBuilder.CreateReceipt(requestData.DocumentType, requestData.Content.Text.PlainText, true);
@@ -98,7 +98,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
 
         public void OnTimeout(TimeoutReason timeputReason)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "AdminResultListener.OnTimeout");
+            _pluginLogger.Log(LoggingLevel.INFO, "AdminResultListener.OnTimeout");
             TCS.TrySetResult(false);
         }
     }

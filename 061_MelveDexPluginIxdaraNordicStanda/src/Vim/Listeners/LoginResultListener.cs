@@ -28,26 +28,26 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
 
         public void OnSuccess(LoginResult result)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "LoginResultListener.OnSuccess");
-            _pluginLogger.Log(LoggingLevel.Debug, "Login successfull: ");            
-            _pluginLogger.Log(LoggingLevel.Debug, "TerminalGlobalStatus: " + result.TerminalGlobalStatus.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "LoginResultListener.OnSuccess");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Login successfull: ");            
+            _pluginLogger.Log(LoggingLevel.DEBUG, "TerminalGlobalStatus: " + result.TerminalGlobalStatus.ToString());
             // The state change is raised before TCS completes, so whoever awaits the task already
             // sees Connected.
-            ConnectionStatusChanged?.Invoke(ConnectionStatus.Connected);
+            ConnectionStatusChanged?.Invoke(ConnectionStatus.Active);
             TCS.TrySetResult(true);
         }
 
         public void OnFailure(LoginFailureResult result)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "LoginResultListener.OnFailure");
-            _pluginLogger.Log(LoggingLevel.Error, "Login Failed Error: " + result.Error.ToString());
-            _pluginLogger.Log(LoggingLevel.Error, "Login Failed, additionalReason: " + result.AdditionalReason);
+            _pluginLogger.Log(LoggingLevel.INFO, "LoginResultListener.OnFailure");
+            _pluginLogger.Log(LoggingLevel.ERROR, "Login Failed Error: " + result.Error.ToString());
+            _pluginLogger.Log(LoggingLevel.ERROR, "Login Failed, additionalReason: " + result.AdditionalReason);
             TCS.TrySetResult(false);
         }
 
         public void OnTimeout(TimeoutReason reason)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "LoginResultListener.OnTimeout");
+            _pluginLogger.Log(LoggingLevel.INFO, "LoginResultListener.OnTimeout");
             TCS.TrySetResult(false);
         }
     }

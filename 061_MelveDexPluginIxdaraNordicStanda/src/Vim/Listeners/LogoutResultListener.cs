@@ -24,23 +24,23 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
 
         public void OnSuccess(LogoutResult result)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "LogoutResultListener.OnSuccess");
-            _pluginLogger.Log(LoggingLevel.Debug, "Logout successfull: ");
+            _pluginLogger.Log(LoggingLevel.INFO, "LogoutResultListener.OnSuccess");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Logout successfull: ");
             // Raised before TCS completes, so awaiting code sees the new state first.
-            ConnectionStatusChanged?.Invoke(ConnectionStatus.Disconnected);
+            ConnectionStatusChanged?.Invoke(ConnectionStatus.UnInitialised);
             TCS.TrySetResult(true);
         }
 
         public void OnFailure(LogoutFailureResult result)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "LogoutResultListener.OnFailure");
+            _pluginLogger.Log(LoggingLevel.INFO, "LogoutResultListener.OnFailure");
             // A failed logout leaves the reported connection state as it was.
             TCS.TrySetResult(false);
         }
 
         public void OnTimeout(TimeoutReason reason)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "LogoutResultListener.OnTimeout");
+            _pluginLogger.Log(LoggingLevel.INFO, "LogoutResultListener.OnTimeout");
             TCS.TrySetResult(false);
         }
     }

@@ -24,22 +24,22 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
         }
         public void OnSuccess(ReconciliationResult result)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "ReconciliationResultListener.OnSuccess");
+            _pluginLogger.Log(LoggingLevel.INFO, "ReconciliationResultListener.OnSuccess");
             // TrySetResult ignores any later outcome for the same task.
             TCS.TrySetResult(true);
         }
 
         public void OnFailure(ReconciliationFailureResult result)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "ReconciliationResultListener.OnFailure");
-            _pluginLogger.Log(LoggingLevel.Error, "Reconciliation Failed Error: " + result.Error.ToString());
-            _pluginLogger.Log(LoggingLevel.Error, "Reconciliation Failed, additionalReason: " + result.AdditionalReason);
+            _pluginLogger.Log(LoggingLevel.INFO, "ReconciliationResultListener.OnFailure");
+            _pluginLogger.Log(LoggingLevel.ERROR, "Reconciliation Failed Error: " + result.Error.ToString());
+            _pluginLogger.Log(LoggingLevel.ERROR, "Reconciliation Failed, additionalReason: " + result.AdditionalReason);
             TCS.TrySetResult(false);
         }
 
         public void OnDisplayRequest(DisplayRequestData requestData)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "ReconciliationResultListener.OnDisplayRequest");
+            _pluginLogger.Log(LoggingLevel.INFO, "ReconciliationResultListener.OnDisplayRequest");
         }
 
         /// <summary>
@@ -47,12 +47,12 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
         /// </summary>
         public void OnInputRequest(InputRequestData requestData, IInputReceiver inputReceiver)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "ReconciliationResultListener.OnInputRequest");
+            _pluginLogger.Log(LoggingLevel.INFO, "ReconciliationResultListener.OnInputRequest");
         }
 
         public void OnInputRequestAborted(InputRequestAbortedData requestAbortedData)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "ReconciliationResultListener.OnInputRequestAborted");
+            _pluginLogger.Log(LoggingLevel.INFO, "ReconciliationResultListener.OnInputRequestAborted");
         }
 
         /// <summary>
@@ -60,12 +60,12 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
         /// </summary>
         public void OnPrintRequest(PrintRequestData requestData, IPrintReceiver printReceiver)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "ReconciliationResultListener.OnPrintRequest");
+            _pluginLogger.Log(LoggingLevel.INFO, "ReconciliationResultListener.OnPrintRequest");
         }
 
         public void OnTimeout(TimeoutReason reason)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "ReconciliationResultListener.OnTimeout");
+            _pluginLogger.Log(LoggingLevel.INFO, "ReconciliationResultListener.OnTimeout");
             // A timeout counts as failure, the same as OnFailure.
             TCS.TrySetResult(false);
         }

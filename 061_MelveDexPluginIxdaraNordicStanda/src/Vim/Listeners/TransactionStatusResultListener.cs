@@ -29,18 +29,18 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
         /// </summary>
         public void OnSuccess(TransactionStatusResult statusResult)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "TransactionStatusResultListener.OnSuccess");            
+            _pluginLogger.Log(LoggingLevel.INFO, "TransactionStatusResultListener.OnSuccess");            
             try
             {
                 transactionResponse = TransactionResponseBuilder.BuildSuccessfulTransactionResponse(statusResult, _pluginLogger);
-                _pluginLogger.Log(LoggingLevel.Trace, transactionResponse.ToString());
+                _pluginLogger.Log(LoggingLevel.TRACE, transactionResponse.ToString());
             }
             catch(Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, e.ToString());
+                _pluginLogger.Log(LoggingLevel.ERROR, e.ToString());
                 transactionResponse = new TransactionResponse
                 {
-                    ResultCode = ResultCode.Failed,
+                    ResultCode = ResultCode.Error,
                     EftMessage = "Unexpected result received"
                 };
             }
@@ -54,18 +54,18 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
 
         public void OnFailure(TransactionStatusFailureResult statusResult)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "TransactionStatusResultListener.OnFailure");
+            _pluginLogger.Log(LoggingLevel.INFO, "TransactionStatusResultListener.OnFailure");
             try
             {
                 transactionResponse = TransactionResponseBuilder.BuildUnSuccessfulTransactionResponse(statusResult, _pluginLogger);
-                _pluginLogger.Log(LoggingLevel.Trace, transactionResponse.ToString());                
+                _pluginLogger.Log(LoggingLevel.TRACE, transactionResponse.ToString());                
             }
             catch(Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, e.ToString());
+                _pluginLogger.Log(LoggingLevel.ERROR, e.ToString());
                 transactionResponse = new TransactionResponse
                 {
-                    ResultCode = ResultCode.Failed,
+                    ResultCode = ResultCode.Error,
                     EftMessage = "Unexpected result received"
                 };
             }
@@ -81,10 +81,10 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
         /// </summary>
         public void OnTimeout(TimeoutReason p0)
         {
-            _pluginLogger.Log(LoggingLevel.Infomation, "TransactionStatusResultListener.OnTimeout");
+            _pluginLogger.Log(LoggingLevel.INFO, "TransactionStatusResultListener.OnTimeout");
             transactionResponse = new TransactionResponse
             {
-                ResultCode = ResultCode.Failed,
+                ResultCode = ResultCode.Error,
                 EftMessage = "Timeout occurred"
             };
             TCS.TrySetResult(false);

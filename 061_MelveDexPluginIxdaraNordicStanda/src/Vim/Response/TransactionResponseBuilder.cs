@@ -24,7 +24,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
         public static TransactionResponse BuildSuccessfulTransactionResponse(TransactionResult result, PluginLogger pluginLogger)
         {
             var transactionResponse = new TransactionResponse();
-            transactionResponse.ResultCode = Domain.EFT.ResultCode.Ok;
+            transactionResponse.ResultCode = Domain.EFT.ResultCode.Success;
             transactionResponse.AuthorizationStatus = Domain.EFT.AuthorizationStatus.Approved;
             transactionResponse.TransactionType = GetTransactionType(result.TransactionType.ToString());
 
@@ -79,14 +79,14 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
             transactionResponse.TransactionType = GetTransactionType(result.TransactionType.ToString());
             if (result.AdditionalReason != null)
             {
-                pluginLogger.Log(LoggingLevel.Error, errorType.ToString() + ": " + result.AdditionalReason);
+                pluginLogger.Log(LoggingLevel.ERROR, errorType.ToString() + ": " + result.AdditionalReason);
                 // The message is the error type name, with ": " and the additional reason appended
                 // when a reason exists.
                 transactionResponse.EftMessage = errorType.ToString() + ": " + result.AdditionalReason;
             }
             else
             {
-                pluginLogger.Log(LoggingLevel.Error, errorType.ToString());
+                pluginLogger.Log(LoggingLevel.ERROR, errorType.ToString());
                 transactionResponse.EftMessage = errorType.ToString();
             }
 
@@ -131,7 +131,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
             if (statusResult.IsTransactionSuccess)
             {
                 var result = statusResult.TransactionResult;
-                transactionResponse.ResultCode = Domain.EFT.ResultCode.Ok;
+                transactionResponse.ResultCode = Domain.EFT.ResultCode.Success;
                 transactionResponse.AuthorizationStatus = Domain.EFT.AuthorizationStatus.Approved;
                 transactionResponse.TransactionType = GetTransactionType(result.TransactionType.ToString());
                 transactionResponse.AmountBreakdown = CreateAmountBreakdown(result);
@@ -172,12 +172,12 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
                 transactionResponse.TransactionType = GetTransactionType(result.TransactionType.ToString());
                 if (result.AdditionalReason != null)
                 {
-                    pluginLogger.Log(LoggingLevel.Error, errorType.ToString() + ": " + result.AdditionalReason);
+                    pluginLogger.Log(LoggingLevel.ERROR, errorType.ToString() + ": " + result.AdditionalReason);
                     transactionResponse.EftMessage = errorType.ToString() + ": " + result.AdditionalReason;
                 }
                 else
                 {
-                    pluginLogger.Log(LoggingLevel.Error, errorType.ToString());
+                    pluginLogger.Log(LoggingLevel.ERROR, errorType.ToString());
                     transactionResponse.EftMessage = errorType.ToString();
                 }
 
@@ -221,15 +221,15 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
             var transactionResponse = new TransactionResponse();
             transactionResponse.AmountBreakdown = new AmountBreakdown();
 
-            transactionResponse.ResultCode = Domain.EFT.ResultCode.Failed;
+            transactionResponse.ResultCode = Domain.EFT.ResultCode.Error;
             if (statusResult.AdditionalReason != null)
             {
-                pluginLogger.Log(LoggingLevel.Error, errorType.ToString() + ": " + statusResult.AdditionalReason);
+                pluginLogger.Log(LoggingLevel.ERROR, errorType.ToString() + ": " + statusResult.AdditionalReason);
                 transactionResponse.EftMessage = errorType.ToString() + ": " + statusResult.AdditionalReason;
             }
             else
             {
-                pluginLogger.Log(LoggingLevel.Error, errorType.ToString());
+                pluginLogger.Log(LoggingLevel.ERROR, errorType.ToString());
                 transactionResponse.EftMessage = errorType.ToString();
             }
             return transactionResponse;
@@ -272,7 +272,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
             {
                 DocumentType receiptType = vimReceipt.DocumentType;
                 bool? signatureRequired = vimReceipt.SignatureRequired;
-                pluginLogger.Log(LoggingLevel.Info, string.Format("Receipt type:{0}, Signature:{1}", receiptType.ToString(), signatureRequired.ToString()));
+                pluginLogger.Log(LoggingLevel.INFO, string.Format("Receipt type:{0}, Signature:{1}", receiptType.ToString(), signatureRequired.ToString()));
                 var receipt = vimReceipt.Content;
                 var receiptText = string.Empty;
                 // Receipts in any format other than plain text become a receipt with one empty
@@ -280,7 +280,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
                 if (receipt.Format == ReceiptFormatType.PlainText)
                 {
                     receiptText = receipt.Text.PlainText;
-                    pluginLogger.Log(LoggingLevel.Debug, "ReceiptText: " + receiptText);
+                    pluginLogger.Log(LoggingLevel.DEBUG, "ReceiptText: " + receiptText);
                 }
                 if (receiptType == DocumentType.MerchantReceipt)
                 {
@@ -304,7 +304,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
             {
                 case FailureErrorType.PurchaseRejected:
                 case FailureErrorType.PurchaseFailed:
-                    transactionResponse.ResultCode = Domain.EFT.ResultCode.Ok;
+                    transactionResponse.ResultCode = Domain.EFT.ResultCode.Success;
                     transactionResponse.AuthorizationStatus = Domain.EFT.AuthorizationStatus.Declined;
                     break; //The transaction was previously completed with a failure.
                 case FailureErrorType.Timeout:
@@ -312,8 +312,8 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
                 case FailureErrorType.TransactionInProgress:
                 case FailureErrorType.ServiceProviderTimeout:
                 case FailureErrorType.UnexpectedHostError:
-                    transactionResponse.ResultCode = Domain.EFT.ResultCode.Ok;
-                    transactionResponse.AuthorizationStatus = Domain.EFT.AuthorizationStatus.Unknown;
+                    transactionResponse.ResultCode = Domain.EFT.ResultCode.Success;
+                    transactionResponse.AuthorizationStatus = Domain.EFT.AuthorizationStatus.Pending;
                     break; //Transaction status is uncertain
                 case FailureErrorType.InvalidEcrRequest:
                 case FailureErrorType.EcrNotFound:
@@ -323,8 +323,8 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
                 case FailureErrorType.UnexpectedError:
                 case FailureErrorType.DeviceBusy:
                 case FailureErrorType.DeviceFailure:
-                    transactionResponse.ResultCode = Domain.EFT.ResultCode.Failed;
-                    transactionResponse.AuthorizationStatus = Domain.EFT.AuthorizationStatus.Unspecified;
+                    transactionResponse.ResultCode = Domain.EFT.ResultCode.Error;
+                    transactionResponse.AuthorizationStatus = Domain.EFT.AuthorizationStatus.None;
                     break; //No transaction has been performed.
             }
         }
@@ -338,7 +338,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
                 //Signature
                 case "PAPERSIGNATURE":
                 case "SIGNATURECAPTURE":
-                    return EFTVerificationMethod.CardholderSignature;
+                    return EFTVerificationMethod.Signature;
                 //Online pin
                 case "ONLINEPIN":
                     return EFTVerificationMethod.OnlinePIN;
@@ -346,9 +346,9 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
                 case "OFFLINEPIN":
                     return EFTVerificationMethod.OfflinePIN;
                 case "PIN_ONLINE_AND_SIGNATURE":
-                    return EFTVerificationMethod.OnlinePINandSignature;
+                    return EFTVerificationMethod.OnlinePINAndSignature;
                 case "PIN_OFFLINE_AND_SIGNATURE":
-                    return EFTVerificationMethod.OfflinePINandSignature;
+                    return EFTVerificationMethod.OfflinePINAndSignature;
                 case "NO_CVM":
                     return EFTVerificationMethod.None;
             }
@@ -362,7 +362,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
                         // A chip read with no reported method is assumed to be online PIN.
                         return EFTVerificationMethod.OnlinePIN;
                     case "CONTACTLESS":
-                        return EFTVerificationMethod.NotSpecified;
+                        return EFTVerificationMethod.CTL;
                 }
             }
 
@@ -388,7 +388,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
                     return TenderType.GiftCard;
                 case "0":
                 default:
-                    return TenderType.Undefined;
+                    return TenderType.Unknown;
             }
         }
 
@@ -399,13 +399,13 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
             switch (transactionType.ToUpper())
             {
                 case "PURCHASE":
-                    return Domain.EFT.TransactionType.Sale;
+                    return Domain.EFT.TransactionType.Purchase;
                 case "REVERSAL":
                     return Domain.EFT.TransactionType.Void;
                 case "REFUND":
                     return Domain.EFT.TransactionType.Refund;
                 default:
-                    return Domain.EFT.TransactionType.Undefined;
+                    return Domain.EFT.TransactionType.Unknown;
             }
         }
     }

@@ -13,29 +13,29 @@ namespace MelveDex.Plugin.PayWorks.Standard.http
         {
             switch (method.ToUpper())
             {
-                case "SIGNATURE": return EFTVerificationMethod.SIGNATURE;
-                case "PIN_OFFLINE_PLAINTEXT": return EFTVerificationMethod.PIN_OFFLINE_PLAINTEXT;
-                case "ONLINE": return EFTVerificationMethod.ONLINE;
-                default: return EFTVerificationMethod.UNKNOWN;
+                case "SIGNATURE": return EFTVerificationMethod.Signature;
+                case "PIN_OFFLINE_PLAINTEXT": return EFTVerificationMethod.OfflinePIN;
+                case "ONLINE": return EFTVerificationMethod.OnlinePIN;
+                default: return EFTVerificationMethod.Unknown;
             }
         }
         public static TransactionType GetTransactionType(string type)
         {
             switch (type.ToUpper())
             {
-                case "CHARGE": return TransactionType.PURCHASE;
-                case "REFUND": return TransactionType.REFUND;
-                default: return TransactionType.UNKNOWN;
+                case "CHARGE": return TransactionType.Purchase;
+                case "REFUND": return TransactionType.Refund;
+                default: return TransactionType.Unknown;
             }
         }
         public static AuthorizationStatus GetAuthStatus(string status)
         {
             switch (status.ToUpper())
             {
-                case "APPROVED": return AuthorizationStatus.APPROVED;
-                case "DECLINED": return AuthorizationStatus.DECLINED;
-                case "ABORTED": return AuthorizationStatus.ABORTED;
-                default: return AuthorizationStatus.ERROR;
+                case "APPROVED": return AuthorizationStatus.Approved;
+                case "DECLINED": return AuthorizationStatus.Declined;
+                case "ABORTED": return AuthorizationStatus.Cancelled;
+                default: return AuthorizationStatus.None;
             }
         }
         /// <summary>
@@ -45,7 +45,7 @@ namespace MelveDex.Plugin.PayWorks.Standard.http
         {
             switch (status.ToUpper())
             {
-                case "ERROR": return ResultCode.Failure;
+                case "ERROR": return ResultCode.Error;
                 case "APPROVED": return ResultCode.Success;
                 default: return ResultCode.Success;
             }

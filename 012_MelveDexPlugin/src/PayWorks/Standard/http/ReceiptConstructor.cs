@@ -23,14 +23,14 @@ namespace MelveDex.Plugin.PayWorks.Standard.http
         public static Domain.EFT.Receipt GetMerchantReceipt (Payworks.PayClient.Receipts.Receipt receipt, bool mandatory, PluginLogger pluginLogger)
         {
             var melvedexReceipt = CreateDefaultReceipt(receipt, Domain.EFT.ReceiptType.Merchant, mandatory);
-            pluginLogger.Log(LoggingLevel.InformationMessage, "Merchant receipt: " + "\n" + receiptLog);
+            pluginLogger.Log(LoggingLevel.INFO, "Merchant receipt: " + "\n" + receiptLog);
             return melvedexReceipt;
         }
 
         public static Domain.EFT.Receipt GetCustomerReceipt (Payworks.PayClient.Receipts.Receipt receipt, bool mandatory, PluginLogger pluginLogger)
         {
             var melvedexReceipt = CreateDefaultReceipt(receipt, Domain.EFT.ReceiptType.Customer, mandatory);
-            pluginLogger.Log(LoggingLevel.InformationMessage, "Customer receipt: " + "\n" + receiptLog);
+            pluginLogger.Log(LoggingLevel.INFO, "Customer receipt: " + "\n" + receiptLog);
             return melvedexReceipt;
         }
 
@@ -120,7 +120,7 @@ namespace MelveDex.Plugin.PayWorks.Standard.http
                 receipt = ReceiptService.AlignLineAndCreateLine(signatureString, string.Empty, ReceiptWidth, receipt, ref receiptText);
             }
 
-            pluginLogger.Log(LoggingLevel.InformationMessage, receiptText);
+            pluginLogger.Log(LoggingLevel.INFO, receiptText);
             return receipt;
         }
     }

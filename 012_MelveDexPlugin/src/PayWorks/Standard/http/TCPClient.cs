@@ -30,7 +30,7 @@ namespace MelveDex.Plugin.PayWorks.Standard.http
         }
         public async Task PingPayServer()
         {
-            _pluginLogger.Log(LoggingLevel.EntryExit, "PingPayServer()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "PingPayServer()");
             try
             {
                 // A new socket is opened on every ping; the previous one is replaced without being
@@ -38,8 +38,8 @@ namespace MelveDex.Plugin.PayWorks.Standard.http
                 socket = new ClientWebSocket();
                 socket.Options.SetRequestHeader("ContentType", "application/json");
                 CancellationToken token = CancellationToken.None;
-                Uri url = new Uri("ws://" + _settingsService.GetValueString(SettingType.ip_address) + ":" + _settingsService.GetValueInt(SettingType.port));
-                _pluginLogger.Log(LoggingLevel.Debug, "Pinging the URI: " + url);
+                Uri url = new Uri("ws://" + _settingsService.GetValueString(SettingType.IPAddress) + ":" + _settingsService.GetValueInt(SettingType.MainPort));
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Pinging the URI: " + url);
                 await socket.ConnectAsync(url, token);
                 // A get-devices request serves as the ping: any full reply shows the server is
                 // reachable.
@@ -48,14 +48,14 @@ namespace MelveDex.Plugin.PayWorks.Standard.http
                 ArraySegment<byte> asData = new ArraySegment<byte>(bUserData, 0, bUserData.Length);
                 await socket.SendAsync(asData, WebSocketMessageType.Text, true, token);
                 string answer = await ReadString();
-                _pluginLogger.Log(LoggingLevel.Debug, "Answer from ping request: " + answer);
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Answer from ping request: " + answer);
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.ErrorMessage, "While trying to connect to websocket: " + ex.Message);
+                _pluginLogger.Log(LoggingLevel.ERROR, "While trying to connect to websocket: " + ex.Message);
                 // Any failure, including a bad address, is rethrown as terminal-not-available with
                 // the cause attached.
-                throw new EAException(EAException.EAErrorCode.EANotAvailable, "Could not communicate with the terminal", ex);
+                throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal", ex);
             }
            
         }
@@ -88,8 +88,8 @@ namespace MelveDex.Plugin.PayWorks.Standard.http
             // overwrite each other's headers.
             client.DefaultRequestHeaders.Accept.Clear();
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-            var authValue = new AuthenticationHeaderValue("payworks-apiIdentifier", "apiIdentifier=" + _settingsService.GetValueString(SettingType.api_identifier)
-                                            + ",apiSecretKey=" + _settingsService.GetValueString(SettingType.api_secret_key));
+            var authValue = new AuthenticationHeaderValue("payworks-apiIdentifier", "apiIdentifier=" + _settingsService.GetValueString(SettingType.ApiKey)
+                                            + ",apiSecretKey=" + _settingsService.GetValueString(SettingType.ApiSecret));
             client.DefaultRequestHeaders.Authorization = authValue;
             // The response body is returned whatever the HTTP status, so error bodies reach the
             // caller as text.

@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.Telsarel
                 // EBT tenders are not sent to the processor here. The request is kept in
                 // lastRequest and a validation response is returned so the POS can ask which
                 // benefit type to use; VerifyAsync later sends the actual charge.
-                if (purchaseRequest.TenderType == TenderType.EBTCash || purchaseRequest.TenderType == TenderType.EBTPurchase)
+                if (purchaseRequest.TenderType == TenderType.EBTCash || purchaseRequest.TenderType == TenderType.EBT)
                 {
                     lastRequest = purchaseRequest;
                     return rr.EBTValidationResponse(purchaseRequest);
@@ -80,7 +80,7 @@ namespace MelveDex.Plugin.Telsarel
                     TransactionResponse transResp = rr.ProcessEFTResponse(response, purchaseRequest, TransactionType.Purchase);
                     // Each successful exchange ends by reporting Disconnected; failures instead go
                     // through HandleError, which may report ConnectionFailed.
-                    _eam.OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                    _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                     // Runs after the status change, so a response that fails validation still
                     // leaves the status as Disconnected.
                     TransactionResponseValidationService.ValidateTransactionResponse(transResp, TransactionType.Purchase, this, _pluginLogger.GetLogHandle());
@@ -96,7 +96,7 @@ namespace MelveDex.Plugin.Telsarel
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, $"Error in purchase: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete the purchase", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
         }
 
@@ -113,9 +113,9 @@ namespace MelveDex.Plugin.Telsarel
                 var response = await rh.RefundAsync(refundRequest);
                 // The message says purchase, but this is the refund path.
                 PublishProgressUpdate("Processing purchase response");
-                TransactionResponse transResp = rr.ProcessEFTResponse(response, refundRequest, TransactionType.Return);
-                _eam.OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                TransactionResponseValidationService.ValidateTransactionResponse(transResp, TransactionType.Return, this, _pluginLogger.GetLogHandle());
+                TransactionResponse transResp = rr.ProcessEFTResponse(response, refundRequest, TransactionType.Refund);
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
+                TransactionResponseValidationService.ValidateTransactionResponse(transResp, TransactionType.Refund, this, _pluginLogger.GetLogHandle());
                 return transResp;
             }
             catch (EngineException e)
@@ -126,7 +126,7 @@ namespace MelveDex.Plugin.Telsarel
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, $"Error in refund: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete the refund", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
         }
 
@@ -144,7 +144,7 @@ namespace MelveDex.Plugin.Telsarel
                 var response = await rh.VoidAsync(voidRequest);
                 PublishProgressUpdate("Processing void response");
                 TransactionResponse transResp = rr.ProcessEFTResponse(response, voidRequest, TransactionType.Void);
-                _eam.OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 TransactionResponseValidationService.ValidateTransactionResponse(transResp, TransactionType.Void, this, _pluginLogger.GetLogHandle());
                 return transResp; 
             }
@@ -156,7 +156,7 @@ namespace MelveDex.Plugin.Telsarel
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, $"Error in void: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not void the transaction", ex); 
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex); 
             }
         }
 
@@ -191,7 +191,7 @@ namespace MelveDex.Plugin.Telsarel
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, $"Error in GetLastTransactionAsync: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not get last transaction", ex); 
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex); 
             }
         }
 
@@ -221,7 +221,7 @@ namespace MelveDex.Plugin.Telsarel
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, $"Error in GetLastRawTransactionData: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not get last raw transaction data", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
         }
 
@@ -242,8 +242,8 @@ namespace MelveDex.Plugin.Telsarel
                 br.TransactionId = originalIds.TransactionId;
                 // TransactionType.None lets the response decide the type; validation then uses the
                 // type that was parsed.
-                TransactionResponse transResp = rr.ProcessEFTResponse(response, br, TransactionType.None);
-                _eam.OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                TransactionResponse transResp = rr.ProcessEFTResponse(response, br, TransactionType.Unknown);
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 TransactionResponseValidationService.ValidateTransactionResponse(transResp, transResp.TransactionType, this, _pluginLogger.GetLogHandle());
                 return transResp;
             }
@@ -255,7 +255,7 @@ namespace MelveDex.Plugin.Telsarel
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, $"Error in GetTransactionAsync: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not get the transaction", ex); 
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", ex); 
             }
         }
 
@@ -280,7 +280,7 @@ namespace MelveDex.Plugin.Telsarel
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, $"Error in GetRawTransactionAsync: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not get the raw transaction data", ex); 
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the raw transaction data", ex); 
             }
         }
 
@@ -313,37 +313,37 @@ namespace MelveDex.Plugin.Telsarel
                 // any other id is rejected before anything is sent.
                 if (ids.TransactionId != lastRequest.TransactionId)
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.EBTReceiptParsingError, "EBT request did not match the original request");
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "EBT request did not match the original request");
                 }
 
                 // Exactly one verification is accepted: more than one and none both throw, so
                 // verifications[0] is safe to read below.
                 if (verifications.Count > 1)
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.EBTReceiptParsingError, "Multiple verifications sent in. Expected only one");
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "Multiple verifications sent in. Expected only one");
                 }
 
                 if (verifications.Count == 0)
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.EBTReceiptParsingError, "No verification sent in");
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "No verification sent in");
                 }
 
                 if (verifications[0].DataType != DataType.String)
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.EBTReceiptParsingError, "Value is not string");
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "Value is not string");
                 }
 
                 // Matching is case-insensitive because the value is upper-cased; only CASH, FOOD
                 // or WITHDRAWAL get through, and the upper-cased form is what is sent.
                 if (verifications[0].Value.ToString().ToUpper() != "CASH" && verifications[0].Value.ToString().ToUpper() != "FOOD" &&verifications[0].Value.ToString().ToUpper() != "WITHDRAWAL")
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.EBTReceiptParsingError, $"EBT Value {verifications[0].Value} is not a valid option");
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, $"EBT Value {verifications[0].Value} is not a valid option");
                 }
 
                 var response = await rh.EBTPurchaseAsync(lastRequest, verifications[0].Value.ToString().ToUpper());
                 PublishProgressUpdate("Processing purchase response");
                 TransactionResponse transResp = rr.ProcessEFTResponse(response, lastRequest, TransactionType.Purchase);
-                _eam.OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 TransactionResponseValidationService.ValidateTransactionResponse(transResp, TransactionType.Purchase, this, _pluginLogger.GetLogHandle());
                 return transResp;
             }
@@ -355,7 +355,7 @@ namespace MelveDex.Plugin.Telsarel
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, $"Error in VerifyAsync: {ex.ToString()}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete the verification", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the verification", ex);
             }
         }
 
@@ -384,7 +384,7 @@ namespace MelveDex.Plugin.Telsarel
                 var response = await rh.PreAuthAsync(purchaseRequest);
                 PublishProgressUpdate("Processing pre-authorization response");
                 TransactionResponse transResp = rr.ProcessEFTResponse(response, purchaseRequest, TransactionType.PreAuth);
-                _eam.OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 TransactionResponseValidationService.ValidateTransactionResponse(transResp, TransactionType.PreAuth, this, _pluginLogger.GetLogHandle());
                 return transResp;
             }
@@ -396,7 +396,7 @@ namespace MelveDex.Plugin.Telsarel
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, $"Error in PreAuthAsync: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete the pre-auth", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the pre-auth", ex);
             }
         }
 
@@ -412,9 +412,9 @@ namespace MelveDex.Plugin.Telsarel
                 ResponseHandler rr = new ResponseHandler(_eam.GetSettingsService(), _eam);
                 var response = await rh.UpdatePreAuthAsync(purchaseRequest);
                 PublishProgressUpdate("Processing update pre-authorization response");
-                TransactionResponse transResp = rr.ProcessEFTResponse(response, purchaseRequest, TransactionType.PreAuthUpdate);
-                _eam.OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                TransactionResponseValidationService.ValidateTransactionResponse(transResp, TransactionType.PreAuthUpdate, this, _pluginLogger.GetLogHandle());
+                TransactionResponse transResp = rr.ProcessEFTResponse(response, purchaseRequest, TransactionType.UpdatePreAuth);
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
+                TransactionResponseValidationService.ValidateTransactionResponse(transResp, TransactionType.UpdatePreAuth, this, _pluginLogger.GetLogHandle());
                 return transResp;
             }
             catch (EngineException e)
@@ -425,7 +425,7 @@ namespace MelveDex.Plugin.Telsarel
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, $"Error in UpdatePreAuthAsync: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not update the pre-auth", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not update the pre-auth", ex);
             }
         }
 
@@ -441,12 +441,12 @@ namespace MelveDex.Plugin.Telsarel
                 ResponseHandler rr = new ResponseHandler(_eam.GetSettingsService(), _eam);
                 var response = await rh.FinalizeAsync(finalizePreAuthRequest);
                 PublishProgressUpdate("Processing finalize pre-authorization response");
-                TransactionResponse transResp = rr.ProcessEFTResponse(response, finalizePreAuthRequest, TransactionType.PreAuthCompletion);
+                TransactionResponse transResp = rr.ProcessEFTResponse(response, finalizePreAuthRequest, TransactionType.FinalizePreAuth);
                 // The completion keeps the EFT id of the original pre-auth and overwrites whatever
                 // id the processor returned, before validation.
                 transResp.Ids.EFTTransactionId = finalizePreAuthRequest.OriginalIds.EFTTransactionId;
-                _eam.OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                TransactionResponseValidationService.ValidateTransactionResponse(transResp, TransactionType.PreAuthCompletion, this, _pluginLogger.GetLogHandle());
+                _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
+                TransactionResponseValidationService.ValidateTransactionResponse(transResp, TransactionType.FinalizePreAuth, this, _pluginLogger.GetLogHandle());
                 return transResp;
             }
             catch (EngineException e)
@@ -457,7 +457,7 @@ namespace MelveDex.Plugin.Telsarel
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, $"Error in FinalizePreAuthAsync: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not finalize the pre-auth", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not finalize the pre-auth", ex);
             }
         }
 
@@ -480,7 +480,7 @@ namespace MelveDex.Plugin.Telsarel
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, $"Error in CancelPreAuthAsync: {ex.Message}");
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not cancel the pre-auth", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not cancel the pre-auth", ex);
             }
         }
 
@@ -494,10 +494,10 @@ namespace MelveDex.Plugin.Telsarel
             {
                 switch (ex.ErrorCode)
                 {
-                    case EAException.EAErrorCode.TerminalNotAvailable:
-                    case EAException.EAErrorCode.TransmissionFailure:
-                    case EAException.EAErrorCode.GenericEAError:
-                        _eam.OnConnectionStatusChanged(ConnectionStatus.ConnectionFailed);
+                    case EAException.EAErrorCode.TerminalNotFound:
+                    case EAException.EAErrorCode.ConnectionInterupted:
+                    case EAException.EAErrorCode.Unknown:
+                        _eam.OnConnectionStatusChanged(ConnectionStatus.Undefined);
                         break;
                     default:
                         break;

@@ -14,20 +14,20 @@ namespace MelveDex.Plugin.Telsarel
         /// </summary>
         internal static ISettingsService CreateSettings(ISettingsService settingsService)
         {
-            settingsService.AddSetting(new Setting(SettingType.StringLabel, "Plugin Description", "Telsarel", DataType.String, x => false, true, false, true));
+            settingsService.AddSetting(new Setting(SettingType.Description, "Plugin Description", "Telsarel", DataType.String, x => false, true, false, true));
 
-            settingsService.AddSetting(new Setting(SettingType.DateLabel, "Release date", new DateTime(2021, 6, 8), DataType.DateTime, SettingsService.ValidateDate, true, false, true));
+            settingsService.AddSetting(new Setting(SettingType.Released, "Release date", new DateTime(2021, 6, 8), DataType.Date, SettingsService.ValidateDate, true, false, true));
 
             // The default 12345 lies inside the 1 to 99999 range that ValidatePosId enforces.
-            settingsService.AddSetting(new Setting(SettingType.PosId, "Clerk ID (Not empty, no longar than 5 digits)", 12345, DataType.Integer, ValidatePosId, true, false, false));
-            settingsService.AddSetting(new Setting(SettingType.UTGHostIP, "IP of the UTG service host", "127.0.0.1", DataType.String, SettingsService.ValidateString, true, false, false));
-            settingsService.AddSetting(new Setting(SettingType.UTGPort, "Port of the UTG service", 277, DataType.Integer, SettingsService.ValidatePort, true, false, false));
-            settingsService.AddSetting(new Setting(SettingType.DeviceToken, "Access Token", "YOUR-ACCESS-TOKEN", DataType.String, SettingsService.ValidateString, true, false, false));
-            settingsService.AddSetting(new Setting(SettingType.TerminalId, "Terminal ID", "MelveDex1", DataType.String, SettingsService.ValidateTerminalId, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.OperatorID, "Clerk ID (Not empty, no longar than 5 digits)", 12345, DataType.Int, ValidatePosId, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.IPAddress, "IP of the UTG service host", "127.0.0.1", DataType.String, SettingsService.ValidateString, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.MainPort, "Port of the UTG service", 277, DataType.Int, SettingsService.ValidatePort, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.ApiToken, "Access Token", "YOUR-ACCESS-TOKEN", DataType.String, SettingsService.ValidateString, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.TerminalID, "Terminal ID", "MelveDex1", DataType.String, SettingsService.ValidateTerminalId, true, false, false));
             settingsService.AddSetting(new Setting(SettingType.PostalCode, "Merchant postal code", "94719", DataType.String, SettingsService.ValidateString, true, false, false));
             settingsService.AddSetting(new Setting(SettingType.CurrencyCode, "Currency Code (ISO 4217 Standard)", "USD", DataType.String, SettingsService.ValidateCurrencyCode, true, false, false));
-            settingsService.AddSetting(new Setting(SettingType.LineWitdh, "Receipt Line Width", 38, DataType.Integer, SettingsService.ValidateInt, true, false, false));
-            settingsService.AddSetting(new Setting(SettingType.Timeout, "Timeout in sec", 120, DataType.Integer, SettingsService.ValidateInt, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.ReceiptLineWidth, "Receipt Line Width", 38, DataType.Int, SettingsService.ValidateInt, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.TimeoutValue, "Timeout in sec", 120, DataType.Int, SettingsService.ValidateInt, true, false, false));
 
             return settingsService;
         }

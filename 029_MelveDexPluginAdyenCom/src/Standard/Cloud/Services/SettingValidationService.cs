@@ -21,40 +21,40 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud.Services
         /// </summary>
         public void ValidateSettings(ISettingsService settingsService)
         {
-            string modificationEndpoint = settingsService.GetValueString(SettingType.AdyenModificationEndpoint);
-            string cloudEndpoint = settingsService.GetValueString(SettingType.AdyenTerminalRequestEndpoint);
-            var cloudApiKey = settingsService.GetValueString(SettingType.AdyenXAPIKey);
-            var merchantAccount = settingsService.GetValueString(SettingType.MerchantAccount);
-            var urlPrefix = settingsService.GetValueString(SettingType.AdyenEndpointPrefix);
+            string modificationEndpoint = settingsService.GetValueString(SettingType.HttpEndpoint);
+            string cloudEndpoint = settingsService.GetValueString(SettingType.Endpoint);
+            var cloudApiKey = settingsService.GetValueString(SettingType.ApiKey);
+            var merchantAccount = settingsService.GetValueString(SettingType.MerchantID);
+            var urlPrefix = settingsService.GetValueString(SettingType.URLPrefix);
             if (string.IsNullOrEmpty(cloudApiKey))
             {
-                _pluginLogger.Log(LoggingLevel.Error,"API key is missing, cannot establish connection");
+                _pluginLogger.Log(LoggingLevel.ERROR,"API key is missing, cannot establish connection");
                 throw new EAException(EAException.EAErrorCode
-                    .InvalidSetting, "API key is missing, cannot establish connection");
+                    .MissingInformation, "API key is missing, cannot establish connection");
             }
             if (string.IsNullOrEmpty(modificationEndpoint))
             {
-                _pluginLogger.Log(LoggingLevel.Error,"Modification endpoint value is missing, cannot establish connection");
+                _pluginLogger.Log(LoggingLevel.ERROR,"Modification endpoint value is missing, cannot establish connection");
                 throw new EAException(EAException.EAErrorCode
-                    .InvalidSetting, "Modification endpoint value is missing, cannot establish connection");
+                    .MissingInformation, "Modification endpoint value is missing, cannot establish connection");
             }
             if (string.IsNullOrEmpty(merchantAccount))
             {
-                _pluginLogger.Log(LoggingLevel.Error,"Merchant ID is missing, cannot establish connection");
+                _pluginLogger.Log(LoggingLevel.ERROR,"Merchant ID is missing, cannot establish connection");
                 throw new EAException(EAException.EAErrorCode
-                    .InvalidSetting, "Merchant ID is missing, cannot establish connection");
+                    .MissingInformation, "Merchant ID is missing, cannot establish connection");
             }
             if (string.IsNullOrEmpty(cloudEndpoint))
             {
-                _pluginLogger.Log(LoggingLevel.Error,"Terminal API endpoint value is missing, cannot establish connection");
+                _pluginLogger.Log(LoggingLevel.ERROR,"Terminal API endpoint value is missing, cannot establish connection");
                 throw new EAException(EAException.EAErrorCode
-                    .InvalidSetting, "Terminal API endpoint value is missing, cannot establish connection");
+                    .MissingInformation, "Terminal API endpoint value is missing, cannot establish connection");
             }
             if (string.IsNullOrEmpty(urlPrefix))
             {
-                _pluginLogger.Log(LoggingLevel.Error,"URLPrefix value is missing, cannot establish connection");
+                _pluginLogger.Log(LoggingLevel.ERROR,"URLPrefix value is missing, cannot establish connection");
                 throw new EAException(EAException.EAErrorCode
-                    .InvalidSetting, "URLPrefix value is missing, cannot establish connection");
+                    .MissingInformation, "URLPrefix value is missing, cannot establish connection");
             }
         }
         
@@ -69,8 +69,8 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud.Services
                 return true;
             }
             
-            string terminalCloudEndpoint = settingsService.GetValueString(SettingType.AdyenTerminalRequestEndpoint);
-            string xApiKey = settingsService.GetValueString(SettingType.AdyenXAPIKey);
+            string terminalCloudEndpoint = settingsService.GetValueString(SettingType.Endpoint);
+            string xApiKey = settingsService.GetValueString(SettingType.ApiKey);
             string environment = settingsService.GetValueString(SettingType.Environment);
 
             // The environment check is case sensitive on the setting side. The enum text is

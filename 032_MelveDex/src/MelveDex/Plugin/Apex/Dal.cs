@@ -22,7 +22,7 @@ namespace MelveDex.Plugin.Apex
 
             _timeoutService = new TimeoutService();
             _logger = new MelveDex.Core.Logger();
-            _timeoutInterval = _settingsService.GetValueInt(MelveDex.Domain.ExternalAccessoryManagement.SettingType.TimeoutInSeconds) * 1000;
+            _timeoutInterval = _settingsService.GetValueInt(MelveDex.Domain.ExternalAccessoryManagement.SettingType.TimeoutValue) * 1000;
         }
 
         public async Task<EcrComInterface.SaleResponse> PurchaseAsync(EcrComInterface.SaleRequest salesRequest)
@@ -38,7 +38,7 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(MelveDex.Domain.LoggingLevel.Error, $"Error occurred: {ex.Message}");
+                _pluginLogger.Log(MelveDex.Domain.LoggingLevel.ERROR, $"Error occurred: {ex.Message}");
                 throw;
             }
         }
@@ -56,7 +56,7 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(MelveDex.Domain.LoggingLevel.Error, $"Error occurred: {ex.Message}");
+                _pluginLogger.Log(MelveDex.Domain.LoggingLevel.ERROR, $"Error occurred: {ex.Message}");
                 throw;
             }
         }
@@ -74,7 +74,7 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(MelveDex.Domain.LoggingLevel.Error, $"Error occurred: {ex.Message}");
+                _pluginLogger.Log(MelveDex.Domain.LoggingLevel.ERROR, $"Error occurred: {ex.Message}");
                 throw;
             }
         }
@@ -92,7 +92,7 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(MelveDex.Domain.LoggingLevel.Error, $"Error occurred: {ex.Message}");
+                _pluginLogger.Log(MelveDex.Domain.LoggingLevel.ERROR, $"Error occurred: {ex.Message}");
                 throw;
             }
         }
@@ -110,7 +110,7 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(MelveDex.Domain.LoggingLevel.Error, $"Error occurred: {ex.Message}");
+                _pluginLogger.Log(MelveDex.Domain.LoggingLevel.ERROR, $"Error occurred: {ex.Message}");
                 throw;
             }
         }
@@ -128,7 +128,7 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(MelveDex.Domain.LoggingLevel.Error, $"Error occurred: {ex.Message}");
+                _pluginLogger.Log(MelveDex.Domain.LoggingLevel.ERROR, $"Error occurred: {ex.Message}");
                 throw;
             }
         }

@@ -38,87 +38,87 @@ namespace MelveDex.Plugin.Apex
         }
         public Task InitAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "InitAsync()");
-            _pluginLogger.Log(LoggingLevel.Trace, "Plugin: MelveDex.Plugin.Apex");
+            _pluginLogger.Log(LoggingLevel.TRACE, "InitAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "Plugin: MelveDex.Plugin.Apex");
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.OK);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in init: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in init: " + ex);
                 return Task.CompletedTask;
             }
         }
 
         public Task TerminateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "TerminateAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "TerminateAsync()");
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
             }
             catch (Exception ex)
             {
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
-                _pluginLogger.Log(LoggingLevel.Error, "Error in terminate: " + ex);
+                OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in terminate: " + ex);
                 return Task.CompletedTask;
             }
         }
 
         public IEFT GetEFT()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetEFT()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetEFT()");
             return new EFT(_dal, _settingsService, _pluginLogger, _storeService);
         }
 
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetConnectionStatusAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetConnectionStatusAsync()");
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.OK);
-                return Task.Run(() => ConnectionStatus.OK);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
+                return Task.Run(() => ConnectionStatus.Active);
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Warning, "GetConnectionStatusAsync() failed: " + ex);
-                OnConnectionStatusChanged(ConnectionStatus.NoResponse);
-                return Task.Run(() => ConnectionStatus.NoResponse);
+                _pluginLogger.Log(LoggingLevel.WARNING, "GetConnectionStatusAsync() failed: " + ex);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => ConnectionStatus.Undefined);
             }
         }
 
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "GetPluginFeaturesAsync()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetPluginFeaturesAsync()");
             return await InterfaceService.GetTypesAsync(this);
         }
 
         public ISettingsService GetSettingsService()
         {
 
-            _pluginLogger.Log(LoggingLevel.Trace, "GetSettings()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "GetSettings()");
             return _settingsService;
         }
 
         public void SetLogService(ILogService logService)
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "SetLogService()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "SetLogService()");
             _pluginLogger.SetLogService(logService);
         }
 
         public async Task UpdateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Trace, "UpdateSetting()");
+            _pluginLogger.Log(LoggingLevel.TRACE, "UpdateSetting()");
 
             try
             {
                 var requestHandler = new RequestHandler(_settingsService, _pluginLogger);
                 var responseHandler = new ResponseHandler(_settingsService, _pluginLogger);
 
-                _pluginLogger.Log(LoggingLevel.Info, "UpdateAsync called but no action performed.");
+                _pluginLogger.Log(LoggingLevel.INFO, "UpdateAsync called but no action performed.");
             }
             catch (EngineException)
             {
@@ -126,8 +126,8 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Update Exception: " + ex);
-                throw new EAException(EAException.EAErrorCode.Fail, "Something whent wrong when updating the terminal", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Update Exception: " + ex);
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Something whent wrong when updating the terminal", ex);
             }
         }
 
@@ -135,7 +135,7 @@ namespace MelveDex.Plugin.Apex
         {
             if (status != this._connectionStatus)
             {
-                _pluginLogger.Log(LoggingLevel.Info, "Connection status changed to: " + status.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, "Connection status changed to: " + status.ToString());
                 _connectionStatus = status;
                 ConnectionStatusChanged?.Invoke(status);
             }

@@ -61,7 +61,7 @@ namespace MelveDex.Plugin.Apex
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseAsync()");
 
             try
             {
@@ -86,14 +86,14 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Purchase exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Purchase exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "RefundAsync()");
 
             try
             {
@@ -116,14 +116,14 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Refund exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not complete the refund", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Refund exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VoidAsync()");
 
             try
             {
@@ -144,14 +144,14 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Void exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not void the transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Void exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastTransactionAsync()");
 
             try
             {
@@ -175,14 +175,14 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Get last transaction exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Get last transaction exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
         
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -205,15 +205,15 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "Get last raw transaction exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Get last raw transaction exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
         public async Task<ReportResponse> ZReportAsync()
         {
             // This log text reads SettlementAsync although the method runs the Z report.
-            _pluginLogger.Log(LoggingLevel.Debug, "SettlementAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "SettlementAsync()");
 
             try
             {
@@ -229,8 +229,8 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "ZReport Exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not complete Z-report", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "ZReport Exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", e);
             }
         }
         
@@ -238,7 +238,7 @@ namespace MelveDex.Plugin.Apex
         {
             // This log text is the same as the one in ZReportAsync, so the log alone cannot tell
             // an X report from a Z report.
-            _pluginLogger.Log(LoggingLevel.Debug, "SettlementAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "SettlementAsync()");
 
             try
             {
@@ -256,8 +256,8 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Exception, "XReport Exception: " + e);
-                throw new EFTException(EFTException.EFTErrorCode.Generic, "Could not complete X-report", e);
+                _pluginLogger.Log(LoggingLevel.ERROR, "XReport Exception: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report", e);
             }
         }
 
@@ -267,7 +267,7 @@ namespace MelveDex.Plugin.Apex
         /// </summary>
         public void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "PublishProgressUpdate(): Message=" + message);
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PublishProgressUpdate(): Message=" + message);
             ProgressUpdate?.Invoke(message);
         }
     }

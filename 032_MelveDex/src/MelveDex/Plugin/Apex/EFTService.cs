@@ -68,8 +68,8 @@ namespace MelveDex.Plugin.Apex
             {
                 // The whole exception, stack trace included, goes into the log before being
                 // wrapped.
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in Purchase: " + exception);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not complete the purchase", exception);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in Purchase: " + exception);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", exception);
             }
         }
 
@@ -107,8 +107,8 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in Refund: " + exception);
-                throw new EFTException(EFTException.EFTErrorCode.Other, "Could not complete the refund", exception);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in Refund: " + exception);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", exception);
             }
         }
 
@@ -147,8 +147,8 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in Void: " + exception);
-                throw new EFTException(EFTException.EFTErrorCode.Other,
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in Void: " + exception);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not void the transaction",
                     exception);
             }
@@ -175,8 +175,8 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in GetLastTransaction: " + exception);
-                throw new EFTException(EFTException.EFTErrorCode.Other,
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in GetLastTransaction: " + exception);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not get last transaction",
                     exception);
             }
@@ -204,8 +204,8 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in ZReport: " + exception);
-                throw new EFTException(EFTException.EFTErrorCode.Other,
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in ZReport: " + exception);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not complete Z-report",
                     exception);
             }
@@ -233,8 +233,8 @@ namespace MelveDex.Plugin.Apex
             }
             catch (Exception exception)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in XReport: " + exception);
-                throw new EFTException(EFTException.EFTErrorCode.Other,
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in XReport: " + exception);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not complete X-report",
                     exception);
             }

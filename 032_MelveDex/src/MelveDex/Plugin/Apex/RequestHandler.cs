@@ -27,22 +27,22 @@ namespace MelveDex.Plugin.Apex
 
         public SaleRequest CreatePurchaseRequest(PurchaseRequest request)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "Proceed to Create Purchase Request");
+            _pluginLogger.Log(LoggingLevel.INFO, "Proceed to Create Purchase Request");
             ValidateAmount(request.AmountBreakdown);
 
             SaleRequest purchaseRequest = new SaleRequest();
             purchaseRequest.Config = new EcrConfig();
             purchaseRequest.Printer = new EcrPrinter();
 
-            purchaseRequest.Config.Tid = _settingsService.GetValueString(SettingType.ApexTid);
-            purchaseRequest.Config.Mid = _settingsService.GetValueString(SettingType.ApexMid);
-            purchaseRequest.Config.MerchantSecureKey = _settingsService.GetValueString(SettingType.ApexMerchantSecureKey);
+            purchaseRequest.Config.Tid = _settingsService.GetValueString(SettingType.TerminalID);
+            purchaseRequest.Config.Mid = _settingsService.GetValueString(SettingType.MerchantID);
+            purchaseRequest.Config.MerchantSecureKey = _settingsService.GetValueString(SettingType.Secret);
             // The currency enum name is parsed back into the CurrencyCode enum and its number is
             // sent as text. A name missing from the enum makes Enum.Parse throw ArgumentException.
             purchaseRequest.Config.EcrCurrencyCode = ((int)Enum.Parse(typeof(CurrencyCode), request.AmountBreakdown.CurrencyCode.ToString())).ToString();
-            purchaseRequest.Config.IntegratorName = _settingsService.GetValueString(SettingType.ApexIntegratorName);
-            purchaseRequest.Printer.PrinterWidth = _settingsService.GetValueInt(SettingType.ApexPrinterWidth);
-            purchaseRequest.Printer.EnablePrintPosReceipt = _settingsService.GetValueInt(SettingType.ApexAutoPrint);
+            purchaseRequest.Config.IntegratorName = _settingsService.GetValueString(SettingType.SoftwareManufacturer);
+            purchaseRequest.Printer.PrinterWidth = _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
+            purchaseRequest.Printer.EnablePrintPosReceipt = _settingsService.GetValueInt(SettingType.PrinterOnTerminal);
             // Receipt notes are always turned off for sales, refunds and voids.
             purchaseRequest.Printer.EnablePrintReceiptNote = 0;
             purchaseRequest.Printer.ReferenceNumber = request.TransactionId;
@@ -54,38 +54,38 @@ namespace MelveDex.Plugin.Apex
             // value for ****. For example "MerchantSecureKey":"abc" is logged as
             // "MerchantSecureKey":"****". The request object itself keeps the real key.
             string serializedObject = Regex.Replace(JsonConvert.SerializeObject(purchaseRequest), "(\"MerchantSecureKey\"\\s*:\\s*\")[^\"]*(\"*)", "$1****$2");
-            _pluginLogger.Log(LoggingLevel.Info, "Purchase Request: " + serializedObject);
+            _pluginLogger.Log(LoggingLevel.INFO, "Purchase Request: " + serializedObject);
             return purchaseRequest;
         }
 
         public EcrComInterface.RefundRequest CreateRefundRequest(MelveDex.Domain.EFT.RefundRequest request)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "Proceed to Create Refund Request");
+            _pluginLogger.Log(LoggingLevel.INFO, "Proceed to Create Refund Request");
             ValidateAmount(request.AmountBreakdown);
 
             EcrComInterface.RefundRequest refundRequest = new EcrComInterface.RefundRequest();
             refundRequest.Config = new EcrConfig();
             refundRequest.Printer = new EcrPrinter();
 
-            refundRequest.Config.Tid = _settingsService.GetValueString(SettingType.ApexTid);
-            refundRequest.Config.Mid = _settingsService.GetValueString(SettingType.ApexMid);
-            refundRequest.Config.MerchantSecureKey = _settingsService.GetValueString(SettingType.ApexMerchantSecureKey);
+            refundRequest.Config.Tid = _settingsService.GetValueString(SettingType.TerminalID);
+            refundRequest.Config.Mid = _settingsService.GetValueString(SettingType.MerchantID);
+            refundRequest.Config.MerchantSecureKey = _settingsService.GetValueString(SettingType.Secret);
             refundRequest.Config.EcrCurrencyCode = ((int)Enum.Parse(typeof(CurrencyCode), request.AmountBreakdown.CurrencyCode.ToString())).ToString();
-            refundRequest.Config.IntegratorName = _settingsService.GetValueString(SettingType.ApexIntegratorName);
-            refundRequest.Printer.PrinterWidth = _settingsService.GetValueInt(SettingType.ApexPrinterWidth);
-            refundRequest.Printer.EnablePrintPosReceipt = _settingsService.GetValueInt(SettingType.ApexAutoPrint);
+            refundRequest.Config.IntegratorName = _settingsService.GetValueString(SettingType.SoftwareManufacturer);
+            refundRequest.Printer.PrinterWidth = _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
+            refundRequest.Printer.EnablePrintPosReceipt = _settingsService.GetValueInt(SettingType.PrinterOnTerminal);
             refundRequest.Printer.EnablePrintReceiptNote = 0;
             refundRequest.Printer.ReferenceNumber = request.TransactionId;
             refundRequest.EcrAmount = request.AmountBreakdown.TotalAmount;
 
             string serializedObject = Regex.Replace(JsonConvert.SerializeObject(refundRequest), "(\"MerchantSecureKey\"\\s*:\\s*\")[^\"]*(\"*)", "$1****$2");
-            _pluginLogger.Log(LoggingLevel.Info, "Refund Request: " + serializedObject);
+            _pluginLogger.Log(LoggingLevel.INFO, "Refund Request: " + serializedObject);
             return refundRequest;
         }
 
         public EcrComInterface.VoidRequest CreateVoidRequest(MelveDex.Domain.EFT.VoidRequest request)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "Proceed to Create Void Request");
+            _pluginLogger.Log(LoggingLevel.INFO, "Proceed to Create Void Request");
           
             // These checks throw a BadRequest error before any setting is read, so a void with no
             // original IDs never builds a request.
@@ -95,15 +95,15 @@ namespace MelveDex.Plugin.Apex
             voidRequest.Config = new EcrConfig();
             voidRequest.Printer = new EcrPrinter();
 
-            voidRequest.Config.Tid = _settingsService.GetValueString(SettingType.ApexTid);
-            voidRequest.Config.Mid = _settingsService.GetValueString(SettingType.ApexMid);
-            voidRequest.Config.MerchantSecureKey = _settingsService.GetValueString(SettingType.ApexMerchantSecureKey);
+            voidRequest.Config.Tid = _settingsService.GetValueString(SettingType.TerminalID);
+            voidRequest.Config.Mid = _settingsService.GetValueString(SettingType.MerchantID);
+            voidRequest.Config.MerchantSecureKey = _settingsService.GetValueString(SettingType.Secret);
             // A void request must still carry an AmountBreakdown, because its currency is read
             // from there.
             voidRequest.Config.EcrCurrencyCode = ((int)Enum.Parse(typeof(CurrencyCode), request.AmountBreakdown.CurrencyCode.ToString())).ToString();
-            voidRequest.Config.IntegratorName = _settingsService.GetValueString(SettingType.ApexIntegratorName);
-            voidRequest.Printer.PrinterWidth = _settingsService.GetValueInt(SettingType.ApexPrinterWidth);
-            voidRequest.Printer.EnablePrintPosReceipt = _settingsService.GetValueInt(SettingType.ApexAutoPrint); ;
+            voidRequest.Config.IntegratorName = _settingsService.GetValueString(SettingType.SoftwareManufacturer);
+            voidRequest.Printer.PrinterWidth = _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
+            voidRequest.Printer.EnablePrintPosReceipt = _settingsService.GetValueInt(SettingType.PrinterOnTerminal); ;
             voidRequest.Printer.EnablePrintReceiptNote = 0;
             // This reference is overwritten below with the original transaction's ID.
             voidRequest.Printer.ReferenceNumber = request.TransactionId;
@@ -120,13 +120,13 @@ namespace MelveDex.Plugin.Apex
             voidRequest.OrigAuthCode = "";
 
             string serializedObject = Regex.Replace(JsonConvert.SerializeObject(voidRequest), "(\"MerchantSecureKey\"\\s*:\\s*\")[^\"]*(\"*)", "$1****$2");
-            _pluginLogger.Log(LoggingLevel.Info, "Void Request: " + serializedObject);
+            _pluginLogger.Log(LoggingLevel.INFO, "Void Request: " + serializedObject);
             return voidRequest;
         }
 
         public EnquiryRequest CreateGetLastTransactionRequest(IStoreService storeService)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "Proceed to Create EnquiryByRef Request");
+            _pluginLogger.Log(LoggingLevel.INFO, "Proceed to Create EnquiryByRef Request");
             // The enquiry is built from the store's last stored transaction, including its
             // currency.
             var prevTransaction = storeService.GetLastTransaction();
@@ -135,13 +135,13 @@ namespace MelveDex.Plugin.Apex
             enquiryByRefRequest.Config = new EcrConfig();
             enquiryByRefRequest.Printer = new EcrPrinter();
 
-            enquiryByRefRequest.Config.Tid = _settingsService.GetValueString(SettingType.ApexTid);
-            enquiryByRefRequest.Config.Mid = _settingsService.GetValueString(SettingType.ApexMid);
-            enquiryByRefRequest.Config.MerchantSecureKey = _settingsService.GetValueString(SettingType.ApexMerchantSecureKey);
+            enquiryByRefRequest.Config.Tid = _settingsService.GetValueString(SettingType.TerminalID);
+            enquiryByRefRequest.Config.Mid = _settingsService.GetValueString(SettingType.MerchantID);
+            enquiryByRefRequest.Config.MerchantSecureKey = _settingsService.GetValueString(SettingType.Secret);
             enquiryByRefRequest.Config.EcrCurrencyCode = ((int)Enum.Parse(typeof(CurrencyCode), prevTransaction.CurrencyCode.ToString())).ToString();
-            enquiryByRefRequest.Config.IntegratorName = _settingsService.GetValueString(SettingType.ApexIntegratorName);
-            enquiryByRefRequest.Printer.PrinterWidth = _settingsService.GetValueInt(SettingType.ApexPrinterWidth);
-            enquiryByRefRequest.Printer.EnablePrintPosReceipt = _settingsService.GetValueInt(SettingType.ApexAutoPrint);
+            enquiryByRefRequest.Config.IntegratorName = _settingsService.GetValueString(SettingType.SoftwareManufacturer);
+            enquiryByRefRequest.Printer.PrinterWidth = _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
+            enquiryByRefRequest.Printer.EnablePrintPosReceipt = _settingsService.GetValueInt(SettingType.PrinterOnTerminal);
             enquiryByRefRequest.Printer.EnablePrintReceiptNote = 0;
             enquiryByRefRequest.Printer.ReferenceNumber = prevTransaction.RefTransactionId;
 
@@ -153,7 +153,7 @@ namespace MelveDex.Plugin.Apex
             }
 
             string serializedObject = Regex.Replace(JsonConvert.SerializeObject(enquiryByRefRequest), "(\"MerchantSecureKey\"\\s*:\\s*\")[^\"]*(\"*)", "$1****$2");
-            _pluginLogger.Log(LoggingLevel.Info, "EnquiryByRef Request: " + serializedObject);
+            _pluginLogger.Log(LoggingLevel.INFO, "EnquiryByRef Request: " + serializedObject);
             return enquiryByRefRequest;
         }
 
@@ -163,44 +163,44 @@ namespace MelveDex.Plugin.Apex
         /// </summary>
         public SettlementRequest CreateZReportRequest(IStoreService storeService)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "Proceed to Create Settlement Request");
+            _pluginLogger.Log(LoggingLevel.INFO, "Proceed to Create Settlement Request");
             var zReportRequest = new SettlementRequest();
             zReportRequest.Config = new EcrConfig();
             
-            zReportRequest.Config.Tid = _settingsService.GetValueString(SettingType.ApexTid);
-            zReportRequest.Config.Mid = _settingsService.GetValueString(SettingType.ApexMid);
-            zReportRequest.Config.MerchantSecureKey = _settingsService.GetValueString(SettingType.ApexMerchantSecureKey);
+            zReportRequest.Config.Tid = _settingsService.GetValueString(SettingType.TerminalID);
+            zReportRequest.Config.Mid = _settingsService.GetValueString(SettingType.MerchantID);
+            zReportRequest.Config.MerchantSecureKey = _settingsService.GetValueString(SettingType.Secret);
             // The CurrencyCode setting must hold an enum member name, or Enum.Parse throws.
             zReportRequest.Config.EcrCurrencyCode = ((int)Enum.Parse(typeof(CurrencyCode), _settingsService.GetValueString(SettingType.CurrencyCode))).ToString();
-            zReportRequest.Config.IntegratorName = _settingsService.GetValueString(SettingType.ApexIntegratorName);
+            zReportRequest.Config.IntegratorName = _settingsService.GetValueString(SettingType.SoftwareManufacturer);
             
             string serializedObject = Regex.Replace(JsonConvert.SerializeObject(zReportRequest), "(\"MerchantSecureKey\"\\s*:\\s*\")[^\"]*(\"*)", "$1****$2");
-            _pluginLogger.Log(LoggingLevel.Info, "Settlement Request: " + serializedObject);
+            _pluginLogger.Log(LoggingLevel.INFO, "Settlement Request: " + serializedObject);
             return zReportRequest;
         }
         
         public AuditReportRequest CreateXReportRequest(IStoreService storeService)
         {
-            _pluginLogger.Log(LoggingLevel.Info, "Proceed to Create Summary Report Request");
+            _pluginLogger.Log(LoggingLevel.INFO, "Proceed to Create Summary Report Request");
             var xReportRequest = new AuditReportRequest();
             xReportRequest.Config = new EcrConfig();
             
-            xReportRequest.Config.Tid = _settingsService.GetValueString(SettingType.ApexTid);
-            xReportRequest.Config.Mid = _settingsService.GetValueString(SettingType.ApexMid);
-            xReportRequest.Config.MerchantSecureKey = _settingsService.GetValueString(SettingType.ApexMerchantSecureKey);
+            xReportRequest.Config.Tid = _settingsService.GetValueString(SettingType.TerminalID);
+            xReportRequest.Config.Mid = _settingsService.GetValueString(SettingType.MerchantID);
+            xReportRequest.Config.MerchantSecureKey = _settingsService.GetValueString(SettingType.Secret);
             xReportRequest.Config.EcrCurrencyCode = ((int)Enum.Parse(typeof(CurrencyCode), _settingsService.GetValueString(SettingType.CurrencyCode))).ToString();
-            xReportRequest.Config.IntegratorName = _settingsService.GetValueString(SettingType.ApexIntegratorName);
+            xReportRequest.Config.IntegratorName = _settingsService.GetValueString(SettingType.SoftwareManufacturer);
             
             string serializedObject = Regex.Replace(JsonConvert.SerializeObject(xReportRequest), "(\"MerchantSecureKey\"\\s*:\\s*\")[^\"]*(\"*)", "$1****$2");
-            _pluginLogger.Log(LoggingLevel.Info, "SummaryReport Request: " + serializedObject); 
+            _pluginLogger.Log(LoggingLevel.INFO, "SummaryReport Request: " + serializedObject); 
             return xReportRequest;
         }
 
         private void LogErrorAndThrow(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Exception, message);
+            _pluginLogger.Log(LoggingLevel.ERROR, message);
             // This always throws, so callers never continue past it.
-            throw new EAException(EAException.EAErrorCode.BadRequest, message);
+            throw new EAException(EAException.EAErrorCode.MissingInformation, message);
         }
 
         /// <summary>
@@ -208,8 +208,8 @@ namespace MelveDex.Plugin.Apex
         /// </summary>
         private void ValidateAmount(AmountBreakdown amountBreakdown)
         {
-            AmountService.ValidateAmountNotNegative(ParamName.TransactionAmount, amountBreakdown.TotalAmount);
-            AmountService.ValidateAmountExceedingUIntValue(ParamName.TransactionAmount, amountBreakdown.TotalAmount);
+            AmountService.ValidateAmountNotNegative(ParamName.TotalAmount, amountBreakdown.TotalAmount);
+            AmountService.ValidateAmountExceedingUIntValue(ParamName.TotalAmount, amountBreakdown.TotalAmount);
 
             AmountService.ValidateAmountNotNegative(ParamName.TipAmount, amountBreakdown.TipAmount);
             AmountService.ValidateAmountExceedingUIntValue(ParamName.TipAmount, amountBreakdown.TipAmount);

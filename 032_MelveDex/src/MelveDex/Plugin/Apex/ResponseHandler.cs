@@ -29,7 +29,7 @@ namespace MelveDex.Plugin.Apex
 
         public TransactionResponse ProcessPurchaseResponse(SaleResponse response, PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Apex Response: " + JsonConvert.SerializeObject(response));
+            _pluginLogger.Log(LoggingLevel.INFO, "Apex Response: " + JsonConvert.SerializeObject(response));
 
             TransactionResponse transactionResponse = new TransactionResponse(purchaseRequest);
             transactionResponse.Ids.TransactionId = purchaseRequest.TransactionId;
@@ -63,12 +63,12 @@ namespace MelveDex.Plugin.Apex
                 transactionResponse.AmountBreakdown.CurrencyCode = (CurrencyCode)Enum.ToObject(typeof(CurrencyCode), int.Parse(response.PosCurrencyCode));
             }
 
-            transactionResponse.TransactionType = TransactionType.Payment;
+            transactionResponse.TransactionType = TransactionType.Purchase;
 
             transactionResponse.VerificationMethod = GetVerificationMethod(response.PosCVMId);
             // The cardholder verification code wins when it names a real method; only "no CVM" or
             // an unrecognised code falls back to deriving the method from the card entry mode.
-            if (transactionResponse.VerificationMethod == EFTVerificationMethod.NoCvm || transactionResponse.VerificationMethod == EFTVerificationMethod.Other)
+            if (transactionResponse.VerificationMethod == EFTVerificationMethod.None || transactionResponse.VerificationMethod == EFTVerificationMethod.Unknown)
             {
                 transactionResponse.VerificationMethod = GetVerificationMethod2(response.PosCardEntryModeId);
             }
@@ -83,7 +83,7 @@ namespace MelveDex.Plugin.Apex
             transactionResponse.EftMessage = response.PosRespText;
             // On a failed web call the terminal text is replaced by the web error description,
             // because the terminal fields may be empty when no reply arrived.
-            if (transactionResponse.ResultCode == ResultCode.MessageFailed)
+            if (transactionResponse.ResultCode == ResultCode.Error)
             {
                 transactionResponse.EftMessage = response.WebResponseErrorDesc;
             }
@@ -92,17 +92,17 @@ namespace MelveDex.Plugin.Apex
             // text; with no receipt text, neither receipt is set.
             if (!string.IsNullOrEmpty(response.PosReceipt))
             {
-                transactionResponse.MerchantReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptsTextWidth), ReceiptType.Merchant);
-                transactionResponse.CustomerReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptsTextWidth), ReceiptType.Customer);
+                transactionResponse.MerchantReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Merchant);
+                transactionResponse.CustomerReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Customer);
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, "Transaction Response: " + JsonConvert.SerializeObject(transactionResponse));
+            _pluginLogger.Log(LoggingLevel.INFO, "Transaction Response: " + JsonConvert.SerializeObject(transactionResponse));
             return transactionResponse;
         }
 
         public TransactionResponse ProcessRefundResponse(RefundResponse response, RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Apex Response: " + JsonConvert.SerializeObject(response));
+            _pluginLogger.Log(LoggingLevel.INFO, "Apex Response: " + JsonConvert.SerializeObject(response));
 
             TransactionResponse transactionResponse = new TransactionResponse(refundRequest);
             transactionResponse.Ids.TransactionId = refundRequest.TransactionId;
@@ -130,7 +130,7 @@ namespace MelveDex.Plugin.Apex
             transactionResponse.TransactionType = TransactionType.Refund;
 
             transactionResponse.VerificationMethod = GetVerificationMethod(response.PosCVMId);
-            if (transactionResponse.VerificationMethod == EFTVerificationMethod.NoCvm || transactionResponse.VerificationMethod == EFTVerificationMethod.Other)
+            if (transactionResponse.VerificationMethod == EFTVerificationMethod.None || transactionResponse.VerificationMethod == EFTVerificationMethod.Unknown)
             {
                 transactionResponse.VerificationMethod = GetVerificationMethod2(response.PosCardEntryModeId);
             }
@@ -140,24 +140,24 @@ namespace MelveDex.Plugin.Apex
 
             //set error message
             transactionResponse.EftMessage = response.PosRespText;
-            if (transactionResponse.ResultCode == ResultCode.MessageFailed)
+            if (transactionResponse.ResultCode == ResultCode.Error)
             {
                 transactionResponse.EftMessage = response.WebResponseErrorDesc;
             }
 
             if (!string.IsNullOrEmpty(response.PosReceipt))
             {
-                transactionResponse.MerchantReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptsTextWidth), ReceiptType.Merchant);
-                transactionResponse.CustomerReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptsTextWidth), ReceiptType.Customer);
+                transactionResponse.MerchantReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Merchant);
+                transactionResponse.CustomerReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Customer);
             }
             
-            _pluginLogger.Log(LoggingLevel.Information, "Transaction Response: " + JsonConvert.SerializeObject(transactionResponse));
+            _pluginLogger.Log(LoggingLevel.INFO, "Transaction Response: " + JsonConvert.SerializeObject(transactionResponse));
             return transactionResponse;
         }
 
         public TransactionResponse ProcessVoidResponse(VoidResponse response, VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Apex Response: " + JsonConvert.SerializeObject(response));
+            _pluginLogger.Log(LoggingLevel.INFO, "Apex Response: " + JsonConvert.SerializeObject(response));
 
             TransactionResponse transactionResponse = new TransactionResponse(voidRequest);
             transactionResponse.Ids.TransactionId = voidRequest.TransactionId;
@@ -182,10 +182,10 @@ namespace MelveDex.Plugin.Apex
                 transactionResponse.AmountBreakdown.CurrencyCode = (CurrencyCode)Enum.ToObject(typeof(CurrencyCode), int.Parse(response.PosCurrencyCode));
             }
 
-            transactionResponse.TransactionType = TransactionType.VoidTransaction;
+            transactionResponse.TransactionType = TransactionType.Void;
 
             transactionResponse.VerificationMethod = GetVerificationMethod(response.PosCVMId);
-            if (transactionResponse.VerificationMethod == EFTVerificationMethod.NoCvm || transactionResponse.VerificationMethod == EFTVerificationMethod.Other)
+            if (transactionResponse.VerificationMethod == EFTVerificationMethod.None || transactionResponse.VerificationMethod == EFTVerificationMethod.Unknown)
             {
                 transactionResponse.VerificationMethod = GetVerificationMethod2(response.PosCardEntryModeId);
             }
@@ -195,18 +195,18 @@ namespace MelveDex.Plugin.Apex
 
             //set error message
             transactionResponse.EftMessage = response.PosRespText;
-            if (transactionResponse.ResultCode == ResultCode.MessageFailed)
+            if (transactionResponse.ResultCode == ResultCode.Error)
             {
                 transactionResponse.EftMessage = response.WebResponseErrorDesc;
             }
 
             if (!string.IsNullOrEmpty(response.PosReceipt))
             {
-                transactionResponse.MerchantReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptsTextWidth), ReceiptType.Merchant);
-                transactionResponse.CustomerReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptsTextWidth), ReceiptType.Customer);
+                transactionResponse.MerchantReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Merchant);
+                transactionResponse.CustomerReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Customer);
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, "Transaction Response: " + JsonConvert.SerializeObject(transactionResponse));
+            _pluginLogger.Log(LoggingLevel.INFO, "Transaction Response: " + JsonConvert.SerializeObject(transactionResponse));
             return transactionResponse;
         }
 
@@ -217,7 +217,7 @@ namespace MelveDex.Plugin.Apex
         /// </summary>
         public TransactionResponse ProcessGetLastTransactionResponse(EnquiryResponse response, IStoreService storeService)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Apex Response: " + JsonConvert.SerializeObject(response));
+            _pluginLogger.Log(LoggingLevel.INFO, "Apex Response: " + JsonConvert.SerializeObject(response));
 
             TransactionResponse transactionResponse = new TransactionResponse();
             // The stored last transaction must exist; its fields are read without a null check.
@@ -247,7 +247,7 @@ namespace MelveDex.Plugin.Apex
             transactionResponse.TransactionType = transaction.TransactionType;
 
             transactionResponse.VerificationMethod = GetVerificationMethod(response.PosCVMId);
-            if (transactionResponse.VerificationMethod == EFTVerificationMethod.NoCvm || transactionResponse.VerificationMethod == EFTVerificationMethod.Other)
+            if (transactionResponse.VerificationMethod == EFTVerificationMethod.None || transactionResponse.VerificationMethod == EFTVerificationMethod.Unknown)
             {
                 transactionResponse.VerificationMethod = GetVerificationMethod2(response.PosCardEntryModeId);
             }
@@ -257,7 +257,7 @@ namespace MelveDex.Plugin.Apex
             transactionResponse.EftMessage = response.PosRespText;
 
             //set error message
-            if (transactionResponse.ResultCode == ResultCode.MessageFailed)
+            if (transactionResponse.ResultCode == ResultCode.Error)
             {
                 transactionResponse.EftMessage = response.WebResponseErrorDesc;
             }
@@ -265,11 +265,11 @@ namespace MelveDex.Plugin.Apex
             //set receipt
             if (!string.IsNullOrEmpty(response.PosReceipt))
             {
-                transactionResponse.MerchantReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptsTextWidth), ReceiptType.Merchant);
-                transactionResponse.CustomerReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptsTextWidth), ReceiptType.Customer);
+                transactionResponse.MerchantReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Merchant);
+                transactionResponse.CustomerReceipt = CreateReceipt(response.PosReceipt, _settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Customer);
             }
 
-            _pluginLogger.Log(LoggingLevel.Information, "Transaction Response: " + JsonConvert.SerializeObject(transactionResponse));
+            _pluginLogger.Log(LoggingLevel.INFO, "Transaction Response: " + JsonConvert.SerializeObject(transactionResponse));
             return transactionResponse;
         }
 
@@ -279,9 +279,9 @@ namespace MelveDex.Plugin.Apex
         /// </summary>
         public ReportResponse ProcessSettlementResponse(SettlementWithTotalsResponse response, IStoreService storeService)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Apex Settlement Response: " + JsonConvert.SerializeObject(response));
+            _pluginLogger.Log(LoggingLevel.INFO, "Apex Settlement Response: " + JsonConvert.SerializeObject(response));
 
-            var receiptLineWidth = _settingsService.GetValueInt(SettingType.ReceiptsTextWidth);
+            var receiptLineWidth = _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
 
             ReportResponse reportResult = new ReportResponse();
             BatchTotals objBatchTotal = JsonConvert.DeserializeObject<BatchTotals>(response.BatchTotals);
@@ -300,8 +300,8 @@ namespace MelveDex.Plugin.Apex
         /// </summary>
         public ReportResponse ProcessAuditReportResponse(AuditReportResponse response, IStoreService storeService)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "Apex SummaryReport Response: " + JsonConvert.SerializeObject(response));
-            var receiptLineWidth = _settingsService.GetValueInt(SettingType.ReceiptsTextWidth);
+            _pluginLogger.Log(LoggingLevel.INFO, "Apex SummaryReport Response: " + JsonConvert.SerializeObject(response));
+            var receiptLineWidth = _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
 
             BatchTotals objBatchTotal = JsonConvert.DeserializeObject<BatchTotals>(response.BatchTotals);
             ResponseStatusDetail objsummaryReportStatusDetail = new ResponseStatusDetail();
@@ -319,15 +319,15 @@ namespace MelveDex.Plugin.Apex
             switch (method)
             {
                 case 1:  // PIN method
-                    return EFTVerificationMethod.Pin;
+                    return EFTVerificationMethod.OnlinePIN;
                 case 2:  // SIGNATURE method
-                    return EFTVerificationMethod.SignatureMode;
+                    return EFTVerificationMethod.Signature;
                 case 3:  // IMPLIED PIN method
-                    return EFTVerificationMethod.ImpliedPin;
+                    return EFTVerificationMethod.OfflinePIN;
                 case 9:  // NO CVM method
-                    return EFTVerificationMethod.NoCvm;
+                    return EFTVerificationMethod.None;
                 default:
-                    return EFTVerificationMethod.Other;
+                    return EFTVerificationMethod.Unknown;
             }
         }
         /// <summary>
@@ -339,17 +339,17 @@ namespace MelveDex.Plugin.Apex
             switch (method)
             {
                 case 6: // Contact Read Only
-                    return EFTVerificationMethod.ContactReadOnly;
+                    return EFTVerificationMethod.MagneticStripeAndSignature;
                 case 2: // Fallback Contact Read Only
-                    return EFTVerificationMethod.FallbackContactReadOnly;
+                    return EFTVerificationMethod.MagneticStripe;
                 case 5: // Contact Integrated Circuit Card
-                    return EFTVerificationMethod.ContactIntegratedCircutCard;
+                    return EFTVerificationMethod.OfflinePINAndSignature;
 
                 case 1:  // Manual Entry Card
                 case 7:  // Contactless Integrated Circuit Card
                 case 9:  // Magnetic Stripe Phone
                 default:
-                    return EFTVerificationMethod.NoCvm;
+                    return EFTVerificationMethod.None;
             }
         }
 
@@ -363,12 +363,12 @@ namespace MelveDex.Plugin.Apex
             switch (authStatus)
             {
                 case 0:  // 'Approved'
-                    return AuthorizationStatus.Successful;
+                    return AuthorizationStatus.Approved;
                 case 1:  // 'Declined'
-                    return AuthorizationStatus.Failed;
+                    return AuthorizationStatus.Declined;
                 default:
                     
-                    return AuthorizationStatus.Unknown;
+                    return AuthorizationStatus.None;
             }
         }
 
@@ -393,7 +393,7 @@ namespace MelveDex.Plugin.Apex
 
         private static ResultCode GetResultCode(EnumsWebCallStatus code)
         {
-            return code == EnumsWebCallStatus.success ? ResultCode.Success : ResultCode.MessageFailed;
+            return code == EnumsWebCallStatus.success ? ResultCode.Success : ResultCode.Error;
         }
 
         /// <summary>
@@ -403,16 +403,16 @@ namespace MelveDex.Plugin.Apex
         private static Receipt CreateReportReceipt(BatchTotals apexResponse, string type, ResponseStatusDetail reportStatusDetail, ISettingsService settingService)
         {
             //type value = Z for settlement  & X for summary
-            var receiptLineWidth = settingService.GetValueInt(SettingType.ReceiptsTextWidth);
+            var receiptLineWidth = settingService.GetValueInt(SettingType.ReceiptLineWidth);
             var reportReceipt = new Receipt();
             // Any type other than "Z" or "X" gets no title line.
             if (type == "Z")
             {
-                reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine("Settlement Report", (int)receiptLineWidth), TextSize = TextSize.double_size, TextWeight = TextWeight.bold });
+                reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine("Settlement Report", (int)receiptLineWidth), TextSize = TextSize.LARGE, TextWeight = TextWeight.BOLD });
             }
             if (type == "X")
             {
-                reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine("Summary Report", (int)receiptLineWidth), TextSize = TextSize.double_size, TextWeight = TextWeight.bold });
+                reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine("Summary Report", (int)receiptLineWidth), TextSize = TextSize.LARGE, TextWeight = TextWeight.BOLD });
             }
             reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine(null, null, receiptLineWidth) });
             if (reportStatusDetail.WebStatus != EnumsWebCallStatus.success)
@@ -442,11 +442,11 @@ namespace MelveDex.Plugin.Apex
 
                 if (batch.IssuerTotals != null)
                 {
-                    reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine("Totals Per Issuer", (int)receiptLineWidth), TextSize = TextSize.double_size, TextWeight = TextWeight.bold });
+                    reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine("Totals Per Issuer", (int)receiptLineWidth), TextSize = TextSize.LARGE, TextWeight = TextWeight.BOLD });
 
                     foreach (var issue in batch.IssuerTotals)
                     {
-                        reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine(issue.IssuerName, null, (int)receiptLineWidth), TextSize = TextSize.double_size, TextWeight = TextWeight.bold });
+                        reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine(issue.IssuerName, null, (int)receiptLineWidth), TextSize = TextSize.LARGE, TextWeight = TextWeight.BOLD });
                         reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Sale", issue.Sale.Count.ToString("0"), FormatAmount(issue.Sale, currSymbol), (int)receiptLineWidth) });
                         reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Void Sale", issue.VoidSale.Count.ToString("0"), FormatAmount(issue.VoidSale, currSymbol), (int)receiptLineWidth) });
                         reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Refund", issue.Refund.Count.ToString("0"), FormatAmount(issue.Refund, currSymbol), (int)receiptLineWidth) });
@@ -454,7 +454,7 @@ namespace MelveDex.Plugin.Apex
                         // The separator is always 40 dashes regardless of the configured receipt
                         // width.
                         reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine(new string('-', 40), null, (int)receiptLineWidth) });
-                        reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Total", issue.Grand.Count.ToString("0"), FormatAmount(issue.Grand, currSymbol), (int)receiptLineWidth), TextSize = TextSize.double_size, TextWeight = TextWeight.bold });
+                        reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Total", issue.Grand.Count.ToString("0"), FormatAmount(issue.Grand, currSymbol), (int)receiptLineWidth), TextSize = TextSize.LARGE, TextWeight = TextWeight.BOLD });
 
                         reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine(null, null, (int)receiptLineWidth) });
                     }
@@ -463,7 +463,7 @@ namespace MelveDex.Plugin.Apex
                 // Only settlement reports print the approval line after each batch.
                 if (type == "Z")
                 {
-                    reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine("Settlement Approved", (int)receiptLineWidth), TextSize = TextSize.double_size, TextWeight = TextWeight.bold });
+                    reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine("Settlement Approved", (int)receiptLineWidth), TextSize = TextSize.LARGE, TextWeight = TextWeight.BOLD });
                     reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine(null, null, (int)receiptLineWidth) });
                 }
             }
@@ -473,14 +473,14 @@ namespace MelveDex.Plugin.Apex
             {
                 var currSymbol = apexResponse.Grand.CurrSymbol;
                 var grandtotal = apexResponse.Grand.GrandTotals;
-                reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine("Grand Totals", (int)receiptLineWidth), TextSize = TextSize.double_size, TextWeight = TextWeight.bold });
+                reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine("Grand Totals", (int)receiptLineWidth), TextSize = TextSize.LARGE, TextWeight = TextWeight.BOLD });
 
                 reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Sale", grandtotal.Sale.Count.ToString("0"), FormatAmount(grandtotal.Sale, currSymbol), (int)receiptLineWidth) });
                 reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Void Sale", grandtotal.VoidSale.Count.ToString("0"), FormatAmount(grandtotal.VoidSale, currSymbol), (int)receiptLineWidth) });
                 reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Refund", grandtotal.Refund.Count.ToString("0"), FormatAmount(grandtotal.Refund, currSymbol), (int)receiptLineWidth) });
                 reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Void Refund", grandtotal.VoidRefund.Count.ToString("0"), FormatAmount(grandtotal.VoidRefund, currSymbol), (int)receiptLineWidth) });
                 reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine(new string('-', 40), null, (int)receiptLineWidth) });
-                reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Total", grandtotal.Grand.Count.ToString("0"), FormatAmount(grandtotal.Grand, currSymbol), (int)receiptLineWidth), TextSize = TextSize.double_size, TextWeight = TextWeight.bold });
+                reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Total", grandtotal.Grand.Count.ToString("0"), FormatAmount(grandtotal.Grand, currSymbol), (int)receiptLineWidth), TextSize = TextSize.LARGE, TextWeight = TextWeight.BOLD });
 
                 reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine(null, null, (int)receiptLineWidth) });
             }

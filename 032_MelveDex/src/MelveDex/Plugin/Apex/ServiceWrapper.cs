@@ -13,10 +13,10 @@ namespace MelveDex.Plugin.Apex
 
         public ServiceWrapper(MelveDex.Domain.ISettingsService settingService)
         {
-            _interfaceClient = new EcrComInterfaceClient(EcrComInterfaceClient.EndpointConfiguration.BasicHttpsBinding_IEcrComInterface, settingService.GetValueString(SettingType.Host));
-            _interfaceClient.Endpoint.Binding.SendTimeout = TimeSpan.FromSeconds(settingService.GetValueInt(SettingType.TimeoutInSeconds));
+            _interfaceClient = new EcrComInterfaceClient(EcrComInterfaceClient.EndpointConfiguration.BasicHttpsBinding_IEcrComInterface, settingService.GetValueString(SettingType.Endpoint));
+            _interfaceClient.Endpoint.Binding.SendTimeout = TimeSpan.FromSeconds(settingService.GetValueInt(SettingType.TimeoutValue));
 
-            var disableValidation = settingService.GetValueBool(SettingType.DisableCertificateValidation);
+            var disableValidation = settingService.GetValueBool(SettingType.SkipAuthorization);
             if (disableValidation)
             {
                 ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) => true;

@@ -16,10 +16,10 @@ namespace MelveDex.Plugin.Apex
             // Required Settings
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.PluginDescription,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 Value = "Connect to Apex services",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = (value) => true,
                 Required = true,
                 SensitiveData = false,
@@ -28,10 +28,10 @@ namespace MelveDex.Plugin.Apex
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.IntegratorName,
+                Key = SettingType.SoftwareManufacturer,
                 Description = "Integrator Name",
                 Value = "MelriVik",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = (value) => true,
                 Required = true,
                 SensitiveData = false,
@@ -40,7 +40,7 @@ namespace MelveDex.Plugin.Apex
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ReleaseDate,
+                Key = SettingType.Released,
                 Description = "Release date",
                 Value = new DateTime(2025, 9, 3),
                 Type = DataType.Date,
@@ -53,10 +53,10 @@ namespace MelveDex.Plugin.Apex
             // The endpoint has to pass URL validation and is the WCF service address.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ApexEndPoint,
+                Key = SettingType.Endpoint,
                 Description = "Apex EndPoint",
                 Value = "https://203.0.113.10:6610/EcrWebInterface/EcrComInterface.svc",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = SettingsService.ValidateUrl,
                 Required = true,
                 SensitiveData = false,
@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.Apex
                 Key = SettingType.MerchantID,
                 Description = "Merchant ID",
                 Value = "111111111111111",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = SettingsService.ValidateString,
                 Required = true,
                 SensitiveData = false,
@@ -77,10 +77,10 @@ namespace MelveDex.Plugin.Apex
 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.TillID,
+                Key = SettingType.TerminalID,
                 Description = "Terminal ID",
                 Value = "99000069",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = SettingsService.ValidateString,
                 Required = true,
                 SensitiveData = false,
@@ -91,10 +91,10 @@ namespace MelveDex.Plugin.Apex
             // values.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.SecurityKey,
+                Key = SettingType.Secret,
                 Description = "Security Key",
                 Value = "0123456789ABCDEF0123456789ABCDEF",
-                Type = DataType.Text,
+                Type = DataType.String,
                 VerifyValue = SettingsService.ValidateString,
                 Required = true,
                 SensitiveData = true,
@@ -104,9 +104,9 @@ namespace MelveDex.Plugin.Apex
             // Optional Settings 
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.PrinterWidth,
+                Key = SettingType.ReceiptLineWidth,
                 Description = "Printer Width",
-                Type = DataType.Integer,
+                Type = DataType.Int,
                 Value = 40,
                 VerifyValue = SettingsService.ValidateInt,
                 Required = false,
@@ -118,9 +118,9 @@ namespace MelveDex.Plugin.Apex
             // checks them.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.EnableVoucherPrinting,
+                Key = SettingType.PrinterOnTerminal,
                 Description = "Enable print on Terminal. The Possible values are 0 as None, 1 as Merchant copy, 2 as Customer copy and 3 as Both copies. Default is 0.",
-                Type = DataType.Integer,
+                Type = DataType.Int,
                 Value = 0,
                 VerifyValue = SettingsService.ValidateInt,
                 Required = false,
@@ -131,9 +131,9 @@ namespace MelveDex.Plugin.Apex
             // The value is in seconds, and its range is checked by ValidateTimeout.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Timeout,
+                Key = SettingType.TimeoutValue,
                 Description = "Timeout in seconds",
-                Type = DataType.Integer,
+                Type = DataType.Int,
                 Value = 180,
                 VerifyValue = SettingsService.ValidateTimeout,
                 Required = false,
@@ -145,9 +145,9 @@ namespace MelveDex.Plugin.Apex
             // from.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.ZReportCurrencyCode,
+                Key = SettingType.CurrencyCode,
                 Description = "Z Report Currency Code",
-                Type = DataType.Text,
+                Type = DataType.String,
                 Value = "JOD",
                 VerifyValue = SettingsService.ValidateCurrencyCode,
                 Required = false,
@@ -158,9 +158,9 @@ namespace MelveDex.Plugin.Apex
             // from being checked.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.SkipSslVerification,
+                Key = SettingType.SkipAuthorization,
                 Description = "Enable to skip SSL verification.",
-                Type = DataType.Boolean,
+                Type = DataType.Bool,
                 Value = false,
                 VerifyValue = SettingsService.ValidateBool,
                 Required = true,

@@ -42,7 +42,7 @@ namespace GlobalPayments.PAX.Standard.COM
             // The response string is awaited but discarded, so a terminal error reply is never
             // parsed here; only transport failures from SendAndReceive surface to the caller.
             await eam.DAL.SendAndReceive(RequestHandler.CreatePrintLastTransactionRequest(
-                eam.GetSettingsService().GetValueString(SettingType.MerchantId), eam.GetSettingsService().GetValueString(SettingType.MerchantKey)));
+                eam.GetSettingsService().GetValueString(SettingType.MerchantID), eam.GetSettingsService().GetValueString(SettingType.Secret)));
         }
     }
 }

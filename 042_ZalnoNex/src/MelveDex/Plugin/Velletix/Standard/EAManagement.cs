@@ -30,12 +30,12 @@ namespace MelveDex.Plugin.Velletix.Standard
         /// <summary>
         /// Gets the current IP Address
         /// </summary>
-        private string IPAddress => SettingsService.GetValueString(SettingType.IpAddress);
+        private string IPAddress => SettingsService.GetValueString(SettingType.IPAddress);
 
         /// <summary>
         /// Gets the current Port Number
         /// </summary>
-        private string PortNumber => SettingsService.GetValueInt(SettingType.PortNumber).ToString();
+        private string PortNumber => SettingsService.GetValueInt(SettingType.MainPort).ToString();
 
         /// <summary>
         /// Gets the current endpoint
@@ -59,14 +59,14 @@ namespace MelveDex.Plugin.Velletix.Standard
                 new Core.SettingsService($"MelveDex.Plugin.Velletix-{id}"));
             // Starts as Unknown so the first Connected or Disconnected report always raises
             // ConnectionStatusChanged.
-            this.connectionStatus = ConnectionStatus.Unknown;
+            this.connectionStatus = ConnectionStatus.UnInitialised;
         }
 
         /// <inheritdoc />
         public async Task InitAsync()
         {
-            this.PluginLogger.Log(LoggingLevel.Verbose, "InitAsync()");
-            this.PluginLogger.Log(LoggingLevel.Verbose, "Plugin: Velletix");
+            this.PluginLogger.Log(LoggingLevel.TRACE, "InitAsync()");
+            this.PluginLogger.Log(LoggingLevel.TRACE, "Plugin: Velletix");
 
             try
             {
@@ -83,11 +83,11 @@ namespace MelveDex.Plugin.Velletix.Standard
                 // the submission, and any failure is logged inside it rather than reaching this
                 // catch.
                 this.SubmitStoredTransactionsAsync();
-                this.PluginLogger.Log(LoggingLevel.Debug, "Device loaded");
+                this.PluginLogger.Log(LoggingLevel.DEBUG, "Device loaded");
             }
             catch (Exception ex)
             {
-                this.PluginLogger.Log(LoggingLevel.Error, $"Error in InitAsync: {ex}");
+                this.PluginLogger.Log(LoggingLevel.ERROR, $"Error in InitAsync: {ex}");
             }
         }
 
@@ -108,7 +108,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                             || this.Service.State > CommunicationState.Opened)
                         {
                             this.Service = new StandardIntegrationServiceClient(StandardIntegrationServiceClient.EndpointConfiguration.WSHttpBinding_IStandardIntegrationService, this.Endpoint);
-                            this.PluginLogger.Log(LoggingLevel.Debug, "Service is null, plugin not initialized. Attempting to initialize.");
+                            this.PluginLogger.Log(LoggingLevel.DEBUG, "Service is null, plugin not initialized. Attempting to initialize.");
                         }
 
                         // The client keeps the address it was built with, so a changed IpAddress
@@ -117,7 +117,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                         if (this.Service.Endpoint.Address.Uri.Host != this.IPAddress)
                         {
                             // Ip address change detected, ensure that plugin re-initialization.
-                            this.PluginLogger.Log(LoggingLevel.Debug, "IP address change detected, performing re-initialization.");
+                            this.PluginLogger.Log(LoggingLevel.DEBUG, "IP address change detected, performing re-initialization.");
                             this.Service = new StandardIntegrationServiceClient(
                                 StandardIntegrationServiceClient.EndpointConfiguration.WSHttpBinding_IStandardIntegrationService,
                                 this.Endpoint);
@@ -125,7 +125,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                             await this.LogOn();
                         }
 
-                        this.PluginLogger.Log(LoggingLevel.Debug, this.GetCommunicationStatus());
+                        this.PluginLogger.Log(LoggingLevel.DEBUG, this.GetCommunicationStatus());
 
                         var status = await this.Service.RetrieveStatusAsync();
                         // A core status of 10 is the state this class handles as logged off;
@@ -133,7 +133,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                         // logged-on service.
                         if (status == 10)
                         {
-                            this.PluginLogger.Log(LoggingLevel.Info, "Logged off status detected. Attempting to log on.");
+                            this.PluginLogger.Log(LoggingLevel.INFO, "Logged off status detected. Attempting to log on.");
                             await this.LogOn();
                             // Fixed one-second pause after log on before control returns to the
                             // caller.
@@ -148,7 +148,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                 if (ex is EndpointNotFoundException)
                 {
                     this.OnConnectionStatusChanged(
-                        ConnectionStatus.Disconnected);
+                        ConnectionStatus.Inactive);
                 }
 
                 ErrorHandler.ProcessException(ex, "InitAsync()", this.PluginLogger);
@@ -158,7 +158,7 @@ namespace MelveDex.Plugin.Velletix.Standard
         /// <inheritdoc />
         public async Task UpdateAsync(Configuration config)
         {
-            this.PluginLogger.Log(LoggingLevel.Verbose, "UpdateAsync()");
+            this.PluginLogger.Log(LoggingLevel.TRACE, "UpdateAsync()");
             // Number of status polls after a log off before the update is given up, about five
             // seconds in all.
             const int maxAttempts = 5;
@@ -175,9 +175,9 @@ namespace MelveDex.Plugin.Velletix.Standard
                     var pendingUpdate = update?.PendingUpdateInformation.FirstOrDefault();
                     if (pendingUpdate == null)
                     {
-                        this.PluginLogger.Log(LoggingLevel.Debug, "No pending Updates");
+                        this.PluginLogger.Log(LoggingLevel.DEBUG, "No pending Updates");
                         throw new EAException(
-                            EAException.EAErrorCode.NoUpdateAvailable,
+                            EAException.EAErrorCode.Unknown,
                             "No pending updates");
                     }
 
@@ -204,10 +204,10 @@ namespace MelveDex.Plugin.Velletix.Standard
                         // update is refused.
                         if (status != 10)
                         {
-                            this.PluginLogger.Log(LoggingLevel.Error, $"Core status needs to be 10, now it is: {status}");
+                            this.PluginLogger.Log(LoggingLevel.ERROR, $"Core status needs to be 10, now it is: {status}");
 
                             throw new EAException(
-                                    EAException.EAErrorCode.CouldNotUpdateTerminal,
+                                    EAException.EAErrorCode.ConfigurationError,
                                     "Could not update the terminal");
                         }
                     }
@@ -217,11 +217,11 @@ namespace MelveDex.Plugin.Velletix.Standard
                     if (pendingUpdate.EarliestApplicationDate >= DateTime.Now)
                     {
                         this.PluginLogger.Log(
-                            LoggingLevel.Error,
+                            LoggingLevel.ERROR,
                             $"Earliest application update date has not passed, EarliestApplicationDate: {pendingUpdate.EarliestApplicationDate}");
 
                         throw new EAException(
-                            EAException.EAErrorCode.UpdateIsNotDue,
+                            EAException.EAErrorCode.SessionInProgress,
                             $"Update is not due until {pendingUpdate.EarliestApplicationDate}"
                             + pendingUpdate.EarliestApplicationDate);
                     }
@@ -247,7 +247,7 @@ namespace MelveDex.Plugin.Velletix.Standard
         /// <inheritdoc />
         public async Task TerminateAsync()
         {
-            this.PluginLogger.Log(LoggingLevel.Verbose, "TerminateAsync()");
+            this.PluginLogger.Log(LoggingLevel.TRACE, "TerminateAsync()");
 
             await Task.Run(
                 () =>
@@ -258,13 +258,13 @@ namespace MelveDex.Plugin.Velletix.Standard
                         // build a new one.
                         this.Service = null;
                         this.OnConnectionStatusChanged(
-                            ConnectionStatus.Disconnected);
-                        this.PluginLogger.Log(LoggingLevel.Debug, "Device unloaded");
+                            ConnectionStatus.Inactive);
+                        this.PluginLogger.Log(LoggingLevel.DEBUG, "Device unloaded");
                     }
                     catch (Exception ex)
                     {
                         this.OnConnectionStatusChanged(
-                            ConnectionStatus.Disconnected);
+                            ConnectionStatus.Inactive);
 
                         ErrorHandler.ProcessException(
                             ex,
@@ -277,7 +277,7 @@ namespace MelveDex.Plugin.Velletix.Standard
         /// <inheritdoc />
         public IEFT GetEFT()
         {
-            this.PluginLogger.Log(LoggingLevel.Verbose, "GetEFT()");
+            this.PluginLogger.Log(LoggingLevel.TRACE, "GetEFT()");
 
             return new EFT(this);
         }
@@ -285,7 +285,7 @@ namespace MelveDex.Plugin.Velletix.Standard
         /// <inheritdoc />
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            this.PluginLogger.Log(LoggingLevel.Verbose, "GetConnectionStatusAsync()");
+            this.PluginLogger.Log(LoggingLevel.TRACE, "GetConnectionStatusAsync()");
 
             try
             {
@@ -296,18 +296,18 @@ namespace MelveDex.Plugin.Velletix.Standard
             catch (Exception ex)
             {
                 this.PluginLogger.Log(
-                    LoggingLevel.Warning,
+                    LoggingLevel.WARNING,
                     "GetConnectionStatusAsync() failed: " + ex);
                 this.OnConnectionStatusChanged(
-                    ConnectionStatus.Disconnected);
-                return Task.Run(() => ConnectionStatus.Disconnected);
+                    ConnectionStatus.Inactive);
+                return Task.Run(() => ConnectionStatus.Inactive);
             }
         }
 
         /// <inheritdoc />
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            this.PluginLogger.Log(LoggingLevel.Verbose, "GetPluginFeaturesAsync()");
+            this.PluginLogger.Log(LoggingLevel.TRACE, "GetPluginFeaturesAsync()");
 
             return await InterfaceService.GetTypesAsync(this);
         }
@@ -315,7 +315,7 @@ namespace MelveDex.Plugin.Velletix.Standard
         /// <inheritdoc />
         public ISettingsService GetSettingsService()
         {
-            this.PluginLogger.Log(LoggingLevel.Verbose, "GetSettings()");
+            this.PluginLogger.Log(LoggingLevel.TRACE, "GetSettings()");
 
             return this.SettingsService;
         }
@@ -323,7 +323,7 @@ namespace MelveDex.Plugin.Velletix.Standard
         /// <inheritdoc />
         public void SetLogService(ILogService logService)
         {
-            this.PluginLogger.Log(LoggingLevel.Verbose, "SetLogService()");
+            this.PluginLogger.Log(LoggingLevel.TRACE, "SetLogService()");
             this.PluginLogger.SetLogService(logService);
         }
 
@@ -337,7 +337,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                 return;
             }
 
-            this.PluginLogger.Log(LoggingLevel.Info, "Connection status changed to: " + status);
+            this.PluginLogger.Log(LoggingLevel.INFO, "Connection status changed to: " + status);
             this.connectionStatus = status;
             this.ConnectionStatusChanged?.Invoke(status);
         }
@@ -347,7 +347,7 @@ namespace MelveDex.Plugin.Velletix.Standard
         {
             try
             {
-                this.PluginLogger.Log(LoggingLevel.Verbose, "GetPropertiesAsync()");
+                this.PluginLogger.Log(LoggingLevel.TRACE, "GetPropertiesAsync()");
                 await this.CheckStatus();
                 var properties = new Dictionary<EAMProperties, string>();
 
@@ -362,11 +362,11 @@ namespace MelveDex.Plugin.Velletix.Standard
                         foreach (var pending in update.PendingUpdateInformation)
                         {
                             // Pending Updates
-                            properties.Add(EAMProperties.PendingUpdate, "PENDING UPDATE");
-                            properties.Add(EAMProperties.DeviceID, "Device ID: " + pending.DeviceId);
-                            properties.Add(EAMProperties.DownloadType, "Download Type: " + pending.DownloadType);
-                            properties.Add(EAMProperties.EarliestApplicationDate, pending.EarliestApplicationDate.ToString());
-                            properties.Add(EAMProperties.LatestApplicationDate, pending.LatestApplicationDate.ToString());
+                            properties.Add(EAMProperties.Status, "PENDING UPDATE");
+                            properties.Add(EAMProperties.TerminalId, "Device ID: " + pending.DeviceId);
+                            properties.Add(EAMProperties.Type, "Download Type: " + pending.DownloadType);
+                            properties.Add(EAMProperties.UpdateEarliestDate, pending.EarliestApplicationDate.ToString());
+                            properties.Add(EAMProperties.UpdateLatestDate, pending.LatestApplicationDate.ToString());
                             properties.Add(EAMProperties.Version, "Version: " + pending.Version);
                         }
                     }
@@ -375,14 +375,14 @@ namespace MelveDex.Plugin.Velletix.Standard
                     // Length throws.
                     if (update.PendingUpdateInformation.Length == 0)
                     {
-                        properties.Add(EAMProperties.PendingUpdate, "NO PENDING UPDATES");
+                        properties.Add(EAMProperties.Status, "NO PENDING UPDATES");
                     }
                 }
 
                 // With no update managers at all, the same "no pending updates" entry is reported.
                 if (updates.Length == 0)
                 {
-                    properties.Add(EAMProperties.PendingUpdate, "NO PENDING UPDATES");
+                    properties.Add(EAMProperties.Status, "NO PENDING UPDATES");
                 }
 
                 ZalnoNex.LogUploadManager logUploadManager;
@@ -399,7 +399,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                 }
 
                 properties.Add(
-                    EAMProperties.LogUploadManagerCurrentStatus,
+                    EAMProperties.TerminalLogUploadStatus,
                     $"Log upload status: status code {logUploadManager.Status} ({LogUploadManagerStatus.GetStatusMessage(logUploadManager.Status)}), {logUploadManager.ProgressPercentage}% uploaded");
 
                 var logString = "Properties:";
@@ -408,7 +408,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                     logString += $"\n{kvp.Key} = {kvp.Value}";
                 }
 
-                this.PluginLogger.Log(LoggingLevel.Debug, logString);
+                this.PluginLogger.Log(LoggingLevel.DEBUG, logString);
 
                 return properties;
             }
@@ -425,10 +425,10 @@ namespace MelveDex.Plugin.Velletix.Standard
         {
             // Only LogUploadTriggered can be set; its value is read as the number of hours of logs
             // to upload.
-            if (property != EAMProperties.LogUploadTriggered)
+            if (property != EAMProperties.TerminalLogUploadTimeSpan)
             {
                 throw new EAException(
-                    EAException.EAErrorCode.CouldNotConfigureTerminal,
+                    EAException.EAErrorCode.NotSupported,
                     $"SetProperty {property} is not supported by Velletix");
             }
 
@@ -442,7 +442,7 @@ namespace MelveDex.Plugin.Velletix.Standard
             else
             {
                 throw new EAException(
-                    EAException.EAErrorCode.InvalidParameter,
+                    EAException.EAErrorCode.MissingInformation,
                     $"{value} is not a valid number.");
             }
         }
@@ -451,28 +451,28 @@ namespace MelveDex.Plugin.Velletix.Standard
         {
             try
             {
-                this.PluginLogger.Log(LoggingLevel.Verbose, "Performing log on.");
+                this.PluginLogger.Log(LoggingLevel.TRACE, "Performing log on.");
                 // Credentials and department are read from settings at each log on, so changed
                 // settings apply on the next attempt.
                 LogOnDetails logonDetails = new LogOnDetails
                 {
-                    LogOnId = this.SettingsService.GetValueString(SettingType.ServiceUsername),
-                    LogOnPassword = this.SettingsService.GetValueString(SettingType.ServicePassword),
+                    LogOnId = this.SettingsService.GetValueString(SettingType.UserName),
+                    LogOnPassword = this.SettingsService.GetValueString(SettingType.Password),
                     MerchantDepartmentId = this.SettingsService
-                        .GetValueInt(SettingType.MerchantDepartmentId)
+                        .GetValueInt(SettingType.DepartmentId)
                 };
 
                 await this.Service.PerformLogOnAsync(logonDetails);
 
-                this.PluginLogger.Log(LoggingLevel.Info, "Log on successful.");
-                this.OnConnectionStatusChanged(ConnectionStatus.Connected);
+                this.PluginLogger.Log(LoggingLevel.INFO, "Log on successful.");
+                this.OnConnectionStatusChanged(ConnectionStatus.Active);
             }
             catch (EndpointNotFoundException ex)
             {
-                this.PluginLogger.Log(LoggingLevel.Error, "Error in log on: " + ex);
+                this.PluginLogger.Log(LoggingLevel.ERROR, "Error in log on: " + ex);
 
                 throw new EAException(
-                    EAException.EAErrorCode.CouldNotEstablishConnection,
+                    EAException.EAErrorCode.FailedToConnect,
                     "Could not establish connection with the terminal");
             }
             catch (Exception e)
@@ -482,18 +482,18 @@ namespace MelveDex.Plugin.Velletix.Standard
                 int coreStatus = await this.Service.RetrieveStatusAsync();
 
                 this.PluginLogger.Log(
-                    LoggingLevel.Error,
+                    LoggingLevel.ERROR,
                     "Error in log on: " + e);
 
                 this.PluginLogger.Log(
-                    LoggingLevel.Info,
+                    LoggingLevel.INFO,
                     "Axept CoreStatus: " + coreStatus);
 
-                this.OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                this.OnConnectionStatusChanged(ConnectionStatus.Inactive);
 
                 // The original exception is kept as the inner exception.
                 throw new EAException(
-                    EAException.EAErrorCode.CouldNotEstablishConnection,
+                    EAException.EAErrorCode.FailedToConnect,
                     "Could not establish connection with the terminal",
                     e);
             }
@@ -507,13 +507,13 @@ namespace MelveDex.Plugin.Velletix.Standard
         {
             try
             {
-                this.PluginLogger.Log(LoggingLevel.Verbose, "SubmitStoredTransactionsAsync()");
+                this.PluginLogger.Log(LoggingLevel.TRACE, "SubmitStoredTransactionsAsync()");
                 var transactions = await this.Service.RetrieveTransactionStorageManagersAsync();
                 var transactionStorageManager = transactions.FirstOrDefault();
 
                 var storedTransactions = transactionStorageManager.OutstandingTransactionSummarySubmissions;
 
-                this.PluginLogger.Log(LoggingLevel.Debug, $"Stored transactions on device: {storedTransactions}");
+                this.PluginLogger.Log(LoggingLevel.DEBUG, $"Stored transactions on device: {storedTransactions}");
 
                 // Nothing is submitted when the device reports no outstanding submissions.
                 if (storedTransactions <= 0)
@@ -521,7 +521,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                     return;
                 }
 
-                this.PluginLogger.Log(LoggingLevel.Debug, $"Submitting stored transactions. TransactionStorageManager status: {transactionStorageManager.SubmissionStatus}");
+                this.PluginLogger.Log(LoggingLevel.DEBUG, $"Submitting stored transactions. TransactionStorageManager status: {transactionStorageManager.SubmissionStatus}");
 
                 int coreStatus = await this.Service.RetrieveStatusAsync();
 
@@ -538,17 +538,17 @@ namespace MelveDex.Plugin.Velletix.Standard
 
                     // The SubmissionStatus logged here comes from the object fetched before the
                     // submission, not a fresh read.
-                    this.PluginLogger.Log(LoggingLevel.Debug, $"Stored transaction submission finished. TransactionStorageManager status: {transactionStorageManager.SubmissionStatus}");
+                    this.PluginLogger.Log(LoggingLevel.DEBUG, $"Stored transaction submission finished. TransactionStorageManager status: {transactionStorageManager.SubmissionStatus}");
                 }
                 else
                 {
-                    this.PluginLogger.Log(LoggingLevel.Warning, $"Currently unable to submit stored transactions. Invalid CoreStatus: {coreStatus}. Try again later.");
+                    this.PluginLogger.Log(LoggingLevel.WARNING, $"Currently unable to submit stored transactions. Invalid CoreStatus: {coreStatus}. Try again later.");
                 }
             }
             catch (Exception ex)
             {
                 this.PluginLogger.Log(
-                    LoggingLevel.Error,
+                    LoggingLevel.ERROR,
                     $"Something went wrong when checking for stored transactions: {ex}");
             }
         }
@@ -561,7 +561,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                 var fromDate = DateTime.Now.AddHours(hours * -1);
                 var toDate = DateTime.Now;
 
-                this.PluginLogger.Log(LoggingLevel.Debug, $"Uploading logs from {fromDate} to {toDate}");
+                this.PluginLogger.Log(LoggingLevel.DEBUG, $"Uploading logs from {fromDate} to {toDate}");
 
                 ZalnoNex.LogUploadManager logUploadManager;
                 // Uses the same cached log upload manager id as GetPropertiesAsync, so both refer

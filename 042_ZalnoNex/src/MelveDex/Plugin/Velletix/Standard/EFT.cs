@@ -39,8 +39,8 @@ namespace MelveDex.Plugin.Velletix.Standard
 
         public event EFTProgressUpdate ProgressUpdate;
 
-        private int receiptWidth => eam.SettingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.DisplayWidth);
-        private bool useVoiceAuth => eam.SettingsService.GetValueBool(Domain.ExternalAccessoryManagement.SettingType.VOICE_AUTH_ENABLED);
+        private int receiptWidth => eam.SettingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.ReceiptLineWidth);
+        private bool useVoiceAuth => eam.SettingsService.GetValueBool(Domain.ExternalAccessoryManagement.SettingType.EnableVoiceAuthentication);
 
         public EFT(EAManagement eam)
         {
@@ -50,8 +50,8 @@ namespace MelveDex.Plugin.Velletix.Standard
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseAsync()");
-            _pluginLogger.Log(LoggingLevel.Info, $"PurchaseRequest: {purchaseRequest.ToString()}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"PurchaseRequest: {purchaseRequest.ToString()}");
             try
             {
                 var request = RequestHandler.CreatePurchaseRequest(purchaseRequest);
@@ -66,9 +66,9 @@ namespace MelveDex.Plugin.Velletix.Standard
                 // throws if the list is empty, and ?. guards only a null element. A referral with
                 // voice auth disabled is declined by sending an empty authorisation number, which
                 // ConfirmVoiceAuthenticationAsync treats as a refusal.
-                if (transactionResponse.ResultCode == ResultCode.Declined && !useVoiceAuth && transactionResponse.VerificationInfo[0]?.VerificationType == VerificationType.VoiceReferralNumber)
+                if (transactionResponse.ResultCode == ResultCode.FurtherInformationNeeded && !useVoiceAuth && transactionResponse.VerificationInfo[0]?.VerificationType == VerificationType.VoiceAuthentication)
                 {
-                    _pluginLogger.Log(LoggingLevel.Debug, "Voice authentication required. Automatically declining transaction.");
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "Voice authentication required. Automatically declining transaction.");
                     transactionResponse = await ConfirmVoiceAuthenticationAsync(string.Empty);
                 }
 
@@ -78,7 +78,7 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (EngineException ee)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in Purchase, canceling transaction");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in Purchase, canceling transaction");
                 try
                 {
                     await CancelAsync();
@@ -91,23 +91,23 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in purchase: {e?.ToString()}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in purchase: {e?.ToString()}");
                 try
                 {
                     await CancelAsync();
                 }
                 catch
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.EFTError, "Could not complete the purchase", e);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
                 }
-                throw new EFTException(EFTException.EFTErrorCode.EFTError, "Could not complete the purchase", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "RefundAsync()");
-            _pluginLogger.Log(LoggingLevel.Info, $"RefundRequest: {refundRequest.ToString()}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"RefundRequest: {refundRequest.ToString()}");
 
             try
             {
@@ -126,7 +126,7 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (EngineException ee)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in Refund, canceling transaction");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in Refund, canceling transaction");
                 try
                 {
                     await CancelAsync();
@@ -139,16 +139,16 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in refund: {e?.ToString()}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in refund: {e?.ToString()}");
                 try
                 {
                     await CancelAsync();
                 }
                 catch
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.EFTError, "Could not complete the refund", e);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
                 }
-                throw new EFTException(EFTException.EFTErrorCode.EFTError, "Could not complete the refund", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
 
@@ -158,9 +158,9 @@ namespace MelveDex.Plugin.Velletix.Standard
         /// </summary>
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "VoidAsync()");
-            _pluginLogger.Log(LoggingLevel.Info, $"VoidRequest: {voidRequest.ToString()}");
-            _pluginLogger.Log(LoggingLevel.Info, $"Velletix does not support void. Performing refund.");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, $"VoidRequest: {voidRequest.ToString()}");
+            _pluginLogger.Log(LoggingLevel.INFO, $"Velletix does not support void. Performing refund.");
 
             try
             {
@@ -182,7 +182,7 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (EngineException ee)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in Void, canceling transaction");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in Void, canceling transaction");
                 try
                 {
                     await CancelAsync();
@@ -195,16 +195,16 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in void: {e?.ToString()}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in void: {e?.ToString()}");
                 try
                 {
                     await CancelAsync();
                 }
                 catch
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.EFTError, "Could not void the transaction", e);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
                 }
-                throw new EFTException(EFTException.EFTErrorCode.EFTError, "Could not void the transaction", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
@@ -212,7 +212,7 @@ namespace MelveDex.Plugin.Velletix.Standard
         {
             return Task.Run(async () =>
             {
-                _pluginLogger.Log(LoggingLevel.Debug, "GetLastRawTransactionDataAsync()");
+                _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastRawTransactionDataAsync()");
 
                 await eam.CheckStatus();
 
@@ -226,11 +226,11 @@ namespace MelveDex.Plugin.Velletix.Standard
                     {
                         NullValueHandling = NullValueHandling.Ignore
                     });
-                    _pluginLogger.Log(LoggingLevel.Info, $"Response:\n{response}");
+                    _pluginLogger.Log(LoggingLevel.INFO, $"Response:\n{response}");
                     return response;
                 }
 
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastRawTransactionData: Last transaction could not be retrieved.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionData: Last transaction could not be retrieved.");
                 throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Transaction not found");
             });
         }
@@ -239,7 +239,7 @@ namespace MelveDex.Plugin.Velletix.Standard
         {
             return Task.Run(async () =>
             {
-                _pluginLogger.Log(LoggingLevel.Debug, "GetLastRawTransactionDataAsync()");
+                _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastRawTransactionDataAsync()");
 
                 await eam.CheckStatus();
 
@@ -254,14 +254,14 @@ namespace MelveDex.Plugin.Velletix.Standard
                     return transactionResponse;
                 }
 
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastTransaction: Last transaction could not be retrieved.");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransaction: Last transaction could not be retrieved.");
                 throw new EFTException(EFTException.EFTErrorCode.TransactionNotFound, "Transaction not found");
             });
         }
 
         public async Task CancelAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "CancelAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "CancelAsync()");
             try
             {
                 await eam.CheckStatus();
@@ -274,12 +274,12 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (EngineException ee)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Cancel exception: {ee}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Cancel exception: {ee}");
                 throw;
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Cancel exception: {e}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Cancel exception: {e}");
                 // Non-engine errors keep only the message, so the inner exception and stack are
                 // lost.
                 throw new EFTException(e.Message);
@@ -288,7 +288,7 @@ namespace MelveDex.Plugin.Velletix.Standard
 
         public async Task<TransactionResponse> VerifySignatureAsync(bool signatureConfirmation)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, $"VerifySignatureAsync() Signature verified={signatureConfirmation.ToString()}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"VerifySignatureAsync() Signature verified={signatureConfirmation.ToString()}");
             try
             {
                 await eam.CheckStatus();
@@ -319,7 +319,7 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (EngineException ee)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in VerifySignature, canceling transaction");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in VerifySignature, canceling transaction");
                 try
                 {
                     await CancelAsync();
@@ -332,22 +332,22 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in VerifySignature: {e?.ToString()}");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in VerifySignature: {e?.ToString()}");
                 try
                 {
                     await CancelAsync();
                 }
                 catch
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.EFTError, $"Error in VerifySignature: {e?.ToString()}", e);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, $"Error in VerifySignature: {e?.ToString()}", e);
                 }
-                throw new EFTException(EFTException.EFTErrorCode.EFTError, $"Error in VerifySignature: {e?.ToString()}", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, $"Error in VerifySignature: {e?.ToString()}", e);
             }
         }
 
         public async Task<TransactionResponse> ConfirmVoiceAuthenticationAsync(string authorisationNumber)
         {
-            _pluginLogger.Log(LoggingLevel.Debug, "ConfirmVoiceAuthenticationAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ConfirmVoiceAuthenticationAsync()");
             try
             {
                 await eam.CheckStatus();
@@ -377,7 +377,7 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (EngineException ee)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in ConfirmVoiceAuthentication, canceling transaction");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in ConfirmVoiceAuthentication, canceling transaction");
                 try
                 {
                     await CancelAsync();
@@ -390,17 +390,17 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in ConfirmVoiceAuthentication: {e?.ToString()}");
-                _pluginLogger.Log(LoggingLevel.Error, "Canceling transaction");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in ConfirmVoiceAuthentication: {e?.ToString()}");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Canceling transaction");
                 try
                 {
                     await CancelAsync();
                 }
                 catch
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.EFTError, e.Message, e);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, e.Message, e);
                 }
-                throw new EFTException(EFTException.EFTErrorCode.EFTError, e.Message, e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, e.Message, e);
             }
         }
 
@@ -414,7 +414,7 @@ namespace MelveDex.Plugin.Velletix.Standard
             {
                 try
                 {
-                    _pluginLogger.Log(LoggingLevel.Debug, "VerifyCardDataAsync()");
+                    _pluginLogger.Log(LoggingLevel.DEBUG, "VerifyCardDataAsync()");
 
                     await eam.CheckStatus();
 
@@ -433,7 +433,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                 }
                 catch (EngineException ee)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Error in VerifyCardData, canceling transaction");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Error in VerifyCardData, canceling transaction");
                     try
                     {
                         await CancelAsync();
@@ -446,17 +446,17 @@ namespace MelveDex.Plugin.Velletix.Standard
                 }
                 catch (Exception e)
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, $"Error in VerifyCardData: {e?.ToString()}");
-                    _pluginLogger.Log(LoggingLevel.Error, "Canceling transaction");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Error in VerifyCardData: {e?.ToString()}");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Canceling transaction");
                     try
                     {
                         await CancelAsync();
                     }
                     catch
                     {
-                        throw new EFTException(EFTException.EFTErrorCode.EFTError, e.Message, e);
+                        throw new EFTException(EFTException.EFTErrorCode.Unknown, e.Message, e);
                     }
-                    throw new EFTException(EFTException.EFTErrorCode.EFTError, e.Message, e);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, e.Message, e);
                 }
             });
         }
@@ -465,18 +465,18 @@ namespace MelveDex.Plugin.Velletix.Standard
         {
             try
             {
-                _pluginLogger.Log(LoggingLevel.Debug, "VerifyAsync()");
-                _pluginLogger.Log(LoggingLevel.Debug, verifications.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, "VerifyAsync()");
+                _pluginLogger.Log(LoggingLevel.DEBUG, verifications.ToString());
 
                 // Exactly one verification is handled per call. Zero, or more than one, is
                 // rejected before anything is sent.
                 if (verifications.Count != 1)
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.ValueOutOfRange, "Expected 1 Verification object. Received: " + verifications.Count);
+                    throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, "Expected 1 Verification object. Received: " + verifications.Count);
                 }
 
                 Verification verify = verifications[0];
-                if (verify.VerificationType == VerificationType.SignatureVerification)
+                if (verify.VerificationType == VerificationType.Signature)
                 {
                     // Verification values are read per type: signature goes through ParseBoolean,
                     // voice referral is cast to string, and address result is cast directly to
@@ -484,18 +484,18 @@ namespace MelveDex.Plugin.Velletix.Standard
                     // catch, which cancels.
                     return await VerifySignatureAsync(VerificationService.ParseBoolean(verify.Value));
                 }
-                else if (verify.VerificationType == VerificationType.VoiceReferralNumber)
+                else if (verify.VerificationType == VerificationType.VoiceAuthentication)
                 {
                     return await ConfirmVoiceAuthenticationAsync((string)verify.Value);
                 }
-                else if (verify.VerificationType == VerificationType.AddressVerificationResult)
+                else if (verify.VerificationType == VerificationType.CardData)
                 {
                     return await VerifyCardDataAsync((bool)verify.Value);
                 }
                 else
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, $"Verification type {verify.VerificationType} not supported.");
-                    _pluginLogger.Log(LoggingLevel.Error, "Canceling transaction");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Verification type {verify.VerificationType} not supported.");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Canceling transaction");
                     // Unsupported types cancel first. The thrown NotSupported is then caught
                     // below, which cancels again and wraps it as EFTError.
                     await CancelAsync();
@@ -504,8 +504,8 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (EngineException ee)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in Verify: {ee?.ToString()}");
-                _pluginLogger.Log(LoggingLevel.Error, "Canceling transaction");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in Verify: {ee?.ToString()}");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Canceling transaction");
                 try
                 {
                     await CancelAsync();
@@ -518,17 +518,17 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Error, $"Error in Verify: {e?.ToString()}");
-                _pluginLogger.Log(LoggingLevel.Error, "Canceling transaction");
+                _pluginLogger.Log(LoggingLevel.ERROR, $"Error in Verify: {e?.ToString()}");
+                _pluginLogger.Log(LoggingLevel.ERROR, "Canceling transaction");
                 try
                 {
                     await CancelAsync();
                 }
                 catch
                 {
-                    throw new EFTException(EFTException.EFTErrorCode.EFTError, $"Error in Verify: {e?.ToString()}", e);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, $"Error in Verify: {e?.ToString()}", e);
                 }
-                throw new EFTException(EFTException.EFTErrorCode.EFTError, $"Error in Verify: {e?.ToString()}", e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, $"Error in Verify: {e?.ToString()}", e);
             }
         }
 
@@ -537,7 +537,7 @@ namespace MelveDex.Plugin.Velletix.Standard
             // Null or empty messages are dropped, so listeners never get a blank update.
             if (!string.IsNullOrEmpty(message))
             {
-                _pluginLogger.Log(LoggingLevel.Debug, $"{"PublishProgressUpdate()"}: Message={message}");
+                _pluginLogger.Log(LoggingLevel.DEBUG, $"{"PublishProgressUpdate()"}: Message={message}");
                 ProgressUpdate?.Invoke(message);
             }
         }
@@ -586,12 +586,12 @@ namespace MelveDex.Plugin.Velletix.Standard
                 {
                     // Update user on status
                     PublishProgressUpdate(info.ProgressMessage);
-                    _pluginLogger.Log(LoggingLevel.Info, $"Manager Info: [{info.GetInfoString()}]");
+                    _pluginLogger.Log(LoggingLevel.INFO, $"Manager Info: [{info.GetInfoString()}]");
 
                     // Check if anything needs to occur
                     if (info.ActionNeeded)
                     {
-                        _pluginLogger.Log(LoggingLevel.Info, $"Action needed: {info.ProgressMessage}");
+                        _pluginLogger.Log(LoggingLevel.INFO, $"Action needed: {info.ProgressMessage}");
                         if (info.ReasonCode == ReasonCode.PaymentRequired)
                         {
                             // Transaction is waiting for payment processors to take over
@@ -641,16 +641,16 @@ namespace MelveDex.Plugin.Velletix.Standard
                     // a payment that will never start. The exception then reaches the outer catch
                     // blocks, which try to cancel again.
                     await CancelAsync();
-                    throw new EFTArgumentException(EFTException.EFTErrorCode.MissingParameter, ParamName.CashbackAmount, "Cashback amount exceeded maximum value. Maximum value is: " + amountProp.MaximumValue);
+                    throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, ParamName.CashbackAmount, "Cashback amount exceeded maximum value. Maximum value is: " + amountProp.MaximumValue);
                 }
                 else if (originalAB.CashbackAmount < amountProp.MinimumValue)
                 {
                     await CancelAsync();
-                    throw new EFTArgumentException(EFTException.EFTErrorCode.MissingParameter, ParamName.CashbackAmount, "Cashback amount is under minimum value. Minimum value is: " + amountProp.MinimumValue);
+                    throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing, ParamName.CashbackAmount, "Cashback amount is under minimum value. Minimum value is: " + amountProp.MinimumValue);
                 }
             }
 
-            _pluginLogger.Log(LoggingLevel.Debug, "StartingPayment");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "StartingPayment");
 
             // .Value throws InvalidOperationException when no processor is listed, because the ?.
             // makes the id null in that case.
@@ -664,8 +664,8 @@ namespace MelveDex.Plugin.Velletix.Standard
             // declined payment.
             if (paymentId == null)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "StartPayment returned null instead of payment ID");
-                throw new EFTException(EFTException.EFTErrorCode.ReceiveError, "Could not parse the response from the terminal");
+                _pluginLogger.Log(LoggingLevel.ERROR, "StartPayment returned null instead of payment ID");
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal");
             }
         }
 

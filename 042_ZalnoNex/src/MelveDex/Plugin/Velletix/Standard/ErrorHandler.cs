@@ -15,7 +15,7 @@ namespace MelveDex.Plugin.Velletix.Standard
         public static void ProcessException(Exception exception, string method, PluginLogger pluginLogger)
         {
             string log = $"Error in {method}: {exception}";
-            pluginLogger.Log(LoggingLevel.Error, log);
+            pluginLogger.Log(LoggingLevel.ERROR, log);
 
             // Rethrowing the same object keeps engine exceptions from being wrapped as Unknown
             // below.
@@ -27,7 +27,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                 return;
 
             if (exception is EndpointNotFoundException)
-                throw new EAException(EAException.EAErrorCode.NotReady, "No connection to terminal");
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "No connection to terminal");
 
             throw new EAException(EAException.EAErrorCode.Unknown, "Unexpected error occurred", exception);
         }

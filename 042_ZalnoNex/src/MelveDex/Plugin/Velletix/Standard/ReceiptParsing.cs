@@ -292,7 +292,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                 
             // The cardholder copy gets four blank lines of space and then a rule the full width of
             // the receipt, as a signature area. The merchant copy never gets one.
-            if (velletixData.SignatureBlock && receiptType == MelveDex.Domain.EFT.ReceiptType.Cardholder)
+            if (velletixData.SignatureBlock && receiptType == MelveDex.Domain.EFT.ReceiptType.Customer)
             {
                 ReceiptService.CreateLine(emptyLine, ref returnReceipt, ref receiptContents);                
                 ReceiptService.CreateLine(emptyLine, ref returnReceipt, ref receiptContents);
@@ -363,7 +363,7 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
 
             // The whole receipt, including any PAN printed on it, is written to the debug log.
-            pluginLogger.Log(LoggingLevel.Debug, "Receipt: \n" + receiptContents);
+            pluginLogger.Log(LoggingLevel.DEBUG, "Receipt: \n" + receiptContents);
                 
             return returnReceipt;
         }
@@ -392,7 +392,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                     return "NO CVM";
                 case 2:
                 case 8:
-                    if(receiptType == ReceiptType.Cardholder)
+                    if(receiptType == ReceiptType.Customer)
                     {
                         return "Please Sign Below";
                     }
@@ -404,7 +404,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                 case 5:
                 case 7:
                 case 11:
-                    if (receiptType == ReceiptType.Cardholder)
+                    if (receiptType == ReceiptType.Customer)
                     {
                         return "PIN VERIFIED\nPlease Sign Below";
                     }

@@ -35,7 +35,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                     CurrencyCode = (CurrencyCode)transaction.Amount.CurrencyId
                 };
 
-                transactionResponse.TenderType = TenderType.Card;
+                transactionResponse.TenderType = TenderType.Credit;
 
                 transactionResponse.TransactionType = GetTransactionType(transaction.AuthorizationType);
 
@@ -49,7 +49,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                 // assignment wins.
                 if (managerInfo.StatusData == ReasonCode.PaymentDeclined)
                 {
-                    transactionResponse.AuthorizationStatus = AuthorizationStatus.NotAuthorized;
+                    transactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
                 }
 
                 // Without a payment, the card details, receipts, result code and verification
@@ -78,7 +78,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                             // earlier one.
                             if (receiptData.ReceiptType == 1)
                             {
-                                transactionResponse.CustomerReceipt = ReceiptParsing.ProcessReceipt(receiptData, receiptWidth, ReceiptType.Cardholder, pluginLogger);
+                                transactionResponse.CustomerReceipt = ReceiptParsing.ProcessReceipt(receiptData, receiptWidth, ReceiptType.Customer, pluginLogger);
                             }
                             else if (receiptData.ReceiptType == 2)
                             {
@@ -129,29 +129,29 @@ namespace MelveDex.Plugin.Velletix.Standard
                     // This overrides any status from the receipt outcome or from the
                     // cancel/decline checks. The verification must be resolved before the payment
                     // can be treated as final.
-                    transaction.AuthorizationStatus = AuthorizationStatus.VerificationRequired;
+                    transaction.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
                     transaction.VerificationInfo.Add(new Verification
                     {
-                        DataType = DataType.None,
+                        DataType = DataType.Bool,
                         VerificationType = VerificationType.Signature,
                         DisplayText = "Please verify signature on receipt matches signature on card"
                     });
                     break;
                 case 25:
-                    transaction.AuthorizationStatus = AuthorizationStatus.VerificationRequired;
+                    transaction.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
                     transaction.VerificationInfo.Add(new Verification
                     {
-                        DataType = DataType.None,
-                        VerificationType = VerificationType.ConfirmDetails,
+                        DataType = DataType.Bool,
+                        VerificationType = VerificationType.CardData,
                         DisplayText = GetVerificationString((VerifyAddressVerificationResult)paymentManager.StatusData)
                     });
                     break;
                 case 30:
-                    transaction.AuthorizationStatus = AuthorizationStatus.VerificationRequired;
+                    transaction.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
                     transaction.VerificationInfo.Add(new Verification
                     {
-                        DataType = DataType.Text,
-                        VerificationType = VerificationType.VoiceAuth,
+                        DataType = DataType.String,
+                        VerificationType = VerificationType.VoiceAuthentication,
                         DisplayText = $"Please provide voice authentication code"
                     });
                     break;
@@ -169,15 +169,15 @@ namespace MelveDex.Plugin.Velletix.Standard
             switch (transactionOutcome)
             {
                 case 1:
-                    return AuthorizationStatus.Authorized;
+                    return AuthorizationStatus.Approved;
                 case 2:
-                    return AuthorizationStatus.NotAuthorized;
+                    return AuthorizationStatus.Declined;
                 case 3:
-                    return AuthorizationStatus.Authorized;
+                    return AuthorizationStatus.Approved;
                 case 4:
                     return AuthorizationStatus.Cancelled;
                 default:
-                    return AuthorizationStatus.Other;
+                    return AuthorizationStatus.None;
             }
         }
 
@@ -193,9 +193,9 @@ namespace MelveDex.Plugin.Velletix.Standard
                 case 25:
                 case 30:
                 case 66:
-                    return ResultCode.Declined;
+                    return ResultCode.FurtherInformationNeeded;
                 case 55:
-                    pluginLogger.Log(LoggingLevel.Warning, "Check internet connection. ReasonCode: 55");
+                    pluginLogger.Log(LoggingLevel.WARNING, "Check internet connection. ReasonCode: 55");
                     return ResultCode.Error;
             }
 
@@ -212,25 +212,25 @@ namespace MelveDex.Plugin.Velletix.Standard
             {
                 case 0:
                 case 1:
-                    return EFTVerificationMethod.NoCardholderVerification;
+                    return EFTVerificationMethod.None;
                 case 2:
-                    return EFTVerificationMethod.Pin;
+                    return EFTVerificationMethod.OnlinePIN;
                 case 3:
                 case 6:
                     return EFTVerificationMethod.None;
                 case 4:
-                    return EFTVerificationMethod.Password;
+                    return EFTVerificationMethod.Signature;
                 case 5:
                 case 7:
-                    return EFTVerificationMethod.PinAndSignature;
+                    return EFTVerificationMethod.OnlinePINAndSignature;
                 case 9:
-                    return EFTVerificationMethod.PinAndPassword;
+                    return EFTVerificationMethod.OfflinePIN;
                 case 10:
-                    return EFTVerificationMethod.PinAndRsaUniquePassword;
+                    return EFTVerificationMethod.OfflinePINAndSignature;
                 case 11:
-                    return EFTVerificationMethod.Other;
+                    return EFTVerificationMethod.Unknown;
                 default:
-                    return EFTVerificationMethod.Undetermined;
+                    return EFTVerificationMethod.Unknown;
             }
         }
 
@@ -284,7 +284,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                 case 4:
                 case 5:
                 case 6:
-                    return TransactionType.Normal;
+                    return TransactionType.Purchase;
                 case 1:
                     return TransactionType.Voice;
                 default:
@@ -296,9 +296,9 @@ namespace MelveDex.Plugin.Velletix.Standard
         {
             switch (authorizationStatus)
             {
-                case AuthorizationStatus.Authorized:
+                case AuthorizationStatus.Approved:
                     return "Payment authorized";
-                case AuthorizationStatus.NotAuthorized:
+                case AuthorizationStatus.Declined:
                     return "Payment not authorized";
                 case AuthorizationStatus.Cancelled:
                     return "Payment cancelled";

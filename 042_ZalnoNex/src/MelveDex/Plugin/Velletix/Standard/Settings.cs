@@ -21,7 +21,7 @@ namespace MelveDex.Plugin.Velletix.Standard
             // the summary says.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.PluginDescription,
+                Key = SettingType.Description,
                 Description = "Plugin Description",
                 DefaultValue =
                     "Velletix communicates through a TCP/IP connection that uses IP and port of the device.",
@@ -34,17 +34,17 @@ namespace MelveDex.Plugin.Velletix.Standard
             // Positional order here is key, description, default, type, validator, then three
             // flags; check the Setting constructor before changing it.
             settingsService.AddSetting(new Setting(
-                SettingType.ReleaseDate,
+                SettingType.Released,
                 "Release date",
                 new DateTime(2020, 12, 14),
-                DataType.DateTime,
+                DataType.Date,
                 SettingsService.ValidateDate,
                 true,
                 false,
                 true));
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.IpAddress,
+                Key = SettingType.IPAddress,
                 Description = "IP address of device",
                 DefaultValue = "127.0.0.1",
                 Type = DataType.String,
@@ -66,7 +66,7 @@ namespace MelveDex.Plugin.Velletix.Standard
             });
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.UserId,
+                Key = SettingType.UserName,
                 Description = "User ID",
                 DefaultValue = "1234",
                 Type = DataType.String,
@@ -101,7 +101,7 @@ namespace MelveDex.Plugin.Velletix.Standard
             });
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.Port,
+                Key = SettingType.MainPort,
                 Description = "Port number",
                 DefaultValue = 8001,
                 Type = DataType.Int,
@@ -114,10 +114,10 @@ namespace MelveDex.Plugin.Velletix.Standard
             // changed.
             settingsService.AddSetting(new Setting
             {
-                Key = SettingType.VoiceAuthorization,
+                Key = SettingType.EnableVoiceAuthentication,
                 Description = "Enable voice authentications. If set to false, all voice authentications will be automatically declined.",
                 DefaultValue = false,
-                Type = DataType.Boolean,
+                Type = DataType.Bool,
                 VerifyValue = value => true,
                 Required = true,
                 SensitiveData = false,

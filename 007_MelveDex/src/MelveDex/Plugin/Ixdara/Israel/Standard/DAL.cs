@@ -33,7 +33,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         internal readonly KeyValueStoreService keyValueStoreService;
 
         internal string Filepath
-        { get { return settingsService.GetValueString(SettingType.IxdaraIsraelStandardFilepath); } }
+        { get { return settingsService.GetValueString(SettingType.FilePath); } }
 
         public DAL(ISettingsService settings, KeyValueStoreService keyValueStore, PluginLogger pluginLogger)
         {
@@ -85,7 +85,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             {
                 MX.HealthCheck healthCheck = new MX.HealthCheck();
                 healthCheck.Run(1.0M);
-                _pluginLogger.Log(LoggingLevel.Info, healthCheck.ToString());
+                _pluginLogger.Log(LoggingLevel.INFO, healthCheck.ToString());
             });
 
             // The result comes from static state, so it reflects the last health check run by any
@@ -103,15 +103,15 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "\n" + pingCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "\n" + pingCommand.RequestModel.ToXml());
 
                 // The timeout must be set before sending, or the ping uses the request's own
                 // default.
-                pingCommand.RequestModel.SetTerminalTimeOut((int)settingsService.GetValueInt(SettingType.CommunicationTimeout));
+                pingCommand.RequestModel.SetTerminalTimeOut((int)settingsService.GetValueInt(SettingType.TimeoutValue));
                 pingCommand.SendCommand();
             });
             var isSuccess = ResponseHandler.CheckForError(pingCommand.Response, settingsService, _pluginLogger);
-            _pluginLogger.Log(LoggingLevel.Info, "\n" + pingCommand.Response.RowData);
+            _pluginLogger.Log(LoggingLevel.INFO, "\n" + pingCommand.Response.RowData);
 
             return isSuccess;
         }
@@ -126,10 +126,10 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "\n" + statusCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "\n" + statusCommand.RequestModel.ToXml());
 
                 statusCommand.SendCommand();
-                _pluginLogger.Log(LoggingLevel.Info, "\n" + statusCommand.Response.RowData);
+                _pluginLogger.Log(LoggingLevel.INFO, "\n" + statusCommand.Response.RowData);
             });
 
             // The result of the error check is ignored, so callers get the response even when it
@@ -149,14 +149,14 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "OpenLane request:\n" + openLaneCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "OpenLane request:\n" + openLaneCommand.RequestModel.ToXml());
 
                 openLaneCommand.SendCommand();
                 
             });
 
             var isSuccess = ResponseHandler.CheckForError(openLaneCommand.Response, settingsService, _pluginLogger);
-            _pluginLogger.Log(LoggingLevel.Info, "OpenLane response:\n" + openLaneCommand.Response.RowData);
+            _pluginLogger.Log(LoggingLevel.INFO, "OpenLane response:\n" + openLaneCommand.Response.RowData);
 
             return isSuccess;
         }
@@ -171,14 +171,14 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "CloseLane request:\n" + closeLaneCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "CloseLane request:\n" + closeLaneCommand.RequestModel.ToXml());
 
                 closeLaneCommand.SendCommand();
                 
             });
 
             var isSuccess = ResponseHandler.CheckForError(closeLaneCommand.Response, settingsService, _pluginLogger);
-            _pluginLogger.Log(LoggingLevel.Info, "CloseLane response:\n" + closeLaneCommand.Response.RowData);
+            _pluginLogger.Log(LoggingLevel.INFO, "CloseLane response:\n" + closeLaneCommand.Response.RowData);
 
             return isSuccess;
         }
@@ -194,14 +194,14 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "StartTransaction request:\n" + startTransCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "StartTransaction request:\n" + startTransCommand.RequestModel.ToXml());
 
                 startTransCommand.SendCommand();
 
             });
 
             var isSuccess = ResponseHandler.CheckForError(startTransCommand.Response, settingsService, _pluginLogger);
-            _pluginLogger.Log(LoggingLevel.Info, "StartTransaction response:\n" + startTransCommand.Response.RowData);
+            _pluginLogger.Log(LoggingLevel.INFO, "StartTransaction response:\n" + startTransCommand.Response.RowData);
 
             return isSuccess;
         }
@@ -216,14 +216,14 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "FinishTransaction request:\n" + finishTransCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "FinishTransaction request:\n" + finishTransCommand.RequestModel.ToXml());
 
                 finishTransCommand.SendCommand();
                 
             });
 
             var isSuccess = ResponseHandler.CheckForError(finishTransCommand.Response, settingsService, _pluginLogger);
-            _pluginLogger.Log(LoggingLevel.Info, "FinishTransaction response:\n" + finishTransCommand.Response.RowData);
+            _pluginLogger.Log(LoggingLevel.INFO, "FinishTransaction response:\n" + finishTransCommand.Response.RowData);
 
             return isSuccess;
         }
@@ -240,7 +240,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "EndofDayTransaction request:\n" + endOfDayCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "EndofDayTransaction request:\n" + endOfDayCommand.RequestModel.ToXml());
 
                 endOfDayCommand.SendCommand();
                
@@ -249,7 +249,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             // A failed report is still passed on to the Z report parser, which receives the raw
             // response.
             ResponseHandler.CheckForError(endOfDayCommand.Response, settingsService, _pluginLogger);
-            _pluginLogger.Log(LoggingLevel.Info, "EndofDayTransaction response:\n" + endOfDayCommand.Response.RowData);
+            _pluginLogger.Log(LoggingLevel.INFO, "EndofDayTransaction response:\n" + endOfDayCommand.Response.RowData);
 
             return ResponseHandler.ProcessZReport(endOfDayCommand.Response, receiptWidth, _pluginLogger);
         }
@@ -265,14 +265,14 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "Signature request:\n" + signatureCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "Signature request:\n" + signatureCommand.RequestModel.ToXml());
 
                 signatureCommand.SendCommand();
                 
             });
 
             ResponseHandler.CheckForError(signatureCommand.Response, settingsService, _pluginLogger);
-            _pluginLogger.Log(LoggingLevel.Info, "Signature response:\n" + signatureCommand.Response.RowData);
+            _pluginLogger.Log(LoggingLevel.INFO, "Signature response:\n" + signatureCommand.Response.RowData);
 
             return ResponseHandler.ProccesSignature(signatureCommand.Response);
         }
@@ -287,8 +287,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             // terminal is contacted.
             if (request.ReadType != ReadType.MSR)
             {
-                _pluginLogger.Log(LoggingLevel.Info, "Only MSR card reading is supported by Ixdara Israel");
-                throw new EAException(EAException.EAErrorCode.MethodNotSupported, "Only MSR card reading is supported by Ixdara Israel.");
+                _pluginLogger.Log(LoggingLevel.INFO, "Only MSR card reading is supported by Ixdara Israel");
+                throw new EAException(EAException.EAErrorCode.NotSupported, "Only MSR card reading is supported by Ixdara Israel.");
             }
 
             // The card read waits 20, in the unit the SDK uses, and shows the caller's display
@@ -297,7 +297,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "\n" + readCardDataCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "\n" + readCardDataCommand.RequestModel.ToXml());
 
                 readCardDataCommand.SendCommand();
 
@@ -305,7 +305,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             ResponseHandler.CheckForError(readCardDataCommand.Response, settingsService, _pluginLogger);
 
-            _pluginLogger.Log(LoggingLevel.Info, "\n" + readCardDataCommand.Response.RowData.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "\n" + readCardDataCommand.Response.RowData.ToString());
 
             return ResponseHandler.ProcessReaderResponse(readCardDataCommand.Response);
         }
@@ -320,7 +320,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             var cancelCommand = new CANCEL();
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "Cancel request:\n" + cancelCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "Cancel request:\n" + cancelCommand.RequestModel.ToXml());
                 cancelCommand.SendCommand();
             });
         }
@@ -335,7 +335,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             // run outside a session, so it fails early.
             if (!IsSessionOpen())
             {
-                _pluginLogger.Log(LoggingLevel.Error, "No session active");
+                _pluginLogger.Log(LoggingLevel.ERROR, "No session active");
                 throw new EFTException(EFTException.EFTErrorCode.InvalidOperation, "No session active");
             }
 
@@ -343,13 +343,13 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "\n" + discoveryCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "\n" + discoveryCommand.RequestModel.ToXml());
                 discoveryCommand.SendCommand();
                 // An error in discovery does not stop the flow; authorize still runs and both
                 // responses are parsed.
                 if (ResponseHandler.CheckForError(discoveryCommand.Response, settingsService, _pluginLogger))
                 {
-                    _pluginLogger.Log(LoggingLevel.Info, "\n" + discoveryCommand.Response.RowData);
+                    _pluginLogger.Log(LoggingLevel.INFO, "\n" + discoveryCommand.Response.RowData);
                 }
             });
 
@@ -357,15 +357,15 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "\n" + authorizeCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "\n" + authorizeCommand.RequestModel.ToXml());
 
                 // Only authorize and ping get the configured timeout; the other commands keep
                 // their defaults.
-                authorizeCommand.RequestModel.SetTerminalTimeOut((int)settingsService.GetValueInt(SettingType.CommunicationTimeout));
+                authorizeCommand.RequestModel.SetTerminalTimeOut((int)settingsService.GetValueInt(SettingType.TimeoutValue));
                 authorizeCommand.SendCommand();
                 if (ResponseHandler.CheckForError(authorizeCommand.Response, settingsService, _pluginLogger))
                 {
-                    _pluginLogger.Log(LoggingLevel.Info, "\n" + authorizeCommand.Response.RowData);
+                    _pluginLogger.Log(LoggingLevel.INFO, "\n" + authorizeCommand.Response.RowData);
                 }
 
             });
@@ -384,7 +384,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "\n" + discoveryCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "\n" + discoveryCommand.RequestModel.ToXml());
                 discoveryCommand.SendCommand();
 
                 
@@ -395,7 +395,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             var isSuccess = ResponseHandler.CheckForError(discoveryCommand.Response, settingsService, _pluginLogger);
             if (isSuccess)
             {
-                _pluginLogger.Log(LoggingLevel.Info, "\n" + discoveryCommand.Response.RowData);
+                _pluginLogger.Log(LoggingLevel.INFO, "\n" + discoveryCommand.Response.RowData);
 
                 var processResponse = ResponseHandler.ProcessDiscoveryResponse(discoveryCommand.Response, request, transType, keyValueStoreService, _pluginLogger);
 
@@ -408,8 +408,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 // exception instead of a result.
                 if (discoveryCommand.Response.RESULT_CODE == "9999")
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, $"Result Code: {discoveryCommand.Response.ResultCode.ToString()}\n{discoveryCommand.Response.POS_TEXT}");
-                    throw new EAException(EAException.EAErrorCode.PaymentAccessoryRejected, $"Could not establish connection with the terminal");
+                    _pluginLogger.Log(LoggingLevel.ERROR, $"Result Code: {discoveryCommand.Response.ResultCode.ToString()}\n{discoveryCommand.Response.POS_TEXT}");
+                    throw new EAException(EAException.EAErrorCode.FailedToConnect, $"Could not establish connection with the terminal");
                 }
                 else
                 {
@@ -428,9 +428,9 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "\n" + authorizeCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "\n" + authorizeCommand.RequestModel.ToXml());
 
-                authorizeCommand.RequestModel.SetTerminalTimeOut((int)settingsService.GetValueInt(SettingType.CommunicationTimeout));
+                authorizeCommand.RequestModel.SetTerminalTimeOut((int)settingsService.GetValueInt(SettingType.TimeoutValue));
                 authorizeCommand.SendCommand();
             });
 
@@ -441,7 +441,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 var isSuccess = ResponseHandler.CheckForError(authorizeCommand.Response, settingsService, _pluginLogger);
             }
             
-            _pluginLogger.Log(LoggingLevel.Info, "\n" + authorizeCommand.Response.RowData.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "\n" + authorizeCommand.Response.RowData.ToString());
 
             // The parser also receives the settings and key value store, so it can read
             // configuration and stored transaction values.
@@ -458,18 +458,18 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         {
             // Looks up the last transaction by the interaction number stored in the key value
             // store, with no additional id.
-            var getTransDetailsCommand = new GET_TRANS_DETAILS(string.Empty, keyValueStoreService.GetString(ParamName.InteractionNumber.ToString()));
+            var getTransDetailsCommand = new GET_TRANS_DETAILS(string.Empty, keyValueStoreService.GetString(ParamName.EFTTransactionId.ToString()));
 
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "\n" + getTransDetailsCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "\n" + getTransDetailsCommand.RequestModel.ToXml());
 
                 getTransDetailsCommand.SendCommand();
                 
             });
 
             var isSuccess = ResponseHandler.CheckForError(getTransDetailsCommand.Response, settingsService, _pluginLogger);
-            _pluginLogger.Log(LoggingLevel.Info, getTransDetailsCommand.Response.RowData);
+            _pluginLogger.Log(LoggingLevel.INFO, getTransDetailsCommand.Response.RowData);
 
             // The response is parsed even when the error check failed.
             var processResponse = ResponseHandler.ProcessLastTransactionResponse(getTransDetailsCommand.Response, keyValueStoreService, _pluginLogger);
@@ -490,9 +490,9 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             var getTransDetailsCommand = new GET_TRANS_DETAILS(additionalId, eftTransactionId);
             await Task.Run(() =>
             {
-                _pluginLogger.Log(LoggingLevel.Info, "\n" + getTransDetailsCommand.RequestModel.ToXml());
+                _pluginLogger.Log(LoggingLevel.INFO, "\n" + getTransDetailsCommand.RequestModel.ToXml());
                 getTransDetailsCommand.SendCommand();
-                _pluginLogger.Log(LoggingLevel.Info, getTransDetailsCommand.Response.RowData);
+                _pluginLogger.Log(LoggingLevel.INFO, getTransDetailsCommand.Response.RowData);
             });
 
             // The whole command is returned, so callers can read the response and the request.
@@ -586,7 +586,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             // until the terminal answers.
             var statusCommand = new STATUS();
             statusCommand.SendCommand();
-            _pluginLogger.Log(LoggingLevel.Info, "\n" + statusCommand.RequestModel.ToXml());
+            _pluginLogger.Log(LoggingLevel.INFO, "\n" + statusCommand.RequestModel.ToXml());
 
             // Only the exact value "1" counts as an open session; anything else, including an
             // empty value, means closed.

@@ -50,7 +50,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             dal = new DAL(settingsService, keyValueStoreService, PluginLogger);
             // Starts at WAITING so the first CONNECTED or ERROR reported by InitAsync counts as a
             // change and raises the event.
-            this.connectionStatus = ConnectionStatus.WAITING;
+            this.connectionStatus = ConnectionStatus.UnInitialised;
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 if (!Directory.Exists(dal.Filepath))
                 {
                     PluginLogger.Log(LoggingLevel.ERROR, string.Format("The directory {0} does not exist", dal.Filepath));
-                    OnConnectionStatusChanged(ConnectionStatus.WAITING);
+                    OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 }
                 else
                 {
@@ -91,12 +91,12 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (EngineException)
             {
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
             }
             catch (Exception ex)
             {
                 PluginLogger.Log(LoggingLevel.ERROR, ex.ToString());
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
             }
         }
 
@@ -109,11 +109,11 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 {
                     // A successful disconnect is reported as CONNECTED and a failed one as ERROR;
                     // exceptions here only log and leave the status as it was.
-                    OnConnectionStatusChanged(ConnectionStatus.CONNECTED);
+                    OnConnectionStatusChanged(ConnectionStatus.Active);
                 }
                 else
                 {
-                    OnConnectionStatusChanged(ConnectionStatus.ERROR);
+                    OnConnectionStatusChanged(ConnectionStatus.Undefined);
                 }
             }
             catch (EngineException ex)
@@ -135,16 +135,16 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 await dal.GetStatus();
                 // Reached only if both Ping and GetStatus complete without throwing. A Ping that
                 // returns false has already set ERROR, and this line then sets CONNECTED again.
-                OnConnectionStatusChanged(ConnectionStatus.CONNECTED);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
             }
             catch (EngineException)
             {
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
             }
             catch (Exception ex2)
             {
                 PluginLogger.Log(LoggingLevel.ERROR, ex2.ToString());
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
             }
             // The returned value is the field as left by the calls above, so it reflects whichever
             // of Ping or GetStatus set it last, or the earlier value if neither changed it.
@@ -191,7 +191,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             CommandsStruct.Response statusResponse = await dal.GetStatus();
 
             properties.Add(EAMProperties.Status, statusResponse.SHVA_STATUS);
-            properties.Add(EAMProperties.TID, statusResponse.SHVA_TERM_ID);
+            properties.Add(EAMProperties.TerminalId, statusResponse.SHVA_TERM_ID);
 
             PluginLogger.Log(LoggingLevel.TRACE, "SHVA_STATUS: " + statusResponse.SHVA_STATUS);
             PluginLogger.Log(LoggingLevel.TRACE, "SHVA_TERM_ID: " + statusResponse.SHVA_TERM_ID);
@@ -205,7 +205,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         public Task SetPropertyAsync(EAMProperties property, string value)
         {
             PluginLogger.Log(LoggingLevel.TRACE, "SetProperty is not supported in Ixdara Israel");
-            throw new EAException(EAException.EAErrorCode.OPERATION_ERROR, "SetProperty is not supported in the Ixdara Israel plugin.");
+            throw new EAException(EAException.EAErrorCode.NotSupported, "SetProperty is not supported in the Ixdara Israel plugin.");
         }
 
         public ISettingsService GetSettingsService()
@@ -232,23 +232,23 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             {
                 if (await dal.Ping())
                 {
-                    OnConnectionStatusChanged(ConnectionStatus.CONNECTED);
+                    OnConnectionStatusChanged(ConnectionStatus.Active);
                     return true;
                 }
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
                 return false;
             }
             catch (EngineException ex)
             {
                 PluginLogger.Log(LoggingLevel.ERROR, ex.ToString());
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
                 throw;
             }
             catch (Exception ex2)
             {
                 PluginLogger.Log(LoggingLevel.ERROR, ex2.ToString());
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
-                throw new EAException(EAException.EAErrorCode.CONNECTION_FAILURE, "Could not establish connection with the terminal", ex2);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal", ex2);
             }
         }
 
@@ -267,8 +267,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             catch (Exception ex)
             {
                 PluginLogger.Log(LoggingLevel.ERROR, ex.ToString());
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
-                throw new EAException(EAException.EAErrorCode.READING_FAILURE, "Data reading failed", ex);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                throw new EAException(EAException.EAErrorCode.CardReaderFailure, "Data reading failed", ex);
             }
         }
     }

@@ -61,7 +61,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
         public async Task<SessionResponse> StartSessionAsync(string transactionId)
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "StartSessionAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "StartSessionAsync()");
             try
             {
                 this.PublishProgressUpdate("Starting session");
@@ -80,7 +80,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 var result = await this.eam.dal.StartTransaction();
                 // A false result from StartTransaction is reported as SessionResponse.Error
                 // instead of an exception.
-                return result ? SessionResponse.Done : SessionResponse.Error;
+                return result ? SessionResponse.Success : SessionResponse.StartingSessionUnsuccessful;
             }
             catch (EngineException)
             {
@@ -88,20 +88,20 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (System.Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in StartSession: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in StartSession: " + ex);
                 throw;
             }
         }
 
         public async Task<SessionResponse> FinishSessionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "FinishSessionAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "FinishSessionAsync()");
             try
             {
                 this.PublishProgressUpdate("Finishing session");
                 await this.eam.Ping();
                 await this.eam.dal.FinishTransaction();
-                return SessionResponse.Done;
+                return SessionResponse.Success;
             }
             catch (EngineException)
             {
@@ -109,15 +109,15 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (System.Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in FinishSession: " + ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in FinishSession: " + ex);
                 throw;
             }
         }
 
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            this._pluginLogger.Log(LoggingLevel.Logic, "PurchaseAsync()");
-            this._pluginLogger.Log(LoggingLevel.Data, "PurchaseRequest: " + purchaseRequest);
+            this._pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseAsync()");
+            this._pluginLogger.Log(LoggingLevel.TRACE, "PurchaseRequest: " + purchaseRequest);
 
             try
             {
@@ -145,15 +145,15 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (System.Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in purchase: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GeneralError, "Could not complete the purchase", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
         }
 
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            this._pluginLogger.Log(LoggingLevel.Logic, "RefundAsync()");
-            this._pluginLogger.Log(LoggingLevel.Data, "RefundRequest: " + refundRequest);
+            this._pluginLogger.Log(LoggingLevel.DEBUG, "RefundAsync()");
+            this._pluginLogger.Log(LoggingLevel.TRACE, "RefundRequest: " + refundRequest);
 
             try
             {
@@ -176,15 +176,15 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (System.Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in refund: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GeneralError, "Could not complete the refund", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
         }
 
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            this._pluginLogger.Log(LoggingLevel.Logic, "VoidAsync()");
-            this._pluginLogger.Log(LoggingLevel.Data, "VoidRequest: " + voidRequest);
+            this._pluginLogger.Log(LoggingLevel.DEBUG, "VoidAsync()");
+            this._pluginLogger.Log(LoggingLevel.TRACE, "VoidRequest: " + voidRequest);
 
             try
             {
@@ -225,14 +225,14 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (System.Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in void: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GeneralError, "Could not void the transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
             }
         }
 
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastTransactionAsync()");
 
             try
             {
@@ -250,21 +250,21 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (System.Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastTransaction: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GeneralError, "Could not get last transaction", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransaction: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
         }
 
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetLastRawTransactionDataAsync()");
 
             try
             {
                 this.PublishProgressUpdate("Getting last transaction");
                 await this.eam.Ping();
                 var res = await eam.dal.ProcessGetTransaction();
-                _pluginLogger.Log(LoggingLevel.Data, "TransactionResponse: " + res);
+                _pluginLogger.Log(LoggingLevel.TRACE, "TransactionResponse: " + res);
                 // Returns the response's ToString text, the same form written to the data log
                 // above.
                 return res.ToString();
@@ -275,14 +275,14 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (System.Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetLastRawTransaction: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GeneralError, "Could not get last raw transaction data", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransaction: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
         }
 
         public async Task<Signature> SignatureCapture(string displayText)
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "SignatureCapture()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "SignatureCapture()");
             try
             {
                 return await this.eam.dal.SignatureCapture(displayText);
@@ -293,14 +293,14 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (System.Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in SignatureCapture: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GeneralError, "Could not capture signature", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in SignatureCapture: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not capture signature", ex);
             }
         }
 
         public async Task<Dictionary<string, string>> GetCardData()
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "GetCardData()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetCardData()");
 
             try
             {
@@ -312,15 +312,15 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (System.Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetCardData: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GeneralError, "Could not get card data", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetCardData: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get card data", ex);
             }
         }
 
         public async Task<CardReadDetails> GetCardDetails(Notification notification)
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "GetCardDetails()");
-            _pluginLogger.Log(LoggingLevel.Data, $"Notification: {notification}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetCardDetails()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"Notification: {notification}");
             try
             {
                 // Reuses GetCardData, so its failures arrive already wrapped and the catch below
@@ -338,20 +338,20 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (System.Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in GetCardDetails: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GeneralError, "Could not get card details", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetCardDetails: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get card details", ex);
             }
         }
 
         public Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "XReportAsync is not supported in Ixdara Israel");
-            throw new EFTException(EFTException.EFTErrorCode.NotImplimented, "XReportAsync is not supported in Ixdara Israel");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "XReportAsync is not supported in Ixdara Israel");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "XReportAsync is not supported in Ixdara Israel");
         }
 
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "GetZReportAsync()");
 
             try
             {
@@ -360,8 +360,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 // wraps in a GeneralError EFTException.
                 if (!await eam.Ping())
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "Error in ZReport. Could not communicate with the terminal");
-                    throw new EAException(EAException.EAErrorCode.COULD_NOT_COMMUNICATE, "Could not communicate with the terminal");
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Error in ZReport. Could not communicate with the terminal");
+                    throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
                 }
 
                 Response res = await eam.dal.GetStatus();
@@ -384,8 +384,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 }
                 else
                 {
-                    _pluginLogger.Log(LoggingLevel.Error, "SHVA STATUS: " + res.SHVA_STATUS);
-                    throw new EFTException(EFTException.EFTErrorCode.NoTransactionToSummarize,
+                    _pluginLogger.Log(LoggingLevel.ERROR, "SHVA STATUS: " + res.SHVA_STATUS);
+                    throw new EFTException(EFTException.EFTErrorCode.EmptyBatch,
                         "Could not complete Z-report");
                 }
             }
@@ -395,15 +395,15 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (System.Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in ZReport: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GeneralError, "Could not complete Z-report", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in ZReport: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", ex);
             }
         }
 
         public async Task<TransactionResponse> VerifyAsync(List<Verification> verifications,
             TransactionIdentification ids)
         {
-            this._pluginLogger.Log(LoggingLevel.Logic, "VerifyAsync()");
+            this._pluginLogger.Log(LoggingLevel.DEBUG, "VerifyAsync()");
 
             try
             {
@@ -413,7 +413,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
                 foreach (var verification in verifications)
                 {
-                    if (verification.VerificationType == VerificationType.CreditTerms)
+                    if (verification.VerificationType == VerificationType.SingleSelection)
                     {
                         var value = VerificationService.ParseInt(verification.Value);
                         // Terms that need no more input authorize at once with no installments.
@@ -422,7 +422,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                         if (value == IxdaraCreditTerm.Regular || value == IxdaraCreditTerm.IsraCredit ||
                             value == IxdaraCreditTerm.Immediate)
                         {
-                            _pluginLogger.Log(LoggingLevel.Data,
+                            _pluginLogger.Log(LoggingLevel.TRACE,
                                 "Regular transaction, no further information needed");
                             var transactionResponse = await this.eam.dal.ProcessAuthorize(lastRequest,
                                 LastOriginalIds, null, lastTransactinType, "", "");
@@ -435,7 +435,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                         // it is returned here and nothing is authorized yet.
                         if (value == IxdaraCreditTerm.Credit || value == IxdaraCreditTerm.Installments)
                         {
-                            _pluginLogger.Log(LoggingLevel.Data,
+                            _pluginLogger.Log(LoggingLevel.TRACE,
                                 "Installment transaction, further information needed ");
                             return ResponseHandler.ProcessInstallmentResponse(lastRequest, verification,
                                 eam.dal.keyValueStoreService);
@@ -460,8 +460,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             {
                 // Only the message is logged here, and the thrown exception carries no inner
                 // exception.
-                _pluginLogger.Log(LoggingLevel.Error, "Error in Verify Async: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GeneralError,
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in Verify Async: " + ex.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown,
                     "Could not complete the verification");
             }
         }
@@ -469,7 +469,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
         private void PublishProgressUpdate(string message)
         {
-            _pluginLogger.Log(LoggingLevel.Logic, $"PublishProgressUpdate(): Message={message}");
+            _pluginLogger.Log(LoggingLevel.DEBUG, $"PublishProgressUpdate(): Message={message}");
             // The null-conditional skips the event when there are no subscribers.
             ProgressUpdate?.Invoke(message);
         }
@@ -487,50 +487,50 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         /// </summary>
         private Installments UpdateTransactionRequest(List<Verification> verifications)
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "Update request");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "Update request");
             Installments installments = new Installments();
 
             foreach (var verification in verifications)
             {
-                _pluginLogger.Log(LoggingLevel.Data, "Verification request: " + verification);
+                _pluginLogger.Log(LoggingLevel.TRACE, "Verification request: " + verification);
 
-                if (verification.VerificationType == VerificationType.CreditTerms)
+                if (verification.VerificationType == VerificationType.SingleSelection)
                 {
                     var value = VerificationService.ParseInt(verification.Value);
                     if (value == IxdaraCreditTerm.Regular)
                     {
-                        lastRequest.TenderType = TenderType.Regular;
+                        lastRequest.TenderType = TenderType.Credit;
                     }
                     else if (value == IxdaraCreditTerm.IsraCredit)
                     {
-                        lastRequest.TenderType = TenderType.IsraCredit;
+                        lastRequest.TenderType = TenderType.Deferred;
                     }
                     else if (value == IxdaraCreditTerm.Immediate)
                     {
-                        lastRequest.TenderType = TenderType.Immediate;
+                        lastRequest.TenderType = TenderType.Cash;
                     }
                 }
-                else if (verification.VerificationType == VerificationType.Installments)
+                else if (verification.VerificationType == VerificationType.NumberOfInstallments)
                 {
                     installments.NumberOfInstallments = VerificationService.ParseInt(verification.Value);
                     lastRequest.TenderType = TenderType.Installments;
                 }
-                else if (verification.VerificationType == VerificationType.FirstAmount)
+                else if (verification.VerificationType == VerificationType.Amount1)
                 {
                     installments.FirstAmount = VerificationService.ParseDecimal(verification.Value);
                 }
-                else if (verification.VerificationType == VerificationType.OtherAmount)
+                else if (verification.VerificationType == VerificationType.Amount2)
                 {
                     installments.OtherAmount = VerificationService.ParseDecimal(verification.Value);
                 }
-                else if(verification.VerificationType == VerificationType.ManualApprovalCode)
+                else if(verification.VerificationType == VerificationType.AuthCode)
                 {
                     lastRequest.AmountBreakdown.TotalAmount = VerificationService.ParseDecimal(verification.Value);
                 }
             }
 
-            _pluginLogger.Log(LoggingLevel.Data, "Updated Request: " + lastRequest);
-            _pluginLogger.Log(LoggingLevel.Data, "Installments: " + installments);
+            _pluginLogger.Log(LoggingLevel.TRACE, "Updated Request: " + lastRequest);
+            _pluginLogger.Log(LoggingLevel.TRACE, "Installments: " + installments);
             return installments;
         }
     }

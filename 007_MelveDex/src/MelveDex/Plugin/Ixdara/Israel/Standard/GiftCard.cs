@@ -37,8 +37,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (System.Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in BalanceInquiryAsync: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GeneralError, "Could not get gift card response", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in BalanceInquiryAsync: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get gift card response", ex);
             }
             finally
             {
@@ -65,8 +65,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             }
             catch (System.Exception ex)
             {
-                _pluginLogger.Log(LoggingLevel.Error, "Error in BalanceInquiryAsync: " + ex);
-                throw new EFTException(EFTException.EFTErrorCode.GeneralError, "Could not get gift card response", ex);
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in BalanceInquiryAsync: " + ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get gift card response", ex);
             }
             finally
             {
@@ -76,56 +76,56 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
         public Task<GiftCardResponse> InitializeAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "InitializeAsync is not supported in Ixdara Israel");
-            throw new EFTException(EFTException.EFTErrorCode.NotImplimented, "InitializeAsync is not supported in Ixdara Israel");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "InitializeAsync is not supported in Ixdara Israel");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "InitializeAsync is not supported in Ixdara Israel");
         }
 
         public Task<GiftCardResponse> ActivateAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "ActivateAsync is not supported in Ixdara Israel");
-            throw new EFTException(EFTException.EFTErrorCode.NotImplimented, "ActivateAsync is not supported in Ixdara Israel");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ActivateAsync is not supported in Ixdara Israel");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "ActivateAsync is not supported in Ixdara Israel");
         }
 
         public Task<GiftCardResponse> ActivateAsync(decimal Amount)
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "ActivateAsync is not supported in Ixdara Israel");
-            throw new EFTException(EFTException.EFTErrorCode.NotImplimented, "ActivateAsync is not supported in Ixdara Israel");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "ActivateAsync is not supported in Ixdara Israel");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "ActivateAsync is not supported in Ixdara Israel");
         }
 
         public Task<GiftCardResponse> AddValueAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "AddValueAsync is not supported in Ixdara Israel");
-            throw new EFTException(EFTException.EFTErrorCode.NotImplimented, "AddValueAsync is not supported in Ixdara Israel");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "AddValueAsync is not supported in Ixdara Israel");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "AddValueAsync is not supported in Ixdara Israel");
         }
 
         public Task<GiftCardResponse> AddValueAsync(decimal Amount)
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "AddValueAsync is not supported in Ixdara Israel");
-            throw new EFTException(EFTException.EFTErrorCode.NotImplimented, "AddValueAsync is not supported in Ixdara Israel");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "AddValueAsync is not supported in Ixdara Israel");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "AddValueAsync is not supported in Ixdara Israel");
         }
 
         public Task<GiftCardResponse> CloseCardAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "CloseCardAsync is not supported in Ixdara Israel");
-            throw new EFTException(EFTException.EFTErrorCode.NotImplimented, "CloseCardAsync is not supported in Ixdara Israel");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "CloseCardAsync is not supported in Ixdara Israel");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "CloseCardAsync is not supported in Ixdara Israel");
         }
 
         public Task<GiftCardResponse> CloseCardAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "CloseCardAsync is not supported in Ixdara Israel");
-            throw new EFTException(EFTException.EFTErrorCode.NotImplimented, "CloseCardAsync is not supported in Ixdara Israel");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "CloseCardAsync is not supported in Ixdara Israel");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "CloseCardAsync is not supported in Ixdara Israel");
         }
 
         public Task<GiftCardResponse> DeactivateAsync(GiftCardRequest giftCardRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "DeactivateAsync is not supported in Ixdara Israel");
-            throw new EFTException(EFTException.EFTErrorCode.NotImplimented, "DeactivateAsync is not supported in Ixdara Israel");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "DeactivateAsync is not supported in Ixdara Israel");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "DeactivateAsync is not supported in Ixdara Israel");
         }
 
         public Task<GiftCardResponse> DeactivateAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Logic, "DeactivateAsync is not supported in Ixdara Israel");
-            throw new EFTException(EFTException.EFTErrorCode.NotImplimented, "DeactivateAsync is not supported in Ixdara Israel");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "DeactivateAsync is not supported in Ixdara Israel");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "DeactivateAsync is not supported in Ixdara Israel");
         }
     }
 }

@@ -125,7 +125,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             // split into equal whole-unit payments, with the remainder added to the first. For
             // example, a total of 100 over 3 gives equal 33 and first 34, sent as PAYMENTS_NUMBER
             // 002, NEXT 000000003300 and FIRST 000000003400.
-            if (request.TenderType == TenderType.InstallmentsCredit)
+            if (request.TenderType == TenderType.Installments)
             {
                 if (installments != null &&
                     installments.FirstAmount == decimal.Zero && installments.OtherAmount == decimal.Zero)
@@ -183,7 +183,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         {
             switch (transType)
             {
-                case TransactionType.Sale:
+                case TransactionType.Purchase:
                 case TransactionType.Void:
                     return IxdaraTransactionType.Charge;
                 case TransactionType.Refund:
@@ -202,11 +202,11 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             {
                 case TenderType.Cash:
                     return IxdaraCreditTerm.Immediate;
-                case TenderType.IsraCreditSale:
+                case TenderType.Deferred:
                     return IxdaraCreditTerm.IsraCredit;
-                case TenderType.Regular:
+                case TenderType.Credit:
                     return IxdaraCreditTerm.Regular;
-                case TenderType.InstallmentsCredit:
+                case TenderType.Installments:
                     // A count with no set amounts gets the Credit term, and anything else gets
                     // Installments, which is the same test used to fill the payment fields.
                     if (installments == null || installments.FirstAmount != 0 || installments.OtherAmount != 0)

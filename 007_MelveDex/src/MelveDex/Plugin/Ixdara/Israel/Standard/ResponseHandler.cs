@@ -34,8 +34,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         public static TransactionResponse ProcessDiscoveryResponse(Response response, BaseRequest request, TransactionType transType, KeyValueStoreService keyValueStoreService, PluginLogger pluginLogger)
         {
             var transactionResponse = new TransactionResponse(request);
-            transactionResponse.ResultCode = ResultCode.Unknown;
-            transactionResponse.AuthorizationStatus = AuthorizationStatus.Unknown;
+            transactionResponse.ResultCode = ResultCode.FurtherInformationNeeded;
+            transactionResponse.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
             transactionResponse.Ids.TransactionId = request.TransactionId;
             transactionResponse.TransactionType = transType;
 
@@ -46,7 +46,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 // Only the cancel path maps the terminal result code. Every other path leaves
                 // ResultCode as Unknown.
                 transactionResponse.ResultCode = GetResultCode(response, pluginLogger);
-                transactionResponse.AuthorizationStatus = AuthorizationStatus.Accepted;
+                transactionResponse.AuthorizationStatus = AuthorizationStatus.Cancelled;
                 transactionResponse.EftMessage = "Result code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT;
                 return transactionResponse;
             }
@@ -97,7 +97,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 };
                 transactionResponse.VerificationInfo.Add(giftcardBalance);
             }
-            else if (transType == TransactionType.Sale || transType == TransactionType.Refund)
+            else if (transType == TransactionType.Purchase || transType == TransactionType.Refund)
             {
                 // This prompt lists only the terms whose flag is exactly "1". If no flag is set,
                 // it is still added with an empty AcceptedValues list. TERMS_DEFER is recorded
@@ -105,7 +105,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 Verification availableCreditTerms = new Verification
                 {
                     DisplayText = "Available credit terms",
-                    VerificationType = VerificationType.PaymentType,
+                    VerificationType = VerificationType.SingleSelection,
                     DataType = Domain.EFT.DataType.String,
                     Value = null,
                     AcceptedValues = new List<AcceptedValue>()
@@ -143,8 +143,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             // ProcessInstallmentResponse and ProcessLastTransactionResponse read the POS id back
             // later. This is skipped on the cancel path and for transaction types that get no
             // verification.
-            keyValueStoreService.AddOrUpdateString(ParamName.TransactionID.ToString(), request.TransactionId);
-            keyValueStoreService.AddOrUpdateString(ParamName.ParamTransID.ToString(), response.TRANSACTION_DETAILS.TRANS_ID);
+            keyValueStoreService.AddOrUpdateString(ParamName.TransactionId.ToString(), request.TransactionId);
+            keyValueStoreService.AddOrUpdateString(ParamName.EFTTransactionId.ToString(), response.TRANSACTION_DETAILS.TRANS_ID);
 
             return transactionResponse;
         }
@@ -169,7 +169,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             {
                 // This overrides the status from GetAuthStatus, so a successful cancel is always
                 // reported as Accepted.
-                transactionResponse.AuthorizationStatus = AuthorizationStatus.Accepted;
+                transactionResponse.AuthorizationStatus = AuthorizationStatus.Cancelled;
                 transactionResponse.EftMessage = "Result code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT;
                 return transactionResponse;
             }
@@ -178,7 +178,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             // receipts. The cashier is told to get a voice authorisation code.
             if (response.TRANSACTION_DETAILS.PROCESSOR_ERROR == "1036")
             {
-                transactionResponse.AuthorizationStatus = AuthorizationStatus.Failed;
+                transactionResponse.AuthorizationStatus = AuthorizationStatus.TerminalOffline;
                 transactionResponse.EftMessage = "Please contact bank for voice authentication code";
                 return transactionResponse;
             }
@@ -195,8 +195,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             transactionResponse.VerificationMethod = GetVerificationMethod(response.TRANSACTION_DETAILS.ENTRY_MODE, response.TRANSACTION_DETAILS.FAILED_TO_REACH_GW);
             // Both receipts are built from the same RECEIPT_ARR and differ only in ReceiptType.
             // ReceiptType.Unknown is used as the merchant copy.
-            transactionResponse.MerchantReceipt = ProccesReceipt(response.TRANSACTION_DETAILS.RECEIPT_ARR, settingsService.GetValueInt(SettingType.ReceiptWidth), ReceiptType.Unknown, pluginLogger);
-            transactionResponse.CustomerReceipt = ProccesReceipt(response.TRANSACTION_DETAILS.RECEIPT_ARR, settingsService.GetValueInt(SettingType.ReceiptWidth), ReceiptType.Customer, pluginLogger);
+            transactionResponse.MerchantReceipt = ProccesReceipt(response.TRANSACTION_DETAILS.RECEIPT_ARR, settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Merchant, pluginLogger);
+            transactionResponse.CustomerReceipt = ProccesReceipt(response.TRANSACTION_DETAILS.RECEIPT_ARR, settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Customer, pluginLogger);
 
             if (request.AdditionalData != null)
             {
@@ -211,13 +211,13 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 // non-numeric value leaves the stored CurrentBatchNumber unchanged.
                 if (int.TryParse(transactionResponse.Ids.BatchNumber, out batchId))
                 {
-                    keyValueStoreService.AddOrUpdateInt(ParamName.CurrentBatchNumber.ToString(), batchId);
+                    keyValueStoreService.AddOrUpdateInt(ParamName.BatchId.ToString(), batchId);
                 }
             }
 
             transactionResponse.EftMessage = "Result code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT;
 
-            pluginLogger.Log(LoggingLevel.Verbose, "Authorize Response parsed to TransactionResponse");
+            pluginLogger.Log(LoggingLevel.TRACE, "Authorize Response parsed to TransactionResponse");
             return transactionResponse;
         }
 
@@ -233,7 +233,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             if (response?.IsCancelSucceed == true || response.ResultCode == MX.Models.CommandsStruct.ResultCode.I_10_2_CANCEL_SUCCEED)
             {
-                transactionResponse.AuthorizationStatus = AuthorizationStatus.Accepted;
+                transactionResponse.AuthorizationStatus = AuthorizationStatus.Cancelled;
                 return transactionResponse;
             }
 
@@ -251,7 +251,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 if (mxTransactionDetails == null)
                 {
                     transactionResponse.ResultCode = GetResultCode(response, pluginLogger);
-                    transactionResponse.AuthorizationStatus = AuthorizationStatus.Failed;
+                    transactionResponse.AuthorizationStatus = AuthorizationStatus.TerminalOffline;
                     transactionResponse.EftMessage = "Transaction not found";
                     return transactionResponse;
                 }
@@ -265,7 +265,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 Decimal.TryParse(rowData.TRANSACTIONS.TRANDETAILS.TRANSACTIONAMOUNT, out var totalAmount);
                 transactionResponse.AmountBreakdown.TotalAmount = totalAmount / 100;
                 transactionResponse.AmountBreakdown.CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(rowData.TRANSACTIONS.TRANDETAILS.ORIGINALCURRENCY);
-                transactionResponse.Ids.TransactionId = keyValueStoreService.GetString(ParamName.TransactionID.ToString(), "");
+                transactionResponse.Ids.TransactionId = keyValueStoreService.GetString(ParamName.TransactionId.ToString(), "");
                 transactionResponse.Ids.EFTTransactionId = rowData.TRANSACTIONS.TRANDETAILS.TRANSID;
                 transactionResponse.Ids.AdditionalId = rowData.TRANSACTIONS.TRANDETAILS.UID;
                 transactionResponse.Ids.TransactionDateTime = rowData.TRANSACTIONS.TRANDETAILS.TRANTIMESTAMP;
@@ -286,7 +286,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             Decimal.TryParse(response.TRANSACTION_DETAILS.TRANSACTION_AMOUNT, out var transactionAmount);
             transactionResponse.AmountBreakdown.TotalAmount = transactionAmount / 100;
             transactionResponse.AmountBreakdown.CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(response.TRANSACTION_DETAILS.ORIGINAL_CURRENCY);
-            transactionResponse.Ids.TransactionId = keyValueStoreService.GetString(ParamName.TransactionID.ToString(), "");
+            transactionResponse.Ids.TransactionId = keyValueStoreService.GetString(ParamName.TransactionId.ToString(), "");
             transactionResponse.Ids.EFTTransactionId = response.TRANSACTION_DETAILS.TRANS_ID;
             transactionResponse.Ids.AdditionalId = response.TRANSACTION_DETAILS.UID;
             transactionResponse.Ids.TransactionDateTime = response.TRANSACTION_DETAILS.TRAN_TIME_STAMP;
@@ -309,14 +309,14 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         public static TransactionResponse ProcessInstallmentResponse(BaseRequest request, Verification verification, KeyValueStoreService keyValueStoreService)
         {
             var transactionResponse = new TransactionResponse(request);
-            transactionResponse.ResultCode = ResultCode.Unknown;
-            transactionResponse.AuthorizationStatus = AuthorizationStatus.Unknown;
-            transactionResponse.Ids.TransactionId = keyValueStoreService.GetString(ParamName.TransactionID.ToString(), "");
+            transactionResponse.ResultCode = ResultCode.FurtherInformationNeeded;
+            transactionResponse.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
+            transactionResponse.Ids.TransactionId = keyValueStoreService.GetString(ParamName.TransactionId.ToString(), "");
             transactionResponse.VerificationInfo = new List<Verification>();
             Verification installmentsToCharge = new Verification()
             {
                 DisplayText = "Enter number of installments",
-                VerificationType = VerificationType.InstallmentsTotal,
+                VerificationType = VerificationType.NumberOfInstallments,
                 DataType = Domain.EFT.DataType.String
             };
 
@@ -330,13 +330,13 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 Verification firstAmount = new Verification()
                 {
                     DisplayText = "Enter the first amount",
-                    VerificationType = VerificationType.ManualInputFirstInstallmentAmount,
+                    VerificationType = VerificationType.Amount1,
                     DataType = Domain.EFT.DataType.Decimal
                 };
                 Verification otherAmount = new Verification()
                 {
                     DisplayText = "Enter the other amount",
-                    VerificationType = VerificationType.ManualInputInstallmentAmount,
+                    VerificationType = VerificationType.Amount2,
                     DataType = Domain.EFT.DataType.Decimal
                 };
 
@@ -368,7 +368,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             {
                 newReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine(prop.VALUE, prop.HEBREW_TITLE, receiptWidth) });
             }
-            pluginLogger.Log(LoggingLevel.Info, "\n" + newReceipt.GetReceiptText());
+            pluginLogger.Log(LoggingLevel.INFO, "\n" + newReceipt.GetReceiptText());
             return newReceipt;
         }
 
@@ -379,7 +379,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         /// </summary>
         public static Domain.EFT.ReportResponse ProcessZReport(Response mxResponse, int receiptWitdh, PluginLogger pluginLogger)
         {
-            Receipt GeneralZReceipt = new Receipt(ReceiptType.SettlementReport);
+            Receipt GeneralZReceipt = new Receipt(ReceiptType.ZReport);
             UGPRESPONSEREPORT ugpReport = XmlStringToUGPRESPONSEREPORT(mxResponse.SETTLEMENT_REPORT);
 
             foreach (SETTLED_TERM settlementReport in ugpReport.SETTLED_TERMS.SETTLED_TERM)
@@ -393,7 +393,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                     }
                 }
             }
-            pluginLogger.Log(LoggingLevel.Info, GeneralZReceipt.GetReceiptText());
+            pluginLogger.Log(LoggingLevel.INFO, GeneralZReceipt.GetReceiptText());
 
             return new Domain.EFT.ReportResponse { Receipt = GeneralZReceipt };
         }
@@ -471,8 +471,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         {
             if (response == null)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Timeout waiting for response");
-                throw new EAException(EAException.EAErrorCode.ResponseTimeout, "Connection to the terminal timed out");
+                pluginLogger.Log(LoggingLevel.ERROR, "Timeout waiting for response");
+                throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out");
             }
             else
             {
@@ -484,14 +484,14 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 {
                     if (response.ResultCode != MX.Models.CommandsStruct.ResultCode.I_0_APPROVED)
                     {
-                        pluginLogger.Log(LoggingLevel.Error, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
+                        pluginLogger.Log(LoggingLevel.ERROR, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
                     }
 
                     // if terminal Id sent in response != the one put in settings
-                    if (response.SHVA_TERM_ID != null && response.SHVA_TERM_ID != settingsService.GetValueString(SettingType.TerminalNumber))
+                    if (response.SHVA_TERM_ID != null && response.SHVA_TERM_ID != settingsService.GetValueString(SettingType.TerminalID))
                     {
-                        pluginLogger.Log(LoggingLevel.Error, "Incorrect SHVA Terminal Id\nSHVA Terminal Id:"+ response.SHVA_TERM_ID);
-                        throw new EAException(EAException.EAErrorCode.IncorrectSHVATerminalId, "Incorrect SHVA Terminal Id in settings. Please enter the right Id:"+response.SHVA_TERM_ID);
+                        pluginLogger.Log(LoggingLevel.ERROR, "Incorrect SHVA Terminal Id\nSHVA Terminal Id:"+ response.SHVA_TERM_ID);
+                        throw new EAException(EAException.EAErrorCode.ConfigurationError, "Incorrect SHVA Terminal Id in settings. Please enter the right Id:"+response.SHVA_TERM_ID);
                     }
                 }
 
@@ -509,7 +509,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         {
             if (response.ResultCode != MX.Models.CommandsStruct.ResultCode.I_0_APPROVED)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
+                pluginLogger.Log(LoggingLevel.ERROR, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
             }
             // A RESULT_CODE of "92" or "300" is accepted when a settlement report is attached.
             // This happens before the switch, so those codes never throw.
@@ -522,20 +522,20 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             switch (response?.ResultCode)
             {
                 case MX.Models.CommandsStruct.ResultCode.I_1_STIP_APPROVED:
-                    throw new EAException(EAException.EAErrorCode.Timeout, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
+                    throw new EAException(EAException.EAErrorCode.ConnectionInterupted, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
 
                 case MX.Models.CommandsStruct.ResultCode.I_2_STIP_NOT_APPROVED:
                 case MX.Models.CommandsStruct.ResultCode.I_42_GENERAL_TIO:
-                    throw new EAException(EAException.EAErrorCode.GeneralError, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
+                    throw new EAException(EAException.EAErrorCode.Unknown, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
 
                 case MX.Models.CommandsStruct.ResultCode.I_8_TERMINAL_IS_NOT_READY_FOR_THIS_TRANSACTION:
-                    throw new EFTException(EFTException.EFTErrorCode.TerminalNotReady, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
+                    throw new EFTException(EFTException.EFTErrorCode.FailureToStartSession, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
 
                 case MX.Models.CommandsStruct.ResultCode.I_40_DECLINED:
-                    throw new EFTException(EFTException.EFTErrorCode.CardRefused, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
+                    throw new EFTException(EFTException.EFTErrorCode.CardError, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
 
                 case MX.Models.CommandsStruct.ResultCode.I_60_BUSY:
-                    throw new EFTException(EFTException.EFTErrorCode.TerminalTimeout, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
+                    throw new EFTException(EFTException.EFTErrorCode.Timeout, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
 
                 // This code is let through so that the authorisation parsing can report it.
                 // GetAuthStatus maps it to Declined.
@@ -547,8 +547,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                     // communication failure, not an approval.
                     if (response?.RESULT_CODE == "9999")
                     {
-                        pluginLogger.Log(LoggingLevel.Error, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
-                        throw new EAException(EAException.EAErrorCode.CommunicationError, "Could not communicate with the terminal\n" + response.POS_TEXT);
+                        pluginLogger.Log(LoggingLevel.ERROR, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
+                        throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal\n" + response.POS_TEXT);
                     }
                     else
                         return true;
@@ -556,7 +556,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 // Every code not listed, including the cancel and retry codes, throws
                 // Uncategorized.
                 default:
-                    throw new EFTException(EFTException.EFTErrorCode.Uncategorized, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
             }
         }
 
@@ -599,7 +599,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             switch (tenderType)
             {
                 case "1": return TenderType.Credit;
-                case "2": return TenderType.InstallmentsCredit;
+                case "2": return TenderType.Installments;
                 case "3": return TenderType.Installments;
                 case "6":
                 case "8": return TenderType.Debit;
@@ -621,7 +621,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 }
                 else
                 {
-                    return TransactionType.Sale;
+                    return TransactionType.Purchase;
                 }
             }
             else if (tenderType == "53")
@@ -688,26 +688,26 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         {
             if (isOffline == "1")
             {
-                return EFTVerificationMethod.Offline;
+                return EFTVerificationMethod.OfflinePIN;
             }
             switch (verificationMethod)
             {
-                case "00": return EFTVerificationMethod.Failback;
-                case "04": return EFTVerificationMethod.ContactlessChip;
-                case "05": return EFTVerificationMethod.ContactlessChip;
-                case "06": return EFTVerificationMethod.ContactlessChip;
-                case "07": return EFTVerificationMethod.ContactlessChip;
+                case "00": return EFTVerificationMethod.MagneticStripe;
+                case "04": return EFTVerificationMethod.CTL;
+                case "05": return EFTVerificationMethod.CTL;
+                case "06": return EFTVerificationMethod.CTL;
+                case "07": return EFTVerificationMethod.CTL;
                 case "10": return EFTVerificationMethod.Signature;
                 case "11": return EFTVerificationMethod.Signature;
                 case "12": return EFTVerificationMethod.Signature;
                 case "13": return EFTVerificationMethod.Signature;
-                case "40": return EFTVerificationMethod.Manual;
-                case "50": return EFTVerificationMethod.Pin;
-                case "51": return EFTVerificationMethod.Chip;
-                case "52": return EFTVerificationMethod.ContactlessBanda;
-                case "80": return EFTVerificationMethod.Failback;
-                case "81": return EFTVerificationMethod.Failback;
-                default: return EFTVerificationMethod.Banda;
+                case "40": return EFTVerificationMethod.CNP;
+                case "50": return EFTVerificationMethod.OnlinePIN;
+                case "51": return EFTVerificationMethod.OfflinePINAndSignature;
+                case "52": return EFTVerificationMethod.MagneticStripeAndSignature;
+                case "80": return EFTVerificationMethod.MagneticStripe;
+                case "81": return EFTVerificationMethod.MagneticStripe;
+                default: return EFTVerificationMethod.Unknown;
             }
         }
 
@@ -720,61 +720,61 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         {
             switch (response.ResultCode)
             {
-                case MX.Models.CommandsStruct.ResultCode.I_0_APPROVED: return ResultCode.E000;
-                case MX.Models.CommandsStruct.ResultCode.I_1_STIP_APPROVED: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_2_STIP_NOT_APPROVED: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_8_TERMINAL_IS_NOT_READY_FOR_THIS_TRANSACTION: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_9_CLIENT_CANCEL: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_10_2_CANCEL_SUCCEED: return ResultCode.E000;
-                case MX.Models.CommandsStruct.ResultCode.I_20_CASHIER_PRESSED_X: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_30_RETRY: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_31_RETRY: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_40_DECLINED: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_41_CALL_THE_CREDIT_COMPANY: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_42_GENERAL_TIO: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_43_USER_CANCELED: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_44_CANCELED_BY_CASHIER: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_45_GENERAL_ERROR_NO_CHECK_MESSAFE: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_46_USER_CANCELED: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_50_ERROR_AUTHORIZATION_NOT_CONFIRM_CHARGE: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_51_FAILED_TO_CANCEL_CHARGE: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_60_BUSY: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_61_OUT_OF_INDEX: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_62_INTEREXCHANGE_ERROR: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_63_HASH_TABLES_NO_RESPONSE: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_64_COMM_ERROR: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_65_NO_OPERATION_RECEIPT_TO_BE_DRAWN: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_66_PREV_TRX_REJECTED: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_67_TERMINAL_TIMEOUT: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_70_INVALID_RECEIVED_DATA: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_80_CHECK_CARD: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_81_VOUCHER_ISSUE_ERROR: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_82_PRINT_ERROR: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.E90_NOT_RESPONDING: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_100_ERROR_AUTHORIZATION: return ResultCode.E99;
-                case MX.Models.CommandsStruct.ResultCode.I_101_UNREALIZED_AUTHORIZATION: return ResultCode.E99;
+                case MX.Models.CommandsStruct.ResultCode.I_0_APPROVED: return ResultCode.Success;
+                case MX.Models.CommandsStruct.ResultCode.I_1_STIP_APPROVED: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_2_STIP_NOT_APPROVED: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_8_TERMINAL_IS_NOT_READY_FOR_THIS_TRANSACTION: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_9_CLIENT_CANCEL: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_10_2_CANCEL_SUCCEED: return ResultCode.Success;
+                case MX.Models.CommandsStruct.ResultCode.I_20_CASHIER_PRESSED_X: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_30_RETRY: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_31_RETRY: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_40_DECLINED: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_41_CALL_THE_CREDIT_COMPANY: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_42_GENERAL_TIO: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_43_USER_CANCELED: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_44_CANCELED_BY_CASHIER: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_45_GENERAL_ERROR_NO_CHECK_MESSAFE: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_46_USER_CANCELED: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_50_ERROR_AUTHORIZATION_NOT_CONFIRM_CHARGE: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_51_FAILED_TO_CANCEL_CHARGE: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_60_BUSY: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_61_OUT_OF_INDEX: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_62_INTEREXCHANGE_ERROR: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_63_HASH_TABLES_NO_RESPONSE: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_64_COMM_ERROR: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_65_NO_OPERATION_RECEIPT_TO_BE_DRAWN: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_66_PREV_TRX_REJECTED: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_67_TERMINAL_TIMEOUT: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_70_INVALID_RECEIVED_DATA: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_80_CHECK_CARD: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_81_VOUCHER_ISSUE_ERROR: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_82_PRINT_ERROR: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.E90_NOT_RESPONDING: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_100_ERROR_AUTHORIZATION: return ResultCode.Error;
+                case MX.Models.CommandsStruct.ResultCode.I_101_UNREALIZED_AUTHORIZATION: return ResultCode.Error;
                 default:
                     // In this table, aggregated codes 0, 5, 6, 14, 15, 100 and 101 count as
                     // success. Code 7 and any other value fall through to the throw.
-                    if (response.AGGREGATED_CODE.Equals("0")) return ResultCode.E000;
-                    else if (response.AGGREGATED_CODE.Equals("1")) return ResultCode.E99;
-                    else if (response.AGGREGATED_CODE.Equals("2")) return ResultCode.E99;
-                    else if (response.AGGREGATED_CODE.Equals("3")) return ResultCode.E99;
-                    else if (response.AGGREGATED_CODE.Equals("4")) return ResultCode.E99;
-                    else if (response.AGGREGATED_CODE.Equals("5")) return ResultCode.E000;
-                    else if (response.AGGREGATED_CODE.Equals("6")) return ResultCode.E000;
-                    else if (response.AGGREGATED_CODE.Equals("8")) return ResultCode.E99;
-                    else if (response.AGGREGATED_CODE.Equals("9")) return ResultCode.E99;
-                    else if (response.AGGREGATED_CODE.Equals("10")) return ResultCode.E99;
-                    else if (response.AGGREGATED_CODE.Equals("11")) return ResultCode.E99;
-                    else if (response.AGGREGATED_CODE.Equals("12")) return ResultCode.E99;
-                    else if (response.AGGREGATED_CODE.Equals("13")) return ResultCode.E99;
-                    else if (response.AGGREGATED_CODE.Equals("14")) return ResultCode.E000;
-                    else if (response.AGGREGATED_CODE.Equals("15")) return ResultCode.E000;
-                    else if (response.AGGREGATED_CODE.Equals("100")) return ResultCode.E000;
-                    else if (response.AGGREGATED_CODE.Equals("101")) return ResultCode.E000;
-                    pluginLogger.Log(LoggingLevel.Error, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
-                    throw new EFTException(EFTException.EFTErrorCode.Uncategorized, response.ResultCode.ToString() + "\n" + response.POS_TEXT);
+                    if (response.AGGREGATED_CODE.Equals("0")) return ResultCode.Success;
+                    else if (response.AGGREGATED_CODE.Equals("1")) return ResultCode.Error;
+                    else if (response.AGGREGATED_CODE.Equals("2")) return ResultCode.Error;
+                    else if (response.AGGREGATED_CODE.Equals("3")) return ResultCode.Error;
+                    else if (response.AGGREGATED_CODE.Equals("4")) return ResultCode.Error;
+                    else if (response.AGGREGATED_CODE.Equals("5")) return ResultCode.Success;
+                    else if (response.AGGREGATED_CODE.Equals("6")) return ResultCode.Success;
+                    else if (response.AGGREGATED_CODE.Equals("8")) return ResultCode.Error;
+                    else if (response.AGGREGATED_CODE.Equals("9")) return ResultCode.Error;
+                    else if (response.AGGREGATED_CODE.Equals("10")) return ResultCode.Error;
+                    else if (response.AGGREGATED_CODE.Equals("11")) return ResultCode.Error;
+                    else if (response.AGGREGATED_CODE.Equals("12")) return ResultCode.Error;
+                    else if (response.AGGREGATED_CODE.Equals("13")) return ResultCode.Error;
+                    else if (response.AGGREGATED_CODE.Equals("14")) return ResultCode.Success;
+                    else if (response.AGGREGATED_CODE.Equals("15")) return ResultCode.Success;
+                    else if (response.AGGREGATED_CODE.Equals("100")) return ResultCode.Success;
+                    else if (response.AGGREGATED_CODE.Equals("101")) return ResultCode.Success;
+                    pluginLogger.Log(LoggingLevel.ERROR, "Result Code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, response.ResultCode.ToString() + "\n" + response.POS_TEXT);
             }
         }
 
@@ -790,11 +790,11 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 case MX.Models.CommandsStruct.ResultCode.I_0_APPROVED: return AuthorizationStatus.Approved;
                 // STIP-approved is reported as Failed, and HandleResultCodeExceptions turns it
                 // into a Timeout exception.
-                case MX.Models.CommandsStruct.ResultCode.I_1_STIP_APPROVED: return AuthorizationStatus.Failed;
+                case MX.Models.CommandsStruct.ResultCode.I_1_STIP_APPROVED: return AuthorizationStatus.TerminalOffline;
                 case MX.Models.CommandsStruct.ResultCode.I_2_STIP_NOT_APPROVED: return AuthorizationStatus.Declined;
-                case MX.Models.CommandsStruct.ResultCode.I_8_TERMINAL_IS_NOT_READY_FOR_THIS_TRANSACTION: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_9_CLIENT_CANCEL: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_10_2_CANCEL_SUCCEED: return AuthorizationStatus.Accepted;
+                case MX.Models.CommandsStruct.ResultCode.I_8_TERMINAL_IS_NOT_READY_FOR_THIS_TRANSACTION: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_9_CLIENT_CANCEL: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_10_2_CANCEL_SUCCEED: return AuthorizationStatus.Cancelled;
                 case MX.Models.CommandsStruct.ResultCode.I_20_CASHIER_PRESSED_X: return AuthorizationStatus.Declined;
                 case MX.Models.CommandsStruct.ResultCode.I_30_RETRY: return AuthorizationStatus.Declined;
                 case MX.Models.CommandsStruct.ResultCode.I_31_RETRY: return AuthorizationStatus.Declined;
@@ -803,25 +803,25 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 case MX.Models.CommandsStruct.ResultCode.I_42_GENERAL_TIO: return AuthorizationStatus.Declined;
                 case MX.Models.CommandsStruct.ResultCode.I_43_USER_CANCELED: return AuthorizationStatus.Declined;
                 case MX.Models.CommandsStruct.ResultCode.I_44_CANCELED_BY_CASHIER: return AuthorizationStatus.Declined;
-                case MX.Models.CommandsStruct.ResultCode.I_45_GENERAL_ERROR_NO_CHECK_MESSAFE: return AuthorizationStatus.Failed;
+                case MX.Models.CommandsStruct.ResultCode.I_45_GENERAL_ERROR_NO_CHECK_MESSAFE: return AuthorizationStatus.TerminalOffline;
                 case MX.Models.CommandsStruct.ResultCode.I_46_USER_CANCELED: return AuthorizationStatus.Declined;
                 case MX.Models.CommandsStruct.ResultCode.I_50_ERROR_AUTHORIZATION_NOT_CONFIRM_CHARGE: return AuthorizationStatus.Declined;
                 case MX.Models.CommandsStruct.ResultCode.I_51_FAILED_TO_CANCEL_CHARGE: return AuthorizationStatus.Declined;
-                case MX.Models.CommandsStruct.ResultCode.I_60_BUSY: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_61_OUT_OF_INDEX: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_62_INTEREXCHANGE_ERROR: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_63_HASH_TABLES_NO_RESPONSE: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_64_COMM_ERROR: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_65_NO_OPERATION_RECEIPT_TO_BE_DRAWN: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_66_PREV_TRX_REJECTED: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_67_TERMINAL_TIMEOUT: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_70_INVALID_RECEIVED_DATA: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_80_CHECK_CARD: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_81_VOUCHER_ISSUE_ERROR: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_82_PRINT_ERROR: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.E90_NOT_RESPONDING: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_100_ERROR_AUTHORIZATION: return AuthorizationStatus.Failed;
-                case MX.Models.CommandsStruct.ResultCode.I_101_UNREALIZED_AUTHORIZATION: return AuthorizationStatus.Failed;
+                case MX.Models.CommandsStruct.ResultCode.I_60_BUSY: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_61_OUT_OF_INDEX: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_62_INTEREXCHANGE_ERROR: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_63_HASH_TABLES_NO_RESPONSE: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_64_COMM_ERROR: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_65_NO_OPERATION_RECEIPT_TO_BE_DRAWN: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_66_PREV_TRX_REJECTED: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_67_TERMINAL_TIMEOUT: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_70_INVALID_RECEIVED_DATA: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_80_CHECK_CARD: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_81_VOUCHER_ISSUE_ERROR: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_82_PRINT_ERROR: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.E90_NOT_RESPONDING: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_100_ERROR_AUTHORIZATION: return AuthorizationStatus.TerminalOffline;
+                case MX.Models.CommandsStruct.ResultCode.I_101_UNREALIZED_AUTHORIZATION: return AuthorizationStatus.TerminalOffline;
                 default:
                     if (response.AGGREGATED_CODE.Equals("0")) return AuthorizationStatus.Approved;
                     else if (response.AGGREGATED_CODE.Equals("1")) return AuthorizationStatus.Declined;
@@ -836,13 +836,13 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                     else if (response.AGGREGATED_CODE.Equals("11")) return AuthorizationStatus.Declined;
                     else if (response.AGGREGATED_CODE.Equals("12")) return AuthorizationStatus.Declined;
                     else if (response.AGGREGATED_CODE.Equals("13")) return AuthorizationStatus.Declined;
-                    else if (response.AGGREGATED_CODE.Equals("14")) return AuthorizationStatus.Failed;
-                    else if (response.AGGREGATED_CODE.Equals("15")) return AuthorizationStatus.Failed;
+                    else if (response.AGGREGATED_CODE.Equals("14")) return AuthorizationStatus.TerminalOffline;
+                    else if (response.AGGREGATED_CODE.Equals("15")) return AuthorizationStatus.TerminalOffline;
                     else if (response.AGGREGATED_CODE.Equals("100")) return AuthorizationStatus.Declined;
                     else if (response.AGGREGATED_CODE.Equals("101")) return AuthorizationStatus.Declined;
                     
-                    pluginLogger.Log(LoggingLevel.Error, response.ResultCode.ToString() + "\n" + response.POS_TEXT);
-                    throw new EFTException(EFTException.EFTErrorCode.Uncategorized, response.ResultCode.ToString() + "\n" + response.POS_TEXT);
+                    pluginLogger.Log(LoggingLevel.ERROR, response.ResultCode.ToString() + "\n" + response.POS_TEXT);
+                    throw new EFTException(EFTException.EFTErrorCode.Unknown, response.ResultCode.ToString() + "\n" + response.POS_TEXT);
             }
         }
 
@@ -856,10 +856,10 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             {
                 case 0: return AuthorizationStatus.Declined;
                 case 4: return AuthorizationStatus.Approved;
-                case 5: return AuthorizationStatus.Voided;
+                case 5: return AuthorizationStatus.UserRejected;
                 case 6:
-                case 34: return AuthorizationStatus.Failed;
-                case 7: return AuthorizationStatus.Accepted;
+                case 34: return AuthorizationStatus.TerminalOffline;
+                case 7: return AuthorizationStatus.Cancelled;
                 default: return AuthorizationStatus.Declined;
             }
         }
@@ -873,7 +873,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             switch (status)
             {
                 case "0": return AuthorizationStatus.Approved;
-                case "1038": return AuthorizationStatus.Failed;
+                case "1038": return AuthorizationStatus.TerminalOffline;
                 default: return AuthorizationStatus.Declined;
             }
         }

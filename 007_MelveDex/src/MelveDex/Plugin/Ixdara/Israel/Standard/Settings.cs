@@ -16,7 +16,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         {
             // The validator rejects every value, so the description can never be changed through
             // validation; it is also marked read-only.
-            settingsService.AddSetting(new Setting(SettingType.pluginDescription,
+            settingsService.AddSetting(new Setting(SettingType.Description,
                                                    "Plugin Description",
                                                    "Ixdara Israel uses a local library to connect with the terminal and uses an ip address and port number to do so.",
                                                    DataType.String,
@@ -27,10 +27,10 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             // The release date is fixed at build time and read-only; ValidateDate still checks it
             // as a DateTime.
-            settingsService.AddSetting(new Setting(SettingType.releaseDate,
+            settingsService.AddSetting(new Setting(SettingType.Released,
                                                    "Release date",
                                                    new DateTime(2021, 1, 25),
-                                                   DataType.DateTime,
+                                                   DataType.Date,
                                                    SettingsService.ValidateDate,
                                                    Set: true,
                                                    IsHidden: false,
@@ -38,7 +38,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             // The terminal library reads its log, database and configuration files from this
             // folder, so the default must exist on the machine or be changed.
-            settingsService.AddSetting(new Setting(SettingType.dllLocation,
+            settingsService.AddSetting(new Setting(SettingType.FilePath,
                                                    "MX log file, sec.DB and config file full path",
                                                    @"C:\Contoso\MelveDex\IxdaraIsrael",
                                                    DataType.String,
@@ -49,7 +49,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             // The default is placeholder text that still passes ValidateString, so it must be
             // replaced with the real terminal ID before use.
-            settingsService.AddSetting(new Setting(SettingType.accountNumber,
+            settingsService.AddSetting(new Setting(SettingType.TerminalID,
                                                    "SHVA terminal id",
                                                    "INSERT SHVA TERMINAL ID",
                                                    DataType.String,
@@ -60,7 +60,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             // Receipt lines are laid out at this many characters; ValidateReceiptLineWidth limits
             // what may be entered.
-            settingsService.AddSetting(new Setting(SettingType.receiptLineWidth,
+            settingsService.AddSetting(new Setting(SettingType.ReceiptLineWidth,
                                                    "Receipt Width",
                                                    40,
                                                    DataType.Int,
@@ -71,7 +71,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
             // A transaction waits up to this many seconds, 90 by default, for the terminal to
             // respond.
-            settingsService.AddSetting(new Setting(SettingType.timeOutSeconds,
+            settingsService.AddSetting(new Setting(SettingType.TimeoutValue,
                                                    "Timeout in seconds",
                                                    90,
                                                    DataType.Int,

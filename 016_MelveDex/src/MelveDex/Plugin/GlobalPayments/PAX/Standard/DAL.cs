@@ -56,7 +56,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             {
                 // The "no session" case is reported with CommunicationPortAlreadyOpened, so
                 // callers must match on the message, not just the code.
-                throw new EFTException(EFTException.EFTErrorCode.CommunicationPortAlreadyOpened, "No active session");
+                throw new EFTException(EFTException.EFTErrorCode.NoSession, "No active session");
             }
 
             // Responses are read up to a newline, so each terminal reply must be a single line of
@@ -73,7 +73,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
         {
             if (tcpClient == null)
             {
-                throw new EFTException(EFTException.EFTErrorCode.CommunicationPortAlreadyOpened, "No active session");
+                throw new EFTException(EFTException.EFTErrorCode.NoSession, "No active session");
             }
 
             // Same null check as SendAndReceive; no reply is read, so nothing is consumed from the

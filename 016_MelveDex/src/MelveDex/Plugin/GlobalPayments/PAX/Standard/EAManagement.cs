@@ -41,7 +41,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
         /// Starts as TERMINATED, so the first CONNECTED or ERROR status counts as a change and
         /// raises the event.
         /// </summary>
-        private ConnectionStatus connectionStatus = ConnectionStatus.TERMINATED;
+        private ConnectionStatus connectionStatus = ConnectionStatus.UnInitialised;
 
         public event ConnectionStatusChanged ConnectionStatusChanged;
 
@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             catch (Exception ex)
             {
                 PluginLogger.Log(LoggingLevel.ERROR, ex.Message);
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
             }
         }
 
@@ -80,16 +80,16 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
         {
             try
             {
-                await DAL.ConnectAsync(settingsService.GetValueString(SettingType.IP_ADDRESS),
-                    settingsService.GetValueInt(SettingType.PORT),
-                    settingsService.GetValueInt(SettingType.TIMEOUT), PluginLogger);
-                OnConnectionStatusChanged(ConnectionStatus.CONNECTED);
+                await DAL.ConnectAsync(settingsService.GetValueString(SettingType.IPAddress),
+                    settingsService.GetValueInt(SettingType.MainPort),
+                    settingsService.GetValueInt(SettingType.TimeoutValue), PluginLogger);
+                OnConnectionStatusChanged(ConnectionStatus.Active);
             }
             catch (Exception ex)
             {
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
-                PluginLogger.Log(LoggingLevel.ERROR, EAException.EAErrorCode.CONNECTION_ERROR + ": " + ex.Message);
-                throw new EAException(EAException.EAErrorCode.CONNECTION_ERROR, "Could not establish connection with the terminal", ex);
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                PluginLogger.Log(LoggingLevel.ERROR, EAException.EAErrorCode.FailedToConnect + ": " + ex.Message);
+                throw new EAException(EAException.EAErrorCode.FailedToConnect, "Could not establish connection with the terminal", ex);
             }
         }
 
@@ -100,7 +100,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             await DAL.CloseAsync();
             // Termination reports ERROR rather than TERMINATED, so listeners see the same status
             // as a failed connection.
-            OnConnectionStatusChanged(ConnectionStatus.ERROR);
+            OnConnectionStatusChanged(ConnectionStatus.Undefined);
         }
 
         /// <summary>
@@ -125,8 +125,8 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             catch (Exception ex)
             {
                 PluginLogger.Log(LoggingLevel.WARNING, "GetConnectionStatusAsync() failed: " + ex.Message);
-                OnConnectionStatusChanged(ConnectionStatus.ERROR);
-                return Task.Run(() => { return ConnectionStatus.ERROR; });
+                OnConnectionStatusChanged(ConnectionStatus.Undefined);
+                return Task.Run(() => { return ConnectionStatus.Undefined; });
             }
         }
 

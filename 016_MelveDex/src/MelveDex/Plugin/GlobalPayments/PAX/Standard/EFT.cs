@@ -66,18 +66,18 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
 
                 // The setting is written to a static field on RequestHandler before each request,
                 // so it is read afresh for every call and applies to all EFT instances.
-                RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.USE_UNIQUE_POSREF_ID);
+                RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.UseUniquePOSID);
                 // Assumes a session is open; this method does not connect, so StartSessionAsync
                 // must have run first.
-                string response = await eam.DAL.SendAndReceive(RequestHandler.CreatePurchaseRequest(purchaseRequest, eam.GetSettingsService().GetValueString(SettingType.MERCHANT_ID),
-                    eam.GetSettingsService().GetValueString(SettingType.GATEWAY_KEY), _pluginLogger));
+                string response = await eam.DAL.SendAndReceive(RequestHandler.CreatePurchaseRequest(purchaseRequest, eam.GetSettingsService().GetValueString(SettingType.MerchantID),
+                    eam.GetSettingsService().GetValueString(SettingType.Secret), _pluginLogger));
 
                 PublishProgressUpdate("Processing purchase response");
 
                 // The request is passed along with the response so the result can be matched to
                 // the purchase that was sent.
                 var transactionResponse = ResponseHandler.ProcessTransactionResponse(response, _pluginLogger, purchaseRequest);
-                TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.PURCHASE, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.Purchase, this, _pluginLogger.GetLogHandle());
                 return transactionResponse;
             }
             catch (EngineException)
@@ -87,7 +87,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.ERROR_READING_RESPONSE, "Could not complete the purchase", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", ex);
             }
         }
 
@@ -106,17 +106,17 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 PublishProgressUpdate("Processing refund request");
 
                 // Refreshed before every request, as in PurchaseAsync.
-                RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.USE_UNIQUE_POSREF_ID);
+                RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.UseUniquePOSID);
                 string response = await eam.DAL.SendAndReceive(RequestHandler
-                    .CreateRefundRequest(refundRequest, eam.GetSettingsService().GetValueString(SettingType.MERCHANT_ID),
-                    eam.GetSettingsService().GetValueString(SettingType.GATEWAY_KEY), _pluginLogger));
+                    .CreateRefundRequest(refundRequest, eam.GetSettingsService().GetValueString(SettingType.MerchantID),
+                    eam.GetSettingsService().GetValueString(SettingType.Secret), _pluginLogger));
 
                 PublishProgressUpdate("Processing refund response");
 
                 // Validation uses TransactionType.REFUND, so a reply of another type is checked
                 // against refund rules.
                 var transactionResponse = ResponseHandler.ProcessTransactionResponse(response, _pluginLogger, refundRequest);
-                TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.REFUND, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.Refund, this, _pluginLogger.GetLogHandle());
                 return transactionResponse;
             }
             catch (EngineException)
@@ -126,7 +126,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.ERROR_READING_RESPONSE, "Could not complete the refund", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", ex);
             }
         }
 
@@ -145,17 +145,17 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 PublishProgressUpdate("Processing void request");
 
                 // Refreshed before every request, as in PurchaseAsync.
-                RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.USE_UNIQUE_POSREF_ID);
+                RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.UseUniquePOSID);
                 string response = await eam.DAL.SendAndReceive(RequestHandler
-                    .CreateVoidRequest(voidRequest, eam.GetSettingsService().GetValueString(SettingType.MERCHANT_ID),
-                    eam.GetSettingsService().GetValueString(SettingType.GATEWAY_KEY), _pluginLogger));
+                    .CreateVoidRequest(voidRequest, eam.GetSettingsService().GetValueString(SettingType.MerchantID),
+                    eam.GetSettingsService().GetValueString(SettingType.Secret), _pluginLogger));
 
                 PublishProgressUpdate("Processing void response");
 
                 // Validation uses TransactionType.VOID, so a reply of another type is checked
                 // against void rules.
                 var transactionResponse = ResponseHandler.ProcessTransactionResponse(response, _pluginLogger, voidRequest);
-                TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.VOID, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.Void, this, _pluginLogger.GetLogHandle());
                 return transactionResponse;
             }
             catch (EngineException)
@@ -165,7 +165,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.ERROR_READING_RESPONSE, "Could not void the transaction", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", ex);
             }
         }
 
@@ -184,10 +184,10 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 PublishProgressUpdate("Getting transaction");
 
                 // Refreshed before every request, as in PurchaseAsync.
-                RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.USE_UNIQUE_POSREF_ID);
+                RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.UseUniquePOSID);
                 string response = await eam.DAL.SendAndReceive(RequestHandler
-                    .CreateGetTransactionRequest(transactionIdentification, eam.GetSettingsService().GetValueString(SettingType.MERCHANT_ID),
-                    eam.GetSettingsService().GetValueString(SettingType.GATEWAY_KEY), _pluginLogger));
+                    .CreateGetTransactionRequest(transactionIdentification, eam.GetSettingsService().GetValueString(SettingType.MerchantID),
+                    eam.GetSettingsService().GetValueString(SettingType.Secret), _pluginLogger));
 
                 // No request is passed, because a lookup has no outgoing transaction to match;
                 // validation therefore uses the type the response reports.
@@ -202,7 +202,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransactoin: " + ex.Message + "\n" + transactionIdentification.ToString());
-                throw new EFTException(EFTException.EFTErrorCode.ERROR_READING_RESPONSE, "Could not get the transaction", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", ex);
             }
         }
 
@@ -221,10 +221,10 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 PublishProgressUpdate("Getting transaction");
 
                 // Refreshed before every request, as in PurchaseAsync.
-                RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.USE_UNIQUE_POSREF_ID);
+                RequestHandler.UseUniquePOSId = eam.GetSettingsService().GetValueBool(SettingType.UseUniquePOSID);
                 string response = await eam.DAL.SendAndReceive(RequestHandler
-                    .CreateGetTransactionRequest(transactionIdentification, eam.GetSettingsService().GetValueString(SettingType.MERCHANT_ID),
-                    eam.GetSettingsService().GetValueString(SettingType.GATEWAY_KEY), _pluginLogger));
+                    .CreateGetTransactionRequest(transactionIdentification, eam.GetSettingsService().GetValueString(SettingType.MerchantID),
+                    eam.GetSettingsService().GetValueString(SettingType.Secret), _pluginLogger));
 
                 // The response is parsed and validated before being turned into a string, so
                 // invalid data fails here rather than reaching the caller.
@@ -239,7 +239,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransactoin: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.ERROR_READING_RESPONSE, "Could not get the raw transaction data", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the raw transaction data", ex);
             }
         }
 
@@ -258,8 +258,8 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 // The last-transaction request takes no logger and does not refresh
                 // UseUniquePOSId, so it uses whatever value the previous request left.
                 string response = await eam.DAL.SendAndReceive(RequestHandler
-                    .CreateGetLastTransactionRequest(eam.GetSettingsService().GetValueString(SettingType.MERCHANT_ID),
-                    eam.GetSettingsService().GetValueString(SettingType.GATEWAY_KEY)));
+                    .CreateGetLastTransactionRequest(eam.GetSettingsService().GetValueString(SettingType.MerchantID),
+                    eam.GetSettingsService().GetValueString(SettingType.Secret)));
 
                 // The response type is not known ahead of time, so validation uses the type the
                 // terminal reports.
@@ -274,7 +274,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransactoin: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.ERROR_READING_RESPONSE, "Could not get last transaction", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", ex);
             }
         }
 
@@ -292,8 +292,8 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
 
                 // Same request as GetLastTransactionAsync, but the parsed result is returned as a
                 // string.
-                string response = await eam.DAL.SendAndReceive(RequestHandler.CreateGetLastTransactionRequest(eam.GetSettingsService().GetValueString(SettingType.MERCHANT_ID),
-                    eam.GetSettingsService().GetValueString(SettingType.GATEWAY_KEY)));
+                string response = await eam.DAL.SendAndReceive(RequestHandler.CreateGetLastTransactionRequest(eam.GetSettingsService().GetValueString(SettingType.MerchantID),
+                    eam.GetSettingsService().GetValueString(SettingType.Secret)));
 
                 var transactionResponse = ResponseHandler.ProcessTransactionResponse(response, _pluginLogger);
                 TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, transactionResponse.TransactionType, this, _pluginLogger.GetLogHandle());
@@ -306,7 +306,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransactoin: " + ex.Message);
-                throw new EFTException(EFTException.EFTErrorCode.ERROR_READING_RESPONSE, "Could not get last raw transaction data", ex);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", ex);
             }
         }
 
@@ -325,13 +325,13 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 // A failed connection does not escape; it is logged and reported as START_FAILED.
                 await eam.ConnectAsync();
 
-                return SessionResponse.START_SUCCESSFUL;
+                return SessionResponse.Success;
             }
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in StartSession: " + ex);
             }
-            return SessionResponse.START_FAILED;
+            return SessionResponse.StartingSessionUnsuccessful;
         }
 
         /// <summary>
@@ -350,13 +350,13 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
 
                 // Success is reported with the START_SUCCESSFUL value, so callers comparing
                 // against a stop value will not find a match here.
-                return SessionResponse.START_SUCCESSFUL;
+                return SessionResponse.Success;
             }
             catch (Exception ex)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in FinishSession: " + ex);
             }
-            return SessionResponse.STOP_FAILED;
+            return SessionResponse.FinishSessionUnsuccessful;
         }
 
         /// <summary>

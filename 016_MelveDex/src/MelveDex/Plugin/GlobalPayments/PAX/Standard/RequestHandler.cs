@@ -185,9 +185,9 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             // for a decimal out of range.
             if (convertedAmount > int.MaxValue)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Parsing amount " + amount + " failed");
+                pluginLogger.Log(LoggingLevel.ERROR, "Parsing amount " + amount + " failed");
                 throw new EFTArgumentException(
-                    EFTException.EFTErrorCode.GenericParamsError,
+                    EFTException.EFTErrorCode.RequestArgumentError,
                     ParamName.TotalAmount,
                     "TotalAmount exceeds the max value");
             }
@@ -206,10 +206,10 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
         {
             if (transactionIdentification == null)
             {
-                pluginLogger.Log(LoggingLevel.Error, "Transaction ids are missing");
+                pluginLogger.Log(LoggingLevel.ERROR, "Transaction ids are missing");
                 throw new EFTArgumentException(
-                    EFTException.EFTErrorCode.GenericParamsError,
-                    ParamName.TransactionIds, "Transaction ids are missing");
+                    EFTException.EFTErrorCode.RequestArgumentError,
+                    ParamName.OriginalIds, "Transaction ids are missing");
             }
         }
 
@@ -217,9 +217,9 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
         {
             if (amountBreakdown == null)
             {
-                pluginLogger.Log(LoggingLevel.Error, "AmountBreakdown can't be null");
+                pluginLogger.Log(LoggingLevel.ERROR, "AmountBreakdown can't be null");
                 throw new EFTArgumentException(
-                    EFTException.EFTErrorCode.GenericParamsError,
+                    EFTException.EFTErrorCode.RequestArgumentError,
                     ParamName.AmountBreakdown,
                     "AmountBreakdown can't be null");
             }

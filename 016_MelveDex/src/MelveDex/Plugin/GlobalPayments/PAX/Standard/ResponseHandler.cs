@@ -28,9 +28,9 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 transactionResponse = JsonConvert.DeserializeObject<GPBaseResponse>(response);
             } catch (Exception pe)
             {
-                pluginLogger.Log(LoggingLevel.Error, pe.Message);
+                pluginLogger.Log(LoggingLevel.ERROR, pe.Message);
                 throw new EFTException(
-                    EFTException.EFTErrorCode.CouldNotParseToObject,
+                    EFTException.EFTErrorCode.UnableToProcessResponse,
                     "Could not parse the response from the terminal", pe);
             }
 
@@ -40,7 +40,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 // Unknown codes, a missing code and "499" all count as success here, so they take
                 // the success path.
                 var resultCode = GetResultCode(transactionResponse.StatusCode);
-                if (resultCode.Equals(ResultCode.Ok))
+                if (resultCode.Equals(ResultCode.Success))
                 {
                     TransactionResponse transactionResponseResult;
                     // Without the originating request only an empty result is returned; nothing
@@ -90,37 +90,37 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 switch (transactionResponse.StatusCode)
                 {
                     case "400":
-                        pluginLogger.Log(LoggingLevel.Error, transactionResponse.ErrorMessage);
+                        pluginLogger.Log(LoggingLevel.ERROR, transactionResponse.ErrorMessage);
                         // A 400 from the terminal is reported as a parse failure, using the
                         // terminal's own message.
-                        throw new EFTException(EFTException.EFTErrorCode.CouldNotParseToObject, transactionResponse.ErrorMessage);
+                        throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, transactionResponse.ErrorMessage);
                     case "401":
-                        pluginLogger.Log(LoggingLevel.Error, transactionResponse.ErrorMessage);
+                        pluginLogger.Log(LoggingLevel.ERROR, transactionResponse.ErrorMessage);
                         throw new EFTException(
-                            EFTException.EFTErrorCode.Unauthorized, transactionResponse.ErrorMessage);
+                            EFTException.EFTErrorCode.HostConnection, transactionResponse.ErrorMessage);
                     case "407":
-                        pluginLogger.Log(LoggingLevel.Error, transactionResponse.ErrorMessage);
+                        pluginLogger.Log(LoggingLevel.ERROR, transactionResponse.ErrorMessage);
                         throw new EFTException(
-                            EFTException.EFTErrorCode.Unrecognized, transactionResponse.ErrorMessage);
+                            EFTException.EFTErrorCode.UnexpectedResultReceived, transactionResponse.ErrorMessage);
                     case "409":
-                        pluginLogger.Log(LoggingLevel.Error, transactionResponse.ErrorMessage);
+                        pluginLogger.Log(LoggingLevel.ERROR, transactionResponse.ErrorMessage);
                         throw new EAException(
-                            EAException.EAErrorCode.EaEnginemismatch, transactionResponse.ErrorMessage);
+                            EAException.EAErrorCode.ConfigurationError, transactionResponse.ErrorMessage);
                     case "415":
-                        pluginLogger.Log(LoggingLevel.Error, transactionResponse.ErrorMessage);
+                        pluginLogger.Log(LoggingLevel.ERROR, transactionResponse.ErrorMessage);
                         throw new EFTException(
-                            EFTException.EFTErrorCode.GenericParamsError, transactionResponse.ErrorMessage);
+                            EFTException.EFTErrorCode.RequestArgumentError, transactionResponse.ErrorMessage);
                     case "500":
-                        pluginLogger.Log(LoggingLevel.Error, transactionResponse.ErrorMessage);
+                        pluginLogger.Log(LoggingLevel.ERROR, transactionResponse.ErrorMessage);
                         throw new EAException(
-                            EAException.EAErrorCode.EaAccessoryproblem, transactionResponse.ErrorMessage);
+                            EAException.EAErrorCode.CommunicationFailure, transactionResponse.ErrorMessage);
                     case "503":
-                        pluginLogger.Log(LoggingLevel.Error, transactionResponse.ErrorMessage);
+                        pluginLogger.Log(LoggingLevel.ERROR, transactionResponse.ErrorMessage);
                         throw new EAException(
-                            EAException.EAErrorCode.EaDevsetJava, transactionResponse.ErrorMessage);
+                            EAException.EAErrorCode.DLLMissing, transactionResponse.ErrorMessage);
                     default:
-                        pluginLogger.Log(LoggingLevel.Error, transactionResponse.ErrorMessage);
-                        throw new EFTException(EFTException.EFTErrorCode.Generic, transactionResponse.ErrorMessage);
+                        pluginLogger.Log(LoggingLevel.ERROR, transactionResponse.ErrorMessage);
+                        throw new EFTException(EFTException.EFTErrorCode.Unknown, transactionResponse.ErrorMessage);
                 }
             }
             catch (EngineException)
@@ -129,8 +129,8 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             }
             catch (Exception ex)
             {
-                pluginLogger.Log(LoggingLevel.Error, transactionResponse.ErrorMessage);
-                throw new EFTException(EFTException.EFTErrorCode.Generic, transactionResponse.ErrorMessage, ex);
+                pluginLogger.Log(LoggingLevel.ERROR, transactionResponse.ErrorMessage);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, transactionResponse.ErrorMessage, ex);
             }
         }
 
@@ -147,7 +147,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             switch (statusCode)
             {
                 case "200":
-                    return ResultCode.Ok;
+                    return ResultCode.Success;
                 case "400":
                     return ResultCode.Error;
                 case "401":
@@ -163,7 +163,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 case "415":
                     return ResultCode.Error;
                 case "499":
-                    return ResultCode.Ok;
+                    return ResultCode.Success;
                 case "500":
                     return ResultCode.Error;
                 case "502":
@@ -171,7 +171,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 case "503":
                     return ResultCode.Error;
                 default:
-                    return ResultCode.Ok;
+                    return ResultCode.Success;
             }
         }
 
@@ -187,11 +187,11 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 case "CHARGE":
                     return TransactionType.Purchase;
                 case "PREAUTHORIZE":
-                    return TransactionType.Preauthorize;
+                    return TransactionType.PreAuth;
                 case "REFUND":
                     return TransactionType.Refund;
                 default:
-                    return TransactionType.None;
+                    return TransactionType.Unknown;
             }
         }
 
@@ -213,13 +213,13 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 case "DECLINED":
                     return AuthorizationStatus.Declined;
                 case "ABORTED":
-                    return AuthorizationStatus.Aborted;
+                    return AuthorizationStatus.Cancelled;
                 case "PENDING":
                     return AuthorizationStatus.Pending;
                 case "UNKNOWN":
-                    return AuthorizationStatus.Unknown;
+                    return AuthorizationStatus.None;
                 default:
-                    return AuthorizationStatus.Unknown;
+                    return AuthorizationStatus.None;
             }
         }
 
@@ -234,15 +234,15 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             switch (method.ToUpper())
             {
                 case "PIN":
-                    return EFTVerificationMethod.Pin;
+                    return EFTVerificationMethod.OnlinePIN;
                 case "SIGNATURE":
                     return EFTVerificationMethod.Signature;
                 case "PINANDSIGNATURE":
-                    return EFTVerificationMethod.PinAndSignature;
+                    return EFTVerificationMethod.OnlinePINAndSignature;
                 case "NONE":
-                    return EFTVerificationMethod.NoVerification;
+                    return EFTVerificationMethod.None;
                 default:
-                    return EFTVerificationMethod.NA;
+                    return EFTVerificationMethod.Unknown;
             }
         }
     #endregion

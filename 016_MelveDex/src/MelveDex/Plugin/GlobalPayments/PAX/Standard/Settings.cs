@@ -24,30 +24,30 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             // General Settings
 
             // Description
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.DESCRIPTION, "Plugin Description",
-                "GlobalPayments PAX is a service that communicates with the GlobalPayments android app with TCP/IP and uses the IP address and port of the android device", DataType.STRING,
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.Description, "Plugin Description",
+                "GlobalPayments PAX is a service that communicates with the GlobalPayments android app with TCP/IP and uses the IP address and port of the android device", DataType.String,
                 (value) => { return false; }, hidden: true, changeable: false, require: true));
 
             // Release date
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.RELEASE_DATE, "Release date", new DateTime(2020, 04, 07), DataType.DATE, Core.SettingsService.ValidateDate, hidden: true, changeable: false, require: true));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.Released, "Release date", new DateTime(2020, 04, 07), DataType.Date, Core.SettingsService.ValidateDate, hidden: true, changeable: false, require: true));
 
             // Setting for IP adress
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.IP_ADDRESS, "IP Adress", "192.168.1.108", DataType.STRING, Core.SettingsService.ValidateIP, hidden: true, changeable: false, require: false));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.IPAddress, "IP Adress", "192.168.1.108", DataType.String, Core.SettingsService.ValidateIP, hidden: true, changeable: false, require: false));
 
             // Setting for PORT
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.PORT, "Port Number", 3008, DataType.INTEGER, Core.SettingsService.ValidatePort, hidden: true, changeable: false, require: false));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.MainPort, "Port Number", 3008, DataType.Int, Core.SettingsService.ValidatePort, hidden: true, changeable: false, require: false));
 
             // Setting for TIMEOUT in seconds
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.TIMEOUT, "Timeout in seconds", 60, DataType.INTEGER, Core.SettingsService.ValidateTimeout, hidden: true, changeable: false, require: false));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.TimeoutValue, "Timeout in seconds", 60, DataType.Int, Core.SettingsService.ValidateTimeout, hidden: true, changeable: false, require: false));
 
             // Setting for merchant key
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.MERCHANT_ID, "Merchant ID", "<MERCHANT_ID>", DataType.STRING, ValidateMerchant, hidden: true, changeable: false, require: false));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.MerchantID, "Merchant ID", "<MERCHANT_ID>", DataType.String, ValidateMerchant, hidden: true, changeable: false, require: false));
 
             // Setting for gateway key
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.GATEWAY_KEY, "Merchant Secret Key", "<MERCHANT_SECRET_KEY>", DataType.STRING, ValidateSecretKey, hidden: true, changeable: true, require: false));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.Secret, "Merchant Secret Key", "<MERCHANT_SECRET_KEY>", DataType.String, ValidateSecretKey, hidden: true, changeable: true, require: false));
 
             // Setting for UNIQUE POSREF ID
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.USE_UNIQUE_POSREF_ID, "Use Unique Id for transaction requests", false, DataType.BOOLEAN, value => { return true; }, hidden: false, changeable: false, require: false));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.UseUniquePOSID, "Use Unique Id for transaction requests", false, DataType.Bool, value => { return true; }, hidden: false, changeable: false, require: false));
 
             return settingsService;
         }
@@ -64,7 +64,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             if (value.ToString().Length == 0)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Value must be set");
-                throw new EAException(EAException.EAErrorCode.INVALID_SETTING_VALUE, "Merchant ID must be set.");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Merchant ID must be set.");
             }
 
             return true;
@@ -82,7 +82,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             if (value.ToString().Length == 0)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Value must be set");
-                throw new EAException(EAException.EAErrorCode.INVALID_SETTING_VALUE, "Merchant secret key must be set.");
+                throw new EAException(EAException.EAErrorCode.ConfigurationError, "Merchant secret key must be set.");
             }
 
             return true;

@@ -61,16 +61,16 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns>async Task</returns>
         public async Task InitAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "InitAsync()");
-            PluginLogger.Log(LoggingLevel.Information, "Plugin: Dalmero Weblink");
+            PluginLogger.Log(LoggingLevel.INFO, "InitAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "Plugin: Dalmero Weblink");
 
             try
             {
                 await Task.Run(() =>
                 {
-                    if (this.keyValueStoreService.GetString(SettingType.AuthToken.ToString()) == string.Empty)
+                    if (this.keyValueStoreService.GetString(SettingType.ApiToken.ToString()) == string.Empty)
                     {
-                        PluginLogger.Log(LoggingLevel.Debug, "Initialization finished, pair with device to get Auth Token. Cloud connected devices only need one pair to be active.");
+                        PluginLogger.Log(LoggingLevel.DEBUG, "Initialization finished, pair with device to get Auth Token. Cloud connected devices only need one pair to be active.");
                     }
                 });
 
@@ -91,7 +91,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns>async Task</returns>
         public async Task TerminateAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "TerminateAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
             try
             {
                 await Task.Run(() =>
@@ -100,7 +100,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
             }
             catch (Exception e)
             {
-                throw new EAException(EAException.EAErrorCode.GenericError, e.Message, e);
+                throw new EAException(EAException.EAErrorCode.Unknown, e.Message, e);
             }
         }
 
@@ -110,7 +110,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns>EFT</returns>
         public IEFT GetEFT()
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetEFT()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetEFT()");
 
             // Return instance of EFT
             return new EFT(this);
@@ -122,7 +122,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns>ConnectionStatus</returns>
         public Task<ConnectionStatus> GetConnectionStatusAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetConnectionStatusAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
 
             try
             {
@@ -133,13 +133,13 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Error, "GetConnectionStatusAsync() failed: " + e.Message);
+                PluginLogger.Log(LoggingLevel.ERROR, "GetConnectionStatusAsync() failed: " + e.Message);
 
-                OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                OnConnectionStatusChanged(ConnectionStatus.Inactive);
 
                 return Task.Run(() =>
                 {
-                    return ConnectionStatus.Disconnected;
+                    return ConnectionStatus.Inactive;
                 });
             }
         }
@@ -150,7 +150,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns>async List<InterfaceTypes></returns>
         public async Task<List<InterfaceTypes>> GetPluginFeaturesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetPluginFeaturesAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetPluginFeaturesAsync()");
 
             // Return implemented interfaces
             return await InterfaceService.GetTypesAsync(this);
@@ -163,7 +163,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns>Dictionary<EAMProperties<string, string>async ></returns>
         public async Task<Dictionary<EAMProperties, string>> GetPropertiesAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetPropertiesAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetPropertiesAsync()");
 
             return await Task.Run(() =>
             {
@@ -179,7 +179,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns>PluginSettings which is the plugin settings object stack.</returns>
         public ISettingsService GetSettingsService()
         {
-            PluginLogger.Log(LoggingLevel.Information, "GetSettings()");
+            PluginLogger.Log(LoggingLevel.INFO, "GetSettings()");
 
             return settingsService;
         }
@@ -190,7 +190,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <param name="logService">Log service object from LS Pay.</param>
         public void SetLogService(ILogService logService)
         {
-            PluginLogger.Log(LoggingLevel.Information, "SetLogService()");
+            PluginLogger.Log(LoggingLevel.INFO, "SetLogService()");
             this.PluginLogger.SetLogService(logService);
         }
 
@@ -203,7 +203,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         {
             if (status != connectionStatus)
             {
-                PluginLogger.Log(LoggingLevel.Warning, "Connection status changed to: " + status.ToString());
+                PluginLogger.Log(LoggingLevel.WARNING, "Connection status changed to: " + status.ToString());
 
                 // Update connection status
                 connectionStatus = status;
@@ -221,7 +221,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns>Whether the pairing succeeded</returns>
         public async Task<bool> PairDeviceAsync(string pairingCode)
         {
-            PluginLogger.Log(LoggingLevel.Information, "PairDeviceAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "PairDeviceAsync()");
 
             try
             {
@@ -239,11 +239,11 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
 
                 var authToken = _responseHandler.ProcessPairResponse(response);
 
-                PluginLogger.Log(LoggingLevel.Information, "AuthToken received");
-                this.keyValueStoreService.AddOrUpdateString(SettingType.AuthToken.ToString(), authToken);
+                PluginLogger.Log(LoggingLevel.INFO, "AuthToken received");
+                this.keyValueStoreService.AddOrUpdateString(SettingType.ApiToken.ToString(), authToken);
 
-                PluginLogger.Log(LoggingLevel.Warning, string.Format("Terminal paired successfully"));
-                OnConnectionStatusChanged(ConnectionStatus.Connected);
+                PluginLogger.Log(LoggingLevel.WARNING, string.Format("Terminal paired successfully"));
+                OnConnectionStatusChanged(ConnectionStatus.Active);
                 return true;
             }
             catch (EngineException)
@@ -252,24 +252,24 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Critical, "Error in PairDevice: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not pair with the terminal", e);
+                PluginLogger.Log(LoggingLevel.FATAL, "Error in PairDevice: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not pair with the terminal", e);
             }
         }
 
         public Task<bool> IsPairedAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "IsPaired()");
+            PluginLogger.Log(LoggingLevel.INFO, "IsPaired()");
 
             try
             {
-                if (this.keyValueStoreService.GetString(SettingType.AuthToken.ToString()) == string.Empty)
+                if (this.keyValueStoreService.GetString(SettingType.ApiToken.ToString()) == string.Empty)
                 {
-                    PluginLogger.Log(LoggingLevel.Information, "No Auth Token present, please perform pair");
+                    PluginLogger.Log(LoggingLevel.INFO, "No Auth Token present, please perform pair");
                     return Task.Run(() => { return false; });
                 }
 
-                PluginLogger.Log(LoggingLevel.Information, "Terminal is paired");
+                PluginLogger.Log(LoggingLevel.INFO, "Terminal is paired");
                 return Task.Run(() => { return true; });
             }
             catch (EngineException)
@@ -278,25 +278,25 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Critical, "Error in IsPairedAsync: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not get pair status", e);
+                PluginLogger.Log(LoggingLevel.FATAL, "Error in IsPairedAsync: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get pair status", e);
             }
         }
 
         public Task<bool> UnpairDeviceAsync()
         {
-            PluginLogger.Log(LoggingLevel.Information, "UnpairDeviceAsync()");
+            PluginLogger.Log(LoggingLevel.INFO, "UnpairDeviceAsync()");
 
             try
             {
-                if (this.keyValueStoreService.AddOrUpdateString(SettingType.AuthToken.ToString(), string.Empty))
+                if (this.keyValueStoreService.AddOrUpdateString(SettingType.ApiToken.ToString(), string.Empty))
                 {
-                    PluginLogger.Log(LoggingLevel.Information, "Auth Token has been cleard, terminal no longer paired");
-                    OnConnectionStatusChanged(ConnectionStatus.Disconnected);
+                    PluginLogger.Log(LoggingLevel.INFO, "Auth Token has been cleard, terminal no longer paired");
+                    OnConnectionStatusChanged(ConnectionStatus.Inactive);
                     return Task.Run(() => { return true; });
                 }
 
-                PluginLogger.Log(LoggingLevel.Information, "Something went wrong clearing the auth token");
+                PluginLogger.Log(LoggingLevel.INFO, "Something went wrong clearing the auth token");
                 return Task.Run(() => { return false; });
             }
             catch (EngineException)
@@ -305,8 +305,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
             }
             catch (Exception e)
             {
-                PluginLogger.Log(LoggingLevel.Critical, "Error in UnpairDeviceAync: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not unpair the terminal", e);
+                PluginLogger.Log(LoggingLevel.FATAL, "Error in UnpairDeviceAync: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not unpair the terminal", e);
             }
         }
     }

@@ -180,8 +180,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns>async TransactionResponse</returns>
         public async Task<TransactionResponse> PurchaseAsync(PurchaseRequest purchaseRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "PurchaseAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "PurchaseRequest: " + purchaseRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "PurchaseAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "PurchaseRequest: " + purchaseRequest.ToString());
             try {
 
                 //Get settings
@@ -200,7 +200,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
                 var transactionId = _responseHandler.ProcessTransactionResponse(response);
 
                 //Save transaction id
-                _eam.keyValueStoreService.AddOrUpdateString(SettingType.lastTransactionId.ToString(), transactionId);
+                _eam.keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), transactionId);
 
                 //Loop waiting for response until status code is not ok and build response once it settels
                 var getRequest = requestHandler.CreateGetTransactionRequest(transactionId);
@@ -219,8 +219,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in purchase: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete the purchase", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in purchase: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
 
@@ -250,8 +250,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns>async TransactionResponse</returns>
         public async Task<TransactionResponse> RefundAsync(RefundRequest refundRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "RefundAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "RefundRequest: " + refundRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "RefundAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "RefundRequest: " + refundRequest.ToString());
 
             try
             {
@@ -271,7 +271,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
                 var transactionId = _responseHandler.ProcessTransactionResponse(response);
 
                 //Save transaction id
-                _eam.keyValueStoreService.AddOrUpdateString(SettingType.lastTransactionId.ToString(), transactionId);
+                _eam.keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), transactionId);
 
                 //Loop waiting for response until status code is not ok and build response once it settels
                 var getRequest = requestHandler.CreateGetTransactionRequest(transactionId);
@@ -291,8 +291,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in refund: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete the refund", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in refund: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
 
@@ -322,8 +322,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns>async TransactionResponse</returns>
         public async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
         {
-            _pluginLogger.Log(LoggingLevel.Information, "VoidAsync()");
-            _pluginLogger.Log(LoggingLevel.Debug, "VoidRequest: " + voidRequest.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "VoidAsync()");
+            _pluginLogger.Log(LoggingLevel.DEBUG, "VoidRequest: " + voidRequest.ToString());
 
             try
             {
@@ -360,8 +360,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in void: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not void the transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in void: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
 
@@ -380,7 +380,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns>async TransactionResponse</returns>
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetLastTransactionAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastTransactionAsync()");
 
             try
             {
@@ -392,7 +392,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
                 var _responseHandler = new ResponseHandler(_eam);
 
                 //Fetch last transaction id
-                var lastTransactionId = _eam.keyValueStoreService.GetString(SettingType.lastTransactionId.ToString());
+                var lastTransactionId = _eam.keyValueStoreService.GetString(SettingType.SaleId.ToString());
 
                 //Create and send last transaction request
                 var message = requestHandler.CreateGetTransactionRequest(lastTransactionId);
@@ -411,8 +411,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in GetLastTransaction: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not get last transaction", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in GetLastTransaction: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
 
@@ -423,7 +423,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns></returns>
         public async Task<string> GetLastRawTransactionDataAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetLastRawTransactionDataAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetLastRawTransactionDataAsync()");
 
             try
             {
@@ -435,7 +435,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
                 var _responseHandler = new ResponseHandler(_eam);
 
                 //Fetch last transaction id
-                var lastTransactionId = _eam.keyValueStoreService.GetString(SettingType.lastTransactionId.ToString());
+                var lastTransactionId = _eam.keyValueStoreService.GetString(SettingType.SaleId.ToString());
 
                 //Create and send last transaction request
                 var message = requestHandler.CreateGetTransactionRequest(lastTransactionId);
@@ -452,8 +452,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in GetLastTransactionRaw: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not get last raw transaction data", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in GetLastTransactionRaw: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
 
@@ -463,7 +463,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns>async ReportResponse</returns>
         public async Task<ReportResponse> XReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetXReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetXReportAsync()");
 
             try
             {
@@ -475,14 +475,14 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
                 var _responseHandler = new ResponseHandler(_eam);
 
                 //Create and send report request
-                var message = requestHandler.CreateReportRequest(ReceiptType.X_REPORT);
+                var message = requestHandler.CreateReportRequest(ReceiptType.XReport);
                 var response = await _eam.dal.Send(settingsService, message);
 
                 //Check status code response and get report
                 _responseHandler.ProcessStatusCode(response, ProgressUpdate);
 
                 var reportResponse = _responseHandler.ProcessReportResponse(response);
-                _pluginLogger.Log(LoggingLevel.Debug, "Report: " + reportResponse.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Report: " + reportResponse.ToString());
 
                 return reportResponse;
             }
@@ -492,8 +492,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in XReport: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete X-report", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in XReport: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete X-report", e);
             }
         }
 
@@ -503,7 +503,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
         /// <returns></returns>
         public async Task<ReportResponse> ZReportAsync()
         {
-            _pluginLogger.Log(LoggingLevel.Information, "GetZReportAsync()");
+            _pluginLogger.Log(LoggingLevel.INFO, "GetZReportAsync()");
 
             try
             {
@@ -515,14 +515,14 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
                 var _responseHandler = new ResponseHandler(_eam);
 
                 //Create and send report request
-                var message = requestHandler.CreateReportRequest(ReceiptType.Z_REPORT);
+                var message = requestHandler.CreateReportRequest(ReceiptType.ZReport);
                 var response = await _eam.dal.Send(settingsService, message);
                
                 //Check status code response and get report
                 _responseHandler.ProcessStatusCode(response, ProgressUpdate);
 
                 var reportResponse = _responseHandler.ProcessReportResponse(response);
-                _pluginLogger.Log(LoggingLevel.Debug, "Report: " + reportResponse.ToString());
+                _pluginLogger.Log(LoggingLevel.DEBUG, "Report: " + reportResponse.ToString());
 
                 return reportResponse;
             }
@@ -532,8 +532,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
             }
             catch (Exception e)
             {
-                _pluginLogger.Log(LoggingLevel.Critical, "Error in ZReport: " + e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GenericError, "Could not complete Z-report", e);
+                _pluginLogger.Log(LoggingLevel.FATAL, "Error in ZReport: " + e.Message);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete Z-report", e);
             }
         }
     }

@@ -24,10 +24,10 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
 
             settingsService.AddSetting(
                 new Setting(
-                    SettingType.DESCRIPTION,
+                    SettingType.Description,
                     "Plugin Description",
                     "The Dalmero Weblink plugin uses the POSitiveWebLink rest API to communicate with the PAX terminal.",
-                    DataType.CHARACTER,
+                    DataType.String,
                     (value) => false,
                     true,
                     isExpert: false,
@@ -35,10 +35,10 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
                 ));
 
             settingsService.AddSetting(
-                new Setting(SettingType.releaseDate,
+                new Setting(SettingType.Released,
                 "Release date",
                 new System.DateTime(2021, 4, 21),
-                DataType.DATE,
+                DataType.Date,
                 d => SettingsService.ValidateDate(d),
                 true,
                 false,
@@ -49,7 +49,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
                     SettingType.Endpoint,
                     "Endpoint",
                     "POSitiveWebLink/1.0.0/rest/",
-                    DataType.CHARACTER,
+                    DataType.String,
                     value => SettingsService.ValidateString(value),
                     true,
                     false,
@@ -59,10 +59,10 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
 
             settingsService.AddSetting(
                 new Setting(
-                    SettingType.Ip,
+                    SettingType.IPAddress,
                     "IP address of device",
                     "127.0.0.1",
-                    DataType.CHARACTER,
+                    DataType.String,
                     d => SettingsService.ValidateIP(d),
                     true,
                     false,
@@ -72,10 +72,10 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
 
             settingsService.AddSetting(
                 new Setting(
-                    SettingType.Port,
+                    SettingType.MainPort,
                     "Main port for communication",
                     8080,
-                    DataType.NUMERIC,
+                    DataType.Int,
                     d => SettingsService.ValidatePort(d),
                     true,
                     false,
@@ -85,10 +85,10 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
 
             settingsService.AddSetting(
                 new Setting(
-                    SettingType.TerminalId,
+                    SettingType.TerminalID,
                     "Terminal Id",
                     "0821301436",
-                    DataType.CHARACTER,
+                    DataType.String,
                     d => SettingsService.ValidateTerminalId(d),
                     true,
                     false,
@@ -101,7 +101,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
                     SettingType.DisablePrinting,
                     "Disable printing",
                     true,
-                    DataType.BOOLEAN,
+                    DataType.Bool,
                     d => true,
                     true,
                     false,
@@ -114,7 +114,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
                 SettingType.Language,
                 "Language",
                 "is",
-                DataType.CHARACTER,
+                DataType.String,
                 d => SettingsService.ValidateLanguage(d),
                 false,
                 false,

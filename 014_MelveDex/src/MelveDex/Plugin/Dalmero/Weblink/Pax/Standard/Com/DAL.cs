@@ -14,9 +14,9 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
         public async Task<IRestResponse> Send(ISettingsService settingsService, IRestRequest request)
         {
             var connection = new RestClient("https://"
-                + settingsService.GetValueString(SettingType.Ip)
+                + settingsService.GetValueString(SettingType.IPAddress)
                 + ":"
-                + settingsService.GetValueInt(SettingType.Port).ToString());
+                + settingsService.GetValueInt(SettingType.MainPort).ToString());
 
             connection.RemoteCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => true;
 

@@ -36,19 +36,19 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
         /// </summary>
         public IRestRequest CreatePairRequest(string pairingCode)
         {
-            return new RestRequest(_settingsService.GetValueString(SettingType.WebLinkServerUrl) + "pair?tid=" + _settingsService.GetValueString(SettingType.TerminalID) + "&pairingCode=" + pairingCode);
+            return new RestRequest(_settingsService.GetValueString(SettingType.Endpoint) + "pair?tid=" + _settingsService.GetValueString(SettingType.TerminalID) + "&pairingCode=" + pairingCode);
         }
 
         public IRestRequest CreateTransactionRequest(BaseRequest request)
         {
             // The bool setting is concatenated with .NET's bool.ToString(), so the query carries
             // "True" or "False" with a capital first letter.
-            var restRequest = new RestRequest(_settingsService.GetValueString(SettingType.WebLinkServerUrl) + "transaction?tid=" + _settingsService.GetValueString(SettingType.TerminalID) + "&disablePrinting=" + _settingsService.GetValueBool(SettingType.DisableReceiptPrinting), Method.POST);
+            var restRequest = new RestRequest(_settingsService.GetValueString(SettingType.Endpoint) + "transaction?tid=" + _settingsService.GetValueString(SettingType.TerminalID) + "&disablePrinting=" + _settingsService.GetValueBool(SettingType.DisablePrinting), Method.POST);
 
             // An empty fallback sends just "Bearer " when no token has been stored yet. The server
             // then answers 402 or 403, which the response handler turns into a pairing-required
             // error.
-            restRequest.AddHeader("Authorization", "Bearer " + _keyValueStoreService.GetString(SettingType.WebLinkToken.ToString(), ""));
+            restRequest.AddHeader("Authorization", "Bearer " + _keyValueStoreService.GetString(SettingType.ApiToken.ToString(), ""));
 
             if (request is PurchaseRequest)
             {
@@ -105,9 +105,9 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
         /// </summary>
         public IRestRequest CreateCancelRequest()
         {
-            var restRequest = new RestRequest(_settingsService.GetValueString(SettingType.WebLinkServerUrl) + "transaction?tid=" + _settingsService.GetValueString(SettingType.TerminalID), Method.DELETE);
+            var restRequest = new RestRequest(_settingsService.GetValueString(SettingType.Endpoint) + "transaction?tid=" + _settingsService.GetValueString(SettingType.TerminalID), Method.DELETE);
 
-            restRequest.AddHeader("Authorization", "Bearer " + _keyValueStoreService.GetString(SettingType.WebLinkToken.ToString(), ""));
+            restRequest.AddHeader("Authorization", "Bearer " + _keyValueStoreService.GetString(SettingType.ApiToken.ToString(), ""));
 
             return restRequest;
         }
@@ -118,9 +118,9 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
         /// </summary>
         public IRestRequest CreateGetTransactionRequest(string uti)
         {
-            IRestRequest restRequest = new RestRequest(_settingsService.GetValueString(SettingType.WebLinkServerUrl) + "transaction?tid=" + _settingsService.GetValueString(SettingType.TerminalID) + "&uti=" + uti);
+            IRestRequest restRequest = new RestRequest(_settingsService.GetValueString(SettingType.Endpoint) + "transaction?tid=" + _settingsService.GetValueString(SettingType.TerminalID) + "&uti=" + uti);
 
-            restRequest.AddHeader("Authorization", "Bearer " + _keyValueStoreService.GetString(SettingType.WebLinkToken.ToString(), ""));
+            restRequest.AddHeader("Authorization", "Bearer " + _keyValueStoreService.GetString(SettingType.ApiToken.ToString(), ""));
 
             return restRequest;
         }
@@ -129,18 +129,18 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
         {
             // The enum name of the report type is sent as is. ResponseHandler compares the
             // returned report type against the same enum name.
-            var restRequest = new RestRequest(_settingsService.GetValueString(SettingType.WebLinkServerUrl) + "reports?tid=" + _settingsService.GetValueString(SettingType.TerminalID) + "&disablePrinting=" + _settingsService.GetValueBool(SettingType.DisableReceiptPrinting) + "&reportType=" + reportType.ToString(), Method.GET);
+            var restRequest = new RestRequest(_settingsService.GetValueString(SettingType.Endpoint) + "reports?tid=" + _settingsService.GetValueString(SettingType.TerminalID) + "&disablePrinting=" + _settingsService.GetValueBool(SettingType.DisablePrinting) + "&reportType=" + reportType.ToString(), Method.GET);
 
-            restRequest.AddHeader("Authorization", "Bearer " + _keyValueStoreService.GetString(SettingType.WebLinkToken.ToString(), ""));
+            restRequest.AddHeader("Authorization", "Bearer " + _keyValueStoreService.GetString(SettingType.ApiToken.ToString(), ""));
 
             return restRequest;
         }
 
         public IRestRequest CreateStatusRequest()
         {
-            var restRequest = new RestRequest(_settingsService.GetValueString(SettingType.WebLinkServerUrl) + "status?tid=" + _settingsService.GetValueString(SettingType.TerminalID), Method.GET);
+            var restRequest = new RestRequest(_settingsService.GetValueString(SettingType.Endpoint) + "status?tid=" + _settingsService.GetValueString(SettingType.TerminalID), Method.GET);
 
-            restRequest.AddHeader("Authorization", "Bearer " + _keyValueStoreService.GetString(SettingType.WebLinkToken.ToString(), ""));
+            restRequest.AddHeader("Authorization", "Bearer " + _keyValueStoreService.GetString(SettingType.ApiToken.ToString(), ""));
 
             return restRequest;
         }

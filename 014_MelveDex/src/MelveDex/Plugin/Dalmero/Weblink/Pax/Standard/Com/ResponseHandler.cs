@@ -63,12 +63,12 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
             switch (response.StatusCode)
             {
                 case HttpStatusCode.OK:
-                    _pluginLogger.Log(LoggingLevel.DETAIL, response.Content);
+                    _pluginLogger.Log(LoggingLevel.TRACE, response.Content);
                     return true;
                 // 201 is treated as the start of a new transaction, so the status history is reset
                 // here.
                 case HttpStatusCode.Created:
-                    _pluginLogger.Log(LoggingLevel.DETAIL, response.Content);
+                    _pluginLogger.Log(LoggingLevel.TRACE, response.Content);
                     statusList.Clear();
                     return true;
                 case HttpStatusCode.PartialContent:
@@ -79,30 +79,30 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
 
                 case HttpStatusCode.BadRequest:
                     statusList.Clear();
-                    _pluginLogger.Log(LoggingLevel.DETAIL, response.Content);
-                    throw new EAException(EAException.EAErrorCode.GENERIC_ERROR, "Could not parse the request");
+                    _pluginLogger.Log(LoggingLevel.TRACE, response.Content);
+                    throw new EAException(EAException.EAErrorCode.CouldNotParseData, "Could not parse the request");
 
                 case HttpStatusCode.PaymentRequired:
                     statusList.Clear();
-                    _pluginLogger.Log(LoggingLevel.DETAIL, response.Content);
-                    throw new EAException(EAException.EAErrorCode.NO_TERMINAL, "Terminal pairing is required");
+                    _pluginLogger.Log(LoggingLevel.TRACE, response.Content);
+                    throw new EAException(EAException.EAErrorCode.DevicePairingNeeded, "Terminal pairing is required");
 
                 // 403 is mapped the same way as 402, so both ask the till to pair again.
                 case HttpStatusCode.Forbidden:
                     statusList.Clear();
-                    _pluginLogger.Log(LoggingLevel.DETAIL, response.Content);
-                    throw new EAException(EAException.EAErrorCode.NO_TERMINAL, "Terminal pairing is required");
+                    _pluginLogger.Log(LoggingLevel.TRACE, response.Content);
+                    throw new EAException(EAException.EAErrorCode.DevicePairingNeeded, "Terminal pairing is required");
 
                 case HttpStatusCode.RequestTimeout:
                     statusList.Clear();
-                    _pluginLogger.Log(LoggingLevel.DETAIL, response.Content);
-                    throw new EAException(EAException.EAErrorCode.NO_RESPONSE, "Connection to the terminal timed out");
+                    _pluginLogger.Log(LoggingLevel.TRACE, response.Content);
+                    throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out");
                 // Uses RestSharp's ErrorMessage, which can be empty when a transport-level error
                 // did not occur.
                 default:
                     statusList.Clear();
-                    _pluginLogger.Log(LoggingLevel.DETAIL, response.Content);
-                    throw new EAException(EAException.EAErrorCode.EXTERNAL_ERROR, response.ErrorMessage);
+                    _pluginLogger.Log(LoggingLevel.TRACE, response.Content);
+                    throw new EAException(EAException.EAErrorCode.Unknown, response.ErrorMessage);
             }
         }
 
@@ -119,7 +119,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
             catch (System.Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERIC_COMMUNICATION, "Could not parse the response from the terminal", e);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
             }
         }
 
@@ -136,7 +136,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
             catch (System.Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERIC_COMMUNICATION, "Could not parse the response from the terminal", e);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
             }
         }
 
@@ -157,7 +157,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
             catch (System.Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERIC_COMMUNICATION, "Could not parse the response from the terminal", e);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
             }
         }
 
@@ -222,7 +222,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
                 if (transactionResponse.TransApproved)
                 {
                     webLinkResponse.ResultCode = ResultCode.Success;
-                    webLinkResponse.AuthorizationStatus = AuthorizationStatus.Authorised;
+                    webLinkResponse.AuthorizationStatus = AuthorizationStatus.Approved;
                 }
                 else if(transactionResponse.TransCancelled)
                 {
@@ -239,7 +239,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
             catch (System.Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERIC_COMMUNICATION, "Could not parse the response from the terminal", e);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
             }
         }
 
@@ -253,25 +253,25 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
 
                 // Any report type other than Financial, including an unknown one, is labelled a
                 // totals-balance receipt.
-                if(reportResponse.ReportType == ReceiptType.Financial.ToString())
+                if(reportResponse.ReportType == ReceiptType.ZReport.ToString())
                 {
                     return new ReportResponse()
                     {
-                        Receipt = GetReceipt(reportResponse.Receipt, ReceiptType.Financial)
+                        Receipt = GetReceipt(reportResponse.Receipt, ReceiptType.ZReport)
                     };
                 }
                 else
                 {
                     return new ReportResponse()
                     {
-                        Receipt = GetReceipt(reportResponse.Receipt, ReceiptType.TotalsBalance)
+                        Receipt = GetReceipt(reportResponse.Receipt, ReceiptType.XReport)
                     };
                 }
             }
             catch (System.Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, e.Message);
-                throw new EFTException(EFTException.EFTErrorCode.GENERIC_COMMUNICATION, "Could not parse the response from the terminal", e);
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
             }
         }
 
@@ -309,7 +309,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
 
             if(dalmeroBaseResponse.ResponseCode == DalmeroResponseCode.Error)
             {
-                throw new EFTException(EFTException.EFTErrorCode.CANCELLED, "DalmeroResponseCode: " + dalmeroBaseResponse.ResponseCode);
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived, "DalmeroResponseCode: " + dalmeroBaseResponse.ResponseCode);
             }
         }
 
@@ -327,11 +327,11 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
             }
             else if (transType == DalmeroTransactionType.Reversal)
             {
-                return TransactionType.Reversal;
+                return TransactionType.Void;
             }
             else
             {
-                return TransactionType.Payment;
+                return TransactionType.Unknown;
             }
         }
 
@@ -339,11 +339,11 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
         {
             if (cardType == "MANUAL")
             {
-                return TenderType.ManualInput;
+                return TenderType.MOTO;
             }
             else
             {
-                return TenderType.Card;
+                return TenderType.Credit;
             }
         }
 
@@ -355,7 +355,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
         {
             if (pinVerified)
             {
-                return EFTVerificationMethod.PIN;
+                return EFTVerificationMethod.OnlinePIN;
             }
             else if (signatureRequired)
             {
@@ -363,9 +363,9 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
             }
             else if (cardType == "MANUAL")
             {
-                return EFTVerificationMethod.MotoOrManual;
+                return EFTVerificationMethod.CNP;
             }
-            return EFTVerificationMethod.ProofOfPin;
+            return EFTVerificationMethod.None;
         }
 
         /// <summary>
@@ -383,7 +383,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
                 resultTest += dalmeroLine + "\n";
             }
 
-            _pluginLogger.Log(LoggingLevel.DETAIL, "Receipt:\n" + resultTest);
+            _pluginLogger.Log(LoggingLevel.TRACE, "Receipt:\n" + resultTest);
 
             return receipt;
         }
