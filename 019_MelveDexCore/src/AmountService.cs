@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using System.Linq;
 

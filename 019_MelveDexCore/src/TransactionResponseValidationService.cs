@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
 
 namespace MelveDex.Core
 {
@@ -75,7 +76,7 @@ namespace MelveDex.Core
 
             if (!hasValidationError)
             {
-                if (response.AmountBreakdown.CurrencyCode == CurrencyCode.Undefined)
+                if (response.AmountBreakdown.CurrencyCode == CurrencyCode.Unknown)
                 {
                     validationWarnings.Add("TransactionResponse.AmountBreakdown.CurrencyCode not set");
                 }

@@ -2,6 +2,7 @@ using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using MelveDex.Domain.ExternalAccessoryManagement;
 
 namespace MelveDex.Plugin.Moneris.Standard
 {

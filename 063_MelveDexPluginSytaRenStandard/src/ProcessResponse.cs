@@ -145,7 +145,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
 
 		/// <summary>
 		/// Returns the first match only. An unknown code, or no AMOUNT line at all, gives
-		/// CurrencyCode.None.
+		/// CurrencyCode.Unknown.
 		/// </summary>
 		private static CurrencyCode GetCurrencyCodeFromReceipt(string receipt, PluginLogger pluginLogger)
 		{
@@ -162,10 +162,10 @@ namespace MelveDex.Plugin.SytaRen.Standard
 				catch
 				{
 					pluginLogger.Log(LoggingLevel.WARNING, "could not parse receipt to get currency code");
-					return CurrencyCode.None;
+					return CurrencyCode.Unknown;
 				}
 			}
-			return CurrencyCode.None;
+			return CurrencyCode.Unknown;
 		}
 
 		/// <summary>

@@ -50,7 +50,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
 
             // Both NotSet and Unknown count as missing here, while request validation rejects only
             // NotSet.
-            if (response.AmountBreakdown.CurrencyCode == CurrencyCode.NotSet || response.AmountBreakdown.CurrencyCode == CurrencyCode.Unknown)
+            if (response.AmountBreakdown.CurrencyCode == CurrencyCode.Unknown || response.AmountBreakdown.CurrencyCode == CurrencyCode.Unknown)
             {
                 response.AmountBreakdown.CurrencyCode = request.AmountBreakdown.CurrencyCode;
             }
@@ -211,7 +211,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         private void ValidateCurrencyCode(CurrencyCode currencyCode)
         {
             // Only NotSet is rejected; Unknown passes this check.
-            if (currencyCode.Equals(CurrencyCode.NotSet))
+            if (currencyCode.Equals(CurrencyCode.Unknown))
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Currency code is missing");
                 throw new EFTArgumentException(EFTException.EFTErrorCode.DataMissing , ParamName.CurrencyCode, "Currency code is missing");

@@ -27,7 +27,7 @@ namespace MelveDex.Domain.EFT
 			this.SurchargeAmount = Decimal.Zero;
 			this.TipAmount = Decimal.Zero;
 			// XXX until the caller sets a currency.
-			this.CurrencyCode = CurrencyCode.XXX;
+			this.CurrencyCode = CurrencyCode.Unknown;
 		}
 
 		public override string ToString ()

@@ -207,35 +207,4 @@ namespace MelveDex.Domain.EFT
 
         Unknown
     }
-
-    /// <summary>
-    /// Data types for Settings 
-    /// </summary>
-    public enum DataType
-    {
-        /// <summary>
-        /// The setting is a string of characters.
-        /// </summary>
-        String,
-
-        /// <summary>
-        /// The setting is an integer number.
-        /// </summary>
-        Int,
-
-        /// <summary>
-        /// The setting is a decimal number.
-        /// </summary>
-        Decimal,
-
-        /// <summary>
-        /// The setting is a boolean value.
-        /// </summary>
-        Bool,
-
-        /// <summary>
-        /// The setting type is unknown or undefined.
-        /// </summary>
-        Unknown
-    }
 }

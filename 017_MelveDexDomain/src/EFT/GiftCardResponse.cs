@@ -49,7 +49,7 @@ namespace MelveDex.Domain.EFT
             ApprovedAmount = Decimal.Zero;
             AvailableAmount = Decimal.Zero;
             // XXX is the default currency until a real one is set.
-            CurrencyCode = CurrencyCode.XXX;
+            CurrencyCode = CurrencyCode.Unknown;
             CustomerReceipt = new Receipt();
         }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using MelveDex.Domain.ExternalAccessoryManagement;
 
 namespace MelveDex.Domain.EFT
 {

@@ -10,6 +10,7 @@ namespace MelveDex.Domain.ExternalAccessoryManagement
         Bool,
         Decimal,
         ConnectionType,
-        Date
+        Date,
+        Unknown
     }
 }

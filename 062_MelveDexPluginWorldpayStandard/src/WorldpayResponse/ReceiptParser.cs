@@ -123,11 +123,11 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
                     catch
                     {
                         _pluginLogger.Log(LoggingLevel.ERROR, $"could not parse receipt to get currency code");
-                        return CurrencyCode.Missing;
+                        return CurrencyCode.Unknown;
                     }
                 }
             }
-            return CurrencyCode.Missing;
+            return CurrencyCode.Unknown;
         }
 
         /// <summary>

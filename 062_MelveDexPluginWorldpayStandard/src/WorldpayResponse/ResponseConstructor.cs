@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using MelveDex.Core;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
 
 namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
 {
@@ -24,7 +25,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
         /// Cached from the first receipt that yields a currency; CreateAmountBreakdown reads it, so
         /// receipts must be registered before ProcessResponse for amounts to carry a currency.
         /// </summary>
-        private CurrencyCode currencyCode = CurrencyCode.Missing;
+        private CurrencyCode currencyCode = CurrencyCode.Unknown;
 
         public ResponseConstructor(PluginLogger pluginLogger)
         {
@@ -40,7 +41,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
                 TransactionResponse.CustomerReceipt =
                     receiptParser.CreateReceipt(ReceiptType.Customer, rawReceipt,
                         ReceiptService.CheckIfMandatoryToPrintCustomerReceipt(TransactionResponse));
-                if (currencyCode.Equals(CurrencyCode.Missing))
+                if (currencyCode.Equals(CurrencyCode.Unknown))
                 {
                     currencyCode =
                         receiptParser.GetCurrencyCodeFromReceipt(TransactionResponse
@@ -52,7 +53,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
                 TransactionResponse.MerchantReceipt =
                     receiptParser.CreateReceipt(ReceiptType.Merchant, rawReceipt,
                         ReceiptService.CheckIfMandatoryToPrintMerchantReceipt(TransactionResponse));
-                if (currencyCode.Equals(CurrencyCode.Missing))
+                if (currencyCode.Equals(CurrencyCode.Unknown))
                 {
                     currencyCode =
                         receiptParser.GetCurrencyCodeFromReceipt(TransactionResponse

@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("MelveDex.Domain")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+456c9b90c6d60cb7454932a3f61150e9ca28b917")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+dabb4bff94c2ac62931050d0e1242033ac386620")]
 [assembly: System.Reflection.AssemblyProductAttribute("MelveDex.Domain")]
 [assembly: System.Reflection.AssemblyTitleAttribute("MelveDex.Domain")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]

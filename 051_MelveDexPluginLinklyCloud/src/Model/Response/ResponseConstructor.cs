@@ -324,7 +324,7 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Response
                 }
             }
 
-            return CurrencyCode.XXX;
+            return CurrencyCode.Unknown;
         }
     }
 }

@@ -3,6 +3,7 @@ using MelveDex.Domain.EFT;
 using ZalnoNex;
 using System;
 using System.Linq;
+using MelveDex.Domain.ExternalAccessoryManagement;
 
 namespace MelveDex.Plugin.Velletix.Standard
 {

@@ -1,0 +1,19 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace MelveDex.Tests
+{
+    /// <summary>Points the settings file at a temp folder before any test runs, so no test touches a real one.</summary>
+    internal static class TestSettingsFolder
+    {
+        public static readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "melvedex-tests-" + Guid.NewGuid().ToString("N"));
+
+        [ModuleInitializer]
+        internal static void Init()
+        {
+            Directory.CreateDirectory(Path);
+            Plugin.Settings.CrossSettings.Folder = Path;
+        }
+    }
+}
