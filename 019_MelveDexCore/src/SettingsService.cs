@@ -153,8 +153,6 @@ namespace MelveDex.Core
                         return false;
                 }
 
-                // Decimal values are parsed into memory but Save returns false for them, so
-                // UpdateValue reports false after changing the value.
                 return Save(setting);
             }
 
@@ -425,8 +423,6 @@ namespace MelveDex.Core
 
         private bool Save(Setting setting)
         {
-            // Decimal is absent, so Decimal settings are never written and Save returns false for
-            // them.
             switch (setting.Type)
             {
                 case DataType.String:
@@ -434,6 +430,9 @@ namespace MelveDex.Core
                     break;
                 case DataType.Int:
                     keyValueStoreService.AddOrUpdateInt(setting.Key.ToString(), (int) setting.Value);
+                    break;
+                case DataType.Decimal:
+                    keyValueStoreService.AddOrUpdateDecimal(setting.Key.ToString(), (decimal) setting.Value);
                     break;
                 case DataType.Bool:
                     keyValueStoreService.AddOrUpdateBool(setting.Key.ToString(), (bool) setting.Value);

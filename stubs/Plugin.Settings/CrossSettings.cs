@@ -85,7 +85,9 @@ namespace Plugin.Settings
         private void Save()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, JsonSerializer.Serialize(values));
+            var temp = path + ".tmp";
+            File.WriteAllText(temp, JsonSerializer.Serialize(values));
+            File.Move(temp, path, true);
         }
     }
 }

@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("MelveDex.Domain")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+37b2945f714a5fc3fb3a4014829ad141e362ff38")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+dbeb7ed382e5a65ab7dc3e3ef985545b5fa1e8bd")]
 [assembly: System.Reflection.AssemblyProductAttribute("MelveDex.Domain")]
 [assembly: System.Reflection.AssemblyTitleAttribute("MelveDex.Domain")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
