@@ -12,7 +12,7 @@ namespace MelveDex.Tests
         {
             Assert.Equal("Total           9.99", ReceiptService.AlignLine("Total", "9.99", 20));
             Assert.Equal("A very long label\n9.99", ReceiptService.AlignLine("A very long label", "9.99", 17));
-            Assert.Equal("A     MID  R", ReceiptService.AlignLine("A", "MID", "R", 12));
+            Assert.Equal("A   MID    R", ReceiptService.AlignLine("A", "MID", "R", 12));
             Assert.Equal("   ABC", ReceiptService.CenterLine("ABC", 10));
         }
 

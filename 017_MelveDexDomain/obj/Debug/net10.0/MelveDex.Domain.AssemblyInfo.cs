@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("MelveDex.Domain")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+dbeb7ed382e5a65ab7dc3e3ef985545b5fa1e8bd")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+0ab82bf8bf0b1d37307788591d35ae13bb0d8678")]
 [assembly: System.Reflection.AssemblyProductAttribute("MelveDex.Domain")]
 [assembly: System.Reflection.AssemblyTitleAttribute("MelveDex.Domain")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
