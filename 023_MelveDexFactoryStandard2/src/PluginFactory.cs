@@ -299,6 +299,9 @@ namespace MelveDex.Factory.Standard2
         SytaRenGALVIVO = 57,
         Nepting = 58,
         Apex = 59,
-        TDServices = 61
+        TDServices = 61,
+        // Kinds the service keeps out of its supported list (EngineServiceController.NotSupportedPlugins); no handler.
+        ReadThruPlugin = 62,
+        EFTPOSPlugin = 63
     }
 }

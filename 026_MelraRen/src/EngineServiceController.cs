@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Factory.Standard2;
 using System.Diagnostics.CodeAnalysis;
@@ -191,6 +193,39 @@ namespace MelraRen
             {
                 throw ExceptionHandler.HandleException(ex);
             }
+        }
+
+        /// <summary>
+        /// At start-up: initialises again every plugin whose stored flag says it was initialised
+        /// when the service stopped. A plugin that fails is logged and the others go on.
+        /// </summary>
+        public void InitAll()
+        {
+            LoadPluginListFromDatabase();
+            foreach (var plugin in localPluginList.Where(p => p.Initialized).ToList())
+            {
+                try
+                {
+                    Init(plugin.ID);
+                }
+                catch (Exception ex)
+                {
+                    logService.ServiceLog(LoggingLevel.ERROR, $"Init of {plugin.ID} failed: {ex.Message}");
+                }
+            }
+        }
+
+        /// <summary>
+        /// At shutdown: terminates every initialised plugin. The stored flags stay as they are, so
+        /// InitAll brings the same plugins back on the next start.
+        /// </summary>
+        public IEnumerable<Task> TerminateAll()
+        {
+            LoadPluginListFromDatabase();
+            return localPluginList.Where(p => p.Initialized).Select(p => p.EAM.TerminateAsync().ContinueWith(t =>
+            {
+                if (t.IsFaulted) logService.ServiceLog(LoggingLevel.ERROR, $"Terminate of {p.ID} failed: {t.Exception?.GetBaseException().Message}");
+            })).ToList();
         }
 
         public Dictionary<EAMProperties, string> GetProperties(string pluginId)

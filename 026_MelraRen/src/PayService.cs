@@ -49,6 +49,8 @@ namespace MelraRen
                 Logger.LogInformation("LS Pay Service is Starting up");
                 Logger.LogInformation("Initiating all terminal connections");
                 EngineServiceController.Instance.InitAll();
+                // The clean-up loop in ExecuteAsync runs only once the base service is started.
+                base.StartAsync(cancellationToken);
             });
         }
 
@@ -59,6 +61,7 @@ namespace MelraRen
                 Logger.LogInformation("LS Pay Service is shutting down");
                 Logger.LogInformation("Terminating all terminal connections");
                 Task.WaitAll(EngineServiceController.Instance.TerminateAll().ToArray());
+                base.StopAsync(cancellationToken).Wait();
             });
         }
 

@@ -72,7 +72,7 @@ namespace MelraRen.Controllers.Adyen
         }
 
 
-        internal List<MelveDex.Domain.ExternalAccessoryManagement.TerminalConnection> GetAdyenPlugins()
+        internal List<global::MelveDex.Domain.ExternalAccessoryManagement.TerminalConnection> GetAdyenPlugins()
         {
             var allPlugins = EngineServiceController.Instance.GetAllPaymentPlugins();
 

@@ -1,5 +1,4 @@
 using MelveDex.Domain.ECOM;
-using MelveDex.Networking.Rapyd;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;

@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using MelveDex.Domain;
 using MelveDex.Domain.ECOM;
-using MelveDex.Networking;
-using MelveDex.Networking.Rapyd;
-using MelveDex.Networking.Thales;
-using MelveDex.Networking.Rapyd.V2;
 using static MelraRen.Controllers.Rapyd.ResponseHandler;
 using Newtonsoft.Json;
 
