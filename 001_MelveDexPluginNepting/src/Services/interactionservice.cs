@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.Nepting.Interaction;
 using MelveDex.Plugin.Nepting.Requests;
 using MelveDex.Plugin.Nepting.Responses;
