@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
+using COMBRIDGELib;
 namespace MelveDex.Plugin.Nets.Standard.ComBridge
 {
     #region Data structures
@@ -56,6 +57,49 @@ namespace MelveDex.Plugin.Nets.Standard.ComBridge
         /// Logger
         /// </summary>
         private readonly PluginLogger _pluginLogger;
+
+        /// <summary>
+        /// Hooks every callback to the terminal control's events, so the flags and the signal follow
+        /// what the terminal reports.
+        /// </summary>
+        public TerminalListener(FlexiCtrl api, ComBridgeEventHandler onEvent, ComBridgeConnectEventHandler onConnectEvent, PluginLogger pluginLogger)
+        {
+            _pluginLogger = pluginLogger;
+            ComBridgeEvent = onEvent;
+            ComBridgeConnectEvent = onConnectEvent;
+            signal = new System.Threading.SemaphoreSlim(0);
+            // The terminal reports its local (Danish) time.
+            cetZone = TimeZoneInfo.FindSystemTimeZoneById("Europe/Copenhagen");
+            TransactionResponse = new TransactionResponse();
+            api.hashValue += Api_hashValue;
+            api.ClockSyncDone += Api_ClockSyncDone;
+            api.VerifySignatureRequest += Api_VerifySignatureRequest;
+            api.SystemOpenDone += Api_SystemOpenDone;
+            api.SystemOpenDone += SystemOpenDoneEventHandler;
+            api.SystemCloseDone += Api_SystemCloseDone;
+            api.TransactionAmountInfo += Api_TransactionAmountInfo;
+            api.StateChange += Api_StateChange;
+            api.ReconciliationReportDone += Api_ReconciliationReportDone;
+            api.LocalVerificationDone += Api_LocalVerificationDone;
+            api.LocalPinDone += Api_LocalPinDone;
+            api.CheckReversal += Api_CheckReversal;
+            api.CardData += Api_CardData;
+            api.AuthorizationDone += Api_AuthorizationDone;
+            api.MakeChoice += Api_MakeChoice;
+            api.PreviousTransactionStatusDone += Api_PreviousTransactionStatusDone;
+            api.ErrorOccured += Api_ErrorOccured;
+            api.ReadyForCommit += Api_ReadyForCommit;
+            api.JournalData += Api_JournalData;
+            api.PrintData += Api_PrintData;
+            api.CheckStopListRequest += Api_CheckStopListRequest;
+            api.CheckCardInsertedCorrectly += Api_CheckCardInsertedCorrectly;
+            api.TransactionDone += Api_TransactionDone;
+            api.TransactionData += Api_TransactionData;
+            api.TerminalDisplayContent += Api_TerminalDisplayContent;
+            api.OpenTerminalDone += Api_OpenTerminalDone;
+            api.FlushDone += Api_FlushDone;
+            api.CloseTerminalDone += Api_CloseTerminalDone;
+        }
 
         #region Communication events, calls from ComBridge
         private void Api_hashValue(int schemeID, int saltVersion, int algorithmID, Object hash)
