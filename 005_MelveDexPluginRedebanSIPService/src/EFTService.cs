@@ -1,6 +1,5 @@
 namespace MelveDex.Plugin.RedebanSIPService
 {
-    using MelveDex.Domain.Exceptions;
     using MelveDex.Core;
     using MelveDex.Domain.EFT;
     using System.Threading.Tasks;
