@@ -9,9 +9,10 @@ using MelveDex.Plugin.PayWorks.Standard.http.JsonObjects;
 using Newtonsoft.Json;
 using Payworks.PayClient.Modules;
 using Payworks.PayClient.Processes;
-using Payworks.PayClient.Services;
 using Payworks.PayClient.Transactions;
 using Payworks.PayClient.Transactions.Process;
+using Transaction = MelveDex.Plugin.PayWorks.Standard.http.JsonObjects.Transaction;
+using TransactionType = MelveDex.Domain.EFT.TransactionType;
 
 namespace MelveDex.Plugin.PayWorks.Standard
 {

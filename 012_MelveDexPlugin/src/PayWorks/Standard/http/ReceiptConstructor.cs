@@ -1,9 +1,8 @@
-using Payworks.PayClient.Connect.Http;
-using Payworks.PayClient.Http;
 using Payworks.PayClient.Receipts;
 using System;
 using MelveDex.Domain.EFT;
 using MelveDex.Core;
+using MelveDex.Domain;
 using MelveDex.Plugin.PayWorks.Standard.http.JsonObjects;
 
 namespace MelveDex.Plugin.PayWorks.Standard.http

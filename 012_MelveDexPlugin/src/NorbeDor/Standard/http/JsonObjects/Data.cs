@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace MelveDex.Plugin.NorbeDor.Standard.http.JsonObjects {
+namespace MelveDex.Plugin.PayWorks.Standard.http.JsonObjects {
     /// <summary>
     /// Receipt payload used to build the point-of-sale customer receipt; each block is a nested
     /// object, so any of them may be null when the service omits it.

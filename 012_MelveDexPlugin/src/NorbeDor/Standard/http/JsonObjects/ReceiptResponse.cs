@@ -1,4 +1,4 @@
-namespace MelveDex.Plugin.NorbeDor.Standard.http.JsonObjects {
+namespace MelveDex.Plugin.PayWorks.Standard.http.JsonObjects {
 
     /// <summary>
     /// Envelope for the receipt endpoint; data carries the receipt body and is handed as a whole to

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using MelveDex.Domain.EFT;
 
-namespace MelveDex.Plugin.NorbeDor.Standard.http.JsonObjects {
+namespace MelveDex.Plugin.PayWorks.Standard.http.JsonObjects {
     /// <summary>
     /// Model of a transaction-list response; the mapping uses only the first entry of data.
     /// </summary>
