@@ -30,8 +30,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
                     DataType.String,
                     (value) => false,
                     true,
-                    isExpert: false,
-                    addToConfigTemplate: true
+                    false,
+                    true
                 ));
 
             settingsService.AddSetting(
