@@ -26,28 +26,28 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             // Description
             settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.Description, "Plugin Description",
                 "GlobalPayments PAX is a service that communicates with the GlobalPayments android app with TCP/IP and uses the IP address and port of the android device", DataType.String,
-                (value) => { return false; }, hidden: true, changeable: false, require: true));
+                (value) => { return false; }, true, false, true));
 
             // Release date
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.Released, "Release date", new DateTime(2020, 04, 07), DataType.Date, Core.SettingsService.ValidateDate, hidden: true, changeable: false, require: true));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.Released, "Release date", new DateTime(2020, 04, 07), DataType.Date, Core.SettingsService.ValidateDate, true, false, true));
 
             // Setting for IP adress
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.IPAddress, "IP Adress", "192.168.1.108", DataType.String, Core.SettingsService.ValidateIP, hidden: true, changeable: false, require: false));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.IPAddress, "IP Adress", "192.168.1.108", DataType.String, Core.SettingsService.ValidateIP, true, false, false));
 
             // Setting for PORT
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.MainPort, "Port Number", 3008, DataType.Int, Core.SettingsService.ValidatePort, hidden: true, changeable: false, require: false));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.MainPort, "Port Number", 3008, DataType.Int, Core.SettingsService.ValidatePort, true, false, false));
 
             // Setting for TIMEOUT in seconds
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.TimeoutValue, "Timeout in seconds", 60, DataType.Int, Core.SettingsService.ValidateTimeout, hidden: true, changeable: false, require: false));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.TimeoutValue, "Timeout in seconds", 60, DataType.Int, Core.SettingsService.ValidateTimeout, true, false, false));
 
             // Setting for merchant key
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.MerchantID, "Merchant ID", "<MERCHANT_ID>", DataType.String, ValidateMerchant, hidden: true, changeable: false, require: false));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.MerchantID, "Merchant ID", "<MERCHANT_ID>", DataType.String, ValidateMerchant, true, false, false));
 
             // Setting for gateway key
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.Secret, "Merchant Secret Key", "<MERCHANT_SECRET_KEY>", DataType.String, ValidateSecretKey, hidden: true, changeable: true, require: false));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.Secret, "Merchant Secret Key", "<MERCHANT_SECRET_KEY>", DataType.String, ValidateSecretKey, true, true, false));
 
             // Setting for UNIQUE POSREF ID
-            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.UseUniquePOSID, "Use Unique Id for transaction requests", false, DataType.Bool, value => { return true; }, hidden: false, changeable: false, require: false));
+            settingsService.AddSetting(new Domain.ExternalAccessoryManagement.Setting(SettingType.UseUniquePOSID, "Use Unique Id for transaction requests", false, DataType.Bool, value => { return true; }, false, false, false));
 
             return settingsService;
         }
