@@ -1,4 +1,3 @@
-using MelveDex.Plugin.DNA.Integration;
 
 namespace MelveDex.Plugin.DNA
 {

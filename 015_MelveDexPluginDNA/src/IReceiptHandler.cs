@@ -3,6 +3,7 @@ namespace MelveDex.Plugin.DNA
     using Domain.EFT;
 
     using Responses;
+    using TransactionDetails = MelveDex.Plugin.DNA.Responses.TransactionDetails;
 
     internal interface IReceiptHandler
     {

@@ -6,6 +6,7 @@ namespace MelveDex.Plugin.DNA
     using RestSharp;
 
     using Responses;
+    using TransactionDetails = MelveDex.Plugin.DNA.Responses.TransactionDetails;
 
     internal interface IResponseHandler
     {

@@ -2,6 +2,7 @@ using System;
 using MelveDex.Domain.EFT;
 using MelveDex.Core;
 using MelveDex.Plugin.DNA.Responses;
+using TransactionDetails = MelveDex.Plugin.DNA.Responses.TransactionDetails;
 
 namespace MelveDex.Plugin.DNA
 {

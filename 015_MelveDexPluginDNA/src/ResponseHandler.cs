@@ -10,6 +10,7 @@ namespace MelveDex.Plugin.DNA
     using RestSharp;
     using System;
     using System.Net;
+    using TransactionDetails = MelveDex.Plugin.DNA.Responses.TransactionDetails;
 
 	internal class ResponseHandler : IResponseHandler
 	{
