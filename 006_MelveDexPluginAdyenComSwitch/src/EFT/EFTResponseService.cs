@@ -14,6 +14,7 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using HttpUtility = System.Web.HttpUtility;
+using TransactionIdentification = MelveDex.Domain.EFT.TransactionIdentification;
 
 namespace MelveDex.Plugin.AdyenCom.Switch.EFT
 {

@@ -7,6 +7,7 @@ using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard;
 using MelveDex.Plugin.AdyenCom.Switch.EFT.Tips;
 using MelveDex.Plugin.AdyenCom.Switch.Services;
+using TransactionIdentification = Adyen.Model.TerminalApi.TransactionIdentification;
 
 namespace MelveDex.Plugin.AdyenCom.Switch.EFT
 {

@@ -32,7 +32,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
             }
 
             // When using the /status endpoint then get the subsequent result
-            if (adyenResponse.MessagePayload is TransactionStatusResponse transactionStatusResponse && transactionStatusResponse.RepeatedMessageResponse?.RepeatedResponseMessageBody?.MessagePayload != null)
+            if (adyenResponse.MessagePayload is TransactionStatusResponse transactionStatusResponse && (object)transactionStatusResponse.RepeatedMessageResponse?.RepeatedResponseMessageBody?.MessagePayload != null)
             {
                 adyenResponse.MessagePayload = transactionStatusResponse.RepeatedMessageResponse.RepeatedResponseMessageBody.MessagePayload;
             }

@@ -106,7 +106,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                                 // Header and closing keys print their label as a line of its own.
                                 if (key.Equals("cardholderheader") || key.Equals("merchanttitle") || key.Equals("retain") || key.Equals("thanks") || key.Equals("retain"))
                                 {
-                                    receipt = ReceiptService.AlignLineAndCreateLine(previousName, line, lengthPerLine, textweight, receipt, out line);
+                                    receipt = ReceiptService.AlignLineAndCreateLine(previousName, line, lengthPerLine, textweight, receipt, ref line);
 
                                     continue;
                                 }
@@ -124,7 +124,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
 
                                 if (key.Equals("filler"))
                                 {
-                                    receipt = ReceiptService.AlignLineAndCreateLine(string.Empty, line, lengthPerLine, receipt, out line);
+                                    receipt = ReceiptService.AlignLineAndCreateLine(string.Empty, line, lengthPerLine, receipt, ref line);
 
                                     continue;
                                 }
@@ -133,7 +133,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                                 // no left-hand name.
                                 if (key.Equals("refused") || key.Equals("approved") || key.Equals("void"))
                                 {
-                                    receipt = ReceiptService.AlignLineAndCreateLine(string.Empty, previousName, lengthPerLine, textweight, receipt, out line);
+                                    receipt = ReceiptService.AlignLineAndCreateLine(string.Empty, previousName, lengthPerLine, textweight, receipt, ref line);
 
                                     continue;
                                 }
@@ -143,7 +143,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                             {
                                 arry[++i] = HttpUtility.UrlDecode(arry[i]);
                                 receipt = ReceiptService.AlignLineAndCreateLine(previousName, arry[i], lengthPerLine,
-                                    textweight, receipt, out line);
+                                    textweight, receipt, ref line);
                             }
                         }
                     }

@@ -5,6 +5,7 @@ using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.AdyenCom.Switch.Services;
 using System.Collections.Generic;
+using BarcodeType = Adyen.Model.TerminalApi.BarcodeType;
 
 namespace MelveDex.Plugin.AdyenCom.Switch.EAM.Printer
 {

@@ -4,6 +4,7 @@ using Adyen.Model.TerminalApi;
 using MelveDex.Domain.EFT;
 using Message = Adyen.Model.TerminalApi.Message;
 using MelveDex.Plugin.AdyenCom.Switch.Services;
+using TransactionIdentification = Adyen.Model.TerminalApi.TransactionIdentification;
 
 namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
 {

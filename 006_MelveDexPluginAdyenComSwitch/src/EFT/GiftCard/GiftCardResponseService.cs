@@ -7,6 +7,7 @@ using MelveDex.Core;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Plugin.AdyenCom.Switch.Services;
+using ExternalAccessoryManagement = MelveDex.Domain.ExternalAccessoryManagement;
 
 namespace MelveDex.Plugin.AdyenCom.Switch.EFT.GiftCard
 {

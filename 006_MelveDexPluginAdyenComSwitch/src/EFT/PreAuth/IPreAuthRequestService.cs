@@ -13,9 +13,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
         /// <summary>
         /// The shopper reference goes into the pre-auth so the card can be found again later.
         /// </summary>
-        SaleToPOIRequest ConstructPreAuthRequest(PurchaseRequest requestData, string shopperReference);
-        (PaymentCaptureRequest, string) ConstructCaptureRequest(FinalizePreAuthRequest requestData);
-        (PaymentAmountUpdateRequest, string) ConstructUpdatePreAuthRequest(PurchaseRequest requestData);
-        (Adyen.Model.Payment.CancelOrRefundRequest, string) ConstructCancelPreAuthRequest(VoidRequest requestData);
+        SaleToPOIRequest ConstructPreAuthRequest(PurchaseRequest requestData, string shopperReference = "");
+        (PaymentCaptureRequest, string pspReference) ConstructCaptureRequest(FinalizePreAuthRequest requestData);
+        (PaymentAmountUpdateRequest, string pspReference) ConstructUpdatePreAuthRequest(PurchaseRequest requestData);
+        (Adyen.Model.Payment.CancelOrRefundRequest, string pspReference) ConstructCancelPreAuthRequest(VoidRequest requestData);
     }
 }

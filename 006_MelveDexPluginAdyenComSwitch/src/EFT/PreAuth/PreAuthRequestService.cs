@@ -14,6 +14,7 @@ using LineItem = Adyen.Model.Checkout.LineItem;
 using PaymentCaptureRequest = Adyen.Model.Checkout.PaymentCaptureRequest;
 using PaymentRequest = Adyen.Model.TerminalApi.PaymentRequest;
 using SaleToPOIRequest = Adyen.Model.TerminalApi.Message.SaleToPOIRequest;
+using TransactionIdentification = Adyen.Model.TerminalApi.TransactionIdentification;
 
 namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
 {

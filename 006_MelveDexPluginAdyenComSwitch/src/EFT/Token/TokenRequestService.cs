@@ -6,6 +6,8 @@ using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Plugin.AdyenCom.Switch.Services;
 using PaymentRequest = Adyen.Model.Checkout.PaymentRequest;
+using TransactionIdentification = Adyen.Model.TerminalApi.TransactionIdentification;
+using CardDetails = Adyen.Model.Checkout.CardDetails;
 
 namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Token
 {

@@ -54,6 +54,60 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Token
             return transactionResponse;
         }
 
+        /// <summary>
+        /// A card read carries no amounts, so any totals come only from the additional response
+        /// string.
+        /// </summary>
+        public TransactionResponse ConstructCardAcquisitionResponse(SaleToPOIResponse adyenResponse)
+        {
+            _pluginLogger.Log(LoggingLevel.INFO, "TokenResponseService.ConstructCardAcquisitionResponse()");
+
+            if (!(adyenResponse?.MessagePayload is CardAcquisitionResponse cardResponse))
+            {
+                _pluginLogger.Log(LoggingLevel.ERROR, "Received unexpected response from the device, got: " + adyenResponse?.MessagePayload?.GetType() + " Expected: CardAcquisitionResponse");
+                throw new EFTException(EFTException.EFTErrorCode.CorruptedDataReceived, "Could not parse the response from the terminal");
+            }
+
+            var transactionResponse = new TransactionResponse();
+
+            var saleData = cardResponse.SaleData;
+            var poiData = cardResponse.POIData;
+            var cardData = cardResponse.PaymentInstrumentData?.CardData;
+            var response = cardResponse.Response;
+
+            // SaleReferenceID is preferred as the transaction id when it is present.
+            if (!string.IsNullOrEmpty(saleData?.SaleReferenceID))
+            {
+                transactionResponse.Ids.TransactionId = saleData.SaleReferenceID;
+            }
+            else if (saleData?.SaleTransactionID != null)
+            {
+                transactionResponse.Ids.TransactionId = saleData.SaleTransactionID.TransactionID;
+            }
+
+            if (poiData?.POITransactionID != null)
+            {
+                transactionResponse.Ids.EFTTransactionId = poiData.POITransactionID.TransactionID;
+                transactionResponse.Ids.TransactionDateTime = poiData.POITransactionID.TimeStamp.ToString();
+            }
+
+            if (cardData != null)
+            {
+                transactionResponse.CardDetails.CardNumber = cardData.MaskedPAN;
+                transactionResponse.CardDetails.CardExpiryDate = cardData.SensitiveCardData?.ExpiryDate;
+                transactionResponse.CardDetails.CardIssuer = cardData.PaymentBrand;
+                transactionResponse.Token = cardData.PaymentToken?.TokenValue;
+            }
+
+            // A missing ErrorCondition maps to approved.
+            transactionResponse.AuthorizationStatus = _enumParsingService.GetAuthStatus(response.ErrorCondition);
+            transactionResponse.ResultCode = _enumParsingService.GetResultCode(response.Result, response.ErrorCondition);
+            ProcessAdditionalResponse(response, ref transactionResponse);
+
+            transactionResponse.TransactionType = TransactionType.CreateToken;
+            return transactionResponse;
+        }
+
         
         /// <summary>
         /// Parses a key=value&amp;key=value string by splitting on both separators, so a key is

@@ -69,8 +69,6 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Token
                 var saleToPoiRequest = _tokenRequestService.ConstructCardAcquisitionRequest(baseRequest);
                 var saleToPoiResponse = await _dal.ProcessTransactionAsync(saleToPoiRequest);
                 progressUpdate?.Invoke("Receive acquisition response");
-                // ConstructCardAcquisitionResponse is not on the response class shown, so its
-                // behaviour lives in the interface implementation.
                 TransactionResponse response = _tokenResponseService.ConstructCardAcquisitionResponse(saleToPoiResponse);
                 response = _validationService.ValidateResponseData(response, baseRequest);
                 _pluginLogger.Log(LoggingLevel.INFO, response.ToString());
