@@ -1,4 +1,3 @@
-using MelveDex.Domain.Exceptions;
 using System;
 
 namespace MelveDex.Plugin.VelneMex.iPP.Standard {

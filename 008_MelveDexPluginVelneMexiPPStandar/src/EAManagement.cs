@@ -1,9 +1,6 @@
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
-using MelveDex.Domain.General;
-using MelveDex.Domain.InteractionRequired;
-using MelveDex.Domain.Miscellaneous;
 using MelveDex.Plugin.Velnemex.Switch;
 using System;
 using System.Net.Sockets;
