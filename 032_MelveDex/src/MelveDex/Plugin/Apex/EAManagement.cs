@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using MelveDex.Core;
-using MelveDex.Domain.Steps.Purchase;
 
 namespace MelveDex.Plugin.Apex
 {

@@ -8,6 +8,8 @@ using Newtonsoft.Json;
 using System;
 using System.ComponentModel.Design;
 using System.Net.NetworkInformation;
+using RefundRequest = MelveDex.Domain.EFT.RefundRequest;
+using VoidRequest = MelveDex.Domain.EFT.VoidRequest;
 
 namespace MelveDex.Plugin.Apex
 {
@@ -393,7 +395,7 @@ namespace MelveDex.Plugin.Apex
 
         private static ResultCode GetResultCode(EnumsWebCallStatus code)
         {
-            return code == EnumsWebCallStatus.success ? ResultCode.Success : ResultCode.Error;
+            return code == EnumsWebCallStatus.Success ? ResultCode.Success : ResultCode.Error;
         }
 
         /// <summary>
@@ -415,7 +417,7 @@ namespace MelveDex.Plugin.Apex
                 reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine("Summary Report", (int)receiptLineWidth), TextSize = TextSize.LARGE, TextWeight = TextWeight.BOLD });
             }
             reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine(null, null, receiptLineWidth) });
-            if (reportStatusDetail.WebStatus != EnumsWebCallStatus.success)
+            if (reportStatusDetail.WebStatus != EnumsWebCallStatus.Success)
             {
                 reportReceipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Apex status is failed.", null, (int)receiptLineWidth) });
                 return reportReceipt;
