@@ -6,9 +6,10 @@ using System;
 using System.Threading.Tasks;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
-using MelveDex.Domain.ExternalAccessoryManagement.Plugin;
+using BaseRequest = MelveDex.Domain.EFT.BaseRequest;
 using MelveDex.Plugin.Telsarel.Standard.JSON.CommonObjects;
 using Card = MelveDex.Plugin.Telsarel.Standard.JSON.CommonObjects.Card;
+using Balance = MelveDex.Plugin.Telsarel.Standard.Requests.Balance;
 using System.Threading;
 
 namespace MelveDex.Plugin.Telsarel.Standard
@@ -460,7 +461,7 @@ namespace MelveDex.Plugin.Telsarel.Standard
             if (!long.TryParse(request.TransactionId, out _))
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "TransactionID is not an integer or is higher than int64 max, ID: " + request.TransactionId);
-                throw new EFTArgumentException(EFTException.EFTErrorCode.Unknown, EFT.ParamName.TransactionId, "TransactionID is not an integer or is higher than int64 max");
+                throw new EFTArgumentException(EFTException.EFTErrorCode.Unknown, ParamName.TransactionId, "TransactionID is not an integer or is higher than int64 max");
             }
         }
 
