@@ -1,6 +1,5 @@
 using MX.Commands;
 using MX.Models.CommandsStruct;
-using MX.Models.CommandsStruct.PaymentCommands;
 
 namespace MX
 {

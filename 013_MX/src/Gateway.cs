@@ -1,5 +1,6 @@
 using MX.Models;
 using MX.Models.CommandsStruct;
+using MX.Infra;
 using System;
 using System.Collections.Generic;
 using System.IO;

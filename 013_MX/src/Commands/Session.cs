@@ -1,9 +1,5 @@
-using CommonInfra.ConstantVariable;
-using IRS.helpers;
 using MX.Models;
 using MX.Models.CommandsStruct;
-using MX.Models.CommandsStruct.MXCommands;
-using MX.Responses;
 
 
 namespace MX.Commands

@@ -1,5 +1,3 @@
-using CommonInfra.Models.POS.Send.Transactions;
-using MX.Models.CommandsStruct.MXCommands;
 using MX.Models.CommandsStruct.SessionCommands;
 
 namespace MX.Models

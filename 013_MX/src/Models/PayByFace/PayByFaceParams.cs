@@ -1,4 +1,3 @@
-using CommonInfra.Models.Admin;
 
 namespace MX.Models.PayByFace
 {

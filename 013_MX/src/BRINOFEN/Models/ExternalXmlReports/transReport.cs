@@ -1,4 +1,4 @@
-namespace BRINOFEN.Models.ExternalXmlReports
+namespace MX.Models.ExternalXmlReports
 {
     using System.Xml.Serialization;
     using System.IO;
@@ -226,7 +226,7 @@ namespace BRINOFEN.Models.ExternalXmlReports
 
 }
 
-namespace BRINOFEN.Models.ExternalXmlReports
+namespace MX.Models.ExternalXmlReports
 {
     using System;
     using System.Xml;

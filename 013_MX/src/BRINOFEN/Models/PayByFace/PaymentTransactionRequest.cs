@@ -3,9 +3,9 @@ using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
 using CommonInfra.Database;
-using BRINOFEN.Models.PayByFace;
+using MX.Models.PayByFace;
 
-namespace BRINOFEN.Models.PayByFace
+namespace MX.Models.PayByFace
 {
     /// <summary>
     /// Request sent to start a face-payment transaction. Equals compares every property, but

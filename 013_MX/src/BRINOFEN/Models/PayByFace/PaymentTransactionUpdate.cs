@@ -3,9 +3,9 @@ using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
 using CommonInfra.Database;
-using BRINOFEN.Models.PayByFace;
+using MX.Models.PayByFace;
  
-namespace BRINOFEN.Models.PayByFace
+namespace MX.Models.PayByFace
 {
     /// <summary>
     /// Status update for a face-payment transaction, built from a PaymentTransaction or filled by
