@@ -5,12 +5,10 @@ using MelveDex.Domain.ExternalAccessoryManagement;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using MX.Models;
+using CommandsStruct = MX.Models.CommandsStruct;
 using System.Timers;
 using MelveDex.Domain.EFT;
 using System.IO;
-using MelveDex.Domain.Kernel;
-using MelveDex.Core.Admin;
-using MelveDex.Core.Admin.DataStore;
 
 namespace MelveDex.Plugin.Ixdara.Israel.Standard
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using MelveDex.Core;
 using MelveDex.Domain.EFT;
 using MelveDex.Core;
-using MX.Commands.Report;
+using static MX.Commands.Report;
 using System.Threading.Tasks;
 using MelveDex.Domain;
 using MelveDex.Domain.ExternalAccessoryManagement;
@@ -371,7 +371,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                     await eam.dal.CloseLane();
                 }
 
-                var endOfDayReport = await eam.dal.EndofDayTransaction(eam.settingsService.GetValueInt(SettingType.OperatorID));
+                var endOfDayReport = await eam.dal.EndofDayTransaction(eam.settingsService.GetValueInt(SettingType.ReceiptLineWidth));
                 // The status is read again after end of day, and the report is returned only if
                 // the status reports a successful update.
                 res = await eam.dal.GetStatus();

@@ -1,7 +1,9 @@
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
-using MX.Commands.Payment;
+using static MX.Commands.Payment;
 using MX.Models.CommandsStruct;
+using DISCOVERY = MX.Commands.Payment.DISCOVERY;
+using AUTHORIZE = MX.Commands.Payment.AUTHORIZE;
 using System;
 using System.Linq;
 using Ixdara.Israel.Standard.COM.Objects;

@@ -2,7 +2,6 @@ using MelveDex.Core;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
-using MelveDex.Plugin.Ixdara.Israel.Standard.COM;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -92,7 +91,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 {
                     DisplayText = "GiftCard Balance: " + response.TRANSACTION_DETAILS.BALANCE,
                     VerificationType = VerificationType.Unknown,
-                    DataType = Domain.EFT.DataType.Decimal,
+                    DataType = Domain.ExternalAccessoryManagement.DataType.Decimal,
                     Value = null
                 };
                 transactionResponse.VerificationInfo.Add(giftcardBalance);
@@ -106,7 +105,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 {
                     DisplayText = "Available credit terms",
                     VerificationType = VerificationType.SingleSelection,
-                    DataType = Domain.EFT.DataType.String,
+                    DataType = Domain.ExternalAccessoryManagement.DataType.String,
                     Value = null,
                     AcceptedValues = new List<AcceptedValue>()
                 };
@@ -317,7 +316,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             {
                 DisplayText = "Enter number of installments",
                 VerificationType = VerificationType.NumberOfInstallments,
-                DataType = Domain.EFT.DataType.String
+                DataType = Domain.ExternalAccessoryManagement.DataType.String
             };
 
             transactionResponse.VerificationInfo.Add(installmentsToCharge);
@@ -331,13 +330,13 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 {
                     DisplayText = "Enter the first amount",
                     VerificationType = VerificationType.Amount1,
-                    DataType = Domain.EFT.DataType.Decimal
+                    DataType = Domain.ExternalAccessoryManagement.DataType.Decimal
                 };
                 Verification otherAmount = new Verification()
                 {
                     DisplayText = "Enter the other amount",
                     VerificationType = VerificationType.Amount2,
-                    DataType = Domain.EFT.DataType.Decimal
+                    DataType = Domain.ExternalAccessoryManagement.DataType.Decimal
                 };
 
                 transactionResponse.VerificationInfo.Add(firstAmount);

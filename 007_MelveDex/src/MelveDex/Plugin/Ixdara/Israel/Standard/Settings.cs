@@ -32,9 +32,9 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                                                    new DateTime(2021, 1, 25),
                                                    DataType.Date,
                                                    SettingsService.ValidateDate,
-                                                   Set: true,
-                                                   IsHidden: false,
-                                                   IsReadOnly: true));
+                                                   required: true,
+                                                   sensitiveData: false,
+                                                   isReadOnly: true));
 
             // The terminal library reads its log, database and configuration files from this
             // folder, so the default must exist on the machine or be changed.
@@ -43,9 +43,9 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                                                    @"C:\Contoso\MelveDex\IxdaraIsrael",
                                                    DataType.String,
                                                    SettingsService.ValidateString,
-                                                   Set: true,
-                                                   IsHidden: false,
-                                                   IsReadOnly: false));
+                                                   required: true,
+                                                   sensitiveData: false,
+                                                   isReadOnly: false));
 
             // The default is placeholder text that still passes ValidateString, so it must be
             // replaced with the real terminal ID before use.
@@ -54,9 +54,9 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                                                    "INSERT SHVA TERMINAL ID",
                                                    DataType.String,
                                                    SettingsService.ValidateString,
-                                                   Set: true,
-                                                   IsHidden: false,
-                                                   IsReadOnly: false));
+                                                   required: true,
+                                                   sensitiveData: false,
+                                                   isReadOnly: false));
 
             // Receipt lines are laid out at this many characters; ValidateReceiptLineWidth limits
             // what may be entered.
@@ -65,9 +65,9 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                                                    40,
                                                    DataType.Int,
                                                    SettingsService.ValidateReceiptLineWidth,
-                                                   Set: true,
-                                                   IsHidden: false,
-                                                   IsReadOnly: false));
+                                                   required: true,
+                                                   sensitiveData: false,
+                                                   isReadOnly: false));
 
             // A transaction waits up to this many seconds, 90 by default, for the terminal to
             // respond.
@@ -76,9 +76,9 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                                                    90,
                                                    DataType.Int,
                                                    SettingsService.ValidateTimeout,
-                                                   Set: true,
-                                                   IsHidden: false,
-                                                   IsReadOnly: false));
+                                                   required: true,
+                                                   sensitiveData: false,
+                                                   isReadOnly: false));
 
             return settingsService;
         }
