@@ -7,6 +7,8 @@ namespace GarvoTo.Enum
     {
         Card,
         OTP,
-        OTUQR
+        OTUQR,
+        otp,
+        None
     }
 }

@@ -17,6 +17,12 @@ namespace GarvoTo.Enum
         [Description("purchase")]
         PURCHASE,
         [Description("walletInquiry")]
-        WALLET_INQUIRY
+        WALLET_INQUIRY,
+        [Description("payment")]
+        PAYMENT,
+        [Description("voidRefund")]
+        VOID_REFUND,
+        [Description("defaultWallet")]
+        DEFAULT_WALLET
     }
 }

@@ -16,6 +16,18 @@ namespace GarvoTo.Enum
         /// <summary>
         /// leave the action to the user (default)
         /// </summary>
-        UserAction
+        UserAction,
+        /// <summary>
+        /// operation model 1 (the SDK's default)
+        /// </summary>
+        model_1,
+        /// <summary>
+        /// the terms are agreed upon payment
+        /// </summary>
+        uponPayment,
+        /// <summary>
+        /// no terms action sent
+        /// </summary>
+        None
     }
 }

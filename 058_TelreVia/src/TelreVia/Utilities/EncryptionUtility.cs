@@ -10,7 +10,7 @@ namespace TelreVia.Utilities
         /// <summary>
         /// RSA with PKCS#1 v1.5 padding and the embedded public key; output is Base64.
         /// </summary>
-        public static string Encryption(string strText)
+        public static string Encryption(this string strText)
         {
             var publicKey = "<RSAKeyValue><Modulus>8+kCUjntXn11GoIT8iYbSxRgNgH9wIBKvBBVFb+JPC4nWKcEgYRpxB8m8XijE0jtcPikcqmk0mXCEAWubxvmRSACxIKmWWuUcgyTjxnAf6ow/F6nPRXeQifAO7miWP60LV2N0iMr3iafzoPe5474So+63NNR7Vf0Uh0CO+TPMpk=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
 

@@ -27,7 +27,7 @@ namespace TelreVia.Utilities
         /// <summary>
         /// Removal happens before addition, so a key in both lists ends up added.
         /// </summary>
-        public static string ToSerializeJson<T>(this T input, List<string> keysToBeRemoved = null, Dictionary<string, dynamic> keysToBeAdded = null, JsonSerializerSettings settings = null) where T : class
+        public static string ToSerializeJson<T>(this T input, List<string> keysToBeRemoved = null, Dictionary<string, dynamic> extraParameters = null, JsonSerializerSettings settings = null) where T : class
         {
             // Custom settings replace null ignoring entirely.
             var json = JsonConvert.SerializeObject(input, settings ?? new JsonSerializerSettings()
@@ -42,10 +42,10 @@ namespace TelreVia.Utilities
                 RemoveKeysFromBody(token, keysToBeRemoved);
                 json = token.ToString(Newtonsoft.Json.Formatting.None);
             }
-            if (keysToBeAdded != null && keysToBeAdded.Count > 0)
+            if (extraParameters != null && extraParameters.Count > 0)
             {
                 JObject token = JObject.Parse(json);
-                AddKeysToBody(token, keysToBeAdded);
+                AddKeysToBody(token, extraParameters);
                 json = token.ToString(Newtonsoft.Json.Formatting.None);
             }
 
