@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using GarvoTo.Enum;
 using GarvoTo.Utilities;
-using TelreVia.Handlers;
 using TelreVia.Models;
 using TelreVia.Utilities;
-using DrabeRel.Handlers;
 using DrabeRel.Interfaces;
-using DrabeRel.Constants;
 using Newtonsoft.Json;
 
 namespace GarvoTo
