@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using TelreVia.Models;
+using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Plugin.Tellador.Services;
 

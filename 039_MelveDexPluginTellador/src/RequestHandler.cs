@@ -4,9 +4,7 @@ namespace MelveDex.Plugin.Tellador
     using MelveDex.Domain;
     using MelveDex.Domain.EFT;
     using MelveDex.Domain.ExternalAccessoryManagement;
-    using MelveDex.Domain.Translation;
     using MelveDex.Core;
-    using MelveDex.Domain.Objects;
 
     /// <summary>
     /// Provides methods for constructing Tellador API and payment request objects based on application settings.

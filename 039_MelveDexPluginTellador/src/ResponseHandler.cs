@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TelreVia.Extentions;
 using TelreVia.Models;
 using TelreVia.Models.Bnpl;
 using MelveDex.Domain;
