@@ -6,7 +6,6 @@ using MelveDex.Plugin.Alreza.Sdk;
 using System;
 using MelveDex.Plugin.Alreza.Services.StoreService;
 using System.Threading.Tasks;
-using MelveDex.Domain.ContractsModels;  
 
 namespace MelveDex.Plugin.Alreza
 {

@@ -9,9 +9,9 @@ namespace MelveDex.Plugin.Alreza.Sdk;
 /// </summary>
 internal interface IMadaSdk : IDisposable
 {
-    (int, TransactionResult) Purchase(string amount, string ecrNumber);
-    (int, TransactionResult) Refund(string amount, string rrnNumber, string ecrNumber, string transactionDate);
-    (int, TransactionResult) Reversal(string ecrNumber);
-    (int, TransactionResult) Reconciliation();
-    (int, TransactionResult) ReSendLastCommand();
+    (int response, TransactionResult transactionResult) Purchase(string amount, string ecrNumber);
+    (int response, TransactionResult transactionResult) Refund(string amount, string rrnNumber, string ecrNumber, string transactionDate);
+    (int response, TransactionResult transactionResult) Reversal(string ecrNumber);
+    (int response, TransactionResult transactionResult) Reconciliation();
+    (int response, TransactionResult transactionResult) ReSendLastCommand();
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.Alreza.Contracts;
@@ -280,7 +281,7 @@ namespace MelveDex.Plugin.Alreza.Sdk
             // A reversal carries no amount, only "0;" and the ECR number.
             string requestString = "0;" + ecrNumber + "!";
 
-            return RunTransaction(requestString, (int)TransactionType.Void);
+            return RunTransaction(requestString, (int)TransactionType.Reversal);
         }
 
         public (int response, TransactionResult transactionResult) Reconciliation()
