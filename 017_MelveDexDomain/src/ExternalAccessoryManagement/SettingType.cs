@@ -233,6 +233,10 @@ namespace MelveDex.Domain.ExternalAccessoryManagement
         /// <summary>
         /// Last member; append new settings after this one.
         /// </summary>
-        AllowReferencedRefund
+        AllowReferencedRefund,
+        /// <summary>
+        /// How long a transaction's status is polled for, in seconds
+        /// </summary>
+        PollingTimeout
     }
 }
