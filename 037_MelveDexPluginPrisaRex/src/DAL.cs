@@ -124,7 +124,7 @@ namespace MelveDex.Plugin.PrisaRex
             using (var cancelToken = new CancellationTokenSource())
             {
                 //We wait the request timeout plus a buffer before cancelling the polling.
-                cancelToken.CancelAfter(TimeSpan.FromSeconds(_settingsService.GetValueInt(SettingType.RequestTimeoutSeconds) + POLLING_TIME_BUFFER));
+                cancelToken.CancelAfter(TimeSpan.FromSeconds(_settingsService.GetValueInt(SettingType.PollingTimeout) + POLLING_TIME_BUFFER));
 
                 // The first query goes out only after one polling interval, so a long interval can
                 // leave no query before cancellation; the final query below still runs.
@@ -174,7 +174,7 @@ namespace MelveDex.Plugin.PrisaRex
         private async Task<IRestResponse> ExecuteAsync(IRestRequest request, IRestClient client)
         {
             var httpTask = client.ExecuteAsync(request, default(CancellationToken));
-            var timeoutTask = Task.Delay(TimeSpan.FromSeconds(_settingsService.GetValueInt(SettingType.RequestTimeoutSeconds) + POLLING_TIME_BUFFER));
+            var timeoutTask = Task.Delay(TimeSpan.FromSeconds(_settingsService.GetValueInt(SettingType.PollingTimeout) + POLLING_TIME_BUFFER));
 
             if (await Task.WhenAny(httpTask, timeoutTask) == timeoutTask)
             {
