@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using MelveDex.Core;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
 
 namespace MelveDex.Plugin.Argentea
 {

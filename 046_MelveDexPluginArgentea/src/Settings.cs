@@ -52,6 +52,15 @@ namespace MelveDex.Plugin.Argentea
                 IsReadOnly = false
             });
 
+            // The terminal address, the status listener, the reversal timeout and the wait before
+            // reading the last transaction, which RequestHandler and EFT read.
+            settingsService.AddSetting(new Setting() { Key = SettingType.IPAddress, Description = "Terminal IP address", Value = "127.0.0.1", Type = DataType.String, VerifyValue = SettingsService.ValidateString, Required = true, SensitiveData = false, IsReadOnly = false });
+            settingsService.AddSetting(new Setting() { Key = SettingType.MainPort, Description = "Terminal port", Value = 9999, Type = DataType.Int, VerifyValue = SettingsService.ValidateInt, Required = true, SensitiveData = false, IsReadOnly = false });
+            settingsService.AddSetting(new Setting() { Key = SettingType.AdditionalIpAddress, Description = "Status listener IP address", Value = "127.0.0.1", Type = DataType.String, VerifyValue = SettingsService.ValidateString, Required = true, SensitiveData = false, IsReadOnly = false });
+            settingsService.AddSetting(new Setting() { Key = SettingType.MessagePort, Description = "Status listener port", Value = 9998, Type = DataType.Int, VerifyValue = SettingsService.ValidateInt, Required = true, SensitiveData = false, IsReadOnly = false });
+            settingsService.AddSetting(new Setting() { Key = SettingType.TimeoutValue, Description = "Reversal timeout (s)", Value = 60, Type = DataType.Int, VerifyValue = SettingsService.ValidateInt, Required = true, SensitiveData = false, IsReadOnly = false });
+            settingsService.AddSetting(new Setting() { Key = SettingType.DelayValue, Description = "Wait before reading the last transaction (s)", Value = 0, Type = DataType.Int, VerifyValue = SettingsService.ValidateInt, Required = true, SensitiveData = false, IsReadOnly = false });
+
             return settingsService;
         }
     }
