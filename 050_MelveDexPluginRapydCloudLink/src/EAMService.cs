@@ -1,6 +1,5 @@
 using MelveDex.Domain;
 using MelveDex.Domain.EAM;
-using MelveDex.Domain.EngineOperations;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Core;
 

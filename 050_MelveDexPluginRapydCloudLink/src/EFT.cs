@@ -288,6 +288,21 @@ namespace MelveDex.Plugin.RapydCloudLink
         }
 
         /// <summary>
+        /// The cloud API has no pre-auth update or cancel call.
+        /// </summary>
+        public Task<TransactionResponse> UpdatePreAuthAsync(PurchaseRequest purchaseRequest)
+        {
+            _pluginLogger.Log(LoggingLevel.INFO, "UpdatePreAuthAsync()");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Updating a pre-auth is not supported");
+        }
+
+        public Task<TransactionResponse> CancelPreAuthAsync(VoidRequest voidRequest)
+        {
+            _pluginLogger.Log(LoggingLevel.INFO, "CancelPreAuthAsync()");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Cancelling a pre-auth is not supported");
+        }
+
+        /// <summary>
         /// Subscribers are optional; the null-conditional call makes publishing with no handlers
         /// attached a no-op.
         /// </summary>

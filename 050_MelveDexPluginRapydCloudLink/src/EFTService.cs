@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using MelveDex.Core;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
-using MelveDex.Plugin.RapydCloudLink.Models;
 using MelveDex.Plugin.RapydCloudLink.Responses;
 using MelveDex.Plugin.RapydCloudLink.Services;
 using Newtonsoft.Json;

@@ -117,7 +117,7 @@ internal class ResponseHandler : IResponseHandler
         // event must carry one.
         response.AmountBreakdown.CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(pollResponse.TerminalResponse.CurrencyCode); // Currency code: ISO 4217
         // The terminal sends minor units: "1250" becomes 12.50.
-        response.AmountBreakdown.TotalAmount = pollResponse.TerminalResponse.Amount.ParseStringToDecimal() / 100; // Cents conversion 
+        response.AmountBreakdown.TotalAmount = AmountService.ParseStringToDecimal(pollResponse.TerminalResponse.Amount) / 100; // Cents conversion 
         response.CardDetails.CardNumber = pollResponse.TerminalResponse.CardPan ?? string.Empty; // Masked PAN
         response.CardDetails.CardIssuer = pollResponse.TerminalResponse.CardType ?? string.Empty; // Card issuer logo
         // Falls back to the caller's transaction id when the terminal gives no retrieval reference
@@ -322,7 +322,7 @@ internal class ResponseHandler : IResponseHandler
             ResultCode = ResultCode.Error,
             AmountBreakdown =
             {
-                TotalAmount = transactionRequest.Amount.ParseStringToDecimal(),
+                TotalAmount = AmountService.ParseStringToDecimal(transactionRequest.Amount),
                 CurrencyCode = baseRequest.AmountBreakdown.CurrencyCode,
             },
             Ids =

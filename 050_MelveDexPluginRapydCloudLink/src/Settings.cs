@@ -1,7 +1,6 @@
 using System;
 using MelveDex.Core;
 using MelveDex.Domain;
-using MelveDex.Domain.EngineOperations;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.RapydCloudLink.Services;
 
