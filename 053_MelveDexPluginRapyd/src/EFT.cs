@@ -10,6 +10,7 @@ using MelveDex.Plugin.Rapyd.JsonResponses;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using CheckoutResponse = MelveDex.Domain.ECOM.CheckoutResponse;
 using RefundResponse = MelveDex.Domain.ECOM.RefundResponse;
+using RefundRequest = MelveDex.Domain.ECOM.RefundRequest;
 
 namespace MelveDex.Plugin.Rapyd
 {

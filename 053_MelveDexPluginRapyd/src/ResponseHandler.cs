@@ -10,6 +10,7 @@ using System.Net;
 using Status = MelveDex.Domain.ECOM.Status;
 using CheckoutResponse = MelveDex.Domain.ECOM.CheckoutResponse;
 using RefundResponse = MelveDex.Domain.ECOM.RefundResponse;
+using RefundRequest = MelveDex.Domain.ECOM.RefundRequest;
 
 namespace MelveDex.Plugin.Rapyd 
 {
