@@ -5,7 +5,7 @@ using MelveDex.Core;
 using MelveDex.Domain.EFT;
 using MelveDex.Plugin.NETSingapore.NETS;
 
-namespace MelveDex.Plugin.NETSingapore
+namespace MelveDex.Plugin.NETSingapore.NETS
 {
 	/// <summary>
 	/// Parses a terminal reply into the ECN, function code, response code and a map of

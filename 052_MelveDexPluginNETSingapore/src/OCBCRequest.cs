@@ -120,7 +120,7 @@ namespace MelveDex.Plugin.NETSingapore
 		private byte[] GetRequestData()
 		{
 			var messageList = new List<byte>();
-			messageList.AddRange(Encoding.ASCII.GetBytes(Constants.SenderIndicator));
+			messageList.AddRange(Encoding.ASCII.GetBytes(OCBC.Constants.SenderIndicator));
 			messageList.Add(_transactionType);
 			messageList.AddRange(Encoding.ASCII.GetBytes(_messageVersion));
 			// Settlement requests carry timestamp, POS ID, host number and reserved field instead

@@ -8,6 +8,7 @@ namespace MelveDex.Plugin.NETSingapore
     using MelveDex.Core;
     using MelveDex.Domain.EFT;
     using MelveDex.Plugin.NETSingapore.OCBC;
+    using TransactionType = MelveDex.Domain.EFT.TransactionType;
 
     internal class OCBCResponse
     {

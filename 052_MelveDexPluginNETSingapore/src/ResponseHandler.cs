@@ -36,7 +36,7 @@ namespace MelveDex.Plugin.NETSingapore
                 : Constants.GetBankType(request.AdditionalData);
             if (bankType == Constants.BankType.OCBC)
             {
-                var ocbcResponse = new OCBC.OCBCResponse(byteResponse, request);
+                var ocbcResponse = new OCBCResponse(byteResponse, request);
                 _pluginLogger.Log(LoggingLevel.TRACE, ocbcResponse.ToString());
 
                 var ocbcTransactionResponse = ocbcResponse.ToTransactionResponse(_receiptWidth);
@@ -65,7 +65,7 @@ namespace MelveDex.Plugin.NETSingapore
         {
             if (bank == Constants.BankType.OCBC)
             {
-                var ocbcResponse = new OCBC.OCBCResponse(byteResponse, receiptType);
+                var ocbcResponse = new OCBCResponse(byteResponse, receiptType);
                 _pluginLogger.Log(LoggingLevel.TRACE, ocbcResponse.ToString());
             
                 var ocbcTransactionResponse = ocbcResponse.ToReportResponse(_receiptWidth, receiptType);
