@@ -34,7 +34,7 @@ namespace MelveDex.Plugin.Rennerix
             settingsService.AddSetting(new Setting(
                 key: SettingType.Released,
                 description: "Release date",
-                value: new DateTime(2024, 2, 8),
+                defaultValue: new DateTime(2024, 2, 8),
                 type: DataType.Date,
                 verifyValue: SettingsService.ValidateDate,
                 required: true,
@@ -93,7 +93,7 @@ namespace MelveDex.Plugin.Rennerix
             settingsService.AddSetting(new Setting(
                 key: SettingType.TimeoutValue,
                 description: "Timeout in seconds",
-                value: 90,
+                defaultValue: 90,
                 type: DataType.Int,
                 verifyValue: SettingsService.ValidateTimeout,
                 required: false,
