@@ -418,7 +418,7 @@ namespace MelveDex.Plugin.VivaCY
 
                 if (!ResponseHandler.ConfirmAmount(sessionId, decimal.Zero, confirmAmountResponse, _pluginLogger))
                 {
-                    var error = ResponseHandler.ProcessReportResponse(confirmAmountResponse, isZReport: false, _pluginLogger);
+                    var error = ResponseHandler.ProcessReportResponse(confirmAmountResponse, IsZReport: false, _pluginLogger);
                     return error;
                 }
 
@@ -469,7 +469,7 @@ namespace MelveDex.Plugin.VivaCY
 
                 if (!ResponseHandler.ConfirmAmount(sessionId, decimal.Zero, confirmAmountResponse, _pluginLogger))
                 {
-                    var error = ResponseHandler.ProcessReportResponse(confirmAmountResponse, isZReport: true, _pluginLogger);
+                    var error = ResponseHandler.ProcessReportResponse(confirmAmountResponse, IsZReport: true, _pluginLogger);
                     return error;
                 }
 

@@ -1,7 +1,6 @@
 using MelveDex.Core;
 using MelveDex.Domain;
 using MelveDex.Domain.ExternalAccessoryManagement;
-using MelveDex.Domain.ServiceLocator;
 using System;
 
 namespace MelveDex.Plugin.VivaCY
@@ -46,7 +45,7 @@ namespace MelveDex.Plugin.VivaCY
             settingsService.AddSetting(new Setting(
                 key: SettingType.IPAddress,
                 description: "IP address of device",
-                value: "127.0.0.1",
+                defaultValue: "127.0.0.1",
                 type: DataType.String,
                 verifyValue: SettingsService.ValidateIP,
                 required: true,
@@ -58,7 +57,7 @@ namespace MelveDex.Plugin.VivaCY
             settingsService.AddSetting(new Setting(
                 key: SettingType.MainPort,
                 description: "Main port for communication",
-                value: 4000,
+                defaultValue: 4000,
                 type: DataType.Int,
                 verifyValue: SettingsService.ValidatePort,
                 required: true,
@@ -71,7 +70,7 @@ namespace MelveDex.Plugin.VivaCY
             settingsService.AddSetting(new Setting(
                 key: SettingType.TimeoutValue,
                 description: "Timeout in seconds",
-                value: 90,
+                defaultValue: 90,
                 type: DataType.Int,
                 verifyValue: SettingsService.ValidateTimeout,
                 required: true,
@@ -83,7 +82,7 @@ namespace MelveDex.Plugin.VivaCY
             settingsService.AddSetting(new Setting(
                 key: SettingType.POSId,
                 description: "The number of the ECR POS",
-                value: "0001",
+                defaultValue: "0001",
                 type: DataType.String,
                 verifyValue: value => { return value.ToString().Length > 0; },
                 required: true,
@@ -109,7 +108,7 @@ namespace MelveDex.Plugin.VivaCY
             settingsService.AddSetting(new Setting(
                 key: SettingType.CurrencyCode,
                 description: "Currency Code (ISO 4217 Standard)",
-                value: "EUR",
+                defaultValue: "EUR",
                 type: DataType.String,
                 verifyValue: SettingsService.ValidateCurrencyCode,
                 required: true,

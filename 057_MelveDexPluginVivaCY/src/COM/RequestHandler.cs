@@ -1,6 +1,7 @@
 using MelveDex.Core;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
 using System;
 using System.Collections.Generic;
 using static MelveDex.Domain.EFT.EFTException;
