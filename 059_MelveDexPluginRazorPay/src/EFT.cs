@@ -204,6 +204,15 @@ namespace MelveDex.Plugin.RazorPay
 
         #region IReport
         /// <summary>
+        /// Only the shift summary (Z report) is offered by this service; an X report is not.
+        /// </summary>
+        public Task<ReportResponse> XReportAsync()
+        {
+            _pluginLogger.Log(LoggingLevel.INFO, "XReportAsync()");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "XReport is not supported by RazorPay");
+        }
+
+        /// <summary>
         /// Reports cover the current local day only; the date range is built in the request
         /// handler.
         /// </summary>
