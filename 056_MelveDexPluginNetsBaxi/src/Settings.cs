@@ -212,6 +212,20 @@ namespace MelveDex.Plugin.Nets.Baxi
                 IsReadOnly = false
             });
 
+            // Vendor software name sent to the terminal in VendorInfoExtended (DAL.GetVendorInfoString);
+            // the merchant and the version there are the service's own settings.
+            settingsService.AddSetting(new Setting
+            {
+                Key = Domain.ExternalAccessoryManagement.SettingType.SoftwareName,
+                Description = "Vendor software name sent to the terminal",
+                DefaultValue = "MelveDex",
+                Type = DataType.String,
+                VerifyValue = SettingsService.ValidateString,
+                Required = false,
+                SensitiveData = false,
+                IsReadOnly = false
+            });
+
             return settingsService;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using MelveDex.Domain.EFT;
+using MelveDex.Domain;
 using BBS.BAXI;
 using MelveDex.Domain.ExternalAccessoryManagement;
 
