@@ -4,6 +4,7 @@ using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.MELVITO.Responses;
+using TransactionDetails = MelveDex.Plugin.MELVITO.Responses.TransactionDetails;
 using Newtonsoft.Json;
 using RestSharp;
 using System.Net;

@@ -167,6 +167,15 @@ namespace MelveDex.Plugin.MELVITO
             }
         }
 
+        /// <summary>
+        /// The service takes no void (IsVoidAny is false), so a void request is refused.
+        /// </summary>
+        public Task<TransactionResponse> VoidAsync(VoidRequest voidRequest)
+        {
+            _pluginLogger.Log(LoggingLevel.DEBUG, nameof(VoidAsync) + "()");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Void is not supported");
+        }
+
         public async Task<TransactionResponse> GetLastTransactionAsync()
         {
             _pluginLogger.Log(LoggingLevel.DEBUG, nameof(GetLastTransactionAsync) + "()");

@@ -3,6 +3,7 @@ using MelveDex.Domain.EFT;
 using MelveDex.Domain;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.MELVITO.Responses;
+using TransactionDetails = MelveDex.Plugin.MELVITO.Responses.TransactionDetails;
 using System;
 using System.Collections.Generic;
 
