@@ -1,5 +1,6 @@
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
+using ExternalAccessoryManagement = MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Request;
 
 namespace MelveDex.Plugin.Ixdara.Nordic.Standard

@@ -9,6 +9,7 @@ using Ixdara.Vim.Api.Common;
 using Ixdara.Vim.Api.Common.PaymentInstrumentData;
 using Ixdara.Vim.Api.Common.Receipt;
 using Ixdara.Vim.Api.Results;
+using Receipt = Ixdara.Vim.Api.Common.ReceiptData.Receipt;
 
 namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
 {
