@@ -125,7 +125,7 @@ namespace MelveDex.Plugin.Worldpay.Standard
 
                 // Transaction type 24 is sent as a ping. No extra response is awaited, so the call
                 // returns after the first reply.
-                await dal.HandleMessageAsync(pingDevice.ToString(), null, doesExpectExtraResponse: false);
+                await dal.HandleMessageAsync(pingDevice.ToString(), null, sendOnMessagePort: false);
                 await dal.CloseConnection();
 
                 _pluginLogger.Log(LoggingLevel.INFO, "Connection status: " + connectionStatus.ToString());

@@ -7,6 +7,7 @@ using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.Worldpay.Standard.WorldpayRequest;
 using MelveDex.Plugin.Worldpay.Standard.WorldpayResponse;
+using TransactionType = MelveDex.Domain.EFT.TransactionType;
 
 namespace MelveDex.Plugin.Worldpay.Standard
 {
@@ -160,8 +161,8 @@ namespace MelveDex.Plugin.Worldpay.Standard
                 // on the returned response.
                 response.AmountBreakdown.CurrencyCode = purchaseRequest.AmountBreakdown.CurrencyCode;
 
-                // When SkipVoiceAuthorisation is set, a VerificationHandling result is returned to
-                // the caller unchanged, leaving it to call VerifyAsync itself.
+                // When EnableVoiceAuthentication is set, a VoiceAuthenticationNeeded result is returned to
+                // the caller unchanged, leaving it to call VerifyAsync itself; when it is off, it is declined here.
                 if (!_eam.GetSettingsService().GetValueBool(SettingType.EnableVoiceAuthentication))
                 {
                     if (response.ResultCode == ResultCode.VoiceAuthenticationNeeded)
