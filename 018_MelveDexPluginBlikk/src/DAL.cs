@@ -53,7 +53,7 @@ namespace MelveDex.Plugin.Blikk
         {
             _settingService = settingsService;
             _timeout = settingsService.GetValueInt(SettingType.TimeoutValue);
-            _apiKey = settingsService.GetValueString(SettingType.KeyIdentifier);
+            _apiKey = settingsService.GetValueString(SettingType.ApiKey);
             _posId = settingsService.GetValueString(SettingType.POSId);
             _client = client;
             _pluginLogger = pluginLogger;
