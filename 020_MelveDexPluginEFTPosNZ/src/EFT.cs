@@ -5,7 +5,7 @@ using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DataType = MelveDex.Domain.EFT.DataType;
+using DataType = MelveDex.Domain.ExternalAccessoryManagement.DataType;
 
 namespace MelveDex.Plugin.EFTPosNZ
 {

@@ -38,6 +38,7 @@ namespace MelveDex.Plugin.EFTPosNZ
             // Merchant numbers outside 1 to 8 fail validation.
             settingsService.AddSetting(new Setting(SettingType.MerchantID, "Merchant Number (1-8)", 1, DataType.Int, ValidateMerchantID, true, false, false));
             settingsService.AddSetting(new Setting(SettingType.PrinterOnTerminal, "Print on terminal", true, DataType.Bool, SettingsService.ValidateBool, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.EnableSurcharge, "Surcharge enabled", false, DataType.Bool, SettingsService.ValidateBool, true, false, false));
 
             return settingsService;
         }
