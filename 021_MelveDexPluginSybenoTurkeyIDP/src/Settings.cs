@@ -51,6 +51,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP
             settingsService.AddSetting(new Setting(SettingType.HardwareBrand, "Brand", "MELVEDEX", DataType.String, value => true, false, false, false));
             settingsService.AddSetting(new Setting(SettingType.Version, "Version", "1.0", DataType.String, value => true, false, false, false));
             settingsService.AddSetting(new Setting(SettingType.Company, "Company Name", "Example Company", DataType.String, value => true, false, false, false));
+            settingsService.AddSetting(new Setting(SettingType.PredefinedAmount3, "Characters per line in huge font", 22, DataType.Int, SettingsService.ValidateReceiptLineWidth, false, false, false));
+            settingsService.AddSetting(new Setting(SettingType.PredefinedAmount2, "Characters per line in medium font", 32, DataType.Int, SettingsService.ValidateReceiptLineWidth, false, false, false));
+            settingsService.AddSetting(new Setting(SettingType.PredefinedAmount1, "Characters per line in small font", 44, DataType.Int, SettingsService.ValidateReceiptLineWidth, false, false, false));
 
             return settingsService;
         }

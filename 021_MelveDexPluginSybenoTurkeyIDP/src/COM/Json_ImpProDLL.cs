@@ -1,4 +1,3 @@
-using MelveDex.Plugin.Sybeno.Turkey.IDP.com.sybeno.module;
 using Newtonsoft.Json;
 using System;
 using System.Runtime.InteropServices;

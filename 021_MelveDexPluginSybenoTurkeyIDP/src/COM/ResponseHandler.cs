@@ -330,7 +330,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
         /// </summary>
         private static string GetAdditionalId(ST_TRANS trans)
         {
-            var additionalIds = new MelveDex.Plugin.Sybeno.Turkey.IDP.SybenoIDPAdditionalId();
+            var additionalIds = new MelveDex.Plugin.Sybeno.Turkey.IDP.COM.SybenoIDPAdditionalId();
             additionalIds.AuthNumber = trans.szAuthorizationNumber ?? string.Empty;
             additionalIds.TransRefCode = trans.szTransReferenceCode ?? string.Empty;
             additionalIds.RRN = trans.szRRN ?? string.Empty;

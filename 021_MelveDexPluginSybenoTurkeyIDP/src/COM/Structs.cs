@@ -342,7 +342,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
         public uint AuthorizedAmount;
         public uint TransactionTimeout;
         public uint LoyaltyPoint;
-        public ushort PosTransStepInfo;
+        public uint PosTransStepInfo;
         public ushort IsEcrAccepted;
         public ushort IsEcrAcceptedResponse;
         public ushort BankSpecificResponseCode;
