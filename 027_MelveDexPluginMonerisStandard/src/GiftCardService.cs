@@ -111,6 +111,32 @@ namespace MelveDex.Plugin.Moneris.Standard
         {
             return new GiftCardResponse();
         }
+
+        public Task<GiftCardResponse> ActivateAsync(decimal Amount)
+        {
+            return ActivateAsync(new GiftCardRequest { AmountBreakdown = new AmountBreakdown { TotalAmount = Amount } });
+        }
+
+        public Task<GiftCardResponse> AddValueAsync(decimal Amount)
+        {
+            return AddValueAsync(new GiftCardRequest { AmountBreakdown = new AmountBreakdown { TotalAmount = Amount } });
+        }
+
+        public Task<GiftCardResponse> DeactivateAsync()
+        {
+            return DeactivateAsync(new GiftCardRequest());
+        }
+
+        // The gift card host has no close-card transaction.
+        public Task<GiftCardResponse> CloseCardAsync()
+        {
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "Close card is not supported");
+        }
+
+        public Task<GiftCardResponse> CloseCardAsync(GiftCardRequest giftCardRequest)
+        {
+            return CloseCardAsync();
+        }
         #endregion
     }
 }

@@ -49,7 +49,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
             settingsService.AddSetting(new Setting(SettingType.TerminalID, "Terminal No.", "Insert Terminal number here", DataType.String, ValidateTerminalId, true));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
-            settingsService.AddSetting(new Setting(SettingType.ApiToken, "API Token for cloud connection", "YOUR_API_TOKEN", DataType.String, ValidateAPIKey, isPassword: true));
+            settingsService.AddSetting(new Setting(SettingType.ApiToken, "API Token for cloud connection", "YOUR_API_TOKEN", DataType.String, ValidateAPIKey, sensitiveData: true));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
             settingsService.AddSetting(new Setting(SettingType.HostAddress, "Moneris Host Address", "https://ippostest.moneris.com/Terminal/", DataType.String, ValidateHostAddress, true));
             /* ------------------------------------------------------------------------------------------------------------------------------------------------------ */
