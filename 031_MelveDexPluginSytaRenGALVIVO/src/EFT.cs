@@ -346,5 +346,15 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
             }
         }
 
+        /// <summary>
+        /// The terminal's API offers the closing (Z report) alone; it has no report that leaves the
+        /// batch open.
+        /// </summary>
+        public Task<ReportResponse> XReportAsync()
+        {
+            _pluginLogger.Log(LoggingLevel.TRACE, "XReportAsync()");
+            throw new EFTException(EFTException.EFTErrorCode.NotSupported, "X report is not supported by the terminal");
+        }
+
     }
 }

@@ -1,4 +1,5 @@
 using MelveDex.Core;
+using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Plugin.SytaRen.GALVIVO.Responses;
 using System;
