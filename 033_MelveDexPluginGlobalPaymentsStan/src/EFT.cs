@@ -196,7 +196,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                 // even if validation then rejects the response.
                 await SendPrintConfirmationIfNeeded(response);
                 DataValidation.ValidateReturnValues(response, purchaseRequest);
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.PURCHASE, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(response, Domain.EFT.TransactionType.Purchase, this, _pluginLogger.GetLogHandle());
                 return response;
             }
             catch (EngineException)
@@ -261,7 +261,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                 // Same order as the purchase: confirm receipt printing first, then validate.
                 await SendPrintConfirmationIfNeeded(response);
                 DataValidation.ValidateReturnValues(response, refundRequest);
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.REFUND, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(response, Domain.EFT.TransactionType.Refund, this, _pluginLogger.GetLogHandle());
                 return response;
             }
             catch (EngineException)
@@ -315,7 +315,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
 
                 await SendPrintConfirmationIfNeeded(response);
                 DataValidation.ValidateReturnValues(response, voidRequest);
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.VOID, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(response, Domain.EFT.TransactionType.Void, this, _pluginLogger.GetLogHandle());
                 return response;
             }
             catch (EngineException)
@@ -377,7 +377,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
 
                 await SendPrintConfirmationIfNeeded(response);
                 DataValidation.ValidateReturnValues(response, purchaseRequest);
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.PRE_AUTH, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(response, Domain.EFT.TransactionType.PreAuth, this, _pluginLogger.GetLogHandle());
                 return response;
             }
             catch (EngineException)
@@ -438,7 +438,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
 
                 await SendPrintConfirmationIfNeeded(response);
                 DataValidation.ValidateReturnValues(response, finalizePreAuthRequest);
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.FINALIZE_PRE_AUTH, this, _pluginLogger.GetLogHandle());
+                TransactionResponseValidationService.ValidateTransactionResponse(response, Domain.EFT.TransactionType.FinalizePreAuth, this, _pluginLogger.GetLogHandle());
                 return response;
             }
             catch (EngineException)

@@ -2,7 +2,6 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
 {
     using System;
     using MelveDex.Domain.EFT;
-    using MelveDex.Plugin.GlobalPayments.Standard.Properties;
     
     /// <summary>
     /// Localized text for receipt labels, captions and terminal status messages, one read-only
