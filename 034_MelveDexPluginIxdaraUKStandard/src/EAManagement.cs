@@ -2,7 +2,7 @@ using MelveDex.Core;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
-using MelveDex.Plugin.Ixdara.UK.Standard.Communication.Constants;
+using static MelveDex.Plugin.Ixdara.UK.Standard.Communication.Constants;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

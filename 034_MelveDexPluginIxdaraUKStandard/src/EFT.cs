@@ -1,11 +1,9 @@
 using MelveDex.Core;
-using MelveDex.Core.Configuration;
-using MelveDex.Core.Configuration.Sections;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.Ixdara.UK.Standard.Communication;
-using MelveDex.Plugin.Ixdara.UK.Standard.Communication.Constants;
+using static MelveDex.Plugin.Ixdara.UK.Standard.Communication.Constants;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -495,7 +493,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // by returning to the caller.
                 await eam.Connect();
 
-                ActionIds signatureConfirmationActionId = (signatureConfirmation) ? ActionIds.SignatureVerified : ActionIds.SignatureNotVerified;
+                ActionIds signatureConfirmationActionId = (signatureConfirmation) ? ActionIds.ConfirmSignature : ActionIds.RejectSignature;
                 await eam.dal.Send(RequestHandler.CreateContinueTransactionRequest(signatureConfirmationActionId));
 
                 return await PollStatus();
@@ -625,7 +623,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
                 // Maps the operator's yes or no onto the terminal's verified or not-verified
                 // action.
-                ActionIds authorisationCodeConfirmationFlag = (authCodeConfirmation) ? ActionIds.AuthCodeVerified : ActionIds.AuthCodeNotVerified;
+                ActionIds authorisationCodeConfirmationFlag = (authCodeConfirmation) ? ActionIds.ConfirmAuthCode : ActionIds.RejectAuthCode;
                 await eam.dal.Send(RequestHandler.CreateContinueTransactionRequest(authorisationCodeConfirmationFlag));
 
                 return await PollStatus();
@@ -661,7 +659,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // receipt the flag is ignored and a reprint is always requested.
                 if (verificationType == VerificationType.PrintReceipt)
                 {
-                    ActionIds signatureConfirmationActionId = (printConfirm) ? ActionIds.CustomerReceiptPrinted : ActionIds.CustomerReceiptNotPrinted;
+                    ActionIds signatureConfirmationActionId = (printConfirm) ? ActionIds.AcceptCustomerReceipt : ActionIds.RejectCustomerReceipt;
                     await eam.dal.Send(RequestHandler.CreateContinueTransactionRequest(signatureConfirmationActionId));
                     return await PollStatus();
                 }

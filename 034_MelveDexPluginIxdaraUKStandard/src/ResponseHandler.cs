@@ -3,7 +3,7 @@ using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.Ixdara.UK.Standard.Communication;
-using MelveDex.Plugin.Ixdara.UK.Standard.Communication.Constants;
+using static MelveDex.Plugin.Ixdara.UK.Standard.Communication.Constants;
 using System;
 using System.Collections.Generic;
 using System.IO;
