@@ -4,6 +4,7 @@ using System.Linq;
 using MelveDex.Core;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
+using ExternalAccessoryManagement = MelveDex.Domain.ExternalAccessoryManagement;
 
 namespace MelveDex.Plugin.LorneDex
 {
