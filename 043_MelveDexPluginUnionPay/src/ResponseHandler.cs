@@ -13,7 +13,7 @@ namespace MelveDex.Plugin.UnionPay
     /// </summary>
     class ResponseHandler
     {
-        public static TransactionResponse ProcessResponse(byte[] response, BaseRequest request, PluginLogger pluginLogger, bool isQR = false)
+        public static TransactionResponse ProcessResponse(byte[] response, BaseRequest request, PluginLogger pluginLogger, bool qr = false)
         {
             var umsResponse = new UnionResponse(response, pluginLogger);
             pluginLogger.Log(LoggingLevel.INFO, "Message from terminal: " + umsResponse.FullResponse);
@@ -36,7 +36,7 @@ namespace MelveDex.Plugin.UnionPay
                 melveDexReponse.Ids.TransactionId = request.TransactionId;
                 melveDexReponse.Ids.EFTTransactionId = umsResponse.EFTTransactioId;
                 melveDexReponse.Ids.AdditionalId = umsResponse.TraceId;
-                if (isQR)
+                if (qr)
                 {
                     // The "QR" suffix marks QR transactions; void and lookup requests depend on it
                     // when they choose the application type.
