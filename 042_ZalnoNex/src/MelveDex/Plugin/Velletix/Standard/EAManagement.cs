@@ -7,7 +7,7 @@ using MelveDex.Core;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
-using MelveDex.Plugin.Velletix.Standard.ZalnoNex;
+using ZalnoNex;
 
 namespace MelveDex.Plugin.Velletix.Standard
 {

@@ -57,7 +57,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                 // checks are left at their defaults.
                 if (payment != null)
                 {
-                    transactionResponse.CardDetails = new CardDetails
+                    transactionResponse.CardDetails = new MelveDex.Domain.EFT.CardDetails
                     {
                         CardIssuer = payment.CardDetails.CardSchemeName,
                         CardExpiryDate = $"{payment.CardDetails.ExpiryDateMM}/{payment.CardDetails.ExpiryDateYY}",
@@ -287,7 +287,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                 case 6:
                     return TransactionType.Purchase;
                 case 1:
-                    return TransactionType.Voice;
+                    return TransactionType.Purchase;
                 default:
                     return TransactionType.Unknown;
             }
