@@ -16,7 +16,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey
         internal static ISettingsService CreateSettings(ISettingsService settingsService)
         {
             // The validator rejects every value.
-            settingsService.AddSetting(new Setting(SettingType.Description, "Plugin Description", "Sybeno for Turkey", DataType.String, value => false, editable: true));
+            settingsService.AddSetting(new Setting(SettingType.Description, "Plugin Description", "Sybeno for Turkey", DataType.String, value => false, isReadOnly: false));
             settingsService.AddSetting(new Setting(SettingType.MessagePort, "COM port of terminal (ex. 'COM5')", "COM5", DataType.String, value => SettingsService.ValidateCOMPort(value)));
             settingsService.AddSetting(new Setting(SettingType.TerminalID, "Terminal ID", "12345678", DataType.String, value => SettingsService.ValidateTerminalId(value)));            
             settingsService.AddSetting(new Setting(SettingType.Password, "Admin password on terminal for functions such as Z report or standalone refund", "0000", DataType.String, value => SettingsService.ValidateTerminalId(value)));

@@ -85,6 +85,10 @@ namespace MelveDex.Domain.EFT
         /// <summary>
         /// Paid by Phone Order
         /// </summary>
-        PhoneOrder
+        PhoneOrder,
+        /// <summary>
+        /// Paid by cheque
+        /// </summary>
+        Check
     }
 }
