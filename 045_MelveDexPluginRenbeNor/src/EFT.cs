@@ -9,8 +9,6 @@ using MelveDex.Plugin.RenbeNor.PluginLogger;
 using MelveDex.Plugin.RenbeNor.RequestHandler;
 using MelveDex.Plugin.RenbeNor.ResponseHandler;
 using MelveDex.Plugin.RenbeNor.Services;
-using MelveDex.Domain.EFT.Receipt;
-using MelveDex.Plugin.RenbeNor.ResponseHandler.ResponseChecker;
 
 namespace MelveDex.Plugin.RenbeNor
 {

@@ -8,7 +8,7 @@ using MelveDex.Domain.EFT;
 
 namespace MelveDex.Plugin.RenbeNor.Contracts
 {
-    public class DataContract<T>
+    public class DataContract
     {
         /// <summary>
         /// Attributes on private fields are ignored by XmlSerializer anyway; only public members
@@ -71,11 +71,9 @@ namespace MelveDex.Plugin.RenbeNor.Contracts
         {
             try
             {
-                var serializer = new XmlSerializer(typeof(T));
+                var serializer = new XmlSerializer(GetType());
                 var writer = new StringBuilder();      
-                // The serializer is built for T, not DataContract<T>, so this instance must
-                // actually be a T (a derived contract passing itself as T); otherwise Serialize
-                // throws and the error surfaces as a SerializationException.
+                // The serializer is built for the contract's own type.
                 serializer.Serialize(new StringWriter(writer), this);
 
                 // Remove encoding 
@@ -85,7 +83,7 @@ namespace MelveDex.Plugin.RenbeNor.Contracts
             }
             catch (Exception ex)
             {
-                throw new SerializationException($"Could not serialize {typeof(T)}. See inner exception for details.", ex);
+                throw new SerializationException($"Could not serialize {GetType()}. See inner exception for details.", ex);
             }
             
         }
@@ -95,7 +93,7 @@ namespace MelveDex.Plugin.RenbeNor.Contracts
         /// </summary>
         /// <param name="xml">Data series format xml string</param>
         /// <returns>Data series format</returns>
-        public static T FromXml(string xml)
+        public static T FromXml<T>(string xml)
         {
             try
             {

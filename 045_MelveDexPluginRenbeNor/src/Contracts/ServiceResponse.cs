@@ -8,6 +8,9 @@ namespace MelveDex.Plugin.RenbeNor.Contracts
         [XmlAttribute("OverallResult")]
         public string OverallResult { get; set; }
 
+        [XmlAttribute("WorkstationID")]
+        public string PosId { get; set; }
+
         /// <summary>
         /// Null when the reply carries no Reconciliation element.
         /// </summary>

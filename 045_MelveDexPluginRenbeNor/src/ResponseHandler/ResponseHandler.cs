@@ -466,6 +466,8 @@ namespace MelveDex.Plugin.RenbeNor.ResponseHandler
             var responseType = response.ServiceRequestType;
             if (responseType == null)
                 return TransactionType.Unknown;
+            if (response.IsVoidRequest)
+                return TransactionType.Void;
 
             switch (responseType)
             {
