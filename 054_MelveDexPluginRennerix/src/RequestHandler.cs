@@ -32,6 +32,9 @@ namespace MelveDex.Plugin.Rennerix
             _settingsService = eam.GetSettingsService();
             _eam = eam;
             _pluginLogger = eam.PluginLogger;
+            // The client credentials are settings; their defaults are the placeholders the code held.
+            _clientId = _settingsService.GetValueString(SettingType.ApplicationID);
+            _clientSecret = _settingsService.GetValueString(SettingType.ApiSecret);
         }
 
         /// <summary>

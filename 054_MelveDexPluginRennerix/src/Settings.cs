@@ -99,6 +99,29 @@ namespace MelveDex.Plugin.Rennerix
                 required: false,
                 sensitiveData: false,
                 isReadOnly: false));
+            // OAuth client credentials used for pairing and token refresh.
+            settingsService.AddSetting(new Setting
+            {
+                Key = SettingType.ApplicationID,
+                Description = "Client ID",
+                Value = "YOUR_CLIENT_ID",
+                Type = DataType.String,
+                VerifyValue = SettingsService.ValidateString,
+                Required = true,
+                SensitiveData = false,
+                IsReadOnly = false
+            });
+            settingsService.AddSetting(new Setting
+            {
+                Key = SettingType.ApiSecret,
+                Description = "Client secret",
+                Value = "YOUR_CLIENT_SECRET",
+                Type = DataType.String,
+                VerifyValue = SettingsService.ValidateString,
+                Required = true,
+                SensitiveData = true,
+                IsReadOnly = false
+            });
             return settingsService;
         }
     }
