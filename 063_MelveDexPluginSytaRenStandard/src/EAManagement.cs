@@ -75,9 +75,9 @@ namespace MelveDex.Plugin.SytaRen.Standard
         {
             PluginLogger.Log(LoggingLevel.INFO,"InitAsync()");
 
-            // Creates the driver's COM object by class ID; this throws if the driver is not
-            // registered on the machine.
-            payAPI = (PAGAMENTOLib.argpay)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("6F14EC5C-B289-4B3D-8351-44F0899062F7")));
+            // Creates the driver's COM object by class ID; where COM has no such class (no
+            // driver registered, or no COM at all) the driver's managed class is used.
+            payAPI = (PAGAMENTOLib.argpay)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("6F14EC5C-B289-4B3D-8351-44F0899062F7")) ?? typeof(PAGAMENTOLib.argpayClass));
             
             return Task.Run(() => 0);
         }

@@ -1,6 +1,7 @@
 using MelveDex.Core;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
+using ExternalAccessoryManagement = MelveDex.Domain.ExternalAccessoryManagement;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -457,10 +458,10 @@ namespace MelveDex.Plugin.SytaRen.Standard
         /// line per '\n'. A reply with fewer than seven fields throws IndexOutOfRangeException. A
         /// "\r\n" line ending leaves a trailing '\r' on each line.
         /// </summary>
-        private Receipt ConvertToReceipt(string r, ReceiptType type, bool mandatory)
+        private Domain.EFT.Receipt ConvertToReceipt(string r, ReceiptType type, bool mandatory)
         {
             _pluginLogger.Log(LoggingLevel.TRACE, $"ConvertToReceipt({r},{type.ToString()})");
-            Receipt receipt = new Receipt(type, mandatory);
+            Domain.EFT.Receipt receipt = new Domain.EFT.Receipt(type, mandatory);
             receipt.Lines = new List<ReceiptLine>();
 
             string[] parts = r.Split(';');
