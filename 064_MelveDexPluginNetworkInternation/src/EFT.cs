@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using MelveDex.Core;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
+using ExternalAccessoryManagement = MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.NetworkInternational.Communication.Model;
 using static MelveDex.Domain.EFT.EFTException;
 
