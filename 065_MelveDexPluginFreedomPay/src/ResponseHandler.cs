@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using MelveDex.Core;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
-using MelveDex.Domain.EFT.GiftCard;
 using MelveDex.Domain.EFT.Token;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.FreedomPay.Model;
