@@ -1018,5 +1018,32 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
 
             return result;
         }
+
+        /// <summary>
+        /// Reads the card through GetCardData and hands its fields back as card read details.
+        /// </summary>
+        public async Task<CardReadDetails> GetCardDetails(Notification notification)
+        {
+            _pluginLogger.Log(LoggingLevel.INFO, "GetCardDetails()");
+            _pluginLogger.Log(LoggingLevel.TRACE, $"Notification: {notification}");
+            try
+            {
+                var keyValuePairs = await GetCardData();
+                var details = new CardReadDetails { KeyValuePairs = keyValuePairs, EntryMethod = notification?.EntryMethod ?? EntryMethod.None };
+                details.CardNumber = keyValuePairs.TryGetValue("CardNumber", out var cardNumber) ? cardNumber : string.Empty;
+                details.CardExpiryDate = keyValuePairs.TryGetValue("CardExpiryDate", out var expiry) ? expiry : string.Empty;
+                details.CardIssuer = keyValuePairs.TryGetValue("CardIssuer", out var issuer) ? issuer : string.Empty;
+                return details;
+            }
+            catch (EngineException)
+            {
+                throw;
+            }
+            catch (Exception e)
+            {
+                _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetCardDetails: " + e);
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get card details", e);
+            }
+        }
     }
 }

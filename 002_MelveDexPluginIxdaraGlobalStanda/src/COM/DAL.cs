@@ -1,5 +1,4 @@
 using MelveDex.Domain;
-using MelveDex.Domain.CheckScanner;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using System;
@@ -10,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using FenleZo;
 using Path = System.IO.Path;
+using ReceiptType = FenleZo.ReceiptType;
 
 namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 {
@@ -344,7 +344,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
             _pluginLogger.Log(LoggingLevel.INFO, "StartReprintAsync");
             //Clearing the completion source of any old data and prepping a new one for listening.
             Listener.TransactionResultTCS = new TaskCompletionSource<VGEvents>();
-            RequestHandler.CreateReprintRequest();
+            Listener.CommerceEventTCS = new TaskCompletionSource<CommerceEvent>();
             _paymentSdk.TransactionManager?.ReprintReceipt(payment, type, DeliveryMethod.LocalOnly, "");
             return await ExecutePrintAsync();
         }

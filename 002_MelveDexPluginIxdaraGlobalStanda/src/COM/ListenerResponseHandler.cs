@@ -1,6 +1,5 @@
 namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 {
-    using MelveDex.Domain.CER;
     using MelveDex.Domain.EFT;
     using FenleZo;
 

@@ -85,6 +85,18 @@ namespace MelveDex.Domain.EFT
         /// <summary>
         /// Paid by Phone Order
         /// </summary>
-        PhoneOrder
+        PhoneOrder,
+        /// <summary>
+        /// Pre-authorisation that the terminal completes by itself
+        /// </summary>
+        PreAutoComplete,
+        /// <summary>
+        /// EMV pre-authorisation, approved offline
+        /// </summary>
+        EMVOfflineAuth,
+        /// <summary>
+        /// Completion of an EMV pre-authorisation
+        /// </summary>
+        EMVAuthComplete
     }
 }

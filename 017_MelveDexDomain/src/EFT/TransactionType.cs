@@ -20,6 +20,7 @@ namespace MelveDex.Domain.EFT
         Subscription = 8,
         Invoice = 9,
         CreditNote = 10,
-        CreateToken = 11
+        CreateToken = 11,
+        Verification = 12
     }
 }
