@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
                 var clientConfig = new Config
                 {
                     Environment = Adyen.Model.Environment.Test,
-                    LocalTerminalApiEndpoint = "https://" + _settingsService.GetValueString(SettingType.IPAddress) + ":8443/nexo/",
+                    LocalTerminalApiEndpoint = "https://" + _settingsService.GetValueString(SettingType.IPAddress) + ":" + _settingsService.GetValueInt(SettingType.MainPort) + "/nexo/",
                     Timeout = _settingsService.GetValueInt(SettingType.TimeoutValue) * 1000
                 };
 

@@ -33,7 +33,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
                 false,
                 true));
 
-            // Only the host is stored; the scheme, port 8443 and path are appended when the client
+            // Only the host is stored; the scheme, the port (MainPort) and path are appended when the client
             // is configured.
             settingsService.AddSetting(new Setting(SettingType.IPAddress,
                 "IP for local connection",
@@ -43,6 +43,13 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Local
 
             // The default values here are placeholders that pass ValidateKey and ValidatePassword,
             // which only reject empty text.
+            // The terminal's port for the local Terminal API (8443 on the terminal).
+            settingsService.AddSetting(new Setting(SettingType.MainPort,
+                "Port for local connection",
+                8443,
+                DataType.Int,
+                SettingsService.ValidatePort, false, false, false));
+
             settingsService.AddSetting(new Setting(SettingType.KeyIdentifier,
                 "Key for local connection",
                 "KeyIdentifier",

@@ -165,6 +165,7 @@ namespace MelveDex.Plugin.AdyenCom.Standard.Cloud
             {
                 CloudApiEndPoint = cloudEndpoint,
                 XApiKey = cloudApiKey,
+                CheckoutEndpoint = cloudModificationsEndpoint,
                 Timeout =
                     _settingsService.GetValueInt(SettingType.TimeoutValue)
                     * 1000
