@@ -87,6 +87,10 @@ namespace MelveDex.Domain.EFT
         /// </summary>
         PhoneOrder,
         /// <summary>
+        /// Paid by cheque
+        /// </summary>
+        Check,
+        /// <summary>
         /// Pre-authorisation that the terminal completes by itself
         /// </summary>
         PreAutoComplete,
