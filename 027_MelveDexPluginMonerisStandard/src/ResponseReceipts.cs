@@ -62,7 +62,7 @@ namespace MelveDex.Plugin.Moneris.Standard
         public string ReceiptUrl { get; set; }
     }
 
-    /// <summary>Helpers shared by the plugin's services.</summary>
+    /// <summary>Named by GiftCardService's using static line; none of its members is called.</summary>
     internal static class Utils
     {
     }
