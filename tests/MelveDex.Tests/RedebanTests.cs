@@ -47,6 +47,7 @@ namespace MelveDex.Tests
         public void Dispose()
         {
             try { socat.Kill(); socat.WaitForExit(2000); } catch (InvalidOperationException) { }
+            File.Delete(Path.Combine(Directory.GetCurrentDirectory(), portName));
             cts.Cancel();
         }
 
