@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("MelveDex.Domain")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+326bdefb841b6064c62b115cb2528a42793458f0")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+37b2945f714a5fc3fb3a4014829ad141e362ff38")]
 [assembly: System.Reflection.AssemblyProductAttribute("MelveDex.Domain")]
 [assembly: System.Reflection.AssemblyTitleAttribute("MelveDex.Domain")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
