@@ -20,7 +20,8 @@ namespace MelveDex.Plugin.Telsarel.Standard.Requests
             string ip = ss.GetValueString(SettingType.IPAddress);
             // Built in the constructor, so ip or port changes only apply to requests created
             // later.
-            EndPoint = $"https://{ip}:{port}/api/rest/v1";
+            string scheme = ss.GetValueBool(SettingType.UseEncryption) ? "https" : "http";
+            EndPoint = $"{scheme}://{ip}:{port}/api/rest/v1";
         }
     }
 }

@@ -22,6 +22,8 @@ namespace MelveDex.Plugin.Telsarel
             settingsService.AddSetting(new Setting(SettingType.OperatorID, "Clerk ID (Not empty, no longar than 5 digits)", 12345, DataType.Int, ValidatePosId, true, false, false));
             settingsService.AddSetting(new Setting(SettingType.IPAddress, "IP of the UTG service host", "127.0.0.1", DataType.String, SettingsService.ValidateString, true, false, false));
             settingsService.AddSetting(new Setting(SettingType.MainPort, "Port of the UTG service", 277, DataType.Int, SettingsService.ValidatePort, true, false, false));
+            // The UTG service is reached over https; a run against a local stand-in may turn it off.
+            settingsService.AddSetting(new Setting(SettingType.UseEncryption, "Use HTTPS for the UTG service", true, DataType.Bool, SettingsService.ValidateBool, true, false, false));
             settingsService.AddSetting(new Setting(SettingType.ApiToken, "Access Token", "YOUR-ACCESS-TOKEN", DataType.String, SettingsService.ValidateString, true, false, false));
             settingsService.AddSetting(new Setting(SettingType.TerminalID, "Terminal ID", "MelveDex1", DataType.String, SettingsService.ValidateTerminalId, true, false, false));
             settingsService.AddSetting(new Setting(SettingType.PostalCode, "Merchant postal code", "94719", DataType.String, SettingsService.ValidateString, true, false, false));
