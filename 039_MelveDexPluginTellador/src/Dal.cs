@@ -32,6 +32,7 @@ namespace MelveDex.Plugin.Tellador
             // The serial connection is built with a fixed argument of 3, so no setting changes
             // which port is used.
             var connectionSerialPort = new ConnectionSerialPort(3);
+            connectionSerialPort.PortName = settingsService.GetValueString(SettingType.Connection);
             _cashierHandler = new CashierHandler(new IConnectionHandler[] { connectionSerialPort });
 
         }

@@ -100,6 +100,17 @@ namespace MelveDex.Plugin.Tellador
                 Required = true
             });
 
+             // Serial port of the terminal, e.g. COM5 or /dev/ttyUSB0. Empty keeps the SDK's own
+             // search by USB hardware id, which works on Windows only.
+             settingsService.AddSetting(new Setting
+            {
+                Key = SettingType.Connection,
+                Description = "Serial port (empty: find the terminal by its USB id)",
+                DefaultValue = "",
+                Type = DataType.String,
+                VerifyValue = value => true,
+                Required = false
+            });
   
 
             return settingsService;

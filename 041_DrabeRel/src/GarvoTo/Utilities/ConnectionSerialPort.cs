@@ -43,9 +43,19 @@ namespace GarvoTo.Utilities
             _numberOfTries = numberOfTries;
         }
 
+        /// <summary>
+        /// A port named here is used as is instead of the hardware-id search, which needs WMI and
+        /// the Windows registry; empty keeps the search.
+        /// </summary>
+        public string PortName { get; set; }
+
         public List<SerialPort> Scan()
         {
             ConsoleUtility.DarkYellow($"[Serial] Finding Serial Com Ports ...");
+            if (!string.IsNullOrEmpty(PortName))
+            {
+                return new List<SerialPort> { new SerialPort(PortName, 115200, Parity.None, 8, StopBits.One) };
+            }
             List<SerialPort> devices = new List<SerialPort>();
             List<string> serialPorts = new List<string>();
             using (var searcher = new ManagementClass("Win32_PnPEntity"))

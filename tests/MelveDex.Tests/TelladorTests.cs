@@ -1,0 +1,144 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using MelveDex.Domain;
+using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
+using MelveDex.Plugin.Tellador;
+using StandIns;
+using Xunit;
+
+namespace MelveDex.Tests
+{
+    /// <summary>
+    /// The terminal end of the Tellador link: the stand-in on a loopback port, joined to a virtual serial
+    /// port by socat, as the plugin's serial-port setting names it.
+    /// </summary>
+    public sealed class TelladorTerminal : IDisposable
+    {
+        private readonly CancellationTokenSource cts = new CancellationTokenSource();
+        private readonly Process socat;
+        public string Tty { get; }
+
+        public TelladorTerminal()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            _ = new TelladorStandIn().RunAsync(port, cts.Token);
+            Tty = Path.Combine(TestSettingsFolder.Path, "tellador-" + Guid.NewGuid().ToString("N") + ".tty");
+            Thread.Sleep(100);
+            socat = Process.Start(new ProcessStartInfo("socat", $"pty,link={Tty},raw,echo=0 tcp:127.0.0.1:{port}") { UseShellExecute = false });
+            for (var i = 0; i < 50 && !File.Exists(Tty); i++) Thread.Sleep(50);
+        }
+
+        public void Dispose()
+        {
+            try { socat.Kill(); } catch (Exception) { }
+            cts.Cancel();
+        }
+    }
+
+    /// <summary>
+    /// The Tellador plugin the way the service drives it: EAManagement as the factory makes it, its
+    /// serial-port and timeout settings through its own settings service (read when the plugin starts,
+    /// so the plugin is made again after they change), Init, then GetEFT() and the Domain calls.
+    /// </summary>
+    public class TelladorTests : IClassFixture<TelladorTerminal>
+    {
+        private readonly TelladorTerminal terminal;
+
+        public TelladorTests(TelladorTerminal terminal)
+        {
+            this.terminal = terminal;
+        }
+
+        private async Task<EAManagement> StartAsync()
+        {
+            var id = "test-" + Guid.NewGuid().ToString("N");
+            var settings = new EAManagement(id).GetSettingsService();
+            Assert.True(settings.UpdateValue(SettingType.Connection, terminal.Tty));
+            Assert.True(settings.UpdateValue(SettingType.TimeoutValue, 10));
+            Assert.True(settings.UpdateValue(SettingType.UserName, "cashier1"));
+            var eam = new EAManagement(id);
+            await eam.InitAsync();
+            return eam;
+        }
+
+        private static PurchaseRequest Purchase(decimal amount) => new PurchaseRequest
+        {
+            TransactionId = "POS-" + Guid.NewGuid().ToString("N").Substring(0, 8),
+            TenderType = TenderType.Credit,
+            AmountBreakdown = new AmountBreakdown { TotalAmount = amount, CurrencyCode = CurrencyCode.EGP }
+        };
+
+        [Fact]
+        public async Task PurchaseIsApprovedAndIsFoundAgainAsTheLastTransaction()
+        {
+            var eft = (IPED)(await StartAsync()).GetEFT();
+            var request = Purchase(125.50m);
+            var response = await eft.PurchaseAsync(request);
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            Assert.Equal(TransactionType.Purchase, response.TransactionType);
+            Assert.Equal(125.50m, response.AmountBreakdown.TotalAmount);
+            Assert.Equal(CurrencyCode.EGP, response.AmountBreakdown.CurrencyCode);
+            Assert.Matches("^[0-9]{12}$", response.Ids.EFTTransactionId);
+            Assert.Contains(response.Ids.EFTTransactionId, response.CustomerReceipt.GetReceiptText());
+
+            var last = await eft.GetLastTransactionAsync();
+            Assert.Equal(request.TransactionId, last.Ids.TransactionId);
+            Assert.Equal(response.Ids.EFTTransactionId, last.Ids.EFTTransactionId);
+            Assert.Equal(125.50m, last.AmountBreakdown.TotalAmount);
+        }
+
+        [Fact]
+        public async Task RefundAndVoidGoAgainstTheSaleTheyName()
+        {
+            var eft = (IPED)(await StartAsync()).GetEFT();
+            var sale = await eft.PurchaseAsync(Purchase(40m));
+            var original = new TransactionIdentification { EFTTransactionId = sale.Ids.EFTTransactionId };
+
+            var refund = await eft.RefundAsync(new RefundRequest { TransactionId = "R1", OriginalIds = original, AmountBreakdown = new AmountBreakdown { TotalAmount = 15m, CurrencyCode = CurrencyCode.EGP } });
+            Assert.Equal(AuthorizationStatus.Approved, refund.AuthorizationStatus);
+            Assert.Equal(TransactionType.Refund, refund.TransactionType);
+            Assert.Equal(15m, refund.AmountBreakdown.TotalAmount);
+            Assert.NotEqual(sale.Ids.EFTTransactionId, refund.Ids.EFTTransactionId);
+
+            // The terminal refuses a void of a sale that was partly refunded; its text reaches the caller.
+            var error = await Assert.ThrowsAsync<EFTException>(() => eft.VoidAsync(new VoidRequest { TransactionId = "V1", OriginalIds = original, AmountBreakdown = new AmountBreakdown { TotalAmount = 40m } }));
+            Assert.Contains("cannot be voided", error.ToString());
+
+            var other = await eft.PurchaseAsync(Purchase(9m));
+            var voided = await eft.VoidAsync(new VoidRequest { TransactionId = "V2", OriginalIds = new TransactionIdentification { EFTTransactionId = other.Ids.EFTTransactionId }, AmountBreakdown = new AmountBreakdown { TotalAmount = 9m } });
+            Assert.Equal(AuthorizationStatus.Approved, voided.AuthorizationStatus);
+            Assert.Equal(TransactionType.Void, voided.TransactionType);
+        }
+
+        [Fact]
+        public async Task ADeclinedSaleIsNotApproved()
+        {
+            var eft = (IPED)(await StartAsync()).GetEFT();
+            var response = await eft.PurchaseAsync(Purchase(10.51m));
+            Assert.NotEqual(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            Assert.Equal("Declined by issuer", response.EftMessage);
+        }
+
+        [Fact]
+        public async Task LookupsOfUnknownTransactionsFail()
+        {
+            var eam = await StartAsync();
+            var eft = eam.GetEFT();
+            // Nothing stored yet: the plugin answers without asking the terminal.
+            var none = await Assert.ThrowsAsync<EFTException>(() => ((IPED)eft).GetLastTransactionAsync());
+            Assert.Equal(EFTException.EFTErrorCode.TransactionNotFound, none.ErrorCode);
+
+            var unknown = await Assert.ThrowsAsync<EFTException>(() => ((IGetTransaction)eft).GetTransactionAsync(new TransactionIdentification { EFTTransactionId = "000000999999" }));
+            Assert.Contains("Transaction not found", unknown.ToString());
+        }
+    }
+}
