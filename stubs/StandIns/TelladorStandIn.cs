@@ -30,7 +30,7 @@ namespace StandIns
             public string Fcrn, OrderId, Type, Currency;
             public double Amount, Refunded;
             public bool Voided;
-            public string Pan, AuthId, Rrn, Timestamp;
+            public string Pan, AuthId, Rrn, Timestamp, Btc;
         }
 
         private readonly List<Txn> transactions = new List<Txn>();
@@ -178,6 +178,7 @@ namespace StandIns
             }
             var cents = (long)Math.Round(amount * 100);
             var txn = NewTxn("Sale", amount, (string)body["currency"], (string)body["orderId"]);
+            if (body["btc"] != null) txn.Btc = body["btc"].ToString();
             if (cents % 100 == 51)
             {
                 return Reply(header, 0, "Declined by issuer", Body(txn));
@@ -270,6 +271,8 @@ namespace StandIns
         {
             return new JsonObject
             {
+                // The business transaction code: the one the request named, else the terminal's own per type.
+                ["btc"] = txn.Btc ?? (txn.Type == "Sale" ? "101" : txn.Type == "Refund" ? "102" : "103"),
                 ["telladorReference"] = txn.Fcrn,
                 ["amount"] = txn.Amount,
                 ["currency"] = txn.Currency,
@@ -279,6 +282,7 @@ namespace StandIns
                 ["receiptInfo"] = new JsonObject
                 {
                     ["authId"] = txn.AuthId,
+                    ["receiptNumber"] = txn.Fcrn.Substring(txn.Fcrn.Length - 6),
                     ["rrn"] = txn.Rrn,
                     ["merchantId"] = "000000039001",
                     ["terminalId"] = "39000001",
