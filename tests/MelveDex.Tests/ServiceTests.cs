@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using MelveDex.Domain;
+using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
+using MelveDex.Factory.Standard2;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace MelveDex.Tests
+{
+    /// <summary>The service (026) run as its own process from the test's output folder, on a free loopback port.</summary>
+    public sealed class ServiceProcess : IDisposable
+    {
+        private readonly string folder = AppContext.BaseDirectory;
+        private readonly string settingsFolder = Path.Combine(Path.GetTempPath(), "melvedex-service-" + Guid.NewGuid().ToString("N"));
+        private Process process;
+        public string Url { get; private set; }
+
+        public ServiceProcess()
+        {
+            File.Delete(Path.Combine(folder, "serviceDB.db"));
+            Start();
+        }
+
+        public void Start()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Url = $"http://127.0.0.1:{port}";
+            var info = new ProcessStartInfo("dotnet", $"exec MelraRen.dll --urls {Url}")
+            {
+                WorkingDirectory = folder,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            info.Environment["MELVEDEX_SETTINGS_DIR"] = settingsFolder;
+            process = Process.Start(info);
+            process.OutputDataReceived += (_, _) => { };
+            process.ErrorDataReceived += (_, _) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            using var http = new HttpClient();
+            for (var i = 0; i < 100; i++)
+            {
+                try
+                {
+                    if (http.PostAsync(Url + "/negotiate?negotiateVersion=1", null).Result.IsSuccessStatusCode) return;
+                }
+                catch (AggregateException) { }
+                Task.Delay(200).Wait();
+            }
+            throw new InvalidOperationException("the service did not start");
+        }
+
+        public void Stop()
+        {
+            process.Kill(true);
+            process.WaitForExit();
+        }
+
+        public async Task<HubConnection> ConnectAsync()
+        {
+            var connection = new HubConnectionBuilder()
+                .WithUrl(Url + "/")
+                .AddJsonProtocol(o => o.PayloadSerializerOptions.PropertyNamingPolicy = null)
+                .Build();
+            await connection.StartAsync();
+            return connection;
+        }
+
+        public void Dispose() => Stop();
+    }
+
+    public class ServiceTests : IClassFixture<ServiceProcess>
+    {
+        private readonly ServiceProcess service;
+
+        public ServiceTests(ServiceProcess service) => this.service = service;
+
+        private static async Task AddMockAsync(HubConnection hub, string id)
+        {
+            await hub.InvokeAsync("AddPaymentPlugin", ExternalAccessoryType.Mock, id);
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.DelayValue, 0, id);
+        }
+
+        private static PurchaseRequest Purchase(decimal amount) => new PurchaseRequest
+        {
+            TransactionId = Guid.NewGuid().ToString("N"),
+            AmountBreakdown = new AmountBreakdown { TotalAmount = amount, CurrencyCode = CurrencyCode.USD },
+        };
+
+        [Fact]
+        public async Task AMockConnectionIsAddedInitialisedPaysAndIsRemoved()
+        {
+            await using var hub = await service.ConnectAsync();
+            await AddMockAsync(hub, "M1");
+            await hub.InvokeAsync("Init", "M1");
+            var response = await hub.InvokeAsync<TransactionResponse>("Purchase", Purchase(12.34m), "M1");
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            Assert.Equal(12.34m, response.AmountBreakdown.TotalAmount);
+            var list = await hub.InvokeAsync<List<TerminalConnection>>("GetAllPaymentPlugins");
+            Assert.Contains(list, c => c.ID == "M1" && c.Initialized && c.PSPName == "Mock");
+            await hub.InvokeAsync("RemovePaymentPlugin", "M1");
+            list = await hub.InvokeAsync<List<TerminalConnection>>("GetAllPaymentPlugins");
+            Assert.DoesNotContain(list, c => c.ID == "M1");
+        }
+
+        [Fact]
+        public async Task ARestartKeepsTheConnectionsAndTheirInit()
+        {
+            await using (var hub = await service.ConnectAsync())
+            {
+                await AddMockAsync(hub, "R1");
+                await hub.InvokeAsync("Init", "R1");
+                await hub.InvokeAsync("SetLogLevel", LoggingLevel.WARNING);
+            }
+            service.Stop();
+            service.Start();
+            await using (var hub = await service.ConnectAsync())
+            {
+                var list = await hub.InvokeAsync<List<TerminalConnection>>("GetAllPaymentPlugins");
+                Assert.Contains(list, c => c.ID == "R1" && c.Initialized);
+                Assert.Equal(LoggingLevel.WARNING, await hub.InvokeAsync<LoggingLevel>("GetLogLevel"));
+                var response = await hub.InvokeAsync<TransactionResponse>("Purchase", Purchase(5m), "R1");
+                Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+                await hub.InvokeAsync("SetLogLevel", LoggingLevel.TRACE);
+            }
+        }
+
+        [Fact]
+        public async Task TheControllerRefusesUnsupportedUnknownUninitialisedAndMissingFeatures()
+        {
+            await using var hub = await service.ConnectAsync();
+            var unsupported = await Assert.ThrowsAsync<HubException>(() => hub.InvokeAsync("AddPaymentPlugin", ExternalAccessoryType.ReadThruPlugin, "X1"));
+            Assert.Contains("not supported", unsupported.Message);
+            var unknown = await Assert.ThrowsAsync<HubException>(() => hub.InvokeAsync("Init", "no-such-id"));
+            Assert.Contains("Plugin not found", unknown.Message);
+            await AddMockAsync(hub, "U1");
+            var notInit = await Assert.ThrowsAsync<HubException>(() => hub.InvokeAsync<TransactionResponse>("Purchase", Purchase(1m), "U1"));
+            Assert.Contains("not initialized", notInit.Message);
+            await hub.InvokeAsync("Init", "U1");
+            var feature = await Assert.ThrowsAsync<HubException>(() => hub.InvokeAsync<LineItemResult>("ShowLineItemScreen", "U1"));
+            Assert.Contains("not supported", feature.Message);
+            var supported = await hub.InvokeAsync<List<SupportedPlugin>>("GetSupportedPlugins");
+            Assert.DoesNotContain(supported, p => p.Name == "ReadThruPlugin" || p.Name == "None");
+            Assert.Contains(supported, p => p.Name == "Mock" && p.PSPType == 0);
+        }
+    }
+
+    public class PluginFactoryTests
+    {
+        [Theory]
+        [InlineData("FreedomPay", ExternalAccessoryType.FreedomPay)]
+        [InlineData("35", ExternalAccessoryType.FreedomPay)]
+        [InlineData("bogus", ExternalAccessoryType.Mock)]
+        [InlineData("freedompay", ExternalAccessoryType.Mock)]
+        public void NamesAndNumbersParseAndAnythingElseIsMock(string name, ExternalAccessoryType expected)
+        {
+            Assert.Equal(expected, PluginFactory.GetPluginFactory().StringToExternalAccessoryType(name));
+        }
+
+        [Theory]
+        [InlineData(ExternalAccessoryType.Paystone, ExternalAccessoryType.GlobalPayments)]
+        [InlineData(ExternalAccessoryType.TDServices, ExternalAccessoryType.GlobalPayments)]
+        [InlineData(ExternalAccessoryType.Elavon, ExternalAccessoryType.FreedomPay)]
+        [InlineData(ExternalAccessoryType.StraumurCloud, ExternalAccessoryType.AdyenCloud)]
+        [InlineData(ExternalAccessoryType.StraumurLocal, ExternalAccessoryType.AdyenLocal)]
+        public void KindsThatShareAPluginGetTheSameHandler(ExternalAccessoryType kind, ExternalAccessoryType owner)
+        {
+            var factory = PluginFactory.GetPluginFactory();
+            Assert.Equal(factory.GetEAM(owner, "f-" + owner).GetType(), factory.GetEAM(kind, "f-" + kind).GetType());
+        }
+
+        [Fact]
+        public void AnUnassignedNumberHasNoHandler()
+        {
+            var ex = Assert.Throws<EAException>(() => PluginFactory.GetPluginFactory().GetEAM("41", "f-41"));
+            Assert.Equal(EAException.EAErrorCode.UnknownEAManagementType, ex.ErrorCode);
+        }
+    }
+}
