@@ -188,12 +188,10 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
                 webLinkResponse.Ids.AdditionalId = transactionResponse.RetrievalReferenceNumber;
 
                 webLinkResponse.AmountBreakdown.CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(transactionResponse.TransCurrencyCode);
-                // Reply amounts are in minor units. Assuming the amount fields are integers, the
-                // division by 100 is integer division, so any cents are dropped before the cast to
-                // decimal. For example, 950 + 100 + 200 gives a total of 12, not 12.50.
-                webLinkResponse.AmountBreakdown.TotalAmount = ((decimal)((transactionResponse.AmountTrans + (transactionResponse.AmountGratuity + transactionResponse.AmountCashback)) / 100));
-                webLinkResponse.AmountBreakdown.CashbackAmount = ((decimal)(transactionResponse.AmountCashback / 100));
-                webLinkResponse.AmountBreakdown.TipAmount = ((decimal)(transactionResponse.AmountGratuity / 100));
+                // Reply amounts are in minor units.
+                webLinkResponse.AmountBreakdown.TotalAmount = ((decimal)((transactionResponse.AmountTrans + (transactionResponse.AmountGratuity + transactionResponse.AmountCashback)) / 100m));
+                webLinkResponse.AmountBreakdown.CashbackAmount = ((decimal)(transactionResponse.AmountCashback / 100m));
+                webLinkResponse.AmountBreakdown.TipAmount = ((decimal)(transactionResponse.AmountGratuity / 100m));
 
                 webLinkResponse.CardDetails.CardIssuer = GetCardIssuer(transactionResponse.CardTypeExtra, transactionResponse.CardScheme);
                 webLinkResponse.CardDetails.CardExpiryDate = transactionResponse.CardExpiryDate;
