@@ -56,6 +56,19 @@ namespace MelveDex.Plugin.DNA
 				IsReadOnly = false
 			});
 
+			// The terminal's WebLink port (was fixed at 8080).
+			settingsService.AddSetting(new Setting
+			{
+				Key = SettingType.MainPort,
+				Description = "WebLink port of terminal",
+				Value = 8080,
+				Type = DataType.Int,
+				VerifyValue = SettingsService.ValidatePort,
+				Required = true,
+				SensitiveData = false,
+				IsReadOnly = false
+			});
+
 			settingsService.AddSetting(new Setting
 			{
 				Key = SettingType.DisablePrinting,

@@ -5,6 +5,7 @@ namespace MelveDex.Plugin.DNA.Requests
 	internal class Transaction
 	{
 		private readonly string _ip;
+		private readonly int _port;
 		private readonly string _tid;
 		private readonly string _authorization = "Bearer YOUR_API_TOKEN";
 		private readonly string _disablePrinting;
@@ -13,11 +14,12 @@ namespace MelveDex.Plugin.DNA.Requests
 		public Transaction(Domain.ISettingsService settingsService)
 		{
 			_ip = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.IPAddress);
+			_port = settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.MainPort);
 			_tid = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.SerialNumber);
 			_disablePrinting = settingsService.GetValueBool(Domain.ExternalAccessoryManagement.SettingType.DisablePrinting).ToString();
 		}
 
-		public string Client => "https://" + _ip + ":8080";
+		public string Client => "https://" + _ip + ":" + _port;
 
 		public string Poll(string uti)
 		{
