@@ -147,6 +147,16 @@ namespace MelveDex.Plugin.AdyenCom.Switch
                 Required = true
             });
 
+            // Read by a referenced refund: when set, the refund goes ahead without webhooks.
+            _settingsService.AddSetting(new Setting
+            {
+                Key = SettingType.AllowReferencedRefund,
+                Description = "Allow referenced refunds without webhooks (not recommended)",
+                DefaultValue = false,
+                Type = DataType.Bool,
+                VerifyValue = x => SettingsService.ValidateBool(x)
+            });
+
             return _settingsService;
         }
 

@@ -57,6 +57,13 @@ namespace Adyen.Model.TerminalApi
         public MessageHeader MessageHeader { get; set; }
         /// <summary>The response body: one of the *Response classes (or EventNotification).</summary>
         public object MessagePayload { get; set; }
+
+        /// <summary>The message as the terminal sent it: header and body as nexo JSON.</summary>
+        public override string ToString() => Json.Write(new System.Collections.Generic.Dictionary<string, object>
+        {
+            ["MessageHeader"] = MessageHeader,
+            [MessagePayload?.GetType().Name ?? "Body"] = MessagePayload,
+        });
     }
 
     public class MessageReference
