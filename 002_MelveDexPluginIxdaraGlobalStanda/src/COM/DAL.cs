@@ -309,6 +309,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         public async Task<ReconciliationEvent> StartGetReportAsync(string type)
         {
             _pluginLogger.Log(LoggingLevel.INFO, "StartGetReportAsync");
+            Listener.ReportResultTCS = new TaskCompletionSource<ReconciliationEvent>();
             // Only "X" and "Z" trigger a request; any other type sends nothing and waits for the
             // report result until the timeout. Reading ActiveTotals is what triggers the X report,
             // so the read is kept even though the value is discarded.
