@@ -195,8 +195,8 @@ namespace MelveDex.Plugin.Transbank.Standard
             _pluginLogger.Log(LoggingLevel.DEBUG, "Open()");
             // The settings values are cast to short without a range check, so values outside that
             // range wrap silently.
-            var port = (short)_settingsService.GetValueInt(SettingType.DepartmentId);
-            var speed = (short)_settingsService.GetValueInt(SettingType.POSId);
+            var port = (short)_settingsService.GetValueInt(SettingType.MessagePort);
+            var speed = (short)_settingsService.GetValueInt(SettingType.BaudRate);
             var openResult = _spdh40.Abrir(port, speed);
             _pluginLogger.Log(LoggingLevel.INFO, $"Abrir({port},{speed})");
             var message = _spdh40.get_ValorTexto(Parameters.Message);

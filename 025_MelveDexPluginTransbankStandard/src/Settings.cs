@@ -62,6 +62,29 @@ namespace MelveDex.Plugin.Transbank.Standard
                 IsReadOnly = false,
             };
 
+            // The serial port (COM number) and speed that Abrir opens the PIN pad on.
+            Setting ComPort = new Setting
+            {
+                Key = SettingType.MessagePort,
+                Description = "COM port number of the PIN pad",
+                DefaultValue = 1,
+                Type = DataType.Int,
+                VerifyValue = ValidateIDShort,
+                Required = true,
+                SensitiveData = false,
+                IsReadOnly = false,
+            };
+            Setting ComSpeed = new Setting
+            {
+                Key = SettingType.BaudRate,
+                Description = "COM port speed (baud)",
+                DefaultValue = 9600,
+                Type = DataType.Int,
+                VerifyValue = ValidateIDShort,
+                Required = true,
+                SensitiveData = false,
+                IsReadOnly = false,
+            };
             Setting UseTransactionIDAsReceiptNumber = new Setting
             {
                 Key = SettingType.UseID,
@@ -82,6 +105,8 @@ namespace MelveDex.Plugin.Transbank.Standard
             settingsService.AddSetting(PluginReleaseDate);
             settingsService.AddSetting(Store);
             settingsService.AddSetting(POSNumber);
+            settingsService.AddSetting(ComPort);
+            settingsService.AddSetting(ComSpeed);
             settingsService.AddSetting(UseTransactionIDAsReceiptNumber);
 
             return settingsService;

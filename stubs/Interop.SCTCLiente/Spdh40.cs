@@ -130,20 +130,25 @@ namespace Interop.SCTCLiente
 
         public short IniciarTransaccion(string comando, short tipoVenta)
         {
+            lock (Terminal) return Iniciar(comando, tipoVenta);
+        }
+
+        private short Iniciar(string comando, short tipoVenta)
+        {
             if (!open) return NotOpen;
-            lock (Terminal)
+            if (!dayStarted)
             {
-                if (!dayStarted)
-                {
-                    Message("ERROR DIA NO INICIADO");
-                    return DayNotStarted;
-                }
+                Message("ERROR DIA NO INICIADO");
+                return DayNotStarted;
             }
             if (comando != "Venta" || tipoVenta < Credit || tipoVenta > Reversal)
             {
                 Message("ERROR COMANDO NO VALIDO");
                 return InvalidCommand;
             }
+            // An authorised transaction not yet finalised is confirmed when the next one starts.
+            if (pending != null)
+                FinalizarTransaccion();
             values.Clear();
             voucherCursor.Clear();
             saleType = tipoVenta;
@@ -235,31 +240,39 @@ namespace Interop.SCTCLiente
 
         public short CancelarTransaccion()
         {
-            inTransaction = false;
-            pending = null;
+            lock (Terminal)
+            {
+                inTransaction = false;
+                pending = null;
+            }
             return Ok;
         }
 
         /// <summary>Commits the authorised sale or reversal to the day and keeps its vouchers for copies.</summary>
         public short FinalizarTransaccion()
         {
-            if (pending == null) return NoTransaction;
             lock (Terminal)
             {
+                if (pending == null) return NoTransaction;
                 if (pending.SaleType == Reversal)
                     Sales.First(s => s.UniqueNumber == pending.UniqueNumber && !s.Reversed).Reversed = true;
                 else
                     Sales.Add(pending);
                 SetVoucher("CopiaVoucherCliente", pending.CustomerVoucher);
                 SetVoucher("CopiaVoucherComercio", pending.MerchantVoucher);
+                inTransaction = false;
+                pending = null;
             }
-            inTransaction = false;
-            pending = null;
             return Ok;
         }
 
         /// <summary>A voucher name returns its next line on each read, as the driver does.</summary>
         public string get_ValorTexto(string nombre)
+        {
+            lock (Terminal) return Texto(nombre);
+        }
+
+        private string Texto(string nombre)
         {
             if (values.TryGetValue("Lineas" + nombre, out var count) && values.TryGetValue(nombre, out var v) && v is List<string> lines)
             {
@@ -274,15 +287,20 @@ namespace Interop.SCTCLiente
 
         public int get_ValorEnteroLargo(string nombre) => (int)GetLong(nombre);
 
-        public void set_ValorTexto(string nombre, string valor) => values[nombre] = valor;
+        public void set_ValorTexto(string nombre, string valor) { lock (Terminal) values[nombre] = valor; }
 
-        public void set_ValorEntero(string nombre, short valor) => values[nombre] = valor;
+        public void set_ValorEntero(string nombre, short valor) { lock (Terminal) values[nombre] = valor; }
 
-        public void set_ValorEnteroLargo(string nombre, int valor) => values[nombre] = valor;
+        public void set_ValorEnteroLargo(string nombre, int valor) { lock (Terminal) values[nombre] = valor; }
 
-        public void set_ValorEnteroLargoLargo(string nombre, long valor) => values[nombre] = valor;
+        public void set_ValorEnteroLargoLargo(string nombre, long valor) { lock (Terminal) values[nombre] = valor; }
 
         private long GetLong(string nombre)
+        {
+            lock (Terminal) return Long(nombre);
+        }
+
+        private long Long(string nombre)
         {
             if (!values.TryGetValue(nombre, out var value) || value == null) return 0;
             return long.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Integer, CultureInfo.InvariantCulture, out long l) ? l : 0;
