@@ -451,7 +451,7 @@ namespace MelveDex.Plugin.Moneris.Standard
 
                 foreach (var verification in verifications)
                 {
-                    if (verification.VerificationType == VerificationType.PrintReceipt)
+                    if (verification.VerificationType == VerificationType.CardData)
                     {
                         // Depends on a gift-card call having already run on this instance;
                         // otherwise the fields keep their defaults or values from an earlier
