@@ -13,7 +13,7 @@ namespace MelveDex.Tests
         internal static void Init()
         {
             Directory.CreateDirectory(Path);
-            Plugin.Settings.CrossSettings.Folder = Path;
+            global::Plugin.Settings.CrossSettings.Folder = Path;
         }
     }
 }
