@@ -34,8 +34,11 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         {
             var response = await ExecuteRequestAsync(client, restRequest);
             var startResult = JsonConvert.DeserializeObject<StartTransaction>(response.Content);
+            LastTransactionId = startResult?.TransactionId ?? LastTransactionId;
             return startResult;
         }
+
+        public string LastTransactionId { get; private set; }
 
         public async Task<ResultResponse> GetResponseAsync(IRestClient client, RestRequest restRequest)
         {

@@ -186,9 +186,15 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         /// <returns></returns>
         internal async Task<TransactionResponse> GetLastTransactionAsync(IRequestHandler requestHandler, IResponseHandler responseHandler)
         {
-            // The request object built here is not sent, and the response handler receives null.
+            // The request object built here is not sent; before any transaction the handler receives null.
             requestHandler.CreateGetLastTransactionRequest();
-            return responseHandler.ProcessGetLastTransactionResponse(null);
+            // The result of the last transaction started is fetched again from the terminal.
+            if (string.IsNullOrEmpty(_dal.LastTransactionId))
+                return responseHandler.ProcessGetLastTransactionResponse(null);
+            var restClient = requestHandler.CreateRestClient();
+            var resultRequestObject = requestHandler.CreateResultOrStatusRequest(_dal.LastTransactionId, _settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.Password));
+            var resultRequest = requestHandler.CreateRestRequest<ResultOrStatusRequest>(resultRequestObject, _resultUrl, Method.POST);
+            return responseHandler.ProcessTransactionResponse(await _dal.GetResponseAsync(restClient, resultRequest), new BaseRequest(), _settingsService);
         }
 
         /// <summary>

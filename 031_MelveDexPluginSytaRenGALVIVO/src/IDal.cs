@@ -12,6 +12,9 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
     {
         Task<StartTransaction> SendAndReceiveAsync(IRestClient client, RestRequest restRequest);
 
+        /// <summary>The terminal's id of the last transaction started, for the last-transaction recall.</summary>
+        string LastTransactionId { get; }
+
         Task<ResultResponse> GetResponseAsync(IRestClient client, RestRequest restRequest);
 
         /// <summary>

@@ -121,6 +121,16 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
                                            VerifyValue = SettingsService.ValidateReceiptLineWidth,
                                            Required = true
                                        });
+            // The terminal's API port, fixed at 33350 on the terminal; a setting so a run can point elsewhere.
+            settingsService.AddSetting(new Setting()
+                                       {
+                                           Key = SettingType.MainPort,
+                                           Description = "Port of the terminal's API",
+                                           Value = 33350,
+                                           Type = DataType.Int,
+                                           VerifyValue = SettingsService.ValidatePort,
+                                           Required = true
+                                       });
             // Returns the same instance that was passed in, so calls can be chained.
             return settingsService;
         }

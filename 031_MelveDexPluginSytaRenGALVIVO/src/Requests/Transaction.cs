@@ -12,6 +12,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO.Requests
         private readonly string _ip;
         private readonly string _tid;
         private readonly string _disablePrinting;
+        private readonly int _port;
 
         internal Transaction(ISettingsService settingsService)
         {
@@ -19,9 +20,10 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO.Requests
             _tid = settingsService.GetValueString(SettingType.SerialNumber);
             // bool.ToString yields "True" or "False", not lowercase JSON literals.
             _disablePrinting = settingsService.GetValueBool(SettingType.DisablePrinting).ToString();
+            _port = settingsService.GetValueInt(SettingType.MainPort);
         }
 
-        internal string Client => "http://" + _ip + ":33350";
+        internal string Client => "http://" + _ip + ":" + _port;
 
         /// <summary>
         /// The path is appended as given, so it must begin with a slash.
