@@ -786,6 +786,8 @@ namespace MelveDex.Plugin.Nets.Baxi
             }
 
             var response = await eventHandler.taskHandler.GetTransactionResult(_pluginLogger);
+            // A terminal error completes the task with no response; the error it recorded is thrown here.
+            if (response is null) CheckError("Could not complete " + transactionType.ToString().ToLower() + ".");
 
             // The POS transaction id, tax, currency and cashback are taken from the request and
             // override whatever the terminal result holds.

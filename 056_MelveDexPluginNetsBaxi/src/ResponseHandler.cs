@@ -33,8 +33,8 @@ namespace MelveDex.Plugin.Nets.Baxi
             response.AuthorizationStatus = GetAuthorizationStatus(args.Result, args.RejectionReason, args.ResponseCode);
 
             // Set result code and message
-            (string eftMessage, bool successful) = RejectionReasons.GetResultDetails(args.RejectionSource, args.RejectionReason, args.ResponseCode, false);
-            response.ResultCode = successful ? ResultCode.Success : ResultCode.Error;
+            (string eftMessage, bool isError) = RejectionReasons.GetResultDetails(args.RejectionSource, args.RejectionReason, args.ResponseCode, false);
+            response.ResultCode = isError ? ResultCode.Error : ResultCode.Success;
             response.EftMessage = eftMessage;
 
             response.VerificationMethod = GetVerificationMethod(args.VerificationMethod, args.ResponseCode);
@@ -80,13 +80,13 @@ namespace MelveDex.Plugin.Nets.Baxi
         public static void ProcessTransactionResponse(LocalModeEventArgs args, ref GiftCardResponse response, ISettingsService settingsService)
         {
             // Set result code and message
-            (string giftCardMessage, bool successful) = RejectionReasons.GetResultDetails(args.RejectionSource, args.RejectionReason, args.ResponseCode, false);
+            (string giftCardMessage, bool isError) = RejectionReasons.GetResultDetails(args.RejectionSource, args.RejectionReason, args.ResponseCode, false);
 
             bool showCardScheme = settingsService.GetValueBool(SettingType.UseID);
 
             // Available amount is only set when 'Returning balance after transaction' is enabled in the terminal
             response.AvailableAmount = args.TotalAmount / 100m;
-            response.ResultCode = successful ? ResultCode.Success : ResultCode.Error;
+            response.ResultCode = isError ? ResultCode.Error : ResultCode.Success;
             response.GiftCardMessage = giftCardMessage;
             response.GiftCardTransactionId = args.StanAuth;
             response.MaskedCardNumber = args.TruncatedPan;
@@ -112,8 +112,8 @@ namespace MelveDex.Plugin.Nets.Baxi
 
             // Set result code and message
             bool isRefund = response.TransactionType == TransactionType.Refund;
-            (string eftMessage, bool successful) = RejectionReasons.GetResultDetails(args.RejectionSource, args.RejectionReason, args.ResponseCode, isRefund);
-            response.ResultCode = successful ? ResultCode.Success : ResultCode.Error;
+            (string eftMessage, bool isError) = RejectionReasons.GetResultDetails(args.RejectionSource, args.RejectionReason, args.ResponseCode, isRefund);
+            response.ResultCode = isError ? ResultCode.Error : ResultCode.Success;
             response.EftMessage = eftMessage;
 
             response.VerificationMethod = GetVerificationMethod(args.VerificationMethod, args.ResponseCode);

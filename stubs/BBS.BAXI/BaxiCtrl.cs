@@ -218,7 +218,8 @@ namespace BBS.BAXI
             lock (openControls) controls = openControls.ToArray();
             foreach (var ctrl in controls)
             {
-                ctrl.Enqueue(() => ctrl.OnError?.Invoke(ctrl, new BaxiErrorEventArgs { ErrorCode = errorCode, ErrorString = errorString }));
+                // A fault is reported at once, not after the terminal's queued events.
+                Task.Run(() => ctrl.OnError?.Invoke(ctrl, new BaxiErrorEventArgs { ErrorCode = errorCode, ErrorString = errorString }));
             }
         }
 
@@ -244,6 +245,8 @@ namespace BBS.BAXI
             OnPrintText?.Invoke(this, new PrintTextEventArgs { PrintText = receipt });
             OnPrintText?.Invoke(this, new PrintTextEventArgs { PrintText = terminal.Receipt(args, result, "MERCHANT COPY") });
             terminal.LastReceipt = receipt;
+            // With the result sent the terminal takes the next command.
+            transferInProgress = false;
             OnLocalMode?.Invoke(this, result);
             OnTerminalReady?.Invoke(this, new TerminalReadyEventArgs());
         }
