@@ -24,7 +24,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
 
 			// The validator throws instead of returning false, so an invalid type surfaces as an
 			// EAException.
-			settingsService.AddSetting(new Setting(SettingType.Connection, "Connection type", ConnectionType.TCP, DataType.Int, new Func<object, bool>(ValidateConnectionType), true, false, false));
+			settingsService.AddSetting(new Setting(SettingType.Connection, "Connection type", ConnectionType.TCP, DataType.ConnectionType, new Func<object, bool>(ValidateConnectionType), true, false, false));
 			settingsService.AddSetting(new Setting(SettingType.IPAddress, "IP Address", "127.0.0.1", DataType.String, SettingsService.ValidateIP, true, false, false));
 			settingsService.AddSetting(new Setting(SettingType.MainPort, "Port", 40001, DataType.Int, SettingsService.ValidatePort, true, false, false));
 			// The timeout is in seconds. The default of 90 covers the time a customer spends at

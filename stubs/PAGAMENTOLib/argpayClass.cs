@@ -2,8 +2,9 @@
 // the IP and port it is given, through the vendor's own link, which we can't have; here the driver holds one plain
 // terminal per address (USB, or ip:port) and answers as that terminal would, from the request. On the TCP calls it also
 // pushes the terminal's display lines to the status address, as the driver does. Card rules: an amount whose minor
-// units are 51 is declined; up to 25.00 is read with offline PIN, above with online PIN. A void needs the STAN and the
-// amount of an approved, not yet voided transaction; a referenced refund may not exceed its original.
+// units are 51 is declined; up to 25.00 is approved offline (offline PIN), above online (online PIN). Offline approvals
+// wait in the terminal until a realignment sends them (PED status 7, else 2). A void needs the STAN and the amount of
+// an approved, not yet voided transaction; a referenced refund may not exceed its original.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -135,6 +136,7 @@ namespace PAGAMENTOLib
             private readonly List<Entry> journal = new List<Entry>();
             private readonly Dictionary<string, (int Count, int Amount)> totals = new Dictionary<string, (int, int)>();
             private int stan;
+            private int offlinePending;
 
             internal Terminal(string address)
             {
@@ -249,7 +251,11 @@ namespace PAGAMENTOLib
             internal string PedInfo()
             {
                 var f = Fields(8);
-                f[0] = terminalId; f[1] = "OK"; f[2] = "SN" + terminalId; f[3] = "PLAIN-PED"; f[4] = "0"; f[7] = "PEDOS 1.0";
+                f[0] = terminalId; f[1] = "OK"; f[2] = "SN" + terminalId; f[3] = "PLAIN-PED"; f[7] = "PEDOS 1.0";
+                lock (this)
+                {
+                    f[4] = offlinePending > 0 ? "7" : "2";
+                }
                 return string.Join(";", f);
             }
 
@@ -257,7 +263,9 @@ namespace PAGAMENTOLib
             {
                 lock (this)
                 {
-                    return "OK;REALIGNMENT SUCCESSFUL;" + stan.ToString("D6", CultureInfo.InvariantCulture);
+                    var sent = offlinePending;
+                    offlinePending = 0;
+                    return "OK;REALIGNMENT SUCCESSFUL;" + sent.ToString(CultureInfo.InvariantCulture);
                 }
             }
 
@@ -288,6 +296,10 @@ namespace PAGAMENTOLib
                     entry.Outcome
                 });
                 journal.Add(entry);
+                if (approved && mode == "Offline")
+                {
+                    offlinePending++;
+                }
                 if (approved)
                 {
                     totals.TryGetValue(operation, out var total);
