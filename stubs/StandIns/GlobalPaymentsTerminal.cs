@@ -22,7 +22,7 @@ namespace StandIns
     public class GlobalPaymentsTerminal : IStandIn
     {
         public string Name => "globalpayments";
-        public int DefaultPort => 8080;
+        public int DefaultPort => 8033;
 
         private const char FS = '\x1c';
         private const char GS = '\x1d';

@@ -22,7 +22,7 @@ namespace StandIns
     public class IxdaraPointTerminal : IStandIn
     {
         public string Name => "ixdara-point";
-        public int DefaultPort => 5015;
+        public int DefaultPort => 5030;
 
         /// <summary>The secondary port is the main port plus one.</summary>
         public static int SecondaryPortOf(int mainPort) => mainPort + 1;
