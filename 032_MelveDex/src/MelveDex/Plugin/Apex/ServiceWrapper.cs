@@ -13,7 +13,9 @@ namespace MelveDex.Plugin.Apex
 
         public ServiceWrapper(MelveDex.Domain.ISettingsService settingService)
         {
-            _interfaceClient = new EcrComInterfaceClient(EcrComInterfaceClient.EndpointConfiguration.BasicHttpsBinding_IEcrComInterface, settingService.GetValueString(SettingType.Endpoint));
+            // The binding follows the endpoint's scheme: https gets transport security, http (a local stand-in) none.
+            var binding = settingService.GetValueString(SettingType.Endpoint).StartsWith("http://", StringComparison.OrdinalIgnoreCase) ? EcrComInterfaceClient.EndpointConfiguration.BasicHttpBinding_IEcrComInterface : EcrComInterfaceClient.EndpointConfiguration.BasicHttpsBinding_IEcrComInterface;
+            _interfaceClient = new EcrComInterfaceClient(binding, settingService.GetValueString(SettingType.Endpoint));
             _interfaceClient.Endpoint.Binding.SendTimeout = TimeSpan.FromSeconds(settingService.GetValueInt(SettingType.TimeoutValue));
 
             var disableValidation = settingService.GetValueBool(SettingType.SkipAuthorization);
