@@ -33,9 +33,9 @@ namespace Payworks.PayClient.Errors
 
 namespace Payworks.PayClient.Transactions
 {
-    public enum TransactionStatus { Unknown, Approved, Declined, Aborted, Error, Pending }
+    public enum TransactionStatus { Unknown, Approved, Declined, Error }
 
-    public enum TransactionMode { Unknown, Card, Cash }
+    public enum TransactionMode { Unknown, Card }
 
     public enum PaymentDetailsScheme { Unknown, Visa, MasterCard, Maestro, AmericanExpress }
 

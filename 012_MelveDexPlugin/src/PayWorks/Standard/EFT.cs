@@ -358,7 +358,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             {
                 UpdateReceiptWidth();
                 var client = new TCPClient(_eam.GetSettingsService(), _pluginLogger);
-                return await client.Get("https://test.payworks.io/v2/transactions/"); 
+                return await client.Get(_eam.GetSettingsService().GetValueString(SettingType.HttpEndpoint) + "v2/transactions/"); 
             }
             catch (EngineException)
             {
@@ -573,8 +573,8 @@ namespace MelveDex.Plugin.PayWorks.Standard
         private string GetAPIEndPoint()
         {
             return _eam.GetSettingsService().GetValueString(SettingType.Environment).Equals("TEST")
-                ? "https://test.payworks.io/"
-                : "https://api.payworks.io/";
+                ? _eam.GetSettingsService().GetValueString(SettingType.HttpEndpoint)
+                : _eam.GetSettingsService().GetValueString(SettingType.Endpoint);
         }
     }
 }

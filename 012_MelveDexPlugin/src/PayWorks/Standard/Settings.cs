@@ -26,6 +26,9 @@ namespace MelveDex.Plugin.PayWorks.Standard
             settingsService.AddSetting(new Setting(SettingType.Environment, "Environment", "TEST", DataType.String, value => true, true, false, false));
             settingsService.AddSetting(new Setting(SettingType.ApiKey, "API Key", "<API_IDENTIFIER>", DataType.String, value => true, true, true, false));
             settingsService.AddSetting(new Setting(SettingType.ApiSecret, "API Secret", "<API_SECRET_KEY>", DataType.String, value => true, true, true, false));
+            // Web API base URLs of the test and live environments (were fixed in EFT).
+            settingsService.AddSetting(new Setting(SettingType.HttpEndpoint, "Web API URL (test environment)", "https://test.payworks.io/", DataType.String, value => true, true, false, false));
+            settingsService.AddSetting(new Setting(SettingType.Endpoint, "Web API URL (live environment)", "https://api.payworks.io/", DataType.String, value => true, true, false, false));
             // Receipt width defaults to 40 characters and must be an integer above 10.
             settingsService.AddSetting(new Setting(SettingType.ReceiptLineWidth, "Number of characters in the receipt line", 40, DataType.Int, ValidateReceiptLineWidth, false, false, false));
             return settingsService;
