@@ -83,6 +83,19 @@ namespace MelveDex.Plugin.Nets.Standard
                 IsReadOnly = false
             });
 
+            // The terminal's device port, read when the plugin starts (it was read but never registered).
+            settingsService.AddSetting(new Setting()
+            {
+                Key = SettingType.MainPort,
+                Description = "Device port of the terminal",
+                DefaultValue = 1,
+                Type = DataType.Int,
+                VerifyValue = SettingsService.ValidateInt,
+                Required = false,
+                SensitiveData = false,
+                IsReadOnly = false
+            });
+
             return settingsService;
         }
         /// <summary>
