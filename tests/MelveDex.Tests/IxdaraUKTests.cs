@@ -1,0 +1,167 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using MelveDex.Domain;
+using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
+using MelveDex.Plugin.Ixdara.UK.Standard;
+using Xunit;
+
+namespace MelveDex.Tests
+{
+    public class IxdaraUKTests : IDisposable
+    {
+        private readonly CancellationTokenSource cts = new CancellationTokenSource();
+        private readonly int port;
+
+        public IxdaraUKTests()
+        {
+            port = FreePortPair();
+            _ = new StandIns.IxdaraUKTerminal().RunAsync(port, cts.Token);
+        }
+
+        public void Dispose() => cts.Cancel();
+
+        private static int FreePortPair()
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                var first = new TcpListener(IPAddress.Loopback, 0);
+                first.Start();
+                int p = ((IPEndPoint)first.LocalEndpoint).Port;
+                try
+                {
+                    var second = new TcpListener(IPAddress.Loopback, p + 1);
+                    second.Start();
+                    second.Stop();
+                    first.Stop();
+                    return p;
+                }
+                catch (SocketException) when (attempt < 20)
+                {
+                    first.Stop();
+                }
+            }
+        }
+
+        /// <summary>The plugin sizes its sockets' timeout when it is made, so the timeout is stored first under the same id.</summary>
+        private async Task<EAManagement> Plugin()
+        {
+            var id = Guid.NewGuid().ToString("N");
+            new EAManagement(id).GetSettingsService().UpdateValue(SettingType.TimeoutValue, 5000);
+            var eam = new EAManagement(id);
+            var settings = eam.GetSettingsService();
+            settings.UpdateValue(SettingType.IPAddress, "127.0.0.1");
+            settings.UpdateValue(SettingType.MainPort, port);
+            settings.UpdateValue(SettingType.SecondaryPort, StandIns.IxdaraUKTerminal.StatusPortOf(port));
+            settings.UpdateValue(SettingType.DelayValue, 0);
+            await eam.InitAsync();
+            return eam;
+        }
+
+        private async Task<(EAManagement eam, EFT eft)> Session()
+        {
+            var eam = await Plugin();
+            var eft = (EFT)eam.GetEFT();
+            Assert.Equal(SessionResponse.Success, await eft.StartSessionAsync("s"));
+            return (eam, eft);
+        }
+
+        private static AmountBreakdown Amount(decimal total) => new AmountBreakdown { TotalAmount = total, CurrencyCode = CurrencyCode.GBP };
+
+        [Fact]
+        public async Task Pairing_LogsInAndOut()
+        {
+            var eam = await Plugin();
+            Assert.False(await eam.IsPairedAsync());
+            Assert.True(await eam.PairDeviceAsync());
+            Assert.True(await eam.IsPairedAsync());
+            Assert.True(await eam.UnpairDeviceAsync());
+            Assert.False(await eam.IsPairedAsync());
+        }
+
+        [Fact]
+        public async Task Purchase_LogsInWhenAsked_AndIsAuthorisedWithReceipts()
+        {
+            var (eam, eft) = await Session();
+            var result = await eft.PurchaseAsync(new PurchaseRequest { TransactionId = "REF1", AmountBreakdown = Amount(12.50m) });
+            Assert.Equal(AuthorizationStatus.Approved, result.AuthorizationStatus);
+            Assert.Equal(TransactionType.Purchase, result.TransactionType);
+            Assert.Equal(12.50m, result.AmountBreakdown.TotalAmount);
+            Assert.Equal("REF1", result.Ids.EFTTransactionId);
+            Assert.Equal(EFTVerificationMethod.OnlinePIN, result.VerificationMethod);
+            Assert.Contains("*** MERCHANT COPY ***", result.MerchantReceipt.GetReceiptText());
+            Assert.Contains("*** CUSTOMER COPY ***", result.CustomerReceipt.GetReceiptText());
+            await eft.FinishSessionAsync();
+        }
+
+        [Fact]
+        public async Task Refund_IsARefund()
+        {
+            var (eam, eft) = await Session();
+            var result = await eft.RefundAsync(new RefundRequest { TransactionId = "REF2", AmountBreakdown = Amount(3.00m) });
+            Assert.Equal(TransactionType.Refund, result.TransactionType);
+            Assert.Equal(AuthorizationStatus.Approved, result.AuthorizationStatus);
+            await Assert.ThrowsAsync<EFTException>(() => eft.VoidAsync(new VoidRequest()));
+            await eft.FinishSessionAsync();
+        }
+
+        [Theory]
+        [InlineData(true, AuthorizationStatus.Approved)]
+        [InlineData(false, AuthorizationStatus.Declined)]
+        public async Task SignatureCheck_DecidesTheOutcome(bool accepted, AuthorizationStatus expected)
+        {
+            var (eam, eft) = await Session();
+            var ask = await eft.PurchaseAsync(new PurchaseRequest { TransactionId = "SIG", AmountBreakdown = Amount(20.18m) });
+            Assert.Equal(ResultCode.SignatureVerificationNeeded, ask.ResultCode);
+            Assert.Contains("MERCHANT COPY", ask.MerchantReceipt.GetReceiptText());
+            var result = await eft.VerifySignatureAsync(accepted);
+            Assert.Equal(expected, result.AuthorizationStatus);
+            await eft.FinishSessionAsync();
+        }
+
+        [Fact]
+        public async Task DeclinedCard_IsDeclined()
+        {
+            var (eam, eft) = await Session();
+            var result = await eft.PurchaseAsync(new PurchaseRequest { TransactionId = "DEC", AmountBreakdown = Amount(7.05m) });
+            Assert.Equal(AuthorizationStatus.Declined, result.AuthorizationStatus);
+            Assert.Equal("DECLINED", result.EftMessage);
+            await eft.FinishSessionAsync();
+        }
+
+        [Fact]
+        public async Task LastTransaction_AndRawData_WithDuplicateReceipts()
+        {
+            var (eam, eft) = await Session();
+            await eft.PurchaseAsync(new PurchaseRequest { TransactionId = "LAST", AmountBreakdown = Amount(8.80m) });
+            var raw = await eft.GetLastRawTransactionDataAsync();
+            Assert.Contains(",LAST,", raw);
+            await eft.StartSessionAsync("s2");
+            var last = await eft.GetLastTransactionAsync();
+            Assert.Equal(8.80m, last.AmountBreakdown.TotalAmount);
+            Assert.Equal("LAST", last.Ids.AdditionalId);
+            Assert.Contains("DUPLICATE", last.CustomerReceipt.GetReceiptText());
+        }
+
+        [Fact]
+        public async Task Reports_TotalTheBatch_AndZClearsIt()
+        {
+            var (eam, eft) = await Session();
+            await eft.PurchaseAsync(new PurchaseRequest { TransactionId = "R1", AmountBreakdown = Amount(10.00m) });
+            await eft.RefundAsync(new RefundRequest { TransactionId = "R2", AmountBreakdown = Amount(4.00m) });
+            await eft.StartSessionAsync("s2");
+            var x = await eft.XReportAsync();
+            Assert.Contains(x.Receipt.Lines, l => l.Line.Trim() == "NET 6.00");
+            await eft.StartSessionAsync("s3");
+            var z = await eft.ZReportAsync();
+            Assert.Contains(z.Receipt.Lines, l => l.Line.Trim() == "NET 6.00");
+            await eft.StartSessionAsync("s4");
+            var after = await eft.XReportAsync();
+            Assert.Contains(after.Receipt.Lines, l => l.Line.Trim() == "NET 0.00");
+        }
+    }
+}
