@@ -5,7 +5,7 @@
 // after each state change, paced so the plugin reads one line per read. Answers are computed from
 // the request: the amount and type of the transaction, the login state, the transactions taken
 // (X and Z reports total them, Z clears them). Pence 18 ask for a signature check (CONTTXN 3
-// accepts, 4 declines); pence 05 are declined (result 5).
+// accepts, 4 declines, 5 sends the last receipt again); pence 05 are declined (result 5).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -38,6 +38,8 @@ namespace StandIns
         private TcpListener statusListener;
         private bool loggedIn;
         private Txn pending, last;
+        private string lastReceiptLine;
+        private bool idle = true;
         private int counter = 5000;
 
         public async Task RunAsync(int port, CancellationToken cancellationToken)
@@ -88,7 +90,10 @@ namespace StandIns
                 }
                 catch (Exception) { }
             }
-            Thread.Sleep(120);
+            if (codeAndText.StartsWith("170,") || codeAndText.StartsWith("530,"))
+                lastReceiptLine = codeAndText;
+            idle = codeAndText.StartsWith("46,") || codeAndText.StartsWith("45,");
+            Thread.Sleep(150);
         }
 
         private async Task ServeMain(TcpClient client, CancellationToken cancellationToken)
@@ -173,6 +178,14 @@ namespace StandIns
 
         private string Continue(string action)
         {
+            if (action == "5")
+            {
+                // Reprint: the last receipt is sent again, then the state it was in.
+                bool done = idle;
+                if (lastReceiptLine != null) Push(lastReceiptLine);
+                if (done) Push("46,Ready");
+                return null;
+            }
             var txn = pending;
             pending = null;
             if (txn == null)
