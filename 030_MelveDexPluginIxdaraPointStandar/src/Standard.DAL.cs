@@ -97,7 +97,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard
                     {
                         response = await ReadResponseAsync(mstXC);
                         //Main Port Response Completed
-                        tcpClientMain?.Close();
+                        await (tcpClientMain?.Close() ?? Task.CompletedTask);
                         // This flag only triggers closing the secondary client in the finally
                         // block, so the next secondary request reconnects after a main-port
                         // transaction finishes.
