@@ -14,7 +14,7 @@ using System.Threading;
 
 namespace PAGAMENTOLib
 {
-    public class argpayClass : argpay
+    public partial class argpayClass : argpay
     {
         private static readonly Dictionary<string, Terminal> Terminals = new Dictionary<string, Terminal>();
         private Terminal current;
@@ -27,7 +27,7 @@ namespace PAGAMENTOLib
         public void PaymentPlusTCP(int amount, ref string ip, ref string port, ref string statusIp, ref string statusPort, int socketTimeout, int flags, ref string transactionId, ref string response)
         {
             var terminal = Use(ip + ":" + port);
-            response = terminal.Payment(amount);
+            response = terminal.Payment(amount, transactionId);
             Status(statusIp, statusPort, "INSERT CARD", "AMOUNT " + Terminal.Minor(amount), terminal.LastOutcome);
         }
 
@@ -128,7 +128,7 @@ namespace PAGAMENTOLib
             }
         }
 
-        private sealed class Terminal
+        private sealed partial class Terminal
         {
             private const string Currency = "EUR";
             private readonly string terminalId;
@@ -146,12 +146,13 @@ namespace PAGAMENTOLib
 
             internal static string Minor(int amount) => (amount / 100m).ToString("0.00", CultureInfo.InvariantCulture);
 
-            internal string Payment(int amount)
+            internal string Payment(int amount, string transactionId = null)
             {
                 lock (this)
                 {
                     var approved = amount % 100 != 51;
                     var entry = Add("PURCHASE", amount, approved, amount <= 2500 ? "Offline" : "Online");
+                    entry.TransactionId = transactionId;
                     var f = Fields(58);
                     f[0] = terminalId; f[1] = amount.ToString(CultureInfo.InvariantCulture); f[2] = approved ? "OK" : "KO";
                     f[3] = entry.Outcome; f[4] = "00"; f[5] = entry.Receipt; f[7] = string.Empty; f[8] = entry.Pan;
@@ -191,7 +192,7 @@ namespace PAGAMENTOLib
             {
                 lock (this)
                 {
-                    var original = journal.FirstOrDefault(e => e.Stan == originalStan && e.Approved && e.Operation != "REVERSAL");
+                    var original = journal.FirstOrDefault(e => (e.Stan == originalStan || (!string.IsNullOrEmpty(originalStan) && e.TransactionId == originalStan)) && e.Approved && e.Operation != "REVERSAL");
                     var approved = original != null && !original.Reversed && original.Amount == amount;
                     var reason = approved ? "TRANSACTION SUCCESSFUL" : original == null ? "ORIGINAL NOT FOUND - DECLINED" : original.Reversed ? "ALREADY REVERSED - DECLINED" : "AMOUNT MISMATCH - DECLINED";
                     if (approved)
@@ -300,6 +301,7 @@ namespace PAGAMENTOLib
             private sealed class Entry
             {
                 internal string Operation;
+                internal string TransactionId;
                 internal int Amount;
                 internal bool Approved;
                 internal bool Reversed;
