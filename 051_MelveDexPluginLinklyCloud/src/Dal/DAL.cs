@@ -210,7 +210,7 @@ namespace MelveDex.Plugin.Linkly.Cloud.Dal
 
                 string responseBody = string.Empty;
 
-                if (response != null && response.IsSuccessStatusCode)
+                if (response != null && response.IsSuccessStatusCode && response.StatusCode != HttpStatusCode.Accepted)
                 {
                     responseBody = await response.Content.ReadAsStringAsync();
                 }
