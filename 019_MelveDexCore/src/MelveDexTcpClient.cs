@@ -219,7 +219,8 @@ namespace MelveDex.Core
                         {
                             try
                             {
-                                int read = respStreamReader.Read();
+                                // Raw bytes from the socket: a reader would decode them as text and block in Peek.
+                                int read = respStreamReader.BaseStream.ReadByte();
                                 // A Read result of -1 means the remote side closed the stream, so
                                 // waiting longer cannot succeed.
                                 if (read == -1)
@@ -228,13 +229,11 @@ namespace MelveDex.Core
                                     throw new EAException(EAException.EAErrorCode.CommunicationFailure, "Could not communicate with the terminal");
                                 }
 
-                                // Each character is cast to a byte, so only its low 8 bits are
-                                // kept. The decoding follows the StreamReader default.
                                 lByte.Add((byte)read);
                                 responseData += ((char)read).ToString();
                                 // With a marker "\x03", reading stops right after the first
                                 // character that ends the buffer with that marker.
-                                hasMoreData = endOfMessageSpecified ? !responseData.EndsWith(endOfMessage) : !(respStreamReader.Peek() == -1);
+                                hasMoreData = endOfMessageSpecified ? !responseData.EndsWith(endOfMessage) : ((NetworkStream)respStreamReader.BaseStream).DataAvailable;
                             }
                             catch (IOException exception)
                             {

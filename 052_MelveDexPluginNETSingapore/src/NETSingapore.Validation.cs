@@ -29,9 +29,9 @@ namespace MelveDex.Plugin.NETSingapore
         {
             var bank = Constants.GetBankType(refundRequest.AdditionalData);
             
-            // NETS only refunds card tenders; any other NETS tender has to be reversed with a
+            // NETS refunds only MOTO tenders (function I4); any other NETS tender has to be reversed with a
             // void.
-            if (bank == Constants.BankType.NETS && refundRequest.TenderType != TenderType.Credit)
+            if (bank == Constants.BankType.NETS && refundRequest.TenderType != TenderType.MOTO)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "This NETS transaction cannot be refunded. Needs to be voided.");
                 throw new EFTException(EFTException.EFTErrorCode.NotSupported, "This NETS transaction cannot be refunded. Needs to be voided.");

@@ -182,7 +182,7 @@ namespace MelveDex.Plugin.NETSingapore
             {
                 _functionCode = "81";
             }
-            else if (receiptType == ReceiptType.Customer)
+            else if (receiptType == ReceiptType.XReport)
             {
                 _functionCode = "86";
             }
