@@ -85,7 +85,8 @@ namespace StandIns
                             continue;
                         }
                         await stream.WriteAsync(new[] { Ack }, cancellationToken);
-                        await Task.Delay(50, cancellationToken);
+                        // The terminal works on the request before it answers; the plugin reads the ACK on its own first.
+                        await Task.Delay(250, cancellationToken);
                         byte[] reply;
                         lock (_sync) reply = Answer(data.Take(length).ToArray());
                         await stream.WriteAsync(Frame(reply), cancellationToken);

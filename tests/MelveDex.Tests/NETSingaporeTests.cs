@@ -12,10 +12,20 @@ using Xunit;
 namespace MelveDex.Tests
 {
     /// <summary>
+    /// The plugin tells the terminal's ACK from its reply by timing alone (each read ends when no
+    /// more bytes are waiting), so these tests run alone, not beside other busy tests.
+    /// </summary>
+    [CollectionDefinition("NETSingapore", DisableParallelization = true)]
+    public class NETSingaporeCollection
+    {
+    }
+
+    /// <summary>
     /// The NETS Singapore plugin (052) over TCP through EAManagement → GetEFT against its stand-in
     /// (NETS bank). The connection type is read when the plugin is made, so the settings are set
     /// first and the plugin made again, as a host restarting it would.
     /// </summary>
+    [Collection("NETSingapore")]
     public class NETSingaporeTests : IAsyncLifetime
     {
         private readonly CancellationTokenSource _stop = new CancellationTokenSource();
