@@ -34,7 +34,7 @@ namespace MelveDex.Plugin.Rennerix
             settingsService.AddSetting(new Setting(
                 key: SettingType.Released,
                 description: "Release date",
-                value: new DateTime(2024, 2, 8),
+                defaultValue: new DateTime(2024, 2, 8),
                 type: DataType.Date,
                 verifyValue: SettingsService.ValidateDate,
                 required: true,
@@ -93,12 +93,35 @@ namespace MelveDex.Plugin.Rennerix
             settingsService.AddSetting(new Setting(
                 key: SettingType.TimeoutValue,
                 description: "Timeout in seconds",
-                value: 90,
+                defaultValue: 90,
                 type: DataType.Int,
                 verifyValue: SettingsService.ValidateTimeout,
                 required: false,
                 sensitiveData: false,
                 isReadOnly: false));
+            // OAuth client credentials used for pairing and token refresh.
+            settingsService.AddSetting(new Setting
+            {
+                Key = SettingType.ApplicationID,
+                Description = "Client ID",
+                Value = "YOUR_CLIENT_ID",
+                Type = DataType.String,
+                VerifyValue = SettingsService.ValidateString,
+                Required = true,
+                SensitiveData = false,
+                IsReadOnly = false
+            });
+            settingsService.AddSetting(new Setting
+            {
+                Key = SettingType.ApiSecret,
+                Description = "Client secret",
+                Value = "YOUR_CLIENT_SECRET",
+                Type = DataType.String,
+                VerifyValue = SettingsService.ValidateString,
+                Required = true,
+                SensitiveData = true,
+                IsReadOnly = false
+            });
             return settingsService;
         }
     }
