@@ -12,7 +12,7 @@ namespace MelveDex.Plugin.VivaCY
     /// session id, reads the acknowledgement and result, then disconnects. The feature flags
     /// declare what the engine may ask for; voids are reported as handled as refunds.
     /// </summary>
-    public class EFT : IEFT, IPED, IPayFeatureFlag, IReport
+    public class EFT : IEFT, IPED, IPayFeatureFlag, IReport, ISession
     {
         private readonly EAManagement _eam;
         private readonly PluginLogger _pluginLogger;
