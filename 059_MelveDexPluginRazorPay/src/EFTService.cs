@@ -50,6 +50,7 @@ internal class EFTService
 
         // Status and cancel request
         string razorStatusRequest = requestHandler.CreateStatusRequest(razorResponse.P2pRequestId);
+        string razorCancelRequest = requestHandler.CreateCancelRequest(razorResponse.P2pRequestId);
         // The timeout setting is in seconds; the default of 180 gives a token that trips after
         // 180000 ms.
         _cancellationTokenSource = new CancellationTokenSource(_settingsService.GetValueInt(SettingType.TimeoutValue) * 1000);
@@ -68,7 +69,7 @@ internal class EFTService
             // until the status shows the transaction has ended.
             if (cancellationToken.IsCancellationRequested && transactionCanBeCanceled)
             {
-                var cancelResponse = await _dal.SendAsync(razorStatusRequest, "cancel");
+                var cancelResponse = await _dal.SendAsync(razorCancelRequest, "cancel");
                 jsonDeserializerService.DeserializeRazorCancelResponse(cancelResponse, out transactionCanBeCanceled);
             }
 
@@ -97,7 +98,7 @@ internal class EFTService
 
                     // Exactly one cancel is attempted, and the loop exits whatever the cancel
                     // outcome; the last status response read is what gets reported.
-                    var cancelResponse = await _dal.SendAsync(razorStatusRequest, "cancel");
+                    var cancelResponse = await _dal.SendAsync(razorCancelRequest, "cancel");
                     jsonDeserializerService.DeserializeRazorCancelResponse(cancelResponse, out transactionCanBeCanceled);
 
                     // Raise a progress update event indicating the transaction has been canceled due to the 'P2P_DEVICE_SENT' issue
