@@ -22,6 +22,7 @@ namespace BBS.BAXI
         private int requestsSinceOpen;
         private volatile bool cancelRequested;
         private volatile bool transferInProgress;
+        private volatile bool faulted;
 
         // Configuration, set by the host before Open.
         public string DeviceString { get; set; }
@@ -101,6 +102,7 @@ namespace BBS.BAXI
             Interlocked.Increment(ref requestsSinceOpen);
             transferInProgress = true;
             cancelRequested = false;
+            faulted = false;
             Enqueue(() =>
             {
                 try
@@ -211,15 +213,16 @@ namespace BBS.BAXI
             }
         }
 
-        /// <summary>Stands for the terminal reporting a fault code (OnError).</summary>
+        /// <summary>Stands for the terminal reporting a fault code (OnError); used by tests of the error mapping.</summary>
         public static void RaiseError(int errorCode, string errorString)
         {
             BaxiCtrl[] controls;
             lock (openControls) controls = openControls.ToArray();
             foreach (var ctrl in controls)
             {
-                // A fault is reported at once, not after the terminal's queued events.
-                Task.Run(() => ctrl.OnError?.Invoke(ctrl, new BaxiErrorEventArgs { ErrorCode = errorCode, ErrorString = errorString }));
+                // A fault is reported at once and ends the transaction in progress without a result.
+                ctrl.faulted = ctrl.transferInProgress;
+                ctrl.OnError?.Invoke(ctrl, new BaxiErrorEventArgs { ErrorCode = errorCode, ErrorString = errorString });
             }
         }
 
@@ -229,7 +232,14 @@ namespace BBS.BAXI
             OnDisplayText?.Invoke(this, new DisplayTextEventArgs { DisplayText = $"AMOUNT {args.Amount1 / 100m:0.00}  " });
             OnDisplayText?.Invoke(this, new DisplayTextEventArgs { DisplayText = "INSERT CARD" });
             // The customer takes a moment to present the card; a cancel in that time ends the transaction.
-            for (int i = 0; i < 10 && !cancelRequested; i++) Thread.Sleep(20);
+            for (int i = 0; i < 10 && !cancelRequested && !faulted; i++) Thread.Sleep(20);
+            if (faulted)
+            {
+                faulted = false;
+                transferInProgress = false;
+                OnTerminalReady?.Invoke(this, new TerminalReadyEventArgs());
+                return;
+            }
             LocalModeEventArgs result;
             if (cancelRequested)
             {

@@ -1,6 +1,6 @@
 // Stand-in for the RazorPay (Ezetap) push-to-pay web API (part 059), over HTTP on 127.0.0.1: every call
 // is a JSON POST carrying appKey and username. Under /api/3.0/p2padapter/: pay (pushes the payment to
-// the device named in pushTo), status (P2P_DEVICE_SENT while the customer is at the device for 300 ms,
+// the device named in pushTo), status (P2P_DEVICE_SENT while the customer is at the device for 600 ms, each such poll held 100 ms,
 // then P2P_DEVICE_TXN_DONE, or P2P_DEVICE_CANCELED after a cancel) and cancel (only for the device the
 // payment went to). Under /api/2.0/: payment/unified/refund, payment/void, txn/details (by
 // externalRefNumber) and ca/portal/fetch/data (norneno_receipt_api by the receipt URL's short code,
@@ -149,8 +149,10 @@ namespace StandIns
             {
                 return new JsonObject { ["success"] = true, ["messageCode"] = "P2P_DEVICE_CANCELED", ["message"] = "Payment cancelled on request", ["status"] = "CANCELED", ["p2pRequestId"] = payment.P2pId };
             }
-            if (payment.Txn == null && DateTime.UtcNow - payment.Pushed < TimeSpan.FromMilliseconds(300))
+            if (payment.Txn == null && DateTime.UtcNow - payment.Pushed < TimeSpan.FromMilliseconds(600))
             {
+                // While the customer is at the device the service holds the poll a little (long polling).
+                Monitor.Wait(sync, 100);
                 return new JsonObject { ["success"] = true, ["messageCode"] = "P2P_DEVICE_SENT", ["message"] = "PushToPay Notification has been Sent to device.", ["p2pRequestId"] = payment.P2pId };
             }
             if (payment.Txn == null)
@@ -177,6 +179,7 @@ namespace StandIns
                 return new JsonObject { ["success"] = false, ["messageCode"] = "P2P_DEVICE_TXN_DONE", ["message"] = "The payment is already complete" };
             }
             payment.CancelRequested = true;
+            Monitor.PulseAll(sync);
             return new JsonObject { ["success"] = true, ["messageCode"] = "P2P_STATUS_IN_CANCELED_FROM_EXTERNAL_SYSTEM", ["message"] = "Cancelled", ["p2pRequestId"] = payment.P2pId };
         }
 
