@@ -305,7 +305,8 @@ namespace MelveDex.Core
                         {
                             try
                             {
-                                int read = respStreamReader.Read();
+                                // Raw bytes from the socket: a reader's Peek blocks until more data arrives.
+                                int read = respStreamReader.BaseStream.ReadByte();
                                 if (read == -1)
                                 {
                                     logger.Log(LoggingLevel.ERROR, "TcpClient" + Name + " connection closed by the remote side");
@@ -313,7 +314,7 @@ namespace MelveDex.Core
                                 }
 
                                 responseData += ((char)read).ToString();
-                                hasMoreData = endOfMessageSpecified ? !responseData.EndsWith(endOfMessage) : !(respStreamReader.Peek() == -1);
+                                hasMoreData = endOfMessageSpecified ? !responseData.EndsWith(endOfMessage) : ((NetworkStream)respStreamReader.BaseStream).DataAvailable;
                             }
                             catch (IOException exception)
                             {
