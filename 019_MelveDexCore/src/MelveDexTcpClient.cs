@@ -196,7 +196,7 @@ namespace MelveDex.Core
             {
                 return await Task.Run<byte[]>(() =>
                 {
-                    StreamReader respStreamReader = new SocketStreamReader(this.tcpClient.GetStream());
+                    StreamReader respStreamReader = new StreamReader(this.tcpClient.GetStream());
                     Stopwatch awaitResponse = new Stopwatch();
                     string responseData = "";
                     bool endOfMessageSpecified = !string.IsNullOrEmpty(endOfMessage);
@@ -286,7 +286,7 @@ namespace MelveDex.Core
             {
                 return await Task.Run<string>(() =>
                 {
-                    StreamReader respStreamReader = new SocketStreamReader(this.tcpClient.GetStream());
+                    StreamReader respStreamReader = new StreamReader(this.tcpClient.GetStream());
                     Stopwatch awaitResponse = new Stopwatch();
                     string responseData = "";
                     bool endOfMessageSpecified = !string.IsNullOrEmpty(endOfMessage);

@@ -1,3 +1,4 @@
+extern alias SytaRenPagamento;
 using System;
 using System.Linq;
 using System.Net;
@@ -35,7 +36,7 @@ namespace MelveDex.Tests
         {
             var eam = new EAManagement("test-" + Guid.NewGuid().ToString("N"));
             var settings = eam.GetSettingsService();
-            Assert.True(settings.UpdateValue(SettingType.FilePath, typeof(PAGAMENTOLib.argpayClass).Assembly.Location));
+            Assert.True(settings.UpdateValue(SettingType.FilePath, typeof(SytaRenPagamento::PAGAMENTOLib.argpayClass).Assembly.Location));
             Assert.True(settings.UpdateValue(SettingType.IPAddress, "127.0.0.1"));
             Assert.True(settings.UpdateValue(SettingType.MainPort, Interlocked.Increment(ref seed)));
             Assert.True(settings.UpdateValue(SettingType.MessagePort, FreePort()));
