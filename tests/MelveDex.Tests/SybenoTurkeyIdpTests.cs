@@ -1,0 +1,52 @@
+using System;
+using System.Threading.Tasks;
+using MelveDex.Domain;
+using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
+using MelveDex.Plugin.Sybeno.Turkey.IDP;
+using Xunit;
+
+namespace MelveDex.Tests
+{
+    /// <summary>
+    /// Part 021: the Sybeno Turkey IDP plugin as the factory makes it, driving the replacement of the vendor's
+    /// native terminal library (021/native, built with gcc as libImpProDLL.so).
+    /// </summary>
+    public class SybenoTurkeyIdpTests
+    {
+        private static async Task<EAManagement> NewPluginAsync()
+        {
+            var eam = new EAManagement(Guid.NewGuid().ToString("N"));
+            eam.GetSettingsService().UpdateValue(SettingType.IPAddress, "127.0.0.1");
+            await eam.InitAsync();
+            return eam;
+        }
+
+        private static PurchaseRequest Purchase(decimal amount) => new PurchaseRequest
+        {
+            TransactionId = Guid.NewGuid().ToString("N").Substring(0, 12),
+            AmountBreakdown = new AmountBreakdown { TotalAmount = amount, CurrencyCode = CurrencyCode.TRY }
+        };
+
+        [Fact]
+        public async Task Purchase_IsApprovedWithReceipts()
+        {
+            var eft = (IPED)(await NewPluginAsync()).GetEFT();
+            var progress = new System.Collections.Generic.List<string>();
+            eft.ProgressUpdate += progress.Add;
+            var response = await eft.PurchaseAsync(Purchase(25.50m));
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            Assert.Equal(25.50m, response.AmountBreakdown.TotalAmount);
+            Assert.Equal("454360******4108", response.CardDetails.CardNumber);
+            Assert.Contains("TRANS GO ONLINE", progress);
+        }
+
+        [Fact]
+        public async Task Purchase_DeclinedByTheBank_IsNotApproved()
+        {
+            var eft = (IPED)(await NewPluginAsync()).GetEFT();
+            var response = await eft.PurchaseAsync(Purchase(10.51m));
+            Assert.NotEqual(AuthorizationStatus.Approved, response.AuthorizationStatus);
+        }
+    }
+}
