@@ -48,5 +48,37 @@ namespace MelveDex.Tests
             var response = await eft.PurchaseAsync(Purchase(10.51m));
             Assert.NotEqual(AuthorizationStatus.Approved, response.AuthorizationStatus);
         }
+
+        [Fact]
+        public async Task RefundAndVoid_OfAPurchase_AreApproved()
+        {
+            var eft = (IPED)(await NewPluginAsync()).GetEFT();
+            var purchase = await eft.PurchaseAsync(Purchase(40m));
+            var refund = await eft.RefundAsync(new RefundRequest
+            {
+                TransactionId = Guid.NewGuid().ToString("N").Substring(0, 12),
+                AmountBreakdown = new AmountBreakdown { TotalAmount = 10m, CurrencyCode = CurrencyCode.TRY },
+                OriginalIds = purchase.Ids
+            });
+            var voided = await eft.VoidAsync(new VoidRequest
+            {
+                TransactionId = Guid.NewGuid().ToString("N").Substring(0, 12),
+                AmountBreakdown = new AmountBreakdown { TotalAmount = 40m, CurrencyCode = CurrencyCode.TRY },
+                OriginalIds = purchase.Ids
+            });
+            Assert.Equal(AuthorizationStatus.Approved, refund.AuthorizationStatus);
+            Assert.Equal(AuthorizationStatus.Approved, voided.AuthorizationStatus);
+        }
+
+        [Fact]
+        public async Task ZReport_RunsForEachBank_AndLastTransactionIsLookedUp()
+        {
+            var eft = (await NewPluginAsync()).GetEFT();
+            var purchase = await ((IPED)eft).PurchaseAsync(Purchase(12m));
+            var last = await ((IPED)eft).GetLastTransactionAsync();
+            var report = await ((IReport)eft).ZReportAsync();
+            Assert.Equal(purchase.Ids.EFTTransactionId, last.Ids.EFTTransactionId);
+            Assert.NotNull(report.Receipt);
+        }
     }
 }
