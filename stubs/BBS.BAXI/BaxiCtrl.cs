@@ -232,7 +232,7 @@ namespace BBS.BAXI
             OnDisplayText?.Invoke(this, new DisplayTextEventArgs { DisplayText = $"AMOUNT {args.Amount1 / 100m:0.00}  " });
             OnDisplayText?.Invoke(this, new DisplayTextEventArgs { DisplayText = "INSERT CARD" });
             // The customer takes a moment to present the card; a cancel in that time ends the transaction.
-            for (int i = 0; i < 10 && !cancelRequested && !faulted; i++) Thread.Sleep(20);
+            for (int i = 0; i < 20 && !cancelRequested && !faulted; i++) Thread.Sleep(20);
             if (faulted)
             {
                 faulted = false;

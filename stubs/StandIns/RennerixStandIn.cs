@@ -2,7 +2,7 @@
 // 127.0.0.1: the OAuth device-code flow (/oauth/v2/device, the verification link /activate, the token
 // endpoint /oauth/v2/oauth-token with device_code and refresh_token grants) and the POS link routes
 // (stores, terminals, payment requests, refunds, cancel). Every /poslink call needs a bearer token it
-// issued. A payment request runs on the "terminal" for 400 ms, then ends SUCCESSFUL, or FAILED when the
+// issued. A payment request runs on the "terminal" for 900 ms, then ends SUCCESSFUL, or FAILED when the
 // amount's last two digits are 51, or CANCELLED when a cancel came first.
 using System;
 using System.Collections.Concurrent;
@@ -310,7 +310,7 @@ namespace StandIns
             return (201, refund.ToJsonString());
         }
 
-        /// <summary>The terminal's side: the customer needs 400 ms, then the payment ends.</summary>
+        /// <summary>The terminal's side: the customer needs 900 ms, then the payment ends.</summary>
         private static void Advance(Payment payment)
         {
             lock (payment)
@@ -321,7 +321,7 @@ namespace StandIns
                     payment.Status = "CANCELLED";
                     payment.StatusReason = "Cancelled from the POS";
                 }
-                else if (DateTime.UtcNow - payment.Started < TimeSpan.FromMilliseconds(400))
+                else if (DateTime.UtcNow - payment.Started < TimeSpan.FromMilliseconds(900))
                 {
                     payment.Status = "IN_PROGRESS";
                 }
