@@ -28,8 +28,9 @@ namespace PAGAMENTOLib
         public void PaymentPlusTCP(int amount, ref string ip, ref string port, ref string statusIp, ref string statusPort, int socketTimeout, int flags, ref string transactionId, ref string response)
         {
             var terminal = Use(ip + ":" + port);
+            Status(statusIp, statusPort, "INSERT CARD", "AMOUNT " + Terminal.Minor(amount));
             response = terminal.Payment(amount);
-            Status(statusIp, statusPort, "INSERT CARD", "AMOUNT " + Terminal.Minor(amount), terminal.LastOutcome);
+            Status(statusIp, statusPort, terminal.LastOutcome);
         }
 
         public void Refund(int cashRegister, int amount, ref string transactionId, ref string response)
@@ -117,7 +118,8 @@ namespace PAGAMENTOLib
                             var bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(line + "\r\n");
                             stream.Write(bytes, 0, bytes.Length);
                             stream.Flush();
-                            Thread.Sleep(5);
+                            // The terminal shows each line for a moment, as a card holder would see it.
+                            Thread.Sleep(50);
                         }
                     }
                     return;

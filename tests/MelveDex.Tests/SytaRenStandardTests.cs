@@ -70,6 +70,11 @@ namespace MelveDex.Tests
             eft.ProgressUpdate += m => { lock (updates) updates.Add(m); };
 
             await eft.PurchaseAsync(Purchase(30m));
+            bool Shown() { lock (updates) return updates.Any(m => m.Contains("INSERT CARD")); }
+            for (var i = 0; i < 20 && !Shown(); i++)
+            {
+                await Task.Delay(50);
+            }
 
             lock (updates)
             {
