@@ -216,6 +216,7 @@ namespace Ixdara.Vim.Api
             private readonly string serviceId;
             private InputCommandType? awaiting;
             private TransactionStatusResult original;
+            private TransactionFailureResult failure;
             private bool done;
 
             internal Running(Terminal terminal, TransactionParameters parameters, ITransactionResultListener listener, string serviceId)
@@ -290,6 +291,10 @@ namespace Ixdara.Vim.Api
 
             public void InputConfirmation(ConfirmType confirmType)
             {
+                if (AlreadyEnded())
+                {
+                    return;
+                }
                 if (awaiting != InputCommandType.CONFIRMATION)
                 {
                     return;
@@ -307,6 +312,10 @@ namespace Ixdara.Vim.Api
 
             public void InputText(string text)
             {
+                if (AlreadyEnded())
+                {
+                    return;
+                }
                 if (awaiting != InputCommandType.PASSWORD)
                 {
                     return;
@@ -324,6 +333,21 @@ namespace Ixdara.Vim.Api
                     return;
                 }
                 Post(() => Approve(AuthenticationMethodType.NO_CVM, Card(EntryModeType.ICC), parameters.Amount));
+            }
+
+            /// <summary>An answer to a prompt of a transaction that has already ended (aborted) gets its outcome again.</summary>
+            private bool AlreadyEnded()
+            {
+                TransactionFailureResult ended;
+                lock (terminal.gate)
+                {
+                    ended = done ? failure : null;
+                }
+                if (ended != null)
+                {
+                    Post(() => listener.OnFailure(ended));
+                }
+                return ended != null;
             }
 
             private void Ask(InputCommandType command, string text)
@@ -385,6 +409,7 @@ namespace Ixdara.Vim.Api
                     }
                     done = true;
                     result = Failure(parameters, error, reason, serviceId);
+                    failure = result;
                     result.PaymentInstrumentData = card;
                     if (card != null)
                     {

@@ -201,7 +201,6 @@ namespace MelveDex.Tests
             var pending = await ((IPED)eft).PurchaseAsync(Purchase(800m));
 
             await ((ICancel)eft).CancelAsync();
-            await Task.Delay(100);
             var final = await ((IVerification)eft).VerifyAsync(new List<Verification> { Signature(true) }, pending.Ids);
 
             Assert.Equal(AuthorizationStatus.Pending, final.AuthorizationStatus);
