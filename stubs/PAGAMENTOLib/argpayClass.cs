@@ -105,7 +105,8 @@ namespace PAGAMENTOLib
             {
                 return;
             }
-            for (var attempt = 0; attempt < 10; attempt++)
+            // The plugin opens its status listener on a worker thread just before the call, so it may not be up yet.
+            for (var attempt = 0; attempt < 100; attempt++)
             {
                 try
                 {

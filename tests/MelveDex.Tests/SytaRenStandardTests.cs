@@ -71,7 +71,7 @@ namespace MelveDex.Tests
 
             await eft.PurchaseAsync(Purchase(30m));
             bool Shown() { lock (updates) return updates.Any(m => m.Contains("INSERT CARD")); }
-            for (var i = 0; i < 20 && !Shown(); i++)
+            for (var i = 0; i < 60 && !Shown(); i++)
             {
                 await Task.Delay(50);
             }
