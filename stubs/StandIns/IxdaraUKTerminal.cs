@@ -93,7 +93,7 @@ namespace StandIns
             if (codeAndText.StartsWith("170,") || codeAndText.StartsWith("530,"))
                 lastReceiptLine = codeAndText;
             idle = codeAndText.StartsWith("46,") || codeAndText.StartsWith("45,");
-            Thread.Sleep(150);
+            Thread.Sleep(200);
         }
 
         private async Task ServeMain(TcpClient client, CancellationToken cancellationToken)
@@ -212,7 +212,7 @@ namespace StandIns
             if (txn.Result == "0") batch.Add(txn);
             Push("46,Ready");
             // One more Ready for the next status read (the plugin reads one before each job).
-            Task.Run(() => { Thread.Sleep(200); Push("46,Ready"); });
+            Task.Run(() => { Thread.Sleep(600); Push("46,Ready"); });
             return txn.Line;
         }
 
@@ -223,8 +223,10 @@ namespace StandIns
                 case "101":
                 case "102":
                     if (last == null) { Push("46,Ready"); return "-30,1,No receipt"; }
-                    string type = kind == "101" ? "Merchant" : "Customer";
+                    // The copy asked for comes first, then the other copy.
+                    string type = kind == "101" ? "Merchant" : "Customer", other = kind == "101" ? "Customer" : "Merchant";
                     Push((kind == "101" ? "170," : "530,") + type + " Receipt," + Voucher(last, type, duplicate: true));
+                    Push((kind == "101" ? "530," : "170,") + other + " Receipt," + Voucher(last, other, duplicate: true));
                     return "0,1,Receipt printed";
                 case "1":
                 case "2":

@@ -163,5 +163,18 @@ namespace MelveDex.Tests
             var after = await eft.XReportAsync();
             Assert.Contains(after.Receipt.Lines, l => l.Line.Trim() == "NET 0.00");
         }
+
+        [Theory]
+        [InlineData(ReceiptType.Merchant)]
+        [InlineData(ReceiptType.Customer)]
+        public async Task ReprintByType_GivesADuplicateOfThatType(ReceiptType type)
+        {
+            var (eam, eft) = await Session();
+            await eft.PurchaseAsync(new PurchaseRequest { TransactionId = "DUP", AmountBreakdown = Amount(6.60m) });
+            var printer = (IReprintReceiptType)eam.GetPrinterService();
+            var receipt = (Receipt)await printer.PrintAsync(type);
+            Assert.Equal(type, receipt.ReceiptType);
+            Assert.Contains("DUPLICATE", receipt.GetReceiptText());
+        }
     }
 }
