@@ -22,7 +22,7 @@ namespace StandIns
     public class LorsaDexPaxCloud : IStandIn
     {
         public string Name => "lorsadex-pax";
-        public int DefaultPort => 8443;
+        public int DefaultPort => 8035;
 
         public const string TerminalGuid = "6f1c2d3e-0000-4000-8000-000000000035";
         public const string LoginId = "cashier";
