@@ -69,9 +69,10 @@ namespace StandIns
                             text.Remove(0, end + "</TRANSACTION>".Length);
                             foreach (var reply in Answer(XElement.Parse(request.Trim())))
                             {
+                                // A terminal takes a moment to answer; the driver gets ready to read after sending.
+                                await Task.Delay(40, cancellationToken);
                                 var bytes = Encoding.UTF8.GetBytes(reply.ToString(SaveOptions.DisableFormatting));
                                 await stream.WriteAsync(bytes, 0, bytes.Length, cancellationToken);
-                                await Task.Delay(30, cancellationToken);
                             }
                         }
                     }
