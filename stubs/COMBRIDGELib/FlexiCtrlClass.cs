@@ -88,6 +88,12 @@ namespace COMBRIDGELib
         public int OpenTerminal()
         {
             if (!initialized) return 1;
+            if (open)
+            {
+                // Already open: the terminal confirms, and says nothing more.
+                Then(() => OpenTerminalDone?.Invoke(1));
+                return 0;
+            }
             open = true;
             Then(() => OpenTerminalDone?.Invoke(1), Ready);
             return 0;
