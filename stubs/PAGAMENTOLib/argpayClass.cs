@@ -2,8 +2,9 @@
 // the IP and port it is given, through the vendor's own link, which we can't have; here the driver holds one plain
 // terminal per address (USB, or ip:port) and answers as that terminal would, from the request. On the TCP calls it also
 // pushes the terminal's display lines to the status address, as the driver does. Card rules: an amount whose minor
-// units are 51 is declined; up to 25.00 is read with offline PIN, above with online PIN. A void needs the STAN and the
-// amount of an approved, not yet voided transaction; a referenced refund may not exceed its original.
+// units are 51 is declined; up to 25.00 is approved offline (offline PIN), above online (online PIN). Offline approvals
+// wait in the terminal until a realignment sends them (PED status 7, else 2). A void needs the STAN and the amount of
+// an approved, not yet voided transaction; a referenced refund may not exceed its original.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,7 +15,7 @@ using System.Threading;
 
 namespace PAGAMENTOLib
 {
-    public class argpayClass : argpay
+    public partial class argpayClass : argpay
     {
         private static readonly Dictionary<string, Terminal> Terminals = new Dictionary<string, Terminal>();
         private Terminal current;
@@ -27,7 +28,7 @@ namespace PAGAMENTOLib
         public void PaymentPlusTCP(int amount, ref string ip, ref string port, ref string statusIp, ref string statusPort, int socketTimeout, int flags, ref string transactionId, ref string response)
         {
             var terminal = Use(ip + ":" + port);
-            response = terminal.Payment(amount);
+            response = terminal.Payment(amount, transactionId);
             Status(statusIp, statusPort, "INSERT CARD", "AMOUNT " + Terminal.Minor(amount), terminal.LastOutcome);
         }
 
@@ -128,13 +129,14 @@ namespace PAGAMENTOLib
             }
         }
 
-        private sealed class Terminal
+        private sealed partial class Terminal
         {
             private const string Currency = "EUR";
             private readonly string terminalId;
             private readonly List<Entry> journal = new List<Entry>();
             private readonly Dictionary<string, (int Count, int Amount)> totals = new Dictionary<string, (int, int)>();
             private int stan;
+            private int offlinePending;
 
             internal Terminal(string address)
             {
@@ -146,12 +148,13 @@ namespace PAGAMENTOLib
 
             internal static string Minor(int amount) => (amount / 100m).ToString("0.00", CultureInfo.InvariantCulture);
 
-            internal string Payment(int amount)
+            internal string Payment(int amount, string transactionId = null)
             {
                 lock (this)
                 {
                     var approved = amount % 100 != 51;
                     var entry = Add("PURCHASE", amount, approved, amount <= 2500 ? "Offline" : "Online");
+                    entry.TransactionId = transactionId;
                     var f = Fields(58);
                     f[0] = terminalId; f[1] = amount.ToString(CultureInfo.InvariantCulture); f[2] = approved ? "OK" : "KO";
                     f[3] = entry.Outcome; f[4] = "00"; f[5] = entry.Receipt; f[7] = string.Empty; f[8] = entry.Pan;
@@ -191,7 +194,7 @@ namespace PAGAMENTOLib
             {
                 lock (this)
                 {
-                    var original = journal.FirstOrDefault(e => e.Stan == originalStan && e.Approved && e.Operation != "REVERSAL");
+                    var original = journal.FirstOrDefault(e => (e.Stan == originalStan || (!string.IsNullOrEmpty(originalStan) && e.TransactionId == originalStan)) && e.Approved && e.Operation != "REVERSAL");
                     var approved = original != null && !original.Reversed && original.Amount == amount;
                     var reason = approved ? "TRANSACTION SUCCESSFUL" : original == null ? "ORIGINAL NOT FOUND - DECLINED" : original.Reversed ? "ALREADY REVERSED - DECLINED" : "AMOUNT MISMATCH - DECLINED";
                     if (approved)
@@ -249,7 +252,11 @@ namespace PAGAMENTOLib
             internal string PedInfo()
             {
                 var f = Fields(8);
-                f[0] = terminalId; f[1] = "OK"; f[2] = "SN" + terminalId; f[3] = "PLAIN-PED"; f[4] = "0"; f[7] = "PEDOS 1.0";
+                f[0] = terminalId; f[1] = "OK"; f[2] = "SN" + terminalId; f[3] = "PLAIN-PED"; f[7] = "PEDOS 1.0";
+                lock (this)
+                {
+                    f[4] = offlinePending > 0 ? "7" : "2";
+                }
                 return string.Join(";", f);
             }
 
@@ -257,7 +264,9 @@ namespace PAGAMENTOLib
             {
                 lock (this)
                 {
-                    return "OK;REALIGNMENT SUCCESSFUL;" + stan.ToString("D6", CultureInfo.InvariantCulture);
+                    var sent = offlinePending;
+                    offlinePending = 0;
+                    return "OK;REALIGNMENT SUCCESSFUL;" + sent.ToString(CultureInfo.InvariantCulture);
                 }
             }
 
@@ -288,6 +297,10 @@ namespace PAGAMENTOLib
                     entry.Outcome
                 });
                 journal.Add(entry);
+                if (approved && mode == "Offline")
+                {
+                    offlinePending++;
+                }
                 if (approved)
                 {
                     totals.TryGetValue(operation, out var total);
@@ -300,6 +313,7 @@ namespace PAGAMENTOLib
             private sealed class Entry
             {
                 internal string Operation;
+                internal string TransactionId;
                 internal int Amount;
                 internal bool Approved;
                 internal bool Reversed;

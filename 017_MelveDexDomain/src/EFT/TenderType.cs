@@ -89,6 +89,18 @@ namespace MelveDex.Domain.EFT
         /// <summary>
         /// Paid by cheque
         /// </summary>
-        Check
+        Check,
+        /// <summary>
+        /// Pre-authorisation that the terminal completes by itself
+        /// </summary>
+        PreAutoComplete,
+        /// <summary>
+        /// EMV pre-authorisation, approved offline
+        /// </summary>
+        EMVOfflineAuth,
+        /// <summary>
+        /// Completion of an EMV pre-authorisation
+        /// </summary>
+        EMVAuthComplete
     }
 }
