@@ -111,6 +111,18 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task AVoidOfARefundIsSentAsARefundVoid()
+        {
+            var eft = (IPED)await StartAsync();
+            var sale = await eft.PurchaseAsync(Purchase(20m));
+            var refund = await eft.RefundAsync(new RefundRequest { TransactionId = "R2", OriginalIds = sale.Ids, AmountBreakdown = new AmountBreakdown { TotalAmount = 5m, CurrencyCode = CurrencyCode.EUR } });
+            Assert.EndsWith(",2", refund.Ids.AdditionalId);
+            var voided = await eft.VoidAsync(new VoidRequest { TransactionId = "V2", OriginalIds = refund.Ids, AmountBreakdown = new AmountBreakdown { TotalAmount = 5m, CurrencyCode = CurrencyCode.EUR } });
+            Assert.Equal(ResultCode.Success, voided.ResultCode);
+            Assert.Equal(TransactionType.Void, voided.TransactionType);
+        }
+
+        [Fact]
         public async Task ZReportTotalsTheBatchAndClosesIt()
         {
             var eft = await StartAsync();
