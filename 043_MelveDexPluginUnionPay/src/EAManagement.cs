@@ -45,6 +45,7 @@ namespace MelveDex.Plugin.UnionPay
 		public EAManagement(string id)
 		{
 			this._settingsService = Settings.CreateSettings(new SettingsService($"MelveDex.Plugin.UnionPay-{id}"));
+			System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
 		}
 
 		/// <summary>
