@@ -402,11 +402,9 @@ namespace MelveDex.Plugin.UnionPay {
                     // Call in response handler
                     var result = ResponseHandler.ProcessResponse(response, purchaseRequest, _pluginLogger, qr: true);
                     result.TransactionType = TransactionType.Purchase;
-                    // Appends "QR" to AdditionalId so that GetTransactionAsync can later recognise
-                    // this as a QR transaction. Null is first turned into empty so the append
-                    // works.
+                    // ProcessResponse has already appended the "QR" marker that GetTransactionAsync
+                    // and void read; a declined reply has no id, which is turned into empty.
                     if (result.Ids.AdditionalId == null) result.Ids.AdditionalId = string.Empty;
-                    result.Ids.AdditionalId += "QR";
                     
                     // Validate transaction response
                     TransactionResponseValidationService.ValidateTransactionResponse(result, TransactionType.Purchase, this, _pluginLogger.GetLogHandle());
@@ -440,7 +438,6 @@ namespace MelveDex.Plugin.UnionPay {
                     var result = ResponseHandler.ProcessResponse(response, refundRequest, _pluginLogger, qr: true);
                     result.TransactionType = TransactionType.Refund;
                     if (result.Ids.AdditionalId == null) result.Ids.AdditionalId = string.Empty;
-                    result.Ids.AdditionalId += "QR";
                     
                     // Validate transaction response
                     TransactionResponseValidationService.ValidateTransactionResponse(result, TransactionType.Refund, this, _pluginLogger.GetLogHandle());
@@ -473,7 +470,6 @@ namespace MelveDex.Plugin.UnionPay {
                     var result = ResponseHandler.ProcessResponse(response, voidRequest, _pluginLogger, qr: true);
                     result.TransactionType = TransactionType.Void;
                     if (result.Ids.AdditionalId == null) result.Ids.AdditionalId = string.Empty;
-                    result.Ids.AdditionalId += "QR";
                     
                     // Validate transaction response
                     TransactionResponseValidationService.ValidateTransactionResponse(result, TransactionType.Void, this, _pluginLogger.GetLogHandle());
