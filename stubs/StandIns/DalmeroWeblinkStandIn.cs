@@ -19,7 +19,7 @@ namespace StandIns
     public class DalmeroWeblinkStandIn : IStandIn
     {
         public string Name => "dalmero-weblink";
-        public int DefaultPort => 8443;
+        public int DefaultPort => 8414;
 
         private sealed class Txn
         {

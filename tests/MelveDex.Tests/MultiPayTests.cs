@@ -19,9 +19,13 @@ namespace MelveDex.Tests
     /// replacement, which the plugin loads by reflection as it loads the real one), Init, then GetEFT()
     /// and the Domain calls. Each test talks to its own terminal (its own port).
     /// </summary>
+    [CollectionDefinition("PAGAMENTOLib terminal")]
+    public class PagamentoTerminalCollection { }
+
+    [Collection("PAGAMENTOLib terminal")]
     public class MultiPayTests
     {
-        private static int seed = 41000;
+        private static int seed = 43000;
 
         private static int FreePort()
         {

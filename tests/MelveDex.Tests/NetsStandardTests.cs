@@ -12,6 +12,10 @@ namespace MelveDex.Tests
     /// Part 003: the Nets plugin as the factory makes it, driving the ComBridge replacement, which answers
     /// with the terminal's events in order (card, amount, commit, receipts, journal, result).
     /// </summary>
+    [CollectionDefinition("NetsStandard", DisableParallelization = true)]
+    public class NetsStandardCollection { }
+
+    [Collection("NetsStandard")]
     public class NetsStandardTests
     {
         private static async Task<(EAManagement eam, IEFT eft)> StartAsync(string paymentMode = "Single")

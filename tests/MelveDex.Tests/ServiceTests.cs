@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading.Tasks;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
+using MelveDex.Domain.EFT.FeatureFlag;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Factory.Standard2;
 using Microsoft.AspNetCore.SignalR;
@@ -138,6 +139,38 @@ namespace MelveDex.Tests
                 Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
                 await hub.InvokeAsync("SetLogLevel", LoggingLevel.TRACE);
             }
+        }
+
+        [Fact]
+        public async Task TheEftAccessoryAndSettingsJobsAnswerThroughTheHub()
+        {
+            await using var hub = await service.ConnectAsync();
+            await AddMockAsync(hub, "J1");
+            var settings = await hub.InvokeAsync<List<Setting>>("GetAllSettings", "J1");
+            Assert.Contains(settings, s => s.Key == SettingType.DelayValue && s.Value.ToString() == "0");
+            await hub.InvokeAsync("Init", "J1");
+            var features = await hub.InvokeAsync<List<InterfaceTypes>>("GetPluginFeatures", "J1");
+            Assert.Contains(InterfaceTypes.PreAuth, features);
+            var purchase = await hub.InvokeAsync<TransactionResponse>("Purchase", Purchase(20m), "J1");
+            var voided = await hub.InvokeAsync<TransactionResponse>("Void", new VoidRequest
+            {
+                TransactionId = "V1",
+                AmountBreakdown = new AmountBreakdown { TotalAmount = 20m },
+                OriginalIds = new TransactionIdentification { EFTTransactionId = purchase.Ids.EFTTransactionId },
+            }, "J1");
+            Assert.Equal(AuthorizationStatus.Approved, voided.AuthorizationStatus);
+            var refund = await hub.InvokeAsync<TransactionResponse>("Refund", new RefundRequest { TransactionId = "F1", AmountBreakdown = new AmountBreakdown { TotalAmount = 3m } }, "J1");
+            Assert.Equal(AuthorizationStatus.Approved, refund.AuthorizationStatus);
+            var preAuth = await hub.InvokeAsync<TransactionResponse>("PreAuth", Purchase(7m), "J1");
+            Assert.Equal(AuthorizationStatus.Approved, preAuth.AuthorizationStatus);
+            Assert.NotEmpty((await hub.InvokeAsync<ReportResponse>("XReport", "J1")).Receipt.Lines);
+            var gift = await hub.InvokeAsync<GiftCardResponse>("GiftCardActivate", new GiftCardRequest { TransactionId = "G1", AmountBreakdown = new AmountBreakdown { TotalAmount = 10m } }, "J1");
+            Assert.Equal(GiftCardResultCode.Approved, gift.ProcessResult);
+            Assert.True(await hub.InvokeAsync<bool>("PrintText", "hello", "J1"));
+            Assert.True((await hub.InvokeAsync<PayFeatureFlagDTO>("GetPayFeatureFlags", "J1")) != null);
+            Assert.NotEmpty(await hub.InvokeAsync<byte[]>("GetLog", ExternalAccessoryType.Mock, "J1"));
+            await hub.InvokeAsync("Terminate", "J1");
+            Assert.Contains("not initialized", (await Assert.ThrowsAsync<HubException>(() => hub.InvokeAsync<ReportResponse>("ZReport", "J1"))).Message);
         }
 
         [Fact]

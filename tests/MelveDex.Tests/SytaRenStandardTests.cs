@@ -16,6 +16,7 @@ namespace MelveDex.Tests
     /// (stubs/PAGAMENTOLib), which answers as the terminal and pushes its display lines to the
     /// plugin's status listener on the TCP calls.
     /// </summary>
+    [Collection("PAGAMENTOLib terminal")]
     public class SytaRenStandardTests
     {
         private static int _nextPort = 41000;
