@@ -134,8 +134,13 @@ namespace MelveDex.Tests
         public async Task CancelEndsThePurchaseInProgress()
         {
             var purchase = ((IPED)_eft).PurchaseAsync(Purchase(40));
-            await Task.Delay(100);
-            await ((ICancel)_eft).CancelAsync();
+            // Cancel once the purchase has reached the terminal (it refuses a cancel before that).
+            for (var attempt = 0; ; attempt++)
+            {
+                await Task.Delay(50);
+                try { await ((ICancel)_eft).CancelAsync(); break; }
+                catch (EFTException) when (attempt < 80 && !purchase.IsCompleted) { }
+            }
             var response = await purchase;
             Assert.Equal(AuthorizationStatus.Cancelled, response.AuthorizationStatus);
             // With nothing in progress the terminal refuses the cancel.
