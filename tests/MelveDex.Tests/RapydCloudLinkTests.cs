@@ -44,6 +44,10 @@ namespace MelveDex.Tests
     /// base URL is read when the plugin is made, so the settings are set first and the plugin made
     /// again, as a host restarting it would.
     /// </summary>
+    [CollectionDefinition("RapydCloudLink", DisableParallelization = true)]
+    public class RapydCloudLinkCollection { }
+
+    [Collection("RapydCloudLink")]
     public class RapydCloudLinkTests : IClassFixture<RapydCloudLinkFixture>
     {
         private readonly RapydCloudLinkFixture _fixture;
