@@ -106,7 +106,7 @@ namespace PAGAMENTOLib
                 return;
             }
             // The plugin opens its status listener on a worker thread just before the call, so it may not be up yet.
-            for (var attempt = 0; attempt < 100; attempt++)
+            for (var attempt = 0; attempt < 250; attempt++)
             {
                 try
                 {

@@ -13,6 +13,9 @@ namespace MelveDex.Tests
         internal static void Init()
         {
             Directory.CreateDirectory(Path);
+            // The plugins block pool threads while a terminal answers; with tests side by side, a listener task
+            // queued behind them would start too late for the terminal's status lines.
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
             global::Plugin.Settings.CrossSettings.Folder = Path;
         }
     }
