@@ -610,7 +610,8 @@ namespace MelveDex.Plugin.Velletix.Standard
         /// <summary>
         /// Answers the service's PaymentRequired state by starting a payment with the amounts the
         /// service holds for the transaction. The currency is taken from the caller, since the
-        /// service amounts carry none here.
+        /// service amounts carry none here. The transaction was started with the total less any
+        /// cashback, so a tip, cashback or surcharge from the caller is paid with the caller's amounts.
         /// </summary>
         private async Task StartPaymentAsync(ZalnoNex.TransactionManager transactionManager, AmountBreakdown originalAB)
         {
@@ -622,6 +623,10 @@ namespace MelveDex.Plugin.Velletix.Standard
                 SurchargeAmount = transactionManager.Transaction.Amount.Surcharge,
                 CurrencyCode = originalAB.CurrencyCode
             };
+            if (originalAB.TipAmount > 0 || originalAB.CashbackAmount > 0 || originalAB.SurchargeAmount > 0)
+            {
+                amountBreakdown = originalAB;
+            }
 
             // This hard cast throws InvalidCastException if the status data is any other type. The
             // ?. only covers a null manager or status.

@@ -272,8 +272,8 @@ namespace MelveDex.Plugin.Velletix.Standard
         }
 
         /// <summary>
-        /// Only authorization type 1 is a voice transaction. Values 0 and 2 to 6 are normal, and
-        /// anything else is Unknown.
+        /// Authorization type 1 is a refund (RequestHandler sends it for refunds). Values 0 and 2 to 6
+        /// are purchases, and anything else is Unknown.
         /// </summary>
         private static TransactionType GetTransactionType(int authorisationType)
         {
@@ -287,7 +287,7 @@ namespace MelveDex.Plugin.Velletix.Standard
                 case 6:
                     return TransactionType.Purchase;
                 case 1:
-                    return TransactionType.Purchase;
+                    return TransactionType.Refund;
                 default:
                     return TransactionType.Unknown;
             }
