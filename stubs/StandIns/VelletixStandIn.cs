@@ -11,7 +11,7 @@
 //   authorisation; keyed: started, authorisation). The minor units of the transaction amount pick
 //   the card's path: .01 declined by the issuer, .23 signature to verify, .25 AVS/CSC result to
 //   verify (postcode does not match), .30 voice referral, .49 the cardholder lingers after PIN
-//   entry (8 polls), .99 no card is ever presented (until cancelled); any other amount is approved.
+//   entry (20 polls), .99 no card is ever presented (until cancelled); any other amount is approved.
 //   The decisions (ProcessingDecisionMade...) and CancelTransaction move it on; the end state
 //   (status 3, reason 37 done / 9 cancelled) stays as the last transaction, with cardholder and
 //   merchant receipts built from the payment (amounts, card, outcome, reference, auth code);
@@ -316,7 +316,7 @@ namespace StandIns
             tx.Steps = tx.Engagement == 3 ? new List<int> { 45, 21 } : new List<int> { 2, 4, 47, 48, 49, 21 };
             tx.Cvm = tx.Engagement == 3 ? 2 : 6;
             if (tx.Pence == 99) { tx.HoldAt = 2; tx.HoldPolls = 1200; }
-            if (tx.Pence == 49) { tx.HoldAt = 49; tx.HoldPolls = 8; }
+            if (tx.Pence == 49) { tx.HoldAt = 49; tx.HoldPolls = 20; }
             return tx.PaymentId;
         }
 

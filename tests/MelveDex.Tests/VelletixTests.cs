@@ -354,13 +354,13 @@ namespace MelveDex.Tests
         }
 
         [Theory]
-        [InlineData(10.23, VerificationType.Signature, false)]
-        [InlineData(10.25, VerificationType.CardData, false)]
-        [InlineData(10.30, VerificationType.VoiceAuthentication, "")]
-        public async Task Refused_verification_cancels_the_payment(double amount, VerificationType type, object value)
+        [InlineData("10.23", VerificationType.Signature, false)]
+        [InlineData("10.25", VerificationType.CardData, false)]
+        [InlineData("10.30", VerificationType.VoiceAuthentication, "")]
+        public async Task Refused_verification_cancels_the_payment(string amount, VerificationType type, object value)
         {
             var (_, eft) = await Ready(voiceAuth: true);
-            var asked = await eft.PurchaseAsync(Purchase((decimal)amount));
+            var asked = await eft.PurchaseAsync(Purchase(decimal.Parse(amount, System.Globalization.CultureInfo.InvariantCulture)));
             Assert.Equal(ResultCode.FurtherInformationNeeded, asked.ResultCode);
 
             var response = await eft.VerifyAsync(Answer(type, value), asked.Ids);
@@ -381,13 +381,14 @@ namespace MelveDex.Tests
         }
 
         [Theory]
-        [InlineData(150.00, "Cashback amount exceeded maximum value. Maximum value is: 100.00")]
-        [InlineData(0.50, "Cashback amount is under minimum value. Minimum value is: 1.00")]
-        public async Task Cashback_outside_the_terminal_range_is_refused_and_the_transaction_cancelled(double cashback, string message)
+        [InlineData("150.00", "Cashback amount exceeded maximum value. Maximum value is: 100.00")]
+        [InlineData("0.50", "Cashback amount is under minimum value. Minimum value is: 1.00")]
+        public async Task Cashback_outside_the_terminal_range_is_refused_and_the_transaction_cancelled(string cashback, string message)
         {
             var (_, eft) = await Ready();
+            var request = Purchase(200.00m, cashback: decimal.Parse(cashback, System.Globalization.CultureInfo.InvariantCulture));
 
-            var ex = await Assert.ThrowsAsync<EFTArgumentException>(() => eft.PurchaseAsync(Purchase(200.00m, cashback: (decimal)cashback)));
+            var ex = await Assert.ThrowsAsync<EFTArgumentException>(() => eft.PurchaseAsync(request));
 
             Assert.Contains(message, ex.Message);
             var next = await eft.PurchaseAsync(Purchase(10.00m, "T2"));
@@ -428,6 +429,22 @@ namespace MelveDex.Tests
             var ex = await Assert.ThrowsAsync<EFTException>(() => eft.PurchaseAsync(Purchase(0.00m)));
 
             Assert.Equal("Could not complete the purchase", ex.Message);
+        }
+
+        [Fact]
+        public async Task Unreachable_service_marks_the_plugin_inactive_and_fails_the_purchase_with_no_connection()
+        {
+            cts.Cancel();
+            var eam = Make();
+            eam.GetSettingsService().UpdateValue(SettingType.MainPort, StandInPorts.Free());
+            var statuses = new List<ConnectionStatus>();
+            eam.ConnectionStatusChanged += status => statuses.Add(status);
+
+            await eam.InitAsync();
+            var ex = await Assert.ThrowsAsync<EAException>(() => ((IPED)eam.GetEFT()).PurchaseAsync(Purchase(10.00m)));
+
+            Assert.Equal(new[] { ConnectionStatus.Inactive }, statuses);
+            Assert.Equal(EAException.EAErrorCode.FailedToConnect, ex.ErrorCode);
         }
 
         [Fact]

@@ -143,6 +143,9 @@ namespace MelveDex.Plugin.Velletix.Standard
             }
             catch (Exception ex)
             {
+                // The WCF client on .NET reports a refused connection as a CommunicationException
+                // around the HTTP error; it is the unreachable endpoint handled below.
+                if (ex.GetType() == typeof(CommunicationException) && ex.InnerException is System.Net.Http.HttpRequestException) ex = new EndpointNotFoundException(ex.Message, ex);
                 // Only an unreachable endpoint marks the plugin Disconnected; other failures are
                 // passed to ErrorHandler and leave the stored status unchanged.
                 if (ex is EndpointNotFoundException)
