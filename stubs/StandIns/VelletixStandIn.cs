@@ -52,6 +52,9 @@ namespace StandIns
 
         private const decimal CashbackMinimum = 1.00m;
         private const decimal CashbackMaximum = 100.00m;
+        // Cardholder verification method codes as the receipt prints them: PIN verified, signature.
+        private const int PinCvm = 6;
+        private const int SignatureCvm = 8;
 
         /// <summary>Whether the service is logged on before the first call (a service left logged on).</summary>
         public bool LoggedOn { get; set; }
@@ -314,7 +317,7 @@ namespace StandIns
             tx.Phase = Phase.Processing;
             tx.Fresh = true;
             tx.Steps = tx.Engagement == 3 ? new List<int> { 45, 21 } : new List<int> { 2, 4, 47, 48, 49, 21 };
-            tx.Cvm = tx.Engagement == 3 ? 2 : 6;
+            tx.Cvm = tx.Engagement == 3 ? SignatureCvm : PinCvm;
             if (tx.Pence == 99) { tx.HoldAt = 2; tx.HoldPolls = 1200; }
             if (tx.Pence == 49) { tx.HoldAt = 49; tx.HoldPolls = 20; }
             return tx.PaymentId;
@@ -355,7 +358,7 @@ namespace StandIns
                         tx.Phase = Phase.Declined;
                         return;
                     case 23:
-                        tx.Cvm = 2;
+                        tx.Cvm = SignatureCvm;
                         tx.Phase = Phase.Decision;
                         tx.Decision = 23;
                         return;
@@ -502,7 +505,7 @@ namespace StandIns
         private XElement Receipt(int type)
         {
             bool keyed = tx.Engagement == 3;
-            bool signature = tx.Cvm == 2 && tx.Outcome == 1;
+            bool signature = tx.Cvm == SignatureCvm && tx.Outcome == 1;
             string F(decimal value) => value.ToString("0.00", CultureInfo.InvariantCulture);
             decimal goods = tx.PaymentAmount - tx.Tip - tx.Surcharge;
             var card = keyed
@@ -514,7 +517,7 @@ namespace StandIns
                     "ApplicationEffectiveDate", "01/24", "ApplicationEffectiveDatePrintRequirement", 1, "ApplicationExpirationDate", "12/28", "ApplicationExpirationDatePrintRequirement", 1,
                     "ApplicationIdentifier", "A0000000031010", "ApplicationIdentifierPrintRequirement", 1, "ApplicationLabel", "VISA CREDIT", "ApplicationLabelPrintRequirement", 1,
                     "ApplicationPrimaryAccountNumberSequenceNumber", "01", "ApplicationPrimaryAccountNumberSequenceNumberPrintRequirement", 1,
-                    "CardholderVerificationMethodResult", tx.Cvm == 2 ? "1E0300" : "420300", "CardholderVerificationMethodResultPrintRequirement", type == 2 ? 1 : 0,
+                    "CardholderVerificationMethodResult", tx.Cvm == SignatureCvm ? "1E0300" : "420300", "CardholderVerificationMethodResultPrintRequirement", type == 2 ? 1 : 0,
                     "CryptogramInformationData", tx.Outcome == 1 ? "40" : "00", "CryptogramInformationDataPrintRequirement", type == 2 ? 1 : 0,
                     "TerminalVerificationResult", "0000008000", "TerminalVerificationResultPrintRequirement", type == 2 ? 1 : 0,
                     "TransactionStatusInformation", "E800", "TransactionStatusInformationPrintRequirement", type == 2 ? 1 : 0, "IssuerCodeTableIndex", "01"), "d:IntegratedCircuitCardDetails");
