@@ -610,8 +610,9 @@ namespace MelveDex.Plugin.Velletix.Standard
         /// <summary>
         /// Answers the service's PaymentRequired state by starting a payment with the amounts the
         /// service holds for the transaction. The currency is taken from the caller, since the
-        /// service amounts carry none here. The transaction was started with the total less any
-        /// cashback, so a tip, cashback or surcharge from the caller is paid with the caller's amounts.
+        /// service amounts carry none here.
+        /// The transaction was started with the total less any cashback, so a tip, cashback or
+        /// surcharge from the caller is paid with the caller's amounts.
         /// </summary>
         private async Task StartPaymentAsync(ZalnoNex.TransactionManager transactionManager, AmountBreakdown originalAB)
         {
