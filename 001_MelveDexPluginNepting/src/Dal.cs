@@ -225,9 +225,9 @@ namespace MelveDex.Plugin.Nepting
         {
             try
             {
-                // The UI is expected to listen on loopback port 5000. A refused connection is
-                // logged and returns "ERROR".
-                _tcpClient = new TcpClient("127.0.0.1", 5000);
+                // The UI is expected to listen on the loopback port of the SecondaryPort setting
+                // (default 5000). A refused connection is logged and returns "ERROR".
+                _tcpClient = new TcpClient("127.0.0.1", _settingsService.GetValueInt(SettingType.SecondaryPort));
                 NetworkStream stream = _tcpClient.GetStream();
 
                 byte[] requestData = Encoding.UTF8.GetBytes(requestMessage);

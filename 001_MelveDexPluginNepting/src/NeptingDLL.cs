@@ -15,17 +15,23 @@ namespace MelveDex.Plugin.Nepting
         /// DllImport needs a compile-time constant, so this path cannot come from settings.
         /// </summary>
         public const string NEPTING_DLL = @"C:\MelveDex\NepPosDLL\NepPosDLL32.dll";
+        /// <summary>
+        /// The install folder the check looks in: the folder named by MELVEDEX_NEPPOSDLL_DIR, else the fixed
+        /// folder above. NepPosLibraryResolver loads the library from this same folder.
+        /// </summary>
+        public static string InstallFolder => Environment.GetEnvironmentVariable("MELVEDEX_NEPPOSDLL_DIR") ?? @"C:\MelveDex\NepPosDLL";
+        public static string InstalledLibrary => Path.Combine(InstallFolder, "NepPosDLL32.dll");
         private readonly IPluginLogger _pluginLogger;
 
         public NeptingDLL(IPluginLogger pluginLogger)
         {
             _pluginLogger = pluginLogger;
-            CheckNeptingSetup(NEPTING_DLL);
+            CheckNeptingSetup(InstalledLibrary);
         }
         void CheckNeptingSetup(string neptingDll)
         {
             // Check if the dll exist
-            if (!Directory.Exists(@"C:\MelveDex\NepPosDLL") || !File.Exists(neptingDll))
+            if (!Directory.Exists(InstallFolder) || !File.Exists(neptingDll))
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Nepting dll does not exist in path: " + neptingDll);
                 // Thrown from the constructor, so no NeptingSDK can be built on a machine without

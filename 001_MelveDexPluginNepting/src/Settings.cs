@@ -133,6 +133,20 @@ namespace MelveDex.Plugin.Nepting
                 IsReadOnly = false,
             });
 
+            // The loopback port of the UI client that the terminal's questions and the print
+            // questions are relayed to.
+            settingsService.AddSetting(new Setting
+            {
+                Key = SettingType.SecondaryPort,
+                Description = "Port of the UI client on this machine",
+                Value = Message.PORT,
+                Type = DataType.Int,
+                VerifyValue = SettingsService.ValidatePort,
+                Required = true,
+                SensitiveData = false,
+                IsReadOnly = false,
+            });
+
             // Given in seconds and checked by ValidateTimeoutRequired below, so only positive
             // integers are accepted.
             settingsService.AddSetting(new Setting
