@@ -6,7 +6,8 @@
  * ReceiveNepMessage waits up to its timeout for the terminal's next message.
  *
  * It answers as a plain terminal would, computed from the request:
- * - Login (PosRequest): a token for the day when MERCHANT_CODE is given, else refused.
+ * - Login (PosRequest): a token for the day when MERCHANT_CODE is a code (letters, digits, '_' or '-'),
+ *   else refused.
  * - Debit by card (MEAN_OF_PAYMENT Carte): a display "present card" needing no ack; from 100.00 up the
  *   card offers two applications, asked as a menu (CB / VISA) whose answer is the scheme; declined when
  *   AMOUNT (minor units) ends in 51; cardholder verification by PIN above 50.00, none up to it.
@@ -158,7 +159,7 @@ static void serve_request(const msg_t *req) {
         msg_t *r = queue_new();
         stamp(r, "PosResponse", "Login");
         const char *merchant = msg_get(req, "MERCHANT_CODE");
-        if (merchant && *merchant) {
+        if (merchant && *merchant && strspn(merchant, "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789_-") == strlen(merchant)) {
             time_t now = time(NULL); char day[16];
             strftime(day, sizeof day, "%Y%m%d", localtime(&now));
             snprintf(tokens[tokens_n % 32], 64, "TK%s%04ld%.40s", day, message_id, merchant);
