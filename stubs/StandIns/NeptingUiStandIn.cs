@@ -1,7 +1,7 @@
 // Stand-in for the cashier UI client that the Nepting plugin (001) relays the terminal's questions and its
 // print questions to, over TCP on loopback: the plugin writes one Question as JSON (DisplayText, Buttons,
 // QuestionType, MinLength, MaxLength, TimeoutMilisecond, …) with no framing and reads one reply,
-// {"Answered":"…"}. The cashier it plays takes the first button offered (the terminal's OUI, a menu's first
+// {"Answered":"…"}, on a connection of its own. The cashier it plays takes the first button offered (the terminal's OUI, a menu's first
 // entry, YES to a print question); asked to type an entry (no buttons), it types the digits 1, 2, 3, …
 // up to the entry's minimum length (at least one, at most its maximum).
 using System;
@@ -58,7 +58,8 @@ namespace StandIns
                             var bytes = Encoding.UTF8.GetBytes(reply);
                             await stream.WriteAsync(bytes, 0, bytes.Length, cancellationToken);
                         }
-                        received.Clear();
+                        // One question a connection: the plugin connects again for the next one.
+                        return;
                     }
                 }
                 catch (Exception) when (cancellationToken.IsCancellationRequested)
