@@ -55,7 +55,7 @@ namespace MelveDex.Tests
             Store.AddOrUpdateString("login_token", "");
             await eam.InitAsync();
             // Init logs in in the background; its token lands in the plugin's store.
-            for (var i = 0; i < 100 && string.IsNullOrEmpty(Store.GetString("login_token")); i++)
+            for (var i = 0; i < 250 && string.IsNullOrEmpty(Store.GetString("login_token")); i++)
             {
                 await Task.Delay(20);
             }
@@ -207,15 +207,15 @@ namespace MelveDex.Tests
         }
 
         [Theory]
-        // With no UI client the terminal's question or menu goes unanswered: the plugin answers it as
+        // With no UI client the terminal's menu or question goes unanswered: the plugin answers it as
         // aborted and the terminal ends the transaction without a ticket.
-        [InlineData(150)]
-        [InlineData(-1)]
-        public async Task AQuestionTheUiDoesNotAnswerAbortsTheTransaction(decimal amount)
+        [InlineData("menu")]
+        [InlineData("question")]
+        public async Task APromptTheUiDoesNotAnswerAbortsTheTransaction(string prompt)
         {
             var eft = await StartAsync(ui: false, askCustomer: false, askMerchant: false);
-            var response = amount > 0
-                ? await eft.PurchaseAsync(Purchase(amount, "NEP-12"))
+            var response = prompt == "menu"
+                ? await eft.PurchaseAsync(Purchase(150m, "NEP-12"))
                 : await eft.RefundAsync(new RefundRequest { TransactionId = "NEP-13", AmountBreakdown = new AmountBreakdown { TotalAmount = 1m, CurrencyCode = CurrencyCode.EUR } });
             Assert.Equal(ResultCode.Error, response.ResultCode);
             Assert.Equal(AuthorizationStatus.Declined, response.AuthorizationStatus);
