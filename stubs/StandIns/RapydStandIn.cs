@@ -8,7 +8,10 @@
 // ERROR status, a refund must name a closed payment not refunded yet. Visiting a redirect URL
 // (the customer finishing the hosted card page or the 3-D Secure page) makes the stand-in post
 // the webhook (CUSTOMER_UPDATED / PAYMENT_COMPLETED) to the service, at the URL in the
-// MELVEDEX_RAPYD_WEBHOOK environment variable (default http://127.0.0.1:5000/webhook/Rapyd/Rapyd).
+// MELVEDEX_RAPYD_WEBHOOK environment variable (default http://127.0.0.1:5077/webhook/Rapyd/Rapyd: the
+// service's address in 026 appsettings.json and its route /webhook/Rapyd/{pluginId}, whose last part is
+// the id the Rapyd connection was added under with AddPaymentPlugin, here "Rapyd"; like the gateway's
+// webhook setting, it names one connection).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -33,8 +36,8 @@ namespace StandIns
 
         public int DefaultPort => 8770;
 
-        /// <summary>Where the webhooks go.</summary>
-        public string WebhookUrl { get; set; } = Environment.GetEnvironmentVariable("MELVEDEX_RAPYD_WEBHOOK") ?? "http://127.0.0.1:5000/webhook/Rapyd/Rapyd";
+        /// <summary>Where the webhooks go: the service's /webhook/Rapyd/{pluginId}, pluginId being the connection's id.</summary>
+        public string WebhookUrl { get; set; } = Environment.GetEnvironmentVariable("MELVEDEX_RAPYD_WEBHOOK") ?? "http://127.0.0.1:5077/webhook/Rapyd/Rapyd";
 
         private readonly object _sync = new object();
         private readonly Dictionary<string, string> _customers = new Dictionary<string, string>();

@@ -10,6 +10,7 @@ using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.Rapyd;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Microsoft.AspNetCore.SignalR.Client;
 using StandIns;
 using Xunit;
 using TenderType = MelveDex.Domain.EFT.TenderType;
@@ -213,6 +214,74 @@ namespace MelveDex.Tests
             Assert.Equal(sale.Payment.TransactionID, found.Payment.TransactionID);
             var missing = await _eft.GetTransactionAsync(new Payment { TransactionID = "payment_none", Amount = 1m });
             Assert.Equal(Status.Error, missing.Status);
+        }
+    }
+    /// <summary>
+    /// The same plugin run by the service (026) as a process, the way a point of sale drives it: a
+    /// Rapyd connection added through the hub, its settings pointed at the stand-in, the ECOM calls
+    /// made through the hub, and the stand-in's web hooks posted to the service's
+    /// /webhook/Rapyd/{pluginId} route, which completes the plugin's waits. In the service's
+    /// collection, since the service keeps its database beside its dll.
+    /// </summary>
+    [Collection(ServiceProcess.Collection)]
+    public class RapydTestsThroughTheService : IClassFixture<ServiceProcess>
+    {
+        private readonly ServiceProcess service;
+        private static readonly HttpClient Browser = new HttpClient();
+
+        public RapydTestsThroughTheService(ServiceProcess service) => this.service = service;
+
+        [Fact]
+        public async Task AddCard_ThreeDSecureCheckout_Refund_GetTransaction_AndPing_ThroughTheHubAndTheWebhookRoute()
+        {
+            const string id = "RapydE2E";
+            using var stop = new CancellationTokenSource();
+            var port = StandInPorts.Free();
+            var standIn = new RapydStandIn { WebhookUrl = $"{service.Url}/webhook/Rapyd/{id}" }.RunAsync(port, stop.Token);
+            await using var hub = await service.ConnectAsync();
+            // The customer opens the page the hub hands this caller, after the plugin has started waiting.
+            hub.On<string>("OnUrlGenerated", url => _ = Task.Run(async () => { await Task.Delay(150); await Browser.GetAsync(url); }));
+            await hub.InvokeAsync("AddPaymentPlugin", MelveDex.Factory.Standard2.ExternalAccessoryType.Rapyd, id);
+            try
+            {
+                Assert.True(await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.HttpEndpoint, $"http://127.0.0.1:{port}/", id));
+                Assert.True(await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.UserName, RapydStandIn.AccessKey, id));
+                Assert.True(await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.Password, RapydStandIn.SecretKey, id));
+                Assert.True(await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.TimeoutValue, 3, id));
+                await hub.InvokeAsync("Init", id);
+                Assert.Equal(ConnectionStatus.Active, await hub.InvokeAsync<ConnectionStatus>("GetConnectionStatus", id));
+
+                var card = await hub.InvokeAsync<PaymentMethodResponse>("AddPaymentMethodAsync", new PaymentMethodRequest { Customer = new Customer { Id = "C-9", Name = "Anna Jonsdottir" } }, id);
+                Assert.Equal(Status.Success, card.Status);
+                Assert.Equal("Anna Jonsdottir", card.Customer.Name);
+                Assert.StartsWith("card_", card.Card.CardToken);
+
+                var sale = await hub.InvokeAsync<CheckoutResponse>("CheckoutAsync", new CheckoutRequest
+                {
+                    Customer = new Customer { Id = "C-9" },
+                    Amount = 750m,
+                    CurrencyCode = CurrencyCode.ISK,
+                    CardToken = card.Card.CardToken,
+                    TenderType = TenderType.Credit,
+                }, id);
+                Assert.Equal(Status.Success, sale.Status);
+                Assert.Equal(750m, sale.Payment.Amount);
+                Assert.StartsWith("payment_", sale.Payment.TransactionID);
+
+                var found = await hub.InvokeAsync<CheckoutResponse>("GetTransactionAsync", sale.Payment, id);
+                Assert.Equal(Status.Success, found.Status);
+                Assert.Equal(sale.Payment.TransactionID, found.Payment.TransactionID);
+
+                var refund = await hub.InvokeAsync<RefundResponse>("RefundAsync", new RefundRequest { Payment = sale.Payment }, id);
+                Assert.Equal(Status.Success, refund.Status);
+                Assert.Equal(750m, refund.Payment.Amount);
+            }
+            finally
+            {
+                await hub.InvokeAsync("RemovePaymentPlugin", id);
+                stop.Cancel();
+                try { await standIn; } catch { }
+            }
         }
     }
 }

@@ -23,6 +23,8 @@ namespace MelveDex.Tests
     /// <summary>The service (026) run as its own process from the test's output folder, on a free loopback port.</summary>
     public sealed class ServiceProcess : IDisposable
     {
+        /// <summary>The test classes that start the service run one after another: it keeps its database beside its dll.</summary>
+        public const string Collection = "Service process";
         private readonly string folder = AppContext.BaseDirectory;
         private readonly string settingsFolder = Path.Combine(Path.GetTempPath(), "melvedex-service-" + Guid.NewGuid().ToString("N"));
         private Process process;
@@ -85,6 +87,7 @@ namespace MelveDex.Tests
         public void Dispose() => Stop();
     }
 
+    [Collection(ServiceProcess.Collection)]
     public class ServiceTests : IClassFixture<ServiceProcess>
     {
         private readonly ServiceProcess service;
