@@ -17,10 +17,10 @@
 // card label(10), RRN(12), yyMMddHHmmss(12), batch(6), card type(2), cardholder(27), signature
 // flag(1), entry mode(2), invoice(6), redeemed(12), net amount(12), then "AD" + 3-digit length
 // and tags RT/AL/TR as tag(2) + 3-digit length + value. Sales are approved ("00") unless the
-// amount ends in 13 cents ("51") or 14 cents (cancelled on the terminal, "TA"); a void must name
-// an approved invoice not voided yet ("25" otherwise); a refund of more than zero is approved. A
-// request repeating an ECR reference and type already answered (the plugin's recovery) gets the
-// same reply again. Settlement reply: sender, 'S', version, the request's timestamp(14), POS
+// amount is zero ("13") or ends in 13 cents ("51") or 14 cents (cancelled on the terminal, "TA");
+// a void must name an approved invoice not voided yet ("25" otherwise); a refund of more than zero
+// is approved; any other type gets "12". A request repeating an ECR reference, type and amount
+// already answered (the plugin's recovery) gets the same reply again. Settlement reply: sender, 'S', version, the request's timestamp(14), POS
 // ID(6), host(3), reserved(9), code ("00", or "NU" when the batch is empty), then the host count
 // (2) and per host: number(2), name(9), result "0"(1), sale count(3), sale amount(12), refund
 // count(3), refund amount(12); the batch is then closed.

@@ -178,6 +178,8 @@ namespace MelveDex.Tests
             Assert.Contains(lines, l => l.StartsWith("NETS PreSettlement Result"));
             Assert.Contains(lines, l => l.StartsWith("NETS Purchase Count:") && l.EndsWith("2"));
             Assert.Contains(lines, l => l.StartsWith("NETS Purchase Amount:") && l.EndsWith("12.50"));
+            // Only NETS is asked; the OCBC half says it has no pre-settlement.
+            Assert.Equal("Not available.", lines[lines.IndexOf("OCBC PreSettlement Result: ") + 1]);
         }
         [Theory]
         [InlineData(TenderType.Unknown, TenderType.Unknown)]
