@@ -37,8 +37,6 @@ namespace MelveDex.Plugin.SytaRen.Standard
 				// Started without awaiting, so the caller is never blocked by the accept loop.
 				// Exceptions inside the task are caught and logged within it, not by the outer
 				// catch.
-				Task.Run(() =>
-				{
 					// Listen on localhost port and read incoming data
 					// This will be blocking and wait for incoming data. It will wait on background thread
 					Int32 port = 2570;
@@ -47,13 +45,16 @@ namespace MelveDex.Plugin.SytaRen.Standard
 					IPAddress localAddr = IPAddress.Parse("127.0.0.1");
 
 					// TcpListener server object
-					server = new TcpListener(localAddr, port);
-
+					// Started before the task, so a StopTcpServer that comes before the task runs
+					// still finds the listener to stop.
+					var server = this.server = new TcpListener(localAddr, port);
+					server.Start();
+				Task.Run(() =>
+				{
 					// Buffer for reading data
 					Byte[] bytes = new Byte[256];
 					string data = null;
 
-					server.Start();
 					try
 					{
 						// Clients are served one at a time. Each connection is read until the peer

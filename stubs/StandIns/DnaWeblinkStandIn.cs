@@ -1,7 +1,7 @@
 // Stand-in for the WebLink 1.1.0 REST service of the terminal that part 015 (DNA) reaches over HTTPS on
 // 127.0.0.1 (self-signed certificate): POST .../transaction?tid&disablePrinting starts a SALE, CNPSALE or
 // REFUND (202 with the uti; 206 while another one runs on that terminal), GET .../transaction?tid&uti
-// answers 206 with the terminal's DisplayData while the card step runs (300 ms), then 200 with the
+// answers 206 with the terminal's DisplayData while the card step runs (1 s), then 200 with the
 // transaction details (with the display's last lines), and DELETE .../transaction?tid cancels the running one. Calls need a bearer
 // Authorization header (403 otherwise). A sale whose amount ends in 51 is declined (code 05).
 using System;
@@ -19,7 +19,7 @@ namespace StandIns
         public string Name => "dna-weblink";
         public int DefaultPort => 8080;
 
-        private static readonly TimeSpan CardStep = TimeSpan.FromMilliseconds(300);
+        private static readonly TimeSpan CardStep = TimeSpan.FromMilliseconds(1000);
 
         private sealed class Txn
         {

@@ -106,7 +106,7 @@ namespace MelveDex.Tests
         {
             var eft = await StartAsync();
             var running = ((IPED)eft).PurchaseAsync(Purchase(20m));
-            await Task.Delay(100);
+            await Task.Delay(300);
             await ((ICancel)eft).CancelAsync();
             Assert.Equal(AuthorizationStatus.Cancelled, (await running).AuthorizationStatus);
         }
