@@ -1,6 +1,6 @@
 // Stand-in for an EFTPOS NZ terminal (part 020) over TCP on 127.0.0.1. Frames are STX body ETX LRC (LRC = XOR of the
 // body and ETX); each frame received is answered ACK (NAK when its LRC is wrong), then by the terminal's reply frame.
-// POL answers status 80 (ready). PUR/CSH/REF show a DSP prompt, wait 300 ms for the card, then answer approved ("00"),
+// POL answers status 80 (ready). PUR/CSH/REF show a DSP prompt, wait 1 s for the card, then answer approved ("00"),
 // declined ("01") when the amount's cents are 51, or ask for a signature (SIG) when they are 53; a SIG reply with
 // YES/NO completes that payment. A CAN during the card wait cancels the payment. A reference already used repeats its
 // stored reply (ERR 08 when used for another type). SET answers a settlement report of the session's totals and
@@ -183,7 +183,7 @@ namespace StandIns
             decimal.TryParse(f.Length > 3 ? f[3] : "0", NumberStyles.Number, CultureInfo.InvariantCulture, out var amount);
             decimal.TryParse(type == "PUR" && f.Length > 4 ? f[4] : "0", NumberStyles.Number, CultureInfo.InvariantCulture, out var cashback);
             await write(Frame($"{id},DSP,{f[2]},PRESENT CARD,"));
-            await Task.Delay(300);
+            await Task.Delay(1000);
             bool wasCancelled;
             lock (gate)
             {

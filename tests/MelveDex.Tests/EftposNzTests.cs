@@ -120,7 +120,7 @@ namespace MelveDex.Tests
         {
             var eft = (await NewPluginAsync()).GetEFT();
             var purchase = ((IPED)eft).PurchaseAsync(Purchase("500001", 30m));
-            await Task.Delay(150);
+            await Task.Delay(300);
             await ((ICancel)eft).CancelAsync();
             var response = await purchase;
             Assert.Equal(AuthorizationStatus.Declined, response.AuthorizationStatus);

@@ -130,7 +130,7 @@ namespace MelveDex.Tests
         {
             var eft = (await StartAsync()).GetEFT();
             var running = ((IPED)eft).PurchaseAsync(Purchase(20m));
-            await Task.Delay(150);
+            await Task.Delay(300);
             await ((ICancel)eft).CancelAsync();
             Assert.Equal(AuthorizationStatus.Cancelled, (await running).AuthorizationStatus);
         }
