@@ -255,7 +255,11 @@ namespace Interop.SCTCLiente
             {
                 if (pending == null) return NoTransaction;
                 if (pending.SaleType == Reversal)
-                    Sales.First(s => s.UniqueNumber == pending.UniqueNumber && !s.Reversed).Reversed = true;
+                {
+                    // The day may have been closed since the reversal was authorised: then there is nothing to mark.
+                    var original = Sales.FirstOrDefault(s => s.UniqueNumber == pending.UniqueNumber && !s.Reversed);
+                    if (original != null) original.Reversed = true;
+                }
                 else
                     Sales.Add(pending);
                 SetVoucher("CopiaVoucherCliente", pending.CustomerVoucher);

@@ -26,10 +26,7 @@ namespace MelveDex.Tests
 
         public ApexTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            port = StandInPorts.Free();
             _ = new StandIns.ApexStandIn().RunAsync(port, cts.Token);
         }
 

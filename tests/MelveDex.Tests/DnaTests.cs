@@ -24,10 +24,7 @@ namespace MelveDex.Tests
 
         public Task InitializeAsync()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            _port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            _port = StandInPorts.Free();
             _ = new DnaWeblinkStandIn().RunAsync(_port, _cts.Token);
             return Task.CompletedTask;
         }

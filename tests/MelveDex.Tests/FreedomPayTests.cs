@@ -26,10 +26,7 @@ namespace MelveDex.Tests
 
         public Task InitializeAsync()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            _port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            _port = StandInPorts.Free();
             _ = new FreedomPayStandIn().RunAsync(_port, _cts.Token);
             return Task.Delay(50);
         }

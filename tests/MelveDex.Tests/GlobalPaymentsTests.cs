@@ -19,10 +19,7 @@ namespace MelveDex.Tests
 
         public GlobalPaymentsTests()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            port = StandInPorts.Free();
             _ = new StandIns.GlobalPaymentsTerminal().RunAsync(port, cts.Token);
         }
 

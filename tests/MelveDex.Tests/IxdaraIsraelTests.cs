@@ -26,10 +26,7 @@ namespace MelveDex.Tests
 
         public IxdaraIsraelFixture()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            Port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            Port = StandInPorts.Free();
             _ = new StandIns.IxdaraIsraelTerminal().RunAsync(Port, cts.Token);
             Folder = Path.Combine(TestSettingsFolder.Path, "mx-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);

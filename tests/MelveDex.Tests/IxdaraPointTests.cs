@@ -20,33 +20,11 @@ namespace MelveDex.Tests
 
         public IxdaraPointTests()
         {
-            port = FreePortPair();
+            port = StandInPorts.FreePair(1);
             _ = new StandIns.IxdaraPointTerminal().RunAsync(port, cts.Token);
         }
 
         public void Dispose() => cts.Cancel();
-
-        private static int FreePortPair()
-        {
-            for (int attempt = 0; ; attempt++)
-            {
-                var first = new TcpListener(IPAddress.Loopback, 0);
-                first.Start();
-                int p = ((IPEndPoint)first.LocalEndpoint).Port;
-                try
-                {
-                    var second = new TcpListener(IPAddress.Loopback, p + 1);
-                    second.Start();
-                    second.Stop();
-                    first.Stop();
-                    return p;
-                }
-                catch (SocketException) when (attempt < 20)
-                {
-                    first.Stop();
-                }
-            }
-        }
 
         private async Task<(EAManagement eam, EFT eft)> Start()
         {
@@ -200,7 +178,7 @@ namespace MelveDex.Tests
         public async Task NoTerminal_IsAFailedConnection_AndTheStatusGoesInactive()
         {
             var eam = new EAManagement(Guid.NewGuid().ToString("N"));
-            eam.GetSettingsService().UpdateValue(SettingType.MainPort, FreePortPair());
+            eam.GetSettingsService().UpdateValue(SettingType.MainPort, StandInPorts.FreePair(1));
             eam.GetSettingsService().UpdateValue(SettingType.TimeoutValue, 1);
             await eam.InitAsync();
             var eft = (EFT)eam.GetEFT();

@@ -19,33 +19,11 @@ namespace MelveDex.Tests
 
         public IxdaraUKTests()
         {
-            port = FreePortPair();
+            port = StandInPorts.FreePair(1);
             _ = new StandIns.IxdaraUKTerminal().RunAsync(port, cts.Token);
         }
 
         public void Dispose() => cts.Cancel();
-
-        private static int FreePortPair()
-        {
-            for (int attempt = 0; ; attempt++)
-            {
-                var first = new TcpListener(IPAddress.Loopback, 0);
-                first.Start();
-                int p = ((IPEndPoint)first.LocalEndpoint).Port;
-                try
-                {
-                    var second = new TcpListener(IPAddress.Loopback, p + 1);
-                    second.Start();
-                    second.Stop();
-                    first.Stop();
-                    return p;
-                }
-                catch (SocketException) when (attempt < 20)
-                {
-                    first.Stop();
-                }
-            }
-        }
 
         /// <summary>The plugin sizes its sockets' timeout when it is made, so the timeout is stored first under the same id.</summary>
         private async Task<EAManagement> Plugin()

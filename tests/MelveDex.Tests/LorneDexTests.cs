@@ -25,10 +25,7 @@ namespace MelveDex.Tests
 
         public LorneDexTests()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            port = StandInPorts.Free();
             _ = new LorneDexStandIn().RunAsync(port, cts.Token);
             Thread.Sleep(50);
         }

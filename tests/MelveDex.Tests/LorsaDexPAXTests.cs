@@ -18,10 +18,7 @@ namespace MelveDex.Tests
 
         public LorsaDexPAXTests()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            port = StandInPorts.Free();
             _ = new StandIns.LorsaDexPaxCloud().RunAsync(port, cts.Token);
         }
 

@@ -25,10 +25,7 @@ namespace MelveDex.Tests
 
         public MonerisTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            port = StandInPorts.Free();
             _ = new StandIns.MonerisStandIn().RunAsync(port, cts.Token);
         }
 

@@ -22,10 +22,7 @@ namespace MelveDex.Tests
 
         public PrisaRexGateway()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = StandInPorts.Free();
             _ = new PrisaRexStandIn().RunAsync(port, cts.Token);
             Url = $"http://127.0.0.1:{port}/";
             Thread.Sleep(100);

@@ -25,10 +25,7 @@ namespace MelveDex.Tests
 
         public RedebanTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = StandInPorts.Free();
             _ = new StandIns.RedebanStandIn().RunAsync(port, cts.Token);
 
             var random = new Random();

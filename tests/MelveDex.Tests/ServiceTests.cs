@@ -38,10 +38,7 @@ namespace MelveDex.Tests
 
         public void Start()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = StandInPorts.Free();
             Url = $"http://127.0.0.1:{port}";
             var info = new ProcessStartInfo("dotnet", $"exec MelraRen.dll --urls {Url}")
             {

@@ -26,10 +26,7 @@ namespace MelveDex.Tests
 
         public TelladorTerminal()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = StandInPorts.Free();
             _ = new TelladorStandIn().RunAsync(port, cts.Token);
             Tty = Path.Combine(TestSettingsFolder.Path, "tellador-" + Guid.NewGuid().ToString("N") + ".tty");
             Thread.Sleep(100);

@@ -24,10 +24,7 @@ namespace MelveDex.Tests
 
         public TelsarelTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            port = StandInPorts.Free();
             _ = new StandIns.TelsarelStandIn().RunAsync(port, cts.Token);
         }
 

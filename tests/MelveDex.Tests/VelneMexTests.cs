@@ -29,10 +29,7 @@ namespace MelveDex.Tests
 
         public VelneMexTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            port = StandInPorts.Free();
             _ = new StandIns.VelneMexStandIn().RunAsync(port, cts.Token);
         }
 

@@ -25,10 +25,7 @@ namespace MelveDex.Tests
 
         public async Task InitializeAsync()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = StandInPorts.Free();
             _ = new VivaCYStandIn().RunAsync(port, _cts.Token);
 
             _eam = new EAManagement(Guid.NewGuid().ToString("N"));

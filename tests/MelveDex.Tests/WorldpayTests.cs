@@ -27,10 +27,7 @@ namespace MelveDex.Tests
 
         private static int FreePort()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = StandInPorts.Free();
             return port;
         }
 
