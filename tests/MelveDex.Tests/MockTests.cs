@@ -102,7 +102,7 @@ namespace MelveDex.Tests
         [Fact]
         public async Task CancelDuringThePurchaseWaitCancelsIt()
         {
-            var eft = (await StartAsync(delay: 400)).GetEFT();
+            var eft = (await StartAsync(delay: 1000)).GetEFT();
             var running = ((IPED)eft).PurchaseAsync(Purchase(7m));
             await Task.Delay(50);
             await ((ICancel)eft).CancelAsync();
