@@ -40,28 +40,7 @@ namespace StandIns
         private decimal? giftBalance;
         private int sequence;
 
-        public async Task RunAsync(int port, CancellationToken cancellationToken)
-        {
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            using (cancellationToken.Register(() => listener.Close()))
-            {
-                while (!cancellationToken.IsCancellationRequested)
-                {
-                    HttpListenerContext context;
-                    try
-                    {
-                        context = await listener.GetContextAsync();
-                    }
-                    catch (Exception) when (cancellationToken.IsCancellationRequested)
-                    {
-                        return;
-                    }
-                    _ = Task.Run(() => Answer(context));
-                }
-            }
-        }
+        public Task RunAsync(int port, CancellationToken cancellationToken) => HttpListenerServer.RunAsync(port, context => Answer(context), cancellationToken);
 
         private void Answer(HttpListenerContext context)
         {

@@ -35,20 +35,7 @@ namespace StandIns
         private readonly List<JsonObject> _day = new List<JsonObject>();
         private int _stan;
 
-        public async Task RunAsync(int port, CancellationToken cancellationToken)
-        {
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            using var registration = cancellationToken.Register(() => listener.Close());
-            while (!cancellationToken.IsCancellationRequested)
-            {
-                HttpListenerContext context;
-                try { context = await listener.GetContextAsync(); }
-                catch { return; }
-                _ = Task.Run(() => Handle(context));
-            }
-        }
+        public Task RunAsync(int port, CancellationToken cancellationToken) => HttpListenerServer.RunAsync(port, context => Handle(context), cancellationToken);
 
         private void Handle(HttpListenerContext context)
         {

@@ -42,22 +42,7 @@ namespace StandIns
         private int counter = 700;
         private int tokenCounter;
 
-        public async Task RunAsync(int port, CancellationToken cancellationToken)
-        {
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            using (cancellationToken.Register(() => listener.Stop()))
-            {
-                while (!cancellationToken.IsCancellationRequested)
-                {
-                    HttpListenerContext context;
-                    try { context = await listener.GetContextAsync(); }
-                    catch (Exception) { break; }
-                    _ = Task.Run(() => Serve(context));
-                }
-            }
-        }
+        public Task RunAsync(int port, CancellationToken cancellationToken) => HttpListenerServer.RunAsync(port, context => Serve(context), cancellationToken);
 
         private void Serve(HttpListenerContext context)
         {

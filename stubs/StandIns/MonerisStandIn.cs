@@ -43,23 +43,10 @@ namespace StandIns
         private bool giftActive;
         private int port;
 
-        public async Task RunAsync(int port, CancellationToken cancellationToken)
+        public Task RunAsync(int port, CancellationToken cancellationToken)
         {
             this.port = port;
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            using var registration = cancellationToken.Register(() => listener.Stop());
-            try
-            {
-                while (!cancellationToken.IsCancellationRequested)
-                {
-                    var context = await listener.GetContextAsync();
-                    _ = Task.Run(() => Serve(context));
-                }
-            }
-            catch (HttpListenerException) { }
-            catch (ObjectDisposedException) { }
+            return HttpListenerServer.RunAsync(port, context => Serve(context), cancellationToken);
         }
 
         private void Serve(HttpListenerContext context)

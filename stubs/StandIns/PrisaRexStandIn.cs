@@ -39,28 +39,7 @@ namespace StandIns
         private readonly List<Order> orders = new List<Order>();
         private int counter;
 
-        public async Task RunAsync(int port, CancellationToken cancellationToken)
-        {
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            using (cancellationToken.Register(() => listener.Close()))
-            {
-                while (!cancellationToken.IsCancellationRequested)
-                {
-                    HttpListenerContext context;
-                    try
-                    {
-                        context = await listener.GetContextAsync();
-                    }
-                    catch (Exception) when (cancellationToken.IsCancellationRequested)
-                    {
-                        break;
-                    }
-                    _ = Task.Run(() => Handle(context));
-                }
-            }
-        }
+        public Task RunAsync(int port, CancellationToken cancellationToken) => HttpListenerServer.RunAsync(port, context => Handle(context), cancellationToken);
 
         private void Handle(HttpListenerContext context)
         {

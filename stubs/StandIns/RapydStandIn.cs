@@ -46,20 +46,10 @@ namespace StandIns
         private readonly HashSet<string> _refunded = new HashSet<string>();
         private int _port;
 
-        public async Task RunAsync(int port, CancellationToken cancellationToken)
+        public Task RunAsync(int port, CancellationToken cancellationToken)
         {
             _port = port;
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            using var registration = cancellationToken.Register(() => listener.Close());
-            while (!cancellationToken.IsCancellationRequested)
-            {
-                HttpListenerContext context;
-                try { context = await listener.GetContextAsync(); }
-                catch { return; }
-                _ = Task.Run(() => Handle(context));
-            }
+            return HttpListenerServer.RunAsync(port, context => Handle(context), cancellationToken);
         }
 
         private void Handle(HttpListenerContext context)

@@ -45,28 +45,10 @@ namespace StandIns
         private int counter;
         private int port;
 
-        public async Task RunAsync(int port, CancellationToken cancellationToken)
+        public Task RunAsync(int port, CancellationToken cancellationToken)
         {
             this.port = port;
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            using (cancellationToken.Register(() => listener.Close()))
-            {
-                while (!cancellationToken.IsCancellationRequested)
-                {
-                    HttpListenerContext context;
-                    try
-                    {
-                        context = await listener.GetContextAsync();
-                    }
-                    catch (Exception) when (cancellationToken.IsCancellationRequested)
-                    {
-                        break;
-                    }
-                    _ = Task.Run(() => Handle(context));
-                }
-            }
+            return HttpListenerServer.RunAsync(port, context => Handle(context), cancellationToken);
         }
 
         private void Handle(HttpListenerContext context)

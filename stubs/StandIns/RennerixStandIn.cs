@@ -47,28 +47,7 @@ namespace StandIns
         private readonly List<Payment> payments = new List<Payment>();
         private int counter;
 
-        public async Task RunAsync(int port, CancellationToken cancellationToken)
-        {
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            using (cancellationToken.Register(() => listener.Close()))
-            {
-                while (!cancellationToken.IsCancellationRequested)
-                {
-                    HttpListenerContext context;
-                    try
-                    {
-                        context = await listener.GetContextAsync();
-                    }
-                    catch (Exception) when (cancellationToken.IsCancellationRequested)
-                    {
-                        break;
-                    }
-                    _ = Task.Run(() => Handle(context, port));
-                }
-            }
-        }
+        public Task RunAsync(int port, CancellationToken cancellationToken) => HttpListenerServer.RunAsync(port, context => Handle(context, port), cancellationToken);
 
         private void Handle(HttpListenerContext context, int port)
         {

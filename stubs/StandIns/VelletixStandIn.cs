@@ -118,23 +118,7 @@ namespace StandIns
             public int Pence => (int)(decimal.Round(Amount * 100m) % 100m);
         }
 
-        public async Task RunAsync(int port, CancellationToken cancellationToken)
-        {
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            using var registration = cancellationToken.Register(() => listener.Stop());
-            try
-            {
-                while (!cancellationToken.IsCancellationRequested)
-                {
-                    var context = await listener.GetContextAsync();
-                    _ = Task.Run(() => Serve(context));
-                }
-            }
-            catch (HttpListenerException) { }
-            catch (ObjectDisposedException) { }
-        }
+        public Task RunAsync(int port, CancellationToken cancellationToken) => HttpListenerServer.RunAsync(port, context => Serve(context), cancellationToken);
 
         private void Serve(HttpListenerContext context)
         {
