@@ -84,7 +84,7 @@ namespace MelveDex.Plugin.Blikk
         }
 
         /// <summary>
-        /// Polls every 2 seconds until the status is SUCCESS or CANCELLED, or the timeout runs out.
+        /// Polls every 2 seconds until the status is SUCCESS, CANCELLED or REJECTED, or the timeout runs out.
         /// On timeout it cancels the payment and returns one final poll result, whatever its
         /// status.
         /// </summary>
@@ -118,9 +118,8 @@ namespace MelveDex.Plugin.Blikk
                         ShowStatus(response.Status);
                         lastStatus = response.Status;
                     }
-                    // REJECTED and unknown statuses do not end the loop. They keep polling until
-                    // the timeout.
-                    if (response.Status == "SUCCESS" || response.Status == "CANCELLED")
+                    // Unknown statuses do not end the loop. They keep polling until the timeout.
+                    if (response.Status == "SUCCESS" || response.Status == "CANCELLED" || response.Status == "REJECTED")
                     {
                         return response;
                     }

@@ -73,12 +73,13 @@ namespace MelveDex.Tests
         }
 
         [Fact]
-        public async Task RejectedPayment_IsCancelledWhenThePluginTimesOut()
+        public async Task RejectedPayment_EndsDeclinedBeforeThePluginTimesOut()
         {
-            var eft = (IPED)await NewEftAsync(timeout: 1);
+            var eft = (IPED)await NewEftAsync(timeout: 30);
+            var started = DateTime.UtcNow;
             var response = await eft.PurchaseAsync(Purchase(1551m));
-            Assert.Equal(AuthorizationStatus.Cancelled, response.AuthorizationStatus);
-            Assert.Equal("MelveDex Timeout", response.EftMessage);
+            Assert.Equal(AuthorizationStatus.Declined, response.AuthorizationStatus);
+            Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(20));
         }
 
         [Fact]
