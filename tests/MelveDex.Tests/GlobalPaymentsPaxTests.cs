@@ -120,8 +120,13 @@ namespace MelveDex.Tests
         {
             var (eam, eft) = await StartSessionAsync();
             var purchase = await eft.PurchaseAsync(Purchase(8m));
-            Assert.NotNull(await eft.GetLastTransactionAsync());
-            Assert.NotNull(await eft.GetTransactionAsync(new TransactionIdentification { EFTTransactionId = purchase.Ids.EFTTransactionId }));
+            var last = await eft.GetLastTransactionAsync();
+            Assert.Equal(purchase.Ids.EFTTransactionId, last.Ids.EFTTransactionId);
+            Assert.Equal(8m, last.AmountBreakdown.TotalAmount);
+            var found = await eft.GetTransactionAsync(new TransactionIdentification { EFTTransactionId = purchase.Ids.EFTTransactionId });
+            Assert.Equal(purchase.Ids.EFTTransactionId, found.Ids.EFTTransactionId);
+            Assert.Equal(AuthorizationStatus.Approved, found.AuthorizationStatus);
+            Assert.Contains(purchase.Ids.EFTTransactionId, await eft.GetRawTransactionAsync(new TransactionIdentification { EFTTransactionId = purchase.Ids.EFTTransactionId }));
             // An inquiry for an id the terminal never made is refused (404).
             await Assert.ThrowsAsync<EFTException>(() => eft.GetTransactionAsync(new TransactionIdentification { EFTTransactionId = "GP99999999" }));
             await ((IReprintLast)eam.GetPrinterService()).PrintAsync();

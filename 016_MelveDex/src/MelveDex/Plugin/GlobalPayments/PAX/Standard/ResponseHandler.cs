@@ -43,12 +43,10 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                 if (resultCode.Equals(ResultCode.Success))
                 {
                     TransactionResponse transactionResponseResult;
-                    // Without the originating request only an empty result is returned; nothing
-                    // from the reply is mapped.
-                    if (baseRequest != null)
+                    // A lookup has no originating request: the reply is mapped onto an empty one.
                     {
                         // if it is successful
-                        transactionResponseResult = new TransactionResponse(baseRequest)
+                        transactionResponseResult = new TransactionResponse(baseRequest ?? new BaseRequest())
                         {
                             AmountBreakdown = new AmountBreakdown
                             {
@@ -77,10 +75,6 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
                             AuthorizationStatus = GetAuthorizationStatus(transactionResponse.ProcessorResponseData.Status),
                             VerificationMethod = GetVerificationStatus(transactionResponse.ProcessorResponseData.VerificationMethod)
                         };
-                    }
-                    else
-                    {
-                        transactionResponseResult = new TransactionResponse();
                     }
 
                     return transactionResponseResult;
