@@ -132,6 +132,9 @@ namespace MelveDex.Tests
             Assert.Equal(7m, found.AmountBreakdown.TotalAmount);
             Assert.Equal(TenderType.QR, found.TenderType);
             Assert.Equal(sale.Ids.AdditionalId, found.Ids.AdditionalId);
+            await eft.PurchaseAsync(Purchase(8m, "UP-6002"));
+            var raw = await ((IGetTransaction)eft).GetRawTransactionAsync(new TransactionIdentification { TransactionId = "UP-6001", AdditionalId = sale.Ids.AdditionalId });
+            Assert.Contains(sale.Ids.EFTTransactionId, raw);
         }
 
         [Fact]
