@@ -2,9 +2,10 @@
 // port (requests and results), the message port (progress lines ending "99=0", prompt answers, cancel) and the receipt
 // port (receipt text). A request is "<length>\n" + "k=v" lines ending "99=0"; a reply is "k=v" lines, each ending "\n",
 // closed by "99=0\n" since the client drops what follows the last newline (2 type, 3 result code, 4 auth code, 5 masked
-// PAN, 14 CVM, 28 EFT id, 38 amount in pence, 60 card code, 61 token,
+// PAN, 14 CVM, 28 EFT id, 38 amount in pence, 39 cashback in pence, 60 card code, 61 token,
 // 98 the POS transaction id, 48 a one-line report). Card rules, from the amount: pence ending 51 is declined online,
-// ending 11 asks for voice authorisation, above 500.00 asks for a signature, above 45.00 is read by chip (card
+// ending 11 asks for voice authorisation, ending 05 asks the till to confirm the cashback (405; the cashback it sends in
+// field 5 is added to the amount and returned in 39), above 500.00 asks for a signature, above 45.00 is read by chip (card
 // inserted, then removed) with PIN, else contactless. A void or completion needs the EFT id of a transaction it knows;
 // a token sale needs a token it issued. The X report (36) shows the totals, the Z report (37) shows and clears them.
 // The message and receipt ports are MessagePort and ReceiptPort (default 8000 and 20000, the plugin's defaults).
@@ -31,7 +32,7 @@ namespace StandIns
         private sealed class Txn
         {
             public string TxnId, EftId, Type, Result, AuthCode, Token, Cvm;
-            public int Pence;
+            public int Pence, Cashback;
             public bool Voided;
             public string Receipts;
         }
@@ -238,6 +239,10 @@ namespace StandIns
             {
                 Prompt(txn, "400", "2=400\n3=REFERRAL 0800 123 456\n98=" + txnId + "\n99=0\n");
             }
+            else if (type == "0" && pence % 100 == 5)
+            {
+                Prompt(txn, "405", "2=405\n98=" + txnId + "\n99=0\n");
+            }
             else if (type == "0" && pence > 50000)
             {
                 txn.Cvm = "10";
@@ -308,6 +313,11 @@ namespace StandIns
                 Finish(txn, "3");
                 return;
             }
+            if (type == "405" && fields.TryGetValue("5", out var cashback))
+            {
+                txn.Cashback = Pence(cashback);
+                txn.Pence += txn.Cashback;
+            }
             Finish(txn, "1");
         }
 
@@ -358,7 +368,7 @@ namespace StandIns
 
         private static string Result(Txn txn) =>
             $"2={txn.Type}\n3={txn.Result}\n4={txn.AuthCode}\n5={Pan}\n6=VISA CREDIT\n14={txn.Cvm}\n28={txn.EftId}\n" +
-            $"37=1228\n38={txn.Pence}\n39=0\n40=0\n60=004\n61={txn.Token}\n82=826\n98={txn.TxnId}\n99=0\n";
+            $"37=1228\n38={txn.Pence}\n39={txn.Cashback}\n40=0\n60=004\n61={txn.Token}\n82=826\n98={txn.TxnId}\n99=0\n";
 
         private string Report(bool clear)
         {

@@ -128,6 +128,21 @@ namespace MelveDex.Tests
             Assert.Equal(EFTVerificationMethod.Signature, final.VerificationMethod);
         }
 
+        [Fact]
+        public async Task Cashback_IsAskedAndConfirmedIntoTheResult()
+        {
+            var (_, eft) = await NewPluginAsync();
+
+            var pending = await ((IPED)eft).PurchaseAsync(Purchase(15.05m));
+            var cashback = new AmountBreakdown { TotalAmount = 20.05m, CashbackAmount = 5m, CurrencyCode = CurrencyCode.GBP };
+            var final = await ((IVerification)eft).VerifyAsync(new List<Verification> { new Verification { VerificationType = VerificationType.CashbackAmount, Value = cashback } }, pending.Ids);
+
+            Assert.Equal(ResultCode.CashBackConfirmationNeeded, pending.ResultCode);
+            Assert.Equal(AuthorizationStatus.Approved, final.AuthorizationStatus);
+            Assert.Equal(5m, final.AmountBreakdown.CashbackAmount);
+            Assert.Equal(20.05m, final.AmountBreakdown.TotalAmount);
+        }
+
         [Theory]
         [InlineData(true, AuthorizationStatus.Approved)]
         [InlineData(false, AuthorizationStatus.Declined)]
