@@ -17,6 +17,7 @@ namespace MelveDex.Plugin.Transbank.Standard
         private Spdh40 _spdh40;
         private ISettingsService _settingsService;
         private readonly PluginLogger _pluginLogger;
+        private TransbankResponse _lastResponse = new TransbankResponse(TransactionType.Unknown);
 
         public DAL(EAManagement eam)
         {
@@ -131,12 +132,16 @@ namespace MelveDex.Plugin.Transbank.Standard
         }
 
         /// <summary>
-        /// Reads whatever values the driver still holds from its last operation; no read or process
-        /// results are set, so they stay at their defaults.
+        /// Reads whatever values the driver still holds from its last operation; the step results,
+        /// which the driver does not keep, are those of the last exchange.
         /// </summary>
         public TransbankResponse GetLastResponse()
         {
             var transbankResponse = new TransbankResponse(TransactionType.Unknown);
+            transbankResponse.InitializeTransactionResult = _lastResponse.InitializeTransactionResult;
+            transbankResponse.ReadCardResult = _lastResponse.ReadCardResult;
+            transbankResponse.ProcessTransactionResult = _lastResponse.ProcessTransactionResult;
+            transbankResponse.CancelTransactionResult = _lastResponse.CancelTransactionResult;
             transbankResponse.SPDHData = new SPDHData(_spdh40);
             LogValues();
             _pluginLogger.Log(LoggingLevel.INFO, $"TransbankResponse: {transbankResponse}");
@@ -183,6 +188,7 @@ namespace MelveDex.Plugin.Transbank.Standard
                 transbankResponse.CancelTransactionResult = CancelTransaction();
             }
 
+            _lastResponse = transbankResponse;
             _pluginLogger.Log(LoggingLevel.INFO, $"TransbankResponse: {transbankResponse}");
         }
 
@@ -224,11 +230,12 @@ namespace MelveDex.Plugin.Transbank.Standard
             _pluginLogger.Log(LoggingLevel.INFO, $"Cerrar() - Result: {result}");
         }
 
-        public void FinalizeDay()
+        public SPDHData FinalizeDay()
         {
             _pluginLogger.Log(LoggingLevel.DEBUG, "FinalizarDia()");
             var result = _spdh40.FinalizarDia();
             _pluginLogger.Log(LoggingLevel.INFO, $"FinalizarDia() - Result: {result}");
+            return new SPDHData(_spdh40);
         }
 
         /// <summary>

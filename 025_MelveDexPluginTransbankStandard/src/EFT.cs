@@ -282,10 +282,14 @@ namespace MelveDex.Plugin.Transbank.Standard
             {
                 return Task.Run(() =>
                 {
-                    // FinalizeDay performs the end-of-day closing; the ReportResponse returned
-                    // afterwards is empty, and none of the terminal's reply is copied into it.
-                    this._eam.DAL.FinalizeDay();
-                    return new ReportResponse();
+                    // FinalizeDay performs the end-of-day closing; its merchant voucher is the report.
+                    var spdhData = this._eam.DAL.FinalizeDay();
+                    var reportResponse = new ReportResponse();
+                    if (spdhData.LineasVoucherComercio > 0)
+                    {
+                        reportResponse.Receipt = ResponseHandler.GetReceipt(spdhData.VoucherComercio, ReceiptType.ZReport, this._pluginLogger);
+                    }
+                    return reportResponse;
                 });
             }
             catch (EngineException)

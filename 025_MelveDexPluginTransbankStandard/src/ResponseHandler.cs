@@ -83,12 +83,14 @@ namespace MelveDex.Plugin.Transbank.Standard
       {
         transactionResponse.AdditionalReceipts.Add(GetReceipt(transbankResponse.SPDHData.VoucherPromocion, ReceiptType.Additional, pluginLogger));
       }
+      transactionResponse.AmountBreakdown.TotalAmount = transbankResponse.SPDHData.MontoTransaccion + transbankResponse.SPDHData.MontoPropina;
+      transactionResponse.AmountBreakdown.TipAmount = transbankResponse.SPDHData.MontoPropina;
       transactionResponse.EftMessage = transbankResponse.SPDHData.MensajeRespuesta;
       transactionResponse.CardDetails.CardIssuer = transbankResponse.SPDHData.GlosaTarjeta;
       transactionResponse.CardDetails.CardNumber = MaskCardNumber(transbankResponse.SPDHData.BinTarjeta, transbankResponse.SPDHData.UltimosDigitos);
       transactionResponse.VerificationMethod = GetVerificationMethod(transbankResponse.SPDHData.TipoLectura);
       transactionResponse.ResultCode = GetResultCode(transbankResponse.SPDHData.MensajeRespuesta);
-      // Results are never set on the last-response path, so they are read as their default values.
+      // The results are those of the last exchange, which DAL keeps.
       if (transbankResponse.ReadCardResult == 0 && transbankResponse.ProcessTransactionResult == 0)
       {
         transactionResponse.AuthorizationStatus = AuthorizationStatus.Approved;
@@ -131,7 +133,7 @@ namespace MelveDex.Plugin.Transbank.Standard
       return ResultCode.Success;
     }
 
-    private static Receipt GetReceipt(List<string> receiptLines, ReceiptType receiptType, PluginLogger pluginLogger)
+    internal static Receipt GetReceipt(List<string> receiptLines, ReceiptType receiptType, PluginLogger pluginLogger)
     {
       var receipt = new Receipt(receiptType);
       foreach (var line in receiptLines)

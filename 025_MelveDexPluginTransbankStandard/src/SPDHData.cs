@@ -44,6 +44,9 @@ namespace MelveDex.Plugin.Transbank.Standard
             // MontoCuota arrives as a whole number of hundredths; for example 150000 becomes
             // 1500.00M.
             MontoCuota = spdh40.get_ValorEnteroLargo("MontoCuota") / 100M;
+            // The amount sent excludes the tip, which goes apart.
+            MontoTransaccion = spdh40.get_ValorEnteroLargo("MontoTransaccion") / 100M;
+            MontoPropina = spdh40.get_ValorEnteroLargo("MontoPropina") / 100M;
             CantidadCuotas = spdh40.get_ValorEntero("CantidadCuotas");
             TipoCuotas = spdh40.get_ValorTexto("TipoCuotas");
             CodigoOperacion = spdh40.get_ValorTexto("CodigoOperacion");
@@ -107,6 +110,8 @@ namespace MelveDex.Plugin.Transbank.Standard
         public string GlosaTarjeta { get; }
         public string NumeroUnico { get; }
         public decimal MontoCuota { get; }
+        public decimal MontoTransaccion { get; }
+        public decimal MontoPropina { get; }
         public short CantidadCuotas { get; }
         public string TipoCuotas { get; }
         public string CodigoOperacion { get; }

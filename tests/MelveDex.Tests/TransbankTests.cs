@@ -110,6 +110,8 @@ namespace MelveDex.Tests
             Assert.Contains("COPIA CLIENTE", last.CustomerReceipt.Lines.Select(l => l.Line));
             Assert.Contains("COPIA COMERCIO", last.MerchantReceipt.Lines.Select(l => l.Line));
             Assert.Contains("\"NumeroUnico\":\"" + purchase.Ids.EFTTransactionId + "\"", raw);
+            Assert.Equal(AuthorizationStatus.Approved, last.AuthorizationStatus);
+            Assert.Equal(9m, last.AmountBreakdown.TotalAmount);
         }
 
         [Fact]
@@ -125,6 +127,7 @@ namespace MelveDex.Tests
             var ex = await Assert.ThrowsAsync<EFTException>(() => ((IReport)eft).XReportAsync());
 
             Assert.NotNull(report);
+            Assert.Contains("CIERRE DE TERMINAL", report.Receipt.Lines.Select(l => l.Line));
             Assert.Equal(AuthorizationStatus.Declined, afterClose.AuthorizationStatus);
             Assert.Equal("ERROR DIA NO INICIADO", afterClose.EftMessage);
             Assert.Equal(EFTException.EFTErrorCode.NotSupported, ex.ErrorCode);
