@@ -4,6 +4,7 @@ using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.Sybeno.Turkey.IDP;
+using MelveDex.Plugin.Sybeno.Turkey.IDP.COM;
 using Xunit;
 
 namespace MelveDex.Tests
@@ -79,6 +80,29 @@ namespace MelveDex.Tests
             var report = await ((IReport)eft).ZReportAsync();
             Assert.Equal(purchase.Ids.EFTTransactionId, last.Ids.EFTTransactionId);
             Assert.NotNull(report.Receipt);
+        }
+
+        [Fact]
+        public async Task GetTransaction_AnswersTheTransactionAskedFor()
+        {
+            var eft = (await NewPluginAsync()).GetEFT();
+            var first = await ((IPED)eft).PurchaseAsync(Purchase(25.50m));
+            await ((IPED)eft).PurchaseAsync(Purchase(12m));
+            var found = await ((IGetTransaction)eft).GetTransactionAsync(first.Ids);
+            var unknown = await ((IGetTransaction)eft).GetTransactionAsync(new TransactionIdentification { TransactionId = "NEVERRUN" });
+            Assert.Equal(first.Ids.TransactionId, found.Ids.TransactionId);
+            Assert.Equal(25.50m, found.AmountBreakdown.TotalAmount);
+            Assert.NotEqual(AuthorizationStatus.Approved, unknown.AuthorizationStatus);
+        }
+
+        [Fact]
+        public async Task Purchase_LoyaltyPointsAndInstallmentsOnThePed()
+        {
+            var eft = (IPED)(await NewPluginAsync()).GetEFT();
+            var points = await eft.PurchaseAsync(Purchase(30.52m));
+            var installments = await eft.PurchaseAsync(Purchase(30.53m));
+            Assert.Equal(1, points.AmountBreakdown.PointAmount);
+            Assert.Equal(3, new SybenoIDPAdditionalId(installments.Ids.AdditionalId).InstallmentCount);
         }
     }
 }
