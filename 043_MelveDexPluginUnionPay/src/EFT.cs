@@ -285,7 +285,7 @@ namespace MelveDex.Plugin.UnionPay {
                     // Call in request handler
                     // Call the bankall dll
                     // call in response handler
-                    char[] request = RequestHandler.CreateReprintRequest(_pluginLogger);
+                    char[] request = RequestHandler.CreateGetTransactionRequest(transactionIdentification, _pluginLogger);
                     byte[] response = new byte[2048];
                     DAL.bankall(request, response);
                     UnionResponse unionResponse = new UnionResponse(response, _pluginLogger);
