@@ -859,11 +859,15 @@ namespace MelraRen
                     {
                         if (verify.DataType == DataType.Bool)
                         {
-                            // VerificationService.ParseBoolean runs only for bool_v entries, and
-                            // other data types pass through untouched. A null list throws
+                            // VerificationService.ParseBoolean runs only for bool_v entries, string ones
+                            // are handed on as their text, others pass through untouched. A null list throws
                             // NullReferenceException, which the AggregateException handler does
                             // not catch.
                             verify.Value = VerificationService.ParseBoolean(verify.Value);
+                        }
+                        else if (verify.DataType == DataType.String)
+                        {
+                            verify.Value = verify.Value?.ToString();
                         }
                     }
                     return IP.VerifyAsync(verification, ids).Result;

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
@@ -190,6 +191,54 @@ namespace MelveDex.Tests
             var supported = await hub.InvokeAsync<List<SupportedPlugin>>("GetSupportedPlugins");
             Assert.DoesNotContain(supported, p => p.Name == "ReadThruPlugin" || p.Name == "None");
             Assert.Contains(supported, p => p.Name == "Mock" && p.PSPType == 0);
+        }
+        [Fact]
+        public async Task AVoiceReferralAnsweredWithTextThroughTheHubIsApproved()
+        {
+            using var stop = new CancellationTokenSource();
+            var port = StandInPorts.Free();
+            _ = new StandIns.VelletixStandIn { LoggedOn = true }.RunAsync(port, stop.Token);
+            await using var hub = await service.ConnectAsync();
+            await hub.InvokeAsync("AddPaymentPlugin", ExternalAccessoryType.Velletix, "V1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.IPAddress, "127.0.0.1", "V1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.MainPort, port, "V1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.Password, "1234", "V1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.EnableVoiceAuthentication, true, "V1");
+            await hub.InvokeAsync("Init", "V1");
+            // the velletix stand-in asks for a voice referral on .30
+            var asked = await hub.InvokeAsync<TransactionResponse>("Purchase", Purchase(10.30m), "V1");
+            Assert.Equal(ResultCode.FurtherInformationNeeded, asked.ResultCode);
+            var answer = new List<Verification> { new Verification { VerificationType = VerificationType.VoiceAuthentication, Value = "654321", DataType = DataType.String } };
+            var response = await hub.InvokeAsync<TransactionResponse>("Verify", answer, asked.Ids, "V1");
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            await hub.InvokeAsync("RemovePaymentPlugin", "V1");
+        }
+
+        [Fact]
+        public async Task AStraumurCloudVoidIsCompletedByTheWebhookPostedToTheService()
+        {
+            using var stop = new CancellationTokenSource();
+            var port = StandInPorts.Free();
+            _ = new StandIns.AdyenCloudStandIn { WebhookUrl = service.Url + "/webhook/Adyen" }.RunAsync(port, stop.Token);
+            await using var hub = await service.ConnectAsync();
+            await hub.InvokeAsync("AddPaymentPlugin", ExternalAccessoryType.StraumurCloud, "S1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.Endpoint, $"http://127.0.0.1:{port}/sync", "S1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.HttpEndpoint, $"http://127.0.0.1:{port}", "S1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.ApiKey, "test-key", "S1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.TerminalID, "P400Plus-275000001", "S1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.TimeoutValue, 3, "S1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.WebhooksEnabled, true, "S1");
+            await hub.InvokeAsync("Init", "S1");
+            var purchase = await hub.InvokeAsync<TransactionResponse>("Purchase", Purchase(11.11m), "S1");
+            Assert.Equal(AuthorizationStatus.Approved, purchase.AuthorizationStatus);
+            var voided = await hub.InvokeAsync<TransactionResponse>("Void", new VoidRequest
+            {
+                TransactionId = "SV1",
+                AmountBreakdown = new AmountBreakdown { TotalAmount = 11.11m, CurrencyCode = CurrencyCode.USD },
+                OriginalIds = purchase.Ids,
+            }, "S1");
+            Assert.Equal(AuthorizationStatus.Approved, voided.AuthorizationStatus);
+            await hub.InvokeAsync("RemovePaymentPlugin", "S1");
         }
     }
 

@@ -77,7 +77,7 @@ namespace MelraRen.Controllers.Adyen
             var allPlugins = EngineServiceController.Instance.GetAllPaymentPlugins();
 
             var adyenPlugins = allPlugins.FindAll(p =>
-                ((int)p.PSPType == 3 || (int)p.PSPType == 11) &&
+                ((int)p.PSPType == 3 || (int)p.PSPType == 11 || (int)p.PSPType == 52 || (int)p.PSPType == 54) &&
                 p.Initialized == true);
             return adyenPlugins;
         }
