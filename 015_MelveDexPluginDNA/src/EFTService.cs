@@ -64,8 +64,18 @@ namespace MelveDex.Plugin.DNA
 		internal async Task<TransactionResponse> VoidAsync(VoidRequest voidRequest, IRequestHandler requestHandler, IResponseHandler responseHandler)
 		{
 			var request = requestHandler.CreateVoidRequest(voidRequest);
-			var response = await _dal.SendAndReceiveAsync(null, null);
-			return responseHandler.ProcessVoidResponse(response, voidRequest);
+			var client = requestHandler.CreateRestClient();
+			var startRequest = requestHandler.CreateRestRequest(request, Method.POST, null);
+			var respReq = await _dal.SendAndReceiveAsync(client, startRequest);
+			var startResponse = responseHandler.ProcessRestResponse(respReq);
+			// Save last transaction
+			if (startResponse != null)
+			{
+				_storeService.SaveTransaction(new StoreData { TransactionId = startResponse.Uti });
+			}
+			var pollRequest = requestHandler.CreateRestRequest(null, Method.GET, startResponse.Uti);
+			var response = await _dal.PollAndGetResponseAsync(client, pollRequest);
+			return responseHandler.ProcessTransactionResponse(response, voidRequest, _settingsService);
 		}
 
         internal async Task<TransactionResponse> GetLastTransactionAsync(IRequestHandler requestHandler, IResponseHandler responseHandler)

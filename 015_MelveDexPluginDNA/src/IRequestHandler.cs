@@ -13,10 +13,10 @@ namespace MelveDex.Plugin.DNA
         TransactionRequest CreateRefundRequest(RefundRequest refundRequest);
 
         /// <summary>
-        /// Void and last-transaction requests return object, unlike the typed purchase and refund
-        /// builders.
+        /// The void is typed like the purchase and refund builders; the last-transaction request
+        /// returns object.
         /// </summary>
-        object CreateVoidRequest(VoidRequest voidRequest);
+        TransactionRequest CreateVoidRequest(VoidRequest voidRequest);
 
         object CreateGetLastTransactionRequest();
         

@@ -52,7 +52,18 @@ namespace MelveDex.Plugin.DNA
 			};
 		}
 
-		public object CreateVoidRequest(VoidRequest request) => string.Empty;
+		// A void is the terminal's REVERSAL of the original transaction, named by its uti and reference.
+		public TransactionRequest CreateVoidRequest(VoidRequest request)
+		{
+			return new TransactionRequest
+			{
+				TransType = "REVERSAL",
+				AmountTrans = decimal.ToInt32(request.AmountBreakdown.TotalAmount * 100),
+				Reference = request.OriginalIds.TransactionId,
+				Uti = request.OriginalIds.EFTTransactionId
+			};
+		}
+
 		public object CreateGetLastTransactionRequest() => string.Empty;
 
 		public RestSharp.IRestClient CreateRestClient()

@@ -69,6 +69,19 @@ namespace MelveDex.Plugin.DNA
 				IsReadOnly = false
 			});
 
+			// The Authorization header sent to the terminal (was fixed at "Bearer YOUR_API_TOKEN").
+			settingsService.AddSetting(new Setting
+			{
+				Key = SettingType.ApiToken,
+				Description = "Authorization header (Bearer token) of terminal",
+				Value = "Bearer YOUR_API_TOKEN",
+				Type = DataType.String,
+				VerifyValue = SettingsService.ValidateString,
+				Required = true,
+				SensitiveData = true,
+				IsReadOnly = false
+			});
+
 			settingsService.AddSetting(new Setting
 			{
 				Key = SettingType.DisablePrinting,

@@ -4,6 +4,8 @@
 // answers 206 with the terminal's DisplayData while the card step runs (1 s), then 200 with the
 // transaction details (with the display's last lines), and DELETE .../transaction?tid cancels the running one. Calls need a bearer
 // Authorization header (403 otherwise). A sale whose amount ends in 51 is declined (code 05).
+// A REVERSAL (the plugin's void) names a sale this terminal holds by its uti (or, without one, its reference;
+// 400 if none) and takes that sale's amounts; it is approved once for an approved sale, declined otherwise.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -26,7 +28,7 @@ namespace StandIns
             public string Uti, Tid, Type, Reference;
             public int Amount, Gratuity, Cashback, Number;
             public DateTime Started;
-            public bool Approved, Cancelled;
+            public bool Approved, Cancelled, Reversed;
             public bool Running => !Cancelled && DateTime.UtcNow - Started < CardStep;
         }
 
@@ -55,23 +57,34 @@ namespace StandIns
                         // The body may come as a JSON text inside a JSON string.
                         var body = (node is JsonValue v && v.TryGetValue(out string inner) ? JsonNode.Parse(inner) : node).AsObject();
                         var type = (string)body["transType"];
-                        if (type != "SALE" && type != "CNPSALE" && type != "REFUND")
+                        if (type != "SALE" && type != "CNPSALE" && type != "REFUND" && type != "REVERSAL")
                             return (400, "{\"errorText\":\"Unknown transType\"}");
+                        Txn sale = null;
+                        if (type == "REVERSAL")
+                        {
+                            var saleUti = (string)body["uti"];
+                            sale = transactions.LastOrDefault(t => t.Tid == tid && (t.Type == "SALE" || t.Type == "CNPSALE")
+                                && (string.IsNullOrEmpty(saleUti) ? t.Reference == (string)body["reference"] : t.Uti == saleUti));
+                            if (sale == null)
+                                return (400, "{\"errorText\":\"No sale to reverse\"}");
+                        }
                         var txn = new Txn
                         {
                             Uti = Guid.NewGuid().ToString(),
                             Tid = tid,
                             Type = type,
                             Reference = (string)body["reference"],
-                            Amount = (int?)body["amountTrans"] ?? 0,
-                            Gratuity = (int?)body["amountGratuity"] ?? 0,
-                            Cashback = (int?)body["amountCashback"] ?? 0,
+                            Amount = sale?.Amount ?? (int?)body["amountTrans"] ?? 0,
+                            Gratuity = sale?.Gratuity ?? (int?)body["amountGratuity"] ?? 0,
+                            Cashback = sale?.Cashback ?? (int?)body["amountCashback"] ?? 0,
                             Number = ++counter,
                             Started = DateTime.UtcNow
                         };
                         if (txn.Amount <= 0)
                             return (400, "{\"errorText\":\"amountTrans must be positive\"}");
-                        txn.Approved = !(type != "REFUND" && txn.Amount % 100 == 51);
+                        txn.Approved = sale != null ? sale.Approved && !sale.Reversed : !(type != "REFUND" && txn.Amount % 100 == 51);
+                        if (sale != null && txn.Approved)
+                            sale.Reversed = true;
                         transactions.Add(txn);
                         return (202, new JsonObject { ["uti"] = txn.Uti, ["transType"] = txn.Type, ["amountTrans"] = txn.Amount, ["amountGratuity"] = txn.Gratuity, ["amountCashback"] = txn.Cashback }.ToJsonString());
                     case "GET":

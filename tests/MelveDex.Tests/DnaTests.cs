@@ -35,7 +35,7 @@ namespace MelveDex.Tests
             return Task.CompletedTask;
         }
 
-        private async Task<IEFT> StartAsync(string serial = "S1")
+        private async Task<IEFT> StartAsync(string serial = "S1", string authorization = null)
         {
             var eam = new EAManagement(Guid.NewGuid().ToString("N"));
             var settings = eam.GetSettingsService();
@@ -44,6 +44,8 @@ namespace MelveDex.Tests
             if (serial != null)
                 Assert.True(settings.UpdateValue(SettingType.SerialNumber, serial));
             Assert.True(settings.UpdateValue(SettingType.TimeoutValue, 5));
+            if (authorization != null)
+                Assert.True(settings.UpdateValue(SettingType.ApiToken, authorization));
             await eam.InitAsync();
             return eam.GetEFT();
         }
@@ -96,6 +98,26 @@ namespace MelveDex.Tests
             var response = await eft.RefundAsync(new RefundRequest { TransactionId = "R-1", AmountBreakdown = new AmountBreakdown { TotalAmount = 4m, CurrencyCode = CurrencyCode.GBP } });
             Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
             Assert.Equal(TransactionType.Refund, response.TransactionType);
+        }
+
+        [Fact]
+        public async Task VoidReversesAnEarlierSaleByItsReference()
+        {
+            var eft = (IPED)await StartAsync();
+            var sale = await eft.PurchaseAsync(Purchase(12.34m));
+            await eft.PurchaseAsync(Purchase(7m));
+            var response = await eft.VoidAsync(new VoidRequest { TransactionId = "V-1", OriginalIds = sale.Ids, AmountBreakdown = new AmountBreakdown { TotalAmount = 12.34m, CurrencyCode = CurrencyCode.GBP } });
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            Assert.Equal(TransactionType.Void, response.TransactionType);
+            Assert.Equal(12.34m, response.AmountBreakdown.TotalAmount);
+        }
+
+        [Fact]
+        public async Task AuthorizationHeaderComesFromTheApiTokenSetting()
+        {
+            var eft = (IPED)await StartAsync(authorization: "Basic S1");
+            var error = await Assert.ThrowsAsync<EAException>(() => eft.PurchaseAsync(Purchase(5m)));
+            Assert.Equal("Not Authorised", error.Message);
         }
 
         [Fact]

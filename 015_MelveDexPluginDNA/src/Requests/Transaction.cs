@@ -7,7 +7,7 @@ namespace MelveDex.Plugin.DNA.Requests
 		private readonly string _ip;
 		private readonly int _port;
 		private readonly string _tid;
-		private readonly string _authorization = "Bearer YOUR_API_TOKEN";
+		private readonly string _authorization;
 		private readonly string _disablePrinting;
 		private readonly string _url = "/POSitiveWebLink/1.1.0/rest/transaction?";
 
@@ -16,6 +16,7 @@ namespace MelveDex.Plugin.DNA.Requests
 			_ip = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.IPAddress);
 			_port = settingsService.GetValueInt(Domain.ExternalAccessoryManagement.SettingType.MainPort);
 			_tid = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.SerialNumber);
+			_authorization = settingsService.GetValueString(Domain.ExternalAccessoryManagement.SettingType.ApiToken);
 			_disablePrinting = settingsService.GetValueBool(Domain.ExternalAccessoryManagement.SettingType.DisablePrinting).ToString();
 		}
 
