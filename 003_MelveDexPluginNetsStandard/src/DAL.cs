@@ -689,6 +689,9 @@ namespace MelveDex.Plugin.Nets.Standard
             if (clearAllResult.Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS))
             {
                 Listener.CancelledByPOS = true;
+                TerminalInWaitMode = false;
+                LastMaskedCardNumber = string.Empty;
+                LastTransactionId = string.Empty;
             }
 
             return clearAllResult.Equals((int)COMBRIDGELib.ComBridgeActionResult.ACTION_SUCCESS);

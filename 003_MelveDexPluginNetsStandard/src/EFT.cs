@@ -387,9 +387,9 @@ namespace MelveDex.Plugin.Nets.Standard
 
             OnProgressUpdate("Cancelling transaction");
 
-            // A false result from the DAL means the cancel was sent and the transaction goes on; a
-            // true result is reported as a failure.
-            if (!await EaManagement.dal.CancelTransactionAsync())
+            // A true result from the DAL means the terminal took the cancel; a false result is
+            // reported as a failure.
+            if (await EaManagement.dal.CancelTransactionAsync())
             {
                 OnProgressUpdate("Cancel sent, process continues");
                 return;

@@ -3,6 +3,9 @@
 // when accepted, and the terminal's events follow shortly after, in order, on a background thread. One card is
 // "presented" (VISA 492500******0004). A purchase whose amount ends in 51 (minor units) is declined (code 263);
 // a cancellation reverses the terminal's last transaction; ClearAll cancels the running one (code 487).
+// A purchase ending in 52 asks for a voice authorisation code (CheckStopListRequest), one ending in 53 for a
+// signature check (VerifySignatureRequest); the sale then waits for CheckStopList / VerifySignature and is
+// approved, or declined when the code is blank or not an approval, or the signature is refused.
 using System;
 using System.Globalization;
 using System.Threading;
@@ -56,6 +59,7 @@ namespace COMBRIDGELib
         private bool initialized, open;
         private Mode mode = Mode.Idle;
         private bool committed;
+        private bool voiceAsked, signatureAsked;
         private int amount, stan, batch = 1;
         private string currency = "DKK", transactionId = "";
         private Done last;
@@ -202,9 +206,26 @@ namespace COMBRIDGELib
         {
             if (mode == Mode.Idle || committed) return 1;
             committed = true;
+            if (mode == Mode.Purchase && amount % 100 == 52)
+            {
+                voiceAsked = true;
+                Then(() => CheckStopListRequest?.Invoke(CardPan, 1));
+                return 0;
+            }
+            if (mode == Mode.Purchase && amount % 100 == 53)
+            {
+                signatureAsked = true;
+                Then(() => VerifySignatureRequest?.Invoke());
+                return 0;
+            }
+            return Complete(mode == Mode.Purchase && amount % 100 == 51);
+        }
+
+        /// <summary>Ends the running transaction with its data, receipts, journal and result.</summary>
+        private int Complete(bool declined)
+        {
             var kind = mode;
             var type = kind == Mode.Purchase ? 0 : kind == Mode.Refund ? 1 : 5;
-            var declined = kind == Mode.Purchase && amount % 100 == 51;
             var done = new Done { TransactionId = transactionId, Currency = currency, Amount = amount, Stan = ++stan, Type = type };
             var date = DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
             var title = kind == Mode.Purchase ? "PURCHASE" : kind == Mode.Refund ? "REFUND" : "REVERSAL";
@@ -224,9 +245,10 @@ namespace COMBRIDGELib
                     else if (declined) StateChange?.Invoke("Declined", 263);
                     else StateChange?.Invoke("Transfer accepted", 259);
                 },
-                () => TransactionDone?.Invoke(declined ? 0 : 1),
+                // The terminal is Ready before it reports TransactionDone, whose signal ends the plugin's wait.
                 () => { mode = Mode.Idle; },
-                Ready);
+                Ready,
+                () => TransactionDone?.Invoke(declined ? 0 : 1));
             if (!declined) last = done;
             return 0;
         }
@@ -260,9 +282,21 @@ namespace COMBRIDGELib
             return 0;
         }
 
-        public int CheckStopList(int checkType, string authorizationNumber) => 0;
+        public int CheckStopList(int checkType, string authorizationNumber)
+        {
+            if (!voiceAsked) return 1;
+            voiceAsked = false;
+            return Complete(checkType != (int)FlexiCheckStop.FLEXI_CHECK_APPROVAL || string.IsNullOrWhiteSpace(authorizationNumber));
+        }
 
-        public int VerifySignature(int verified) => 1;
+        /// <summary>Returns 1 when the answer is taken, as ClockSync does.</summary>
+        public int VerifySignature(int verified)
+        {
+            if (!signatureAsked) return 0;
+            signatureAsked = false;
+            Complete(verified == 0);
+            return 1;
+        }
 
         public int ClockSync()
         {

@@ -117,5 +117,44 @@ namespace MelveDex.Tests
             Assert.Equal("VISA", data["CardName"]);
             Assert.Equal("492500******0004", data["pan"]);
         }
+
+        [Fact]
+        public async Task CardDataRightAfterAVoidIsRead()
+        {
+            var (_, eft) = await StartAsync();
+            await ((IPED)eft).PurchaseAsync(Purchase(30m, "P-card"));
+            await ((IPED)eft).VoidAsync(new VoidRequest { TransactionId = "V-card", AmountBreakdown = new AmountBreakdown { TotalAmount = 30m, CurrencyCode = CurrencyCode.DKK }, OriginalIds = new TransactionIdentification { TransactionId = "P-card" } });
+            var data = await ((ICardData)eft).GetCardData();
+            Assert.Equal("VISA", data["CardName"]);
+        }
+
+        [Fact]
+        public async Task CancelOfAWaitingTwoStepSaleLetsTheNextSaleStart()
+        {
+            var (_, eft) = await StartAsync(paymentMode: "Dual");
+            var waiting = await ((IPED)eft).PurchaseAsync(Purchase(15m));
+            Assert.Equal("SurchargeNeeded", waiting.EftMessage);
+            await ((ICancel)eft).CancelAsync();
+            await Task.Delay(100);
+            var next = await ((IPED)eft).PurchaseAsync(Purchase(2.22m)).WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal("SurchargeNeeded", next.EftMessage);
+            Assert.Equal(2.22m, next.AmountBreakdown.TotalAmount);
+        }
+
+        [Fact]
+        public async Task VoiceAuthorisationAndSignatureCheckAnswerTheTerminal()
+        {
+            var (_, eft) = await StartAsync();
+            var voice = await ((IPED)eft).PurchaseAsync(Purchase(10.52m));
+            Assert.Equal(ResultCode.VoiceAuthenticationNeeded, voice.ResultCode);
+            var approved = await ((IVoiceAuthentication)eft).ConfirmVoiceAuthenticationAsync("1234");
+            Assert.Equal(AuthorizationStatus.Approved, approved.AuthorizationStatus);
+            Assert.Equal(EFTVerificationMethod.VoiceAuthentication, approved.VerificationMethod);
+
+            var signature = await ((IPED)eft).PurchaseAsync(Purchase(10.53m));
+            Assert.Equal(ResultCode.SignatureVerificationNeeded, signature.ResultCode);
+            var declined = await ((ISignatureVerification)eft).VerifySignatureAsync(false).WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal(AuthorizationStatus.Declined, declined.AuthorizationStatus);
+        }
     }
 }
