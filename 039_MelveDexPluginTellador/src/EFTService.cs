@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using TelreVia.Models;
+using TelreVia.Utilities;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Plugin.Tellador.Services;
@@ -130,13 +131,13 @@ namespace MelveDex.Plugin.Tellador
         }
 
         /// <summary>
-        /// Returns the inquiry reply as text through ToString instead of mapping it to a
+        /// Returns the inquiry reply as the SDK's JSON instead of mapping it to a
         /// TransactionResponse.
         /// </summary>
         internal async Task<string> GetRawTransactionAsync(TransactionIdentification eftTransactionId, IRequestHandler requestHandler, IResponseHandler responseHandler)
         {
             TelladorRequest request = requestHandler.CreateGetTransactionRequest(eftTransactionId);
-            return (await _dal.PaymentInquiryAsync(request)).ToString();
+            return (await _dal.PaymentInquiryAsync(request)).ToSerializeJson();
         }
     }
 }

@@ -1,6 +1,7 @@
 namespace MelveDex.Plugin.Tellador
 {
     using TelreVia.Models;
+    using TelreVia.Utilities;
     using MelveDex.Domain;
     using MelveDex.Domain.EFT;
     using MelveDex.Domain.ExternalAccessoryManagement;
@@ -68,15 +69,15 @@ namespace MelveDex.Plugin.Tellador
         public TelladorRequest CreateRefundRequest(RefundRequest request)
         {
             TelladorRequest refundRequest = new TelladorRequest();
-            // A refund is tied to the original payment through its Tellador reference, and OrderId is
-            // deliberately left null.
+            // A refund is tied to the original payment through its Tellador reference; its own
+            // transaction id is sent as the order id, which a last-transaction lookup asks for.
             refundRequest = new TelladorRequest
             {
                 Amount = decimal.ToDouble(request.AmountBreakdown.TotalAmount),
                 Currency = request.AmountBreakdown.CurrencyCode.ToString(),
                 DisplayInvoice = true,
                 Fcrn = request.OriginalIds.EFTTransactionId,
-                OrderId = null,
+                OrderId = request.TransactionId,
                 Username = _settingsService.GetValueString(SettingType.UserName),
                 Password = _settingsService.GetValueString(SettingType.Password),                
                 Receipt = _settingsService.GetValueBool(SettingType.ReceiptAutoPrint),
@@ -103,7 +104,7 @@ namespace MelveDex.Plugin.Tellador
                 Username = _settingsService.GetValueString(SettingType.UserName),
                 Password = _settingsService.GetValueString(SettingType.Password),                
                 Receipt = _settingsService.GetValueBool(SettingType.ReceiptAutoPrint),
-                OrderId = null,
+                OrderId = request.TransactionId,
                 Fcrn = request.OriginalIds.EFTTransactionId,
                 DisplayInvoice = true,
                 AutoConfirm = true
@@ -145,13 +146,14 @@ namespace MelveDex.Plugin.Tellador
         /// <returns>A TelladorRequest object populated with transaction identification and configuration parameters.</returns>
         public TelladorRequest CreateGetTransactionRequest(TransactionIdentification eftTransactionId)
         {
-            // Only the Tellador reference identifies the transaction; DisplayInvoice and AutoConfirm
-            // keep their model defaults.
+            // The POS transaction id, when given, is sent as the order id (the SDK then looks up by
+            // it), else the Tellador reference; DisplayInvoice and AutoConfirm keep their model defaults.
             TelladorRequest telladorRequest = new TelladorRequest
             {
                 Username = _settingsService.GetValueString(SettingType.UserName),
                 Password = _settingsService.GetValueString(SettingType.Password),                
                 Receipt = _settingsService.GetValueBool(SettingType.ReceiptAutoPrint),
+                OrderId = eftTransactionId.TransactionId.NotBlankValue(),
                 Fcrn = eftTransactionId.EFTTransactionId
             };
             return telladorRequest;

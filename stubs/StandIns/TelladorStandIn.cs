@@ -6,6 +6,7 @@
 //   "payment" (or "purchase") is a card sale: approved, or declined when the amount's last two digits
 //   (in piasters) are 51; "refund"/"voidRefund" refunds a sale named by body.transactionFCRN, up to
 //   what is left of it; "void" voids it; "inquiry" looks a transaction up by FCRN or ORDER_ID.
+//   A refund or void is kept under the orderId it names (a void naming none, under its sale's).
 //   The raw text COMPORT_DISCONNECT_DEVICE is acknowledged.
 // Status code 1 is success, as the SDK and the plugin read it.
 using System;
@@ -218,7 +219,7 @@ namespace StandIns
                 return Reply(header, 7, "Transaction cannot be voided", null);
             }
             original.Voided = true;
-            var txn = NewTxn("Void", original.Amount, original.Currency, original.OrderId);
+            var txn = NewTxn("Void", original.Amount, original.Currency, (string)body["orderId"] ?? original.OrderId);
             txn.Pan = original.Pan;
             transactions.Add(txn);
             return Reply(header, 1, "Voided", Body(txn));

@@ -75,7 +75,7 @@ namespace MelveDex.Tests
         };
 
         [Fact]
-        public async Task PurchaseIsApprovedAndIsFoundAgainAsTheLastTransaction()
+        public async Task PurchaseIsApprovedAndIsFoundAgainAsTheLastTransactionAndByItsPosId()
         {
             var eft = (IPED)(await StartAsync()).GetEFT();
             var request = Purchase(125.50m);
@@ -91,10 +91,25 @@ namespace MelveDex.Tests
             Assert.Equal(request.TransactionId, last.Ids.TransactionId);
             Assert.Equal(response.Ids.EFTTransactionId, last.Ids.EFTTransactionId);
             Assert.Equal(125.50m, last.AmountBreakdown.TotalAmount);
+
+            // By the POS transaction id alone (no FCRN): the terminal looks it up as an order id.
+            var byPosId = await ((IGetTransaction)eft).GetTransactionAsync(new TransactionIdentification { TransactionId = request.TransactionId });
+            Assert.Equal(TransactionType.Purchase, byPosId.TransactionType);
+            Assert.Equal(125.50m, byPosId.AmountBreakdown.TotalAmount);
         }
 
         [Fact]
-        public async Task RefundAndVoidGoAgainstTheSaleTheyName()
+        public async Task RawTransactionByFcrnIsTheTerminalsReply()
+        {
+            var eft = (await StartAsync()).GetEFT();
+            var sale = await ((IPED)eft).PurchaseAsync(Purchase(33m));
+            var raw = await ((IGetTransaction)eft).GetRawTransactionAsync(new TransactionIdentification { EFTTransactionId = sale.Ids.EFTTransactionId });
+            Assert.Contains($"\"telladorReference\":\"{sale.Ids.EFTTransactionId}\"", raw);
+            Assert.Contains("\"amount\":33", raw);
+        }
+
+        [Fact]
+        public async Task RefundAndVoidGoAgainstTheSaleTheyNameAndAreFoundAsTheLastTransaction()
         {
             var eft = (IPED)(await StartAsync()).GetEFT();
             var sale = await eft.PurchaseAsync(Purchase(40m));
@@ -105,6 +120,9 @@ namespace MelveDex.Tests
             Assert.Equal(TransactionType.Refund, refund.TransactionType);
             Assert.Equal(15m, refund.AmountBreakdown.TotalAmount);
             Assert.NotEqual(sale.Ids.EFTTransactionId, refund.Ids.EFTTransactionId);
+            var lastRefund = await eft.GetLastTransactionAsync();
+            Assert.Equal(TransactionType.Refund, lastRefund.TransactionType);
+            Assert.Equal(refund.Ids.EFTTransactionId, lastRefund.Ids.EFTTransactionId);
 
             // The terminal refuses a void of a sale that was partly refunded; its text reaches the caller.
             var error = await Assert.ThrowsAsync<EFTException>(() => eft.VoidAsync(new VoidRequest { TransactionId = "V1", OriginalIds = original, AmountBreakdown = new AmountBreakdown { TotalAmount = 40m } }));
@@ -114,6 +132,9 @@ namespace MelveDex.Tests
             var voided = await eft.VoidAsync(new VoidRequest { TransactionId = "V2", OriginalIds = new TransactionIdentification { EFTTransactionId = other.Ids.EFTTransactionId }, AmountBreakdown = new AmountBreakdown { TotalAmount = 9m } });
             Assert.Equal(AuthorizationStatus.Approved, voided.AuthorizationStatus);
             Assert.Equal(TransactionType.Void, voided.TransactionType);
+            var lastVoid = await eft.GetLastTransactionAsync();
+            Assert.Equal(TransactionType.Void, lastVoid.TransactionType);
+            Assert.Equal("V2", lastVoid.Ids.TransactionId);
         }
 
         [Fact]
