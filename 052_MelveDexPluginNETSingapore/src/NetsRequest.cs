@@ -259,6 +259,7 @@ namespace MelveDex.Plugin.NETSingapore
                 case "30":
                     byteArray.AddRange(GetDataBlock("T2", _transactionType));
                     byteArray.AddRange(GetDataBlock("40", _amount));
+                    byteArray.AddRange(GetDataBlock("42", _cashbackAmount));
                     break;
                 case "I0":
                 case "I7":

@@ -6,8 +6,9 @@
 // sent again, its ACK of a reply is read and dropped.
 // NETS reply: ECN(12), function(2), response code(2), "0", 0x1C, then field blocks (code(2), BCD
 // value length(2), value, 0x1C). Computed from the request: sales (30, MOTO I0, CUP I7) are
-// approved unless the amount ends in 13 cents (host decline 51); a MOTO refund (I4) or a void (13
-// by STAN, I1/I8 by A1) must name an approved sale not voided yet; 56 repeats the last reply; 86
+// approved unless the amount ends in 13 cents (host decline 51), a sale's cashback (field 42)
+// answered as sent; a MOTO refund (I4) or a void (13 by STAN, I1/I8 by A1) must name an approved
+// sale not voided yet; 56 repeats the last reply; 86
 // (pre-settlement) and 81 (settlement, which closes the day) give the day's counts and amounts in
 // BCD fields.
 // OCBC request data: "P", type ('0' sale, '1' credit sale, '4' void, '5' refund, 'S' settlement),
@@ -189,7 +190,11 @@ namespace StandIns
             var stan = (++_stan).ToString("D6");
             if (approved)
                 _day.Add(new Sale { Ecn = ecn, Stan = stan, Function = function, Amount = amount });
-            return Remember(Reply(ecn, function, approved ? "00" : "51", Transaction(approved, stan, amount, function == "I7" ? "UNIONPAY" : "NETS")));
+            var reply = Transaction(approved, stan, amount, function == "I7" ? "UNIONPAY" : "NETS");
+            // A sale's cashback (field 42, cents as 12 ASCII digits like the amount) is answered as sent.
+            if (fields.TryGetValue("42", out var cashback))
+                reply.Add(("42", Ascii(cashback)));
+            return Remember(Reply(ecn, function, approved ? "00" : "51", reply));
         }
 
         private byte[] ReversalReply(string ecn, string function, Dictionary<string, string> fields, string originalStan, bool isVoid)

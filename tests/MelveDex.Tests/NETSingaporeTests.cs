@@ -101,6 +101,17 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task Purchase_WithCashback_CarriesTheCashback()
+        {
+            var request = Purchase(30m);
+            request.AmountBreakdown.CashbackAmount = 5m;
+            var response = await _eft.PurchaseAsync(request);
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            Assert.Equal(30m, response.AmountBreakdown.TotalAmount);
+            Assert.Equal(5m, response.AmountBreakdown.CashbackAmount);
+        }
+
+        [Fact]
         public async Task Purchase_HostDeclined_IsASuccessfulExchangeThatWasDeclined()
         {
             var response = await _eft.PurchaseAsync(Purchase(3.13m));
