@@ -167,6 +167,8 @@ namespace MelveDex.Plugin.Moneris.Standard
             try
             {
                 var requestHandler = new RequestHandler(_settingsService, _pluginLogger);
+                // With no config (the service passes none) the update is the plain terminal update.
+                config = config ?? new Configuration { terminalAction = TerminalAction.Update };
 
                 // Only InitComplete and Init trigger terminal work; any other action completes
                 // silently without contacting the terminal.

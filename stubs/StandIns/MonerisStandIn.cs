@@ -4,7 +4,10 @@
 // is polled at ReceiptUrl: the first GET answers "not completed", the next the result computed
 // from the request (amount echoed, cents .51 declined "051", cents .41 cancelled at the PIN pad:
 // error 401; corrections, refunds and completions need the txnNumber of a kept transaction;
-// getReceipt prints the last transaction; openTotal/batchClose total the batch). Gift cards: a POST
+// getReceipt prints the last transaction; openTotal/batchClose total the batch; initialization,
+// tipPercentageEnablement and pedCodeDownload answer InitRequired "false" (applied) when the request
+// holds what they apply — initialization the message's terminalId, tips enableTip 0/1 with
+// percentages 0-100, a code download a numeric port — else "true"). Gift cards: a POST
 // of <request><store_id/><api_token/><kind>…</kind></request> to /gateway/ernex is answered with a
 // <response><receipt>…</receipt></response> that keeps the card's balance.
 using System;
@@ -214,11 +217,22 @@ namespace StandIns
                 case "cashback":
                 case "surcharge":
                     result["ResponseCode"] = "000";
+                    if (txnType != "cashback" && txnType != "surcharge")
+                        result["InitRequired"] = Applied(txnType, message, request) ? "false" : "true";
                     return result;
             }
             result["Error"] = "true";
             result["ErrorCode"] = "990";
             return result;
+        }
+
+        private static bool Applied(string txnType, JsonObject message, JsonObject request)
+        {
+            string S(string name) => (string)request[name];
+            if (txnType == "initialization") return S("terminalId") == (string)message["terminalId"];
+            if (txnType == "pedCodeDownload") return int.TryParse(S("port"), NumberStyles.None, CultureInfo.InvariantCulture, out _);
+            return (S("enableTip") == "0" || S("enableTip") == "1")
+                && new[] { 1, 2, 3 }.All(i => int.TryParse(S("predefinedPercentage" + i), NumberStyles.None, CultureInfo.InvariantCulture, out int p) && p <= 100);
         }
 
         private XElement Ernex(XElement request)

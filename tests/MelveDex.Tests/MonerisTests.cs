@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.Moneris.Standard;
@@ -31,9 +33,17 @@ namespace MelveDex.Tests
 
         public void Dispose() => cts.Cancel();
 
-        private async Task<EAManagement> StartAsync(string giftEcrId = "")
+        private class TestLog : ILogService
+        {
+            private readonly ConcurrentQueue<string> lines;
+            public TestLog(ConcurrentQueue<string> lines) => this.lines = lines;
+            public void Log(DateTime timeStamp, LoggingLevel logLevel, string message) => lines.Enqueue($"{logLevel}: {message}");
+        }
+
+        private async Task<EAManagement> StartAsync(string giftEcrId = "", ConcurrentQueue<string> log = null)
         {
             var eam = new EAManagement("test-" + Guid.NewGuid().ToString("N"));
+            if (log != null) eam.SetLogService(new TestLog(log));
             var settings = eam.GetSettingsService();
             settings.UpdateValue(SettingType.HostAddress, $"http://127.0.0.1:{port}/Terminal/");
             settings.UpdateValue(SettingType.SecondaryHostAddress, $"http://127.0.0.1:{port}");
@@ -67,6 +77,23 @@ namespace MelveDex.Tests
             Assert.True(await eam.PairDeviceAsync("ABC123"));
             Assert.True(await eam.IsPairedAsync());
             await eam.UpdateAsync(new Configuration { terminalAction = TerminalAction.Update });
+        }
+
+        [Fact]
+        public async Task Init_enables_tips_on_the_terminal()
+        {
+            var log = new ConcurrentQueue<string>();
+            await StartAsync(log: log);
+            Assert.Contains(log, l => l.EndsWith("Tip Enablement succeed"));
+        }
+
+        [Fact]
+        public async Task Update_without_a_configuration_is_the_plain_terminal_update()
+        {
+            var log = new ConcurrentQueue<string>();
+            var eam = await StartAsync(log: log);
+            await ((IExternalConfiguration)eam).UpdateAsync();
+            Assert.Contains(log, l => l.EndsWith("Device update succeed"));
         }
 
         [Fact]
