@@ -4,6 +4,8 @@
 // the terminal's events follow on a background thread in the order a terminal raises them
 // (display text, receipt, result, terminal ready), computed from the request. The terminal's state
 // (journal since the last Z report, pre-auths, gift card balance, last result) lives in Terminal.cs.
+// A terminal standing idle for a second with no card in it (as while the POS waits for a loyalty card
+// read, sending nothing) has the customer present the default card, reported as an inserted card.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -80,6 +82,16 @@ namespace BBS.BAXI
                 {
                     OnLocalMode?.Invoke(this, new LocalModeEventArgs { Result = 1, RejectionSource = 0, RejectionReason = "0:0", TerminalID = TerminalID });
                     OnTerminalReady?.Invoke(this, new TerminalReadyEventArgs());
+                }
+            });
+            Task.Run(async () =>
+            {
+                while (open)
+                {
+                    int requests = Volatile.Read(ref requestsSinceOpen);
+                    await Task.Delay(1000);
+                    var terminal = Terminal.For(this);
+                    if (open && !transferInProgress && requests == Volatile.Read(ref requestsSinceOpen) && terminal.InsertedCard == null) PresentCard(terminal.CardOrDefault());
                 }
             });
             return 1;
@@ -204,13 +216,18 @@ namespace BBS.BAXI
             lock (openControls) controls = openControls.ToArray();
             foreach (var ctrl in controls)
             {
-                Terminal.For(ctrl).InsertedCard = new Card(pan, issuerId, issuerId == 0 || issuerId == 81 ? "LOYALTY" : "CARD");
-                ctrl.Enqueue(() => ctrl.OnTLDReceived?.Invoke(ctrl, new TLDReceivedArgs
-                {
-                    TldType = "EVT",
-                    TldData = Tld.Build(("1013", "1"), ("3002", issuerId.ToString()))
-                }));
+                ctrl.PresentCard(new Card(pan, issuerId, issuerId == 0 || issuerId == 81 ? "LOYALTY" : "CARD"));
             }
+        }
+
+        private void PresentCard(Card card)
+        {
+            Terminal.For(this).InsertedCard = card;
+            Enqueue(() => OnTLDReceived?.Invoke(this, new TLDReceivedArgs
+            {
+                TldType = "EVT",
+                TldData = Tld.Build(("1013", "1"), ("3002", card.IssuerId.ToString()))
+            }));
         }
 
         /// <summary>Stands for the terminal reporting a fault code (OnError); used by tests of the error mapping.</summary>

@@ -178,6 +178,16 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task LoyaltyReadWaitsForTheCustomersCardThenPays()
+        {
+            _eam.GetSettingsService().UpdateValue(SettingType.EnableLoyalty, true);
+            var response = await ((IPED)_eft).PurchaseAsync(Purchase(60));
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            Assert.Equal(TenderType.Credit, response.TenderType);
+            Assert.Equal("************0119", response.CardDetails.CardNumber);
+        }
+
+        [Fact]
         public async Task PropertiesComeFromTheTerminal()
         {
             var properties = await ((IProperties)_eam).GetPropertiesAsync();
