@@ -123,6 +123,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
             try
             {
+                var requestString = RequestHandler.CreatePurchaseRequest(purchaseRequest, eam.GetSettingsService().GetValueInt(SettingType.TokenType), _pluginLogger);
                 // Verify device is currently available.
                 await eam.Ping();
 
@@ -135,8 +136,6 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // The type is stored before the request is sent, so it is already recorded if the
                 // flow fails part way.
                 storeService.SaveTransactionType(TransactionType.Purchase);
-
-                var requestString = RequestHandler.CreatePurchaseRequest(purchaseRequest, eam.GetSettingsService().GetValueInt(SettingType.TokenType), _pluginLogger);
 
                 // Send purchase request and poll for status updates until: 1) card is submitted, 2) end of status flow is reached
                 await eam.dal.Send(requestString);
@@ -177,6 +176,7 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
             try
             {
+                var requestString = RequestHandler.CreateRefundRequest(refundRequest, eam.GetSettingsService().GetValueInt(SettingType.TokenType), _pluginLogger);
                 // Verify device is currently available.
                 await eam.Ping();
                 // Same ordering rules as PurchaseAsync: session state first, then the stored type,
@@ -186,8 +186,6 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // Save the transaction type 
                 var storeService = new Communication.StoreService(eam.keyValueStoreService);
                 storeService.SaveTransactionType(TransactionType.Refund);
-
-                var requestString = RequestHandler.CreateRefundRequest(refundRequest, eam.GetSettingsService().GetValueInt(SettingType.TokenType), _pluginLogger);
 
                 // Send transaction request and poll for status updates until: 1) card is submitted, 2) end of status flow is reached
                 await eam.dal.Send(requestString);

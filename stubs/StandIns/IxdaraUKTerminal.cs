@@ -4,8 +4,15 @@
 // (main port + 1) carries status lines "0,0,<status code>,<text>[,XML=...]": one on connect, one
 // after each state change, paced so the plugin reads one line per read. Answers are computed from
 // the request: the amount and type of the transaction, the login state, the transactions taken
-// (X and Z reports total them, Z clears them). Pence 18 ask for a signature check (CONTTXN 3
-// accepts, 4 declines, 5 sends the last receipt again); pence 05 are declined (result 5).
+// (X and Z reports total them, Z clears them). Pence 05 are declined (result 5). Other pence raise
+// the prompt whose status code they read as, each answered by its own CONTTXN actions (5 sends the
+// last receipt again): pence 11 ask for cashback before authorising (29 with CASHBACK= adds it to the
+// total, 30 takes none); pence 24 give a voice referral (7 with AUTHCODE= approves with that code,
+// 8 declines); pence 20 ask to confirm the auth code, the amount in pence as 6 digits (20 approves
+// with it, 21 declines); pence 18 ask for a signature check after the merchant receipt (3 accepts,
+// 4 declines); pence 56 ask after authorising whether to print the customer receipt (status 256:
+// 73 prints it, 74 does not). Any other action counts as the prompt's second one. Cashback and auth
+// code go onto the receipts, the cashback (and the total with it) into the result line too.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -28,8 +35,9 @@ namespace StandIns
 
         private class Txn
         {
-            public string Type, Reference, Result, Line;
-            public decimal Amount;
+            public string Type, Reference, Result, Line, AuthCode;
+            public decimal Amount, Cashback;
+            public bool NoCustomerCopy;
         }
 
         private readonly object sync = new object();
@@ -38,6 +46,7 @@ namespace StandIns
         private TcpListener statusListener;
         private bool loggedIn;
         private Txn pending, last;
+        private int prompt;
         private string lastReceiptLine;
         private bool idle = true;
         private int counter = 5000;
@@ -139,7 +148,7 @@ namespace StandIns
                 case "T":
                     return Transaction(fields);
                 case "CONTTXN":
-                    return Continue(fields.Length > 1 ? fields[1] : "");
+                    return Continue(fields);
                 case "GETLASTTXN":
                     return last?.Line ?? "-30,1,No transaction";
                 case "REP":
@@ -164,20 +173,51 @@ namespace StandIns
             int pence = (int)(txn.Amount * 100 % 100);
             txn.Result = pence == 5 ? "5" : "0";
             Push("32,Starting Transaction");
-            Push("14,Authorising");
-            Push("17,Printing Merchant Receipt");
-            Push("170,Merchant Receipt," + Voucher(txn, "Merchant"));
-            if (pence == 18 && txn.Result == "0")
+            return Steps(txn, 0);
+        }
+
+        /// <summary>Goes on from step <paramref name="from"/> (1 after the cashback prompt, 2 after the prompts that
+        /// follow authorising, 3 after the signature check) and stops at the prompt the pence ask for.</summary>
+        private string Steps(Txn txn, int from)
+        {
+            int pence = (int)(txn.Amount * 100 % 100);
+            if (from < 1 && pence == 11)
+                return Ask(txn, 11, "Waiting For Cashback");
+            if (from < 2)
             {
-                pending = txn;
-                Push("18,Verify Signature");
-                return null;
+                Push("14,Authorising");
+                if (pence == 24)
+                    return Ask(txn, 24, "Referral Pending;Tel 0800 555 0123;Ref " + txn.Reference);
+                if (pence == 20)
+                {
+                    txn.AuthCode = ((int)(txn.Amount * 100)).ToString("D6", CultureInfo.InvariantCulture);
+                    return Ask(txn, 20, "Check The Auth Code;AuthCode " + txn.AuthCode);
+                }
+                if (pence == 56)
+                    return Ask(txn, 256, "Customer Receipt Required");
+            }
+            if (from < 3)
+            {
+                Push("17,Printing Merchant Receipt");
+                Push("170,Merchant Receipt," + Voucher(txn, "Merchant"));
+                if (pence == 18 && txn.Result == "0")
+                    return Ask(txn, 18, "Verify Signature");
             }
             return Finish(txn);
         }
 
-        private string Continue(string action)
+        private string Ask(Txn txn, int code, string text)
         {
+            pending = txn;
+            prompt = code;
+            Push(code + "," + text);
+            return null;
+        }
+
+        private string Continue(string[] fields)
+        {
+            string action = fields.Length > 1 ? fields[1] : "";
+            string value = fields.Length > 2 ? fields[2].Substring(fields[2].IndexOf('=') + 1) : "";
             if (action == "5")
             {
                 // Reprint: the last receipt is sent again, then the state it was in.
@@ -190,20 +230,39 @@ namespace StandIns
             pending = null;
             if (txn == null)
                 return "-30,1,No transaction in progress";
-            if (action == "4")
-                txn.Result = "5";
+            switch (prompt)
+            {
+                case 11:
+                    if (action == "29") txn.Cashback = decimal.Parse(value, CultureInfo.InvariantCulture);
+                    break;
+                case 24:
+                    if (action == "7") txn.AuthCode = value; else txn.Result = "5";
+                    break;
+                case 20:
+                    if (action != "20") { txn.AuthCode = null; txn.Result = "5"; }
+                    break;
+                case 256:
+                    txn.NoCustomerCopy = action != "73";
+                    break;
+                default:
+                    if (action != "3") txn.Result = "5";
+                    break;
+            }
             Push("21,Confirming Transaction");
-            return Finish(txn);
+            return Steps(txn, prompt == 11 ? 1 : prompt == 18 ? 3 : 2);
         }
 
         private string Finish(Txn txn)
         {
-            Push("53,Printing Customer Receipt");
-            Push("530,Customer Receipt," + Voucher(txn, "Customer"));
+            if (!txn.NoCustomerCopy)
+            {
+                Push("53,Printing Customer Receipt");
+                Push("530,Customer Receipt," + Voucher(txn, "Customer"));
+            }
             var now = DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
             var result = new string[40];
             result[0] = txn.Result; result[1] = "1";
-            result[2] = txn.Amount.ToString("0.00", CultureInfo.InvariantCulture); result[3] = "0.00"; result[4] = "0.00";
+            result[2] = (txn.Amount + txn.Cashback).ToString("0.00", CultureInfo.InvariantCulture); result[3] = txn.Cashback.ToString("0.00", CultureInfo.InvariantCulture); result[4] = "0.00";
             result[5] = "************0010"; result[6] = "1228"; result[9] = now; result[12] = "VISA";
             result[17] = txn.Result == "0" ? "AUTHORISED" : "DECLINED"; result[18] = "ICC PIN Only"; result[19] = "826";
             result[37] = txn.Reference;
@@ -250,7 +309,8 @@ namespace StandIns
             return "XML=<VoucherDetails><ReceiptType>" + copy + "</ReceiptType><Header>STAND-IN STORE</Header>"
                 + "<CardScheme>VISA</CardScheme><PAN>************0010</PAN><TxnType>" + txn.Type.ToUpperInvariant() + "</TxnType>"
                 + "<CaptureMethod>ICC</CaptureMethod><CreditDebitMessage>" + (txn.Result == "0" ? "AUTHORISED" : "DECLINED") + "</CreditDebitMessage>"
-                + "<CurrencyAbbreviation>GBP</CurrencyAbbreviation><Amount>" + amount + "</Amount><Total>" + amount + "</Total>"
+                + "<CurrencyAbbreviation>GBP</CurrencyAbbreviation><Amount>" + amount + "</Amount><Cashback>" + txn.Cashback.ToString("0.00", CultureInfo.InvariantCulture) + "</Cashback>"
+                + "<Total>" + (txn.Amount + txn.Cashback).ToString("0.00", CultureInfo.InvariantCulture) + "</Total><AuthCode>" + txn.AuthCode + "</AuthCode>"
                 + "<CVM>PIN VERIFIED</CVM><Reference>" + txn.Reference + "</Reference><AppExp>1228</AppExp>"
                 + "<Duplicate>" + (duplicate ? "true" : "false") + "</Duplicate></VoucherDetails>";
         }

@@ -101,6 +101,43 @@ namespace MelveDex.Tests
             await eft.FinishSessionAsync();
         }
 
+        /// <summary>Each prompt the stand-in raises on its pence, answered yes or no; a null text means no customer copy.</summary>
+        [Theory]
+        [InlineData(40.24, VerificationType.VoiceAuthentication, "AB1234", AuthorizationStatus.Approved, 0, "AB1234")]
+        [InlineData(40.24, VerificationType.VoiceAuthentication, "", AuthorizationStatus.Declined, 0, "DECLINED")]
+        [InlineData(50.20, VerificationType.AuthCode, true, AuthorizationStatus.Approved, 0, "005020")]
+        [InlineData(50.20, VerificationType.AuthCode, false, AuthorizationStatus.Declined, 0, "DECLINED")]
+        [InlineData(60.11, VerificationType.CashbackAmount, 5.00, AuthorizationStatus.Approved, 5, "GBP65.11")]
+        [InlineData(60.11, VerificationType.CashbackAmount, 0, AuthorizationStatus.Approved, 0, "GBP60.11")]
+        [InlineData(70.56, VerificationType.PrintReceipt, true, AuthorizationStatus.Approved, 0, "CUSTOMER COPY")]
+        [InlineData(70.56, VerificationType.PrintReceipt, false, AuthorizationStatus.Approved, 0, null)]
+        public async Task Prompts_AreAnswered_AndTheAnswerIsCarriedOut(double amount, VerificationType type, object answer, AuthorizationStatus expected, double cashback, string customerCopy)
+        {
+            var (eam, eft) = await Session();
+            var ask = await eft.PurchaseAsync(new PurchaseRequest { TransactionId = "ASK", AmountBreakdown = Amount((decimal)amount) });
+            Assert.Equal(type, ask.VerificationInfo.Single().VerificationType);
+            var result = await eft.VerifyAsync(new System.Collections.Generic.List<Verification> { new Verification { VerificationType = type, Value = answer } }, ask.Ids);
+            Assert.Equal(expected, result.AuthorizationStatus);
+            Assert.Equal((decimal)cashback, result.AmountBreakdown.CashbackAmount);
+            if (customerCopy == null)
+                Assert.Empty(result.CustomerReceipt.Lines);
+            else
+                Assert.Contains(customerCopy, result.CustomerReceipt.GetReceiptText());
+            await eft.FinishSessionAsync();
+        }
+
+        [Fact]
+        public async Task RefusedAmount_LeavesTheStatusLineForTheNextPurchase()
+        {
+            var (eam, eft) = await Session();
+            await eft.PurchaseAsync(new PurchaseRequest { TransactionId = "FIRST", AmountBreakdown = Amount(1.00m) });
+            var refused = await Assert.ThrowsAsync<EFTArgumentException>(() => eft.PurchaseAsync(new PurchaseRequest { TransactionId = "NEG", AmountBreakdown = Amount(-4m) }));
+            Assert.Equal("Amount is missing", refused.Message);
+            var result = await eft.PurchaseAsync(new PurchaseRequest { TransactionId = "NEXT", AmountBreakdown = Amount(12.34m) });
+            Assert.Equal(AuthorizationStatus.Approved, result.AuthorizationStatus);
+            await eft.FinishSessionAsync();
+        }
+
         [Fact]
         public async Task DeclinedCard_IsDeclined()
         {
