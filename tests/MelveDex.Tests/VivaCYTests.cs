@@ -105,8 +105,13 @@ namespace MelveDex.Tests
             Assert.Equal(EFTException.EFTErrorCode.UnableToProcessRequest, empty.ErrorCode);
 
             await ((IPED)_eft).PurchaseAsync(Purchase(3));
-            Assert.Equal(ReceiptType.XReport, (await ((IReport)_eft).XReportAsync()).Receipt.ReceiptType);
-            Assert.Equal(ReceiptType.ZReport, (await ((IReport)_eft).ZReportAsync()).Receipt.ReceiptType);
+            var x = (await ((IReport)_eft).XReportAsync()).Receipt;
+            Assert.Equal(ReceiptType.XReport, x.ReceiptType);
+            // The batch totals (sales count and sum, refunds count and sum, batch) reach the receipt.
+            Assert.Equal("1:300:0:0:001", Assert.Single(x.Lines).Line);
+            var z = (await ((IReport)_eft).ZReportAsync()).Receipt;
+            Assert.Equal(ReceiptType.ZReport, z.ReceiptType);
+            Assert.Equal("1:300:0:0:001", Assert.Single(z.Lines).Line);
             // The Z report closed the batch.
             await Assert.ThrowsAsync<EFTException>(() => ((IReport)_eft).ZReportAsync());
         }

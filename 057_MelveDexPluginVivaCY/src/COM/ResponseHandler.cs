@@ -177,7 +177,8 @@ namespace MelveDex.Plugin.VivaCY.COM
 
         /// <summary>
         /// Any error reply throws. For code "888" (empty batch), an X report still throws, with an
-        /// "X-report" message. On success only the receipt type is set.
+        /// "X-report" message. On success the receipt type is set and the totals field after the
+        /// status goes into the receipt lines.
         /// </summary>
         public static ReportResponse ProcessReportResponse(string response, bool IsZReport, PluginLogger pluginLogger)
         {
@@ -189,6 +190,7 @@ namespace MelveDex.Plugin.VivaCY.COM
             }
 
             result.Receipt.ReceiptType = IsZReport ? ReceiptType.ZReport : ReceiptType.XReport;
+            result.Receipt.Lines.AddRange(response_fields.Skip(3).Select(totals => new ReceiptLine(totals)));
 
             return result;
         }
