@@ -160,7 +160,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
                 Description = "Merchant password",
                 Value = string.Empty,
                 Type = DataType.String,
-                VerifyValue = (value) => value is string,
+                VerifyValue = (value) => value?.ToString() != null,
                 Required = false,
                 SensitiveData = true,
                 IsReadOnly = false

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using MelveDex.Domain;
@@ -119,6 +120,23 @@ namespace MelveDex.Tests
             Assert.Equal(result, response.ResultCode);
             Assert.Equal(status, response.AuthorizationStatus);
             Assert.Equal(15m, response.AmountBreakdown.TotalAmount);
+        }
+
+        [Fact]
+        public async Task Refund_WithThePasswordSetThroughTheHub_PassesThePasswordCheck()
+        {
+            var eam = await NewPluginAsync(password: "");
+            // The hub hands the value on as it arrives: a JsonElement.
+            var accepted = eam.GetSettingsService().UpdateValue(SettingType.Password, JsonDocument.Parse("\"4321\"").RootElement);
+
+            var response = await ((IPED)eam.GetEFT()).RefundAsync(new RefundRequest
+            {
+                TransactionId = "R2",
+                AmountBreakdown = new AmountBreakdown { TotalAmount = 15m, CurrencyCode = CurrencyCode.NOK }
+            });
+
+            Assert.True(accepted);
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
         }
 
         [Fact]
