@@ -197,15 +197,33 @@ internal class EFTService
             throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not cancel the transaction", e);
         }
     }
-    /// <summary>
-    /// Pre-auth is not sent to the terminal; it returns an empty response.
-    /// </summary>
     public async Task<TransactionResponse> PreAuthAsync(PurchaseRequest lsPreAuthRequest,
         IRequestHandler requestHandler, IResponseHandler responseHandler, IStoreService storeService)
     {
         try
         {
-            return await Task.Run(() => new TransactionResponse());
+            var deviceId = storeService.GetDeviceToken();
+
+            PublishProgressUpdate("Processing pre-auth request");
+            var preAuthRequest = requestHandler.CreatePurchaseRequest(lsPreAuthRequest, deviceId);
+            preAuthRequest.TransactionType = TransactionType.PreAuth;
+            var intiateResponse = await _dal.SendPreAuthRequest(preAuthRequest);
+
+            if (!responseHandler.CheckIfAccepted(intiateResponse))
+            {
+                var intiateResult = responseHandler.ParseInitiateResponse(intiateResponse);
+                return responseHandler.HandleError(preAuthRequest, lsPreAuthRequest, intiateResult, storeService);
+            }
+
+            PublishProgressUpdate("Data received");
+            storeService.SavePollId(preAuthRequest.PollId);
+            storeService.SaveCorrelationId(preAuthRequest.CorrelationId);
+            storeService.SaveLastTransactionType(TransactionType.PreAuth);
+            var queryOrder = requestHandler.CreateQueryObject(preAuthRequest.PollId);
+            var queryResponse = await _dal.PollTransactionResult(queryOrder);
+            PublishProgressUpdate("Processing pre-auth response");
+
+            return responseHandler.ProcessPollResults(queryResponse, TransactionType.PreAuth, lsPreAuthRequest);
         }
         catch (EngineException e)
         {

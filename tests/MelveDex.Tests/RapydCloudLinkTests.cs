@@ -191,10 +191,14 @@ namespace MelveDex.Tests
         }
 
         [Fact]
-        public async Task PreAuth_And_Finalize_AreAnsweredWithoutTheTerminal()
+        public async Task PreAuth_ReachesTheTerminal_FinalizeIsAnsweredWithoutIt()
         {
-            var preAuth = await _fixture.Eft.PreAuthAsync(Purchase(15m));
-            Assert.Equal(ResultCode.Success, preAuth.ResultCode);
+            var preAuth = await _fixture.Eft.PreAuthAsync(Purchase(15.40m));
+            Assert.Equal(TransactionType.PreAuth, preAuth.TransactionType);
+            Assert.Equal(AuthorizationStatus.Approved, preAuth.AuthorizationStatus);
+            Assert.Equal(15.40m, preAuth.AmountBreakdown.TotalAmount);
+            Assert.Equal(32, preAuth.Ids.EFTTransactionId.Length);
+            Assert.Equal(TransactionType.PreAuth, (await _fixture.Eft.GetLastTransactionAsync()).TransactionType);
             var finalized = await _fixture.Eft.FinalizePreAuthAsync(new FinalizePreAuthRequest { AmountBreakdown = new AmountBreakdown { TotalAmount = 15m } });
             Assert.Equal(ResultCode.Success, finalized.ResultCode);
             await Assert.ThrowsAsync<EFTException>(() => _fixture.Eft.UpdatePreAuthAsync(Purchase(15m)));
