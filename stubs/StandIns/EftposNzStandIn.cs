@@ -4,7 +4,7 @@
 // declined ("01") when the amount's cents are 51, or ask for a signature (SIG) when they are 53; a SIG reply with
 // YES/NO completes that payment. A CAN during the card wait cancels the payment. A reference already used repeats its
 // stored reply (ERR 08 when used for another type). SET answers a settlement report of the session's totals and
-// starts a new session; REP reprints the last receipt.
+// starts a new session; REP reprints the last receipt. CSH (cash only) answers in the refund layout, as the plugin reads it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -206,8 +206,8 @@ namespace StandIns
                 await write(Frame(reply));
                 return;
             }
-            reply = type == "REF"
-                ? $"{id},REF,{f[2]},{Amount(amount)},{code},{text},,,4987********1234,,{receipt},{receipt},VISA,{auth}"
+            reply = type != "PUR"
+                ? $"{id},{type},{f[2]},{Amount(amount)},{code},{text},,,4987********1234,,{receipt},{receipt},VISA,{auth}"
                 : $"{id},{type},{f[2]},{Amount(amount)},{Amount(cashback)},{code},{text},,,4987********1234,,{receipt},{receipt},VISA,{auth},";
             lock (gate)
             {

@@ -65,6 +65,16 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task CashOnly_IsApprovedAsCashback()
+        {
+            var eft = (IPED)(await NewPluginAsync()).GetEFT();
+            var response = await eft.PurchaseAsync(Purchase("100003", 20m, 20m));
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            Assert.Equal(20m, response.AmountBreakdown.CashbackAmount);
+            Assert.Equal("VISA", response.CardDetails.CardIssuer);
+        }
+
+        [Fact]
         public async Task Purchase_DeclinedByTheTerminal_IsDeclined()
         {
             var eft = (IPED)(await NewPluginAsync()).GetEFT();
