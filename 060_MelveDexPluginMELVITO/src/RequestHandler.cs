@@ -53,9 +53,11 @@ namespace MelveDex.Plugin.MELVITO
             // Amounts are sent in cents. For example, 12.34 becomes 1234.
             decimal surchargeAmt = AmountConversion(lsRequest.AmountBreakdown.SurchargeAmount);
             decimal cashbackAmt = AmountConversion(lsRequest.AmountBreakdown.CashbackAmount);
+            decimal tipAmt = AmountConversion(lsRequest.AmountBreakdown.TipAmount);
 
             // The int cast truncates, so 12.345 * 100 = 1234.5 is sent as 1234.
             requestParameters.purchaseAmount = (int)totalAmt;
+            requestParameters.tipAmount = (int)tipAmt;
             requestParameters.surchargeAmount = (int)surchargeAmt;
             requestParameters.cashoutAmount = (int)cashbackAmt;
             requestParameters.promptForCashout = false;

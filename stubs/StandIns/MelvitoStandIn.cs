@@ -130,7 +130,7 @@ namespace StandIns
                     ["purchase_amount"] = refund ? 0 : amount,
                     ["refund_amount"] = refund ? amount : 0,
                     ["surcharge_amount"] = surcharge,
-                    ["tip_amount"] = 0,
+                    ["tip_amount"] = (int?)request["tipAmount"] ?? 0,
                     ["currency"] = "AUD",
                     ["masked_pan"] = "XXXXXXXXXXXX0119",
                     ["scheme_name"] = "VISA",

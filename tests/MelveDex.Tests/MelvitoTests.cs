@@ -56,6 +56,7 @@ namespace MelveDex.Tests
         {
             var eft = (IPED)await NewEftAsync();
             var request = Purchase(12.34m);
+            request.AmountBreakdown.TipAmount = 1.50m;
 
             var response = await eft.PurchaseAsync(request);
 
@@ -63,6 +64,7 @@ namespace MelveDex.Tests
             Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
             Assert.Equal(TransactionType.Purchase, response.TransactionType);
             Assert.Equal(12.34m, response.AmountBreakdown.TotalAmount);
+            Assert.Equal(1.50m, response.AmountBreakdown.TipAmount);
             Assert.Equal(request.TransactionId, response.Ids.EFTTransactionId);
             Assert.Equal("purchase", response.Ids.AdditionalId);
             Assert.Equal(TenderType.Credit, response.TenderType);
