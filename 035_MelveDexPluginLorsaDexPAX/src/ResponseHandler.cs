@@ -23,7 +23,8 @@ namespace MelveDex.Plugin.LorsaDex.PAX
             }
 
             response.Ids.EFTTransactionId = transactionDetails.transactionId.ToString(CultureInfo.InvariantCulture);
-            if (!string.IsNullOrEmpty(transactionDetails.posTransactionId))
+            // A response made from a request keeps its TransactionId (a void's details are its sale's).
+            if (!string.IsNullOrEmpty(transactionDetails.posTransactionId) && string.IsNullOrEmpty(response.Ids.TransactionId))
                 response.Ids.TransactionId = transactionDetails.posTransactionId;
             response.Ids.AuthCode = transactionDetails.authCode;
             response.Ids.TransactionDateTime = transactionDetails.createDate.ToString("o", CultureInfo.InvariantCulture);

@@ -83,6 +83,7 @@ namespace MelveDex.Tests
             var voided = await eft.VoidAsync(new VoidRequest { TransactionId = "POS-7", OriginalIds = sale.Ids, AmountBreakdown = Amount(12m) });
             Assert.Equal(AuthorizationStatus.Approved, voided.AuthorizationStatus);
             Assert.Equal(TransactionType.Void, voided.TransactionType);
+            Assert.Equal("POS-7", voided.Ids.TransactionId);
             Assert.Contains("REVERSED", voided.CustomerReceipt.GetReceiptText());
             await Assert.ThrowsAsync<EFTException>(() => eft.VoidAsync(new VoidRequest { TransactionId = "POS-8", OriginalIds = sale.Ids, AmountBreakdown = Amount(12m) }));
         }
