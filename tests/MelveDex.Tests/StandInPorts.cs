@@ -8,15 +8,26 @@ namespace MelveDex.Tests
     {
         private static readonly System.Collections.Generic.HashSet<int> Given = new System.Collections.Generic.HashSet<int>();
 
-        /// <summary>A free port not handed out before in this run, so stand-ins started side by side never share one.</summary>
+        private static readonly System.Random Pick = new System.Random();
+
+        /// <summary>A free port not handed out before in this run, so stand-ins started side by side never share one;
+        /// taken below the ephemeral range, where a client's outgoing connection could take it before the stand-in binds it.</summary>
         public static int Free()
         {
             while (true)
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
+                int port;
+                lock (Given) port = Pick.Next(20000, 31000);
+                try
+                {
+                    var listener = new TcpListener(IPAddress.Loopback, port);
+                    listener.Start();
+                    listener.Stop();
+                }
+                catch (SocketException)
+                {
+                    continue;
+                }
                 lock (Given)
                 {
                     if (Given.Add(port) && !Given.Contains(port + 1000))
