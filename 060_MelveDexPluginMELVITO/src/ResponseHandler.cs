@@ -64,7 +64,7 @@ namespace MelveDex.Plugin.MELVITO
             transactionResponse.ResultCode = GetResultCode(transactionDetails.Response.success);
 
             transactionResponse.AmountBreakdown.TipAmount = (decimal)transactionDetails.Response.tip_amount / 100;
-            transactionResponse.AmountBreakdown.SurchargeAmount = (decimal)transactionDetails.Response.surcharge_amount;
+            transactionResponse.AmountBreakdown.SurchargeAmount = (decimal)transactionDetails.Response.surcharge_amount / 100;
             transactionResponse.AmountBreakdown.CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(transactionDetails.Response.currency ?? string.Empty);
             transactionResponse.Ids.TransactionId = transactionDetails.Response.pos_ref_Id;
             transactionResponse.Ids.EFTTransactionId = transactionDetails.Response.pos_ref_Id;

@@ -57,6 +57,7 @@ namespace MelveDex.Tests
             var eft = (IPED)await NewEftAsync();
             var request = Purchase(12.34m);
             request.AmountBreakdown.TipAmount = 1.50m;
+            request.AmountBreakdown.SurchargeAmount = 0.50m;
 
             var response = await eft.PurchaseAsync(request);
 
@@ -65,11 +66,12 @@ namespace MelveDex.Tests
             Assert.Equal(TransactionType.Purchase, response.TransactionType);
             Assert.Equal(12.34m, response.AmountBreakdown.TotalAmount);
             Assert.Equal(1.50m, response.AmountBreakdown.TipAmount);
+            Assert.Equal(0.50m, response.AmountBreakdown.SurchargeAmount);
             Assert.Equal(request.TransactionId, response.Ids.EFTTransactionId);
             Assert.Equal("purchase", response.Ids.AdditionalId);
             Assert.Equal(TenderType.Credit, response.TenderType);
             Assert.Equal(EFTVerificationMethod.CTL, response.VerificationMethod);
-            Assert.Contains(response.MerchantReceipt.Lines, l => l.Line.Contains("AMOUNT AUD 12.34"));
+            Assert.Contains(response.MerchantReceipt.Lines, l => l.Line.Contains("AMOUNT AUD 12.84"));
         }
 
         [Fact]
