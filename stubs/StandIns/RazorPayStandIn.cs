@@ -1,6 +1,6 @@
 // Stand-in for the RazorPay (Ezetap) push-to-pay web API (part 059), over HTTP on 127.0.0.1: every call
 // is a JSON POST carrying appKey and username. Under /api/3.0/p2padapter/: pay (pushes the payment to
-// the device named in pushTo), status (P2P_DEVICE_SENT while the customer is at the device for 600 ms, each such poll held 100 ms,
+// the device named in pushTo), status (P2P_DEVICE_SENT while the customer is at the device, for the first 6 polls, each held 100 ms,
 // then P2P_DEVICE_TXN_DONE, or P2P_DEVICE_CANCELED after a cancel) and cancel (only for the device the
 // payment went to). Under /api/2.0/: payment/unified/refund, payment/void, txn/details (by
 // externalRefNumber) and ca/portal/fetch/data (norneno_receipt_api by the receipt URL's short code,
@@ -28,7 +28,7 @@ namespace StandIns
         {
             public string P2pId, DeviceId, Mode, ExternalRef, Username;
             public decimal Amount;
-            public DateTime Pushed;
+            public int Polls;
             public bool CancelRequested;
             public Txn Txn;
         }
@@ -118,7 +118,6 @@ namespace StandIns
                 ExternalRef = (string)request["externalRefNumber"],
                 Username = (string)request["username"],
                 Amount = amount,
-                Pushed = DateTime.UtcNow
             };
             payments[payment.P2pId] = payment;
             return new JsonObject { ["success"] = true, ["p2pRequestId"] = payment.P2pId, ["messageCode"] = "P2P_DEVICE_SENT", ["message"] = "PushToPay Notification has been Sent to device." };
@@ -131,7 +130,7 @@ namespace StandIns
             {
                 return new JsonObject { ["success"] = true, ["messageCode"] = "P2P_DEVICE_CANCELED", ["message"] = "Payment cancelled on request", ["status"] = "CANCELED", ["p2pRequestId"] = payment.P2pId };
             }
-            if (payment.Txn == null && DateTime.UtcNow - payment.Pushed < TimeSpan.FromMilliseconds(600))
+            if (payment.Txn == null && ++payment.Polls <= 6)
             {
                 // While the customer is at the device the service holds the poll a little (long polling).
                 Monitor.Wait(sync, 100);
