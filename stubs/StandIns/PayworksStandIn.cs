@@ -2,10 +2,11 @@
 // one HTTP port on 127.0.0.1. WebSocket (any path): LOGIN_REQUEST (a merchant identifier and access token
 // that are set, not "<...>" placeholders, log in and list the terminal), GET_DEVICES_REQUEST (the ping) and
 // TRANSACTION_REQUEST (CHARGE, REFUND by amount, or REFUND of an earlier transaction by identifier): it
-// sends a TRANSACTION_UPDATE, waits 1 s for an ABORT_REQUEST, then answers TRANSACTION_RESPONSE with the
-// transaction and its receipts. A charge whose amount ends in .51 is declined; a refund of an unknown or
-// already refunded transaction is refused. HTTP (needs the payworks-apiIdentifier Authorization header):
-// GET /v2/transactions/ (newest first), /v2/transactions/{id}, /v2/transactions/{id}/receipts/customer/{cur}.
+// sends a TRANSACTION_UPDATE, waits 1 s for an ABORT_REQUEST (30 s for a charge whose amount ends in .99: no
+// card is presented until the POS aborts), then answers TRANSACTION_RESPONSE with the transaction and its
+// receipts. A charge whose amount ends in .51 is declined; a refund of an unknown or already refunded
+// transaction is refused. HTTP (needs the payworks-apiIdentifier Authorization header): GET /v2/transactions/
+// (newest first), /v2/transactions/{id}, /v2/transactions/{id}/receipts/customer/{cur}.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -105,7 +106,8 @@ namespace StandIns
                             // Waits for the card step, in which the POS may abort.
                             var next = ReceiveAsync(socket, CancellationToken.None);
                             var aborted = false;
-                            if (await Task.WhenAny(next, Task.Delay(1000)) == next)
+                            var hold = (string)p?["kind"] == "CHARGE" && (((decimal?)p?["amount"] ?? 0m) * 100) % 100 == 99 ? 30000 : 1000;
+                            if (await Task.WhenAny(next, Task.Delay(hold)) == next)
                             {
                                 var m = await next;
                                 if (m == null) return;

@@ -126,8 +126,11 @@ namespace MelveDex.Tests
         public async Task CancelDuringTheCardStepAbortsThePurchase()
         {
             var eft = (await StartAsync()).GetEFT();
-            var running = ((IPED)eft).PurchaseAsync(Purchase(20m));
-            await Task.Delay(300);
+            var atCardStep = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            ((IPED)eft).ProgressUpdate += m => { if (m.Contains("Present card")) atCardStep.TrySetResult(true); };
+            // 20.99: the stand-in holds the card step until the abort arrives.
+            var running = ((IPED)eft).PurchaseAsync(Purchase(20.99m));
+            await Task.WhenAny(atCardStep.Task, running);
             await ((ICancel)eft).CancelAsync();
             Assert.Equal(AuthorizationStatus.Cancelled, (await running).AuthorizationStatus);
         }
