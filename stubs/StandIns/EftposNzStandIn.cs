@@ -1,6 +1,7 @@
 // Stand-in for an EFTPOS NZ terminal (part 020) over TCP on 127.0.0.1. Frames are STX body ETX LRC (LRC = XOR of the
 // body and ETX); each frame received is answered ACK (NAK when its LRC is wrong), then by the terminal's reply frame.
-// POL answers status 80 (ready). PUR/CSH/REF show a DSP prompt, wait 1 s for the card, then answer approved ("00"),
+// POL answers status 80 (ready). PUR/CSH/REF show a DSP prompt, wait 1 s for the card (at cents 52 until a CAN, at
+// most 20 s), then answer approved ("00"),
 // declined ("01") when the amount's cents are 51, or ask for a signature (SIG) when they are 53; a SIG reply with
 // YES/NO completes that payment. A CAN during the card wait cancels the payment. A reference already used repeats its
 // stored reply (ERR 08 when used for another type). SET answers a settlement report of the session's totals and
@@ -182,15 +183,24 @@ namespace StandIns
             }
             decimal.TryParse(f.Length > 3 ? f[3] : "0", NumberStyles.Number, CultureInfo.InvariantCulture, out var amount);
             decimal.TryParse(type == "PUR" && f.Length > 4 ? f[4] : "0", NumberStyles.Number, CultureInfo.InvariantCulture, out var cashback);
+            var total = amount + cashback;
+            var cents = (int)(total * 100) % 100;
             await write(Frame($"{id},DSP,{f[2]},PRESENT CARD,"));
-            await Task.Delay(1000);
+            // At cents 52 the customer stays at the card step until a CAN for this payment arrives (at most 20 s).
+            for (var held = 0; cents == 52 && held < 20000; held += 50)
+            {
+                lock (gate)
+                {
+                    if (cancelled.Contains(id)) break;
+                }
+                await Task.Delay(50);
+            }
+            await Task.Delay(cents == 52 ? 0 : 1000);
             bool wasCancelled;
             lock (gate)
             {
                 wasCancelled = cancelled.Remove(id);
             }
-            var total = amount + cashback;
-            var cents = (int)(total * 100) % 100;
             string code = wasCancelled ? "01" : cents == 51 ? "01" : "00";
             string text = wasCancelled ? "CANCELLED" : cents == 51 ? "DECLINED" : "APPROVED";
             var auth = (Interlocked.Increment(ref authCounter) * 7919 % 1000000).ToString("D6");

@@ -129,8 +129,12 @@ namespace MelveDex.Tests
         public async Task Cancel_DuringTheCardWait_CancelsThePurchase()
         {
             var eft = (await NewPluginAsync()).GetEFT();
-            var purchase = ((IPED)eft).PurchaseAsync(Purchase("500001", 30m));
-            await Task.Delay(300);
+            // Cancel once the terminal asks for the card (the purchase is sent and its id stored); at cents 52 the
+            // customer stays at the card step until the cancel.
+            var atTheCard = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            ((IPED)eft).ProgressUpdate += message => { if (message == "PRESENT CARD") atTheCard.TrySetResult(true); };
+            var purchase = ((IPED)eft).PurchaseAsync(Purchase("500001", 30.52m));
+            await Task.WhenAny(atTheCard.Task, purchase);
             await ((ICancel)eft).CancelAsync();
             var response = await purchase;
             Assert.Equal(AuthorizationStatus.Declined, response.AuthorizationStatus);
