@@ -172,6 +172,10 @@ namespace StandIns
                             Send(message, "info:InvalidReq99=0");
                             return;
                         }
+                        // Answered as the transaction was: receipts first, so the plugin holds both copies before it
+                        // asks for each (it reads the type from the merchant copy when the 22 reply comes).
+                        Send(receipt, last.Receipts);
+                        Thread.Sleep(100);
                         Send(main, Result(last));
                         return;
                     case "22":
