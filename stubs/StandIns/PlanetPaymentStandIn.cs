@@ -3,7 +3,8 @@
 // EftSettlementEmv (Sale/Refund/Completion-Terminal and the -Reversal types), EftAuthorizationEmv
 // (PreAuth-Terminal, TopUp, PreAuth-Reversal), EftData (a transaction by sequence number), ShiftCloseOpen
 // (totals of the shift, then a new shift) and Cancel (of the transaction in progress, by sequence
-// number). The customer takes 500 ms at the terminal; the issuer declines an amount whose cents are 51;
+// number). The customer takes 500 ms at the terminal (at cents 52 until a cancel, at most 20 s); the
+// issuer declines an amount whose cents are 51;
 // reversals, top-ups and completions must name a transaction the terminal made. A card-on-file request
 // (COFIndicator) gets a token; a request with a token pays with the card it stands for.
 using System;
@@ -162,7 +163,7 @@ namespace StandIns
             // The customer at the terminal; a Cancel for this sequence number ends it.
             var cancel = new CancellationTokenSource();
             lock (sync) inProgress[sequence] = cancel;
-            bool cancelled = cancel.Token.WaitHandle.WaitOne(original == null ? 500 : 50);
+            bool cancelled = cancel.Token.WaitHandle.WaitOne(original != null ? 50 : decimal.Remainder(amount * 100, 100) == 52 ? 20000 : 500);
             lock (sync) inProgress.Remove(sequence);
 
             var txn = new Txn { SequenceNumber = sequence, TransType = transType, Amount = amount };

@@ -130,7 +130,9 @@ namespace MelveDex.Tests
         [Fact]
         public async Task CancelEndsThePurchaseInProgress()
         {
-            var purchase = ((IPED)_eft).PurchaseAsync(Purchase(40));
+            // Cents 52: the customer stays at the terminal until the cancel; the plugin waits its default 30 s.
+            _eam.GetSettingsService().UpdateValue(SettingType.TimeoutValue, 30);
+            var purchase = ((IPED)_eft).PurchaseAsync(Purchase(40.52m));
             // Cancel once the purchase has reached the terminal (it refuses a cancel before that).
             for (var attempt = 0; ; attempt++)
             {
