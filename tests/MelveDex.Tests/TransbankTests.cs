@@ -40,7 +40,7 @@ namespace MelveDex.Tests
             for (int i = 0; ; i++)
             {
                 var last = await eft.GetLastTransactionAsync();
-                if (last.CustomerReceipt != null || i == 40) return last;
+                if (last.CustomerReceipt.Lines.Count > 0 && last.MerchantReceipt.Lines.Count > 0 || i == 40) return last;
                 await Task.Delay(25);
             }
         }
