@@ -76,8 +76,9 @@ namespace StandIns
                             bytes.CopyTo(framed, 2);
                             stream.Write(framed, 0, framed.Length);
                             stream.Flush();
-                            // The ECR reads each message until nothing more is buffered: keep them apart.
-                            Thread.Sleep(60);
+                            // The ECR reads each message until nothing more is buffered: keep them apart
+                            // by more than a loaded test process takes to start that read (60 ms was not).
+                            Thread.Sleep(500);
                         }
                     }
                 }
