@@ -240,6 +240,11 @@ namespace MelveDex.Plugin.Nepting
                 _pluginLogger.Log(LoggingLevel.ERROR, $"RetrieveUIResponseAsync Error occurred: {ex.Message}");
                 return "ERROR";
             }
+            finally
+            {
+                _tcpClient?.Close();
+                _tcpClient = null;
+            }
         }
 
         private async Task<string> WaitForResponseAsync(NetworkStream stream, int timeoutMilliseconds)
