@@ -253,28 +253,28 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
             _pluginLogger.Log(LoggingLevel.INFO, "HandleTransactionEvent");
             _pluginLogger.Log(LoggingLevel.DEBUG, sdkEvent.Message);
             _pluginLogger.Log(LoggingLevel.DEBUG, $"{sdkEvent.Type} Status={sdkEvent.Status}");
-            // Login, logout and session start use SetResult, which throws if the source already
-            // completed; only session end uses TrySetResult and tolerates a repeat.
+            // Login, logout and session events use TrySetResult, so a repeat after the source
+            // already completed is tolerated.
             if (sdkEvent.Type == TransactionEvent.LOGIN_COMPLETED)
             {
                 if (sdkEvent.Status == 0)
                 {
-                    TCS.SetResult(sdkEvent.Status);
+                    TCS.TrySetResult(sdkEvent.Status);
                 }
                 else
                 {
-                    TCS.SetResult(sdkEvent.Status);
+                    TCS.TrySetResult(sdkEvent.Status);
                 }
             }
             if (sdkEvent.Type == TransactionEvent.LOGOUT_COMPLETED)
             {
                 if (sdkEvent.Status == 0)
                 {
-                    TCS.SetResult(sdkEvent.Status);
+                    TCS.TrySetResult(sdkEvent.Status);
                 }
                 else
                 {
-                    TCS.SetResult(sdkEvent.Status);
+                    TCS.TrySetResult(sdkEvent.Status);
                 }
             }
 
@@ -285,11 +285,11 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
                 if (sdkEvent.Status == 0)
                 {
-                    TCS.SetResult(sdkEvent.Status);
+                    TCS.TrySetResult(sdkEvent.Status);
                 }
                 else
                 {
-                    TCS.SetResult(sdkEvent.Status);
+                    TCS.TrySetResult(sdkEvent.Status);
                 }
 
 
