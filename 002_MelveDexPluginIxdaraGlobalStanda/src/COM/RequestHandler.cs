@@ -41,8 +41,12 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
                 return payment;
             }
 
-            // The pre-authorisation tender types keep manual presentation and only set an order
-            // type; all other tenders switch to card reading.
+            payment.RequestedCardPresentationMethods = new List<PresentationMethod>(
+                new[] { PresentationMethod.Tap, PresentationMethod.Dip, PresentationMethod.Swipe }
+            );
+
+            // The pre-authorisation tender types also set an order type; all tenders use card
+            // reading.
             switch (request.TenderType)
             {
                 case TenderType.PreAutoComplete:
@@ -137,10 +141,11 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         }
 
         /// <summary>
-        /// Unlike the other amount builders, this does not validate amounts before building them.
+        /// Like the other amount builders, this validates amounts before building them.
         /// </summary>
         public static Payment CreateFinalizePreAuthRequest(FinalizePreAuthRequest request, PluginLogger pluginLogger)
         {
+            ValidateAmount(request.AmountBreakdown);
             var amounts = CreateAmount(request);
 
             if (string.IsNullOrEmpty(request.OriginalIds?.AdditionalId))
