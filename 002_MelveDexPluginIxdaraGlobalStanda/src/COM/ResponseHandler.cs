@@ -373,7 +373,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 				{
 					if (!string.IsNullOrEmpty(line))
 					{
-						lsReceipt.Lines.Add(new ReceiptLine { Line = line.Substring(indentation) });
+						lsReceipt.Lines.Add(new ReceiptLine { Line = line.Substring(Math.Min(indentation, line.Length)) });
 					}
 				}
 			}
@@ -441,9 +441,9 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 			lsReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine((response.CardInformation.PaymentBrand ?? response.AccountType.ToString()), response.CardInformation.CardPan ?? string.Empty, width) });
 			lsReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("Transaction Type:", response.TransactionType.ToString() ?? string.Empty, width) });
 			lsReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine(response.CardInformation.PaymentBrand ?? string.Empty, GetPresentationMethod(response.CardInformation.PresentationMethod), width) });
-			// Assumes Amounts and Total are present; the amount and currency share the right-hand
+			// A missing amount prints as empty; the amount and currency share the right-hand
 			// column.
-			lsReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("Total Amount: ", (response.Amounts.Total.ToString() ?? string.Empty) + " " +  CurrencyCodeService.Instance.GetCurrencyCode(response.Currency ?? string.Empty), width) });
+			lsReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("Total Amount: ", (response.Amounts?.Total?.ToString() ?? string.Empty) + " " +  CurrencyCodeService.Instance.GetCurrencyCode(response.Currency ?? string.Empty), width) });
 			lsReceipt.Lines.Add(new ReceiptLine { Line = response.AuthResult.ToString() ?? string.Empty });
 			lsReceipt.Lines.Add(new ReceiptLine { Line = VerificationText(response.AuthorizationMethod) });
 			lsReceipt.Lines.Add(new ReceiptLine { Line = ReceiptService.AlignLine("MID: ", response.MerchantId ?? string.Empty, width) });
