@@ -252,9 +252,9 @@ namespace MelveDex.Plugin.Nets.Standard
             string transactionId = purchaseRequest.TransactionId;
             bool purchaseInSingleMode = PurchaseInSingleMode;
 
-            //If terminal is not in wait mode, the transaction is not the same and there is no card inserted, throw an error informing we are not in a valid state
-            if (TerminalInWaitMode ||
-                transactionId.Equals(LastTransactionId) ||
+            //Only the second call of a waiting sale (wait mode, same transaction, card read) skips the setup; anything else starts a new sale
+            if (TerminalInWaitMode &&
+                transactionId.Equals(LastTransactionId) &&
                 !string.IsNullOrEmpty(LastMaskedCardNumber)
                 )
             {
@@ -301,12 +301,12 @@ namespace MelveDex.Plugin.Nets.Standard
                     dateCalled = DateTime.Now;
 
                     //Wait until process is done and Amount has been introduced or timeout is reached
-                    while (!Listener.ProcessDone && dateCalled.AddSeconds(Timeout) > DateTime.Now)
+                    while (!Listener.ProcessDone && dateCalled.AddMilliseconds(Timeout) > DateTime.Now)
                     {
                         await Listener.signal.WaitAsync(Timeout);
                     }
 
-                    if (dateCalled.AddSeconds(Timeout) < DateTime.Now)
+                    if (dateCalled.AddMilliseconds(Timeout) < DateTime.Now)
                     {
                         _pluginLogger.Log(LoggingLevel.ERROR, "Timeout waiting for connection");
                         throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection to the terminal timed out");
@@ -707,16 +707,17 @@ namespace MelveDex.Plugin.Nets.Standard
             _ = api.PrintReceiptCopy();
             // This spins on the calling thread without yielding until either receipt has text.
             do { } while (Listener.CustomerReceipt.Length <= 0 && Listener.MerchantReceipt.Length <= 0);
-            if (Listener.CustomerReceipt.Length > 0 && Listener.MerchantReceipt.Length > 0)
+            bool customerPrinted = Listener.CustomerReceipt.Length > 0;
+            if (Listener.CustomerReceipt.Length > 0 || Listener.MerchantReceipt.Length > 0)
             {
                 await ParseReceiptAsync();
             }
             Receipt receiptToReturn = new Receipt();
-            // Only one receipt is returned when the other is null. When both are set, an empty
-            // Receipt is returned.
-            if (Listener.TransactionResponse.MerchantReceipt == null)
+            // The customer receipt is returned when it was printed, otherwise the merchant
+            // receipt is returned.
+            if (customerPrinted)
                 receiptToReturn = Listener.TransactionResponse.CustomerReceipt;
-            else if (Listener.TransactionResponse.CustomerReceipt == null)
+            else if (Listener.TransactionResponse.MerchantReceipt != null)
                 receiptToReturn = Listener.TransactionResponse.MerchantReceipt;
             return receiptToReturn;
         }
@@ -1225,10 +1226,8 @@ namespace MelveDex.Plugin.Nets.Standard
                     Listener.TransactionResponse.CardDetails.CardIssuer = Listener.LastJournalData.CardReconciliationCounterName;
 
                     int responseCode = 0;
-                    // A response code that cannot be parsed leaves 0, and it is then treated the
-                    // same as "0": approved.
-                    int.TryParse(Listener.LastJournalData.ResponseCode, out responseCode);
-                    if (responseCode.Equals(0))
+                    // A response code that cannot be parsed is treated as not approved.
+                    if (int.TryParse(Listener.LastJournalData.ResponseCode, out responseCode) && responseCode.Equals(0))
                     {
                         Listener.TransactionResponse.AuthorizationStatus = AuthorizationStatus.Approved;
                         Listener.TransactionResponse.ResultCode = ResultCode.Success;
