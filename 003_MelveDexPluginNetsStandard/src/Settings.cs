@@ -106,10 +106,8 @@ namespace MelveDex.Plugin.Nets.Standard
         private static bool ValidateTimeoutValue(object value)
         {
             int convertedValue;
-            // A value that does not parse leaves convertedValue at 0, so non-numeric input passes;
-            // only a parsed negative number is rejected.
-            int.TryParse(value.ToString(), out convertedValue);
-            if (convertedValue < 0)
+            // A value that does not parse or parses to a negative number is rejected.
+            if (!int.TryParse(value.ToString(), out convertedValue) || convertedValue < 0)
             {
                 // Invalid input throws rather than returning false, so callers of VerifyValue must
                 // expect an exception here.
