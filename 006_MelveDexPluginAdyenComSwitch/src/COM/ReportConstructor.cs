@@ -51,9 +51,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                     new ReceiptLine()
                 });
 
-                // PaymentTotals is iterated without a null check, so a group that has no payment
-                // totals array throws here.
-                foreach (PaymentTotals paymentTotal in transactionTotal.PaymentTotals)
+                // A group that has no payment totals array is treated as having no payment totals.
+                foreach (PaymentTotals paymentTotal in transactionTotal.PaymentTotals ?? System.Linq.Enumerable.Empty<PaymentTotals>())
                 {
                     // Per-transaction-type lines are indented three spaces so they read as
                     // belonging to the group header above.
