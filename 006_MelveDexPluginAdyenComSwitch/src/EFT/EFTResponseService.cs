@@ -584,7 +584,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                     TransactionId = saleData?.SaleTransactionID?.TransactionID,
                     EFTTransactionId = poiData?.POITransactionID?.TransactionID
                 },
-                TransactionType = _enumParsingService.GetTransactionType(paymentResult.PaymentType),
+                TransactionType = paymentResult != null
+                    ? _enumParsingService.GetTransactionType(paymentResult.PaymentType)
+                    : TransactionType.Unknown,
                 AuthorizationStatus = AuthorizationStatus.Cancelled,
                 ResultCode = _enumParsingService.GetResultCode(response.Result, response.ErrorCondition),
                 EftMessage = _baseResponseService.HandleResponseErrorCondition(response)
@@ -637,9 +639,16 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             }
 
 
-            // The text must be JSON from this point on. A non-JSON value throws here, unlike in
-            // AddInstalmentDataToResponse.
-            var additionalDataJson = JObject.Parse(additionalResponse)["additionalData"];
+            // Text that is not JSON gives an empty dictionary, as in AddInstalmentDataToResponse.
+            JToken additionalDataJson;
+            try
+            {
+                additionalDataJson = JObject.Parse(additionalResponse)["additionalData"];
+            }
+            catch (Exception)
+            {
+                return new Dictionary<string, string>();
+            }
             if (additionalDataJson == null)
                 return new Dictionary<string, string>();
 
