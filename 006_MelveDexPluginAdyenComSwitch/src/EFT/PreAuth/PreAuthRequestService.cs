@@ -51,6 +51,11 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
                     { "manualCapture", "true" }
                 };
 
+                if (!string.IsNullOrEmpty(shopperReference))
+                {
+                    saleToAcquirerData.ShopperReference = shopperReference;
+                }
+
                 saleToPoiRequest.MessagePayload = new PaymentRequest
                 {
                     SaleData = new SaleData
