@@ -134,10 +134,10 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 {
                     transactionDetails.PAYMENTS_NUMBER = installments.NumberOfInstallments.ToString("000");
                 }
-                else
+                else if (installments != null)
                 {
-                    // installments is dereferenced here even when it is null, since a null
-                    // installments also reaches this branch.
+                    // installments is dereferenced here only when it is not null; a null
+                    // installments leaves the payment fields unset.
                     var equalPayment = Math.Floor(request.AmountBreakdown.TotalAmount / installments.NumberOfInstallments);
                     var firstPayment =
                         request.AmountBreakdown.TotalAmount - ((installments.NumberOfInstallments - 1) * equalPayment);
