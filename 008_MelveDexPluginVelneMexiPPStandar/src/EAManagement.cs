@@ -129,10 +129,13 @@ namespace MelveDex.Plugin.VelneMex.iPP.Standard {
         }
 
         private bool IsConnected(string rawResponse) {
+            if (string.IsNullOrEmpty(rawResponse)) {
+                return false;
+            }
             var result = JsonConvert.DeserializeObject<PPPResponse>(rawResponse);
-            // Only the message type "connection_success" counts as connected; a null or
-            // differently typed response throws or yields false.
-            return result.message_type.Equals("connection_success");
+            // Only the message type "connection_success" counts as connected; an empty, null or
+            // differently typed response yields false.
+            return string.Equals(result?.message_type, "connection_success");
         }
     }
 }
