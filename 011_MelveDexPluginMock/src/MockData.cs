@@ -1715,7 +1715,7 @@ namespace MelveDex.Plugin.Mock
     /// Default card details assigned to every response before the amount switch runs. The expiry
     /// here is in year-month-day form.
     /// </summary>
-    static CardDetails MockCard = new CardDetails
+    static CardDetails MockCard => new CardDetails
     {
       CardNumber = "455262******0000",
       CardExpiryDate = "2030-01-01",
