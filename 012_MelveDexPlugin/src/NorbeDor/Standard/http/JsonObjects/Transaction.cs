@@ -141,9 +141,10 @@ namespace MelveDex.Plugin.PayWorks.Standard.http.JsonObjects {
         }
 
         /// <summary>
-        /// Maps one transaction and its receipt into the payment result. jsonResponse.data,
-        /// paymentDetails, maskedAccount, customerVerification and its type are dereferenced
-        /// without null checks, so a response missing any of them throws NullReferenceException.
+        /// Maps one transaction and its receipt into the payment result. jsonResponse.data and
+        /// paymentDetails are dereferenced without null checks, so a response missing either of
+        /// them throws NullReferenceException; a missing maskedAccount leaves the card number null and a
+        /// missing verification type leaves the verification method unset.
         /// </summary>
         public static TransactionResponse ToTransactionResponse(RootObject jsonResponse, ReceiptResponse jsonReceipt, int receiptWidth, PluginLogger pluginLogger)
         {
@@ -164,11 +165,14 @@ namespace MelveDex.Plugin.PayWorks.Standard.http.JsonObjects {
             r.ResultCode = MappingService.GetStatusCode(jsonResponse.data.status);
             r.Ids.TransactionId = jsonResponse.data.customIdentifier;
             r.AuthorizationStatus = MappingService.GetAuthStatus(jsonResponse.data.status);
-            r.CardDetails.CardNumber = jsonResponse.data.paymentDetails.maskedAccount.ToString();
+            r.CardDetails.CardNumber = jsonResponse.data.paymentDetails.maskedAccount?.ToString();
             // The null-conditional here does not protect anything, since data was already
             // dereferenced above.
             r.TransactionType = MappingService.GetTransactionType(jsonResponse?.data?.type);
-            r.VerificationMethod = MappingService.GetFTVerificationMethod(jsonResponse.data.paymentDetails.customerVerification.type.ToString());
+            // VerificationMethod is left at its default when the verification type is absent,
+            // instead of passing null to the mapper.
+            if (jsonResponse.data.paymentDetails.customerVerification?.type != null)
+                r.VerificationMethod = MappingService.GetFTVerificationMethod(jsonResponse.data.paymentDetails.customerVerification.type.ToString());
             // Issuer stays null when paymentDetails or scheme is missing.
             r.CardDetails.CardIssuer = jsonResponse.data.paymentDetails?.scheme?.ToString();
             r.CustomerReceipt = ReceiptConstructor.JsonReceiptToMelveDexReceipt(jsonReceipt, pluginLogger);
