@@ -91,7 +91,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         }
         /// <summary>
         /// Maps by enum member name, so a host currency with no member of the same name in the
-        /// Payworks enum silently becomes that enum's default value.
+        /// Payworks enum is rejected with an argument exception.
         /// </summary>
         private static Payworks.PayClient.Currency ConvertCurrencyCode(CurrencyCode melveDexCode)
         {
@@ -99,7 +99,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             {
                 return code;
             }
-            return default(Payworks.PayClient.Currency);
+            throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.CurrencyCode, "Currency " + melveDexCode + " is not supported.");
         }
     }
 }
