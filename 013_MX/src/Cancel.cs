@@ -8,7 +8,7 @@ namespace MX
     /// </summary>
     public class Cancel : Commands.General.CANCEL
     {
-        public Cancel(int SessionId = 0, bool IsTrainingMode = false) : base(SessionId = 0, IsTrainingMode)
+        public Cancel(int SessionId = 0, bool IsTrainingMode = false) : base(SessionId, IsTrainingMode)
         {
         }
     }
