@@ -628,6 +628,7 @@ namespace MX
                                     + Environment.NewLine + _responseXMLData);
                     if (Gateway.SendBackTerminalResponse != null)
                         Gateway.SendBackTerminalResponse(_label + Environment.NewLine + _responseXMLData);
+                    isReceivedData = true;
                 }
                 Gateway.AllowCancelInOperation = true;
             }
