@@ -118,9 +118,9 @@ namespace MX
         }
 
         /// <summary>
-        /// Returns true only when connected, paired and updated. minVer is compared with main +
-        /// minor / 10 taken from APP_VERSION "main_minor", e.g. "2_5" gives 2.5, so a minVer of 2.4
-        /// passes.
+        /// Returns true only when connected, paired and updated. The whole part of minVer is compared
+        /// with main and its tenths with minor, taken from APP_VERSION "main_minor", e.g. "2_5" is
+        /// 2.5, so a minVer of 2.4 passes.
         /// </summary>
         public bool Run(Decimal minVer = 1.00M)
         {
@@ -159,7 +159,7 @@ namespace MX
 
                     // Without an underscore IsTerminalUpdated keeps its earlier value, which is
                     // false after the constructor. TryParse sets a part to 0 when it fails, so
-                    // "x_3" gives 0.3.
+                    // "x_3" gives main 0, minor 3.
                     if (!string.IsNullOrWhiteSpace(AppVersion) && AppVersion.Contains('_'))
                     {
                         Decimal.TryParse(AppVersion.Split('_')[0], out MainVersion);
@@ -167,7 +167,8 @@ namespace MX
 
 
 
-                        IsTerminalUpdated = (minVer <= (MainVersion + (MinurVersion / 10)));
+                        Decimal minMain = Decimal.Truncate(minVer);
+                        IsTerminalUpdated = (MainVersion > minMain) || (MainVersion == minMain && (minVer - minMain) * 10 <= MinurVersion);
 
                         if (!IsTerminalUpdated)
                             updateCallBack(MessageType.error, TerminalIsNotUpdated);
