@@ -219,9 +219,12 @@ namespace MX.Models.CommandsStruct
                     byte[] imageBytes = Convert.FromBase64String(result.SIGNATURE);
                     using (System.IO.Stream stream = new System.IO.MemoryStream(imageBytes))
                     {
-                        // The image is built from a stream that is disposed when the using block
-                        // ends.
-                        result.SigantureImage = System.Drawing.Image.FromStream(stream);
+                        // The image is copied so it stays usable after the stream is disposed
+                        // when the using block ends.
+                        using (System.Drawing.Image source = System.Drawing.Image.FromStream(stream))
+                        {
+                            result.SigantureImage = new System.Drawing.Bitmap(source);
+                        }
                     }
                 }
                 catch
