@@ -532,9 +532,9 @@ namespace MX.Models.CommandsStruct
 
             MTI = IsVoid ? "400" : "100";
             TRAN_TYPE = TransactionType.ToString("00");
-            // Unlike the discovery details the sign is kept, so a negative amount produces a
-            // leading minus inside the padded text.
-            TRANSACTION_AMOUNT = (Amount * 100).ToString("000000000000");
+            // As in the discovery details the sign is dropped, so a negative amount still gives
+            // twelve padded digits.
+            TRANSACTION_AMOUNT = (Math.Abs(Amount) * 100).ToString("000000000000");
 
 
             // Same version gate as the parameterless constructor, so both ways of building the
