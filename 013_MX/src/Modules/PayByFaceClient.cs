@@ -140,6 +140,7 @@ namespace MX.Modules
             }
             catch (Exception ex)
             {
+                statusCode = HttpStatusCode.InternalServerError;
                 response = ex.Message;
             }
 
