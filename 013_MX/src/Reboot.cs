@@ -8,7 +8,7 @@ namespace MX
     /// </summary>
     public class Reboot : Commands.General.REBOOT
     {
-        public Reboot(int SessionId = 0, bool IsTrainingMode = false) : base(SessionId = 0, IsTrainingMode)
+        public Reboot(int SessionId = 0, bool IsTrainingMode = false) : base(SessionId, IsTrainingMode)
         {
         }
     }
