@@ -9,7 +9,7 @@ namespace MX
     /// </summary>
     public class Set_Terminal_Locale : Commands.General.SET_TERMINAL_LOCALE
     {
-        public Set_Terminal_Locale(string language, int SessionId = 0, bool IsTrainingMode = false) : base(language, SessionId = 0, IsTrainingMode)
+        public Set_Terminal_Locale(string language, int SessionId = 0, bool IsTrainingMode = false) : base(language, SessionId, IsTrainingMode)
         {
         }
     }
