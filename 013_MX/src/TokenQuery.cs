@@ -8,7 +8,7 @@ namespace MX
         /// <summary>
         /// Token query for manual entry or a restricted token, with a timeout.
         /// </summary>
-        TokenQuery(bool IsManuelEntry, bool RestrictToken, int TimeOut, int SessionId = 0, bool IsTrainingMode = false) : base(IsManuelEntry, RestrictToken, TimeOut, SessionId, IsTrainingMode)
+        public TokenQuery(bool IsManuelEntry, bool RestrictToken, int TimeOut, int SessionId = 0, bool IsTrainingMode = false) : base(IsManuelEntry, RestrictToken, TimeOut, SessionId, IsTrainingMode)
         {
         }
     }
