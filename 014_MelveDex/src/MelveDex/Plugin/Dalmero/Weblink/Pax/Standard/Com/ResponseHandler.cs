@@ -162,8 +162,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
         }
 
         /// <summary>
-        /// Maps a final transaction reply onto the till's result. Any exception inside, including a
-        /// response-code error thrown on purpose, is wrapped as a communication error.
+        /// Maps a final transaction reply onto the till's result. An EFT exception, such as the
+        /// response-code error thrown on purpose, passes through; any other is wrapped as a communication error.
         /// </summary>
         public TransactionResponse ProcessTransactionResponse(IRestResponse response, BaseRequest request)
         {
@@ -233,6 +233,10 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
                     webLinkResponse.AuthorizationStatus = AuthorizationStatus.Declined;
                 }
                 return webLinkResponse;
+            }
+            catch (EFTException)
+            {
+                throw;
             }
             catch (System.Exception e)
             {
