@@ -342,6 +342,9 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard
                 _responseHandler.ProcessStatusCode(response, ProgressUpdate);
                 var transactionId = _responseHandler.ProcessTransactionResponse(response);
 
+                //Save transaction id
+                _eam.keyValueStoreService.AddOrUpdateString(SettingType.SaleId.ToString(), transactionId);
+
                 //Loop waiting for response until status code is not ok and build response once it settels
                 var getRequest = requestHandler.CreateGetTransactionRequest(transactionId);
                 response = await _eam.dal.Send(settingsService, getRequest);
