@@ -8,7 +8,7 @@ namespace MelveDex.Domain.EFT
 	public class CardDetails
     {
 		/// <summary>
-		/// CardNumber and CardVerificationNumber are written in full by ToString and PrettyPrint.
+		/// ToString and PrettyPrint show only the last four characters of CardNumber and hide CardVerificationNumber.
 		/// </summary>
 		public String CardNumber { get; set; }
 		public String CardExpiryDate { get; set; }
@@ -31,15 +31,24 @@ namespace MelveDex.Domain.EFT
 		{
 			// There is no separator between CardVerificationNumber and PAR, so the two values run
 			// together.
-			return $"[CardDetails: CardNumber={CardNumber}; CardExpiryDate={CardExpiryDate}; CardIssuer={CardIssuer}; CardIssuerId={CardIssuerId}" +
-				$";CardVerificationNumber={CardVerificationNumber}PAR={PAR}]";
+			return $"[CardDetails: CardNumber={Mask(CardNumber, 4)}; CardExpiryDate={CardExpiryDate}; CardIssuer={CardIssuer}; CardIssuerId={CardIssuerId}" +
+				$";CardVerificationNumber={Mask(CardVerificationNumber, 0)}PAR={PAR}]";
 		}
 
 		public string PrettyPrint()
 		{
-			return $"[CardDetails: \n   CardNumber={CardNumber}; \n   CardExpiryDate={CardExpiryDate}; \n   CardIssuer={CardIssuer}; \n   " +
+			return $"[CardDetails: \n   CardNumber={Mask(CardNumber, 4)}; \n   CardExpiryDate={CardExpiryDate}; \n   CardIssuer={CardIssuer}; \n   " +
 				$"CardIssuerId={CardIssuerId}" +
-				$"\n   CardVerificationNumber={CardVerificationNumber}\n   PAR={PAR}]";
+				$"\n   CardVerificationNumber={Mask(CardVerificationNumber, 0)}\n   PAR={PAR}]";
+		}
+
+		private static string Mask(string value, int visible)
+		{
+			if (String.IsNullOrEmpty(value))
+				return value;
+			if (value.Length <= visible)
+				return new string('*', value.Length);
+			return new string('*', value.Length - visible) + value.Substring(value.Length - visible);
 		}
 	}
 }
