@@ -92,12 +92,12 @@ namespace MelveDex.Domain.EFT
         {
             unchecked
             {
-                // The hash uses the list references, so two equal receipts with separate lists can
-                // hash differently.
+                // The hash uses the list counts, so two equal receipts with separate lists
+                // hash the same.
                 var hashCode = (int)this.ReceiptType;
                 hashCode = (hashCode * 397) ^ Mandatory.GetHashCode();
-                hashCode = (hashCode * 397) ^ (Lines != null ? Lines.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (AdditionalData != null ? AdditionalData.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ (Lines != null ? Lines.Count : 0);
+                hashCode = (hashCode * 397) ^ (AdditionalData != null ? AdditionalData.Count : 0);
                 return hashCode;
             }
         }
