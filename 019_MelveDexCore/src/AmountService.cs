@@ -82,8 +82,10 @@ namespace MelveDex.Core
             }
             else
             {
-                // Tries en-US first, so "1,234.56" parses as 1234.56 on any device.
-                if (decimal.TryParse(amountAsString, NumberStyles.Float, cultureInfoUS, out var parsedResult))
+                // Tries en-US first, so "1,234.56" parses as 1234.56 on any device. Group separators are
+                // allowed only beside a ".", so a device-culture "1250,00" is left to the fallback.
+                var styles = amountAsString.Contains(".") ? NumberStyles.Float | NumberStyles.AllowThousands : NumberStyles.Float;
+                if (decimal.TryParse(amountAsString, styles, cultureInfoUS, out var parsedResult))
                 {
                     parsedAmount = parsedResult;
                 }
