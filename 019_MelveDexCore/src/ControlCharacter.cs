@@ -13,7 +13,7 @@ namespace MelveDex.Core
         public static char ENQ = (Char) 005; // enquirey
         public static char ACK = (Char) 006; // acknowlegde
         public static char NAK = (Char) 21; // not acknowlegde
-        public static char FS = (char) 52; // field separator
+        public static char FS = (char) 28; // field separator
         public static char NUL = (char) 65535; // null
         
         /// <summary>
