@@ -205,10 +205,10 @@ namespace MelveDex.Core
                 // center "MID", width 12 gives ((12-3)/2+3)-1 = 6, so "A   MID" is 7 chars, and
                 // right is padded to the remaining 5.
                 var spaceLength = ((receiptWidth - center.Length) / 2 + center.Length) - line.Length;
-                line += center.PadLeft(spaceLength);
+                line += center.PadLeft(Math.Max(0, spaceLength));
 
                 var subLine = line.Length;
-                line += right.PadLeft(receiptWidth - subLine);
+                line += right.PadLeft(Math.Max(0, receiptWidth - subLine));
             }
 
             return line;
