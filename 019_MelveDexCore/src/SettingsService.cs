@@ -193,10 +193,8 @@ namespace MelveDex.Core
         {
             try
             {
-                // TryParse does not throw, so this returns true for any non-null value that can be
-                // read as a date or not.
-                DateTime.TryParse(value.ToString(), out _);
-                return true;
+                // TryParse does not throw; its result decides whether a non-null value is a date.
+                return DateTime.TryParse(value.ToString(), out _);
             }
             catch (Exception e)
             {
@@ -488,7 +486,7 @@ namespace MelveDex.Core
                     }
                     catch
                     {
-                        setting.Value = 0;
+                        setting.Value = 0m;
                     }
 
                     break;
