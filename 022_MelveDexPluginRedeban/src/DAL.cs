@@ -193,6 +193,10 @@ namespace MelveDex.Plugin.Redeban
                             data.AddRange(array);
                             reading = !ByteHandler.FindMessageEnd(data);
                         }
+                        else
+                        {
+                            await Task.Delay(1);
+                        }
                     }
                     logger.Log(LoggingLevel.TRACE, "End of message.");
                 }
