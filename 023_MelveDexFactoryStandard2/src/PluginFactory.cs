@@ -53,9 +53,9 @@ namespace MelveDex.Factory.Standard2
         }
 
         /// <summary>
-        /// Returns Mock (0) for any name that does not parse exactly, and the same rules apply as
-        /// in GetEAM(string, string). A caller cannot tell "Mock" apart from a failed parse using
-        /// this result alone.
+        /// Returns Mock (0) for any name that does not parse exactly; GetEAM(string, string) parses
+        /// by the same rules but throws instead. A caller cannot tell "Mock" apart from a failed
+        /// parse using this result alone.
         /// </summary>
         public ExternalAccessoryType StringToExternalAccessoryType(string eaType)
         {
@@ -84,11 +84,14 @@ namespace MelveDex.Factory.Standard2
 
             try
             {
-                // A failed parse leaves type at 0, so an unrecognised plugin name gets a Mock
-                // handler rather than an error. TryParse is case-sensitive here and also accepts
+                // A failed parse throws, so an unrecognised plugin name gets an error
+                // rather than a Mock handler. TryParse is case-sensitive here and also accepts
                 // numeric text. For example, "35" selects FreedomPay, while "41" parses to an
                 // undefined value that the switch rejects.
-                Enum.TryParse(plugin, out ExternalAccessoryType type);
+                if (!Enum.TryParse(plugin, out ExternalAccessoryType type))
+                {
+                    throw new EAException(EAException.EAErrorCode.UnknownEAManagementType, "Unknown EA type");
+                }
                 return this.GetEAM(type, id);
             }
             catch (Exception ex)
