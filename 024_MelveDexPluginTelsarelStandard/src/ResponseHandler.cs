@@ -139,11 +139,23 @@ namespace MelveDex.Plugin.Telsarel.Standard
         }
 
         /// <summary>
-        /// Same first-result rule as ProcessEFTResponse, but the HTTP status is not checked, so
-        /// error bodies reach the parse.
+        /// Same first-result rule as ProcessEFTResponse; a non-OK HTTP status throws before the
+        /// body is parsed.
         /// </summary>
         public GiftCardResponse GiftCardResponse(IRestResponse giftcardResponse, GiftCardRequest lsRequest, GiftCardTransactionType type)
         {
+            if (giftcardResponse.StatusCode != HttpStatusCode.OK)
+            {
+                this._pluginLogger.Log(LoggingLevel.ERROR, $"{giftcardResponse.StatusCode}: {giftcardResponse.ErrorMessage} {giftcardResponse.Content}");
+                if (string.IsNullOrEmpty(giftcardResponse.Content))
+                {
+                    throw new EAException(EAException.EAErrorCode.ConnectionInterupted, "Unable to connect to the device");
+                }
+
+                throw new EFTException(EFTException.EFTErrorCode.UnexpectedResultReceived,
+                    "Unexpected result received. See log for more details");
+            }
+
             var gcResponse = JsonConvert.DeserializeObject<GCResponse>(giftcardResponse.Content);
             if (gcResponse.Result.Count > 1)
             {
