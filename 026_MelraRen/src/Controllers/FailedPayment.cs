@@ -43,9 +43,9 @@ namespace MelraRen.Controllers
 
         public override string ToString()
         {
-            // Throws when PaymentMethodData is null; the customer token and failure message are
+            // PaymentMethodData prints empty when null; the customer token and failure message are
             // printed unmasked here.
-            return $"[RapydBodyFailed: \nCustomerToken: {CustomerToken}\nFailureMessage: {FailureMessage}\nPaymentMethodData: {PaymentMethodData.ToString()}]";
+            return $"[RapydBodyFailed: \nCustomerToken: {CustomerToken}\nFailureMessage: {FailureMessage}\nPaymentMethodData: {PaymentMethodData?.ToString()}]";
         }
     }
 
