@@ -31,7 +31,7 @@ namespace MelraRen.Controllers.Rapyd
                 $"ID: {ResponseHandler.GetMaskedData(Id)}\n" +
                 $"Type: {Type}\n" +
                 $"Last4: {Last4}\n" +
-                $"BinDetails: {BinDetails.ToString()}" +
+                $"BinDetails: {BinDetails?.ToString()}" +
                 $"ExpirationYear: {ExpirationYear}\n" +
                 $"ExpirationMonth: {ExpirationMonth}\n" +
                 $"NextAction: {NextAction}]\n";
@@ -109,7 +109,7 @@ namespace MelraRen.Controllers.Rapyd
             return $"[RapydBodyFailed: \n" +
                 $"CustomerToken: {CustomerToken}\n" +
                 $"FailureMessage: {FailureMessage}\n" +
-                $"PaymentMethodData: {PaymentMethodData.ToString()}]";
+                $"PaymentMethodData: {PaymentMethodData?.ToString()}]";
         }
     }
 
@@ -174,7 +174,7 @@ namespace MelraRen.Controllers.Rapyd
                 $"Id: {Id}\n" +
                 $"CustomerToken: {ResponseHandler.GetMaskedData(CustomerToken)}\n" +
                 $"OriginalAmount: {OriginalAmount.ToString()}\n" +
-                $"PaymentMethodData: {PaymentMethodData.ToString()}]\n";
+                $"PaymentMethodData: {PaymentMethodData?.ToString()}]\n";
         }
     }
 
