@@ -156,13 +156,13 @@ namespace MelveDex.Plugin.Moneris.Standard
         }
 
         /// <summary>
-        /// Parses the amount using the current culture and renders it with two decimals, for
+        /// Parses the amount using the invariant culture and renders it with two decimals, for
         /// example "7" becomes "7.00". Text that does not parse, including null, prints "Invalid
         /// Amount" instead of throwing.
         /// </summary>
         private string FormatAmount(string amount)
         {
-            if (decimal.TryParse(amount, out decimal result))
+            if (decimal.TryParse(amount, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal result))
             {
                 return result.ToString("F2");
             }
@@ -305,8 +305,8 @@ namespace MelveDex.Plugin.Moneris.Standard
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Card#: ", GetMaskedPan(monerisReceipt), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 // In English the balance comes from the initial balance and the amount due comes
-                // from the initial amount. The French branch below uses these two values the other
-                // way round.
+                // from the initial amount. The French branch below uses these two values the same
+                // way.
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Card Balance: ", $"{monerisReceipt.GetInitialBalance()} {currencyCode.ToString()}", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine(ParseDate(monerisReceipt.GetTransDate()), ParseTime(monerisReceipt.GetTransTime()), _receiptWidth) });
@@ -340,7 +340,7 @@ namespace MelveDex.Plugin.Moneris.Standard
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine(GetCardDescription(monerisReceipt), "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Carte#: ", GetMaskedPan(monerisReceipt), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
-                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Solde de la carte: ", $"{monerisReceipt.GetInitialAmount()} {currencyCode.ToString()}", _receiptWidth) });
+                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Solde de la carte: ", $"{monerisReceipt.GetInitialBalance()} {currencyCode.ToString()}", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine(ParseDate(monerisReceipt.GetTransDate()), ParseTime(monerisReceipt.GetTransTime()), _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Ref#: ", monerisReceipt.GetHostReferenceNum(), _receiptWidth) });
@@ -349,7 +349,7 @@ namespace MelveDex.Plugin.Moneris.Standard
                 // prints as Invoice#.
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Numero de Fracture#: ", transactionId, _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
-                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Solde dû: ", $"{monerisReceipt.GetInitialBalance()} {currencyCode.ToString()}", _receiptWidth) });
+                receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("Solde dû: ", $"{monerisReceipt.GetInitialAmount()} {currencyCode.ToString()}", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.CenterLine($"Merci, {monerisReceipt.GetCardHolderName()}", _receiptWidth) });
                 receipt.Lines.Add(new ReceiptLine() { Line = ReceiptService.AlignLine("", "", _receiptWidth) });
