@@ -105,11 +105,11 @@ namespace MelveDex.Plugin.Moneris.Standard
                     // This branch runs when the response code does not parse or an error code is
                     // present. Error codes 400 and 401 mean cancelled, 154, 607 and 608 mean
                     // declined, and every other code is treated as retryable.
-                    if (monerisTransResponse.Receipt.ErrorCode.Equals("400") || monerisTransResponse.Receipt.ErrorCode.Equals("401"))
+                    if (monerisTransResponse.Receipt.ErrorCode == "400" || monerisTransResponse.Receipt.ErrorCode == "401")
                         transactionResponse.AuthorizationStatus = AuthorizationStatus.Cancelled;
-                    else if (monerisTransResponse.Receipt.ErrorCode.Equals("154") ||
-                        monerisTransResponse.Receipt.ErrorCode.Equals("607") ||
-                        monerisTransResponse.Receipt.ErrorCode.Equals("608"))
+                    else if (monerisTransResponse.Receipt.ErrorCode == "154" ||
+                        monerisTransResponse.Receipt.ErrorCode == "607" ||
+                        monerisTransResponse.Receipt.ErrorCode == "608")
                         transactionResponse.AuthorizationStatus = AuthorizationStatus.Declined;
                     else
                         transactionResponse.AuthorizationStatus = AuthorizationStatus.None;
@@ -503,7 +503,7 @@ namespace MelveDex.Plugin.Moneris.Standard
             {
                 nonMaskedPan = monerisReceipt.GetMaskedPan(x);
             }
-            var lastThreeDigits = nonMaskedPan.Substring(4);
+            var lastThreeDigits = nonMaskedPan.Length > 4 ? nonMaskedPan.Substring(4) : string.Empty;
             return "************" + lastThreeDigits;
         }
 
