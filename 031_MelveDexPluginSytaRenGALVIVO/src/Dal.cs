@@ -57,10 +57,15 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
 
         public async Task Poll(RestRequest restRequest, IRestClient client)
         {
-            // This first call bypasses ExecuteRequestAsync, so a non-OK status throws nothing here
-            // and the loop below is skipped; the method then returns as if polling had finished.
+            // This first call bypasses ExecuteRequestAsync, so its status is checked here the same
+            // way before the loop below starts.
             var response = await client.ExecuteAsync(restRequest);
             await Task.Delay(500);
+            if (response.StatusCode != HttpStatusCode.OK)
+            {
+                _pluginLogger.Log(LoggingLevel.ERROR, response.ErrorMessage);
+                throw new EAException(EAException.EAErrorCode.Unknown, response.Content);
+            }
             var statusResult = JsonConvert.DeserializeObject<StatusResponse>(response.Content);
 
             var prevContent = string.Empty;
