@@ -277,7 +277,7 @@ namespace MelveDex.Plugin.Apex
 
         /// <summary>
         /// Settlement produces a "Z" report; the totals arrive as a JSON string inside the reply
-        /// and are deserialized before the status is checked.
+        /// and are deserialized only when the web call succeeded.
         /// </summary>
         public ReportResponse ProcessSettlementResponse(SettlementWithTotalsResponse response, IStoreService storeService)
         {
@@ -286,7 +286,7 @@ namespace MelveDex.Plugin.Apex
             var receiptLineWidth = _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
 
             ReportResponse reportResult = new ReportResponse();
-            BatchTotals objBatchTotal = JsonConvert.DeserializeObject<BatchTotals>(response.BatchTotals);
+            BatchTotals objBatchTotal = response.WebResponseStatus == EnumsWebCallStatus.Success ? JsonConvert.DeserializeObject<BatchTotals>(response.BatchTotals) : null;
             ResponseStatusDetail objSettlementStatusDetail = new ResponseStatusDetail();
             objSettlementStatusDetail.WebStatus = response.WebResponseStatus;
             objSettlementStatusDetail.PosResponseCode = response.PosRespCode;
@@ -305,7 +305,7 @@ namespace MelveDex.Plugin.Apex
             _pluginLogger.Log(LoggingLevel.INFO, "Apex SummaryReport Response: " + JsonConvert.SerializeObject(response));
             var receiptLineWidth = _settingsService.GetValueInt(SettingType.ReceiptLineWidth);
 
-            BatchTotals objBatchTotal = JsonConvert.DeserializeObject<BatchTotals>(response.BatchTotals);
+            BatchTotals objBatchTotal = response.WebResponseStatus == EnumsWebCallStatus.Success ? JsonConvert.DeserializeObject<BatchTotals>(response.BatchTotals) : null;
             ResponseStatusDetail objsummaryReportStatusDetail = new ResponseStatusDetail();
             objsummaryReportStatusDetail.WebStatus = response.WebResponseStatus;
             objsummaryReportStatusDetail.PosResponseCode = response.PosRespCode;
