@@ -3,6 +3,8 @@ using MelveDex.Domain.ExternalAccessoryManagement;
 using System;
 using System.Net;
 using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+using System.ServiceModel.Security;
 using System.Threading.Tasks;
 
 namespace MelveDex.Plugin.Apex
@@ -21,7 +23,11 @@ namespace MelveDex.Plugin.Apex
             var disableValidation = settingService.GetValueBool(SettingType.SkipAuthorization);
             if (disableValidation)
             {
-                ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) => true;
+                _interfaceClient.ClientCredentials.ServiceCertificate.SslCertificateAuthentication = new X509ServiceCertificateAuthentication
+                {
+                    CertificateValidationMode = X509CertificateValidationMode.None,
+                    RevocationMode = X509RevocationMode.NoCheck
+                };
             }
         }
 
