@@ -256,7 +256,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
             {
                 // An empty total tag converts to 0 and prints $0.00.
                 var totalStr = GetValue(tagValuePairs, "109");
-                decimal totalAmount = Convert.ToDecimal(totalStr) / 100.0m;
+                decimal totalAmount = string.IsNullOrEmpty(totalStr) ? 0m : Convert.ToDecimal(totalStr) / 100.0m;
                 receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Total.ToUpper(), string.Format("${0:F}", totalAmount),_receiptWidth)) { TextSize = TextSize.LARGE});
             }
 
