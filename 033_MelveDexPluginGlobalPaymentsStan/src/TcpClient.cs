@@ -65,17 +65,21 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
 
         /// <summary>
         /// Blocks until data arrives and does one read of up to 1024 bytes; a longer reply arrives
-        /// over several calls, and the unused tail comes back as NUL characters.
+        /// over several calls, and only the bytes actually read are returned.
         /// </summary>
         public string ReceiveSingleMessage()
         {
             byte[] data = new byte[1024];
 
-            // The byte count is ignored; a read returning 0 when the peer closes gives 1024 NUL
-            // characters.
-            clientSocket.Receive(data);
+            // A read returning 0 means the peer closed the connection; that is reported as an
+            // error, since the callers keep reading until a valid reply arrives.
+            int received = clientSocket.Receive(data);
+            if (received == 0)
+            {
+                throw new SocketException((int)SocketError.ConnectionReset);
+            }
 
-            return Encoding.ASCII.GetString(data);
+            return Encoding.ASCII.GetString(data, 0, received);
         }
     }
 }
