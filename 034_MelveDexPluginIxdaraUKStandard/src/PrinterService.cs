@@ -76,10 +76,10 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                     string response = await eam.dal.GetStatus();
                     code = ResponseHandler.ParseStatusCode(response, out _);
 
-                    if (code == Communication.Constants.StatusCodes.MerchantReceipt || code == Communication.Constants.StatusCodes.CustomerReceipt)
+                    if (code != stop && (code == Communication.Constants.StatusCodes.MerchantReceipt || code == Communication.Constants.StatusCodes.CustomerReceipt))
                     {
-                        // When both receipts arrive, each one overwrites the previous value, so
-                        // the last one parsed is what gets returned.
+                        // The receipt carrying the stop code is not parsed, so the requested
+                        // receipt is what gets returned.
                         receipt = ResponseHandler.ProcessReceipt(receiptType, response, eam.settingsService.GetValueInt(SettingType.ReceiptLineWidth), out _, _pluginLogger);
                     }
 
