@@ -40,9 +40,9 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
         /// <returns></returns>
         public static string CreateContinueTransactionRequest(ActionIds actionId, decimal cashbackAmount)
         {
-            // The amount is formatted with the current culture, so a comma-decimal locale would
-            // produce "1,50" and add an extra comma field to the command.
-            return $"CONTTXN,{actionId:d},CASHBACK={cashbackAmount.ToString("0.00")}";
+            // The amount is formatted with the invariant culture, so the decimal separator is
+            // always a dot and no extra comma field is added to the command.
+            return $"CONTTXN,{actionId:d},CASHBACK={cashbackAmount.ToString("0.00", CultureInfo.InvariantCulture)}";
         }
 
         /// <summary>
