@@ -41,13 +41,13 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
             transactionResponse.CardDetails.CardIssuer = arrayResponse[12];
             transactionResponse.Ids.TransactionDateTime = GetUTCTime(arrayResponse[9]);
             transactionResponse.EftMessage = arrayResponse[17];
-            // Fields 18 and 19 come only in longer replies. Reading 19 after checking only Length
-            // > 18 throws if the reply has exactly 19 fields.
+            // Fields 18 and 19 come only in longer replies. Field 19 is read only when the reply
+            // has at least 20 fields.
             if (arrayResponse.Length > 18)
             {
                 transactionResponse.VerificationMethod = GetVerificationMethod(arrayResponse[18]);
 
-                if (!String.IsNullOrEmpty(arrayResponse[19]))
+                if (arrayResponse.Length > 19 && !String.IsNullOrEmpty(arrayResponse[19]))
                 {
                     transactionResponse.AmountBreakdown.CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(arrayResponse[19]);
                 }
