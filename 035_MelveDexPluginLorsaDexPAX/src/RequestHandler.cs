@@ -175,9 +175,10 @@ namespace MelveDex.Plugin.LorsaDex.PAX
             request = new RestRequest(reqUrl.TransactionDetails(transactionId));
             response = await ExecuteAsync(request, client);
 
-            // The details status is not checked; an error body is deserialized as Details.
+            // The details status is not checked; an error body is deserialized as Details (its code
+            // and message), which the callers report as an error. An empty body gives null.
             var details = JsonConvert.DeserializeObject<Details>(response.Content);
-            _pluginLogger.Log(LoggingLevel.INFO, "Response: " + details.ToString());
+            _pluginLogger.Log(LoggingLevel.INFO, "Response: " + details?.ToString());
             return details;
         }
         /*======================================================================================*/
@@ -185,6 +186,11 @@ namespace MelveDex.Plugin.LorsaDex.PAX
         private async Task Poll(string content, RestRequest request, RestClient client)
         {
             var transactionStatus = JsonConvert.DeserializeObject<TransactionStatus>(content);
+            if (transactionStatus?.transactionState == null)
+            {
+                _pluginLogger.Log(LoggingLevel.ERROR, "Could not get transaction status, response: " + content);
+                throw new EAException(EAException.EAErrorCode.Unknown, "Failed to get transaction status");
+            }
             string prevContent = string.Empty;
             Task timeoutTask = Task.Delay(timeout);
             while (transactionStatus.transactionState.state == "Pending") {
@@ -199,7 +205,16 @@ namespace MelveDex.Plugin.LorsaDex.PAX
                 }
 
                 var tsResponse = await httpTask;
-                transactionStatus = JsonConvert.DeserializeObject<TransactionStatus>(tsResponse.Content);
+                if (tsResponse.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    tsResponse = await HandleUnauthorizedAsync(null, request, client);
+                }
+                transactionStatus = tsResponse.StatusCode == HttpStatusCode.OK ? JsonConvert.DeserializeObject<TransactionStatus>(tsResponse.Content) : null;
+                if (transactionStatus?.transactionState == null)
+                {
+                    _pluginLogger.Log(LoggingLevel.ERROR, "Could not get transaction status, response: " + tsResponse.StatusCode + ": " + tsResponse.Content);
+                    throw new EAException(EAException.EAErrorCode.Unknown, "Failed to get transaction status");
+                }
                
                 // Only a changed body resets the timer and is logged, which keeps repeated
                 // identical polls out of the log.
