@@ -82,7 +82,7 @@ namespace MelveDex.Plugin.Alreza.Contracts
 
         /// <summary>
         /// Turns the 12-digit amount in minor units into a decimal string. For example,
-        /// "000000001250" becomes "12.50" and "000000000005" becomes "0.50". An all-zero amount
+        /// "000000001250" becomes "12.50" and "000000000005" becomes "0.05". An all-zero amount
         /// becomes "0.00".
         /// </summary>
         private string FixAmount()
@@ -91,9 +91,9 @@ namespace MelveDex.Plugin.Alreza.Contracts
             
             if (numericAmount.Length <= 2)
             {
-                // Right-padding fits the padded result: "5" becomes "0.50". The two-digit "05"
+                // Left-padding restores the trimmed zeros: "5" becomes "0.05". The two-digit "05"
                 // never arrives here, because leading zeros are trimmed first.
-                return "0." + numericAmount.PadRight(2, '0');
+                return "0." + numericAmount.PadLeft(2, '0');
             }
             
             string decimalPart = numericAmount.Substring(numericAmount.Length - 2, 2);
