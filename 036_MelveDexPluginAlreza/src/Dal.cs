@@ -72,6 +72,8 @@ namespace MelveDex.Plugin.Alreza
             // null inside.
             using (_madaSdk ?? (_madaSdk = new MadaSdkWrapper(_settingsService, _pluginLogger)))
             {
+                try
+                {
                 return await Task.Run(() =>
                 {
                     (int transactionCode, TransactionResult transactionResult) = (0, new TransactionResult());
@@ -112,6 +114,11 @@ namespace MelveDex.Plugin.Alreza
 
                     return transactionResult;
                 });
+                }
+                finally
+                {
+                    _madaSdk = null;
+                }
             }
         }
 
