@@ -513,9 +513,9 @@ namespace MelveDex.Plugin.Alreza.Sdk
                 Directory.CreateDirectory(path);
             }
             
-            // No null terminator is added here, unlike the IP and port byte arrays. The return
+            // A null terminator is added here, as for the IP and port byte arrays. The return
             // code is only logged and never checked.
-            int response = api_SetLogFilePath(Encoding.ASCII.GetBytes(path));
+            int response = api_SetLogFilePath(Encoding.ASCII.GetBytes(path + "\0"));
             
            _logger.Log(LoggingLevel.TRACE, $"SetLogFilePath() - Attempted to set DLL log path to {path}. API returned code {response}");
 
