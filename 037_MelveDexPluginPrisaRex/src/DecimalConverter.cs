@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 
 namespace MelveDex.Plugin.PrisaRex
 {
@@ -37,8 +38,8 @@ namespace MelveDex.Plugin.PrisaRex
                 return 0m;
             }
 
-            // Parsing uses the current culture.
-            return decimal.Parse(reader.Value.ToString());
+            // Parsing uses the invariant culture.
+            return decimal.Parse(Convert.ToString(reader.Value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
         }
     }
 }
