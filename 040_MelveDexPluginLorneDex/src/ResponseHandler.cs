@@ -19,15 +19,15 @@ namespace MelveDex.Plugin.LorneDex
         string posNumber => this.settingsService.GetValueInt(ExternalAccessoryManagement.SettingType.POSId).ToString();
 
         /// <summary>
-        /// Only a reply whose first field is exactly "0" counts as success. Any other value,
-        /// including an empty reply, goes to the terminal-error path, which still reads field 1.
+        /// Only a reply whose first field is exactly "0" counts as success. An empty reply returns
+        /// an error result. Any other value goes to the terminal-error path, which still reads field 1.
         /// </summary>
         public static TransactionResponse ProcessTransactionResponse(RawResponse response, BaseRequest request, int width)
         {
             // String.Split always returns at least one element, so every later check and index
             // relies on the terminal's field order.
             string[] parsedResponse = response.TransactionResponse.Split(';');
-            if (parsedResponse.Length == 0)
+            if (parsedResponse.Length == 1 && parsedResponse[0].Length == 0)
             {
                 return DefultError(request, "Invalid data from LorneDex, response is empty");
             }
