@@ -245,13 +245,13 @@ namespace GarvoTo.Utilities
             }
             catch (Exception ex)
             {
-                // IO failures, direct or wrapped, are mapped to a disconnect; timeouts and empty
-                // replies pass through; any other error returns "".
+                // IO failures, direct or wrapped, are mapped to a disconnect; timeouts, disconnects
+                // and empty replies pass through; any other error returns "".
                 if(ex is IOException || ex.InnerException is IOException)
                 {
                     throw new BluetoothDisconnectedException("Bluetooth is turned off or the device was disconnected");
                 }
-                if (ex is TimeOutException)
+                if (ex is TimeOutException || ex is BluetoothDisconnectedException)
                 {
                     throw ex;
                 }
@@ -293,10 +293,9 @@ namespace GarvoTo.Utilities
 
                 do
                 {
-                    await stream.ReadAsync(buffer, 0, buffer.Length);
-                    // The whole buffer is converted each time, including bytes left from a
-                    // previous, longer read.
-                    string currentData = StringUtility.GetHexStringFrom(buffer);
+                    int bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length);
+                    // Only the bytes filled by this read are converted.
+                    string currentData = StringUtility.GetHexStringFrom(buffer.Take(bytesRead).ToArray());
                     resultBuilder.Append(currentData);
                     await Task.Delay(1000);
                 }while(stream.DataAvailable);
