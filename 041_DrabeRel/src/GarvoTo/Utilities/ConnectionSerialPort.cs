@@ -186,6 +186,16 @@ namespace GarvoTo.Utilities
             {
                 _serialPort = port;
             }
+            else
+            {
+                try
+                {
+                    port.Close();
+                }
+                catch (Exception)
+                {
+                }
+            }
             return isConnected;
         }
 
@@ -245,9 +255,10 @@ namespace GarvoTo.Utilities
             }
             catch (Exception ex)
             {
-                // Only wrapped IO errors map to a disconnect; timeouts and empty replies pass
-                // through, other errors return "".
-                if (ex.InnerException is IOException || ex.InnerException is SerialPortDisconnectedException)
+                // IO, access and write-timeout errors, direct or wrapped, map to a disconnect;
+                // timeouts and empty replies pass through, other errors return "".
+                if (ex is IOException || ex is UnauthorizedAccessException || (ex is TimeoutException && !(ex is TimeOutException))
+                    || ex.InnerException is IOException || ex.InnerException is SerialPortDisconnectedException)
                 {
                     throw new SerialPortDisconnectedException("Serial Com Port is closed or device was disconnected");
                 }
