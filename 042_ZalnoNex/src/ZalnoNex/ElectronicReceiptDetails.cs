@@ -10,7 +10,7 @@ namespace ZalnoNex {
 
         private string EmailAddressField;
 
-        [System.Runtime.Serialization.DataMemberAttribute(IsRequired=true, EmitDefaultValue=false)]
+        [System.Runtime.Serialization.DataMemberAttribute(IsRequired=true)]
         public int ElectronicReceiptSettingId {
             get {
                 return this.ElectronicReceiptSettingIdField;
