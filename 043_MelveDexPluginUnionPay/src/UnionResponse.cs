@@ -71,8 +71,9 @@ namespace MelveDex.Plugin.UnionPay
 
 				// Each later region adds its Han count to the running shift, so every offset after
 				// it moves left by the sum so far.
-				hanNumbers = hanNumbers + GetHanNumFromString(trimFromLeft.Substring(154 - hanNumbers, 200));
-				this.tenderType = trimFromLeft.Substring(160 - hanNumbers, 3).Replace(" ", "");
+				var tenderShift = hanNumbers + GetHanNumFromString(trimFromLeft.Substring(154 - hanNumbers, 6));
+				this.tenderType = trimFromLeft.Substring(160 - tenderShift, 3).Replace(" ", "");
+				hanNumbers = hanNumbers + GetHanNumFromString(trimFromLeft.Substring(154 - hanNumbers, 186));
 
 				hanNumbers = hanNumbers + GetHanNumFromString(trimFromLeft.Substring(340 - hanNumbers, 50));
 				this.erpOrderNo = trimFromLeft.Substring(460 - hanNumbers, 50).Replace(" ", "");
