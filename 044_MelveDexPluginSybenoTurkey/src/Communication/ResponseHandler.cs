@@ -101,11 +101,11 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             ST_PAYMENT payment = JsonConvert.DeserializeObject<ST_PAYMENT>(JsonConvert.SerializeObject(response));
 
             Decimal pointAmount = 0;
-            // Only BONUS sub-transactions count toward PointAmount. Their amounts are added as
-            // they are, without the division by 100 applied below.
+            // Only BONUS sub-transactions count toward PointAmount. Their amounts are divided by
+            // 100 like the other amounts below.
             foreach (ST_BankSubPaymentInfo paymentInfo in (payment.stBankPayment?.stBankSubPaymentInfo))
                 if (paymentInfo.type == (Byte)EBankSubTransactionTypes.BANK_SUB_TRANSACTION_BONUS)
-                    pointAmount += (Decimal)paymentInfo.amount;
+                    pointAmount += (Decimal)paymentInfo.amount / 100;
 
             // Device amounts are in minor units, so payAmount 12550 becomes TotalAmount 125.50.
             // Currency is always TL, looked up by its code "949". A tender type passed by the
@@ -203,8 +203,8 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
         }
 
         /// <summary>
-        /// The date is YYMMDD and the time HHMMSS. The date is rebuilt as DD/MM/20YY, parsed with
-        /// the current culture as local time, and converted to UTC. Any failure, including null or
+        /// The date is YYMMDD and the time HHMMSS. The date is rebuilt as DD/MM/20YY, parsed in
+        /// that exact format as local time, and converted to UTC. Any failure, including null or
         /// short strings, returns "".
         /// </summary>
         private static String GetDateTime(String date, String time)
@@ -213,7 +213,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             {
                 String convertedDate = date.Substring(4, 2) + "/" + date.Substring(2, 2) + "/20" + date.Substring(0, 2);
                 String convertedTime = time.Substring(0, 2) + ":" + time.Substring(2, 2) + ":" + time.Substring(4, 2);
-                DateTime dt = DateTime.Parse(convertedDate + " " + convertedTime);
+                DateTime dt = DateTime.ParseExact(convertedDate + " " + convertedTime, "dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 dt = dt.ToUniversalTime();
 
                 return dt.ToString();
