@@ -281,12 +281,12 @@ namespace MelveDex.Plugin.Sybeno.Turkey
         /// <exception cref="MelveDex.Domain.EngineException">Thrown when an internal error occurred.</exception>
         /// <exception cref="EAException">Thrown when an error with the EA occurred.</exception>
         /// <exception cref="EFTException">Thrown when an error with the payment device occurred.</exception>
-        public Task<TransactionResponse> GetLastTransactionAsync()
+        public async Task<TransactionResponse> GetLastTransactionAsync()
         {
             _pluginLogger.Log(LoggingLevel.DEBUG, "GetTransactionAsync()");
             try
             {
-                return Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     return eam.DAL.GetTransaction("");
                 });
@@ -405,14 +405,14 @@ namespace MelveDex.Plugin.Sybeno.Turkey
         /// <exception cref="MelveDex.Domain.EngineException">Thrown when an internal error occurred.</exception>
         /// <exception cref="EAException">Thrown when an error with the EA occurred.</exception>
         /// <exception cref="EFTException">Thrown when an error with the payment device occurred.</exception>
-        public Task<ReportResponse> XReportAsync()
+        public async Task<ReportResponse> XReportAsync()
         {
             _pluginLogger.Log(LoggingLevel.DEBUG, "GetXReportAsync()");
             try
             {
                 // The admin password is read from settings on each report call.
                 ProgressUpdate?.Invoke("Processing X report");
-                return Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     return new ReportResponse
                     {
@@ -446,14 +446,14 @@ namespace MelveDex.Plugin.Sybeno.Turkey
         /// <exception cref="MelveDex.Domain.EngineException">Thrown when an internal error occurred.</exception>
         /// <exception cref="EAException">Thrown when an error with the EA occurred.</exception>
         /// <exception cref="EFTException">Thrown when an error with the payment device occurred.</exception>
-        public Task<ReportResponse> ZReportAsync()
+        public async Task<ReportResponse> ZReportAsync()
         {
             _pluginLogger.Log(LoggingLevel.DEBUG, "GetZReportAsync()");
             try
             {
                 // A Z report uses the same admin password setting as the X report.
                 ProgressUpdate?.Invoke("Processing Z report");
-                return Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     return new ReportResponse
                     {
@@ -481,13 +481,13 @@ namespace MelveDex.Plugin.Sybeno.Turkey
             }
         }
 
-        public Task SendTransactionDetails(TransactionDetails request)
+        public async Task SendTransactionDetails(TransactionDetails request)
         {
             _pluginLogger.Log(LoggingLevel.DEBUG, "SendTransactionDetails()");
             try
             {
                 ProgressUpdate?.Invoke("Preparing online invoice");
-                return Task.Run(() =>
+                await Task.Run(() =>
                 {
                     // The platform's details are converted by RequestHandler before reaching the
                     // terminal.
@@ -513,13 +513,13 @@ namespace MelveDex.Plugin.Sybeno.Turkey
             }
         }
 
-        public Task SendCreditNoteDetails(CreditNoteDetails request)
+        public async Task SendCreditNoteDetails(CreditNoteDetails request)
         {
             _pluginLogger.Log(LoggingLevel.DEBUG, "SendCreditNoteDetails()");
             try
             {
                 ProgressUpdate?.Invoke("Preparing credit note");
-                return Task.Run(() =>
+                await Task.Run(() =>
                 {
                     // The credit note is built by RequestHandler from the platform request, then
                     // sent as one DAL call.
@@ -544,13 +544,13 @@ namespace MelveDex.Plugin.Sybeno.Turkey
                 throw new EngineException("Error sending credit note details: " + ex.Message, ex);
             }
         }
-        public Task SetTransactionType(TransactionType transactionType)
+        public async Task SetTransactionType(TransactionType transactionType)
         {
             _pluginLogger.Log(LoggingLevel.DEBUG, "SendTransactionDetails()");
             try
             {
                 ProgressUpdate?.Invoke("Preparing online invoice");
-                return Task.Run(() =>
+                await Task.Run(() =>
                 {
                     TTicketType type = GetTransactionType(transactionType);
                     // For void and refund no ticket header is written; the terminal keeps its
