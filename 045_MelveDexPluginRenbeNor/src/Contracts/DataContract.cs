@@ -108,10 +108,10 @@ namespace MelveDex.Plugin.RenbeNor.Contracts
             }
             catch (Exception ex)
             {
-                // The message embeds the whole input, so the exception text grows with the payload
-                // and carries any card or wallet data it contained.
+                // The message leaves out the input, so the exception text carries no card or
+                // wallet data it contained.
                 throw new SerializationException(
-                    $"Could not deserialize {xml} string to {typeof(T)}. See inner exception for details", ex);
+                    $"Could not deserialize xml string to {typeof(T)}. See inner exception for details", ex);
             }
             
         }
