@@ -43,9 +43,10 @@ internal class CommunicationService
     {
         // An async lambda in a Thread returns at its first await, so the thread may end before the
         // connection attempt completes; failures reach the data access layer, not the caller.
+        var listener = _listener;
         _connectToServerThread = new Thread(async () =>
         {
-            var (connected, exception) = await _listener.ConnectToServer();
+            var (connected, exception) = await listener.ConnectToServer();
             if (!connected) _dal.ErrorCommunicatingWithMessageServer(exception);    
         }) { IsBackground = true };
         _connectToServerThread.Start();
