@@ -579,7 +579,7 @@ namespace GarvoTo
                     printReceipt = receipt,
                     displayInvoice = displayInvoice,
                     paymentOption = paymentOptionCode.NotBlankValue(),
-                    signature = (authenticationSettingsModel.username + authenticationSettingsModel.password + clientTimeStamp + guid + amount + fcrn).Encryption(),
+                    signature = (authenticationSettingsModel.username + authenticationSettingsModel.password + clientTimeStamp + guid + amount + transactionFCRN).Encryption(),
                     transactionFCRN = transactionFCRN.NotBlankValue(),
                     extraInfo = new ExtraInfo(),
                     orderId = orderId.NotBlankValue(),
