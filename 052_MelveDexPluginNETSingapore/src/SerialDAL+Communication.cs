@@ -89,7 +89,7 @@ namespace MelveDex.Plugin.NETSingapore
 					}
 
 					// Process data if anything else 
-					data.AddRange(buffer);
+					data.AddRange(buffer.Take(count));
                     // The frame is complete once the byte before last is ETX, because the last
                     // byte is the LRC.
                     continueRead = !IsLastMessage(data);
