@@ -112,7 +112,7 @@ namespace MelveDex.Plugin.Rapyd
                 var tcs = new TaskCompletionSource<CheckoutResponse>();
                 // The key must equal the PSPCustomerID that the webhook response carries, or
                 // ResponseRecievedAsync will never complete this wait.
-                webhookResponses.Add(customerResponse.Data.Id, tcs);
+                lock (webhookResponses) webhookResponses.Add(customerResponse.Data.Id, tcs);
                 var checkoutResponse = await ExecuteAsync(tcs.Task, customerResponse.Data.Id);
                 var paymentMethodResponse = responseHandler.ProcessPaymentMethodResponse(checkoutResponse, paymentMethodRequest);
                 _pluginLogger.Log(LoggingLevel.TRACE, paymentMethodResponse.ToString());
@@ -173,7 +173,7 @@ namespace MelveDex.Plugin.Rapyd
                     var tcs = new TaskCompletionSource<CheckoutResponse>();
                     // Keyed by the customer token, which the webhook must echo back as
                     // Customer.PSPCustomerID.
-                    webhookResponses.Add(rapydResponse.Data.CustomerToken, tcs);
+                    lock (webhookResponses) webhookResponses.Add(rapydResponse.Data.CustomerToken, tcs);
                     var executeResponse = await ExecuteAsync(tcs.Task, rapydResponse.Data.CustomerToken);
                     // A successful webhook result is thrown away. The returned response is built
                     // from the original checkout reply, not from the webhook.
@@ -216,9 +216,12 @@ namespace MelveDex.Plugin.Rapyd
                 _pluginLogger.Log(LoggingLevel.ERROR, "Timeout on MelveDex side");
                 // The entry is removed so a late webhook is ignored and the same id can be
                 // registered again.
-                if (webhookResponses.TryGetValue(id, out var tcs))
+                lock (webhookResponses)
                 {
-                    webhookResponses.Remove(id);
+                    if (webhookResponses.TryGetValue(id, out var tcs))
+                    {
+                        webhookResponses.Remove(id);
+                    }
                 }
                 throw new EAException(EAException.EAErrorCode.ConnectionTimeout, "Connection timed out");
             }
@@ -231,11 +234,15 @@ namespace MelveDex.Plugin.Rapyd
         /// </summary>
         public Task ResponseRecievedAsync(CheckoutResponse response)
         {
-            if (webhookResponses.TryGetValue(response.Customer.PSPCustomerID, out var tcs))
+            TaskCompletionSource<CheckoutResponse> tcs = null;
+            lock (webhookResponses)
             {
-                webhookResponses.Remove(response.Customer.PSPCustomerID);
-                tcs?.TrySetResult(response);
+                if (webhookResponses.TryGetValue(response.Customer.PSPCustomerID, out tcs))
+                {
+                    webhookResponses.Remove(response.Customer.PSPCustomerID);
+                }
             }
+            tcs?.TrySetResult(response);
             return Task.CompletedTask;
         }
 
