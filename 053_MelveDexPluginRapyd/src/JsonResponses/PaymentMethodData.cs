@@ -44,7 +44,7 @@ namespace MelveDex.Plugin.Rapyd.JsonResponses
     /// The metadata.
     /// </value>
     [JsonProperty("metadata")]
-    public string Metadata { get; set; }
+    public Metadata Metadata { get; set; }
 
     /// <summary>
     /// Gets or sets the image.
