@@ -116,7 +116,7 @@ namespace MelveDex.Plugin.Rennerix
 
         public bool IsVoidHandledAsRefund
         {
-            get { return false; }
+            get { return true; }
         }
 
         public bool IsForceFlagPossible
