@@ -77,6 +77,10 @@ namespace TelreVia.Models.Bnpl
 
         public override BnplInfo ReadJson(JsonReader reader, Type objectType, BnplInfo existingValue, bool hasExistingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
             var bnplInfo = new BnplInfo();
             var jsonObject = JObject.Load(reader);
 
