@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,11 +30,24 @@ namespace TelreVia.Utilities
 
         public static T GetValue<T>(string key)
         {
-            // Values read back from file are Json.NET types (long, string, JObject), so a type
-            // mismatch returns default rather than throwing.
-            if (cacheData.TryGetValue(key, out object value) && value is T valueToCastIntoT)
+            // Values read back from file are Json.NET types (long, string, JObject), so they are
+            // converted to T; a type mismatch returns default rather than throwing.
+            if (cacheData.TryGetValue(key, out object value))
             {
-                return valueToCastIntoT;
+                if (value is T valueToCastIntoT)
+                {
+                    return valueToCastIntoT;
+                }
+                if (value != null)
+                {
+                    try
+                    {
+                        return JToken.FromObject(value).ToObject<T>();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
             }
             return default(T);
         }
