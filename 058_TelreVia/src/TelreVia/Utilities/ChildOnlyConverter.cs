@@ -15,6 +15,11 @@ namespace TelreVia.Utilities
             return typeof(TChild).IsAssignableFrom(objectType);
         }
 
+        public override bool CanRead
+        {
+            get { return false; }
+        }
+
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             // We're only interested in serialization, not deserialization.
