@@ -147,11 +147,12 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
                         TerminalId = statusResult.TransactionResult.TerminalId,
                         ServiceId = statusResult.ServiceId,
                     };
-                    // Unlike the direct builder, EcrTransactionId is read without a null check
-                    // here and at the failure branch below.
-                    transactionResponse.Ids.TransactionId = statusResult.TransactionResult.EcrTransactionId.Id;
+                    // As in the direct builder, EcrTransactionId may be absent here and at the
+                    // failure branch below.
+                    transactionResponse.Ids.TransactionId = statusResult.TransactionResult.EcrTransactionId?.Id;
                     transactionResponse.Ids.EFTTransactionId = statusResult.TransactionResult.TerminalTransactionId.Id;
                     transactionResponse.Ids.AdditionalId = JsonConvert.SerializeObject(ixdaraIds);
+                    transactionResponse.Ids.AuthCode = statusResult.TransactionResult.ApprovalCode;
                 }
 
                 if (result.PaymentInstrumentData != null)
@@ -191,7 +192,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response
                         TerminalId = result.TerminalId,
                         ServiceId = result.ServiceId,
                     };
-                    transactionResponse.Ids.TransactionId = result.EcrTransactionId.Id;
+                    transactionResponse.Ids.TransactionId = result.EcrTransactionId?.Id;
                     transactionResponse.Ids.EFTTransactionId = result.TerminalTransactionId.Id;
                     transactionResponse.Ids.AdditionalId = JsonConvert.SerializeObject(ixdaraIds);
                 }
