@@ -118,13 +118,12 @@ namespace MelveDex.Plugin.Worldpay.Standard
                             // One read takes whatever has arrived, up to the receive buffer size;
                             // a message split across reads or several messages in one read are
                             // passed on as they come.
-                            nStream.Read(data, 0, tcpClient.ReceiveBufferSize);
-                            // The buffer is decoded in full, so unused bytes after the data become
-                            // NUL characters; cutting at the last newline drops them along with
-                            // any text after that newline.
-                            var msgLine = System.Text.Encoding.UTF8.GetString(data);
+                            var bytesRead = nStream.Read(data, 0, tcpClient.ReceiveBufferSize);
+                            // Only the bytes actually read are decoded; a single trailing newline
+                            // is cut off and any text before it is kept.
+                            var msgLine = System.Text.Encoding.UTF8.GetString(data, 0, bytesRead);
                             var lastNewline = msgLine.LastIndexOf('\n');
-                            if (lastNewline >= 0)
+                            if (lastNewline >= 0 && lastNewline == msgLine.Length - 1)
                             {
                                 msgLine = msgLine.Substring(0, lastNewline);
                             }
