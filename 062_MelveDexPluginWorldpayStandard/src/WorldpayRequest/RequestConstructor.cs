@@ -1,6 +1,7 @@
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using System;
+using System.Globalization;
 
 namespace MelveDex.Plugin.Worldpay.Standard.WorldpayRequest
 {
@@ -264,7 +265,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayRequest
             return
                 $"1={ (string.IsNullOrEmpty(this.TransactionId) ? DateTime.Now.ToString("ddmmss") : this.TransactionId) }\n" +
                 $"2={ this.TransactionType }\n" +
-                $"3={ this.TransAmount }\n" +
+                $"3={ this.TransAmount.ToString(CultureInfo.InvariantCulture) }\n" +
                 $"99={ endOfMessage }";
         }
     }
