@@ -530,7 +530,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
                 case 50:
                     return "AVS details required";
                 default:
-                    return authorizationCode.ToString();
+                    return authorizationCode;
             }
         }
     }
