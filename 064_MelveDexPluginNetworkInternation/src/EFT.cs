@@ -126,6 +126,7 @@ namespace MelveDex.Plugin.NetworkInternational
                 // rethrown by the bare throw.
                 try
                 {
+                    await eam.DAL.CloseAsync();
                     await CancelAsync();
                 }
                 catch
@@ -193,6 +194,7 @@ namespace MelveDex.Plugin.NetworkInternational
             {
                 try
                 {
+                    await eam.DAL.CloseAsync();
                     await CancelAsync();
                 }
                 catch
@@ -251,6 +253,7 @@ namespace MelveDex.Plugin.NetworkInternational
 
                 try
                 {
+                    await eam.DAL.CloseAsync();
                     await CancelAsync();
                 }
                 catch
@@ -832,11 +835,11 @@ namespace MelveDex.Plugin.NetworkInternational
 
                 if (rawResponse.Parameter == "refundapprovalcode")
                 {
-                    return await UpdateTransaction("refundapprovalcode", request == null ? "" : refundTransactionID);
+                    return await UpdateTransaction("refundapprovalcode", request == null ? "" : refundTransactionID, request);
                 }
                 else if (rawResponse.Parameter == "originalsourceid")
                 {
-                    return await UpdateTransaction("originalsourceid", request == null ? "" : refundTransactionID);
+                    return await UpdateTransaction("originalsourceid", request == null ? "" : refundTransactionID, request);
                 }
                 else if (rawResponse.Parameter == "confirmtxn")
                 {
