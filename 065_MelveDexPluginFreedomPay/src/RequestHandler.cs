@@ -480,9 +480,9 @@ namespace MelveDex.Plugin.FreedomPay
                         fpRequest.Element("POSRequest").Add(new XElement("InstallmentNumber", purchaseRequest.Installments.CurrentInstallmentIndex.ToString()));
                         break;
                     case MelveDex.Domain.EFT.Token.Enums.InitiatorReason.Unscheduled:
-                        // Elements is called on the document, which has only the POSRequest root
-                        // as a child, so a CardType element nested under it is not matched here.
-                        if (fpRequest.Elements("CardType").Any())
+                        // Elements is called on the POSRequest root, so a CardType element added
+                        // under it is matched here.
+                        if (fpRequest.Element("POSRequest").Elements("CardType").Any())
                         {
                             fpRequest.Element("POSRequest").Add(new XElement("CommerceIndicator", purchaseRequest.TokenData.InitiatorReason.ToString().ToLower()));
                         }
