@@ -136,6 +136,16 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task PreAuth_WithAPreAuthTenderType_ReadsTheCardAndIsApproved()
+        {
+            var eft = (await NewPluginAsync()).GetEFT();
+            var request = Purchase(30m);
+            request.TenderType = TenderType.EMVOfflineAuth;
+            var preAuth = await ((IPreAuth)eft).PreAuthAsync(request);
+            Assert.Equal(AuthorizationStatus.Approved, preAuth.AuthorizationStatus);
+        }
+
+        [Fact]
         public async Task PreAuthUpdate_WithoutTheOriginal_IsRefused()
         {
             var eft = (await NewPluginAsync()).GetEFT();
