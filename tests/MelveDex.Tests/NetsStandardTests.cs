@@ -142,6 +142,16 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task ANewSaleWhileATwoStepSaleWaitsIsNotFinishedOnTheWaitingCard()
+        {
+            var (_, eft) = await StartAsync(paymentMode: "Dual");
+            var waiting = await ((IPED)eft).PurchaseAsync(Purchase(15m));
+            Assert.Equal("SurchargeNeeded", waiting.EftMessage);
+            // The terminal still holds the waiting sale's card, so the other sale cannot start.
+            await Assert.ThrowsAsync<EAException>(() => ((IPED)eft).PurchaseAsync(Purchase(2.22m)).WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
         public async Task VoiceAuthorisationAndSignatureCheckAnswerTheTerminal()
         {
             var (_, eft) = await StartAsync();
