@@ -429,6 +429,11 @@ namespace StandIns
                 },
                 ["PaymentReceipt"] = Receipts(paymentType == "Refund" ? "REFUND" : preAuth ? "PRE-AUTH" : "SALE", amount, currency, poiTransactionId, approval)
             };
+            // Minor units 55: the additional response comes in the terminal's plain form (key=value&...), not as base64 JSON.
+            if (cents == 55)
+            {
+                response["Response"]["AdditionalResponse"] = string.Join("&", additional.Select(p => p.Key + "=" + Uri.EscapeDataString((string)p.Value)));
+            }
             journal.Add(new Entry
             {
                 PoiTransactionId = poiTransactionId, Psp = psp, Amount = amount, Currency = currency,
