@@ -92,6 +92,19 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task Purchase_WithAPlainTextAdditionalResponse_IsApproved()
+        {
+            var eft = await NewEftAsync(timeout: 3);
+            var purchase = await ((IPED)eft).PurchaseAsync(new PurchaseRequest
+            {
+                TransactionId = Guid.NewGuid().ToString("N").Substring(0, 12),
+                AmountBreakdown = new AmountBreakdown { TotalAmount = 12.55m, CurrencyCode = CurrencyCode.EUR }
+            });
+            Assert.Equal(AuthorizationStatus.Approved, purchase.AuthorizationStatus);
+            Assert.Equal(12.55m, purchase.AmountBreakdown.TotalAmount);
+        }
+
+        [Fact]
         public async Task ReferencedRefund_WithoutANotification_TimesOut()
         {
             var eft = await NewEftAsync(timeout: 1);
