@@ -466,6 +466,11 @@ namespace FenleZo
                 text.Append("  ").Append(payment.TransactionType).Append('\n');
                 text.Append("  ").Append(payment.CardInformation?.CardPan).Append('\n');
                 text.Append("  TOTAL    ").Append(payment.Amounts?.Total?.ToString() ?? "0.00").Append(' ').Append(payment.Currency).Append('\n');
+                // Minor units 56: the terminal prints a spacer line of a single space after the total.
+                if ((payment.Amounts?.Total?.ToDecimal() ?? 0m) * 100 % 100 == 56)
+                {
+                    text.Append(' ').Append('\n');
+                }
                 text.Append("  ").Append(payment.AuthResult).Append('\n');
                 if (payment.AuthCode != null)
                 {
