@@ -66,6 +66,15 @@ namespace MelveDex.Tests
             Assert.NotEmpty(response.CustomerReceipt.Lines);
         }
 
+        [Fact]
+        public async Task Purchase_WhoseReceiptHasASpacerLine_IsAuthorizedWithReceipts()
+        {
+            var eft = (IPED)(await NewPluginAsync()).GetEFT();
+            var response = await eft.PurchaseAsync(Purchase(12.56m));
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            Assert.Contains(response.CustomerReceipt.Lines, l => l.Line == "CARDHOLDER COPY");
+        }
+
         [Theory]
         [InlineData("true", AuthorizationStatus.Approved)]
         [InlineData("false", AuthorizationStatus.Declined)]
