@@ -785,7 +785,10 @@ namespace MX
                             byte[] SignatureBytes = Convert.FromBase64String(response.SIGNATURE);
                             using (Stream sigstream = new MemoryStream(SignatureBytes))
                             {
-                                response.SigantureImage = System.Drawing.Image.FromStream(sigstream);
+                                using (System.Drawing.Image source = System.Drawing.Image.FromStream(sigstream))
+                                {
+                                    response.SigantureImage = new System.Drawing.Bitmap(source);
+                                }
                             }
                         }
                         catch
