@@ -158,6 +158,19 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task AFoodBenefitPurchaseLeavesLaterPurchasesWithTheDefaultCard()
+        {
+            var eft = (IPED)(await StartAsync()).GetEFT();
+            var benefit = await eft.PurchaseAsync(Purchase(92.01m));
+            Assert.Equal("92086014121806902", benefit.CardDetails.CardNumber);
+
+            var response = await eft.PurchaseAsync(Purchase(12.34m));
+            Assert.Equal("455262******0000", response.CardDetails.CardNumber);
+            Assert.Equal("American Express", response.CardDetails.CardIssuer);
+            Assert.Equal("2030-01-01", response.CardDetails.CardExpiryDate);
+        }
+
+        [Fact]
         public async Task GiftCardActivationApprovesTheAmount()
         {
             var eft = (IGiftCard)(await StartAsync()).GetEFT();
