@@ -82,6 +82,16 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task ACurrencyPayworksDoesNotKnowIsRefusedNotCharged()
+        {
+            var eft = (IPED)(await StartAsync()).GetEFT();
+            var request = Purchase(12.34m);
+            request.AmountBreakdown.CurrencyCode = CurrencyCode.INR;
+            var error = await Assert.ThrowsAsync<EFTArgumentException>(() => eft.PurchaseAsync(request));
+            Assert.Equal(ParamName.CurrencyCode, error.ParamName);
+        }
+
+        [Fact]
         public async Task DeclinedChargeIsDeclined()
         {
             var eft = (IPED)(await StartAsync()).GetEFT();
