@@ -1,3 +1,4 @@
+using System.Globalization;
 using MelveDex.Core;
 using MelveDex.Domain.EFT;
 using Xunit;
@@ -28,6 +29,22 @@ namespace MelveDex.Tests
         {
             Assert.Equal(0m, AmountService.ParseAmount("abc"));
             Assert.Equal(5.5m, AmountService.ParseAmount("5.5"));
+        }
+
+        [Fact]
+        public void ParseAmountReadsEnUsGroupingOnACommaDecimalDevice()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1234.56m, AmountService.ParseAmount("1,234.56"));
+                Assert.Equal(1250m, AmountService.ParseAmount("1250,00"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
