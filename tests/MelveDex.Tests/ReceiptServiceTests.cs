@@ -17,6 +17,12 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public void AlignLineKeepsALeftTextThatReachesPastTheCentre()
+        {
+            Assert.Equal("4111111111111111 C CONTO", ReceiptService.AlignLine("4111111111111111 ", "C", "CONTO", 24));
+        }
+
+        [Fact]
         public void SplitStringOnSpacePacksWordsAndCutsLongOnes()
         {
             var lines = ReceiptService.SplitStringOnSpace("one two  three abcdefghij", 9).Select(l => l.Line).ToList();
