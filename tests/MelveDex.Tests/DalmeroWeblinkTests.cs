@@ -120,6 +120,18 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task AfterAVoidTheLastTransactionIsTheVoid()
+        {
+            var eft = (IPED)(await StartAsync()).GetEFT();
+            var purchase = await eft.PurchaseAsync(Purchase(20m));
+            var voided = await eft.VoidAsync(new VoidRequest { OriginalIds = new TransactionIdentification { EFTTransactionId = purchase.Ids.EFTTransactionId } });
+
+            var last = await eft.GetLastTransactionAsync();
+            Assert.Equal(voided.Ids.EFTTransactionId, last.Ids.EFTTransactionId);
+            Assert.Equal(TransactionType.Void, last.TransactionType);
+        }
+
+        [Fact]
         public async Task TransactionsWithoutPairingNeedPairing()
         {
             var eft = (IPED)(await StartAsync(pair: false)).GetEFT();
