@@ -3,7 +3,7 @@
 // is validated ({"receipt":{"Error":"false","ResponseCode":"001","ReceiptUrl":…}}) and its result
 // is polled at ReceiptUrl: the first GET answers "not completed", the next the result computed
 // from the request (amount echoed, cents .51 declined "051", cents .41 cancelled at the PIN pad:
-// error 401; corrections, refunds and completions need the txnNumber of a kept transaction;
+// error 401, cents .61 timed out at the terminal: ResponseCode "null" and no ErrorCode; corrections, refunds and completions need the txnNumber of a kept transaction;
 // getReceipt prints the last transaction; openTotal/batchClose total the batch; initialization,
 // tipPercentageEnablement and pedCodeDownload answer InitRequired "false" (applied) when the request
 // holds what they apply — initialization the message's terminalId, tips enableTip 0/1 with
@@ -131,6 +131,13 @@ namespace StandIns
                         result["Error"] = "true";
                         result["ErrorCode"] = "401";
                         result["Message"] = "Cancelled at the PIN pad";
+                        return result;
+                    }
+                    if (cents == 61)
+                    {
+                        result["ResponseCode"] = "null";
+                        result["TimedOut"] = "true";
+                        result["Message"] = "Timed out";
                         return result;
                     }
                     Txn original = null;
