@@ -264,6 +264,14 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task A_timeout_at_the_terminal_without_an_error_code_is_reported_not_thrown()
+        {
+            var eft = (IPED)(await StartAsync()).GetEFT();
+            var response = await eft.PurchaseAsync(Purchase(4.61m));
+            Assert.Equal(AuthorizationStatus.None, response.AuthorizationStatus);
+        }
+
+        [Fact]
         public async Task A_request_the_cloud_refuses_fails_validation()
         {
             var eam = await StartAsync();
