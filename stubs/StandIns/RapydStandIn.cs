@@ -4,8 +4,9 @@
 // over the stand-in's own key pair (AccessKey / SecretKey below); a wrong signature is answered
 // 401 with an ERROR status. Customers, hosted card pages, payments (saved card, Apple Pay or Google
 // Pay token) and refunds are computed from the request: amounts from 500 ask for 3-D Secure
-// (next_action 3d_verification with a redirect URL), amounts ending in .13 are declined with an
-// ERROR status, a refund must name a closed payment not refunded yet. Visiting a redirect URL
+// (next_action 3d_verification with a redirect URL; of those, amounts ending in .31 fail it: the
+// webhook is PAYMENT_FAILED, carrying only the customer token and a failure message), amounts
+// ending in .13 are declined with an ERROR status, a refund must name a closed payment not refunded yet. Visiting a redirect URL
 // (the customer finishing the hosted card page or the 3-D Secure page) makes the stand-in post
 // the webhook (CUSTOMER_UPDATED / PAYMENT_COMPLETED) to the service, at the URL in the
 // MELVEDEX_RAPYD_WEBHOOK environment variable (default http://127.0.0.1:5077/webhook/Rapyd/Rapyd: the
@@ -191,7 +192,9 @@ namespace StandIns
             _payments[id] = payment;
             if (secure)
             {
-                _pages[id] = new JsonObject { ["type"] = "PAYMENT_COMPLETED", ["data"] = payment.DeepClone() };
+                _pages[id] = cents == 31
+                    ? new JsonObject { ["type"] = "PAYMENT_FAILED", ["data"] = new JsonObject { ["customer_token"] = payment["customer_token"].DeepClone(), ["failure_message"] = "3-D Secure authentication failed" } }
+                    : new JsonObject { ["type"] = "PAYMENT_COMPLETED", ["data"] = payment.DeepClone() };
             }
             Reply(context, 200, Ok(payment.DeepClone()));
         }
@@ -224,7 +227,7 @@ namespace StandIns
                     return;
                 }
                 if (_payments.TryGetValue(id, out var payment))
-                    payment["status"] = "CLO";
+                    payment["status"] = (string)webhook["type"] == "PAYMENT_FAILED" ? "ERR" : "CLO";
             }
             webhook["id"] = "wh_" + Guid.NewGuid().ToString("N").Substring(0, 12);
             webhook["status"] = "NEW";
