@@ -240,6 +240,35 @@ namespace MelveDex.Tests
             Assert.Equal(AuthorizationStatus.Approved, voided.AuthorizationStatus);
             await hub.InvokeAsync("RemovePaymentPlugin", "S1");
         }
+
+        [Fact]
+        public async Task ARapydPaymentFailedWebhookWithoutCardDataReachesTheCheckout()
+        {
+            using var stop = new CancellationTokenSource();
+            using var browser = new HttpClient();
+            var port = StandInPorts.Free();
+            _ = new StandIns.RapydStandIn { WebhookUrl = service.Url + "/webhook/Rapyd/RF1" }.RunAsync(port, stop.Token);
+            await using var hub = await service.ConnectAsync();
+            // the customer opens the 3-D Secure page; the rapyd stand-in fails it on .31 with a PAYMENT_FAILED web hook
+            hub.On<string>("OnUrlGenerated", url => _ = Task.Run(async () => { await Task.Delay(150); await browser.GetAsync(url); }));
+            await hub.InvokeAsync("AddPaymentPlugin", ExternalAccessoryType.Rapyd, "RF1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.HttpEndpoint, $"http://127.0.0.1:{port}/", "RF1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.UserName, StandIns.RapydStandIn.AccessKey, "RF1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.Password, StandIns.RapydStandIn.SecretKey, "RF1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.TimeoutValue, 3, "RF1");
+            await hub.InvokeAsync("Init", "RF1");
+            var sale = await hub.InvokeAsync<MelveDex.Domain.ECOM.CheckoutResponse>("CheckoutAsync", new MelveDex.Domain.ECOM.CheckoutRequest
+            {
+                Customer = new MelveDex.Domain.ECOM.Customer { Id = "C-9" },
+                Amount = 531.31m,
+                CurrencyCode = CurrencyCode.ISK,
+                CardToken = "card_0001",
+                TenderType = TenderType.Credit,
+            }, "RF1");
+            Assert.Equal(MelveDex.Domain.ECOM.Status.Error, sale.Status);
+            Assert.Equal("3-D Secure authentication failed", sale.Message);
+            await hub.InvokeAsync("RemovePaymentPlugin", "RF1");
+        }
     }
 
     public class PluginFactoryTests
