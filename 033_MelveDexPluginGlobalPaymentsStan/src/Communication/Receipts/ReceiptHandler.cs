@@ -204,7 +204,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard.Communication.Receipts
             var promptForTip = GetValue(tagValuePairs, "726");
 
             var baseStr = GetValue(tagValuePairs, "104");
-            decimal baseAmount = Convert.ToDecimal(baseStr) / 100.0m;
+            decimal baseAmount = string.IsNullOrEmpty(baseStr) ? 0m : Convert.ToDecimal(baseStr) / 100.0m;
             receipt.Lines.Add(new ReceiptLine(ReceiptService.AlignLine(_receiptFields.Amount, string.Format("${0:F}",baseAmount), _receiptWidth)) { TextSize = TextSize.LARGE});
 
             // With no tip, surcharge, cashback, tax or tip prompt, only the base amount prints and
