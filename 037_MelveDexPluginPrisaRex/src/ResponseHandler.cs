@@ -155,12 +155,12 @@ namespace MelveDex.Plugin.PrisaRex
             transactionResponse.TransactionType = transType;
 
             // Status 2 means approved (see GetAuthStatus). Only then are the end time, amount and
-            // card fields read. decimal.Parse uses the current culture and throws on a null or
+            // card fields read. decimal.Parse uses the invariant culture and throws on a null or
             // malformed TransAmount.
             if (queryResponse.ParsedData.TransStatus == 2)
             {
                 transactionResponse.Ids.TransactionDateTime = ConvertDateTimeFormat(queryResponse.ParsedData.TransEndTime);
-                transactionResponse.AmountBreakdown.TotalAmount = decimal.Parse(queryResponse.ParsedData.TransAmount);
+                transactionResponse.AmountBreakdown.TotalAmount = decimal.Parse(queryResponse.ParsedData.TransAmount, CultureInfo.InvariantCulture);
                 transactionResponse.CardDetails.CardNumber = queryResponse.ParsedData.PayUserAccountId;
                 transactionResponse.CardDetails.CardIssuer = queryResponse.ParsedData.PayMethodId;
                 transactionResponse.TenderType = GetTenderType(queryResponse.ParsedData.PayScenario); 
@@ -209,15 +209,15 @@ namespace MelveDex.Plugin.PrisaRex
                         // void, 3 is refund. Other codes are only logged and left out of every
                         // total.
                         case "1":
-                            totalPurchaseAmount += decimal.Parse(totalTransAmount);
+                            totalPurchaseAmount += decimal.Parse(totalTransAmount, CultureInfo.InvariantCulture);
                             totalPurchaseTransactions += int.Parse(totalNum);
                             break;
                         case "3":
-                            totalRefundAmount += decimal.Parse(totalTransAmount);
+                            totalRefundAmount += decimal.Parse(totalTransAmount, CultureInfo.InvariantCulture);
                             totalRefundTransactions += int.Parse(totalNum);
                             break;
                         case "2":
-                            totalVoidAmount += decimal.Parse(totalTransAmount);
+                            totalVoidAmount += decimal.Parse(totalTransAmount, CultureInfo.InvariantCulture);
                             totalVoidTransactions += int.Parse(totalNum);
                             break;
                         default:
@@ -269,7 +269,7 @@ namespace MelveDex.Plugin.PrisaRex
                 {
                     response.Ids.TransactionDateTime = ConvertDateTimeFormat(queryOrdersRes.TransEndTime);
                     response.CardDetails.CardNumber = queryOrdersRes.PayUserAccountId;
-                    response.AmountBreakdown.TotalAmount = decimal.Parse(queryOrdersRes.PaidAmount);
+                    response.AmountBreakdown.TotalAmount = decimal.Parse(queryOrdersRes.PaidAmount, CultureInfo.InvariantCulture);
                     response.AuthorizationStatus = GetAuthStatus(queryOrdersRes.TransStatus);
 
                     // A cancelled sale reports success here, because GetResultCode treats status 3
