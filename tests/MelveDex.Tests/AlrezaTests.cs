@@ -59,6 +59,15 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task APurchaseUnderTenHalalasKeepsItsAmount()
+        {
+            var eft = (IPED)await StartAsync();
+            var response = await eft.PurchaseAsync(Purchase(0.05m, "TX-5"));
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            Assert.Equal(0.05m, response.AmountBreakdown.TotalAmount);
+        }
+
+        [Fact]
         public async Task ADeclinedPurchaseIsReportedDeclined()
         {
             var eft = (IPED)await StartAsync();
