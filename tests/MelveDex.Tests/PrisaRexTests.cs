@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -88,6 +89,24 @@ namespace MelveDex.Tests
 
             var byId = await ((IGetTransaction)eft).GetTransactionAsync(new TransactionIdentification { EFTTransactionId = response.Ids.EFTTransactionId, TransactionId = request.TransactionId });
             Assert.Equal(AuthorizationStatus.Approved, byId.AuthorizationStatus);
+        }
+
+        [Fact]
+        public async Task UnderACommaDecimalCultureTheAmountKeepsItsCents()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var eft = (IPED)await StartAsync();
+                var response = await eft.PurchaseAsync(Purchase(12.34m));
+                Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+                Assert.Equal(12.34m, response.AmountBreakdown.TotalAmount);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
