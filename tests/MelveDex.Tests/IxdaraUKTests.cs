@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -124,6 +125,25 @@ namespace MelveDex.Tests
             else
                 Assert.Contains(customerCopy, result.CustomerReceipt.GetReceiptText());
             await eft.FinishSessionAsync();
+        }
+
+        [Fact]
+        public async Task CashbackWithPence_UnderACommaDecimalCulture_IsTheCashbackTaken()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var (eam, eft) = await Session();
+                var ask = await eft.PurchaseAsync(new PurchaseRequest { TransactionId = "CB", AmountBreakdown = Amount(60.11m) });
+                var result = await eft.VerifyAsync(new System.Collections.Generic.List<Verification> { new Verification { VerificationType = VerificationType.CashbackAmount, Value = 1.50m } }, ask.Ids);
+                Assert.Equal(1.50m, result.AmountBreakdown.CashbackAmount);
+                await eft.FinishSessionAsync();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
