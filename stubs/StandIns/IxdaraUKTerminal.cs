@@ -12,7 +12,8 @@
 // with it, 21 declines); pence 18 ask for a signature check after the merchant receipt (3 accepts,
 // 4 declines); pence 56 ask after authorising whether to print the customer receipt (status 256:
 // 73 prints it, 74 does not). Any other action counts as the prompt's second one. Cashback and auth
-// code go onto the receipts, the cashback (and the total with it) into the result line too.
+// code go onto the receipts, the cashback (and the total with it) into the result line too. Pence 19
+// give a short result line of 19 fields (up to the verification method, no currency).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -266,7 +267,7 @@ namespace StandIns
             result[5] = "************0010"; result[6] = "1228"; result[9] = now; result[12] = "VISA";
             result[17] = txn.Result == "0" ? "AUTHORISED" : "DECLINED"; result[18] = "ICC PIN Only"; result[19] = "826";
             result[37] = txn.Reference;
-            txn.Line = string.Join(",", result.Select(r => r ?? ""));
+            txn.Line = string.Join(",", result.Take((int)(txn.Amount * 100 % 100) == 19 ? 19 : result.Length).Select(r => r ?? ""));
             last = txn;
             if (txn.Result == "0") batch.Add(txn);
             Push("46,Ready");
