@@ -159,6 +159,16 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task AResultLineOf19Fields_IsApproved()
+        {
+            var (eam, eft) = await Session();
+            var result = await eft.PurchaseAsync(new PurchaseRequest { TransactionId = "SHORT", AmountBreakdown = Amount(8.19m) });
+            Assert.Equal(AuthorizationStatus.Approved, result.AuthorizationStatus);
+            Assert.Equal(8.19m, result.AmountBreakdown.TotalAmount);
+            await eft.FinishSessionAsync();
+        }
+
+        [Fact]
         public async Task DeclinedCard_IsDeclined()
         {
             var (eam, eft) = await Session();
