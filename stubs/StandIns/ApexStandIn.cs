@@ -2,7 +2,8 @@
 // data contracts in http://schemas.datacontract.org/2004/07/) on 127.0.0.1. Answers are computed
 // from the request: a sale or refund approves the amount sent (cents .51 declined), a void reverses
 // the sale with the invoice number it names, an enquiry by reference returns the transaction kept
-// under that reference, the summary report totals the open batch and the settlement closes it.
+// under that reference, the summary report totals the open batch and the settlement closes it (a
+// settlement of an empty batch is a failed call).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -102,6 +103,8 @@ namespace StandIns
                     case "SummaryReport":
                     case "SettlementWithTotals":
                     {
+                        if (operation == "SettlementWithTotals" && batch.Count == 0)
+                            return Wrap(operation, Failed("No transactions to settle"));
                         var fields = new SortedDictionary<string, string>(StringComparer.Ordinal)
                         {
                             ["BatchTotals"] = Totals(Get(request, "Config", "Tid"), Get(request, "Config", "Mid")),
