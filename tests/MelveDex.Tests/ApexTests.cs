@@ -126,6 +126,14 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task A_failed_settlement_gives_the_failure_line()
+        {
+            var eft = await StartAsync();
+            var z = await ((IReport)eft).ZReportAsync();
+            Assert.Contains(z.Receipt.Lines, l => l.Line.Contains("Apex status is failed."));
+        }
+
+        [Fact]
         public async Task A_declined_sale_is_reported_declined()
         {
             var eft = (IPED)await StartAsync();
