@@ -6,7 +6,7 @@
 // an empty 990 when receipts follow). The plugin then sends 990 (print confirmation) and reads one
 // acknowledgement. Computed from the request: amount, tip, cashback, invoice, the authorisations it
 // holds (void and completion find theirs by auth id; 17 not found, 18 already voided); cents 10
-// decline (status 10). Settlement (20) totals the batch in 5xx tags under one 900 record (GS split).
+// decline (status 10); on a sale of cents 99 the terminal closes the line without an answer. Settlement (20) totals the batch in 5xx tags under one 900 record (GS split).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -69,6 +69,7 @@ namespace StandIns
                         if (read == 0) return;
                         string reply;
                         lock (batch) reply = Answer(Encoding.ASCII.GetString(buffer, 0, read));
+                        if (reply == null) return;
                         var bytes = Encoding.ASCII.GetBytes(reply);
                         await stream.WriteAsync(bytes, 0, bytes.Length, cancellationToken);
                     }
@@ -92,6 +93,8 @@ namespace StandIns
                     return lastReply == null ? "220" + FS + "10117" : "220" + lastReply.Substring(lastReply.IndexOf(FS));
                 case "20":
                     return Settlement();
+                case "00" when tags.TryGetValue("001", out var cents) && cents.EndsWith("99"):
+                    return null;
                 case "00":
                 case "01":
                 case "02":
