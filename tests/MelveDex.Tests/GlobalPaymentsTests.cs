@@ -57,6 +57,15 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task Purchase_OnALineTheTerminalCloses_FailsInsteadOfWaitingForever()
+        {
+            var (eam, eft) = await Start();
+            var purchase = eft.PurchaseAsync(new PurchaseRequest { TransactionId = "79", AmountBreakdown = Amount(3.99m) });
+            Assert.Same(purchase, await Task.WhenAny(purchase, Task.Delay(10000)));
+            await Assert.ThrowsAsync<EFTException>(() => purchase);
+        }
+
+        [Fact]
         public async Task Refund_IsARefund()
         {
             var (eam, eft) = await Start();
