@@ -31,13 +31,13 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             this.eam = eam;
         }
 
-        public Task PrintAsync()
+        public async Task PrintAsync()
         {
             try
             {
-                // Reprints the last receipt. Because the call runs inside Task.Run, its faults
-                // surface on the returned task and are not caught here.
-                return Task.Run(() => dal.Reprint());
+                // Reprints the last receipt. The task is awaited, so its faults reach the catch
+                // blocks below.
+                await Task.Run(() => dal.Reprint());
             }
             catch (EngineException)
             {
@@ -49,7 +49,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             }
         }
 
-        public Task PrintAsync(TransactionIdentification ids)
+        public async Task PrintAsync(TransactionIdentification ids)
         {
             try
             {
@@ -64,7 +64,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
 
                 string password = eam.GetSettingsService().GetValueString(SettingType.Password);
 
-                return Task.Run(() => dal.Reprint(receiptIds[0], receiptIds[1], receiptIds[2], password));
+                await Task.Run(() => dal.Reprint(receiptIds[0], receiptIds[1], receiptIds[2], password));
             }
             catch (EngineException)
             {
