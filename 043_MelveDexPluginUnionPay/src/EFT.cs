@@ -341,13 +341,12 @@ namespace MelveDex.Plugin.UnionPay {
         /// <exception cref="EFTException">On null request and some other issue</exception>
         /// <exception cref="EFTArgumentException">If wrong parameters are sent in the request</exception>
         /// <exception cref="EFTInitializationException">If the device is not initialized properly</exception>
-        public Task<ReportResponse> ZReportAsync() {
-            // Not async, so only exceptions raised before Task.Run starts reach these catch
-            // blocks. Failures inside the task come back in the returned task unwrapped.
+        public async Task<ReportResponse> ZReportAsync() {
+            // The task is awaited, so failures inside it reach these catch blocks too.
             _pluginLogger.Log(LoggingLevel.INFO, "GetZReportAsync()");
             
             try {
-                return Task<ReportResponse>.Run(() => {
+                return await Task<ReportResponse>.Run(() => {
                     // Card and QR settlement are separate terminal calls, in this order. Each
                     // report is read through ReceiptHandler after its own call, not from hostData.
                     char[] create = RequestHandler.CreateZReportRequest(_pluginLogger);
