@@ -23,14 +23,14 @@ namespace MelveDex.Plugin.UnionPay {
         }
 
         /// <summary>
-        /// Exceptions thrown inside Task.Run come back in the returned task and bypass these
-        /// handlers, so they are not wrapped as EAException.
+        /// The task is awaited, so exceptions thrown inside Task.Run reach these handlers and
+        /// are wrapped as EAException unless they are already engine exceptions.
         /// </summary>
-        public Task PrintAsync() {
+        public async Task PrintAsync() {
             _pluginLogger.Log(LoggingLevel.INFO, "Reprint()");
             
             try {
-                return Task.Run(() => {
+                await Task.Run(() => {
                     // Call in request handler
                     char[] request = RequestHandler.CreateReprintRequest(_pluginLogger);
                     
