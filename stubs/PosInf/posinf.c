@@ -63,6 +63,8 @@ static const char MSG_NO_ORIG[] = "\xD4\xAD\xBD\xBB\xD2\xD7\xB2\xBB\xB4\xE6\xD4\
 static const char MSG_SETTLED[] = "\xBD\xE1\xCB\xE3\xB3\xC9\xB9\xA6";
 static const char MSG_BAD[] = "\xB1\xA8\xCE\xC4\xB4\xED\xCE\xF3";
 static const char MSG_OVER[] = "\xBD\xF0\xB6\xEE\xB3\xAC\xCF\xDE";
+/* GB2312 name of the card's issuing bank, 中国银行, in the 50-byte field at 340 of card replies. */
+static const char BANK_NAME[] = "\xD6\xD0\xB9\xFA\xD2\xF8\xD0\xD0";
 
 static void field(const char *req, int off, int len, char *out)
 {
@@ -120,6 +122,7 @@ static void reply(unsigned char *resp, const char *code, const char *msg, const 
     put(resp, 135, 6, t->auth);
     put(resp, 141, 4, t->date);
     put(resp, 160, 3, is_qr(t) ? "02" : ((t->trace[5] - '0') % 2 ? "00" : "01"));
+    if (!is_qr(t)) put(resp, 340, 50, BANK_NAME);
     put(resp, 460, 50, t->txnid);
     buf[0] = t->status; buf[1] = 0;
     put(resp, 513, 1, buf);
