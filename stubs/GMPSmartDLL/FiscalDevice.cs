@@ -137,6 +137,12 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
                     referenceCodeOfTransaction = (terminal + Stan.ToString("D6")),
                     stCard = new ST_CARD_INFO { pan = "540061******" + (1000 + Stan % 9000).ToString(), inputType = 2 },
                 };
+                // The card's bank pays 5.00 TL of a payment whose kurus are 25 with the card's
+                // bonus points: one BONUS sub-payment of 500.
+                if (req.payAmount % 100 == 25 && req.payAmount > 500)
+                {
+                    payment.stBankPayment.stBankSubPaymentInfo = new[] { new ST_BankSubPaymentInfo { type = (ushort)EBankSubTransactionTypes.BANK_SUB_TRANSACTION_BONUS, amount = 500 } };
+                }
             }
             return payment;
         }
