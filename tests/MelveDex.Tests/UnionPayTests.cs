@@ -58,6 +58,15 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task ACardSaleReadsItsCardTypeAndOrderNumberPastTheBanksChineseName()
+        {
+            var eft = (IPED)await StartAsync();
+            var sale = await eft.PurchaseAsync(Purchase(6.6m, "UP-1201"));
+            Assert.Equal((sale.Ids.AdditionalId[5] - '0') % 2 == 1 ? TenderType.Credit : TenderType.Debit, sale.TenderType);
+            Assert.Equal("UP-1201", sale.Ids.TransactionId);
+        }
+
+        [Fact]
         public async Task QrPurchaseCarriesTheQrMarkerOnce()
         {
             var eft = (IPED)await StartAsync();
