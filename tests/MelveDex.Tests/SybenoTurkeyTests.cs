@@ -103,6 +103,25 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task Purchase_CardPaidPartlyWithBonusPoints_ReportsThePointsInLira()
+        {
+            var (eam, eft) = await StartAsync();
+            var response = await SellAsync(eam, eft, 30.25m);
+            Assert.Equal(30.25m, response.AmountBreakdown.TotalAmount);
+            Assert.Equal(5m, response.AmountBreakdown.PointAmount);
+        }
+
+        [Fact]
+        public async Task LastTransaction_CarriesTheTicketsDateAndTimeInUtc()
+        {
+            var (eam, eft) = await StartAsync();
+            await SellAsync(eam, eft, 6m);
+            var last = await eft.GetLastTransactionAsync();
+            var when = DateTime.Parse(last.Ids.TransactionDateTime);
+            Assert.InRange(when, DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow.AddMinutes(1));
+        }
+
+        [Fact]
         public async Task Purchase_UnsupportedTender_IsRefused()
         {
             var (eam, eft) = await StartAsync();
