@@ -187,6 +187,7 @@ namespace StandIns
                     ["last4"] = last4,
                     ["expiration_month"] = "12",
                     ["expiration_year"] = "28",
+                    ["metadata"] = new JsonObject(),
                 },
             };
             _payments[id] = payment;
