@@ -680,7 +680,7 @@ namespace GarvoTo
                     paymentOption = paymentOption?.code.NotBlankValue(),
                     orderId = orderId.NotBlankValue(),
                     displayInvoice = displayinvoice,
-                    signature = (authenticationSettingsModel.username + authenticationSettingsModel.password + clientTimeStamp + guid + fcrn).Encryption(),
+                    signature = (authenticationSettingsModel.username + authenticationSettingsModel.password + clientTimeStamp + guid + transactionFCRN).Encryption(),
                     autoConfirm = autoConfirm
                 }
             };
@@ -758,7 +758,7 @@ namespace GarvoTo
                     printReceipt = receipt,
                     displayInvoice = displayInvoice,
                     paymentOption = paymentOptionCode.NotBlankValue(),
-                    signature = (authenticationSettingsModel.username + authenticationSettingsModel.password + clientTimeStamp + guid + (amount.HasValue ? amount.ToString() : "") + fcrn).Encryption(),
+                    signature = (authenticationSettingsModel.username + authenticationSettingsModel.password + clientTimeStamp + guid + (amount.HasValue ? amount.ToString() : "") + transactionFCRN).Encryption(),
                     transactionFCRN = transactionFCRN.NotBlankValue(),
                     extraInfo = new ExtraInfo(),
                     orderId = orderId.NotBlankValue(),
