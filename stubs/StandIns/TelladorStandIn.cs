@@ -280,6 +280,8 @@ namespace StandIns
                 ["paymentOption"] = "MasterCard",
                 ["transactionType"] = txn.Type,
                 ["printReceipt"] = false,
+                // Not a bnpl payment: the terminal sends the bnpl block as null.
+                ["bnplInfo"] = null,
                 ["receiptInfo"] = new JsonObject
                 {
                     ["authId"] = txn.AuthId,
