@@ -408,7 +408,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayRequest
                 $"1={ (string.IsNullOrEmpty(this.TransactionId) ? DateTime.Now.ToString("ddmmss") : this.TransactionId) }\n" +
                 $"2={ this.TransactionType }\n" +
                 $"3={ this.VerificationStatus }\n" +
-                $"5={ this.CashbackAmount }\n" +
+                $"5={ this.CashbackAmount.ToString(CultureInfo.InvariantCulture) }\n" +
                 $"99={ endOfMessage }";
         }
     }
@@ -423,7 +423,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayRequest
             return
                $"1={ (string.IsNullOrEmpty(this.TransactionId) ? DateTime.Now.ToString("ddmmss") : this.TransactionId) }\n" +
                $"2={ this.TransactionType }\n" +
-               $"3={ this.TransAmount }\n" +
+               $"3={ this.TransAmount.ToString(CultureInfo.InvariantCulture) }\n" +
                $"5={ this.MaskedCardNumber }\n" +
                $"6={ this.CardExpiryDate }\n" +
                $"13={ this.EFTTransactionId }\n" +
@@ -443,7 +443,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayRequest
             return
                 $"1={ this.TransactionId }\n" +
                 $"2={ this.TransactionType }\n" +
-                $"3={ this.TransAmount }\n" +
+                $"3={ this.TransAmount.ToString(CultureInfo.InvariantCulture) }\n" +
                 $"19={ this.Token }\n" +
                 $"99={ endOfMessage }";
         }
@@ -458,7 +458,7 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayRequest
             return
                 $"1={ this.TransactionId }\n" +
                 $"2={ this.TransactionType }\n" +
-                $"3={ this.TransAmount }\n" +
+                $"3={ this.TransAmount.ToString(CultureInfo.InvariantCulture) }\n" +
                 $"13={ this.EFTTransactionId }\n" +
                 $"19={ this.Token }\n" +
                 $"99={ endOfMessage }";
