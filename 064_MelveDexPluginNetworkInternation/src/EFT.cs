@@ -570,8 +570,8 @@ namespace MelveDex.Plugin.NetworkInternational
                 updateTransactionResponse = await eam.DAL.SendAndReceive(RequestHandler.CreateGetStatusRequest());
             }
 
-            // baseRequest is null for most callers. In that case the loop's refund and void
-            // prompts are answered with an empty string.
+            // baseRequest is null for the scanned code, signature and card data updates. In that
+            // case the loop's refund and void prompts are answered with an empty string.
             return await PollPEDStatus(updateTransactionResponse, baseRequest);
         }
 
@@ -843,11 +843,11 @@ namespace MelveDex.Plugin.NetworkInternational
                 }
                 else if (rawResponse.Parameter == "confirmtxn")
                 {
-                    return await UpdateTransaction("confirmtxn", "true");
+                    return await UpdateTransaction("confirmtxn", "true", request);
                 }
                 else if (rawResponse.Parameter == "confirm")
                 {
-                    return await UpdateTransaction("confirm", "ok");
+                    return await UpdateTransaction("confirm", "ok", request);
                 }
                 else if (rawResponse.Parameter == "alipayid")
                 {
@@ -857,7 +857,7 @@ namespace MelveDex.Plugin.NetworkInternational
                 else if (rawResponse.Parameter == "amount" && refundTenderType == TenderType.QR)
                 {
                     // A null request or amount breakdown sends a null value.
-                    return await UpdateTransaction("amount", request?.AmountBreakdown?.TotalAmount.ToString());
+                    return await UpdateTransaction("amount", request?.AmountBreakdown?.TotalAmount.ToString(), request);
                 }
             }
 
