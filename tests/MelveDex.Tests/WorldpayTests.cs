@@ -106,6 +106,35 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task Purchase_SendsTheAmountWithAPointInACommaCulture()
+        {
+            var (_, eft) = await NewPluginAsync();
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var response = await ((IPED)eft).PurchaseAsync(Purchase(12.34m));
+
+                Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+                Assert.Equal(12.34m, response.AmountBreakdown.TotalAmount);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public async Task Purchase_KeepsTheLastReceiptLine()
+        {
+            var (_, eft) = await NewPluginAsync();
+
+            var response = await ((IPED)eft).PurchaseAsync(Purchase(60m));
+
+            Assert.Equal("PIN VERIFIED", response.CustomerReceipt.Lines.Last().Line);
+        }
+
+        [Fact]
         public async Task Job_WithoutSession_Fails()
         {
             var (_, eft) = await NewPluginAsync(session: false);
