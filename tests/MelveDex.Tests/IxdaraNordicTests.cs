@@ -178,6 +178,18 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task LastTransaction_ReportsTheApprovalCode()
+        {
+            var eft = (IPED)(await NewPluginAsync()).GetEFT();
+            var purchase = await eft.PurchaseAsync(Purchase(56m));
+
+            var last = await eft.GetLastTransactionAsync();
+
+            Assert.False(string.IsNullOrEmpty(purchase.Ids.AuthCode));
+            Assert.Equal(purchase.Ids.AuthCode, last.Ids.AuthCode);
+        }
+
+        [Fact]
         public async Task LastTransaction_WithNoStoredService_PrintsTheLastReceipts()
         {
             var port = Interlocked.Increment(ref _nextPort);
