@@ -12,13 +12,13 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         /// <summary>
         /// The overloads run synchronously in spite of their name; failures are thrown.
         /// </summary>
-        void ValidateRequestDataAsync(BaseRequest baseRequest);
+        void ValidateRequestData(BaseRequest baseRequest);
 
-        void ValidateRequestDataAsync(FinalizePreAuthRequest finalizePreAuthRequest);
+        void ValidateRequestData(FinalizePreAuthRequest finalizePreAuthRequest);
 
-        void ValidateRequestDataAsync(PurchaseRequest purchaseRequest);
+        void ValidateRequestData(PurchaseRequest purchaseRequest);
 
-        void ValidateRequestDataAsync(RefundRequest refundRequest);
+        void ValidateRequestData(RefundRequest refundRequest);
 
         /// <summary>
         /// Checks the original transaction ids that refunds, voids and captures refer to.

@@ -110,7 +110,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         /// Validates the PaymentRequest made by a developer
         /// </summary>
         /// <param name="baseRequest"></param>
-        public void ValidateRequestDataAsync(BaseRequest baseRequest)
+        public void ValidateRequestData(BaseRequest baseRequest)
         {
             ValidateAmountBreakdown(baseRequest.AmountBreakdown);
             ValidateTransactionId(baseRequest.TransactionId);
@@ -120,7 +120,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         /// Validates the FinalizePreAuthRequest made by a developer
         /// </summary>
         /// <param name="finalizePreAuthRequest"></param>
-        public void ValidateRequestDataAsync(FinalizePreAuthRequest finalizePreAuthRequest)
+        public void ValidateRequestData(FinalizePreAuthRequest finalizePreAuthRequest)
         {
             ValidateAmountBreakdown(finalizePreAuthRequest.AmountBreakdown);
             ValidateTransactionId(finalizePreAuthRequest.TransactionId);
@@ -130,7 +130,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         /// Validates the PurchaseRequest made by a developer
         /// </summary>
         /// <param name="purchaseRequest"></param>
-        public void ValidateRequestDataAsync(PurchaseRequest purchaseRequest)
+        public void ValidateRequestData(PurchaseRequest purchaseRequest)
         {
             // Purchase requests check only the transaction id; their amounts are not validated
             // here.
@@ -141,7 +141,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         /// Validates the RefundRequest made by a developer
         /// </summary>
         /// <param name="refundRequest"></param>
-        public void ValidateRequestDataAsync(RefundRequest refundRequest)
+        public void ValidateRequestData(RefundRequest refundRequest)
         {
              // Gift card refunds skip the amount check, so they may arrive with no breakdown at
              // all.

@@ -62,9 +62,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.Token
             {
                 progressUpdate?.Invoke("Validating data");
                 _settingValidationService.ValidateSettings(_settingsService);
-                // The async-named validator is called without await, so any exception it raises
-                // asynchronously is not observed here.
-                _validationService.ValidateRequestDataAsync(baseRequest);
+                _validationService.ValidateRequestData(baseRequest);
 
                 var saleToPoiRequest = _tokenRequestService.ConstructCardAcquisitionRequest(baseRequest);
                 var saleToPoiResponse = await _dal.ProcessTransactionAsync(saleToPoiRequest);
