@@ -65,7 +65,7 @@ namespace MelveDex.Plugin.DNA
         public async Task<TransactionDetails> PollAndGetResponseAsync(IRestClient client, RestRequest restRequest)
         {
             var response = await client.ExecuteAsync(restRequest);
-            ResponseHandler.HandleResponseErrorAsync(response.StatusCode, _pluginLogger);
+            ResponseHandler.HandleResponseError(response.StatusCode, _pluginLogger);
             await Poll(response, restRequest, client);
             _pluginLogger.Log(LoggingLevel.INFO, "Transaction done, calling transaction details");
 

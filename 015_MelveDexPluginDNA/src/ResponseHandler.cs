@@ -79,13 +79,13 @@ namespace MelveDex.Plugin.DNA
 					_pluginLogger.Log(LoggingLevel.ERROR, restResponse.StatusDescription + " - a new transaction cannot be started until the current one completes.");
 					throw new EAException(EAException.EAErrorCode.Unknown, "A new transaction cannot be started until the current one completes.");
 				default:
-					HandleResponseErrorAsync(restResponse.StatusCode, _pluginLogger);
+					HandleResponseError(restResponse.StatusCode, _pluginLogger);
 					_pluginLogger.Log(LoggingLevel.ERROR, restResponse.ErrorMessage);
 					throw new EAException(EAException.EAErrorCode.Unknown, restResponse.ErrorMessage);
 			}
 		}
 
-		public static void HandleResponseErrorAsync(HttpStatusCode statusCode, IPluginLogger pluginLogger)
+		public static void HandleResponseError(HttpStatusCode statusCode, IPluginLogger pluginLogger)
 		{
 			switch (statusCode)
 			{
