@@ -180,8 +180,6 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
                 while (!ResponseHandler.IsValidResponse(rawResponse))
                 {
                     PublishProgressUpdate("Processing purchase request");
-                    // Null characters are removed only for logging; the raw response parsed below
-                    // still contains them.
                     _pluginLogger.Log(LoggingLevel.DEBUG, "(Loop)Raw response: " + rawResponse.Replace("\0", ""));
                     rawResponse = await eam.DAL.ReceiveSingleMessageAsync();
                 }

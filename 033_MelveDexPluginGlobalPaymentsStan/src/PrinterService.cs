@@ -48,7 +48,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
 
                 string resp = string.Empty;
 
-                // Reads until a final reply arrives, skipping empty reads, XON flow-control
+                // Reads until a final reply arrives, skipping XON flow-control
                 // messages and replies flagged as not final.
                 while (!ResponseHandler.IsValidResponse(resp))
                 {
