@@ -189,9 +189,9 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
 
                 webLinkResponse.AmountBreakdown.CurrencyCode = CurrencyCodeService.Instance.GetCurrencyCode(transactionResponse.TransCurrencyCode);
                 // Reply amounts are in minor units.
-                webLinkResponse.AmountBreakdown.TotalAmount = ((decimal)((transactionResponse.AmountTrans + (transactionResponse.AmountGratuity + transactionResponse.AmountCashback)) / 100m));
-                webLinkResponse.AmountBreakdown.CashbackAmount = ((decimal)(transactionResponse.AmountCashback / 100m));
-                webLinkResponse.AmountBreakdown.TipAmount = ((decimal)(transactionResponse.AmountGratuity / 100m));
+                webLinkResponse.AmountBreakdown.TotalAmount = ((transactionResponse.AmountTrans + (transactionResponse.AmountGratuity + transactionResponse.AmountCashback)) / 100m);
+                webLinkResponse.AmountBreakdown.CashbackAmount = (transactionResponse.AmountCashback / 100m);
+                webLinkResponse.AmountBreakdown.TipAmount = (transactionResponse.AmountGratuity / 100m);
 
                 webLinkResponse.CardDetails.CardIssuer = GetCardIssuer(transactionResponse.CardTypeExtra, transactionResponse.CardScheme);
                 webLinkResponse.CardDetails.CardExpiryDate = transactionResponse.CardExpiryDate;
