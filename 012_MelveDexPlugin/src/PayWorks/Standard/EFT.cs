@@ -114,8 +114,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in purchase: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
-                throw edi;
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the purchase", e);
             }
         }
         
@@ -159,8 +158,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in refund: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
-                throw edi;
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not complete the refund", e);
             }
         }
         
@@ -202,8 +200,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in void: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
-                throw edi;
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not void the transaction", e);
             }
         }
         
@@ -243,8 +240,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastTransaction: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
-                throw edi;
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last transaction", e);
             }
         }
         
@@ -298,8 +294,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetTransaction: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", e);
-                throw edi;
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the transaction", e);
             }
         }
 
@@ -347,8 +342,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetRawTransaction: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the raw transaction data", e);
-                throw edi;
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get the raw transaction data", e);
             }
         }
         public async Task<string> GetLastRawTransactionDataAsync()
@@ -367,8 +361,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in GetLastRawTransactionData: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
-                throw edi;
+                throw new EFTException(EFTException.EFTErrorCode.Unknown, "Could not get last raw transaction data", e);
             }
         }
         
@@ -488,9 +481,8 @@ namespace MelveDex.Plugin.PayWorks.Standard
             {
                 _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in CheckConnection: " + e.Message);
-                var edi = new EAException(EAException.EAErrorCode.FailedToConnect,
+                throw new EAException(EAException.EAErrorCode.FailedToConnect,
                     "Could not establish connection with the terminal");
-                throw edi;
             }
             // A second null check after the try block catches a device that was cleared after the
             // reconnect or ping.
@@ -498,9 +490,8 @@ namespace MelveDex.Plugin.PayWorks.Standard
             {
                 _eam.OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in CheckConnection: CurrentDevice is null");
-                var edi = new EAException(EAException.EAErrorCode.FailedToConnect,
+                throw new EAException(EAException.EAErrorCode.FailedToConnect,
                     "Could not establish connection with the terminal");
-                throw edi;
             }
         }
 
@@ -516,8 +507,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in ConstructTransactionResponse: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
-                throw edi;
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
             }
         }
         private TransactionResponse JsonToLastTransactionResponse(string json, string receipt)
@@ -533,8 +523,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             catch (Exception e)
             {
                 _pluginLogger.Log(LoggingLevel.ERROR, "Error in JsonToLastTransactionResponse: " + e.Message);
-                var edi = new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
-                throw edi;
+                throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse, "Could not parse the response from the terminal", e);
             }
         }
         /// <summary>
