@@ -224,7 +224,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
         /// <returns>the corresponding EFTVerificationMethod</returns>
         private static EFTVerificationMethod GetVerificationStatus(string method)
         {
-            // A null method throws; values not listed map to NA rather than NoVerification.
+            // A null method throws; values not listed map to Unknown rather than None.
             switch (method.ToUpper())
             {
                 case "PIN":
