@@ -115,7 +115,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 		public static TransactionResponse ProcessVoidTransactionResponse(PluginLogger pluginLogger, FenleZo.Payment response, Boolean format, VoidRequest lsRequest, 
 			int status, String message)
 		{
-			var transactionResponse = ProcessTransactionResponse(pluginLogger, response, format, (BaseRequest)lsRequest, status, message);
+			var transactionResponse = ProcessTransactionResponse(pluginLogger, response, format, lsRequest, status, message);
 			// lsRequest must not be null here; its CardDetails are read directly.
 			transactionResponse.CardDetails.CardNumber = lsRequest.CardDetails.CardNumber;
 			transactionResponse.CardDetails.CardExpiryDate = lsRequest.CardDetails.CardExpiryDate;
