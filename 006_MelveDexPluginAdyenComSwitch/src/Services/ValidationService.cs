@@ -145,9 +145,9 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         {
              // Gift card refunds skip the amount check, so they may arrive with no breakdown at
              // all.
-             if (((BaseRequest)refundRequest).TenderType != TenderType.GiftCard)
+             if (refundRequest.TenderType != TenderType.GiftCard)
              {
-                    ValidateAmountBreakdown(((BaseRequest)refundRequest).AmountBreakdown);
+                    ValidateAmountBreakdown(refundRequest.AmountBreakdown);
              }
         }
 
