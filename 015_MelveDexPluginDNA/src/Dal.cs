@@ -88,7 +88,7 @@ namespace MelveDex.Plugin.DNA
             IRestResponse response = restResponse;
             var transactionDetails = JsonConvert.DeserializeObject<TransactionDetails>(response.Content);
             string prevContent = string.Empty;
-            // With DeviceTimeout at 30 this task finishes 30000 ms after creation, unless a
+            // With TimeoutValue at 30 this task finishes 30000 ms after creation, unless a
             // changed response replaces it first.
             var timeoutTask = Task.Delay(_timeout);
             while (response.StatusCode == HttpStatusCode.PartialContent)
