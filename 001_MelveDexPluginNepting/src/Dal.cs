@@ -85,7 +85,7 @@ namespace MelveDex.Plugin.Nepting
                 //Check if the response is recieved or not
                 var receptionTask = Task.Run(() => _neptingMessageHandler.CheckResponseIsReceived(response));
 
-                // saleTimeout is stored in seconds and converted to milliseconds here, so 30
+                // TimeoutValue is stored in seconds and converted to milliseconds here, so 30
                 // becomes 30000. The same limit applies again to the retrieve step below.
                 int timeoutInterval = _settingsService.GetValueInt(SettingType.TimeoutValue) * 1000;
                 await _timeoutService.ExecuteWithTimeoutAsync(receptionTask, timeoutInterval, _logger);

@@ -57,7 +57,7 @@ namespace MelveDex.Plugin.Nepting
             // wrapper.
             while (true)
             {
-                // Each poll waits saleTimeout × 100 ms, so 30 gives 3000 ms. A result of 0 means
+                // Each poll waits TimeoutValue × 100 ms, so 30 gives 3000 ms. A result of 0 means
                 // nothing arrived yet and the loop polls again.
                 int result = _neptingSDK.ReceiveNepMessage(receptionMessage, (uint)(_settingsService.GetValueInt(SettingType.TimeoutValue) * 100));
                 if (result != 0)
