@@ -99,7 +99,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                 if (purchaseRequest.AmountBreakdown.CashbackAmount > 0
                     && _settingsService.GetValueBool(SettingType.EnableCashback))
                 {
-                    // Cashback is sent only when the amount is positive and the CashbackAmount
+                    // Cashback is sent only when the amount is positive and the EnableCashback
                     // setting is on; otherwise the request silently omits it and the total stays
                     // as requested.
                     msgPayLoad.PaymentTransaction.AmountsReq.CashBackAmount = purchaseRequest.AmountBreakdown.CashbackAmount;
@@ -354,7 +354,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
 
         /// <summary>
         /// Aborts the in-flight payment identified by lastServiceId; SaleID must match the id the
-        /// payment was sent under, which here comes from the TouchscreenDeviceId setting.
+        /// payment was sent under, which here comes from the SaleId setting.
         /// </summary>
         public SaleToPOIRequest ConstructCancelRequest(string lastServiceId)
         {
@@ -414,7 +414,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
         }
 
         /// <summary>
-        /// Throws FeatureDisabled when the StoreAndForwardEnableWebhook setting is off; callers use
+        /// Throws NotSupported when the WebhooksEnabled setting is off; callers use
         /// it to refuse transaction types that depend on webhooks. The logged message says why,
         /// while the thrown one omits the webhook detail.
         /// </summary>
