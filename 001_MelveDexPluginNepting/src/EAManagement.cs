@@ -61,7 +61,7 @@ namespace MelveDex.Plugin.Nepting
 			{
 				OnConnectionStatusChanged(ConnectionStatus.Active);
 				// Not awaited: login runs in the background and InitAsync returns at once, so the
-				// status stays Connecting until something else changes it.
+				// status stays Active until something else changes it.
 				LoginAsync();
 				return Task.CompletedTask;
 			}
@@ -132,7 +132,7 @@ namespace MelveDex.Plugin.Nepting
 		}
 
 		/// <summary>
-		/// Always reports Connecting and raises the change event with that status.
+		/// Always reports Active and raises the change event with that status.
 		/// </summary>
 		public Task<ConnectionStatus> GetConnectionStatusAsync()
 		{
