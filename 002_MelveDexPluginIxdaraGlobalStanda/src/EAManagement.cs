@@ -83,7 +83,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard {
 
             try {
                 // Only a session that has left NotInitialized is shut down; the status is reported
-                // as Disconnected either way, and Unavailable only when the check or the shutdown
+                // as UnInitialised either way, and Undefined only when the check or the shutdown
                 // throws.
                 if(await DAL.GetStateAsync() != FenleZo.TransactionManagerState.NotInitialized) {
                     await DAL.TerminateAsync();

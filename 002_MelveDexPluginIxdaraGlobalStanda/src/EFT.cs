@@ -327,7 +327,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
 
             try
             {
-                // Always returns a new, empty response that is checked as GetLast, whatever the
+                // Always returns a new, empty response that is checked as Unknown, whatever the
                 // given identifiers are. The terminal is not contacted.
                 TransactionResponse response = new TransactionResponse();
                 TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Unknown,
@@ -553,7 +553,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             try
             {
                 // Cancelling a pre-auth goes through the normal void request and void flow. Only
-                // the validation type PreAuthorizationVoid sets it apart from VoidAsync.
+                // the validation type CancelPreAuth sets it apart from VoidAsync.
                 Payment vgRequest = RequestHandler.CreateVoidRequest(voidRequest);
 
                 await AssertConnectionAsync();
@@ -609,7 +609,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
             {
                 var responseCode = await _eam.DAL.StartSessionAsync();
                 // Any non-zero code from the DAL counts as a failure. An EngineException is turned
-                // into SessionResponse.Error rather than thrown, unlike in the other methods.
+                // into SessionResponse.StartingSessionUnsuccessful rather than thrown, unlike in the other methods.
                 if (responseCode != 0)
                 {
                     return SessionResponse.StartingSessionUnsuccessful;
@@ -638,7 +638,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 // Use SDK to end session >>>
                 var responseCode = await _eam.DAL.EndSessionAsync();
                 // A non-zero code means the terminal did not confirm the end of the session, which
-                // is reported as NotEnded rather than as an error.
+                // is reported as FinishSessionUnsuccessful rather than as an error.
                 if (responseCode != 0)
                 {
                     return SessionResponse.FinishSessionUnsuccessful;
@@ -848,7 +848,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard
                 }
             }
 
-            // A status of -11 or -12 ends the flow here with a Failed response and does not fall
+            // A status of -11 or -12 ends the flow here with a Declined response and does not fall
             // through to a card payment. Any other status that is not an approved loyalty card
             // returns null, and the caller then runs the normal card transaction.
             if (cardInfoEvent.Status == -11 ||

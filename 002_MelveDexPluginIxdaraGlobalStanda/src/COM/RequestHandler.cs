@@ -167,7 +167,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
         }
 
         /// <summary>
-        /// Builds the receipt as HTML. Normal text is 16px, tall and double high are 24px, and any
+        /// Builds the receipt as HTML. SMALL text is 16px, LARGE and BIG are 24px, and any
         /// other size is 20px.
         /// </summary>
         public static string CreatePrintRequest(List<ReceiptLine> document)

@@ -44,7 +44,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 			}
 
 			// Matches on the enum's name text, so a result name not listed in GetAuthStatus maps
-			// to Unknown rather than failing.
+			// to None rather than failing.
 			transactionResponse.AuthorizationStatus = ResponseHandler.GetAuthStatus(response.AuthResult.ToString());
 			// A declined payment leaves every amount and the currency code at the response's
 			// defaults. Each missing amount part becomes 0 instead of null.
@@ -162,7 +162,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 			switch ((StatusCode)status)
 			{
 
-				// A lost connection is reported as Approved with a Cancelled authorization, and no
+				// A lost connection is reported as Success with a Cancelled authorization, and no
 				// IDs or amounts are set.
 				case StatusCode.DeviceConnectionLost:
 					transactionResponse.ResultCode = ResultCode.Success;
@@ -199,7 +199,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 
 					return transactionResponse;
 
-				// Reported as a failure with an Error status. The currency is kept but the payment
+				// Reported as needing further information with a Pending status. The currency is kept but the payment
 				// ID is not.
 				case StatusCode.ContactAcquirer: //SAF
 					transactionResponse.ResultCode = ResultCode.FurtherInformationNeeded;
@@ -209,7 +209,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 					return transactionResponse;
 
 				// Every other status code, including connection and configuration errors, ends up
-				// here as Approved with a Decline authorization.
+				// here as Success with a Declined authorization.
 				default:
 					// Miscellaneous errors
 					transactionResponse.ResultCode = ResultCode.Success;
@@ -248,7 +248,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 		}
 
 		/// <summary>
-		/// All card-type and payment variants, including direct refund, are reported as Sale. A
+		/// All card-type and payment variants, including direct refund, are reported as Purchase. A
 		/// null type gives Unknown.
 		/// </summary>
 		static TransactionType GetTransType(FenleZo.TransactionType? transType)
@@ -283,7 +283,7 @@ namespace MelveDex.Plugin.Ixdara.Global.Standard.COM
 		}
 
 		/// <summary>
-		/// PIN_SIGNATURE and ID are not listed, so they map to NotApplicable here. VerificationText
+		/// PIN_SIGNATURE and ID are not listed, so they map to Unknown here. VerificationText
 		/// gives them their own wording.
 		/// </summary>
 		static EFTVerificationMethod GetVerificationMethod(FenleZo.AuthorizationMethod? authMethod)
