@@ -247,7 +247,7 @@ namespace MelveDex.Plugin.Nepting
         }
 
         /// <summary>
-        /// Only QRCode maps to "Scan". Every other tender type is sent as "Carte".
+        /// Only QR maps to "Scan". Every other tender type is sent as "Carte".
         /// </summary>
         private static string GetTenderType(TenderType tenderType)
         {

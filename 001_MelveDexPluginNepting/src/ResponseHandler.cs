@@ -125,7 +125,7 @@ namespace MelveDex.Plugin.Nepting
             storeService.SaveMessageType(storeData);
 
             // The result code and the authorization status both depend only on GlobalStatus being
-            // "1". Any other value means Error and Refused.
+            // "1". Any other value means Error and Declined.
             transactionResponse.ResultCode = GetResultCode(response.GlobalStatus);
             transactionResponse.Ids.TransactionDateTime = response.LocalTimestamp;
             transactionResponse.Ids.EFTTransactionId = response.MessageID;

@@ -83,9 +83,6 @@ namespace MelveDex.Plugin.Nepting
                 IsReadOnly = false,
             });
 
-            // The setting keys and their descriptions do not line up: POSEditor is shown as the
-            // software version, POSSolution as the publisher and POSVersion as the name, so edit
-            // by key and not by label.
             settingsService.AddSetting(new Setting
             {
                 Key = SettingType.SoftwareVersion,
