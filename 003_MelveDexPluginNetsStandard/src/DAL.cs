@@ -788,7 +788,7 @@ namespace MelveDex.Plugin.Nets.Standard
             await ManageResponseAsync();
 
             // The verification method left by the listener is mapped to the final outcome. Any
-            // other value is reported as PlatformIssue.
+            // other value is reported as Unknown.
             if (Listener.TransactionResponse.VerificationMethod == EFTVerificationMethod.MagneticStripe)
             {
                 Listener.TransactionResponse.VerificationMethod = EFTVerificationMethod.MagneticStripeAndSignature;

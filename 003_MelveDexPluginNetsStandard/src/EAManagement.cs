@@ -45,7 +45,7 @@ namespace MelveDex.Plugin.Nets.Standard
         }
 
         /// <summary>
-        /// Starts as Unknown so the first real status reported always differs and fires the event.
+        /// Starts as UnInitialised so the first real status reported always differs and fires the event.
         /// </summary>
         protected ConnectionStatus connectionStatus = ConnectionStatus.UnInitialised;
 
@@ -91,7 +91,7 @@ namespace MelveDex.Plugin.Nets.Standard
             {
                 PluginLogger.Log(LoggingLevel.ERROR, "Exception when getting connection status e: " + ex);
                 OnConnectionStatusChanged(ConnectionStatus.Inactive);
-                // Any probe failure counts as NotConnected rather than surfacing to the caller.
+                // Any probe failure counts as Inactive rather than surfacing to the caller.
                 return ConnectionStatus.Inactive;
             }
         }
@@ -206,7 +206,7 @@ namespace MelveDex.Plugin.Nets.Standard
             PluginLogger.Log(LoggingLevel.TRACE, $"{nameof(SetPropertyAsync)}()");
             PluginLogger.Log(LoggingLevel.DEBUG, $"Property:{property}");
 
-            // ClockSync is the only property acted on; any other property is logged and ignored
+            // EAMProperties.DateTime is the only property acted on; any other property is logged and ignored
             // without an error, and the value is never used.
             if (property.Equals(EAMProperties.DateTime))
             {
