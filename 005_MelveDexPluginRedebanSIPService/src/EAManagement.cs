@@ -40,7 +40,7 @@ namespace MelveDex.Plugin.RedebanSIPService
 
             try
             {
-                // Reports Ready straight away because no link is opened yet; listeners fire only
+                // Reports Active straight away because no link is opened yet; listeners fire only
                 // if the status differs from the last one.
                 this.OnConnectionStatusChanged(ConnectionStatus.Active);
 
@@ -59,7 +59,7 @@ namespace MelveDex.Plugin.RedebanSIPService
 
             try
             {
-                // Raised again in the catch so the host still sees NotInitialized if logging or a
+                // Raised again in the catch so the host still sees UnInitialised if logging or a
                 // listener throws.
                 this.OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
 
@@ -88,8 +88,8 @@ namespace MelveDex.Plugin.RedebanSIPService
 
             try
             {
-                // Reaching this always yields Ready, as nothing here probes the terminal; the
-                // Disconnected branch runs only if a status listener throws.
+                // Reaching this always yields Active, as nothing here probes the terminal; the
+                // Undefined branch runs only if a status listener throws.
                 this.OnConnectionStatusChanged(ConnectionStatus.Active);
 
                 return Task.Run(() =>
