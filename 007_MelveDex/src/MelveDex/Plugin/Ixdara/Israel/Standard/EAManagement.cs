@@ -46,7 +46,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             keyValueStoreService = new KeyValueStoreService("MelveDex.Plugin.Ixdara.Israel.Standard" + id);
             settingsService = Settings.CreateSettings(new SettingsService("MelveDex.Plugin.Ixdara.Israel.Standard" + id));
             dal = new DAL(settingsService, keyValueStoreService, PluginLogger);
-            // Starts at WAITING so the first CONNECTED or ERROR reported by InitAsync counts as a
+            // Starts at UnInitialised so the first Active or Undefined reported by InitAsync counts as a
             // change and raises the event.
             this.connectionStatus = ConnectionStatus.UnInitialised;
         }
@@ -74,7 +74,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             try
             {
                 // Without the DAL file directory the terminal is not contacted at all and the
-                // status stays WAITING rather than ERROR, so a missing folder is not reported as a
+                // status stays UnInitialised rather than Undefined, so a missing folder is not reported as a
                 // connection fault.
                 if (!Directory.Exists(dal.Filepath))
                 {
@@ -105,7 +105,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             {
                 if (await dal.Disconnect())
                 {
-                    // A successful disconnect is reported as CONNECTED and a failed one as ERROR;
+                    // A successful disconnect is reported as Active and a failed one as Undefined;
                     // exceptions here only log and leave the status as it was.
                     OnConnectionStatusChanged(ConnectionStatus.Active);
                 }
@@ -132,7 +132,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 await Ping();
                 await dal.GetStatus();
                 // Reached only if both Ping and GetStatus complete without throwing. A Ping that
-                // returns false has already set ERROR, and this line then sets CONNECTED again.
+                // returns false has already set Undefined, and this line then sets Active again.
                 OnConnectionStatusChanged(ConnectionStatus.Active);
             }
             catch (EngineException)

@@ -78,7 +78,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                     await this.eam.dal.OpenLane();
                 }
                 var result = await this.eam.dal.StartTransaction();
-                // A false result from StartTransaction is reported as SessionResponse.Error
+                // A false result from StartTransaction is reported as SessionResponse.StartingSessionUnsuccessful
                 // instead of an exception.
                 return result ? SessionResponse.Success : SessionResponse.StartingSessionUnsuccessful;
             }

@@ -26,7 +26,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         #region Public Methods
         /// <summary>
         /// Builds the discovery-step result: card details, raw term flags and one prompt for the
-        /// next step. It sets ResultCode and AuthorizationStatus to Unknown unless the terminal
+        /// next step. It sets ResultCode and AuthorizationStatus to FurtherInformationNeeded and WaitingForInput unless the terminal
         /// reports a cancel. The request must not be null, because TransactionId and
         /// AmountBreakdown are read from it with no null check.
         /// </summary>
@@ -43,7 +43,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             if (response?.IsCancelSucceed == true || response.ResultCode == MX.Models.CommandsStruct.ResultCode.I_10_2_CANCEL_SUCCEED)
             {
                 // Only the cancel path maps the terminal result code. Every other path leaves
-                // ResultCode as Unknown.
+                // ResultCode as FurtherInformationNeeded.
                 transactionResponse.ResultCode = GetResultCode(response, pluginLogger);
                 transactionResponse.AuthorizationStatus = AuthorizationStatus.Cancelled;
                 transactionResponse.EftMessage = "Result code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT;
@@ -167,13 +167,13 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             if (response?.IsCancelSucceed == true || response.ResultCode == MX.Models.CommandsStruct.ResultCode.I_10_2_CANCEL_SUCCEED)
             {
                 // This overrides the status from GetAuthStatus, so a successful cancel is always
-                // reported as Accepted.
+                // reported as Cancelled.
                 transactionResponse.AuthorizationStatus = AuthorizationStatus.Cancelled;
                 transactionResponse.EftMessage = "Result code: " + response.ResultCode.ToString() + "\n" + response.POS_TEXT;
                 return transactionResponse;
             }
 
-            // Processor error 1036 stops the result at Failed, with no card details, ids or
+            // Processor error 1036 stops the result at TerminalOffline, with no card details, ids or
             // receipts. The cashier is told to get a voice authorisation code.
             if (response.TRANSACTION_DETAILS.PROCESSOR_ERROR == "1036")
             {
@@ -193,7 +193,6 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
             transactionResponse.TenderType = GetTenderType(response.TRANSACTION_DETAILS.CREDIT_TERMS);
             transactionResponse.VerificationMethod = GetVerificationMethod(response.TRANSACTION_DETAILS.ENTRY_MODE, response.TRANSACTION_DETAILS.FAILED_TO_REACH_GW);
             // Both receipts are built from the same RECEIPT_ARR and differ only in ReceiptType.
-            // ReceiptType.Unknown is used as the merchant copy.
             transactionResponse.MerchantReceipt = ProccesReceipt(response.TRANSACTION_DETAILS.RECEIPT_ARR, settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Merchant, pluginLogger);
             transactionResponse.CustomerReceipt = ProccesReceipt(response.TRANSACTION_DETAILS.RECEIPT_ARR, settingsService.GetValueInt(SettingType.ReceiptLineWidth), ReceiptType.Customer, pluginLogger);
 
@@ -207,7 +206,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
                 int batchId;
                 // The batch number is saved only when it parses as an int. A missing or
-                // non-numeric value leaves the stored CurrentBatchNumber unchanged.
+                // non-numeric value leaves the stored BatchId unchanged.
                 if (int.TryParse(transactionResponse.Ids.BatchNumber, out batchId))
                 {
                     keyValueStoreService.AddOrUpdateInt(ParamName.BatchId.ToString(), batchId);
@@ -245,7 +244,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 RESPONSE rowData = XmlStringToROWDATA(response.RowData);
                 TRANDETAILS mxTransactionDetails = rowData?.TRANSACTIONS?.TRANDETAILS;
 
-                // If no TRANDETAILS element is found in RowData, the result is reported as Failed
+                // If no TRANDETAILS element is found in RowData, the result is reported as TerminalOffline
                 // with "Transaction not found" and no other data.
                 if (mxTransactionDetails == null)
                 {
@@ -256,7 +255,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 }
 
                 // The RowData path takes its status from the processor error string. Only "0"
-                // counts as Approved, "1038" counts as Failed, and anything else counts as
+                // counts as Approved, "1038" counts as TerminalOffline, and anything else counts as
                 // Declined.
                 transactionResponse.AuthorizationStatus = GetAuthStatusFromStatusCode(mxTransactionDetails?.PROCESSORERROR);
                 // The amount is in minor units and is divided by 100. For example, "12345" becomes
@@ -607,7 +606,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         }
         /// <summary>
         /// The first parameter is the transaction-type code, not a tender type. Code "01" with MTI
-        /// "400" is a Void, "01" with any other MTI is a Sale, "53" is a Refund, and anything else
+        /// "400" is a Void, "01" with any other MTI is a Purchase, "53" is a Refund, and anything else
         /// is Unknown.
         /// </summary>
         private static TransactionType GetTransactionType(string tenderType, string mti)
@@ -681,7 +680,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
         }
         /// <summary>
         /// The offline flag "1" wins over any entry mode. Any entry mode not listed, including
-        /// null, falls back to Banda.
+        /// null, falls back to Unknown.
         /// </summary>
         private static EFTVerificationMethod GetVerificationMethod(string verificationMethod, string isOffline)
         {
@@ -712,7 +711,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
         /// <summary>
         /// Maps the terminal result to the POS result code. Only approval and a successful cancel
-        /// give E000. For codes not listed, AGGREGATED_CODE decides, and a null AGGREGATED_CODE
+        /// give Success. For codes not listed, AGGREGATED_CODE decides, and a null AGGREGATED_CODE
         /// throws NullReferenceException.
         /// </summary>
         private static ResultCode GetResultCode(Response response, PluginLogger pluginLogger)
@@ -779,15 +778,15 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
         /// <summary>
         /// Maps the terminal result to an authorisation status. This follows the same layout as
-        /// GetResultCode but is a separate table. For example, aggregated 14 gives E000 there but
-        /// Failed here.
+        /// GetResultCode but is a separate table. For example, aggregated 14 gives Success there but
+        /// TerminalOffline here.
         /// </summary>
         private static AuthorizationStatus GetAuthStatus(Response response, PluginLogger pluginLogger)
         {
             switch (response.ResultCode)
             {
                 case MX.Models.CommandsStruct.ResultCode.I_0_APPROVED: return AuthorizationStatus.Approved;
-                // STIP-approved is reported as Failed, and HandleResultCodeExceptions turns it
+                // STIP-approved is reported as TerminalOffline, and HandleResultCodeExceptions turns it
                 // into a Timeout exception.
                 case MX.Models.CommandsStruct.ResultCode.I_1_STIP_APPROVED: return AuthorizationStatus.TerminalOffline;
                 case MX.Models.CommandsStruct.ResultCode.I_2_STIP_NOT_APPROVED: return AuthorizationStatus.Declined;
