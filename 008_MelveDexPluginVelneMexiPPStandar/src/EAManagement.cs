@@ -75,7 +75,7 @@ namespace MelveDex.Plugin.VelneMex.iPP.Standard {
         public async Task<ConnectionStatus> GetConnectionStatusAsync() {
             Log(Domain.LoggingLevel.INFO, $"{nameof(GetConnectionStatusAsync)}()");
 
-            // A status already marked Connected is returned without contacting the terminal; only
+            // A status already marked Active is returned without contacting the terminal; only
             // a non-connected state triggers a ping.
             if (!connectionStatus.Equals(ConnectionStatus.Active)) {
                 ConnectionStatus status = ConnectionStatus.Inactive;
