@@ -39,7 +39,7 @@ namespace MelveDex.Plugin.Stripe
             _pluginLogger.Log(LoggingLevel.INFO, "Plugin: MelveDex.Plugin.Stripe");
             try
             {
-                // Status is reported as Connected without contacting the terminal, since the DAL
+                // Status is reported as Active without contacting the terminal, since the DAL
                 // does not open any connection yet.
                 OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
@@ -56,7 +56,7 @@ namespace MelveDex.Plugin.Stripe
             _pluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
             try
             {
-                // Terminated is also raised in the catch below, so listeners see the final state
+                // UnInitialised is also raised in the catch below, so listeners see the final state
                 // even when logging or a handler throws.
                 OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
@@ -82,7 +82,7 @@ namespace MelveDex.Plugin.Stripe
             _pluginLogger.Log(LoggingLevel.INFO, "GetConnectionStatusAsync()");
             try
             {
-                // The status is always reported as Connected here; the Disconnected branch is
+                // The status is always reported as Active here; the Undefined branch is
                 // reached only if a ConnectionStatusChanged handler throws.
                 OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.Run(() => ConnectionStatus.Active);

@@ -293,7 +293,7 @@ namespace MelveDex.Plugin.Stripe
         }
 
         /// <summary>
-        /// Progress messages are logged at Information level before the event is raised; a null
+        /// Progress messages are logged at INFO level before the event is raised; a null
         /// message is passed on as it is.
         /// </summary>
         private void PublishProgressUpdate(string? message)
