@@ -48,7 +48,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
 
             try
             {
-                // Marks the plugin Connected without any contact with a terminal. The try block
+                // Marks the plugin Active without any contact with a terminal. The try block
                 // only guards the subscriber that this raises.
                 OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.CompletedTask;
@@ -67,7 +67,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
 
             try
             {
-                // When a subscriber throws, the catch sets NotConnected again. That second call
+                // When a subscriber throws, the catch sets UnInitialised again. That second call
                 // does nothing, because the field was already updated before Invoke ran.
                 OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
                 return Task.CompletedTask;
@@ -96,7 +96,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
 
             try
             {
-                // Always reports Connected. The Error path runs only when a
+                // Always reports Active. The Undefined path runs only when a
                 // ConnectionStatusChanged subscriber throws.
                 OnConnectionStatusChanged(ConnectionStatus.Active);
                 return Task.Run(() => ConnectionStatus.Active);
@@ -134,7 +134,7 @@ namespace MelveDex.Plugin.SytaRen.GALVIVO
         // interface method
         public void OnConnectionStatusChanged(ConnectionStatus status)
         {
-            // The event fires only on a real change, so repeated Connected reports from
+            // The event fires only on a real change, so repeated Active reports from
             // GetConnectionStatusAsync raise it at most once. The field starts at the enum default
             // value, so the first call with that value raises nothing.
             if (status != _connectionStatus)
