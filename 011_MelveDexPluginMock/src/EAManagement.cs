@@ -44,7 +44,7 @@ namespace MelveDex.Plugin.Mock
         {
             CreateSettings(id);
             // Set directly so construction raises no ConnectionStatusChanged event. The first
-            // InitAsync then does raise one, because Connected differs from Deactivated.
+            // InitAsync then does raise one, because Active differs from UnInitialised.
             connectionStatus = ConnectionStatus.UnInitialised;
         }
 
@@ -101,7 +101,7 @@ namespace MelveDex.Plugin.Mock
         public async Task<ConnectionStatus> GetConnectionStatusAsync()
         {
             PluginLogger.Log(LoggingLevel.DEBUG, "GetConnectionStatusAsync()");
-            // Returns the last value set by OnConnectionStatusChanged, or Deactivated before any
+            // Returns the last value set by OnConnectionStatusChanged, or UnInitialised before any
             // change.
             return await Task.Run(() => { return connectionStatus; });
         }

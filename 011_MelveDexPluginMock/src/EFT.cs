@@ -448,7 +448,7 @@ namespace MelveDex.Plugin.Mock
 
         /// <summary>
         /// Sessions are not needed by the simulated terminal, so start and finish both report
-        /// NotRequired.
+        /// Success.
         /// </summary>
         public Task<SessionResponse> StartSessionAsync(string clientReferenceId)
         {
@@ -480,7 +480,7 @@ namespace MelveDex.Plugin.Mock
             response.CustomerReceipt = MockData.CreateMockCustomerReceipt(purchaseRequest);
 
             response.TransactionType = TransactionType.PreAuth;
-            // Tender is always CreditCard, whatever the request says.
+            // Tender is always Credit, whatever the request says.
             response.TenderType = TenderType.Credit;
 
             if (IsRequestingToken(purchaseRequest.TokenData))
@@ -671,7 +671,7 @@ namespace MelveDex.Plugin.Mock
                         throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, "Error in VerifyAsync: Empty TransactionIdentification.");
                     }
 
-                    // A missing transaction is reported as a response with ResultCode Unknown, not
+                    // A missing transaction is reported as a response with ResultCode Error, not
                     // as an exception.
                     if (lastTransactionResponse == null)
                     {

@@ -24,7 +24,7 @@ namespace MelveDex.Plugin.Mock {
           throw new EFTException(InvalidOperation, $"EFTException thrown for amount {amount}");
         case 101.02m:
           // This is the only case that carries an inner ArgumentException, named with
-          // ParamName.Amount.
+          // ParamName.TotalAmount.
           throw new EFTException(RequestArgumentError, $"EFTException thrown for amount {amount}", new ArgumentException("Amount exception thrown", ParamName.TotalAmount.ToString()));
         case 101.03m:
           throw new EFTException(HostConnection, $"EFTException thrown for amount {amount}");

@@ -233,7 +233,7 @@ namespace MelveDex.Plugin.Mock
           break;
 
         // A carousel prompt with three choices keyed 1 to 3. The verification method is
-        // AddressOnPin while the result code still asks to verify the total.
+        // OfflinePIN while the result code is CashBackConfirmationNeeded.
         case 93.04M:
           response.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
           response.VerificationMethod = EFTVerificationMethod.OfflinePIN;
@@ -261,7 +261,7 @@ namespace MelveDex.Plugin.Mock
         case 101.01M:
           throw new EFTException(EFTException.EFTErrorCode.InvalidOperation, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}");
         // This is the only case that attaches an inner exception: an ArgumentException whose
-        // parameter name is ParamName.Amount.
+        // parameter name is ParamName.TotalAmount.
         case 101.02M:
           ArgumentException argumentException = new ArgumentException("Amount exception thrown", ParamName.TotalAmount.ToString());
           throw new EFTException(EFTException.EFTErrorCode.RequestArgumentError, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}", argumentException);
@@ -274,7 +274,7 @@ namespace MelveDex.Plugin.Mock
         case 101.06M:
           throw new EFTException(EFTException.EFTErrorCode.UnableToProcessRequest, $"EFTException thrown for amount {response.AmountBreakdown.TotalAmount}");
         // This is the only amount that throws the EFTArgumentException subtype; it carries
-        // ParamName.Amount.
+        // ParamName.TotalAmount.
         case 101.07M:
           throw new EFTArgumentException(EFTException.EFTErrorCode.RequestArgumentError, ParamName.TotalAmount, $"ArgumentException thrown for amount {response.AmountBreakdown.TotalAmount}");
         case 101.08M:
@@ -371,7 +371,7 @@ namespace MelveDex.Plugin.Mock
           response.ResultCode = ResultCode.Success;
           break;
 
-        // This is the only branch returning VOIDED; it pairs ResultCode.VoidedByUser with an
+        // This is the only branch returning TerminalOffline; it pairs ResultCode.Error with an
         // offline message.
         case 103.10M:
           response.AuthorizationStatus = AuthorizationStatus.TerminalOffline;
@@ -381,7 +381,7 @@ namespace MelveDex.Plugin.Mock
           break;
 
         // Here a surcharge is signalled only by the EftMessage text, with
-        // ResultCode.VerifyTotalAmount. 103.14 signals it by ResultCode.SurchargeNeeded and sets
+        // ResultCode.CashBackConfirmationNeeded. 103.14 signals it by ResultCode.FurtherInformationNeeded and sets
         // no message.
         case 103.11M:
           response.AuthorizationStatus = AuthorizationStatus.WaitingForInput;
@@ -803,7 +803,7 @@ namespace MelveDex.Plugin.Mock
     }
 
     /// <summary>
-    /// Always returns a list holding exactly one receipt, of type AdditionalReceipt. Its text
+    /// Always returns a list holding exactly one receipt, of type Additional. Its text
     /// matches the merchant copy except for the footer label.
     /// </summary>
     public static List<Receipt> CreateMockAdditionalReceipts(BaseRequest request)
@@ -972,7 +972,7 @@ namespace MelveDex.Plugin.Mock
 
     /// <summary>
     /// Merchant copy with a signature rule and caption in place of the "x" line. ReceiptType is
-    /// still MerchantCopy, so it cannot be told apart from CreateMockMerchantReceipt by type.
+    /// still Merchant, so it cannot be told apart from CreateMockMerchantReceipt by type.
     /// </summary>
     public static Receipt CreateMockMerchantSignatureReceipt(BaseRequest request)
     {
