@@ -52,8 +52,8 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     // Cleared on every init so that an error from an earlier attempt cannot fail
                     // this one.
                     errorInEvent = null;
-                    // Starts each connection attempt from Offline. Subscribers get no event if the
-                    // status is already Offline.
+                    // Starts each connection attempt from Inactive. Subscribers get no event if the
+                    // status is already Inactive.
                     OnConnectionStatusChanged(ConnectionStatus.Inactive);
 
                     string accessToken = settingsService.GetValueString(SettingType.Secret);
@@ -109,7 +109,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
             PluginLogger.Log(LoggingLevel.DEBUG, "TerminateAsync()");
             return Task.Run(() =>
             {
-                // Reports Offline and drops the device before the disconnect request, so the
+                // Reports Inactive and drops the device before the disconnect request, so the
                 // status is updated even if Disconnect does not complete.
                 OnConnectionStatusChanged(ConnectionStatus.Inactive);
                 CurrentDevice = null;
@@ -176,7 +176,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
 
         public void OnConnectionStatusChanged(ConnectionStatus status)
         {
-            // Raises the event only on a real change, so repeated Offline calls stay silent. The
+            // Raises the event only on a real change, so repeated Inactive calls stay silent. The
             // first comparison is against the enum's default value.
             if (status != connectionStatus)
             {

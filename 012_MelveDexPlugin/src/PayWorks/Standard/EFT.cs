@@ -98,7 +98,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     );
                     // Blocks until the terminal reports the outcome.
                     var response = transactionEvents.GetResult();
-                    // An ERROR result code becomes an EFTException, so the transaction type and
+                    // An Error result code becomes an EFTException, so the transaction type and
                     // validation below only apply to non-error responses.
                     CheckIfError(response);
                     response.TransactionType = TransactionType.Purchase;
@@ -144,7 +144,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
                     }
                     
                     // The type is set before CheckIfError, so an error response still carries
-                    // REFUND in the log and exception path.
+                    // Refund in the log and exception path.
                     response.TransactionType = TransactionType.Refund;
                     CheckIfError(response);
                     TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Refund, this, _pluginLogger.GetLogHandle());
@@ -449,7 +449,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         /// <summary>
         /// If the terminal is disconnected or no device is selected, the link is rebuilt by
         /// terminating and reinitialising. The Pay server is then pinged. Every failure sets the
-        /// status to DISCONNECTED and throws an EAException.
+        /// status to Inactive and throws an EAException.
         /// </summary>
         private async Task CheckConnectionAsync()
         {
@@ -556,7 +556,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         private void PublishProgressUpdate(string message) => ProgressUpdate?.Invoke(message);
 
         /// <summary>
-        /// DEVICE_ENVIRONMENT must equal "TEST" exactly and is case-sensitive. Any other value
+        /// The Environment setting must equal "TEST" exactly and is case-sensitive. Any other value
         /// selects the production API.
         /// </summary>
         private string GetAPIEndPoint()

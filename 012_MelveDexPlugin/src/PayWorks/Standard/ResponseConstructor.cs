@@ -68,7 +68,7 @@ namespace MelveDex.Plugin.PayWorks.Standard
         }
 
         /// <summary>
-        /// Only card mode maps to a known method; every other mode is reported as UNKNOWN.
+        /// Only card mode maps to a known method; every other mode is reported as Unknown.
         /// </summary>
         public static EFTVerificationMethod GetVerificationMethod (TransactionMode mode)
         {
@@ -85,8 +85,8 @@ namespace MelveDex.Plugin.PayWorks.Standard
             {
                 case TransactionStatus.Approved: return Domain.EFT.AuthorizationStatus.Approved;
                 case TransactionStatus.Declined: return Domain.EFT.AuthorizationStatus.Declined;
-                // A terminal-side error is reported as ABORTED, while unrecognised statuses become
-                // ERROR.
+                // A terminal-side error is reported as Cancelled, while unrecognised statuses become
+                // None.
                 case TransactionStatus.Error: return Domain.EFT.AuthorizationStatus.Cancelled;
                 default:
                     pluginLogger.Log(LoggingLevel.WARNING, "Unknown auth status: " + status);
