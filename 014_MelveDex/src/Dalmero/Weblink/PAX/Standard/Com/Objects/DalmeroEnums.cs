@@ -15,7 +15,7 @@ namespace Dalmero.Weblink.PAX.Standard.Com.Objects
         public const string PickupCard = "04";
         public const string DoNotHonor = "05";
         /// <summary>
-        /// This is the only code that throws, and it is reported as CANCELLED.
+        /// This is the only code that throws, and it is reported as UnexpectedResultReceived.
         /// </summary>
         public const string Error = "06";
         public const string PickUpCardSpeciaCondition = "07";

@@ -253,8 +253,8 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
 
                 var reportResponse = deserializer.Deserialize<DalmeroReportResponse>(response);
 
-                // Any report type other than Financial, including an unknown one, is labelled a
-                // totals-balance receipt.
+                // Any report type other than ZReport, including an unknown one, is labelled an
+                // X report receipt.
                 if(reportResponse.ReportType == ReceiptType.ZReport.ToString())
                 {
                     return new ReportResponse()
@@ -318,7 +318,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
         private TransactionType GetTransType(string transType)
         {
             // A cashback transaction is reported as a purchase, like a sale. Unknown types become
-            // Payment.
+            // Unknown.
             if (transType == DalmeroTransactionType.Sale || transType == DalmeroTransactionType.Cashback)
             {
                 return TransactionType.Purchase;
@@ -351,7 +351,7 @@ namespace MelveDex.Plugin.Dalmero.Weblink.Pax.Standard.Com
 
         /// <summary>
         /// The checks are ordered so that PIN wins over signature, which wins over manual entry.
-        /// When none of them applies, the result defaults to ProofOfPin.
+        /// When none of them applies, the result defaults to None.
         /// </summary>
         private EFTVerificationMethod GetVerificationMethod(bool pinVerified, bool signatureRequired, string cardType)
         {
