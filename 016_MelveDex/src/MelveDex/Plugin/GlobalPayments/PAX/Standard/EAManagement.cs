@@ -38,7 +38,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
         }
 
         /// <summary>
-        /// Starts as TERMINATED, so the first CONNECTED or ERROR status counts as a change and
+        /// Starts as UnInitialised, so the first Active or Undefined status counts as a change and
         /// raises the event.
         /// </summary>
         private ConnectionStatus connectionStatus = ConnectionStatus.UnInitialised;
@@ -73,8 +73,8 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
         }
 
         /// <summary>
-        /// Reports CONNECTED or ERROR, and on failure rethrows as an EAException with the
-        /// CONNECTION_ERROR code.
+        /// Reports Active or Undefined, and on failure rethrows as an EAException with the
+        /// FailedToConnect code.
         /// </summary>
         internal async Task ConnectAsync()
         {
@@ -98,7 +98,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             PluginLogger.Log(LoggingLevel.INFO, "TerminateAsync()");
 
             await DAL.CloseAsync();
-            // Termination reports ERROR rather than TERMINATED, so listeners see the same status
+            // Termination reports Undefined rather than UnInitialised, so listeners see the same status
             // as a failed connection.
             OnConnectionStatusChanged(ConnectionStatus.Undefined);
         }

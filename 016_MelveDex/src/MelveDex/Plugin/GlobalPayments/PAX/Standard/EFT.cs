@@ -114,7 +114,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
 
                 PublishProgressUpdate("Processing refund response");
 
-                // Validation uses TransactionType.REFUND, so a reply of another type is checked
+                // Validation uses TransactionType.Refund, so a reply of another type is checked
                 // against refund rules.
                 var transactionResponse = ResponseHandler.ProcessTransactionResponse(response, _pluginLogger, refundRequest);
                 TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.Refund, this, _pluginLogger.GetLogHandle());
@@ -153,7 +153,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
 
                 PublishProgressUpdate("Processing void response");
 
-                // Validation uses TransactionType.VOID, so a reply of another type is checked
+                // Validation uses TransactionType.Void, so a reply of another type is checked
                 // against void rules.
                 var transactionResponse = ResponseHandler.ProcessTransactionResponse(response, _pluginLogger, voidRequest);
                 TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.Void, this, _pluginLogger.GetLogHandle());
@@ -323,7 +323,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             {
                 PublishProgressUpdate("Starting session");
 
-                // A failed connection does not escape; it is logged and reported as START_FAILED.
+                // A failed connection does not escape; it is logged and reported as StartingSessionUnsuccessful.
                 await eam.ConnectAsync();
 
                 return SessionResponse.Success;
@@ -346,11 +346,9 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
             {
                 PublishProgressUpdate("Finishing session");
 
-                // Close errors are logged and reported as STOP_FAILED rather than thrown.
+                // Close errors are logged and reported as FinishSessionUnsuccessful rather than thrown.
                 await eam.DAL.CloseAsync();
 
-                // Success is reported with the START_SUCCESSFUL value, so callers comparing
-                // against a stop value will not find a match here.
                 return SessionResponse.Success;
             }
             catch (Exception ex)

@@ -137,7 +137,7 @@ namespace MelveDex.Plugin.GlobalPayments.PAX.Standard
         /// <returns>the response's result code</returns>
         private static ResultCode GetResultCode(string statusCode)
         {
-            // Anything not listed, including null, is treated as Ok.
+            // Anything not listed, including null, is treated as Success.
             switch (statusCode)
             {
                 case "200":
