@@ -31,7 +31,7 @@ namespace MelveDex.Plugin.DNA
         }
 
         /// <summary>
-        /// Reports Connected without contacting the terminal.
+        /// Reports Active without contacting the terminal.
         /// </summary>
         public Task InitAsync()
         {
@@ -77,7 +77,7 @@ namespace MelveDex.Plugin.DNA
         }
 
         /// <summary>
-        /// The status is always Connected, since nothing inside the try block talks to the
+        /// The status is always Active, since nothing inside the try block talks to the
         /// terminal.
         /// </summary>
         public Task<ConnectionStatus> GetConnectionStatusAsync()
