@@ -95,7 +95,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         /// <returns>GiftCardResponse object.</returns>
         public Task<GiftCardResponse> AddValueAsync(GiftCardRequest giftCardRequest)
         {
-            // Same sequence as ActivateAsync, using the add-value request and the AddValue
+            // Same sequence as ActivateAsync, using the add-value request and the Deposit
             // transaction type.
             return Task.Run(async () =>
             {
@@ -140,7 +140,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         /// <returns>GiftCardResponse object.</returns>
         public Task<GiftCardResponse> BalanceInquiryAsync(GiftCardRequest giftCardRequest)
         {
-            // Same sequence as ActivateAsync, using the balance request and the Balance
+            // Same sequence as ActivateAsync, using the balance request and the Inquiry
             // transaction type.
             return Task.Run(async () =>
             {
@@ -185,7 +185,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         /// <returns>GiftCardResponse object.</returns>
         public Task<GiftCardResponse> CloseCardAsync(GiftCardRequest giftCardRequest)
         {
-            // Same sequence as ActivateAsync, using the close request and the Close transaction
+            // Same sequence as ActivateAsync, using the close request and the CloseCard transaction
             // type.
             return Task.Run(async () =>
             {

@@ -13,7 +13,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
     {
         internal ReportResponse ProcessReport(ReconciliationResponse reconciliationResponse, int receiptWidth)
         {
-            // End-of-day reconciliation totals are tagged as EndOfDayReport.
+            // End-of-day reconciliation totals are tagged as ZReport.
             ReportResponse response = GenerateReportResponse(reconciliationResponse.TransactionTotals, receiptWidth);
             // This runs on a response that may have come from the empty-totals branch, so it
             // relies on a new ReportResponse having a non-null Receipt.

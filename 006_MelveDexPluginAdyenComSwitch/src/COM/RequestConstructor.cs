@@ -537,7 +537,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
 
                 switch (line.TextSize)
                 {
-                    // XSmall prints at half height. Large and XLarge print at both double height
+                    // SMALL prints at half height. LARGE and BIG print at both double height
                     // and double width. Every other size uses single height and single width.
                     case TextSize.SMALL:
                         printHeight = CharacterHeightType.HalfHeight;

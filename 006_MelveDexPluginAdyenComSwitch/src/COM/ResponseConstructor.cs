@@ -79,15 +79,15 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             var posTransactionResponse = new TransactionResponse(request);
 
             // Only ResultCodeEnum.Error counts as a failed exchange. Refused or cancelled payments
-            // still get SUCCESS here, and their outcome is carried by AuthorizationStatus.
+            // still get Success here, and their outcome is carried by AuthorizationStatus.
             posTransactionResponse.ResultCode = adyenResponse.ResultCode == ResultCodeEnum.Error ? ResultCode.Error : ResultCode.Success;
             posTransactionResponse.AuthorizationStatus = GetAuthStatus(adyenResponse.ResultCode);
             posTransactionResponse.VerificationMethod = EFTVerificationMethod.None;
             posTransactionResponse.Ids.EFTTransactionId = adyenResponse.PspReference;
             posTransactionResponse.Ids.AdditionalId = adyenResponse.AuthCode;
             posTransactionResponse.TenderType = TenderType.Token;
-            // This assignment overwrites the NONE set a few lines above, so token payments always
-            // report TOKEN.
+            // This assignment overwrites the None set a few lines above, so token payments always
+            // report CNP.
             posTransactionResponse.VerificationMethod = EFTVerificationMethod.CNP;
 
             // A refusal reason is preferred when the reply has one. Otherwise the result code name
@@ -120,7 +120,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                             return ProcessReversalResponse(transactionStatusResponse.RepeatedMessageResponse.RepeatedResponseMessageBody.MessagePayload, TransactionType.Void);
                         }
                         // Any category other than Reversal is treated as a payment and reported as
-                        // PURCHASE.
+                        // Purchase.
                         return ProcessTransactionResponse(transactionStatusResponse.RepeatedMessageResponse.RepeatedResponseMessageBody.MessagePayload, TransactionType.Purchase);
                     case EventNotification eventResponse:
                         throw ProcessEventNotificationResponse(eventResponse, TransactionType.Unknown);
@@ -184,7 +184,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 posTransactionResponse.Token = cardData.PaymentToken?.TokenValue;
             }
 
-            // A missing ErrorCondition maps to APPROVED.
+            // A missing ErrorCondition maps to Approved.
             posTransactionResponse.AuthorizationStatus = GetAuthStatus(response.ErrorCondition);
             posTransactionResponse.ResultCode = GetResultCode(response.Result, response.ErrorCondition);
             // Fills the amount, currency, card issuer and entry mode from the additional response,
@@ -264,7 +264,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                             TransactionType = transactionType
                         };
 
-                        // Only ADD_VALUE replies fill in amounts, ids and receipts. Other
+                        // Only Deposit replies fill in amounts, ids and receipts. Other
                         // stored-value types return just the status fields.
                         if (transactionType == GiftCardTransactionType.Deposit)
                         {
@@ -294,7 +294,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         }
 
         /// <summary>
-        /// Only CAPTURE, RESOLVE_MODIFICATION_ERROR and ADJUST produce a result. Every other type
+        /// Only FinalizePreAuth, CancelPreAuth and UpdatePreAuth produce a result. Every other type
         /// returns null without looking at modificationResult.
         /// </summary>
         public TransactionResponse ConstructModificationResponse(Adyen.Model.Modification.ModificationResult modificationResult, TransactionType type, BaseRequest originalRequest)
@@ -385,7 +385,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             var posTransactionResponse = baseRequest == null ? new TransactionResponse() : new TransactionResponse(baseRequest);
             var hasError = response.Result.Equals(ResultType.Failure);
 
-            // Aborted and cancelled payments take a shorter path. That path sets CANCELED and does
+            // Aborted and cancelled payments take a shorter path. That path sets Cancelled and does
             // not build receipts.
             if (hasError && response.ErrorCondition.HasValue && (response?.ErrorCondition == ErrorConditionType.Aborted || response?.ErrorCondition == ErrorConditionType.Cancel))
             {
@@ -420,7 +420,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 }
                 else
                 {
-                    // DEFAULT means the caller did not know the type, so it is taken from the
+                    // Unknown means the caller did not know the type, so it is taken from the
                     // payment type the terminal reported.
                     posTransactionResponse.TransactionType = type == TransactionType.Unknown ? GetTransactionType(paymentResult.PaymentType) : type;
                     posTransactionResponse.TenderType = GetTenderType(paymentResult.PaymentInstrumentData);
@@ -501,7 +501,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
                 AuthorizationStatus = AuthorizationStatus.Approved
             } : new TransactionResponse();
 
-            // This replaces the APPROVED set in the initializer with the status derived from the
+            // This replaces the Approved set in the initializer with the status derived from the
             // error condition.
             posTransactionResponse.AuthorizationStatus = GetAuthStatus(response.ErrorCondition);
             ProcessAdditionalResponse(response, ref posTransactionResponse);
@@ -601,8 +601,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
         }
 
         /// <summary>
-        /// A null condition means no error and gives APPROVED. Any condition not listed below gives
-        /// FAILED.
+        /// A null condition means no error and gives Approved. Any condition not listed below gives
+        /// Declined.
         /// </summary>
         private AuthorizationStatus GetAuthStatus(ErrorConditionType? authStatus)
         {
@@ -672,7 +672,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
             return TransactionType.Unknown;
         }
         /// <summary>
-        /// Cancel, Aborted and Refusal are reported as a SUCCESS result code. For those cases the
+        /// Cancel, Aborted and Refusal are reported as a Success result code. For those cases the
         /// real outcome is carried by AuthorizationStatus and EftMessage.
         /// </summary>
         private ResultCode GetResultCode(ResultType code, ErrorConditionType? errorCode)
@@ -792,7 +792,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.COM
 
             var entity = methodArray[0];
 
-            // Only the first entry is checked, ignoring case. Unknown values give UNKNOWN.
+            // Only the first entry is checked, ignoring case. Unknown values give Unknown.
             if (entity.ToUpper().Equals("OFFLINEPIN"))
             {
                 return EFTVerificationMethod.OfflinePIN;

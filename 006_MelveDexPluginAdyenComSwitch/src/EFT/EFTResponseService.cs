@@ -82,7 +82,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             var transactionResponse = ConstructTransactionResponse(initialResponse, transactionType, baseRequest);
             var type = transactionType.ToString().ToLower();
             transactionResponse.TransactionType = transactionType;
-            // A refund that timed out is reported as Success with status Unknown. The request
+            // A refund that timed out is reported as Success with status None. The request
             // reached the terminal, but its outcome is not known.
             transactionResponse.ResultCode = ResultCode.Success;
             transactionResponse.AuthorizationStatus = AuthorizationStatus.None;
@@ -113,7 +113,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             else
             {
                 // ResultCode is left as the initial response set it. Only the authorization status
-                // is lowered to Unknown.
+                // is lowered to None.
                 transactionResponse.AuthorizationStatus = AuthorizationStatus.None;
             }
 
@@ -195,7 +195,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                 }
                 : new TransactionResponse();
 
-            // This replaces the Authorized value from the initializer above, so the status always
+            // This replaces the Approved value from the initializer above, so the status always
             // comes from the error condition.
             transactionResponse.AuthorizationStatus = _enumParsingService.GetAuthStatus(response.ErrorCondition);
 
@@ -285,7 +285,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                         break;
                     case "posEntryMode":
                         // The entry mode is used only while the verification method is still
-                        // Undefined, so a method set earlier is kept.
+                        // Unknown, so a method set earlier is kept.
                         if (transactionResponse.VerificationMethod.Equals(EFTVerificationMethod.Unknown))
                         {
                             var responses = new[] {responseArray[++i]};
@@ -575,7 +575,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             var saleData = paymentResponse.SaleData;
             var poiData = paymentResponse.POIData;
             var response = paymentResponse.Response;
-            // A cancelled payment is marked Abandoned whatever the error condition. No amounts or
+            // A cancelled payment is marked Cancelled whatever the error condition. No amounts or
             // receipts are copied.
             var transactionResponse = new TransactionResponse
             {

@@ -30,8 +30,8 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
             // reported no failure.
             if (!authStatus.HasValue) return AuthorizationStatus.Approved;
 
-            // Codes are grouped by kind of failure: local aborts and cancels give Failed,
-            // unreachable device, service or host give NotAuthorized, and card or permission
+            // Codes are grouped by kind of failure: local aborts and cancels give Cancelled,
+            // unreachable device, service or host give TerminalOffline, and card or permission
             // refusals give Declined.
             switch (authStatus)
             {
@@ -84,7 +84,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         public EFTVerificationMethod GetVerificationMethod(string[] methodArray)
         {
             // A null or empty array means the terminal reported no verification, so this returns
-            // NoVerification rather than throwing.
+            // Unknown rather than throwing.
             if (methodArray == null || methodArray.Length == 0)
             {
                 return EFTVerificationMethod.Unknown;
@@ -124,7 +124,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
             // Mobile or Scanned returns early.
             var result = EFTVerificationMethod.Unknown;
 
-            // Without card data there are no entry modes to read, so NoVerification is returned.
+            // Without card data there are no entry modes to read, so Unknown is returned.
             if (paymentData.CardData == null) return result;
 
             foreach (var m in paymentData.CardData.EntryMode)
@@ -176,7 +176,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         /// <returns></returns>
         public ResultCode GetResultCode(ResultType code, ErrorConditionType? errorCode)
         {
-            // Any result other than Success counts as Fail unless the error condition is one of
+            // Any result other than Success counts as Error unless the error condition is one of
             // those listed below.
             switch (code)
             {
@@ -229,7 +229,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                 case PaymentInstrumentType.Card:
                 case PaymentInstrumentType.Mobile:
                     return TenderType.Credit;
-                // Check and Cash are both reported as Wallet.
+                // Check and Cash are both reported as Cash.
                 case PaymentInstrumentType.Check:
                 case PaymentInstrumentType.Cash:
                     return TenderType.Cash;

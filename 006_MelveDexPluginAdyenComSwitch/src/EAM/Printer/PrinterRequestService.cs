@@ -59,13 +59,13 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EAM.Printer
 
                 switch (line.TextSize)
                 {
-                    // Double and WidthDouble both print at double height and double width.
+                    // LARGE and BIG both print at double height and double width.
                     case TextSize.LARGE:
                     case TextSize.BIG:
                         characterHeight = CharacterHeightType.DoubleHeight;
                         characterWidth = CharacterWidthType.DoubleWidth;
                         break;
-                    // HeightDouble maps to HalfHeight and keeps single width, so it does not print
+                    // SMALL maps to HalfHeight and keeps single width, so it does not print
                     // taller than normal.
                     case TextSize.SMALL:
                         characterHeight = CharacterHeightType.HalfHeight;

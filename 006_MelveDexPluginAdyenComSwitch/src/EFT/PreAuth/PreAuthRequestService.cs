@@ -84,7 +84,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT.PreAuth
                     ((PaymentRequest)saleToPoiRequest.MessagePayload).PaymentTransaction.AmountsReq.CashBackAmount = requestData.AmountBreakdown.CashbackAmount;
                 }
 
-                // When AskGratuity and MailOrPhone both apply, MOTO is written second and
+                // When AskGratuity and the MOTO tender type both apply, MOTO is written second and
                 // overwrites AskGratuity, because there is only one TenderOption.
                 if (requestData.AskGratuity)
                 {
