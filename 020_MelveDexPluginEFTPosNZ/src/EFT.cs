@@ -91,9 +91,9 @@ namespace MelveDex.Plugin.EFTPosNZ
                 eam.LocalStore.SaveLastTransaction(purchaseRequest.TransactionId, request.Split(',')[1], purchaseRequest.AmountBreakdown.TotalAmount.ToString());
                 await eam.DAL.SendAsync(request);
 
-                var test = await eam.DAL.ReceiveValidMessageAsync(ProgressUpdate);
+                var responseMessage = await eam.DAL.ReceiveValidMessageAsync(ProgressUpdate);
 
-                var purchaseTransactionResponse = ResponseHandler.ProcessPurchaseResponse(test, purchaseRequest, _pluginLogger);
+                var purchaseTransactionResponse = ResponseHandler.ProcessPurchaseResponse(responseMessage, purchaseRequest, _pluginLogger);
                 // AwaitingVerification keeps the connection open for the signature step; any other
                 // status lets the finally block close it.
                 if (purchaseTransactionResponse.AuthorizationStatus == AuthorizationStatus.WaitingForInput)
