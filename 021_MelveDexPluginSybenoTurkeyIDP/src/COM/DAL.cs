@@ -77,8 +77,8 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
             string XmlData = JsonConvert.SerializeObject(interface_);
 
             // The JSON goes through the Turkish byte mapping and gets a trailing zero byte.
-            var test = Json_ImpProDLL.Json_Imp_UpdateInterfaceXmlDataByHandle(CurrentInterface, IMP_Tools.GetBytesFromString(XmlData));
-            ResponseHandler.CheckForError(test, _pluginLogger);
+            var returnCode = Json_ImpProDLL.Json_Imp_UpdateInterfaceXmlDataByHandle(CurrentInterface, IMP_Tools.GetBytesFromString(XmlData));
+            ResponseHandler.CheckForError(returnCode, _pluginLogger);
         }
     }
 }
