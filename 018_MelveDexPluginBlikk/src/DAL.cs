@@ -144,8 +144,7 @@ namespace MelveDex.Plugin.Blikk
             var endpoint = GET_PAYMENT_ENDPOINT.Replace("{id}", pollRequest.Id);
             var requestBody = _jsonService.GenerateJsonBody(pollRequest);
             var requestData = await MakeRestRequest(endpoint, requestBody, Method.GET);
-            var paymentResponse = _responseHandler.ProcessPollResponse(requestData);
-            return paymentResponse;
+            return _responseHandler.ProcessPollResponse(requestData);
         }
 
         /// <summary>

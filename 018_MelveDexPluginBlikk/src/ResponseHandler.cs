@@ -23,14 +23,12 @@ namespace MelveDex.Plugin.Blikk
         public PaymentId ProcessInitiatePaymentResponse(IRestResponse requestResponse)
         {
             // The payload is read from the "Data" wrapper of the response body.
-            var paymentResponse = JsonConvert.DeserializeObject<ResponseData<PaymentId>>(requestResponse.Content).Data;
-            return paymentResponse;
+            return JsonConvert.DeserializeObject<ResponseData<PaymentId>>(requestResponse.Content).Data;
         }
 
         public PaymentResponse ProcessPollResponse(IRestResponse requestResponse)
         {
-            var status = JsonConvert.DeserializeObject<ResponseData<PaymentResponse>>(requestResponse.Content).Data;
-            return status;
+            return JsonConvert.DeserializeObject<ResponseData<PaymentResponse>>(requestResponse.Content).Data;
         }
 
 
