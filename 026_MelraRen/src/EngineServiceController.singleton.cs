@@ -23,7 +23,7 @@ namespace MelraRen
         /// <summary>
         /// The cast -1 value is kept out of the supported list, just as the named types are.
         /// </summary>
-        private readonly List<ExternalAccessoryType> NotSupportedPlugins = new List<ExternalAccessoryType> { (ExternalAccessoryType)(-1), ExternalAccessoryType.ReadThruPlugin, ExternalAccessoryType.EFTPOSPlugin };
+        private readonly List<ExternalAccessoryType> NotSupportedPlugins = new List<ExternalAccessoryType> { ExternalAccessoryType.None, ExternalAccessoryType.ReadThruPlugin, ExternalAccessoryType.EFTPOSPlugin };
 
         /// <summary>
         /// Null until the first load. Each public entry point checks for null and loads lazily.

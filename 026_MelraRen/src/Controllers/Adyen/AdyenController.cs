@@ -6,6 +6,7 @@ using MelveDex.Domain;
 using MelveDex.Domain.ECOM;
 using MelraRen.Controllers;
 using MelraRen.Core;
+using ExternalAccessoryType = MelveDex.Factory.Standard2.ExternalAccessoryType;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
@@ -77,7 +78,7 @@ namespace MelraRen.Controllers.Adyen
             var allPlugins = EngineServiceController.Instance.GetAllPaymentPlugins();
 
             var adyenPlugins = allPlugins.FindAll(p =>
-                ((int)p.PSPType == 3 || (int)p.PSPType == 11 || (int)p.PSPType == 52 || (int)p.PSPType == 54) &&
+                (p.PSPType == (int)ExternalAccessoryType.AdyenCloud || p.PSPType == (int)ExternalAccessoryType.AdyenLocal || p.PSPType == (int)ExternalAccessoryType.StraumurCloud || p.PSPType == (int)ExternalAccessoryType.StraumurLocal) &&
                 p.Initialized == true);
             return adyenPlugins;
         }
