@@ -18,7 +18,7 @@ namespace MelveDex.Plugin.GlobalPayments.Standard
         /// </summary>
         public static TransactionResponse CreateResponse(string gpResponse, TransactionResponse lsResponse, PluginLogger pluginLogger, ISettingsService ss)
         {
-            // Drops the NUL padding left by the fixed 1024-byte receive buffer.
+            // Drops any NUL characters the terminal sends in the reply.
             gpResponse = gpResponse.Replace("\0", "");
 
             var resultDataList = gpResponse.Split(new string[] { Separators.FieldSeparator }, StringSplitOptions.None);
