@@ -31,17 +31,17 @@ namespace MelveDex.Plugin.Redeban
 
             // Only the first padding character is used. An empty padding gives high nibble 0, so
             // each digit becomes a plain 0x0d byte.
-            string padding2 = ((padding.Length < 1) ? "0" : padding.Substring(0, 1));
+            string paddingChar = ((padding.Length < 1) ? "0" : padding.Substring(0, 1));
             for (int num2 = str.Length - 1; num2 >= 0; num2--)
             {
                 char c = str[num2];
-                ParseStringToByte(padding2 + c, ref bytes[num]);
+                ParseStringToByte(paddingChar + c, ref bytes[num]);
                 num--;
             }
 
             for (; num >= offset; num--)
             {
-                ParseStringToByte(padding2 + "0", ref bytes[num]);
+                ParseStringToByte(paddingChar + "0", ref bytes[num]);
             }
 
             bytes.Reverse();
@@ -53,12 +53,12 @@ namespace MelveDex.Plugin.Redeban
         /// </summary>
         public static void AddASCIIStringToByteArray(string valueString, ref byte[] bytes, short length)
         {
-            byte[] bytes2 = Encoding.ASCII.GetBytes(valueString);
+            byte[] valueBytes = Encoding.ASCII.GetBytes(valueString);
             for (int i = 0; i < length; i++)
             {
-                if (i < bytes2.Length)
+                if (i < valueBytes.Length)
                 {
-                    bytes[i + 4] = bytes2[i];
+                    bytes[i + 4] = valueBytes[i];
                 }
                 else
                 {
@@ -75,22 +75,22 @@ namespace MelveDex.Plugin.Redeban
         internal static void AddShortToByteArray(short num, ref byte[] bytes, short noOfBytes, string padding, short offset)
         {
             int num2 = offset + noOfBytes - 1;
-            int num3;
+            int paddingDigit;
             if (padding.Length >= 1)
             {
                 padding = padding.Substring(0, 1);
-                num3 = int.Parse(padding);
+                paddingDigit = int.Parse(padding);
             }
             else
             {
-                num3 = 0;
+                paddingDigit = 0;
             }
 
             // A zero value would skip the loop, so it is written explicitly as one padded "0" in
             // the last byte.
             if (num == 0)
             {
-                ParseShortToByte((short)(num3 * 10), ref bytes[num2]);
+                ParseShortToByte((short)(paddingDigit * 10), ref bytes[num2]);
             }
             else
             {
@@ -101,7 +101,7 @@ namespace MelveDex.Plugin.Redeban
                         break;
                     }
 
-                    ParseShortToByte((short)(num % 10 + num3 * 10), ref bytes[num2]);
+                    ParseShortToByte((short)(num % 10 + paddingDigit * 10), ref bytes[num2]);
                     num /= 10;
                     num2--;
                 }
@@ -109,7 +109,7 @@ namespace MelveDex.Plugin.Redeban
 
             while (num2 >= offset)
             {
-                ParseShortToByte((short)(num3 * 10), ref bytes[num2]);
+                ParseShortToByte((short)(paddingDigit * 10), ref bytes[num2]);
                 num2--;
             }
 
@@ -233,15 +233,15 @@ namespace MelveDex.Plugin.Redeban
         /// </summary>
         internal static void CalculateLLL(ref List<byte> bytes)
         {
-            short num = (short)bytes.Count;
-            byte[] bytes2 = new byte[2];
+            short length = (short)bytes.Count;
+            byte[] lengthBytes = new byte[2];
             if (bytes[1] == 2)
             {
-                num = (short)(bytes.Count - 1);
+                length = (short)(bytes.Count - 1);
             }
 
-            AddShortToByteArray(num, ref bytes2, 2);
-            bytes = bytes2.ToList().Concat(bytes).ToList();
+            AddShortToByteArray(length, ref lengthBytes, 2);
+            bytes = lengthBytes.ToList().Concat(bytes).ToList();
         }
 
         /// <summary>
