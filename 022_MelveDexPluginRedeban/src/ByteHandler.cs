@@ -268,8 +268,7 @@ namespace MelveDex.Plugin.Redeban
             string text = "";
             foreach (byte b in bytes)
             {
-                string text2 = (b & 0xF).ToString();
-                text += text2;
+                text += (b & 0xF).ToString();
             }
 
             return text;
