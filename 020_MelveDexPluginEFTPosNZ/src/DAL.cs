@@ -43,8 +43,8 @@ namespace MelveDex.Plugin.EFTPosNZ
             {
                 string response = await client.Receive();
                 string[] responseArr = response.Split(',');
-                // A bare NUL is how a failed or timed-out read surfaces here, so it ends the poll
-                // instead of looping forever.
+                // A bare NUL ends the poll instead of looping forever; a failed or timed-out read
+                // throws in Receive.
                 if (response.Equals(ControlCharacter.NUL.ToString()))
                 {
                     _pluginLogger.Log(LoggingLevel.ERROR, "Corrupted data received: " + response);
@@ -82,7 +82,7 @@ namespace MelveDex.Plugin.EFTPosNZ
                         string[] responseArr = response.Split(',');
 
                         // A part that fails the checksum is NAKed and dropped so the terminal
-                        // resends it. NUL still falls through so that the timeout case below is
+                        // resends it. NUL still falls through so that the NUL case below is
                         // reached.
                         if (!CheckLRC(response))
                         {
@@ -96,7 +96,7 @@ namespace MelveDex.Plugin.EFTPosNZ
                         if (response.Equals(ControlCharacter.NUL.ToString()))
                         {
                             _pluginLogger.Log(LoggingLevel.ERROR, "Corrupted data received: " + response);
-                            return null; // Most probably due to a timeout issue
+                            return null;
                         }
                         else if (responseArr.Length > 1)
                         {
