@@ -14,7 +14,7 @@ namespace MelveDex.Core
         public static char ACK = (Char) 006; // acknowlegde
         public static char NAK = (Char) 21; // not acknowlegde
         public static char FS = (char) 28; // field separator
-        public static char NUL = (char) 65535; // null
+        public static char NUL = (char) 65535; // 0xFFFF, (char)-1, not the ASCII NUL 0
         
         /// <summary>
         /// Encoding.Default depends on the platform, so non-ASCII text can give different bytes and
