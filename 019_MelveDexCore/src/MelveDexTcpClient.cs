@@ -386,7 +386,7 @@ namespace MelveDex.Core
             {
                 if (this.tcpClient.Connected)
                 {
-                    NetworkStream sw = this.tcpClient.GetStream();
+                    NetworkStream stream = this.tcpClient.GetStream();
 
                     // A byte array never equals the string lastMessage, and lastMessage is never
                     // set here, so every byte message is logged.
@@ -398,7 +398,7 @@ namespace MelveDex.Core
                     }
 
                     // This is written straight to the NetworkStream, so it needs no Flush.
-                    sw.Write(message, 0, message.Length);
+                    stream.Write(message, 0, message.Length);
                 }
                 else
                 {
