@@ -202,14 +202,14 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
         {
             // The buffer size is also passed as JsonMaxLen, so a reply longer than 50000 bytes
             // cannot be returned through this wrapper.
-            byte[] byteStXmlData       = new byte[50000];
+            byte[] byteStXmlData       = new byte[Defines.STANDART_BUFFER];
             uint  result = Json_Imp_GetInterfaceXmlDataByID(szID,
                                                        byteStXmlData,
                                                        (uint)byteStXmlData.Length);
             // Only the result 61477 skips parsing; every other result, including other error
             // codes, still deserializes whatever the buffer holds, so stXmlData may be overwritten
             // after a failure.
-            if (result != 61477u)
+            if (result != Defines.DLL_RETCODE_JSON_ERROR)
             {
                 string json = IMP_Tools.GetStringFromBytes(byteStXmlData);
                 // If the buffer is left empty, the parsed result can be null and stXmlData then
@@ -225,11 +225,11 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
         /// </summary>
         public static uint Imp_GetInterfaceXmlDataByHandle(uint hInt, ref ST_INTERFACE_XML_DATA stXmlData)
         {
-            byte[] byteStXmlData = new byte[50000];
+            byte[] byteStXmlData = new byte[Defines.STANDART_BUFFER];
             uint result = Json_Imp_GetInterfaceXmlDataByHandle(hInt,
                                                        byteStXmlData,
                                                        byteStXmlData.Length);
-            if (result != 61477u)
+            if (result != Defines.DLL_RETCODE_JSON_ERROR)
             {
                 string json = IMP_Tools.GetStringFromBytes(byteStXmlData);
                 stXmlData = JsonConvert.DeserializeObject<ST_INTERFACE_XML_DATA>(json);
@@ -248,7 +248,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
             byte[] srcByteTrans = IMP_Tools.GetBytesFromString(JsonConvert.SerializeObject(pstTrans));
             // The reply buffer here is 500000 bytes, ten times the other calls, and its length is
             // what the native side is told it may write.
-            byte[] dstByteTrans = new byte[500000];
+            byte[] dstByteTrans = new byte[Defines.TRANS_BUFFER];
             uint ret = Json_Imp_ExecuteTransactionStep(hInt,
                                                      srcByteTrans,
                                                      dstByteTrans,
@@ -256,7 +256,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
                                                      TimeoutInMiliseconds);
             // Any return code other than 61477 is treated as having a reply worth parsing, so
             // check ret before trusting the fields of pstTrans.
-            if (ret != 61477u)
+            if (ret != Defines.DLL_RETCODE_JSON_ERROR)
             {
                 string json = IMP_Tools.GetStringFromBytes(dstByteTrans);
                 pstTrans = JsonConvert.DeserializeObject<ST_TRANS>(json);
@@ -276,13 +276,13 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
             byte[] srcByteTrans = IMP_Tools.GetBytesFromString(JsonConvert.SerializeObject(pstTrans));
             // A 50000-byte limit applies to the lookup reply, smaller than the one used for
             // executing a step.
-            byte[] dstByteTrans = new byte[50000];
+            byte[] dstByteTrans = new byte[Defines.STANDART_BUFFER];
             uint ret = Json_Imp_LastTransactionLookup(hInt,
                                                   srcByteTrans,
                                                   dstByteTrans,
                                                   Convert.ToUInt32(dstByteTrans.Length),
                                                   TimeoutInMiliseconds);
-            if (ret != 61477u)
+            if (ret != Defines.DLL_RETCODE_JSON_ERROR)
             {
                 string json = IMP_Tools.GetStringFromBytes(dstByteTrans);
                 pstTrans = JsonConvert.DeserializeObject<ST_TRANS>(json);
@@ -304,14 +304,14 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
             // JSON entity.
             byte[] decByteSzTransUniqueID = IMP_Tools.GetBytesFromString(szTransUniqueID);
             byte[] srcReverseTransactionInfo = IMP_Tools.GetBytesFromString(JsonConvert.SerializeObject(pstReverseTransactionInfo));
-            byte[] dstReverseTransactionInfo = new byte[50000];
+            byte[] dstReverseTransactionInfo = new byte[Defines.STANDART_BUFFER];
             uint ret = Json_Imp_ReverseTransaction(hInt,
                                                    decByteSzTransUniqueID,
                                                    srcReverseTransactionInfo,
                                                    dstReverseTransactionInfo,
                                                    Convert.ToUInt32(dstReverseTransactionInfo.Length),
                                                    TimeoutInMiliseconds);
-            if (ret != 61477u)
+            if (ret != Defines.DLL_RETCODE_JSON_ERROR)
             {
                 string json = IMP_Tools.GetStringFromBytes(dstReverseTransactionInfo);
                 pstReverseTransactionInfo = JsonConvert.DeserializeObject<ST_REVERSE_TRANSACTION_INFO>(json);
@@ -328,12 +328,12 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
                                            ref ST_BANK_LIST pstBankList, 
                                            uint TimeoutInMiliseconds)
         {
-            byte[] szJsonBankList = new byte[50000];
+            byte[] szJsonBankList = new byte[Defines.STANDART_BUFFER];
             uint result = Json_Imp_GetBankList(hInt,
                                               szJsonBankList,
                                               Convert.ToUInt32(szJsonBankList.Length),
                                               TimeoutInMiliseconds);
-            if (result != 61477u)
+            if (result != Defines.DLL_RETCODE_JSON_ERROR)
             {
                 string json = IMP_Tools.GetStringFromBytes(szJsonBankList);
                 pstBankList = JsonConvert.DeserializeObject<ST_BANK_LIST>(json);
@@ -350,13 +350,13 @@ namespace MelveDex.Plugin.Sybeno.Turkey.IDP.COM
                                            ref ST_BANK_INFO pstBankInfo,
                                            uint TimeoutInMiliseconds)
         {
-            byte[] szJsonBankInfo = new byte[50000];
+            byte[] szJsonBankInfo = new byte[Defines.STANDART_BUFFER];
             uint result = Json_Imp_GetBankInfo(hInt,
                                               BankBkmID,
                                               szJsonBankInfo,
                                               Convert.ToUInt32(szJsonBankInfo.Length),
                                               TimeoutInMiliseconds);
-            if (result != 61477u)
+            if (result != Defines.DLL_RETCODE_JSON_ERROR)
             {
                 string json = IMP_Tools.GetStringFromBytes(szJsonBankInfo);
                 pstBankInfo = JsonConvert.DeserializeObject<ST_BANK_INFO>(json);
