@@ -525,7 +525,7 @@ namespace MelveDex.Plugin.Moneris.Standard
                 else
                 {
                     System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-                    int currentResponseCodeIndexIndex = 0;
+                    int indexPastSpaceRun = 0;
                     // Walks forward until the first run of three spaces appears. The counter then
                     // holds the index just past that run. For example, with "AB   C" the counter
                     // stops at 5.
@@ -534,10 +534,10 @@ namespace MelveDex.Plugin.Moneris.Standard
                         stringBuilder.Append(c);
                         if (stringBuilder.ToString().Contains("   "))
                         {
-                            ++currentResponseCodeIndexIndex;
+                            ++indexPastSpaceRun;
                             break;
                         }
-                        ++currentResponseCodeIndexIndex;
+                        ++indexPastSpaceRun;
                     }
                     // Lines without a three-space run are copied unchanged.
                     if (!item.Contains("   "))
@@ -555,10 +555,10 @@ namespace MelveDex.Plugin.Moneris.Standard
                         // Only that first run is shortened.
                         receipt.Lines.Add(new ReceiptLine()
                         {
-                            Line = item.Remove(currentResponseCodeIndexIndex - 3, 2)
+                            Line = item.Remove(indexPastSpaceRun - 3, 2)
                         });
                     }
-                    currentResponseCodeIndexIndex = 0;
+                    indexPastSpaceRun = 0;
                 }
             }
 
