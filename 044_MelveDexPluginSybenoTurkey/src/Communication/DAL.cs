@@ -188,7 +188,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             // is sent as a refund through the banking refund path instead.
             if (this.TranHandle == 0 && this.Ticket == null)
                 return this.Refund(req, transactionId, tenderType);
-            int num1 = -1;
+            int paymentIndex = -1;
             // The ticket is refreshed from the terminal first so the payment search below sees the
             // payments the terminal currently holds.
             this.GetTransaction(transactionId);
@@ -200,19 +200,19 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
                 uint num2 = req.stanNo;
                 if (stan.GetValueOrDefault() == num2 & stan.HasValue)
                 {
-                    num1 = index;
+                    paymentIndex = index;
                     break;
                 }
             }
-            if (num1 < 0)
+            if (paymentIndex < 0)
             {
                 this._pluginLogger.Log(Domain.LoggingLevel.ERROR, "Payment with EFTTransaction = " + req.stanNo.ToString() + " not found");
                 throw new Domain.EFT.EFTArgumentException(Domain.EFT.EFTException.EFTErrorCode.TransactionNotFound, Domain.EFT.ParamName.OriginalEFTTransactionId, "Payment with EFTTransaction = " + req.stanNo.ToString() + " not found");
             }
             // The payment index found above is what the terminal voids, so it must be the index in
             // the refreshed ticket, not one from an earlier copy.
-            ResponseHandler.CheckForError(Json_GMPSmartDLL.FP3_VoidPayment(this.CurrentInterface, this.TranHandle, (ushort)num1, ref this.Ticket, 10000), this._pluginLogger);
-            return ResponseHandler.ProcessPayment(this.Ticket.stPayment[num1], transactionId, TransactionType.Void, tenderType);
+            ResponseHandler.CheckForError(Json_GMPSmartDLL.FP3_VoidPayment(this.CurrentInterface, this.TranHandle, (ushort)paymentIndex, ref this.Ticket, 10000), this._pluginLogger);
+            return ResponseHandler.ProcessPayment(this.Ticket.stPayment[paymentIndex], transactionId, TransactionType.Void, tenderType);
         }
 
         public TransactionResponse GetPayment(BaseRequest request, TransactionType transType, string terminalId)
