@@ -252,10 +252,10 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
                 // Process response and return transaction result
 
-                var notUsed = await GetReceiptOrReport(ReceiptType.Customer);
+                var customerReceiptResult = await GetReceiptOrReport(ReceiptType.Customer);
                 // The customer receipt is fetched before the merchant receipt. The cast assumes
                 // GetReceiptOrReport returns a Receipt, or null, for these types.
-                var customerReceipt = (Receipt)notUsed;
+                var customerReceipt = (Receipt)customerReceiptResult;
 
                 await eam.dal.Close();
 
@@ -397,8 +397,8 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
                 // Submit any stored/offline transactions
                 await eam.dal.Send(RequestHandler.CreateClearOfflineTransactionsRequest());
-                var notUsed = await eam.dal.Receive();
-                ResponseHandler.CheckResponseForError(notUsed, _pluginLogger);
+                var clearOfflineResponse = await eam.dal.Receive();
+                ResponseHandler.CheckResponseForError(clearOfflineResponse, _pluginLogger);
 
                 await eam.dal.Close();
                 // Same connection gap as GetLastTransactionAsync, before the report request opens
@@ -657,8 +657,8 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 // receipt the flag is ignored and a reprint is always requested.
                 if (verificationType == VerificationType.PrintReceipt)
                 {
-                    ActionIds signatureConfirmationActionId = (printConfirm) ? ActionIds.AcceptCustomerReceipt : ActionIds.RejectCustomerReceipt;
-                    await eam.dal.Send(RequestHandler.CreateContinueTransactionRequest(signatureConfirmationActionId));
+                    ActionIds receiptConfirmationActionId = (printConfirm) ? ActionIds.AcceptCustomerReceipt : ActionIds.RejectCustomerReceipt;
+                    await eam.dal.Send(RequestHandler.CreateContinueTransactionRequest(receiptConfirmationActionId));
                     return await PollStatus();
                 }
 
