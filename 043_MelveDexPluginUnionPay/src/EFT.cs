@@ -274,8 +274,8 @@ namespace MelveDex.Plugin.UnionPay {
         }
 
         /// <summary>
-        /// The identification argument is not used. This sends the same reprint request as
-        /// GetLastRawTransactionDataAsync and returns the undecoded response text.
+        /// Sends the get-transaction request built from the identification, as GetTransactionAsync
+        /// does, and returns the undecoded response text.
         /// </summary>
         public async Task<string> GetRawTransactionAsync(TransactionIdentification transactionIdentification) {
             _pluginLogger.Log(LoggingLevel.INFO, "GetRawTransactionAsync()");
