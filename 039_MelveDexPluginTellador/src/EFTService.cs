@@ -122,9 +122,9 @@ namespace MelveDex.Plugin.Tellador
         /// Inquiry for a given transaction. No stored ids are passed, so the response ids are left
         /// unset.
         /// </summary>
-        internal async Task<TransactionResponse> GetTransactionAsync(TransactionIdentification eftTransactionId, IRequestHandler requestHandler, IResponseHandler responseHandler)
+        internal async Task<TransactionResponse> GetTransactionAsync(TransactionIdentification transactionIdentification, IRequestHandler requestHandler, IResponseHandler responseHandler)
         {
-            TelladorRequest request = requestHandler.CreateGetTransactionRequest(eftTransactionId);
+            TelladorRequest request = requestHandler.CreateGetTransactionRequest(transactionIdentification);
             var response = await _dal.PaymentInquiryAsync(request);
             
             return responseHandler.ProcessPaymentInquiryResponse(response, null);
@@ -134,9 +134,9 @@ namespace MelveDex.Plugin.Tellador
         /// Returns the inquiry reply as the SDK's JSON instead of mapping it to a
         /// TransactionResponse.
         /// </summary>
-        internal async Task<string> GetRawTransactionAsync(TransactionIdentification eftTransactionId, IRequestHandler requestHandler, IResponseHandler responseHandler)
+        internal async Task<string> GetRawTransactionAsync(TransactionIdentification transactionIdentification, IRequestHandler requestHandler, IResponseHandler responseHandler)
         {
-            TelladorRequest request = requestHandler.CreateGetTransactionRequest(eftTransactionId);
+            TelladorRequest request = requestHandler.CreateGetTransactionRequest(transactionIdentification);
             return (await _dal.PaymentInquiryAsync(request)).ToSerializeJson();
         }
     }

@@ -19,6 +19,6 @@ namespace MelveDex.Plugin.Tellador
         /// </summary>
         TelladorRequest CreateGetLastTransactionRequest(string transactionId, string orderId);
 
-        TelladorRequest CreateGetTransactionRequest(TransactionIdentification eftTransactionId);
+        TelladorRequest CreateGetTransactionRequest(TransactionIdentification transactionIdentification);
     }
 }

@@ -142,9 +142,9 @@ namespace MelveDex.Plugin.Tellador
         /// Creates a Tellador request object for retrieving transaction details using the specified transaction
         /// identification and the configured settings.
         /// </summary>
-        /// <param name="eftTransactionId">An object containing the electronic funds transfer transaction identifier used to locate the transaction.</param>
+        /// <param name="transactionIdentification">An object containing the electronic funds transfer transaction identifier used to locate the transaction.</param>
         /// <returns>A TelladorRequest object populated with transaction identification and configuration parameters.</returns>
-        public TelladorRequest CreateGetTransactionRequest(TransactionIdentification eftTransactionId)
+        public TelladorRequest CreateGetTransactionRequest(TransactionIdentification transactionIdentification)
         {
             // The POS transaction id, when given, is sent as the order id (the SDK then looks up by
             // it), else the Tellador reference; DisplayInvoice and AutoConfirm keep their model defaults.
@@ -153,8 +153,8 @@ namespace MelveDex.Plugin.Tellador
                 Username = _settingsService.GetValueString(SettingType.UserName),
                 Password = _settingsService.GetValueString(SettingType.Password),                
                 Receipt = _settingsService.GetValueBool(SettingType.ReceiptAutoPrint),
-                OrderId = eftTransactionId.TransactionId.NotBlankValue(),
-                Fcrn = eftTransactionId.EFTTransactionId
+                OrderId = transactionIdentification.TransactionId.NotBlankValue(),
+                Fcrn = transactionIdentification.EFTTransactionId
             };
             return telladorRequest;
         }
