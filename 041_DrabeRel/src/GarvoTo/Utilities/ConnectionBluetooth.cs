@@ -172,11 +172,11 @@ namespace GarvoTo.Utilities
                 {
                     try
                     {
-                        var part1 = _client.Client.Poll(0, SelectMode.SelectRead);
-                        var part2 = _client.Client.Poll(0, SelectMode.SelectWrite);
+                        var readable = _client.Client.Poll(0, SelectMode.SelectRead);
+                        var writable = _client.Client.Poll(0, SelectMode.SelectWrite);
                         // Read and write both ready with nothing to read means the peer closed, so
                         // that case alone counts as dropped.
-                        isConnected = !(part1 && part2) || _client.Client.Available > 0;
+                        isConnected = !(readable && writable) || _client.Client.Available > 0;
                         if (isConnected) break;
                     }
                     catch { isConnected = false; }
