@@ -93,10 +93,10 @@ namespace MelveDex.Plugin.UnionPay
         /// </summary>
         public static void ValidateZReportResponse(byte[] bankReport, byte[] qrReport, PluginLogger pluginLogger)
         {
-            var rep1 = Encoding.GetEncoding("gb2312").GetString(bankReport);
-            pluginLogger.Log(LoggingLevel.INFO, "Response from bank card report: " + rep1);
-            var rep2 = Encoding.GetEncoding("gb2312").GetString(qrReport);
-            pluginLogger.Log(LoggingLevel.INFO, "\nResponse from QR report: " + rep2);
+            var bankReportText = Encoding.GetEncoding("gb2312").GetString(bankReport);
+            pluginLogger.Log(LoggingLevel.INFO, "Response from bank card report: " + bankReportText);
+            var qrReportText = Encoding.GetEncoding("gb2312").GetString(qrReport);
+            pluginLogger.Log(LoggingLevel.INFO, "\nResponse from QR report: " + qrReportText);
             var umsResponse = new UnionResponse(bankReport, pluginLogger);
             if (!(umsResponse.ReturnCode.Equals(ResponseItems.ResponseCode.ReportSuccess)))
             {
@@ -131,8 +131,8 @@ namespace MelveDex.Plugin.UnionPay
                 // clock.
                 Int32.TryParse(date.Substring(0, 2), out int month);
                 Int32.TryParse(date.Substring(2, 2), out int day);
-                DateTime inAusTime = new DateTime(DateTime.Now.Year, month, day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
-                return inAusTime.ToUniversalTime().ToString();
+                DateTime localTime = new DateTime(DateTime.Now.Year, month, day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
+                return localTime.ToUniversalTime().ToString();
             }
             catch (Exception e)
             {
