@@ -197,8 +197,7 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
             for (int index = 0; index < this.Ticket.totalNumberOfPayments; ++index)
             {
                 uint? stan = this.Ticket.stPayment[index].stBankPayment?.stan;
-                uint num2 = req.stanNo;
-                if (stan.GetValueOrDefault() == num2 & stan.HasValue)
+                if (stan.GetValueOrDefault() == req.stanNo & stan.HasValue)
                 {
                     paymentIndex = index;
                     break;
