@@ -169,14 +169,12 @@ namespace MelveDex.Plugin.Linkly.Cloud
 
         private bool ValidateUsername(object value)
         {
-            // Despite its name, IsEmpty returns true for a non-empty value and throws when it is
-            // empty.
-            return IsEmpty(value, "Username");
+            return ValidateNotEmpty(value, "Username");
         }
 
         private bool ValidatePassword(object value)
         {
-            return IsEmpty(value, "Password");
+            return ValidateNotEmpty(value, "Password");
         }
 
         private bool ValidatePOSID(object value)
@@ -201,7 +199,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
 
         private bool ValidateMerchant(object value)
         {
-            return IsEmpty(value, "Merchant");
+            return ValidateNotEmpty(value, "Merchant");
         }
 
         private bool ValidateApplication(object value)
@@ -243,7 +241,7 @@ namespace MelveDex.Plugin.Linkly.Cloud
             return true;
         }
 
-        private bool IsEmpty(object value, string message)
+        private bool ValidateNotEmpty(object value, string message)
         {
             // An empty string fails, but whitespace counts as set.
             if (value.ToString().Length == 0)
