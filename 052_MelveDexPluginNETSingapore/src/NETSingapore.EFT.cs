@@ -335,14 +335,14 @@ namespace MelveDex.Plugin.NETSingapore
         /// <inheritdoc cref="IMidDay.XReportAsync(ReportRequest)" />
         public Task<ReportResponse> XReportAsync(ReportRequest reportRequest)
         {
-            //Implementation of PLO-5459 & NPE-2923: This plugin does not support XReport(ReportRequest) officially.
+            //This plugin does not support XReport(ReportRequest) officially.
             return XReportAsync();
         }
 
         /// <inheritdoc cref="IEndOfDay.ZReportAsync(ReportRequest)" />
         public Task<ReportResponse> ZReportAsync(ReportRequest reportRequest)
         {
-            //Implementation of PLO-4431 & NPE-2921: This plugin does not support ZReport(ReportRequest) officially.
+            //This plugin does not support ZReport(ReportRequest) officially.
             return ZReportAsync();
         }
         
