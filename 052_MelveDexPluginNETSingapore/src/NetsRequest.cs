@@ -177,7 +177,7 @@ namespace MelveDex.Plugin.NETSingapore
         internal NETSRequest(ReceiptType receiptType, bool isSerialCommunication)
         {
             _isSerialCommunication = isSerialCommunication;
-            // Any receipt type other than MID or Customer leaves the function code null.
+            // Any receipt type other than ZReport or XReport leaves the function code null.
             if (receiptType == ReceiptType.ZReport)
             {
                 _functionCode = "81";
