@@ -18,7 +18,7 @@ namespace MelveDex.Plugin.NETSingapore
                 // included.
                 if (!(b.Equals(stx) && firstStxEncountered == 0))
                 {
-                    lRCChar = (byte)(lRCChar ^ (byte)b);
+                    lRCChar = (byte)(lRCChar ^ b);
                 }
                 else
                 {
