@@ -27,7 +27,7 @@ namespace MelveDex.Plugin.VivaCY.COM
             ValidateAmountBreakdown(request.AmountBreakdown, pluginLogger);
             // 999 means the request carries no currency, so the configured CurrencyCode setting is
             // used instead.
-            if ((int)request.AmountBreakdown.CurrencyCode == 999) //currency code not set
+            if (request.AmountBreakdown.CurrencyCode == CurrencyCode.Unknown) //currency code not set
             {
                 CurrencyCode currencycode = (CurrencyCode)Enum.Parse(typeof(CurrencyCode), ss.GetValueString(SettingType.CurrencyCode));
                 // If the parsed value is not a defined member, the F field is left out entirely
@@ -70,7 +70,7 @@ namespace MelveDex.Plugin.VivaCY.COM
             values.Add("ECR0102Z");
             values.Add("S" + sessionId);
             ValidateAmountBreakdown(request.AmountBreakdown, pluginLogger);
-            if ((int)request.AmountBreakdown.CurrencyCode == 999) //currency code not set
+            if (request.AmountBreakdown.CurrencyCode == CurrencyCode.Unknown) //currency code not set
             {
                 CurrencyCode currencycode = (CurrencyCode)Enum.Parse(typeof(CurrencyCode), ss.GetValueString(SettingType.CurrencyCode));
                 if (Enum.IsDefined(typeof(CurrencyCode), currencycode))
@@ -105,7 +105,7 @@ namespace MelveDex.Plugin.VivaCY.COM
             values.Add("ECR0102Z");
             values.Add("S" + sessionId);
             ValidateAmountBreakdown(request.AmountBreakdown, pluginLogger);
-            if ((int)request.AmountBreakdown.CurrencyCode == 999) //currency code not set
+            if (request.AmountBreakdown.CurrencyCode == CurrencyCode.Unknown) //currency code not set
             {
                 CurrencyCode currencycode = (CurrencyCode)Enum.Parse(typeof(CurrencyCode), ss.GetValueString(SettingType.CurrencyCode));
                 if (Enum.IsDefined(typeof(CurrencyCode), currencycode))
