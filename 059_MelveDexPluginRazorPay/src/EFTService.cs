@@ -210,8 +210,7 @@ internal class EFTService
         var getReportResult = await _dal.SendAsync(razorReportRequest, "ca/portal/fetch/data");
         RazorReportResponse razorReportResponse = jsonDeserializerService.DeserializeRazorReportResponse(getReportResult);
 
-        var GetReportResponse = responseHandler.ProcessReportResponse(razorReportResponse);
-        return GetReportResponse;
+        return responseHandler.ProcessReportResponse(razorReportResponse);
     }
 
     public async Task CancelAsync(IRequestHandler requestHandler, IResponseHandler responseHandler)
