@@ -71,8 +71,7 @@ namespace MelveDex.Plugin.MELVITO
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 PluginLogger.Log(LoggingLevel.INFO, "Response from StartTransaction: " + response.Content);
-                var newResponse = JsonConvert.DeserializeObject<TransactionDetails>(response.Content);
-                return newResponse;
+                return JsonConvert.DeserializeObject<TransactionDetails>(response.Content);
             }
 
             PluginLogger.Log(LoggingLevel.ERROR, "Could not StartTransaction, response: " + response.Content);

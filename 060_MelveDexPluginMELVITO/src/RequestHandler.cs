@@ -238,8 +238,7 @@ namespace MelveDex.Plugin.MELVITO
         private static decimal AmountConversion(decimal Amt)
         {
             // Converts a currency amount to cents. For example, 5.00 becomes 500.00.
-            decimal amt = Amt * 100;
-            return amt;
+            return Amt * 100;
         }
     }
 }
