@@ -436,8 +436,7 @@ namespace MelveDex.Plugin.FreedomPay
 
         private static decimal RoundAmount(decimal amount)
         {
-            decimal rounded = Math.Round(amount, 2);
-            return rounded;
+            return Math.Round(amount, 2);
         }
 
         /// <summary>
