@@ -230,7 +230,7 @@ namespace MelveDex.Plugin.FreedomPay
 
             // A currency code of 999 on the request means none was passed through, so the currency
             // is looked up from the terminal's reply instead.
-            if ((int)request.AmountBreakdown.CurrencyCode == 999) // If no default currencyCode was ever passed through
+            if (request.AmountBreakdown.CurrencyCode == CurrencyCode.Unknown) // If no default currencyCode was ever passed through
             {
                 transactionResponse.AmountBreakdown.CurrencyCode =
                     CurrencyCodeService.Instance.GetCurrencyCode(posResponse.Currency);
