@@ -201,12 +201,12 @@ namespace MelveDex.Plugin.Rennerix
                     Method.GET, body);
                 var finishResponse = await dal.ExecuteTransactionAsync(finishRequest, finishClient);
                  // Only the outcome call's connection status is passed on to ProcessResponse as
-                 // the offline flag.
-                 bool offline = responseHandler.UpdateConnectionStatus(finishResponse);
+                 // the online flag.
+                 bool online = responseHandler.UpdateConnectionStatus(finishResponse);
                 var finishTransactionResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<PurchaseDetails>(finishResponse.Content)!;
                 
                 PublishProgressUpdate("Processing purchase response");
-                var transactionResponse = responseHandler.ProcessResponse(finishTransactionResponse, purchaseRequest, offline);
+                var transactionResponse = responseHandler.ProcessResponse(finishTransactionResponse, purchaseRequest, online);
                 TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.Purchase, this,
                     _pluginLogger.GetLogHandle());
                 return transactionResponse;
@@ -262,10 +262,10 @@ namespace MelveDex.Plugin.Rennerix
                 var body = requestHandler.StartRefundTransaction(refundRequest);
                 var (request, client) = requestHandler.CreateRequest(transactionRequestUrl.RefundTransaction, Method.POST, body);
                 var response = await dal.ExecuteAsync(request, client);
-                var offline = responseHandler.UpdateConnectionStatus(response);
+                var online = responseHandler.UpdateConnectionStatus(response);
                 var stringContent = Newtonsoft.Json.JsonConvert.DeserializeObject<RefundDetails>(response.Content)!;
 
-                var refundResponse = responseHandler.ProcessRefundResponse(stringContent, refundRequest, offline);
+                var refundResponse = responseHandler.ProcessRefundResponse(stringContent, refundRequest, online);
                 TransactionResponseValidationService.ValidateTransactionResponse(refundResponse, TransactionType.Refund, this,
                     _pluginLogger.GetLogHandle());
                 return refundResponse;
@@ -333,10 +333,10 @@ namespace MelveDex.Plugin.Rennerix
                 // ProcessResponsesList picks from that list.
                 var (request, client) = requestHandler.RetrieveListRequest(transactionRequestUrl.StartTransaction);
                 var response = await dal.ExecuteAsync(request, client);
-                bool offline = responseHandler.UpdateConnectionStatus(response);
+                bool online = responseHandler.UpdateConnectionStatus(response);
                 var body = Newtonsoft.Json.JsonConvert.DeserializeObject<RetrieveListResponse>(response.Content)!;
 
-                var transactionResponse = responseHandler.ProcessResponsesList(body, offline);
+                var transactionResponse = responseHandler.ProcessResponsesList(body, online);
                 TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.Unknown,
                     this, _pluginLogger.GetLogHandle());
                 return transactionResponse;
@@ -407,13 +407,13 @@ namespace MelveDex.Plugin.Rennerix
                 // that purchases use.
                 var (request, client) = requestHandler.CreateRequest(transactionRequestUrl.StartTransaction + "/" + originalIds.TransactionId, Method.GET, body);
                 var response = await dal.ExecuteAsync(request, client);
-                bool offline = responseHandler.UpdateConnectionStatus(response);
+                bool online = responseHandler.UpdateConnectionStatus(response);
 
                 PublishProgressUpdate("Processing response");
                 var rennerixResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<PurchaseDetails>(response.Content);
                 // There is no original request to pair with here, so null is passed and the
                 // response is built only from the terminal's data.
-                var transactionResponse = responseHandler.ProcessResponse(rennerixResponse, null, offline);
+                var transactionResponse = responseHandler.ProcessResponse(rennerixResponse, null, online);
                 TransactionResponseValidationService.ValidateTransactionResponse(transactionResponse, TransactionType.Purchase, this,
                     _pluginLogger.GetLogHandle());
                 return transactionResponse;
@@ -484,14 +484,14 @@ namespace MelveDex.Plugin.Rennerix
                     var method = transactionRequestUrl.CancelTransaction + "/" + RequestId;
                     var (request, client) = requestHandler.CreateRequest(method, Method.PATCH, body);
                     var response = await dal.ExecuteAsync(request, client);
-                    var offline = responseHandler.UpdateConnectionStatus(response);
+                    var online = responseHandler.UpdateConnectionStatus(response);
                     var cancelTransactionResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<PurchaseDetails>(response.Content)!;
 
                     PublishProgressUpdate("Processing response");
                     // The cancel outcome is only validated, not returned. A rejected outcome shows
                     // up as an exception.
                     TransactionResponseValidationService.ValidateTransactionResponse(
-                        responseHandler.ProcessResponse(cancelTransactionResponse, CancelRequest, offline),
+                        responseHandler.ProcessResponse(cancelTransactionResponse, CancelRequest, online),
                         TransactionType.Unknown, this, _pluginLogger.GetLogHandle());
                 }
             }
