@@ -48,7 +48,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             int openCode = baxi.Open();
             _pluginLogger.Log(LoggingLevel.INFO, "BaxiCtrl.Open() result: " + openCode);
             // Open signals failure with 0, not with a nonzero code, so 0 maps to
-            // ConnectionStatus.Error. Events are unsubscribed first so a control that failed to
+            // ConnectionStatus.Undefined. Events are unsubscribed first so a control that failed to
             // open does not push callbacks into eventHandler.
             if (openCode == 0)
             {

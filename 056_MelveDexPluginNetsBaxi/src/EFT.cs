@@ -161,7 +161,7 @@ namespace MelveDex.Plugin.Nets.Baxi
                     var result = await eventHandler.taskHandler.GetTransactionResult(_pluginLogger);
 
                     // If nothing was saved, the record is malformed, or the EFT ids differ, this
-                    // returns an empty id and TransactionType.None. Those values then overwrite
+                    // returns an empty id and TransactionType.Unknown. Those values then overwrite
                     // the result.
                     var lastTrxIdAndType = GetLastTrxIdAndTypeIfEftTrxIdMatch(result.Ids.EFTTransactionId);
                     result.Ids.TransactionId = lastTrxIdAndType.transactionId;
@@ -951,7 +951,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             _pluginLogger.Log(Domain.LoggingLevel.DEBUG, $"lastTransactionIds = {lastTransactionIds}");
             char separator = '\u001C';
             // A missing record or a record without the separator means nothing can be matched, so
-            // this returns an empty id and None.
+            // this returns an empty id and Unknown.
             if (string.IsNullOrEmpty(lastTransactionIds) || !lastTransactionIds.Contains(separator.ToString()))
             {
                 return (String.Empty, TransactionType.Unknown);
@@ -969,7 +969,7 @@ namespace MelveDex.Plugin.Nets.Baxi
             var transactionId = splittedIds[0];
             var transactionType = TransactionType.Unknown;
             // TryParse accepts both names and numbers. IsDefined rejects numbers that are not
-            // members of the enum, and in that case the type stays None while the id is still
+            // members of the enum, and in that case the type stays Unknown while the id is still
             // used.
             if (Enum.TryParse(splittedIds[1], out TransactionType parsedTransactionType) && Enum.IsDefined(typeof(TransactionType), parsedTransactionType))
             {
