@@ -287,8 +287,8 @@ namespace MelveDex.Plugin.Linkly.Cloud
                 // Convert response.
                 TransactionResponse response = responseConstructor.TransResponseToTransactionResponse(strResponse, refundRequest, _pluginLogger);
 
-                // Here validation runs before the All type is replaced, unlike in PurchaseAsync,
-                // so the validator can see TransactionType.All.
+                // Here validation runs before the Unknown type is replaced, unlike in PurchaseAsync,
+                // so the validator can see TransactionType.Unknown.
                 TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Refund, this, _pluginLogger.GetLogHandle());
 
                 if (response.TransactionType == TransactionType.Unknown)
