@@ -465,10 +465,10 @@ namespace MelveDex.Plugin.SytaRen.Standard
             receipt.Lines = new List<ReceiptLine>();
 
             string[] parts = r.Split(';');
-            string[] parts1 = parts[6].Split('\n');
+            string[] lines = parts[6].Split('\n');
             _pluginLogger.Log(LoggingLevel.INFO, "X or Z report: " + parts[6]);
 
-            foreach (string x in parts1)
+            foreach (string x in lines)
             {
                 ReceiptLine line = new ReceiptLine();
                 line.Line = x;
