@@ -56,11 +56,11 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
             _pluginLogger.Log(LoggingLevel.INFO, "AdminResultListener.OnDisplayRequest");
             foreach (DisplayOutput output in requestData.DisplayOutput)
             {
-                DisplayContent output1 = output.Content;
+                DisplayContent content = output.Content;
                 // Only plain-text display content is logged; other formats are skipped.
                 if (output.Content.Format == DisplayFormatType.PLAINTEXT)
                 {
-                    string displayText = output1.Text.PlainText;
+                    string displayText = content.Text.PlainText;
                     _pluginLogger.Log(LoggingLevel.TRACE, displayText);
                 }
             }
