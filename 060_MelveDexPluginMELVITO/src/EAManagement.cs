@@ -213,8 +213,8 @@ namespace MelveDex.Plugin.MELVITO
                 var response = await Dal.ExecuteAsync(RequestHandler.CreatePingRequest(request, SettingsService));
                 // A timeout throws in ExecuteAsync before this line. A non-JSON body throws here
                 // and ends up as SystemError below.
-                var jsonDetails1 = Newtonsoft.Json.JsonConvert.DeserializeObject<MelveDex.Plugin.MELVITO.Responses.Ping>(response.Content);
-                var pingResult = ResponseHandler.ProcessPingResponse(jsonDetails1);
+                var pingResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<MelveDex.Plugin.MELVITO.Responses.Ping>(response.Content);
+                var pingResult = ResponseHandler.ProcessPingResponse(pingResponse);
 
                 // Connection Error
                 if (pingResult == null)
