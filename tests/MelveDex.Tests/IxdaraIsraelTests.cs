@@ -88,6 +88,22 @@ namespace MelveDex.Tests
             Assert.Equal(SessionResponse.Success, await eft.FinishSessionAsync());
         }
 
+        /// <summary>A manual approval code given with the credit term goes to the terminal as the code; the amount stays.</summary>
+        [Fact]
+        public async Task Verify_WithAnApprovalCode_KeepsTheAmountAndSendsTheCode()
+        {
+            var (eam, eft) = await Start();
+            var discovery = await eft.PurchaseAsync(Purchase(12.34m, "A1"));
+            var verifications = Regular();
+            verifications.Add(new Verification { VerificationType = VerificationType.AuthCode, Value = "123456" });
+
+            var result = await eft.VerifyAsync(verifications, discovery.Ids);
+            Assert.Equal(AuthorizationStatus.Approved, result.AuthorizationStatus);
+            Assert.Equal(12.34m, result.AmountBreakdown.TotalAmount);
+            Assert.Contains(result.AdditionalData, d => d.Key == "AUTH_CODE" && d.Value == "123456");
+            await eft.FinishSessionAsync();
+        }
+
         private async Task<TransactionResponse> Approved(EFT eft, decimal amount, string id)
         {
             var discovery = await eft.PurchaseAsync(Purchase(amount, id));

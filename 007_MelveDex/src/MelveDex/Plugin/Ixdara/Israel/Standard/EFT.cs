@@ -482,7 +482,7 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
 
         /// <summary>
         /// Changes lastRequest in place: it sets the TenderType and, for a manual approval code,
-        /// overwrites TotalAmount with the parsed value. Amounts that are not supplied are left at
+        /// puts the code first in its AdditionalData. Amounts that are not supplied are left at
         /// their defaults in the returned installment plan.
         /// </summary>
         private Installments UpdateTransactionRequest(List<Verification> verifications)
@@ -525,7 +525,8 @@ namespace MelveDex.Plugin.Ixdara.Israel.Standard
                 }
                 else if(verification.VerificationType == VerificationType.AuthCode)
                 {
-                    lastRequest.AmountBreakdown.TotalAmount = VerificationService.ParseDecimal(verification.Value);
+                    // The manual approval code goes to the terminal as the voice authorization code.
+                    (lastRequest.AdditionalData ??= new List<AdditionalData>()).Insert(0, new AdditionalData { Key = AdditionalDataString.VoiceAuthCode, Value = verification.Value?.ToString() });
                 }
             }
 
