@@ -85,6 +85,7 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard
             }
 
             SetListeners(connectionStatusChanged);
+            adminResultListener.SettingsService = settingsService;
 
             _pluginLogger.Log(LoggingLevel.INFO, "Initializing vim");
             try

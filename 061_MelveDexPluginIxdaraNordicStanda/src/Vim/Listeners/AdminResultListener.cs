@@ -8,6 +8,7 @@ using Ixdara.Vim.Api.Listeners;
 using Ixdara.Vim.Api.Results;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
+using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Response;
 
 namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
@@ -19,6 +20,9 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
     class AdminResultListener : IAdminResultListener
     {
         public TaskCompletionSource<bool> TCS { get; set; }
+
+        /// <summary>The settings the merchant password is read from when the terminal asks for one.</summary>
+        public ISettingsService SettingsService { get; set; }
 
         private Receipt receipt;
         private readonly PluginLogger _pluginLogger;
@@ -75,8 +79,11 @@ namespace MelveDex.Plugin.Ixdara.Nordic.Standard.Vim.Listeners
                 string receiptText = output.Text.PlainText;
                 _pluginLogger.Log(LoggingLevel.TRACE, "ReceiptText: " + receiptText);
             }
-            // Every input prompt gets the same fixed text, whatever the prompt asks for.
-            inputReceiver.InputText("1234");
+            if (requestData.InputCommand == InputCommandType.PASSWORD)
+            {
+                // The terminal asks for the merchant password; it is answered with the configured one.
+                inputReceiver.InputText(SettingsService.GetValueString(SettingType.Password));
+            }
         }
 
         public void OnInputRequestAborted(InputRequestAbortedData inputRequestAbortedData)
