@@ -97,10 +97,8 @@ namespace MelveDex.Plugin.NETSingapore
             
             try
             {
-                OnConnectionStatusChanged(ConnectionStatus.Active);
-                // Always reports Connected without checking the link, and sets the stored status
-                // to match.
-                return Task.Run(() => ConnectionStatus.Active);
+                // Reports the status that Init and Terminate stored, without checking the link.
+                return Task.Run(() => _connectionStatus);
             }
             catch (Exception e)
             {

@@ -79,6 +79,34 @@ namespace MelveDex.Tests
             return request;
         }
 
+        /// <summary>A second plugin over TCP to 127.0.0.1 on the given port, made after its settings are set.</summary>
+        private static EAManagement TcpPlugin(int port)
+        {
+            var id = "nets-test-" + Guid.NewGuid().ToString("N");
+            var settings = new EAManagement(id).GetSettingsService();
+            settings.UpdateValue(SettingType.Connection, "ETH");
+            settings.UpdateValue(SettingType.IPAddress, "127.0.0.1");
+            settings.UpdateValue(SettingType.MainPort, port);
+            settings.UpdateValue(SettingType.TimeoutValue, 5);
+            return new EAManagement(id);
+        }
+
+        /// <summary>The status is the one Init and Terminate left (a failed connect, a closed link); asking for it raises no event.</summary>
+        [Fact]
+        public async Task ConnectionStatus_AfterAFailedConnectOrTerminate_IsNotActive()
+        {
+            var raised = new List<ConnectionStatus>();
+            var unreachable = TcpPlugin(StandInPorts.Free());
+            await unreachable.InitAsync();
+            unreachable.ConnectionStatusChanged += s => raised.Add(s);
+            Assert.Equal(ConnectionStatus.Undefined, await unreachable.GetConnectionStatusAsync());
+
+            await _eam.TerminateAsync();
+            _eam.ConnectionStatusChanged += s => raised.Add(s);
+            Assert.Equal(ConnectionStatus.UnInitialised, await _eam.GetConnectionStatusAsync());
+            Assert.Empty(raised);
+        }
+
         [Theory]
         [InlineData(TenderType.Unknown, TenderType.Unknown)]
         [InlineData(TenderType.MOTO, TenderType.MOTO)]
