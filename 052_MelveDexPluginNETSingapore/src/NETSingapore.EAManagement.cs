@@ -28,12 +28,18 @@ namespace MelveDex.Plugin.NETSingapore
         internal IDAL DAL;
 
         /// <summary>
+        /// The id the plugin was made with; it names the plugin's own stores.
+        /// </summary>
+        internal readonly string Id;
+
+        /// <summary>
         /// EAM Constructor
         /// </summary>
         /// <param name="id">The id to add in the KeyValueStore</param>
         public EAManagement(string id)
         {
             // The id goes into the settings store name, so each instance keeps its own settings.
+            Id = id;
             _settingsService = Settings.CreateSettings(new SettingsService($"MelveDex.Plugin.NETSingapore-{id}"));
             _pluginLogger = new PluginLogger();
             DAL = GetDAL();

@@ -16,10 +16,9 @@ namespace MelveDex.Plugin.NETSingapore
         private readonly PluginLogger _pluginLogger;
 
         /// <summary>
-        /// Static, so every EFT instance shares the store, and each new EFT replaces it for all of
-        /// them.
+        /// Named after the plugin's id, so each plugin instance keeps its own last bank type.
         /// </summary>
-        private static KeyValueStoreService _keyValueStore;
+        private KeyValueStoreService _keyValueStore;
 
         /// <inheritdoc cref="IPayFeatureFlag" />
         public bool IsCashbackFromPOS => false;
@@ -93,9 +92,7 @@ namespace MelveDex.Plugin.NETSingapore
         {
             _eam = eam;
             _pluginLogger = pluginLogger;
-            // The store name has no instance id, so the stored last bank type is shared across all
-            // plugin instances.
-            _keyValueStore = new KeyValueStoreService($"MelveDex.Plugin.NETSingapore-");
+            _keyValueStore = new KeyValueStoreService($"MelveDex.Plugin.NETSingapore-{eam.Id}-");
         }
 
         /// <inheritdoc cref="IEFT.PurchaseAsync" />

@@ -107,6 +107,31 @@ namespace MelveDex.Tests
             Assert.Empty(raised);
         }
 
+        /// <summary>Each plugin keeps its own last bank: a NETS sale on another terminal leaves this one's OCBC recovery as it was.</summary>
+        [Fact]
+        public async Task LastTransaction_Ocbc_IsNotTakenOverByAnotherPluginsBank()
+        {
+            var sale = await _eft.PurchaseAsync(OcbcPurchase(8.80m));
+            var port = StandInPorts.Free();
+            var otherStandIn = new NETSingaporeStandIn().RunAsync(port, _stop.Token);
+            var other = TcpPlugin(port);
+            await other.InitAsync();
+            try
+            {
+                var otherSale = await ((EFT)other.GetEFT()).PurchaseAsync(Purchase(7m));
+                Assert.Equal(AuthorizationStatus.Approved, otherSale.AuthorizationStatus);
+
+                var last = await _eft.GetLastTransactionAsync();
+                Assert.Equal(sale.Ids.EFTTransactionId, last.Ids.EFTTransactionId);
+                Assert.Equal(8.80m, last.AmountBreakdown.TotalAmount);
+                Assert.Contains(last.AdditionalData, d => d.Key == "Bank" && d.Value == "OCBC");
+            }
+            finally
+            {
+                await other.TerminateAsync();
+            }
+        }
+
         [Theory]
         [InlineData(TenderType.Unknown, TenderType.Unknown)]
         [InlineData(TenderType.MOTO, TenderType.MOTO)]
