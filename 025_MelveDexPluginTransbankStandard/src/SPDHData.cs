@@ -69,7 +69,8 @@ namespace MelveDex.Plugin.Transbank.Standard
         }
         /// <summary>
         /// The JSON leaves out every [JsonIgnore] member, so the response message, the customer and
-        /// merchant vouchers and their copies are absent from this text.
+        /// merchant vouchers and their copies, the track 2 data, PIN block and cryptogram are absent
+        /// from this text.
         /// </summary>
         public override string ToString()
         {
@@ -133,9 +134,12 @@ namespace MelveDex.Plugin.Transbank.Standard
         public List<string> CopiaVoucherComercio { get; }
         [JsonIgnore]
         public List<string> CopiaVoucherCliente { get; }
+        [JsonIgnore]
         public string Track2 { get; }
         public string TipoLectura { get; }
+        [JsonIgnore]
         public string PinBlock { get; }
+        [JsonIgnore]
         public string Criptograma { get; }
     }
 }

@@ -115,6 +115,22 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task The_response_id_and_raw_data_hold_no_track_2_pin_block_or_cryptogram()
+        {
+            var eft = (IPED)(await StartAsync()).GetEFT();
+            var purchase = await eft.PurchaseAsync(Purchase(8m));
+            var raw = await eft.GetLastRawTransactionDataAsync();
+
+            Assert.Contains("\"NumeroUnico\":\"" + purchase.Ids.EFTTransactionId + "\"", purchase.Ids.AdditionalId);
+            foreach (var text in new[] { purchase.Ids.AdditionalId, raw })
+            {
+                Assert.DoesNotContain("Track2", text);
+                Assert.DoesNotContain("PinBlock", text);
+                Assert.DoesNotContain("Criptograma", text);
+            }
+        }
+
+        [Fact]
         public async Task Z_report_closes_the_day_and_X_report_is_not_supported()
         {
             var eam = await StartAsync();
