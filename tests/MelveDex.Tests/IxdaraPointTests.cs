@@ -160,17 +160,15 @@ namespace MelveDex.Tests
         {
             var response = new TransactionResponse();
             var xml = XDocument.Parse("<RESPONSE><RESULT_CODE>" + code + "</RESULT_CODE><TRANS_AMOUNT>1.00</TRANS_AMOUNT></RESPONSE>");
-            var error = Assert.Throws<EFTException>(() => MelveDex.Plugin.Ixdara.Point.Standard.COM.ResponseHandler.ProcessResponse(ref response, xml, "", new PluginLogger()));
-            Assert.Equal(EFTException.EFTErrorCode.UnableToProcessResponse, error.ErrorCode);
-            Assert.IsType(inner, error.InnerException);
+            var error = Assert.ThrowsAny<EngineException>(() => MelveDex.Plugin.Ixdara.Point.Standard.COM.ResponseHandler.ProcessResponse(ref response, xml, "", new PluginLogger()));
+            Assert.IsType(inner, error);
         }
 
         [Fact]
-        public async Task BusyTerminal_IsReportedAsAnUnprocessableResponse()
+        public async Task BusyTerminal_IsReportedAsABusyDevice()
         {
             var (eam, eft) = await Start();
-            var error = await Assert.ThrowsAsync<EFTException>(() => eft.PurchaseAsync(new PurchaseRequest { TransactionId = "INV8", AmountBreakdown = Amount(2.02m) }));
-            var busy = Assert.IsType<EAException>(error.InnerException);
+            var busy = await Assert.ThrowsAsync<EAException>(() => eft.PurchaseAsync(new PurchaseRequest { TransactionId = "INV8", AmountBreakdown = Amount(2.02m) }));
             Assert.Equal(EAException.EAErrorCode.DeviceIsBusy, busy.ErrorCode);
         }
 

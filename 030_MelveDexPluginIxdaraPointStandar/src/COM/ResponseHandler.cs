@@ -80,8 +80,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
                 {
                     // This throws for the busy, no session, unsupported and gateway timeout codes
                     // before any field of the response is filled. The catch at the end of this
-                    // method turns those exceptions into an EFTException whose inner exception is
-                    // the original.
+                    // method lets those exceptions through as they are.
                     ProcessResultCode(resultCode, pluginLogger);
 
                     var amountBreakdown = new AmountBreakdown();
@@ -216,7 +215,7 @@ namespace MelveDex.Plugin.Ixdara.Point.Standard.COM
                     response.EftMessage = eftMessage;
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is EngineException) || ex is EFTArgumentException)
             {
                 throw new EFTException(EFTException.EFTErrorCode.UnableToProcessResponse,
                     "Could not parse the response from the terminal", ex);
