@@ -269,6 +269,23 @@ namespace MelveDex.Tests
             Assert.Equal("3-D Secure authentication failed", sale.Message);
             await hub.InvokeAsync("RemovePaymentPlugin", "RF1");
         }
+
+        [Fact]
+        public async Task ARapydWebhookLogsTheCardHolderAndCustomerTokenMasked()
+        {
+            var eventId = "wh_" + Guid.NewGuid().ToString("N");
+            var customerToken = "cus_" + Guid.NewGuid().ToString("N");
+            var body = "{\"id\":\"" + eventId + "\",\"type\":\"PAYMENT_FAILED\",\"data\":{\"customer_token\":\"" + customerToken +
+                "\",\"failure_message\":\"Do not honor\",\"payment_method_data\":{\"id\":\"card_7788\",\"name\":\"Janet Q Holderman\",\"type\":\"is_visa_card\",\"last4\":\"4242\",\"bin_details\":{\"bin_number\":\"424242\"},\"expiration_year\":\"29\",\"expiration_month\":\"12\"}}}";
+            using var http = new HttpClient();
+            await http.PostAsync(service.Url + "/webhook/Rapyd/NO-SUCH", new StringContent(body, Encoding.UTF8, "application/json"));
+            var log = string.Concat(Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Logs", "Webhook"), "*.txt").Select(File.ReadAllText));
+            Assert.Contains("ID: " + eventId, log);
+            log = log.Substring(log.IndexOf("ID: " + eventId));
+            Assert.DoesNotContain("Janet Q Holderman", log);
+            Assert.DoesNotContain(customerToken, log);
+            Assert.DoesNotContain("424242", log);
+        }
     }
 
     public class PluginFactoryTests

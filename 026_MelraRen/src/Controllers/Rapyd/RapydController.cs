@@ -38,7 +38,7 @@ namespace MelraRen.Controllers.Rapyd
                 logService.ServiceLog(LoggingLevel.INFO, $"Operation ID: {rapydBody.OperationId}");
                 logService.ServiceLog(LoggingLevel.INFO, $"Status: {rapydBody.Status}");
                 logService.ServiceLog(LoggingLevel.INFO, $"Created At: {rapydBody.CreatedAt}");
-                logService.ServiceLog(LoggingLevel.INFO, $"Body: {rapydBody.Data.ToString()}");
+                logService.ServiceLog(LoggingLevel.INFO, $"Body: {ResponseHandler.GetMaskedData(rapydBody.Data.ToString())}");
 
 
                 if (rapydBody.Type == "PAYMENT_COMPLETED")

@@ -107,7 +107,7 @@ namespace MelraRen.Controllers.Rapyd
         public override string ToString()
         {
             return $"[RapydBodyFailed: \n" +
-                $"CustomerToken: {CustomerToken}\n" +
+                $"CustomerToken: {ResponseHandler.GetMaskedData(CustomerToken)}\n" +
                 $"FailureMessage: {FailureMessage}\n" +
                 $"PaymentMethodData: {PaymentMethodData?.ToString()}]";
         }
