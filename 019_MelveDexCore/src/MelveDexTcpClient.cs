@@ -232,8 +232,8 @@ namespace MelveDex.Core
                                 lByte.Add((byte)read);
                                 responseData += ((char)read).ToString();
                                 // With a marker "\x03", reading stops right after the first
-                                // character that ends the buffer with that marker.
-                                hasMoreData = endOfMessageSpecified ? !responseData.EndsWith(endOfMessage) : ((NetworkStream)respStreamReader.BaseStream).DataAvailable;
+                                // "\x03": compared ordinally, a control character is not ignored.
+                                hasMoreData = endOfMessageSpecified ? !responseData.EndsWith(endOfMessage, System.StringComparison.Ordinal) : ((NetworkStream)respStreamReader.BaseStream).DataAvailable;
                             }
                             catch (IOException exception)
                             {
@@ -313,7 +313,7 @@ namespace MelveDex.Core
                                 }
 
                                 responseData += ((char)read).ToString();
-                                hasMoreData = endOfMessageSpecified ? !responseData.EndsWith(endOfMessage) : ((NetworkStream)respStreamReader.BaseStream).DataAvailable;
+                                hasMoreData = endOfMessageSpecified ? !responseData.EndsWith(endOfMessage, System.StringComparison.Ordinal) : ((NetworkStream)respStreamReader.BaseStream).DataAvailable;
                             }
                             catch (IOException exception)
                             {
