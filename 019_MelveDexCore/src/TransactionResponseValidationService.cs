@@ -296,7 +296,7 @@ namespace MelveDex.Core
                             }
 
                             break;
-                        // CashbackInput is not tied to a ResultCode; only its data type is
+                        // TotalAmount is not tied to a ResultCode; only its data type is
                         // checked.
                         case VerificationType.TotalAmount:
                             if (info.DataType != DataType.Decimal)
