@@ -92,6 +92,21 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task MotoReferencedRefund_IsSentAsAReversal()
+        {
+            var eft = await NewEftAsync(timeout: 3);
+            var refund = await ReferencedRefundAsync(eft);
+            refund.TenderType = TenderType.MOTO;
+            var pending = ((IPED)eft).RefundAsync(refund);
+            await Task.Delay(300);
+
+            await ((IWebhookReceiver)eft).ResponseRecievedAsync(Notification("CANCEL_OR_REFUND", refund.TransactionId, 1000, true));
+            var response = await pending;
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            Assert.Equal(10m, response.AmountBreakdown.TotalAmount);
+        }
+
+        [Fact]
         public async Task Purchase_WithAPlainTextAdditionalResponse_IsApproved()
         {
             var eft = await NewEftAsync(timeout: 3);

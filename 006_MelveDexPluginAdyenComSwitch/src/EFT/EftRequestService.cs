@@ -268,11 +268,10 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
                     }
                 }
 
-                // The cast assumes a PaymentRequest payload, but when OriginalIds.EFTTransactionId
-                // is set the payload built above is a ReversalRequest, so a MOTO refund with an
-                // original terminal transaction id throws InvalidCastException here, which is
-                // logged and rethrown.
-                if (requestData.TenderType.Equals(TenderType.MOTO))
+                // Only the unreferenced refund, a PaymentRequest, carries the MOTO option; when
+                // OriginalIds.EFTTransactionId is set the payload built above is a ReversalRequest
+                // of the original transaction and is sent as built.
+                if (requestData.TenderType.Equals(TenderType.MOTO) && saleToPoiRequest.MessagePayload is PaymentRequest)
                 {
                     ((PaymentRequest)saleToPoiRequest.MessagePayload).SaleData.SaleToAcquirerData.TenderOption =
                         "MOTO";
