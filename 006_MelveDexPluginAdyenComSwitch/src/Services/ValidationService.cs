@@ -30,29 +30,29 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
         {
             // When the response has no breakdown, the request's breakdown object is used itself,
             // not a copy, so the zero-fill steps below then write into the request's own
-            // breakdown.
+            // breakdown. A gift card refund may come without one; it then gets an empty one.
             if (response.AmountBreakdown == null)
             {
-                response.AmountBreakdown = request.AmountBreakdown;
+                response.AmountBreakdown = request.AmountBreakdown ?? new AmountBreakdown();
             }
 
             // A zero amount is taken as not reported, so a true zero total on the response is also
             // replaced with the request value.
             if (response.AmountBreakdown.TotalAmount == 0)
             {
-                response.AmountBreakdown.TotalAmount = request.AmountBreakdown.TotalAmount;
+                response.AmountBreakdown.TotalAmount = request.AmountBreakdown?.TotalAmount ?? Decimal.Zero;
             }
 
             if (response.AmountBreakdown.CashbackAmount == 0)
             {
-                response.AmountBreakdown.CashbackAmount = request.AmountBreakdown.CashbackAmount;
+                response.AmountBreakdown.CashbackAmount = request.AmountBreakdown?.CashbackAmount ?? Decimal.Zero;
             }
 
             // Both NotSet and Unknown count as missing here, while request validation rejects only
             // NotSet.
             if (response.AmountBreakdown.CurrencyCode == CurrencyCode.Unknown || response.AmountBreakdown.CurrencyCode == CurrencyCode.Unknown)
             {
-                response.AmountBreakdown.CurrencyCode = request.AmountBreakdown.CurrencyCode;
+                response.AmountBreakdown.CurrencyCode = request.AmountBreakdown?.CurrencyCode ?? CurrencyCode.Unknown;
             }
 
 
