@@ -163,7 +163,7 @@ namespace StandIns
                     ["AmtCash"] = approved ? cash : 0,
                     ["AmtPurchase"] = purchase,
                     ["AmtTip"] = tip,
-                    ["AuthCode"] = approved ? (stan * 7919) % 1000000 : 0,
+                    ["AuthCode"] = approved ? ((stan * 7919) % 0x1000000).ToString("X6") : "",
                     ["TxnRef"] = reference,
                     ["Pan"] = pan,
                     ["DateExpiry"] = "1228",

@@ -91,6 +91,15 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task Purchase_AuthCodeWithLeadingZerosAndLetters_IsRead()
+        {
+            await PairAsync();
+            var response = await _eft.PurchaseAsync(Purchase("L1A", 3m));
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            Assert.Contains("\"AuthCode\":\"001EEF\"", await _eft.GetLastRawTransactionDataAsync());
+        }
+
+        [Fact]
         public async Task Purchase_TipOnTerminal_IsAddedToTheTotal()
         {
             await PairAsync();

@@ -29,9 +29,9 @@ namespace MelveDex.Plugin.Linkly.Cloud.Model.Response
         public int AmtPurchase { get; set; }
         public int AmtTip { get; set; }
         /// <summary>
-        /// AuthCode is an int, so leading zeros in the code are lost when it is deserialized.
+        /// AuthCode is text, so leading zeros and letters in the code are kept as sent.
         /// </summary>
-        public int AuthCode { get; set; }
+        public string AuthCode { get; set; }
         public string TxnRef { get; set; }
         public string Pan { get; set; }
         public string DateExpiry { get; set; }
