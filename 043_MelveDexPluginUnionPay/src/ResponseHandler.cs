@@ -19,8 +19,8 @@ namespace MelveDex.Plugin.UnionPay
             pluginLogger.Log(LoggingLevel.INFO, "Message from terminal: " + umsResponse.FullResponse);
             var melveDexReponse = new TransactionResponse(request);
             melveDexReponse.AmountBreakdown = new AmountBreakdown();
-            // An empty status or "0" gives Undetermined rather than Authorised. A non-"00" return
-            // code then overrides it to NotAuthorised.
+            // An empty status or "0" gives Approved. A non-"00" return code then overrides it to
+            // Declined.
             melveDexReponse.AuthorizationStatus = GetAuthStatus(umsResponse.TransactionStatus, pluginLogger);
 
             if(umsResponse.ReturnCode != "00")
@@ -172,7 +172,7 @@ namespace MelveDex.Plugin.UnionPay
             pluginLogger.Log(LoggingLevel.INFO, "Transaction Status: " + uAuth);
             if (uAuth == string.Empty || uAuth == ResponseItems.TransactionStatus.Success)
             {
-                return AuthorizationStatus.None;
+                return AuthorizationStatus.Approved;
             }
             return AuthorizationStatus.Declined;
         }

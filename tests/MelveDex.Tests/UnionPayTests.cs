@@ -58,6 +58,15 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task AnApprovedSaleIsAuthorised()
+        {
+            var eft = (IPED)await StartAsync();
+            var response = await eft.PurchaseAsync(Purchase(12.35m, "UP-1101"));
+            Assert.Equal(ResultCode.Success, response.ResultCode);
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+        }
+
+        [Fact]
         public async Task ACardSaleReadsItsCardTypeAndOrderNumberPastTheBanksChineseName()
         {
             var eft = (IPED)await StartAsync();
