@@ -287,14 +287,14 @@ namespace MelveDex.Plugin.Linkly.Cloud
                 // Convert response.
                 TransactionResponse response = responseConstructor.TransResponseToTransactionResponse(strResponse, refundRequest, _pluginLogger);
 
-                // Here validation runs before the Unknown type is replaced, unlike in PurchaseAsync,
-                // so the validator can see TransactionType.Unknown.
-                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Refund, this, _pluginLogger.GetLogHandle());
-
+                // As in PurchaseAsync, the Unknown type is replaced before validation, so the
+                // validator checks a refund and not the catch-all type.
                 if (response.TransactionType == TransactionType.Unknown)
                 {
                     response.TransactionType = TransactionType.Refund;
                 }
+
+                TransactionResponseValidationService.ValidateTransactionResponse(response, TransactionType.Refund, this, _pluginLogger.GetLogHandle());
 
                 return response;
             }

@@ -202,5 +202,33 @@ namespace MelveDex.Tests
             var retried = await _eft.PurchaseAsync(Purchase("L12", 1m));
             Assert.Equal(AuthorizationStatus.Approved, retried.AuthorizationStatus);
         }
+
+        private class TestLog : ILogService
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Lines = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            public void Log(DateTime timeStamp, LoggingLevel logLevel, string message) => Lines.Enqueue($"{logLevel}: {message}");
+        }
+
+        [Fact]
+        public async Task Refund_ReplyWithoutATransactionType_IsValidatedAsARefund()
+        {
+            await PairAsync();
+            await _eft.PurchaseAsync(Purchase("L13", 1m));
+            // A restarted service answers 401 to the old token; that reply carries no transaction type.
+            _stop.Cancel();
+            try { await _standIn; } catch { }
+            _stop = new CancellationTokenSource();
+            _standIn = new LinklyCloudStandIn().RunAsync(_port, _stop.Token);
+            var log = new TestLog();
+            _eam.SetLogService(log);
+
+            var refund = await _eft.RefundAsync(new RefundRequest
+            {
+                TransactionId = "L13R",
+                AmountBreakdown = new AmountBreakdown { TotalAmount = 1m, CurrencyCode = CurrencyCode.AUD },
+            });
+            Assert.Equal(TransactionType.Refund, refund.TransactionType);
+            Assert.DoesNotContain(log.Lines, l => l.Contains("TransactionType is not Refund"));
+        }
     }
 }
