@@ -3,11 +3,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
+using GarvoTo.Utilities;
 using MelveDex.Plugin.Tellador;
 using StandIns;
 using Xunit;
@@ -157,6 +159,45 @@ namespace MelveDex.Tests
 
             var unknown = await Assert.ThrowsAsync<EFTException>(() => ((IGetTransaction)eft).GetTransactionAsync(new TransactionIdentification { EFTTransactionId = "000000999999" }));
             Assert.Contains("Transaction not found", unknown.ToString());
+        }
+
+        [Fact]
+        public async Task AReplyThatReachesTheSerialPortInTwoPiecesIsReadWhole()
+        {
+            // A terminal whose payment reply reaches the port in two reads, as a long reply does.
+            const string reply = "{\"header\":{\"messageCode\":\"payment\",\"status\":{\"statusCode\":1,\"statusDesc\":\"Approved\"}},"
+                + "\"body\":{\"amount\":125.5,\"currency\":\"EGP\",\"telladorReference\":\"000000123456\",\"pan\":\"************0010\"}}";
+            var listener = new TcpListener(IPAddress.Loopback, StandInPorts.Free());
+            listener.Start();
+            var terminal = Task.Run(async () =>
+            {
+                using (var client = await listener.AcceptTcpClientAsync())
+                {
+                    var stream = client.GetStream();
+                    var buffer = new byte[4096];
+                    while (await stream.ReadAsync(buffer, 0, buffer.Length) > 0)
+                    {
+                        var bytes = Encoding.UTF8.GetBytes(reply);
+                        await stream.WriteAsync(bytes, 0, 60);
+                        await Task.Delay(300);
+                        await stream.WriteAsync(bytes, 60, bytes.Length - 60);
+                    }
+                }
+            });
+            var tty = Path.Combine(TestSettingsFolder.Path, "tellador-" + Guid.NewGuid().ToString("N") + ".tty");
+            var socat = Process.Start(new ProcessStartInfo("socat", $"pty,link={tty},raw,echo=0 tcp:127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}") { UseShellExecute = false });
+            try
+            {
+                for (var i = 0; i < 50 && !File.Exists(tty); i++) Thread.Sleep(50);
+                var connection = new ConnectionSerialPort(1) { PortName = tty };
+                Assert.True(await connection.SetConnected(connection.Scan()[0]));
+                Assert.Equal(reply, await connection.SendCommandAndGetResult("{\"header\":{\"messageCode\":\"payment\"}}", 5000));
+            }
+            finally
+            {
+                try { socat.Kill(); } catch (Exception) { }
+                listener.Stop();
+            }
         }
     }
 }

@@ -11,6 +11,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Management;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -23,6 +24,7 @@ namespace GarvoTo.Utilities
     {
         private int _numberOfTries;
         private TaskCompletionSource<string> _responseReceived;
+        private StringBuilder _responseData;
         /// <summary>
         /// Hardware ids matched exactly against the device's HardwareID list, with and without the
         /// revision part.
@@ -229,8 +231,9 @@ namespace GarvoTo.Utilities
                     // The one-second pause lets the driver release the port before reopening.
                     _serialPort.Open();
                     _responseReceived = new TaskCompletionSource<string>();
-                    // The handler is added on every call; the port closes after the first
-                    // non-empty data, ending that exchange.
+                    _responseData = new StringBuilder();
+                    // The handler is added on every call; the port closes once the data read so
+                    // far makes a whole JSON reply, ending that exchange.
                     _serialPort.DataReceived += SerialPortDataReceived;
                     _serialPort.WriteTimeout = 10000;
                     _serialPort.Write(command);
@@ -275,8 +278,8 @@ namespace GarvoTo.Utilities
         }
 
         /// <summary>
-        /// Takes the first non-empty chunk as the whole reply; later chunks are lost once the port
-        /// closes.
+        /// Gathers the chunks until they make a whole JSON reply (or a duplicated one), then closes
+        /// the port.
         /// </summary>
         private void SerialPortDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
@@ -284,8 +287,12 @@ namespace GarvoTo.Utilities
 
             if (!serialPort.IsOpen) return;
 
-            var serialData = serialPort.ReadExisting().Trim();
-            if (!string.IsNullOrEmpty(serialData))
+            string serialData;
+            lock (_responseData)
+            {
+                serialData = _responseData.Append(serialPort.ReadExisting()).ToString().Trim();
+            }
+            if (!string.IsNullOrEmpty(serialData) && StringUtility.GetJsonFromDublicateJsonString(serialData).IsValidJson(false))
             {
                 _responseReceived.TrySetResult(serialData);
                 serialPort.Close();
