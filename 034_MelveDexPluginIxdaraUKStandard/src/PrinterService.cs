@@ -52,8 +52,8 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                 Communication.Constants.StatusCodes stop = Communication.Constants.StatusCodes.Unknown;
 
                 // The loop stops on the opposite receipt's status code. This assumes the terminal
-                // sends the requested receipt first and then the other one. Any other receipt type
-                // leaves stop as Unknown.
+                // sends the requested receipt first and then the other one. The X and Z reports
+                // stop on the report's own status code. Any other receipt type leaves stop as Unknown.
                 switch (receiptType)
                 {
                     case ReceiptType.Customer:
@@ -62,6 +62,11 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
 
                     case ReceiptType.Merchant:
                         stop = Communication.Constants.StatusCodes.CustomerReceipt;
+                        break;
+
+                    case ReceiptType.XReport:
+                    case ReceiptType.ZReport:
+                        stop = Communication.Constants.StatusCodes.ReportReceipt;
                         break;
                 }
 
@@ -81,6 +86,11 @@ namespace MelveDex.Plugin.Ixdara.UK.Standard
                         // The receipt carrying the stop code is not parsed, so the requested
                         // receipt is what gets returned.
                         receipt = ResponseHandler.ProcessReceipt(receiptType, response, eam.settingsService.GetValueInt(SettingType.ReceiptLineWidth), out _, _pluginLogger);
+                    }
+
+                    if (code == Communication.Constants.StatusCodes.ReportReceipt)
+                    {
+                        receipt = ResponseHandler.ProcessReportResponse(receiptType, response, eam.settingsService.GetValueInt(SettingType.ReceiptLineWidth), _pluginLogger).Receipt;
                     }
 
                     // When the setting says only one receipt prints at a time, a Ready status ends

@@ -221,5 +221,18 @@ namespace MelveDex.Tests
             Assert.Equal(type, receipt.ReceiptType);
             Assert.Contains("DUPLICATE", receipt.GetReceiptText());
         }
+
+        [Theory]
+        [InlineData(ReceiptType.XReport)]
+        [InlineData(ReceiptType.ZReport)]
+        public async Task PrintByReportType_GivesThatReport(ReceiptType type)
+        {
+            var (eam, eft) = await Session();
+            await eft.PurchaseAsync(new PurchaseRequest { TransactionId = "REP", AmountBreakdown = Amount(5.50m) });
+            var printer = (IReprintReceiptType)eam.GetPrinterService();
+            var receipt = (Receipt)await printer.PrintAsync(type);
+            Assert.Equal(type, receipt.ReceiptType);
+            Assert.Contains(receipt.Lines, l => l.Line.Trim() == "NET 5.50");
+        }
     }
 }
