@@ -41,13 +41,7 @@ namespace MelveDex.Tests
         {
             var port = StandInPorts.Free();
             _standIn = new NETSingaporeStandIn().RunAsync(port, _stop.Token);
-            var id = "nets-test-" + Guid.NewGuid().ToString("N");
-            var settings = new EAManagement(id).GetSettingsService();
-            settings.UpdateValue(SettingType.Connection, "ETH");
-            settings.UpdateValue(SettingType.IPAddress, "127.0.0.1");
-            settings.UpdateValue(SettingType.MainPort, port);
-            settings.UpdateValue(SettingType.TimeoutValue, 5);
-            _eam = new EAManagement(id);
+            _eam = TcpPlugin(port);
             await _eam.InitAsync();
             Assert.Equal(ConnectionStatus.Active, await _eam.GetConnectionStatusAsync());
             _eft = (EFT)_eam.GetEFT();
@@ -79,7 +73,7 @@ namespace MelveDex.Tests
             return request;
         }
 
-        /// <summary>A second plugin over TCP to 127.0.0.1 on the given port, made after its settings are set.</summary>
+        /// <summary>A plugin over TCP to 127.0.0.1 on the given port, made after its settings are set.</summary>
         private static EAManagement TcpPlugin(int port)
         {
             var id = "nets-test-" + Guid.NewGuid().ToString("N");
