@@ -214,11 +214,9 @@ namespace MelveDex.Plugin.FreedomPay
                 };
             }
 
-            // The explicit cast implies CashBackAmount is not a decimal on POSResponse, while the
-            // other amounts are used as they are.
             transactionResponse.AmountBreakdown = new AmountBreakdown
             {
-                CashbackAmount = (decimal)posResponse.CashBackAmount,
+                CashbackAmount = posResponse.CashBackAmount,
                 TotalAmount = posResponse.ApprovedAmount,
                 TaxAmount = posResponse.TaxAmount == decimal.Zero
                     ? request.AmountBreakdown.TaxAmount

@@ -1,7 +1,8 @@
 // Stand-in for the local payment client that part 065 (FreedomPay) reaches over HTTP on 127.0.0.1: an XML <POSRequest>
 // POSTed to "/" answered by an XML <POSResponse> (Decision A approved, B partly approved, C declined, R needs voice
 // authorisation; ErrorCode 100 ok, 102 failed, 3139 voice authorisation needed). The card rules come from the request:
-// cents ending 51 are declined, ending 11 need a verbal authorisation code, above 500.00 need a signature; with
+// cents ending 51 are declined, ending 11 need a verbal authorisation code, ending 75 have the cardholder take
+// cashback of a quarter of the amount on the pin pad (CashBackAmount), above 500.00 need a signature; with
 // AllowPartial=Y an amount above 1000.00 is approved for 1000.00. Refund, Void and Capture name the original by
 // RequestId (a refund or capture at most its amount, a void once); Cancel drops the transaction with the same
 // MerchantReferenceCode; a token sale or refund needs a token this client issued; gift cards (CardType gc) hold a
@@ -141,6 +142,10 @@ namespace StandIns
                 }
                 return Approved(txn, "Approved by voice authorization", approval: code);
             }
+            if (cents == 75)
+            {
+                return Approved(txn, "Approved", cashback: Math.Round(amount / 4, 2, MidpointRounding.AwayFromZero));
+            }
             if (Field("AllowPartial") == "Y" && amount > 1000m)
             {
                 txn.Amount = txn.Remaining = 1000m;
@@ -232,7 +237,7 @@ namespace StandIns
         }
 
         private XElement Approved(Txn txn, string message, string decision = "A", string approval = null, bool signature = false,
-            string entryMode = "icc", string cardType = "credit", decimal? balance = null, bool keep = false)
+            string entryMode = "icc", string cardType = "credit", decimal? balance = null, bool keep = false, decimal? cashback = null)
         {
             if (!keep)
             {
@@ -260,6 +265,10 @@ namespace StandIns
             if (balance != null)
             {
                 response.Add(new XElement("AccountBalance", balance.Value.ToString("0.00", CultureInfo.InvariantCulture)));
+            }
+            if (cashback != null)
+            {
+                response.Add(new XElement("CashBackAmount", cashback.Value.ToString("0.00", CultureInfo.InvariantCulture)));
             }
             return response;
         }

@@ -85,6 +85,17 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task Purchase_KeepsTheCashbackTakenOnTheTerminal()
+        {
+            var eft = (IPED)await NewEftAsync();
+
+            var response = await eft.PurchaseAsync(Purchase(30.75m));
+
+            Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            Assert.Equal(7.69m, response.AmountBreakdown.CashbackAmount);
+        }
+
+        [Fact]
         public async Task LastTransaction_IsTheStoredResponse()
         {
             var eft = (IPED)await NewEftAsync();

@@ -82,11 +82,8 @@ namespace MelveDex.Plugin.FreedomPay.Model
         [XmlElement(ElementName = "SignatureRequired")]
         public bool SignatureRequired { get; set; }
 
-        /// <summary>
-        /// An int, so a fractional cashback value in the reply makes deserialization fail.
-        /// </summary>
         [XmlElement(ElementName = "CashBackAmount")]
-        public int CashBackAmount { get; set; }
+        public decimal CashBackAmount { get; set; }
 
         [XmlElement(ElementName = "Decision")]
         public string Decision { get; set; }
