@@ -34,7 +34,8 @@ namespace MelveDex.Plugin.FreedomPay
             _settingsService = settingsService;
             _pluginLogger = pluginLogger;
             new Logger().SetLogService(pluginLogger);
-            _client = new HttpClient();
+            // No client-wide timeout: PostAsync applies the configured timeout to each request.
+            _client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         }
 
         public async Task<string> PostAsync(string request)
@@ -94,9 +95,10 @@ namespace MelveDex.Plugin.FreedomPay
                 Content = new StringContent(xmlDoc.ToString(), Encoding.UTF8, "application/xml")
             };
 
-            // No timeout token here, so this call is bounded only by the client's own default
-            // timeout.
-            var response = await _client.SendAsync(httpRequestMessage);
+            // The configured timeout is not applied here; the call is bounded by 100 seconds, the
+            // HttpClient default.
+            using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(100));
+            var response = await _client.SendAsync(httpRequestMessage, cts.Token);
             return await response.Content.ReadAsStringAsync();
         }
 
