@@ -5,11 +5,13 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.EFT.Token;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.FreedomPay;
+using MelveDex.Plugin.FreedomPay.COM;
 using StandIns;
 using Xunit;
 
@@ -93,6 +95,20 @@ namespace MelveDex.Tests
 
             Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
             Assert.Equal(7.69m, response.AmountBreakdown.CashbackAmount);
+        }
+
+        [Fact]
+        public async Task LineItems_CarryTheTaxMoneyAmount()
+        {
+            var eam = new EAManagement(Guid.NewGuid().ToString("N"));
+            var items = (LineItemService)eam.GetLineItemsService();
+
+            await items.AddLineItems(new AddLineItemRequest { LineItems = new List<LineItem>
+            {
+                new LineItem { ID = "1", SKU = "SKU-1", Description = "Coffee", UnitPrice = 3.50m, Quantity = 2, ExtendedPrice = 7.00m, TaxIndex = 2, TaxAmount = 0.70m }
+            } });
+
+            Assert.Equal("0.70", items.LineItems.Descendants((XNamespace)"http://freeway.freedompay.com/" + "taxAmount").Single().Value);
         }
 
         [Fact]

@@ -15,6 +15,7 @@ namespace MelveDex.Domain.ExternalAccessoryManagement
         public decimal Quantity { get; set; }
         public decimal ExtendedPrice { get; set; }
         public int TaxIndex { get; set; }
+        public decimal TaxAmount { get; set; }
         public string UnitOfMeasure { get; set; }
         public List<Offer> Offer { get; set; }
     }

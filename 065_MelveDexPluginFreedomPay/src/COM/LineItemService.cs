@@ -51,7 +51,7 @@ namespace MelveDex.Plugin.FreedomPay.COM
                     new XElement(pcXml + "unitPrice", item.UnitPrice),
                     new XElement(pcXml + "quantity", item.Quantity),
                     new XElement(pcXml + "totalAmount", item.ExtendedPrice),
-                    new XElement(pcXml + "taxAmount", item.TaxIndex),
+                    new XElement(pcXml + "taxAmount", item.TaxAmount),
                     new XElement(pcXml + "unitOfMeasure", item.UnitOfMeasure),
                     new XElement(pcXml + "saleCode", "S"));
 
