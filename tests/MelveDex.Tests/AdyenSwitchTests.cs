@@ -128,5 +128,17 @@ namespace MelveDex.Tests
             Assert.Equal(AuthorizationStatus.None, response.AuthorizationStatus);
             Assert.Contains("no response was received", response.EftMessage);
         }
+
+        [Fact]
+        public async Task TerminalEventWebhook_ThatIsNoDisplayRequest_IsIgnored()
+        {
+            var eft = await NewEftAsync(timeout: 3);
+            var webhook = new CheckoutResponse
+            {
+                JsonRequest = "{\"SaleToPOIRequest\":{\"MessageHeader\":{\"MessageClass\":\"Event\",\"MessageCategory\":\"Event\",\"MessageType\":\"Notification\","
+                    + "\"POIID\":\"P400Plus-275000001\",\"SaleID\":\"POS0001\",\"ServiceID\":\"1\"},\"EventNotification\":{\"EventToNotify\":\"Shutdown\",\"TimeStamp\":\"2024-05-01T10:00:00Z\"}}}"
+            };
+            Assert.Null(await Record.ExceptionAsync(() => ((IWebhookReceiver)eft).ResponseRecievedAsync(webhook)));
+        }
     }
 }

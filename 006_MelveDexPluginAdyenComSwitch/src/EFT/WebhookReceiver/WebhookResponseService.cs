@@ -75,8 +75,9 @@ internal class WebhookResponseService : IWebhookResponseService
 
             if(jsonRequest["SaleToPOIRequest"]["DisplayRequest"] == null)
             {
-                _pluginLogger.Log(LoggingLevel.ERROR, "JObjectToSaleToPOIRequest: Request payload is not DisplayRequest");
-                throw new EFTException(EFTErrorCode.Unknown, "Could not parse the request");
+                _pluginLogger.Log(LoggingLevel.TRACE, "JObjectToSaleToPOIRequest: Request payload is not DisplayRequest");
+                // Without a payload, IsDisplayRequestForTerminal skips it.
+                return new SaleToPOIRequest();
             }
 
             //Manual mapping needed because Adyen Library is unable to parse jsonRequest
