@@ -140,5 +140,23 @@ namespace MelveDex.Tests
             };
             Assert.Null(await Record.ExceptionAsync(() => ((IWebhookReceiver)eft).ResponseRecievedAsync(webhook)));
         }
+
+        [Fact]
+        public async Task LastTransaction_AfterAReferencedRefund_IsThatRefundWithItsIds()
+        {
+            var eft = await NewEftAsync(timeout: 3);
+            var refund = await ReferencedRefundAsync(eft);
+            var pending = ((IPED)eft).RefundAsync(refund);
+            await Task.Delay(300);
+            await ((IWebhookReceiver)eft).ResponseRecievedAsync(Notification("CANCEL_OR_REFUND", refund.TransactionId, 1000, true));
+            var done = await pending;
+
+            var last = await ((IPED)eft).GetLastTransactionAsync();
+            Assert.Equal(TransactionType.Refund, last.TransactionType);
+            Assert.Equal(ResultCode.Success, last.ResultCode);
+            Assert.NotEmpty(last.Ids.EFTTransactionId);
+            Assert.Equal(done.Ids.EFTTransactionId, last.Ids.EFTTransactionId);
+            Assert.NotEmpty(last.Ids.TransactionDateTime);
+        }
     }
 }

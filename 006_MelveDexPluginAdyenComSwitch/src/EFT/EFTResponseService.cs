@@ -178,22 +178,20 @@ namespace MelveDex.Plugin.AdyenCom.Switch.EFT
             _pluginLogger.Log(LoggingLevel.DEBUG, "ResponseConstructor.ProcessReversalResponse()");
             var poiData = reversalResponse.POIData;
             var response = reversalResponse.Response;
-            // Without a base request, an empty response is built and the POI ids and result code
-            // are not filled in. Only the status, additional data and receipts are set below.
-            var transactionResponse = baseRequest != null
-                ? new TransactionResponse(baseRequest)
+            // Without a base request (a status query), the request data stays empty, but the POI
+            // ids, type and result code are filled in all the same.
+            var transactionResponse = new TransactionResponse(baseRequest ?? new BaseRequest())
                 {
                     Ids = new TransactionIdentification
                     {
-                        TransactionId = baseRequest.TransactionId,
+                        TransactionId = baseRequest?.TransactionId ?? string.Empty,
                         EFTTransactionId = poiData.POITransactionID.TransactionID,
                         TransactionDateTime = poiData.POITransactionID.TimeStamp.ToString()
                     },
                     TransactionType = type,
                     ResultCode = _enumParsingService.GetResultCode(response.Result, response.ErrorCondition),
                     AuthorizationStatus = AuthorizationStatus.Approved
-                }
-                : new TransactionResponse();
+                };
 
             // This replaces the Approved value from the initializer above, so the status always
             // comes from the error condition.
