@@ -434,6 +434,11 @@ namespace StandIns
             {
                 response["Response"]["AdditionalResponse"] = string.Join("&", additional.Select(p => p.Key + "=" + Uri.EscapeDataString((string)p.Value)));
             }
+            // Minor units 56: the card data was read by scanning a code, so the entry mode is Scanned.
+            if (cents == 56)
+            {
+                response["PaymentResult"]["PaymentInstrumentData"]["CardData"]["EntryMode"] = new JsonArray("Scanned");
+            }
             journal.Add(new Entry
             {
                 PoiTransactionId = poiTransactionId, Psp = psp, Amount = amount, Currency = currency,

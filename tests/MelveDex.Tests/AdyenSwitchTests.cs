@@ -15,7 +15,8 @@ namespace MelveDex.Tests
     /// <summary>
     /// Part 006: the rules of the shared Adyen core that a referenced refund rests on — it waits for the
     /// notification of its own merchant reference and event code, and reports a timed-out wait. The stand-in's
-    /// own notifications go nowhere here; the test posts them to the plugin's webhook receiver.
+    /// own notifications go nowhere here; the test posts them to the plugin's webhook receiver. Also: a terminal
+    /// event webhook, a scanned card, and the status query of a referenced refund.
     /// </summary>
     public class AdyenSwitchTests : IAsyncLifetime
     {
@@ -139,6 +140,20 @@ namespace MelveDex.Tests
                     + "\"POIID\":\"P400Plus-275000001\",\"SaleID\":\"POS0001\",\"ServiceID\":\"1\"},\"EventNotification\":{\"EventToNotify\":\"Shutdown\",\"TimeStamp\":\"2024-05-01T10:00:00Z\"}}}"
             };
             Assert.Null(await Record.ExceptionAsync(() => ((IWebhookReceiver)eft).ResponseRecievedAsync(webhook)));
+        }
+
+        [Fact]
+        public async Task Purchase_WithAScannedCard_IsReportedAsMobile()
+        {
+            var eft = await NewEftAsync(timeout: 3);
+            // Minor units 56: the stand-in reads the card by scanning a code.
+            var purchase = await ((IPED)eft).PurchaseAsync(new PurchaseRequest
+            {
+                TransactionId = Guid.NewGuid().ToString("N").Substring(0, 12),
+                AmountBreakdown = new AmountBreakdown { TotalAmount = 7.56m, CurrencyCode = CurrencyCode.EUR }
+            });
+            Assert.Equal(AuthorizationStatus.Approved, purchase.AuthorizationStatus);
+            Assert.Equal(EFTVerificationMethod.Mobile, purchase.VerificationMethod);
         }
 
         [Fact]

@@ -147,7 +147,7 @@ namespace MelveDex.Plugin.AdyenCom.Switch.Services
                     case EntryModeType.Mobile:
                         return EFTVerificationMethod.Mobile;
                     case EntryModeType.Scanned:
-                        return EFTVerificationMethod.None;
+                        return EFTVerificationMethod.Mobile;
                     default:
                         // For any unlisted entry mode, the result depends on the two flags: online
                         // gives the Online variant, otherwise Offline, and signature picks
