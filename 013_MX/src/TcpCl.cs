@@ -200,7 +200,7 @@ namespace MX
                         // The search starts after the first token, so it finds a second message
                         // start. For "<RESPONSE>a</RESPONSE><RESPONSE>b", the index is 22:
                         // "<RESPONSE>a</RESPONSE>" is delivered and "<RESPONSE>b" is kept.
-                        int beginResponseTokenIdx = res.IndexOf(beginResponseToken, beginResponseToken.Length);
+                        int beginResponseTokenIdx = res.IndexOf(beginResponseToken, Math.Min(beginResponseToken.Length, res.Length));
                         if (beginResponseTokenIdx > 0)
                         {
                             //missing response end in sbRead

@@ -299,5 +299,37 @@ namespace MelveDex.Tests
                 MX.Gateway.SetKTK("", "");
             }
         }
+
+        /// <summary>013's TcpCl against a terminal that answers in two reads; each time one whole response arrives.</summary>
+        [Theory]
+        [InlineData("<RESPONSE>ok</RESPONSE>", 5)]
+        public async Task TcpListener_JoinsAResponseSentInTwoReads(string response, int split)
+        {
+            MX.GeneralInfo.Path = fixture.Folder;
+            var (client, terminal, received) = await ConnectTcpCl();
+            var bytes = System.Text.Encoding.UTF8.GetBytes(response);
+            terminal.GetStream().Write(bytes, 0, split);
+            await Task.Delay(200);
+            terminal.GetStream().Write(bytes, split, bytes.Length - split);
+            Assert.True(received.TryTake(out var message, 5000));
+            Assert.StartsWith("<RESPONSE>", message);
+            Assert.EndsWith("</RESPONSE>", message);
+            Assert.True(client.Connected);
+            client.Disconnect();
+            terminal.Dispose();
+        }
+
+        private static async Task<(MX.TcpCl client, TcpClient terminal, System.Collections.Concurrent.BlockingCollection<string> received)> ConnectTcpCl()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var received = new System.Collections.Concurrent.BlockingCollection<string>();
+            var client = new MX.TcpCl(received.Add);
+            var accept = listener.AcceptTcpClientAsync();
+            Assert.True(client.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+            var terminal = await accept;
+            listener.Stop();
+            return (client, terminal, received);
+        }
     }
 }
