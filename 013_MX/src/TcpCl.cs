@@ -149,18 +149,19 @@ namespace MX
 
                     // Entering with only leftover text lets a buffered second message be delivered
                     // without new bytes arriving.
-                    if ((stream != null) && stream.CanRead && ((stream.DataAvailable) || unFinishRes.Length > 0))
+                    if ((stream != null) && stream.CanRead && ((stream.Socket.Poll(0, SelectMode.SelectRead)) || unFinishRes.Length > 0))
                     {
                         sbRead.Append(unFinishRes);
                         int i = 0;
                         bool failConnection = false;
                         try
                         {
-                            if (stream.DataAvailable)
+                            if (stream.Socket.Poll(0, SelectMode.SelectRead))
                             {
                                 do
                                 {
                                     i = stream.Read(bytes, 0, bytes.Length);
+                                    if (i == 0) failConnection = true;
 
                                     // Each chunk is decoded twice, so the system ANSI text can
                                     // stand in for addendum sections that fail UTF-8 decoding.

@@ -319,6 +319,17 @@ namespace MelveDex.Tests
             terminal.Dispose();
         }
 
+        [Fact]
+        public async Task TcpListener_ReportsATerminalThatClosesTheConnection()
+        {
+            MX.GeneralInfo.Path = fixture.Folder;
+            var (client, terminal, received) = await ConnectTcpCl();
+            terminal.Close();
+            Assert.True(received.TryTake(out var message, 5000));
+            Assert.Equal("ERROR: Disconnected by Host.", message);
+            Assert.False(client.Connected);
+        }
+
         private static async Task<(MX.TcpCl client, TcpClient terminal, System.Collections.Concurrent.BlockingCollection<string> received)> ConnectTcpCl()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
