@@ -245,7 +245,7 @@ namespace MX
         {
             string listenerRes = res;
 
-            if (listenerRes.Contains("<Addendum2Settle>"))
+            if (listenerRes.Contains("<Addendum2Settle>") && listenerRes.Contains("</Addendum2Settle>"))
             {
                 int _stIndex = newRes.IndexOf("<Addendum2Settle>");
                 int _endIndex = newRes.IndexOf("</Addendum2Settle>");
@@ -260,7 +260,7 @@ namespace MX
                         listenerRes = listenerRes.Replace(_resValue, _newResValue);
                 }
             }
-            if (listenerRes.Contains("<Addendum3Settle>"))
+            if (listenerRes.Contains("<Addendum3Settle>") && listenerRes.Contains("</Addendum3Settle>"))
             {
                 int _stIndex = newRes.IndexOf("<Addendum3Settle>");
                 int _endIndex = newRes.IndexOf("</Addendum3Settle>");
@@ -273,7 +273,7 @@ namespace MX
                         listenerRes = listenerRes.Replace(_resValue, _newResValue);
                 }
             }
-            if (listenerRes.Contains("<Addendum1Settle>"))
+            if (listenerRes.Contains("<Addendum1Settle>") && listenerRes.Contains("</Addendum1Settle>"))
             {
                 int _stIndex = newRes.IndexOf("<Addendum1Settle>");
                 int _endIndex = newRes.IndexOf("</Addendum1Settle>");
@@ -286,7 +286,7 @@ namespace MX
                         listenerRes = listenerRes.Replace(_resValue, _newResValue);
                 }
             }
-            if (listenerRes.Contains("<Addendum4Settle>"))
+            if (listenerRes.Contains("<Addendum4Settle>") && listenerRes.Contains("</Addendum4Settle>"))
             {
                 int _stIndex = newRes.IndexOf("<Addendum4Settle>");
                 int _endIndex = newRes.IndexOf("</Addendum4Settle>");

@@ -303,6 +303,7 @@ namespace MelveDex.Tests
         /// <summary>013's TcpCl against a terminal that answers in two reads; each time one whole response arrives.</summary>
         [Theory]
         [InlineData("<RESPONSE>ok</RESPONSE>", 5)]
+        [InlineData("<RESPONSE><TRANSACTION_DETAILS><Addendum1Settle>שלום</Addendum1Settle></TRANSACTION_DETAILS></RESPONSE>", 49)]
         public async Task TcpListener_JoinsAResponseSentInTwoReads(string response, int split)
         {
             MX.GeneralInfo.Path = fixture.Folder;
