@@ -139,6 +139,9 @@ namespace MX
         {
             string unFinishRes = string.Empty;
             Byte[] bytes = new Byte[10240];
+            // One decoder across reads keeps a character that a read splits whole.
+            Decoder utf8Decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(bytes.Length)];
             StringBuilder sbRead = new StringBuilder();
             int memoryAppend = 0;
 
@@ -166,7 +169,7 @@ namespace MX
                                     // Each chunk is decoded twice, so the system ANSI text can
                                     // stand in for addendum sections that fail UTF-8 decoding.
                                     var stringEncoding = Encoding.Default.GetString(bytes, 0, i);
-                                    var stringUtf8 = Encoding.UTF8.GetString(bytes, 0, i);
+                                    var stringUtf8 = new string(chars, 0, utf8Decoder.GetChars(bytes, 0, i, chars, 0));
                                     if (stringUtf8.Contains("�"))
                                     {
                                         // This replaces the whole chunk with the repaired text.

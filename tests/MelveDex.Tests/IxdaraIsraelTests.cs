@@ -313,8 +313,7 @@ namespace MelveDex.Tests
             await Task.Delay(200);
             terminal.GetStream().Write(bytes, split, bytes.Length - split);
             Assert.True(received.TryTake(out var message, 5000));
-            Assert.StartsWith("<RESPONSE>", message);
-            Assert.EndsWith("</RESPONSE>", message);
+            Assert.Equal(response, message);
             Assert.True(client.Connected);
             client.Disconnect();
             terminal.Dispose();
