@@ -203,13 +203,13 @@ namespace MelveDex.Plugin.NETSingapore.NETS
 			response.ResultCode = GetResultCode();
 			response.TenderType = GetTenderType();
 
-			// The same Receipt instance is used for both customer and merchant, so after these
-			// lines its ReceiptType is MERCHANT.
+			// The customer and merchant receipts are built separately, so each keeps its own
+			// ReceiptType.
 			var receipt = GetReceipt() ?? CreateNETSReceipt(receiptWidth);
 			response.CustomerReceipt = receipt;
 			response.CustomerReceipt.ReceiptType  = ReceiptType.Customer;
 
-			response.MerchantReceipt = receipt;
+			response.MerchantReceipt = GetReceipt() ?? CreateNETSReceipt(receiptWidth);
 			response.MerchantReceipt.ReceiptType = ReceiptType.Merchant;
 
 			response.AdditionalData.Add(new AdditionalData { Key = "Bank", Value = "NETS" });

@@ -145,6 +145,8 @@ namespace MelveDex.Tests
             Assert.Equal(expected, response.TenderType);
             Assert.Matches(@"^4761\*{8}\d{4}$", response.CardDetails.CardNumber);
             Assert.Contains(response.CustomerReceipt.Lines, l => l.Line.StartsWith("Approval Code:"));
+            Assert.Equal(ReceiptType.Customer, response.CustomerReceipt.ReceiptType);
+            Assert.Equal(ReceiptType.Merchant, response.MerchantReceipt.ReceiptType);
         }
 
         [Fact]
