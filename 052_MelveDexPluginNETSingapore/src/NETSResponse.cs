@@ -107,9 +107,9 @@ namespace MelveDex.Plugin.NETSingapore.NETS
 			var recoveredMTI = FormattingHelper.GetBytesAsString(byteResponse, index, 2);
 			if (recoveredMTI != "56")
 			{
-				// Without the "56" marker the reply is returned as it stands and parsed from
-				// offset 0.
-				return byteResponse;
+				// Without the "56" marker the reply is a plain one: it is returned from its ECN on,
+				// so that parsing from offset 0 reads it as any other reply.
+				return FormattingHelper.GetBytes(byteResponse, index - 12, byteResponse.Length - index + 12);
 			}
 
 			index += 2;
