@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using MelveDex.Domain;
@@ -352,6 +353,33 @@ namespace MelveDex.Tests
             Assert.True(await eam.IsPairedAsync());
             Assert.Equal(ConnectionStatus.Active, await eam.GetConnectionStatusAsync());
             Assert.False(await eam.UnpairDeviceAsync());
+        }
+
+        /// <summary>Pairing on another port stores that port, also when the stored one (COM23) begins with it (COM2).</summary>
+        [Fact]
+        public async Task Pairing_OnAShorterPortName_StoresThatPort()
+        {
+            var (eam, _) = await StartAsync();
+            var stored = eam.GetSettingsService().GetValueString(SettingType.MessagePort);
+            var other = stored.Substring(0, stored.Length - 1);
+            eam.GetSettingsService().UpdateValue(SettingType.MessagePort, other);
+            Assert.True(await eam.PairDeviceAsync());
+            Assert.Equal("\\\\.\\" + other, StoredPortName(stored));
+        }
+
+        /// <summary>The port name the GMP3 replacement keeps for the interface made for a port id.</summary>
+        private static string StoredPortName(string id)
+        {
+            var device = typeof(EAManagement).Assembly.GetType("MelveDex.Plugin.Sybeno.Turkey.Communication.FiscalDevice");
+            var interfaces = (System.Collections.IDictionary)device.GetField("Interfaces", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (var d in interfaces.Values)
+            {
+                if ((string)device.GetField("Id").GetValue(d) != id)
+                    continue;
+                var xml = device.GetField("Xml").GetValue(d);
+                return (string)xml.GetType().GetField("PortName").GetValue(xml);
+            }
+            return null;
         }
     }
 }

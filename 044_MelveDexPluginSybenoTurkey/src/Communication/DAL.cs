@@ -329,9 +329,9 @@ namespace MelveDex.Plugin.Sybeno.Turkey.Communication
         {
             await Task.Run((System.Action)(() =>
             {
-                // The port is rewritten only when the stored port name does not already contain
-                // the requested one, so pairing on the same port leaves GMP.XML unchanged.
-                if (!this.GetCurrentCOMPort().Contains(comPort))
+                // The port is rewritten only when the stored port name is not already the requested
+                // one in its prefixed form, so pairing on the same port leaves GMP.XML unchanged.
+                if (this.GetCurrentCOMPort() != "\\\\.\\" + comPort)
                     this.UpdateCOMPort(comPort);
                 ST_GMP_PAIR stGmpPair = new ST_GMP_PAIR();
                 ST_GMP_PAIR_RESP stGmpPairResp = new ST_GMP_PAIR_RESP();
