@@ -98,8 +98,8 @@ namespace MelveDex.Plugin.MultiPay.Standard
 
         private void ProcessClient(TcpClient client)
         {
-            // The 256-byte buffer means a message longer than 256 bytes is split across reads.
-            // Each read is raised as a separate event, with no framing on message boundaries.
+            // A message longer than 256 bytes, or one that TCP splits, comes in several reads; the
+            // reads are gathered until the message's end (LF, or NUL) and raised as one event.
             byte[] receiveDataBuffer = new byte[256];
             string receiveDataString = null;
             try
@@ -111,7 +111,11 @@ namespace MelveDex.Plugin.MultiPay.Standard
                     {
                         // ISO-8859-1 maps each byte to one character, so no multi-byte sequence
                         // can be broken at a read boundary.
-                        receiveDataString = Encoding.GetEncoding("ISO8859-1").GetString(receiveDataBuffer, 0, bytesRead);
+                        receiveDataString += Encoding.GetEncoding("ISO8859-1").GetString(receiveDataBuffer, 0, bytesRead);
+                        if (!receiveDataString.EndsWith('\n') && !receiveDataString.EndsWith('\0'))
+                        {
+                            continue;
+                        }
 
                         // Removes null terminations and carriage return from the received data.
                         receiveDataString = receiveDataString.TrimEnd('\0', '\n', '\r');
@@ -126,6 +130,7 @@ namespace MelveDex.Plugin.MultiPay.Standard
                         {
                             return; // the server has close the connection, break from loop
                         }
+                        receiveDataString = null;
                     }
                 }
             }

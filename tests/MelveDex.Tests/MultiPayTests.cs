@@ -1,8 +1,10 @@
 extern alias SytaRenPagamento;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using MelveDex.Domain;
@@ -33,14 +35,15 @@ namespace MelveDex.Tests
             return port;
         }
 
-        private static async Task<IEFT> StartAsync()
+        private static async Task<IEFT> StartAsync(int messagePort = 0, string statusIp = null)
         {
             var eam = new EAManagement("test-" + Guid.NewGuid().ToString("N"));
             var settings = eam.GetSettingsService();
             Assert.True(settings.UpdateValue(SettingType.FilePath, typeof(SytaRenPagamento::PAGAMENTOLib.argpayClass).Assembly.Location));
             Assert.True(settings.UpdateValue(SettingType.IPAddress, "127.0.0.1"));
             Assert.True(settings.UpdateValue(SettingType.MainPort, Interlocked.Increment(ref seed)));
-            Assert.True(settings.UpdateValue(SettingType.MessagePort, FreePort()));
+            Assert.True(settings.UpdateValue(SettingType.MessagePort, messagePort == 0 ? FreePort() : messagePort));
+            if (statusIp != null) Assert.True(settings.UpdateValue(SettingType.AdditionalIpAddress, statusIp));
             Assert.True(settings.UpdateValue(SettingType.DelayValue, 0));
             await eam.InitAsync();
             return eam.GetEFT();
@@ -110,6 +113,35 @@ namespace MelveDex.Tests
             Assert.Contains(z.Receipt.Lines, l => l.Line.Contains("PURCHASE 1 5.00"));
             var after = await ((IReport)eft).XReportAsync();
             Assert.Contains(after.Receipt.Lines, l => l.Line.Contains("PURCHASE 0 0.00"));
+        }
+
+        [Fact]
+        public async Task AStatusMessageThatComesInSeveralReadsReachesThePosWhole()
+        {
+            // The test is the terminal's status sender here; the driver's own display lines go to another
+            // loopback address, so the plugin's status listener takes the test's connection.
+            var port = FreePort();
+            var driverStatus = new TcpListener(IPAddress.Parse("127.0.0.2"), port);
+            driverStatus.Start();
+            var eft = (IPED)await StartAsync(port, "127.0.0.2");
+            var messages = new List<string>();
+            eft.ProgressUpdate += message => { lock (messages) messages.Add(message); };
+            var purchase = eft.PurchaseAsync(Purchase(1m, "4001"));
+            var longLine = "APPROVED " + new string('-', 300);
+            using (var status = new TcpClient())
+            {
+                status.Connect(IPAddress.Loopback, port);
+                var stream = status.GetStream();
+                foreach (var piece in new[] { longLine + "\r\n", "PLEASE ", "WAIT\r\n" })
+                {
+                    stream.Write(Encoding.ASCII.GetBytes(piece));
+                    await Task.Delay(100);
+                }
+            }
+            await purchase;
+            driverStatus.Stop();
+            for (var i = 0; i < 50 && messages.Count < 2; i++) await Task.Delay(50);
+            lock (messages) Assert.Equal(new[] { longLine, "PLEASE WAIT" }, messages);
         }
     }
 }
