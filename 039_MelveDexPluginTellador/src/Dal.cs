@@ -59,6 +59,12 @@ namespace MelveDex.Plugin.Tellador
             return _cashierHandler;
         }
 
+        public async Task DisconnectAsync()
+        {
+            // Disconnect blocks as Connect does, so it runs on a pool thread too.
+            await Task.Run(() => _cashierHandler.Disconnect());
+        }
+
         /// <summary>
         /// Reconnects only when the handler reports it is not connected. A live connection is
         /// reused as is.

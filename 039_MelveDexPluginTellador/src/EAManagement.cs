@@ -60,7 +60,7 @@ namespace MelveDex.Plugin.Tellador
             try
             {
                 OnConnectionStatusChanged(ConnectionStatus.UnInitialised);
-                return Task.CompletedTask;
+                return _dal.DisconnectAsync();
             }
             catch (Exception e)
             {

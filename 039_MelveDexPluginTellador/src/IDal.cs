@@ -14,6 +14,8 @@ namespace MelveDex.Plugin.Tellador
 
         Task<CashierHandler> ConnectAsync();
 
+        Task DisconnectAsync();
+
         /// <summary>
         /// Returns a handler like ConnectAsync, so callers can check the link before paying,
         /// refunding or voiding.

@@ -57,11 +57,11 @@ namespace MelveDex.Tests
             this.terminal = terminal;
         }
 
-        private async Task<EAManagement> StartAsync()
+        private async Task<EAManagement> StartAsync(string tty = null)
         {
             var id = "test-" + Guid.NewGuid().ToString("N");
             var settings = new EAManagement(id).GetSettingsService();
-            Assert.True(settings.UpdateValue(SettingType.Connection, terminal.Tty));
+            Assert.True(settings.UpdateValue(SettingType.Connection, tty ?? terminal.Tty));
             Assert.True(settings.UpdateValue(SettingType.TimeoutValue, 10));
             Assert.True(settings.UpdateValue(SettingType.UserName, "cashier1"));
             var eam = new EAManagement(id);
@@ -146,6 +146,44 @@ namespace MelveDex.Tests
             var response = await eft.PurchaseAsync(Purchase(10.51m));
             Assert.NotEqual(AuthorizationStatus.Approved, response.AuthorizationStatus);
             Assert.Equal("Declined by issuer", response.EftMessage);
+        }
+
+        [Fact]
+        public async Task TerminateDisconnectsTheTerminalAndInitConnectsAgain()
+        {
+            // A terminal of its own, whose serial traffic socat shows (-v), to see what reaches it.
+            var port = StandInPorts.Free();
+            var cts = new CancellationTokenSource();
+            _ = new TelladorStandIn().RunAsync(port, cts.Token);
+            var tty = Path.Combine(TestSettingsFolder.Path, "tellador-" + Guid.NewGuid().ToString("N") + ".tty");
+            var traffic = new StringBuilder();
+            var socat = Process.Start(new ProcessStartInfo("socat", $"-v pty,link={tty},raw,echo=0 tcp:127.0.0.1:{port}") { UseShellExecute = false, RedirectStandardError = true });
+            _ = Task.Run(() =>
+            {
+                var buffer = new char[4096];
+                for (int read; (read = socat.StandardError.Read(buffer, 0, buffer.Length)) > 0;)
+                    lock (traffic) traffic.Append(buffer, 0, read);
+            });
+            Func<string, int> seen = text => { lock (traffic) return traffic.ToString().Split(text).Length - 1; };
+            try
+            {
+                for (var i = 0; i < 50 && !File.Exists(tty); i++) Thread.Sleep(50);
+                var eam = await StartAsync(tty);
+                await eam.TerminateAsync();
+                for (var i = 0; i < 50 && seen("Device disconnected") == 0; i++) await Task.Delay(50);
+                Assert.Equal(1, seen("COMPORT_DISCONNECT_DEVICE"));
+
+                await eam.InitAsync();
+                for (var i = 0; i < 50 && seen("Terminal ready") < 2; i++) await Task.Delay(50);
+                Assert.Equal(2, seen("Terminal ready"));
+                var response = await ((IPED)eam.GetEFT()).PurchaseAsync(Purchase(20m));
+                Assert.Equal(AuthorizationStatus.Approved, response.AuthorizationStatus);
+            }
+            finally
+            {
+                try { socat.Kill(); } catch (Exception) { }
+                cts.Cancel();
+            }
         }
 
         [Fact]
