@@ -67,8 +67,8 @@ namespace MelveDex.Plugin.SytaRen.Standard
 								// Get a stream object for reading and writing
 								NetworkStream stream = tcpClient.GetStream();
 
-								// Each read is published on its own, so a message split across
-								// reads arrives as several updates.
+								// A message that comes in several reads is gathered until its end
+								// (LF, or NUL) and published as one update.
 								data = null;
 								int i;
 								// Loop to receive all the data sent by the client.
@@ -78,7 +78,11 @@ namespace MelveDex.Plugin.SytaRen.Standard
 								{
 
 									// Translate data bytes to a Latin-1 string.
-									data = Encoding.GetEncoding("ISO8859-1").GetString(bytes, 0, i);
+									data += Encoding.GetEncoding("ISO8859-1").GetString(bytes, 0, i);
+									if (!data.EndsWith('\n') && !data.EndsWith('\0'))
+									{
+										continue;
+									}
 									_pluginLogger.Log(LoggingLevel.INFO, "Received: " + data);
 
 									// Process the data sent by the client.
@@ -93,6 +97,7 @@ namespace MelveDex.Plugin.SytaRen.Standard
 									{
 										return;
 									}
+									data = null;
 								}
 							}
 						}

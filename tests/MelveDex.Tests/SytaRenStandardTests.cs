@@ -84,6 +84,40 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task Purchase_OverTcp_ForwardsAStatusMessageThatComesInSeveralReadsWhole()
+        {
+            var eft = (IPED)(await NewPluginAsync()).GetEFT();
+            var updates = new List<string>();
+            System.Net.Sockets.TcpClient sender = null;
+            eft.ProgressUpdate += m =>
+            {
+                lock (updates) updates.Add(m);
+                // Connected here, before the driver sends its own lines, so the status listener serves this sender first.
+                if (m == "Sending request") sender = new System.Net.Sockets.TcpClient("127.0.0.1", 2570);
+            };
+            await eft.PurchaseAsync(Purchase(30m));
+            var longLine = "APPROVED " + new string('-', 300);
+            using (sender)
+            {
+                foreach (var piece in new[] { longLine + "\r\n", "PLEASE ", "WAIT\r\n" })
+                {
+                    sender.GetStream().Write(System.Text.Encoding.ASCII.GetBytes(piece));
+                    await Task.Delay(100);
+                }
+            }
+            bool Shown() { lock (updates) return updates.Contains("PLEASE WAIT"); }
+            for (var i = 0; i < 60 && !Shown(); i++)
+            {
+                await Task.Delay(50);
+            }
+
+            lock (updates)
+            {
+                Assert.Equal(new[] { longLine, "PLEASE WAIT" }, updates.Where(m => m == longLine || m.Contains("PLEASE") || m.Contains("WAIT") || m.StartsWith("---")));
+            }
+        }
+
+        [Fact]
         public async Task Refund_ReferencedMayNotExceedTheOriginal()
         {
             var eft = (IPED)(await NewPluginAsync()).GetEFT();
