@@ -13,6 +13,7 @@
 // service's address in 026 appsettings.json and its route /webhook/Rapyd/{pluginId}, whose last part is
 // the id the Rapyd connection was added under with AddPaymentPlugin, here "Rapyd"; like the gateway's
 // webhook setting, it names one connection).
+// The CUSTOMER_UPDATED webhook lists the customer's saved cards under payment_methods when ListedCards is set.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -39,6 +40,9 @@ namespace StandIns
 
         /// <summary>Where the webhooks go: the service's /webhook/Rapyd/{pluginId}, pluginId being the connection's id.</summary>
         public string WebhookUrl { get; set; } = Environment.GetEnvironmentVariable("MELVEDEX_RAPYD_WEBHOOK") ?? "http://127.0.0.1:5077/webhook/Rapyd/Rapyd";
+
+        /// <summary>The saved cards the CUSTOMER_UPDATED webhook lists under payment_methods.data; none listed when null.</summary>
+        public JsonArray ListedCards { get; set; }
 
         private readonly object _sync = new object();
         private readonly Dictionary<string, string> _customers = new Dictionary<string, string>();
@@ -130,6 +134,8 @@ namespace StandIns
                 ["type"] = "CUSTOMER_UPDATED",
                 ["data"] = new JsonObject { ["id"] = customer, ["name"] = _customers[customer], ["default_payment_method"] = "card_" + Hash(customer).ToString("x8") },
             };
+            if (ListedCards != null)
+                _pages[id]["data"]["payment_methods"] = new JsonObject { ["data"] = ListedCards.DeepClone() };
             Reply(context, 200, Ok(new JsonObject { ["id"] = id, ["redirect_url"] = $"http://127.0.0.1:{_port}/pages/{id}", ["complete_url"] = (string)json["complete_url"] }));
         }
 

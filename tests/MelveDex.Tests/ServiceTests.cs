@@ -271,6 +271,31 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public async Task ARapydCardUpdateWhoseDefaultCardIsNotListedReturnsTheFirstListedCard()
+        {
+            using var stop = new CancellationTokenSource();
+            using var browser = new HttpClient();
+            var port = StandInPorts.Free();
+            // the customer's one listed card is not the default named in the web hook, and carries no bin details
+            var cards = new System.Text.Json.Nodes.JsonArray(new System.Text.Json.Nodes.JsonObject { ["id"] = "card_5151", ["type"] = "is_mastercard", ["last4"] = "5151", ["expiration_year"] = "30", ["expiration_month"] = "06" });
+            _ = new StandIns.RapydStandIn { WebhookUrl = service.Url + "/webhook/Rapyd/RC1", ListedCards = cards }.RunAsync(port, stop.Token);
+            await using var hub = await service.ConnectAsync();
+            hub.On<string>("OnUrlGenerated", url => _ = Task.Run(async () => { await Task.Delay(150); await browser.GetAsync(url); }));
+            await hub.InvokeAsync("AddPaymentPlugin", ExternalAccessoryType.Rapyd, "RC1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.HttpEndpoint, $"http://127.0.0.1:{port}/", "RC1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.UserName, StandIns.RapydStandIn.AccessKey, "RC1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.Password, StandIns.RapydStandIn.SecretKey, "RC1");
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.TimeoutValue, 3, "RC1");
+            await hub.InvokeAsync("Init", "RC1");
+            var card = await hub.InvokeAsync<MelveDex.Domain.ECOM.PaymentMethodResponse>("AddPaymentMethodAsync", new MelveDex.Domain.ECOM.PaymentMethodRequest { Customer = new MelveDex.Domain.ECOM.Customer { Id = "C-9", Name = "Anna Jonsdottir" } }, "RC1");
+            Assert.Equal(MelveDex.Domain.ECOM.Status.Success, card.Status);
+            Assert.Equal("card_5151", card.Card.CardToken);
+            Assert.Equal("******5151", card.Card.MaskedCardNumber);
+            Assert.Equal("06/30", card.Card.CardExpiryDate);
+            await hub.InvokeAsync("RemovePaymentPlugin", "RC1");
+        }
+
+        [Fact]
         public async Task ARapydWebhookLogsTheCardHolderAndCustomerTokenMasked()
         {
             var eventId = "wh_" + Guid.NewGuid().ToString("N");

@@ -161,7 +161,7 @@ namespace MelraRen.Controllers.Rapyd
                 }
                 else
                 {
-                    response.Card.MaskedCardNumber = rapydAddPaymentData.PaymentMethods.Data[0]?.BinDetails.BinNumber + "******" + rapydAddPaymentData.PaymentMethods.Data[0].Last4;
+                    response.Card.MaskedCardNumber = rapydAddPaymentData.PaymentMethods.Data[0]?.BinDetails?.BinNumber + "******" + rapydAddPaymentData.PaymentMethods.Data[0].Last4;
                     response.Card.CardExpiryDate = rapydAddPaymentData.PaymentMethods.Data[0]?.ExpirationMonth + "/" + rapydAddPaymentData.PaymentMethods.Data[0].ExpirationYear;
                     response.Card.CardIssuer = rapydAddPaymentData.PaymentMethods.Data[0]?.Type;
                     response.Card.CardToken = rapydAddPaymentData.PaymentMethods.Data[0]?.Id;
