@@ -296,6 +296,17 @@ namespace MelveDex.Tests
         }
 
         [Fact]
+        public void ARapydPaymentSucceededEventWithCentsIsRead()
+        {
+            // no route of the webhook controller hands this event on yet, so its handler is called as the controller calls the others
+            var body = new MelraRen.Controllers.Rapyd.RapydBodyBase { Type = "PAYMENT_SUCCEEDED", Data = "{\"id\":\"payment_77\",\"amount\":12.34,\"currency_code\":\"EUR\",\"customer_token\":\"cus_77\",\"payment_method\":\"card_77\",\"payment_method_data\":{\"name\":\"Anna Jonsdottir\"}}" };
+            var response = MelraRen.Controllers.Rapyd.ResponseHandler.ProcessPaymentSucceeded(body, new MelveDex.Domain.ECOM.CheckoutResponse());
+            Assert.Equal(MelveDex.Domain.ECOM.Status.Success, response.Status);
+            Assert.Equal("card_77", response.Card.CardToken);
+            Assert.Equal("cus_77", response.Customer.PSPCustomerID);
+        }
+
+        [Fact]
         public async Task ARapydWebhookLogsTheCardHolderAndCustomerTokenMasked()
         {
             var eventId = "wh_" + Guid.NewGuid().ToString("N");

@@ -14,11 +14,10 @@ namespace MelraRen.Controllers
         public string Mid { get; set; }
 
         /// <summary>
-        /// Int, so a fractional amount in the message fails deserialization instead of being
-        /// rounded.
+        /// Decimal, so a fractional amount in the message is kept exactly as sent.
         /// </summary>
         [JsonProperty("amount")]
-        public int Amount { get; set; }
+        public decimal Amount { get; set; }
 
         [JsonProperty("status")]
         public string Status { get; set; }

@@ -185,7 +185,7 @@ namespace MelraRen.Controllers.Rapyd
         [JsonProperty("mid")]
         public string Mid { get; set; }
         [JsonProperty("amount")]
-        public int Amount { get; set; }
+        public decimal Amount { get; set; }
         [JsonProperty("status")]
         public string Status { get; set; }
         [JsonProperty("invoice")]
