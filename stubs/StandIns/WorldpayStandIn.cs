@@ -9,6 +9,8 @@
 // inserted, then removed) with PIN, else contactless. A void or completion needs the EFT id of a transaction it knows;
 // a token sale needs a token it issued. The X report (36) shows the totals, the Z report (37) shows and clears them.
 // The message and receipt ports are MessagePort and ReceiptPort (default 8000 and 20000, the plugin's defaults).
+// With Subtotal set, each receipt prints a SUBTOTAL line above its TOTAL line; with CopiesApart set, the merchant and
+// customer copies are sent one at a time rather than in one block.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -28,6 +30,8 @@ namespace StandIns
         public int DefaultPort => 10000;
         public int MessagePort { get; set; } = 8000;
         public int ReceiptPort { get; set; } = 20000;
+        public bool Subtotal { get; set; }
+        public bool CopiesApart { get; set; }
 
         private sealed class Txn
         {
@@ -174,7 +178,7 @@ namespace StandIns
                         }
                         // Answered as the transaction was: receipts first, so the plugin holds both copies before it
                         // asks for each (it reads the type from the merchant copy when the 22 reply comes).
-                        Send(receipt, last.Receipts);
+                        SendReceipts(last.Receipts);
                         Thread.Sleep(100);
                         Send(main, Result(last));
                         return;
@@ -356,9 +360,11 @@ namespace StandIns
             }
             var title = txn.Type == "20" || txn.Type == "13" ? "REFUND" : txn.Type == "3" ? "VOID" : txn.Type == "1" ? "PRE-AUTH" : "SALE";
             var lines = new[] { title, "CARD ************0119", $"TOTAL GBP {txn.Pence / 100m:0.00}", approved ? "AUTH CODE " + txn.AuthCode : "DECLINED", txn.Cvm == "10" ? "PLEASE SIGN BELOW" : "PIN VERIFIED" };
+            if (Subtotal)
+                lines = lines.Take(2).Append($"SUBTOTAL {txn.Pence / 100m:0.00}").Concat(lines.Skip(2)).ToArray();
             txn.Receipts = "MERCHANT:" + string.Join("\r\n", lines) + "\r\nCUSTOMER:" + string.Join("\r\n", lines);
             journal.Add(txn);
-            Send(receipt, txn.Receipts);
+            SendReceipts(txn.Receipts);
             Thread.Sleep(100);
             Send(main, Result(txn));
             if (txn.Cvm == "2" || (txn.Cvm == "10" && txn.Pence > 4500))
@@ -366,6 +372,19 @@ namespace StandIns
                 Thread.Sleep(50);
                 Send(message, "info:CardRemoved99=0");
             }
+        }
+
+        private void SendReceipts(string receipts)
+        {
+            if (!CopiesApart)
+            {
+                Send(receipt, receipts);
+                return;
+            }
+            var half = receipts.Split(new[] { "\r\nCUSTOMER:" }, StringSplitOptions.None);
+            Send(receipt, half[0]);
+            Thread.Sleep(100);
+            Send(receipt, "CUSTOMER:" + half[1]);
         }
 
         private const string Pan = "************0119";

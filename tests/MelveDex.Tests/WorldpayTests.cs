@@ -23,6 +23,7 @@ namespace MelveDex.Tests
     {
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
         private int _main, _message, _receipt;
+        private WorldpayStandIn _standIn;
         private readonly List<IEFT> _sessions = new List<IEFT>();
 
         private static int FreePort()
@@ -36,7 +37,8 @@ namespace MelveDex.Tests
             _main = FreePort();
             _message = FreePort();
             _receipt = FreePort();
-            _ = new WorldpayStandIn { MessagePort = _message, ReceiptPort = _receipt }.RunAsync(_main, _cts.Token);
+            _standIn = new WorldpayStandIn { MessagePort = _message, ReceiptPort = _receipt };
+            _ = _standIn.RunAsync(_main, _cts.Token);
             return Task.Delay(50);
         }
 
@@ -256,6 +258,20 @@ namespace MelveDex.Tests
             Assert.Equal(TransactionType.Purchase, found.TransactionType);
             Assert.Equal(14m, found.AmountBreakdown.TotalAmount);
             Assert.Contains(found.CustomerReceipt.Lines, l => l.Line == "TOTAL GBP 14.00");
+        }
+
+        [Fact]
+        public async Task GetTransaction_ReadsTheCurrencyFromTheTotalLineBelowASubtotalLine()
+        {
+            _standIn.Subtotal = true;
+            _standIn.CopiesApart = true;
+            var (_, eft) = await NewPluginAsync();
+            var purchase = await ((IPED)eft).PurchaseAsync(Purchase(14m));
+
+            var found = await ((IGetTransaction)eft).GetTransactionAsync(purchase.Ids);
+
+            Assert.Contains(found.MerchantReceipt.Lines, l => l.Line == "SUBTOTAL 14.00");
+            Assert.Equal(CurrencyCode.GBP, found.AmountBreakdown.CurrencyCode);
         }
 
         [Fact]

@@ -106,8 +106,8 @@ namespace MelveDex.Plugin.Worldpay.Standard.WorldpayResponse
         public CurrencyCode GetCurrencyCodeFromReceipt(Receipt receipt)
         {
             // The capture takes uppercase letters after TOTAL, for example "TOTAL GBP 12.00" gives
-            // "GBP"; it can also capture an empty string.
-            string regexToFindCurrency = ".*TOTAL\\s*([A-Z]*)";
+            // "GBP"; a line with none, such as "SUBTOTAL 12.00", does not match.
+            string regexToFindCurrency = ".*TOTAL\\s*([A-Z]+)";
 
             //Loop in order to search trough all lines
             foreach (ReceiptLine rl in receipt.Lines)
