@@ -241,6 +241,16 @@ namespace MelveDex.Tests
             await hub.InvokeAsync("RemovePaymentPlugin", "S1");
         }
 
+        private static async Task AddRapydAsync(HubConnection hub, string id, int port)
+        {
+            await hub.InvokeAsync("AddPaymentPlugin", ExternalAccessoryType.Rapyd, id);
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.HttpEndpoint, $"http://127.0.0.1:{port}/", id);
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.UserName, StandIns.RapydStandIn.AccessKey, id);
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.Password, StandIns.RapydStandIn.SecretKey, id);
+            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.TimeoutValue, 3, id);
+            await hub.InvokeAsync("Init", id);
+        }
+
         [Fact]
         public async Task ARapydPaymentFailedWebhookWithoutCardDataReachesTheCheckout()
         {
@@ -251,12 +261,7 @@ namespace MelveDex.Tests
             await using var hub = await service.ConnectAsync();
             // the customer opens the 3-D Secure page; the rapyd stand-in fails it on .31 with a PAYMENT_FAILED web hook
             hub.On<string>("OnUrlGenerated", url => _ = Task.Run(async () => { await Task.Delay(150); await browser.GetAsync(url); }));
-            await hub.InvokeAsync("AddPaymentPlugin", ExternalAccessoryType.Rapyd, "RF1");
-            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.HttpEndpoint, $"http://127.0.0.1:{port}/", "RF1");
-            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.UserName, StandIns.RapydStandIn.AccessKey, "RF1");
-            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.Password, StandIns.RapydStandIn.SecretKey, "RF1");
-            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.TimeoutValue, 3, "RF1");
-            await hub.InvokeAsync("Init", "RF1");
+            await AddRapydAsync(hub, "RF1", port);
             var sale = await hub.InvokeAsync<MelveDex.Domain.ECOM.CheckoutResponse>("CheckoutAsync", new MelveDex.Domain.ECOM.CheckoutRequest
             {
                 Customer = new MelveDex.Domain.ECOM.Customer { Id = "C-9" },
@@ -281,12 +286,7 @@ namespace MelveDex.Tests
             _ = new StandIns.RapydStandIn { WebhookUrl = service.Url + "/webhook/Rapyd/RC1", ListedCards = cards }.RunAsync(port, stop.Token);
             await using var hub = await service.ConnectAsync();
             hub.On<string>("OnUrlGenerated", url => _ = Task.Run(async () => { await Task.Delay(150); await browser.GetAsync(url); }));
-            await hub.InvokeAsync("AddPaymentPlugin", ExternalAccessoryType.Rapyd, "RC1");
-            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.HttpEndpoint, $"http://127.0.0.1:{port}/", "RC1");
-            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.UserName, StandIns.RapydStandIn.AccessKey, "RC1");
-            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.Password, StandIns.RapydStandIn.SecretKey, "RC1");
-            await hub.InvokeAsync<bool>("UpdateSettingValue", SettingType.TimeoutValue, 3, "RC1");
-            await hub.InvokeAsync("Init", "RC1");
+            await AddRapydAsync(hub, "RC1", port);
             var card = await hub.InvokeAsync<MelveDex.Domain.ECOM.PaymentMethodResponse>("AddPaymentMethodAsync", new MelveDex.Domain.ECOM.PaymentMethodRequest { Customer = new MelveDex.Domain.ECOM.Customer { Id = "C-9", Name = "Anna Jonsdottir" } }, "RC1");
             Assert.Equal(MelveDex.Domain.ECOM.Status.Success, card.Status);
             Assert.Equal("card_5151", card.Card.CardToken);
