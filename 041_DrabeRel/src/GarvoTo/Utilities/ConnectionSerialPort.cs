@@ -294,8 +294,8 @@ namespace GarvoTo.Utilities
             }
             if (!string.IsNullOrEmpty(serialData) && StringUtility.GetJsonFromDublicateJsonString(serialData).IsValidJson(false))
             {
-                _responseReceived.TrySetResult(serialData);
                 serialPort.Close();
+                _responseReceived.TrySetResult(serialData);
             }
         }
 
